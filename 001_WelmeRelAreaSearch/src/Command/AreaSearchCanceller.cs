@@ -1,0 +1,41 @@
+using Privitix.Directory;
+using Privitix.Nmea.Command;
+using WelmeRel.Client;
+using WelmeRel.Online.Configuration;
+
+namespace WelmeRel.AreaSearch.Command
+{
+	public abstract class AreaSearchCanceller
+	{
+		/// <summary>
+		/// Sends an abort for every unfinished search of the current session's user that has a
+		/// saved device and command, using the system account.
+		/// </summary>
+		public static void CancelUserAppSearches()
+		{
+            WelmeRelClientCmd client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(),
+                ServerCapabilities.TcpNmeaPort());
+            client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+
+            AreaSearchReader reader = new AreaSearchReader();
+            foreach (AreaSearchQuery query in reader.GetUserQueries(Session.CurrentSession.ApplicationID,
+                Session.CurrentSession.UserID))
+            {
+                if (!reader.GetQueryStatus(query.QueryId).Done)
+                {
+                    int iDeviceId, iCmdQueueOutId;
+
+                    // A query with no saved device and command is skipped, since there is nothing
+                    // to abort.
+                    if (reader.GetDeviceAndCmd(query.QueryId, out iDeviceId, out iCmdQueueOutId))
+                    {
+                        CmdQueueCmdAbortCmdBuilder cmdAbort =
+                            new CmdQueueCmdAbortCmdBuilder(iDeviceId, iCmdQueueOutId);
+                        client.CmdToServer(cmdAbort);
+                    }
+                }
+            }
+            client.Disconnect();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using Privitix.DAO;
+
+namespace Privitix.Directory.Activity.DAO
+{
+	public class ActivityReaderDAOMSSQL : ActivityReaderDAOSQL
+	{
+		/// <summary>
+		/// All query building is inherited from ActivityReaderDAOSQL.
+		/// </summary>
+		public ActivityReaderDAOMSSQL()
+		{
+		}
+	}
+
+}

@@ -1,0 +1,16 @@
+using Privitix.DAO;
+
+namespace Privitix.Directory.Activity.DAO
+{
+	public class ActivityReaderDAOMySQL : ActivityReaderDAOSQL
+	{
+		/// <summary>
+		/// All query building is inherited from ActivityReaderDAOSQL.
+		/// </summary>
+		public ActivityReaderDAOMySQL()
+		{
+		}
+
+	}
+
+}

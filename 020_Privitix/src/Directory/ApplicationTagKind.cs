@@ -1,0 +1,9 @@
+namespace Privitix.Directory
+{
+    public enum ApplicationTagKind
+    {
+        Normal,
+        SiteAdmin,
+        AllVehicleTracker
+    }
+}

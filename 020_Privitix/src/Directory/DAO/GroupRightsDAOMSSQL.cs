@@ -1,0 +1,15 @@
+namespace Privitix.Directory.DAO
+{
+    /// <summary>
+    /// SQL Server variant with no behaviour of its own.
+    /// </summary>
+    public class GroupRightsDAOMSSQL : GroupRightsDAOSQL
+    {
+        public GroupRightsDAOMSSQL()
+            : base()
+        {
+
+        }
+        
+    }
+}

@@ -1,0 +1,11 @@
+using Privitix.DAO;
+
+namespace Privitix.Directory.DAO
+{
+    public class PropertyItemReaderDAOMSSQL : PropertyItemReaderDAO
+    {
+        public PropertyItemReaderDAOMSSQL():base()
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Privitix.DAO;
+
+namespace Privitix.Directory.DAO
+{
+    public class PropertyItemReaderDAOMySQL : PropertyItemReaderDAO 
+    {
+
+        public PropertyItemReaderDAOMySQL()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Privitix.DAO;
+
+namespace Privitix.Install.DB.DAO
+{
+   public class ServerVersionCollectionDAOMSSQL : ServerVersionCollectionDAOSQL
+   {
+   }
+}

@@ -1,0 +1,9 @@
+namespace Privitix.License.DAO
+{
+    /// <summary>
+    /// Declares no members, so all writing behaviour comes from LicenseWriterDAOSQL.
+    /// </summary>
+    public class LicenseWriterDAOMySQL : LicenseWriterDAOSQL
+    {
+    }
+}

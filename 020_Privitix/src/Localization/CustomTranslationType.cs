@@ -1,0 +1,12 @@
+namespace Privitix.Localization
+{
+    public enum CustomTranslationType
+    {
+        /// <summary>
+        /// Where the translation is used.
+        /// </summary>
+        Client,
+        Server,
+        ClientServer
+    }
+}

@@ -1,0 +1,9 @@
+namespace Privitix.Message.DAO
+{
+	public class ProviderDAOMSSQL : ProviderDAOSQL
+	{
+		public ProviderDAOMSSQL()  : base ()
+		{
+		}		
+	}
+}

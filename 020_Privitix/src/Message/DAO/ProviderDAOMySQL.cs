@@ -1,0 +1,9 @@
+namespace Privitix.Message.DAO
+{
+	public class ProviderDAOMySQL : ProviderDAOSQL
+	{
+		public ProviderDAOMySQL()  : base ()
+		{
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Privitix.Restarter.Client
+{
+    public enum RestarterStatus
+    {
+        /// <summary>
+        /// Status reply. Undefined is 0.
+        /// </summary>
+        Undefined=0x00,
+        OK=0x01,
+        Error=0x02,
+        NotSupported=0x03
+    }
+}

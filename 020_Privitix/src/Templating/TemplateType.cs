@@ -1,0 +1,14 @@
+namespace Privitix.Templating
+{
+	/// <summary>
+	/// Type of template.
+	/// </summary>
+	public enum TemplateType
+	{
+		/// <summary>
+		/// Default template or application entity.
+		/// </summary>
+		Default,
+		ApplicationEntity
+	};
+}

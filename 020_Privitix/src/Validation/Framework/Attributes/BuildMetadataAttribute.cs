@@ -1,0 +1,11 @@
+using System;
+
+namespace Privitix.Validation.Framework.Attributes
+{
+    /// <summary>
+    /// Not a ValidationAttribute, so the generator never emits rules for it.
+    /// </summary>
+    public class BuildMetadataAttribute : Attribute  
+    {
+    }
+}

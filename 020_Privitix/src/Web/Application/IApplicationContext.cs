@@ -1,0 +1,28 @@
+namespace Privitix.Web.Application
+{
+    using System.Web;
+    using Privitix.Security;
+    using Privitix.Directory.Security;
+    using Services;
+    using System.Web.Services;
+
+    using C = Services.ServiceContainer;
+    using Privitix.Capabilities;
+
+    /// <summary>
+    /// Resolves the base path for each kind of web application the platform serves.
+    /// </summary>
+    public interface IWebApplication
+    {
+        /// <summary>
+        /// Callers pass Main or Mobile and get the matching application path.
+        /// </summary>
+        string GetApplicationPath(WebApplicationType type);
+    }
+
+    public enum WebApplicationType
+    {
+        Main,
+        Mobile
+    }
+}

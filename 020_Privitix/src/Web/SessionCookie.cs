@@ -1,0 +1,160 @@
+using System;
+using System.Web;
+using Privitix.DAO;
+using System.Net;
+using NLog;
+
+namespace Privitix.Web
+{
+	/// <summary>
+	/// Reads and writes the encrypted session and application ids, either on the ASP.NET
+	/// request/response or on a plain cookie collection for outgoing calls.
+	/// </summary>
+	public class SessionCookie
+	{
+		private HttpContext m_Context;
+		private CookieCollection m_CookieCollection;
+		private string m_strDomain;
+		private string m_strPath;
+
+		public SessionCookie(HttpContext httpContext)
+		{
+			m_Context = httpContext;
+		}
+
+		public SessionCookie(CookieCollection cookieCollection, string strPath, string strDomain)
+		{
+			m_CookieCollection = cookieCollection;
+			m_strDomain = strDomain;
+			m_strPath = strPath;
+		}
+
+		public int SessionID
+		{
+			get
+			{
+
+				// Returns 0 when there is no cookie or no value.
+				int iID = 0;
+
+				//ID getter
+
+				string strEncryptedSessionID = null;
+
+				if (m_Context != null)
+				{
+					if (m_Context.Request.Cookies["PrivitixSessionID"] != null) // Entry exist
+					{
+						strEncryptedSessionID = m_Context.Request.Cookies["PrivitixSessionID"].Value;
+					}
+				}
+				else if (m_CookieCollection != null)
+				{
+					if (m_CookieCollection["PrivitixSessionID"] != null) // Entry exist
+					{
+						strEncryptedSessionID = m_CookieCollection["PrivitixSessionID"].Value;
+					}
+				}
+
+				if (!string.IsNullOrEmpty(strEncryptedSessionID))
+				{
+					iID = DAOBase.DecryptID(strEncryptedSessionID);
+				}
+				return iID;
+			}
+			set
+			{
+				//ID setter
+				string strEncryptedSessionID = DAOBase.EncryptID(value);
+
+				// Writes to the response cookies, so the request's getter will not see the new
+				// value during this same request.
+				if (m_Context != null)
+				{
+					// Write to page cookie
+					m_Context.Response.Cookies["PrivitixSessionID"].Value = strEncryptedSessionID;
+				}
+				else if (m_CookieCollection != null)
+				{
+					Cookie cookie = m_CookieCollection["PrivitixSessionID"];
+					if (cookie == null)
+					{
+						cookie = new Cookie("PrivitixSessionID", strEncryptedSessionID, m_strPath, m_strDomain);
+						m_CookieCollection.Add(cookie);
+					}
+					else
+					{
+						cookie.Value = strEncryptedSessionID;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Only the HttpContext mode is supported; the setter throws if the object was built from a
+		/// cookie collection.
+		/// </summary>
+		public int ApplicationID
+		{
+			get
+			{
+				int iApplicationID = 0;
+				//ID getter
+				if (m_Context != null)
+				{
+					if (m_Context.Request.Cookies["PrivitixApplicationID"] != null) //Entry exist
+					{
+						string strEncrptedApplicationID = m_Context.Request.Cookies["PrivitixApplicationID"].Value;
+						if (!string.IsNullOrEmpty(strEncrptedApplicationID))
+						{
+							iApplicationID = (new DAOCrypto()).DecryptApplicationID(strEncrptedApplicationID);
+						}
+					}
+				}
+
+				return iApplicationID;
+			}
+			set
+			{
+				m_Context.Response.Cookies["PrivitixApplicationID"].Value = (new DAOCrypto()).EncryptApplicationID(value);
+			}
+		}
+
+		/// <summary>
+		/// Expiring a cookie a year back tells the browser to delete it; the HttpContext
+		/// constructor is required.
+		/// </summary>
+		public void Clear()
+		{
+			if (m_Context.Response.Cookies["PrivitixSessionID"] != null)
+			{
+				m_Context.Response.Cookies["PrivitixSessionID"].Expires = DateTime.UtcNow.AddYears(-1);
+			}
+			if (m_Context.Response.Cookies["PrivitixApplicationID"] != null)
+			{
+				m_Context.Response.Cookies["PrivitixApplicationID"].Expires = DateTime.UtcNow.AddYears(-1);
+			}
+		}
+
+		/// <summary>
+		/// Setting it changes both cookies; reading it returns only the session cookie's expiry.
+		/// </summary>
+		public DateTime Expires
+		{
+			get
+			{
+				return m_Context.Response.Cookies["PrivitixSessionID"].Expires;
+			}
+			set
+			{
+				m_Context.Response.Cookies["PrivitixSessionID"].Expires = value;
+				m_Context.Response.Cookies["PrivitixApplicationID"].Expires = value;
+			}
+        }
+
+		public static SessionCookie Get(HttpContext httpContext)
+		{
+			return new SessionCookie(httpContext);
+		}
+	}
+}

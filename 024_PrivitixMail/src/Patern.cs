@@ -1,0 +1,14 @@
+namespace Privitix.Mail
+{
+  /// <summary>
+  /// Holds the regular expression used to check e-mail addresses.
+  /// </summary>
+  public static class Patern
+  {
+    /// <summary>
+    /// E-mail address patern
+    /// http://www.regular-expressions.info/email.html
+    /// </summary>
+    public const string EmailPatern = @"^[a-zA-Z0-9.!#$%&’*+/=?^_`{|}~-]+@[a-zA-Z0-9-]+(?:\.[a-zA-Z0-9-]+)*$";
+  }
+}

@@ -1,0 +1,24 @@
+using WelmeRel.Web;
+using WelmeRel.Localization;
+using WelmeRel.Web.UI;
+using Privitix.Web.UI;
+using Privitix.Localization.Language;
+using System.Web;
+using WelmeRel.CustomFields;
+using WelmeRel.CustomFields.Controls;
+
+namespace WelmeRel.CustomFields.Controls
+{
+    public class CustomFieldsTemplateDesigner : PageBase
+    {
+        #region Properties
+        /// <summary>
+        /// Returns the "VehicleTracker" module of the current locale, looked up again on every
+        /// access.
+        /// </summary>
+        public Privitix.Localization.Language.Module Lang {
+            get { return WebContext.Locale.Lang["VehicleTracker"]; }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,21 @@
+using System.Web;
+
+using Privitix.DAO;
+using Privitix.Localization.Language;
+using Privitix.Web.UI;
+
+using ASP = System.Web.UI.WebControls;
+
+namespace WelmeRel.CustomFields.Web.Controls
+{
+    public class CustomFieldsDesignForm : PageBase
+    {
+        public Module Lang
+        {
+            get
+            {
+                return WebContext.Locale.Lang["VehicleTracker"];
+            }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Web;
+
+using Privitix.DAO;
+using Privitix.Localization.Language;
+using Privitix.Web.UI;
+
+using ASP = System.Web.UI.WebControls;
+using Privitix.Web.Resource;
+
+namespace WelmeRel.CustomFields.Web.Controls
+{
+    public class CustomFieldsTemplateDesigner : PageBase
+    {
+        public Module Lang
+        {
+            get
+            {
+                return WebContext.Locale.Lang["VehicleTracker"];
+            }
+        }
+    }
+}

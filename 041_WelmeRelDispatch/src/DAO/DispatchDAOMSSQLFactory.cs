@@ -1,0 +1,17 @@
+using Privitix.DAO;
+using Privitix.Geo;
+using Privitix.Protocol;
+
+namespace WelmeRel.Dispatch.DAO
+{
+    public class DispatchDAOMSSQLFactory : DispatchDAOFactory
+    {
+        /// <summary>
+        /// Gives the SQL Server variant, which uses TOP 1.
+        /// </summary>
+        public override JobStatusWriterDAO GetJobStatusWriterDAO()
+        {
+            return new JobStatusWriterDAOMSSQL();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Privitix.DAO;
+using Privitix.Geo;
+using Privitix.Protocol;
+
+namespace WelmeRel.Dispatch.DAO
+{
+    /// <summary>
+    /// Class for accessing database of type MySql
+    /// </summary>
+    public class DispatchDAOMySQLFactory : DispatchDAOFactory
+    {
+        /// <summary>
+        /// Gives the MySQL variant, which uses LIMIT 1.
+        /// </summary>
+        public override JobStatusWriterDAO GetJobStatusWriterDAO()
+        {
+            return new JobStatusWriterDAOMySQL();
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Web;
+using Jayrock.Json;
+using Jayrock.JsonRpc;
+
+using Privitix.Serialization;
+using Privitix.Json;
+using Privitix.Attributes;
+
+using Privitix.Directory;
+using Privitix.Directory.Security;
+using Privitix.Web;
+
+using Privitix.Json.Rpc;
+
+namespace WelmeRel.Dispatch.Web.Service.json
+{
+    public class Dispatch : JsonServiceBase
+    {
+        private JsonDispatchFacade m_dispatchFacade = null;
+
+        public JsonDispatchFacade DispatchFacade
+        {
+            get
+            {
+                if(m_dispatchFacade == null) 
+                    m_dispatchFacade = new JsonDispatchFacade();
+                return (m_dispatchFacade); 
+            }
+        }
+
+        [JsonRpcMethod(Idempotent = true)]
+        public SerializationWrapper GetJobs(int appId, DateTime dtFrom, DateTime dtTo, int[] arrVehicleIDs, int[] arrStates)
+        {
+ 	        return this.DispatchFacade.GetJobs(appId, dtFrom, dtTo, arrVehicleIDs, arrStates);
+        }
+
+        [JsonRpcMethod(Idempotent = true)]
+        public SerializationWrapper AddJob(int appId, JsonObject job, int iWorkerID)
+        {
+            Job deserializedJob = Privitix.Serialization.Json.Deserialize<Job>(job);
+            return this.DispatchFacade.AddJob(appId, deserializedJob, iWorkerID);
+        }
+
+        [JsonRpcMethod(Idempotent = true)]
+        public void RemoveJob(int appId, int iJobID)
+        {
+            this.DispatchFacade.RemoveJob(appId, iJobID);
+        }
+
+        [JsonRpcMethod(Idempotent = true)]
+        public void SendJob(int appId, JsonObject job, int[] arrUserIDs, int iMaxJobID)
+        {
+            Job deserializedJob = Privitix.Serialization.Json.Deserialize<Job>(job);
+            this.DispatchFacade.SendJob(appId, deserializedJob, arrUserIDs, iMaxJobID);
+        }
+
+        [JsonRpcMethod(Idempotent = true)]
+        public SerializationWrapper GetJobStatus(int appId, int iJobID)
+        {
+            return this.DispatchFacade.GetJobStatus(appId, iJobID);
+        }
+
+        [JsonRpcMethod(Idempotent = true)]
+        public void AbortSendJob(int appId, int iDeviceID)
+        {
+            this.DispatchFacade.AbortSendJob(appId, iDeviceID);
+        }
+    }
+}

@@ -1,0 +1,108 @@
+namespace WelmeRel.Enfora
+{
+    using System.Net;
+    using System.Net.Sockets;
+
+    using Privitix.Nmea;
+    using Privitix.Event;
+    using Privitix.Xml;
+    using Privitix.BlueBird.Net;
+    using Privitix.Reflection;
+    using Privitix.Serialization;
+    using Privitix.Protocol;
+    using NLog;
+    using Privitix.Nmea.Messages;
+    using Privitix.Platform.Tcp.Server;
+    using WelmeRel.Online;
+    using WelmeRel.Online.Net;
+    using WelmeRel.Online.Net.Udp;
+    using WelmeRel.Online.Net.Tcp;
+
+    /// <summary>
+    /// Listener for the Enfora protocol over UDP.
+    /// </summary>
+    [Loadable(Description = "Enfora Protocol over UDP", Installable = true)]
+    public class EnforaUdpListener : UdpPoolListener
+    {
+        /// <summary>
+		/// Default constructor.
+		/// </summary>
+		public EnforaUdpListener()
+        {
+        }
+
+        #region Methods
+        /// <summary>
+        /// Install the Enfora protocol when the server is started.
+        /// </summary>
+        protected override void OnStart()
+        {
+            // The protocol is installed with no connection before the base listener starts.
+            EnforaProtocol protocol = new EnforaProtocol(null);
+            protocol.InstallProtocol();
+
+            base.OnStart();
+        }
+
+        protected override UdpConnection FindConnection(IPEndPoint remoteEP, byte[] arrData)
+        {
+            // The base lookup goes first; the address-only lookup is a fallback.
+            UdpConnection conn = base.FindConnection(remoteEP, arrData);
+            // try to find device by ip in pool
+            // needed for devices that does not send a device identifier after every message
+            if (conn == null && GetDeviceID(arrData) == null)
+            {
+                conn = FindConnection(remoteEP) as UdpPoolConnection;
+            }
+            return conn;
+        }
+
+        protected override IPoolParser CreateParser()
+        {
+            // One parser is created here and reused by GetDeviceID.
+            return new EnforaParser(false);
+        }
+
+        protected override object GetDeviceID(byte[] arrData)
+        {
+            string modemID = null;
+
+            // The shared parser is fed each datagram, and only its first complete message supplies
+            // the ID; null means no ID was found.
+            EnforaParser parser = GetParser() as EnforaParser;
+            parser.Write(arrData);
+            EnforaMessage msg = parser.NextMessage();
+
+            if (msg != null)
+                modemID = msg.ModemID;
+
+            return modemID;
+        }
+
+        protected override UdpConnection CreateUdpConnection(UdpClientWrapper wrapper)
+        {
+            return new EnforaUdpConnection(wrapper);
+        }
+
+        /// <summary>
+        /// Install the listener on its default port.
+        /// </summary>
+        /// <param name="typeInfo">LoadableType holding information about Loadable.</param>      
+        public override void Install(LoadableType typeInfo)
+        {
+            ServerPort = 1721;
+            Enabled = true;
+            base.Install(typeInfo);
+        }
+
+        public override string ProtocolID
+        {
+            get
+            {
+                return "Enfora";
+            }
+        }
+
+        #endregion
+    }
+}

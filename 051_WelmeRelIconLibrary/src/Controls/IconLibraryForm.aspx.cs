@@ -1,0 +1,24 @@
+using Privitix.Localization.Language;
+using Privitix.Web.UI;
+
+namespace WelmeRel.IconLibrary.Controls {
+	/// <summary>
+	/// This form is for managing icons.
+	/// </summary>
+	public class IconLibraryForm : PageBase {
+		#region Localization Strings
+		
+		/// <summary>
+		/// This module contains localized strings in the specific culturecode region language.
+		/// </summary>
+		public Module Lang
+		{
+			get
+			{
+				return this.WebContext.Locale.Lang["VehicleTracker"];
+			}
+		}
+		#endregion
+
+	}// IconLibraryForm
+}

@@ -1,0 +1,12 @@
+namespace WelmeRel.Notes.Directory.DAO {
+	using Privitix;
+	using Privitix.DAO;
+	using WelmeRel.Notes.Directory;
+	using WelmeRel.Notes.Directory.Entities;
+
+	/// <summary>
+	/// Data access Writer for NOTECATEGORY
+	/// </summary>
+	internal class NoteCategoryWriterMSSQLDAO : NoteCategoryWriterDAO {
+	}
+}

@@ -1,0 +1,9 @@
+namespace WelmeRel.Notes.Directory.DAO {
+    /// <summary>
+    /// Takes all its behaviour from NoteReaderDAO; the factory picks this class when the database
+    /// type is MySQL.
+    /// </summary>
+    class NoteReaderMySQLDAO : NoteReaderDAO {
+        
+    }
+}

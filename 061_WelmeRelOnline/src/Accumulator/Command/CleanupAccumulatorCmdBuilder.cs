@@ -1,0 +1,19 @@
+using Privitix.Nmea;
+using WelmeRel.Model.Command;
+
+namespace WelmeRel.Online.Accumulator.Command
+{
+	public class CleanupAccumulatorCmdBuilder : FRCMD
+	{
+		/// <summary>
+		/// No data and Login parameter type; the route decides where the command is delivered.
+		/// </summary>
+		public CleanupAccumulatorCmdBuilder(int iAccumulatorID, ROUTE route) : base(null, "_CleanupAccumulator", ParameterType.Login, 0)
+		{
+			SetRoute(route);
+
+			FRVAL value = new FRVAL("AccumulatorID", iAccumulatorID);
+			AddSentence(value);
+		}
+	}
+}

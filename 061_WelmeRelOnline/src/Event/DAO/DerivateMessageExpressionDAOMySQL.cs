@@ -1,0 +1,12 @@
+namespace WelmeRel.Online.Event.DAO
+{
+	/// <summary>
+	/// MySQL variant that adds nothing to the shared SQL access.
+	/// </summary>
+	public class DerivateMessageExpressionDAOMySQL: DerivateMessageExpressionDAOSQL
+	{
+		public DerivateMessageExpressionDAOMySQL() : base() 
+		{
+		}
+		}
+}

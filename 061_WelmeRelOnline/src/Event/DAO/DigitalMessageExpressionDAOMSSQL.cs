@@ -1,0 +1,12 @@
+namespace WelmeRel.Online.Event.DAO
+{
+	/// <summary>
+	/// MSSQL variant that adds nothing to the shared SQL access.
+	/// </summary>
+	public class DigitalMessageExpressionDAOMSSQL: DigitalMessageExpressionDAOSQL
+	{
+		public DigitalMessageExpressionDAOMSSQL() : base() 
+		{
+		}
+		}
+}

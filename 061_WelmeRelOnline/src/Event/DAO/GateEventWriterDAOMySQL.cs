@@ -1,0 +1,9 @@
+namespace WelmeRel.Online.Event.DAO
+{
+    /// <summary>
+    /// DAO for GeofenceEvent that maps to MySQL
+    /// </summary>
+    public class GateEventWriterDAOMySQL : GateEventWriterDAOSQL
+    {
+    }
+}

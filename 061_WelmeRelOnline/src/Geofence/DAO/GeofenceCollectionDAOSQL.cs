@@ -1,0 +1,29 @@
+using Privitix.Security;
+using Privitix.DAO;
+using WelmeRel.Online.DAO;
+using Privitix.Templating;
+using Privitix.IocSetup;
+using Privitix.Directory;
+
+namespace WelmeRel.Online.Geofence.DAO
+{
+    /// <summary>
+    /// Relies entirely on GeofenceCollectionDAOSQL.
+    /// </summary>
+    public class GeofenceCollectionDAOMSSQL : GeofenceCollectionDAOSQL
+    {
+        public GeofenceCollectionDAOMSSQL()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Relies entirely on GeofenceCollectionDAOSQL.
+    /// </summary>
+    public class GeofenceCollectionDAOMySQL : GeofenceCollectionDAOSQL
+    {
+        public GeofenceCollectionDAOMySQL()
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using WelmeRel.Online.Message.DAO;
+
+namespace WelmeRel.Online.Link.DAO
+{
+	/// <summary>
+	/// MSSQL variant of the recorder rule DAO.
+	/// </summary>
+	public class RecorderRuleDAOMSSQL : RecorderRuleDAOSQL
+	{
+		public RecorderRuleDAOMSSQL()
+		{
+		}
+	}
+}

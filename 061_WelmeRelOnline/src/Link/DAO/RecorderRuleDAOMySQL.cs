@@ -1,0 +1,12 @@
+namespace WelmeRel.Online.Link.DAO
+{
+	/// <summary>
+	/// MySQL variant of the recorder rule DAO.
+	/// </summary>
+	public class RecorderRuleDAOMySQL : RecorderRuleDAOSQL
+	{
+		public RecorderRuleDAOMySQL()
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace WelmeRel.Online.Link.DAO
+{
+	/// <summary>
+	/// MSSQL variant; the rule chain ID is passed on unchanged.
+	/// </summary>
+	public class RecorderRuleReaderDAOMSSQL : RecorderRuleReaderDAOSQL
+	{
+        public RecorderRuleReaderDAOMSSQL(int iChainId) : base(iChainId)
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace WelmeRel.Online.Link.DAO
+{
+	/// <summary>
+	/// MySQL variant of the rule chain DAO.
+	/// </summary>
+	public class RuleChainDAOMySQL : RuleChainDAOSQL
+	{
+		public RuleChainDAOMySQL()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace WelmeRel.Online.Message.DAO
+{
+	/// <summary>
+	/// Adds nothing to GateMessageReaderDAOSQL.
+	/// </summary>
+	public class GateMessageReaderDAOMSSQL: GateMessageReaderDAOSQL
+	{
+	}
+}

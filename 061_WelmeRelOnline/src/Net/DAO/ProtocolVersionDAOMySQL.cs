@@ -1,0 +1,12 @@
+using Privitix.DAO;
+using NLog;
+
+namespace WelmeRel.Online.Net.DAO
+{
+	public class ProtocolVersionDAOMySQL : ProtocolVersionDAOSQL
+	{
+		public ProtocolVersionDAOMySQL()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace WelmeRel.Online.Notification.Email.DAO
+{
+    /// <summary>
+    /// SQL Server variant; all behaviour lives in EmailSelfNotifierDAOSQL.
+    /// </summary>
+    public class EmailSelfNotifierDAOMSSQL : EmailSelfNotifierDAOSQL
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace WelmeRel.Online.Notification.Email.DAO
+{
+    /// <summary>
+    /// MySQL variant; all behaviour lives in EmailSelfNotifierDAOSQL.
+    /// </summary>
+    public class EmailSelfNotifierDAOMySQL : EmailSelfNotifierDAOSQL
+    {
+    }
+}

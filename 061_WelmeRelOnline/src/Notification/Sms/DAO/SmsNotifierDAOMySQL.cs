@@ -1,0 +1,14 @@
+namespace WelmeRel.Online.Notification.Sms.DAO
+{
+    /// <summary>
+    /// Adds nothing to the shared SQL access class; it exists so the factory can pick this type for
+    /// MySQL.
+    /// </summary>
+    public class SmsNotifierDAOMySQL : SmsNotifierDAOSQL
+    {
+        public SmsNotifierDAOMySQL()
+            : base()
+        {
+        }
+    }
+}

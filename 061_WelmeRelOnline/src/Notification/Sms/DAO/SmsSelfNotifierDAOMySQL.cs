@@ -1,0 +1,14 @@
+namespace WelmeRel.Online.Notification.Sms.DAO
+{
+    /// <summary>
+    /// Adds nothing to the shared self notifier SQL access class; it exists so the factory can pick
+    /// this type for MySQL.
+    /// </summary>
+    public class SmsSelfNotifierDAOMySQL : SmsSelfNotifierDAOSQL
+    {
+        public SmsSelfNotifierDAOMySQL()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace WelmeRel.Online.Notification.UserAttribute.DAO
+{
+  public class UserAttributeNotifierReaderDAOMSSQL : UserAttributeNotifierReaderDAOSQL
+  {
+    public UserAttributeNotifierReaderDAOMSSQL() : base()
+    {
+    }
+  }
+}

@@ -1,0 +1,15 @@
+namespace WelmeRel.Online.PostProcessing.DAO
+{
+    /// <summary>
+    /// Summary description for GatePostProcessorReaderDAOMySQL.
+    /// </summary>
+    public class GatePostProcessorReaderDAOMySQL : GatePostProcessorReaderDAOSQL
+    {
+        /// <summary>
+        /// DAO for GatePostProcessorReader on MySQL.
+        /// </summary>
+        public GatePostProcessorReaderDAOMySQL()
+        {
+        }
+    }
+}

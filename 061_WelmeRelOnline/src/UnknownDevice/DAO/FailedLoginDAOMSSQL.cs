@@ -1,0 +1,12 @@
+using Privitix.DAO;
+
+namespace WelmeRel.Online.UnknownDevice.DAO
+{
+        public class FailedLoginDAOMSSQL : FailedLoginDAOSQL
+        {
+                public  FailedLoginDAOMSSQL()
+                {
+                }
+
+        }
+}

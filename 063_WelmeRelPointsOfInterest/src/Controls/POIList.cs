@@ -1,0 +1,26 @@
+using System;
+
+using Privitix;
+using Privitix.Directory;
+using Privitix.Web.UI;
+
+namespace WelmeRel.PointsOfInterest.Controls
+{
+	public class POIList : PageBase
+	{
+		public Privitix.Localization.Language.Module Lang
+		{
+			get
+			{
+				try
+				{
+					if (m_lang == null)
+						m_lang = WebContext.Locale.Lang["PointsOfInterest"];
+				}
+				catch (Exception) { }
+				return m_lang;
+			}
+		}
+		Privitix.Localization.Language.Module m_lang = null;
+	}
+}

@@ -1,0 +1,35 @@
+using System.Data.SqlClient;
+using System.Data.OleDb;
+using System.Web;
+
+using Privitix.Common;
+using Privitix.Common.Database;
+using Privitix.Reporting;
+using Privitix.BlueCoat.WebControls;
+using Privitix.Reflection;
+using Privitix.Security;
+using Privitix.Security.Actions;
+
+using Privitix.ObjectPluginSystem;
+using Privitix.ObjectPluginSystem.Actions;
+
+using Privitix.Geo;
+using GeoImport = Privitix.Garmin.Import;
+using Privitix.MovingMaps;
+
+namespace WelmeRel.PointsOfInterest.Service.json
+{
+    /// <summary>
+    /// Binds the shared facade to the current web request by reading the session from the caller's
+    /// cookie.
+    /// </summary>
+    public class JsonPointsOfInterestFacade : PointsOfInterestFacade
+    {
+        protected override int GetSessionID
+        {
+            // Read on every access, so each call is bound to whichever request is current, and it
+            // depends on HttpContext.Current being set.
+            get { return Privitix.Web.SessionCookie.Get(HttpContext.Current).SessionID; }
+        }
+    }
+}

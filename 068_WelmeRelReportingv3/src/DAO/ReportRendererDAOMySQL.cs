@@ -1,0 +1,11 @@
+using Privitix.DAO;
+
+namespace WelmeRel.Reporting.v3.DAO
+{
+	/// <summary>
+	/// Adds no behaviour to ReportRendererDAOSQL.
+	/// </summary>
+	public class ReportRendererDAOMySQL : ReportRendererDAOSQL
+	{
+	}
+}

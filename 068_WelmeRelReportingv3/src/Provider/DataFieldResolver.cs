@@ -1,0 +1,9 @@
+using System;
+
+namespace WelmeRel.Reporting.v3.Provider
+{
+    /// <summary>
+    /// Resolves the value of a data field.
+    /// </summary>
+    public delegate Object DataFieldResolver(DataField dataField);
+}

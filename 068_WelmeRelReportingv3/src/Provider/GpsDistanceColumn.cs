@@ -1,0 +1,31 @@
+using Privitix.Geo;
+using BlueMoon.Framework.Localization;
+using WelmeRel.Online.Message;
+using Privitix.Reflection;
+using Privitix.BlueMoon.Framework;
+
+namespace WelmeRel.Reporting.v3.Provider
+{
+  /// <summary>
+  /// Only the display name differs from DistanceColumn.
+  /// </summary>
+  [Loadable(Installable=false)]
+  public class GpsDistanceColumn : DistanceColumn
+  {
+    public GpsDistanceColumn()
+    {
+    }
+
+    public GpsDistanceColumn(string strName, string strDescription, DataField field) : base(strName, strDescription, field)
+    {
+    }
+
+    public override string TypeDisplayName
+    {
+      get 
+      {
+        return "Distance (GPS)";
+      }
+    }
+  }
+}

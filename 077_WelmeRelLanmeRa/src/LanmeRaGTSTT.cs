@@ -1,0 +1,24 @@
+using Privitix.Geo;
+using Privitix.Nmea;
+
+namespace WelmeRel.LanmeRa
+{
+    public class LanmeRaGTSTT : LanmeRaBase
+    {
+        public LanmeRaGTSTT(LanmeRaSentence sSen) : base(sSen) { }
+		public static bool IsGTSTT(LanmeRaSentence sSen)
+		{
+            return sSen != null && sSen.GetCommand(5) == "GTSTT";
+		}
+
+        /// <summary>
+        /// Non-GL sentences add nothing. GL sentences have their track point start at field 5.
+        /// </summary>
+        protected override void ParseSentence(Sentence sentence)
+        {
+            LanmeRaSentence sensorSen = sentence as LanmeRaSentence;
+            if (sensorSen.IsGL)
+                ParseGLTrackPoint(sentence, 5);
+        }        
+    }   
+}

@@ -1,0 +1,16 @@
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace WelmeRel.SiteAdmin.WebUI.Controls
+{
+    public class NmeaListeners : Privitix.Web.UI.UserControlBase, Privitix.Web.UI.ILayoutContent
+    {
+        protected LoginImpersonateControl ImpersonateLogin;
+
+        #region ILayoutCOntent
+        public void OnLoaded(bool bIsPostBack)
+        {
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+
+using Privitix.Core.Log;
+using Privitix.Communication.FileAccess;
+using Privitix.BlueCove.Bluetooth;
+using Privitix.WelmeRel.Communication.Protocols;
+using Privitix.SqlCE.Database;
+using Privitix.BlueCove.Bluetooth.Obex;
+using Privitix.WelmeRel.Analyser;
+using Privitix.CommonNavigation;
+using Privitix.Core;
+using Privitix.Core.Language;
+
+using Privitix.Message;
+using Privitix.Message.Data;
+using Privitix;
+using Privitix.Resource;
+
+using Privitix.Serialization;
+using Privitix.Reflection;
+using Privitix.Provisioning.ProvConstants.Stars;
+
+using WelmeRel.Online;
+using WelmeRel.Online.Directory;
+using WelmeRel.Online.Command;
+using WelmeRel.Online.DirectorySet;
+using WelmeRel.Online.Communication;
+using WelmeRel.Online.Directory.ManagementObjects;
+using WelmeRel.Online.Directory.DAL;
+using WelmeRel.Online.Communication.BinaryMessage;
+
+
+using Privitix.WelmeRel.Communication;
+
+using NLog;
+using Privitix.WelmeRel.Devices;
+using WelmeRel.Online.Map;
+
+using Privitix.WelmeRel.Communication.Protocols.Sms;
+
+namespace WelmeRel.SelvoVel
+{
+    /// <summary>
+    /// The definition class for the EvleTec R9 device.
+    /// </summary>
+    [Serialize]
+    [Loadable(Description = "EvleTec R9", Installable = true)]
+    public class RoverV9DeviceDefinition : SelvoVelDeviceDefinition
+    {
+        /// <summary>
+        /// Fixed identity of this device type; it must differ from the R9 Pro value so the two
+        /// models stay apart.
+        /// </summary>
+        [Serialize]
+        public override Guid DefaultGuid
+        {
+            get
+            {
+                return new Guid("{3C4649F3-D147-4f39-AFA7-663E4B8395A4}");
+            }
+        }
+
+        /// <summary>
+        /// Display name, matching the Loadable description on the class.
+        /// </summary>
+        [Serialize]
+        public override string Name
+        {
+            get
+            {
+                return "EvleTec R9";
+            }
+        }
+
+        override public string Description
+        {
+            get
+            {
+                return "EvleTec R9";
+            }
+        }
+
+
+
+        /// <summary>
+        /// Same field set as the R9 Pro definition except that the temperature sensor field is not
+        /// added here.
+        /// </summary>
+        protected override void InstallMessageFields(MessageNamespace deviceNamespace, List<WelmeRel.Online.Directory.DeviceFieldProperty> listEntries)
+        {
+            // Must run first so the shared SelvoVel fields come before the model ones.
+            base.InstallMessageFields(deviceNamespace, listEntries);
+
+            // One variable is reused for each field; each is added to the list before the next
+            // assignment.
+            MessageField field = null;
+
+            // Field names are the keys the parsed messages use, so renaming one breaks the link to
+            // values already recorded under it.
+            field = new MessageField("ExternalAlarmActivated", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+            field = new MessageField("PanicSwitchEnabled", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+            field = new MessageField("AlarmOutputActivated", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+            field = new MessageField("ExternalPowerFailure", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+            field = new MessageField("GpsFailure", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+            field = new MessageField("PowerOutOfBounds", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+            field = new MessageField("GeoFencingEnabled", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+            field = new MessageField("LeftGeoFence", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+
+            // The second constructor argument to DeviceFieldProperty is true for every status flag
+            // here but false for the odometer, distance and IButton fields below.
+            field = new MessageField("Control1OutActive", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+            field = new MessageField("Control2OutActive", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+            // Only some inputs carry a caption; those with an empty string have none.
+            field = new MessageField("Control1InActive", "PARK input ENABLED", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+            field = new MessageField("Control2InActive", "Auxiliary input 1", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+            field = new MessageField("Control3InActive", "Auxiliary input 2", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+            field = new MessageField("Control4InActive", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+            field = new MessageField("AuxInput1", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+            field = new MessageField("AuxInput2", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+            field = new MessageField("SpeedLimit", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+            field = new MessageField("SleepMode", "Sleep mode", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+            field = new MessageField("Online", "Tracker online", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+
+
+            // Numeric readings are doubles with their own unit, unlike the boolean flags above.
+            field = new MessageField("AnalogValue", "", deviceNamespace, typeof(double), Unit.VOLT);
+            listEntries.Add(new DeviceFieldProperty(field, true));
+
+            field = new MessageField("OdometerTick", "", deviceNamespace, typeof(double), Unit.NONE);
+            listEntries.Add(new DeviceFieldProperty(field, false));
+
+            field = new MessageField("GpsDistance", "", deviceNamespace, typeof(double), Unit.METER);
+            listEntries.Add(new DeviceFieldProperty(field, false));
+
+            // Held as a string rather than a number.
+            field = new MessageField("IButton", "", deviceNamespace, typeof(string), Unit.NONE);
+            listEntries.Add(new DeviceFieldProperty(field, false));
+        }
+
+
+        /// <summary>
+        /// Returns an empty nullable for any command not listed, which leaves that command without
+        /// a definition for this model.
+        /// </summary>
+        protected override DeviceDefinitionCommandProperty? RegisterCommad(GateCmd gateCommand)
+        {
+            // Starts with no value, so an unmatched name yields an empty result.
+            DeviceDefinitionCommandProperty? def = new DeviceDefinitionCommandProperty?();
+
+            switch (gateCommand.Name)
+            {
+                case "_StartTracking":
+                    def = new DeviceDefinitionCommandProperty(gateCommand.Name, new string[] { "sms" });
+                    break;
+
+                // The only command listed here that may go over mobile data as well as by text
+                // message.
+                case "_StopTracking":
+                    def = new DeviceDefinitionCommandProperty(
+                        gateCommand.Name,
+                        new string[] { "sms", "gprs" });
+                    break;
+
+                // Polling the position is offered by text message only.
+                case "_PollPosition":
+                    def = new DeviceDefinitionCommandProperty(gateCommand.Name, new string[] { "sms" });
+                    break;
+
+                case "_GprsSettings":
+                    def = new DeviceDefinitionCommandProperty(gateCommand.Name, new string[] { "sms" });
+                    break;
+            }
+
+            return def;
+        }
+    }
+}

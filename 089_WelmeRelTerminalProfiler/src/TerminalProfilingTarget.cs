@@ -1,0 +1,99 @@
+using System;
+using Privitix.Threading;
+using Privitix.Profiling;
+
+namespace WelmeRel.Terminal.Profiler
+{
+    /// <summary>
+    /// Log target that collects profiler output into a FlushList. The template and sort setters are
+    /// not supported.
+    /// </summary>
+    public class TerminalProfilingTarget : ILogTarget
+    {
+        FlushList m_logData = new FlushList();
+
+        static System.Threading.ReaderWriterLock m_rwLock = new System.Threading.ReaderWriterLock();
+
+        public TerminalProfilingTarget()
+        {
+        }
+
+        /// <summary>
+        /// The lock is released once the getter returns. Callers then use the same list without the
+        /// lock.
+        /// </summary>
+        public FlushList FlushData 
+        {
+            get
+            {
+                using (TimedReaderWriterLock.ReaderLock(m_rwLock))
+                {
+                    return m_logData;    
+                }                    
+            }
+        }
+
+        #region ILogTarget Members
+
+        public string TemplateHeader
+        {
+            set { throw new NotSupportedException(); }
+        }
+
+        public string TemplateLabel
+        {
+            set { throw new NotSupportedException(); }
+        }
+
+        public string TemplateFooter
+        {
+            set { throw new NotSupportedException(); }
+        }
+
+        public string Sort
+        {
+            set { throw new NotSupportedException(); }
+        }
+
+        /// <summary>
+        /// Regular prints first clear all pending peeks, then add the channel.
+        /// </summary>
+        public void Print(CalcChannel cc)
+        {
+            m_logData.Add(cc);
+        }
+
+        public void PrintPeek(CalcChannel cc)
+        {
+            m_logData.Add(cc, true);
+        }
+
+        public void Print(string strChannel, string strMessage)
+        {
+
+        }
+
+        public void ClearTemporaryChannelData()
+        {
+            using (TimedReaderWriterLock.WriterLock(m_rwLock))
+            {
+                m_logData.ClearPeeks();
+            }
+        }
+
+        /// <summary>
+        /// Pending profiler data is flushed before the list is cleared, and both happen under the
+        /// writer lock.
+        /// </summary>
+        public void Reset()
+        {
+            using (TimedReaderWriterLock.WriterLock(m_rwLock))
+            {
+                Privitix.Profiling.ProfilerManager.Flush();
+                m_logData.Clear();
+            }
+        }
+
+        #endregion
+    }
+}

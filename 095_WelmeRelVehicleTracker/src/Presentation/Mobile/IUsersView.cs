@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Privitix.Directory;
+using Privitix.Geometry;
+using Privitix.Navigator;
+using WelmeRel.Online.Directory;
+using Privitix.MVP;
+
+
+namespace WelmeRel.VehicleTracker.Presentation.Mobile
+{
+    public interface IUsersView : IBaseView, IView
+    {   
+        void ListUsersInView(IEnumerable<GateUserBag> users);
+        int ViewID { get;}
+        
+    }
+}

@@ -1,0 +1,10 @@
+using Privitix.Localization.Language;
+using Privitix.Web.Ext;
+using WelmeRel.VehicleTracker.WebUI;
+
+namespace WelmeRel.VehicleTracker.WebUI.Admin.Controls
+{
+	public class EventRules : VehicleTrackerPage
+	{
+	}
+}

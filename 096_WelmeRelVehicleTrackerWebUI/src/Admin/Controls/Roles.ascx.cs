@@ -1,0 +1,13 @@
+using Privitix.Localization.Language;
+using Privitix.Web.Ext;
+using WelmeRel.VehicleTracker.WebUI;
+
+namespace WelmeRel.VehicleTracker.WebUI.Admin.Controls
+{
+	/// <summary>
+	/// Code-behind with no logic; all behaviour comes from VehicleTrackerPage and the markup.
+	/// </summary>
+	public class Roles : VehicleTrackerPage
+	{
+	}
+}

@@ -1,0 +1,15 @@
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+
+using Privitix.Web.UI;
+using Privitix.Directory;
+using Privitix.Localization.Language;
+
+namespace WelmeRel.WebControls
+{
+    public partial class MapManagerControl : UserControlBase
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using WelmeRel.Online.Services.Geo;
+
+namespace WelmeRel.Directory.Service.soap
+{
+    /// <summary>
+    /// Passes the decrypted session ID straight to the base constructor instead of overriding a
+    /// property.
+    /// </summary>
+    public class SoapGeocoderFacade : GeocoderFacade
+    {
+        // constructor
+        public SoapGeocoderFacade(string strEncryptedSessionID): 
+            base(Privitix.DAO.DAOBase.DecryptID(strEncryptedSessionID))
+        { }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+
+using Privitix.Nmea;
+using WelmeRel.Deploy.Operation;
+
+namespace WelmeRel.Deploy.Command
+{
+	/// <summary>
+	/// This command upgrades a deploy package.
+	/// </summary>
+	public class UpgradeDeployPackageCmdBuilder : ExecuteDeployOperationsCmdBaseBuilder
+	{
+		/// <summary>
+		/// Constructor.
+		/// </summary>
+		/// <param name="route">Route to use when sending the commmand.</param>
+		/// <param name="iDeployPackageID">Deploy package ID.</param>
+		public UpgradeDeployPackageCmdBuilder(Privitix.Nmea.ROUTE route, int iDeployPackageID)
+			: base ( route/*route*/, iDeployPackageID /*deploy package ID*/, "_UpgradeDeployPackage"/*command name*/ )
+		{
+			// An ID of zero or less is rejected here, after the base constructor has already added
+			// it as a sentence.
+			if(iDeployPackageID <= 0)
+			{
+				throw new ArgumentException("_UpgradeDeployPackage command must specify a deploy package.");
+			}
+		}
+	}
+}
