@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Privitix.CommonDBAccess;
 using Privitix.DAO;
 using Privitix.Statistic.DAO;
 

@@ -1,3 +1,4 @@
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +9,6 @@ using System.IO;
 using System.Configuration;
 using System.Threading;
 using Privitix.Configuration;
-using Privitix.IO;
 using NLog;
 
 namespace Privitix.ServiceBootstrap

@@ -2,7 +2,6 @@ using Privitix.Reflection;
 using Privitix.Message;
 
 using Privitix.Nmea;
-using WelmeRel.Chat.Command;
 using WelmeRel.Jalneria;
 
 namespace WelmeRel.Jalneria.Chat

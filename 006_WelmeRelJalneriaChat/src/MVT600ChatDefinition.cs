@@ -1,6 +1,4 @@
-using Privitix.Naming;
 using Privitix.Reflection;
-using WelmeRel.Chat;
 using WelmeRel.Online.Directory;
 
 namespace WelmeRel.Jalneria.Chat

@@ -1,6 +1,6 @@
+using Privitix.Json.Rpc;
 using System;
 using Privitix.Directory;
-using Privitix.Json.Rpc;
 using Privitix.Web.Services.Security;
 using Jayrock.JsonRpc;
 

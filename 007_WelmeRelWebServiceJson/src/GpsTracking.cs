@@ -1,9 +1,9 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using WelmeRel.Online.Directory;
 using Privitix.Geo;
 using Jayrock.JsonRpc;
-using Privitix.Json.Rpc;
 using Privitix.Functional;
 using Privitix.Web.Services.Security;
 using Privitix.Directory;

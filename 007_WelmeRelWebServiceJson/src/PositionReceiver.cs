@@ -1,5 +1,5 @@
-using Jayrock.JsonRpc;
 using Privitix.Json.Rpc;
+using Jayrock.JsonRpc;
 using Privitix.Serialization;
 
 namespace WelmeRel.WebService.Json {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Privitix;
-using Privitix.BlueCoat.Security;
-using Privitix.Security;
 using Privitix.Directory;
 using Privitix.Directory.Security;
 using Privitix.DAO;

@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Web;
 using System.Web.Security;
@@ -6,9 +7,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Privitix.Web.UI;
-using WelmeRel.Domain;
 using Privitix.Localization;
-using Privitix.Localization.Language;
 using Privitix.Directory;
 using Privitix.DAO;
 using Privitix.Configuration;

@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Web;
 using System.Web.Security;
@@ -6,9 +7,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Privitix.Directory;
-using Privitix.Localization.Language;
 using Privitix.Configuration;
-using Privitix.BlackBox.Device;
 using Privitix.DAO;
 using Privitix.Web.UI;
 using NLog;

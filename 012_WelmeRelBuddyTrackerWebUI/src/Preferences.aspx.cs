@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using Privitix.Nmea;
 using System.Net.Sockets;
 using System.IO;
-using Privitix.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Configuration;
 using Privitix.DAO;

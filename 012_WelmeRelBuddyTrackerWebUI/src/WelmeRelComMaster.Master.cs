@@ -13,8 +13,6 @@ using Privitix.Threading;
 using PrivitixWeb = Privitix.Web;
 using Privitix.Web.UI;
 using Privitix.Web.Script.Plugin;
-using Privitix.Communication.Service.Interface;
-using Privitix.BusinessLogic.Message.Interface;
 using System.Data.Common;
 using NLog;
 

@@ -13,7 +13,6 @@ using System.Resources;
 using System.Reflection;
 using System.Security;
 using Privitix.Configuration;
-using Privitix.BlackBox;
 using Privitix.Web.UI;
 using NLog;
 

@@ -1,5 +1,4 @@
 using System;
-using Privitix.Application;
 
 namespace WelmeRel.FireWallControl
 {

@@ -4,7 +4,6 @@ using System.Web.UI.WebControls;
 using System.Collections.Generic;
 using WelmeRel.SignUp.Web;
 using Privitix.Directory;
-using Privitix.AccessControl;
 using Privitix.Localization;
 using WelmeRel.Online.Directory;
 

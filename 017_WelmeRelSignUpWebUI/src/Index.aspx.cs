@@ -9,7 +9,6 @@ using System.Web.UI.WebControls.WebParts;
 using Privitix.Localization;
 using Privitix.DAO;
 using Privitix.Directory;
-using Privitix.AccessControl;
 using WelmeRel.SignUp.Application;
 using Privitix.Configuration;
 using WelmeRel.SignUp.Web;

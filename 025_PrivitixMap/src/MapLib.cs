@@ -6,7 +6,6 @@ using Privitix;
 using ShareDB;
 using Privitix.ObjectEvent;
 using Privitix.Serialization;
-using Privitix.Generator;
 using Privitix.Templating;
 
 namespace Privitix.Map

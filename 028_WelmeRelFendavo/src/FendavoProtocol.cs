@@ -2,7 +2,6 @@ using System;
 
 using Privitix.Nmea;
 using Privitix.Geo;
-using Privitix.Properties;
 
 using WelmeRel.Online.Net;
 

@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Tcp;
 
-using Privitix.Properties;
 using Privitix.Reflection;
 
 namespace WelmeRel.Fendavo

@@ -1,9 +1,9 @@
+using WelmeRel.Online.Net.Udp;
 using System.Net.Sockets;
 
 using Privitix.Nmea;
 
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Net.Udp;
 
 namespace WelmeRel.Fendavo
 {

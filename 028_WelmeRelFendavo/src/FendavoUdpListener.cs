@@ -1,12 +1,11 @@
+using WelmeRel.Online.Net.Udp;
 using System.Net.Sockets;
 
 using Privitix.Reflection;
 using Privitix.Serialization;
-using Privitix.Properties;
 using Privitix.Nmea;
 
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Net.Udp;
 
 namespace WelmeRel.Fendavo
 {

@@ -1,6 +1,5 @@
 using System;
 using WelmeRel.Directory.Service;
-using WelmeRel.Directory.Security;
 using WelmeRel.Directory;
 using WelmeRel.Online.Scripting.WebServiceScript;
 

@@ -1,5 +1,4 @@
 using System;
-using Privitix.Log;
 using Privitix.Reflection;
 using WelmeRel.AppScript;
 using WelmeRel.WebServiceScript.ServiceFacade;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Privitix.Reflection;
 using WelmeRel.Online.Directory;
 using Privitix.Message;
-using Privitix.Unit;
 using System.Drawing.Imaging;
 using Privitix.Serialization;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Privitix.Reflection;
 using WelmeRel.Online.Directory;
 using Privitix.Message;
-using Privitix.Unit;
 using Privitix.Serialization;
 
 namespace WelmeRel.ATrack

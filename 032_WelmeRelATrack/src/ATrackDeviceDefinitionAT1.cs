@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Privitix.Serialization;
-using WelmeRel.Device;
 using Privitix.Message;
-using Privitix.Unit;
 using WelmeRel.Online.Directory;
-using WelmeRel.Message;
 using Privitix.Reflection;
 
 

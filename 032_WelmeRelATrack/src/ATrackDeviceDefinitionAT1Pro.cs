@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Privitix.Serialization;
-using WelmeRel.Device;
 using Privitix.Message;
-using Privitix.Unit;
-using WelmeRel.Camera;
 using WelmeRel.Online.Directory;
-using WelmeRel.Settings;
-using WelmeRel.Web;
 using Privitix.Reflection;
 
 namespace WelmeRel.ATrack

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Privitix.Serialization;
-using WelmeRel.Device;
 using Privitix.Message;
-using Privitix.Unit;
 using WelmeRel.Online.Directory;
 using Privitix.Reflection;
 

@@ -2,11 +2,9 @@ namespace WelmeRel.ATrack
 {
     using System;
     using Privitix.Message;
-    using Privitix.Packet;
     using Privitix.Reflection;
     using Privitix.Scripting;
     using Privitix.Serialization;
-    using Privitix.Unit;
     using WelmeRel;
     using WelmeRel.Online;
     using WelmeRel.Online.Directory;

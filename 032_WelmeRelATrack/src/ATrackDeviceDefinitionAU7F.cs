@@ -3,14 +3,10 @@ using System.Collections.Generic;
 
 
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Directory.Extensibility;
 using Privitix;
 using Privitix.Message;
 using Privitix.Serialization;
 using Privitix.Reflection;
-using WelmeRel.TypeConverter;
-using WelmeRel.Crash;
-using WelmeRel.Camera;
 
 namespace WelmeRel.ATrack
 {

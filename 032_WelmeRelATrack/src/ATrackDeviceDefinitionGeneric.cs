@@ -3,11 +3,9 @@ namespace WelmeRel.ATrack
 	using System;
 	using System.Collections.Generic;
 
-	using Privitix.Positioning;
 	using Privitix.Reflection;
 	using Privitix.Serialization;
 
-	using WelmeRel.Crash.Online.Directory;
 	using WelmeRel.Online.Command;
 	using WelmeRel.Online.Directory;
 

@@ -1,6 +1,5 @@
 namespace WelmeRel.ATrack
 {
-	using WelmeRel.Crash.Online.Directory;
 	using WelmeRel.Online.Command;
 	using WelmeRel.Online.Directory;
 

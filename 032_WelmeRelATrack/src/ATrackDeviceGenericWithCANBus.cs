@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using Privitix.BlueBerry;
 using Privitix.Message;
 using Privitix.Reflection;
 using Privitix.Serialization;
-using Privitix.Unit;
 using WelmeRel.Online.Directory;
 
 namespace WelmeRel.ATrack

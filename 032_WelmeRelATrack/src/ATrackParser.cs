@@ -3,7 +3,6 @@ using System.Text;
 
 #region Usings
 
-using Privitix.BlueBerry;
 using Privitix.Nmea;
 using System.Globalization;
 

@@ -9,7 +9,6 @@ using Privitix.Message;
 using Privitix.Geo;
 
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Gateway;
 using NLog;
 
 namespace WelmeRel.ATrack

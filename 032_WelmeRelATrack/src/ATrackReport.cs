@@ -1,10 +1,7 @@
 using System;
 
-using Privitix.Gps;
 using Privitix.Nmea;
-using Privitix.Protocols.ATrack3;
 using Privitix.Geo;
-using Privitix.Protocols;
 
 namespace WelmeRel.ATrack
 {

@@ -1,13 +1,10 @@
 using System.ComponentModel;
 
 using Privitix.Message;
-using Privitix.Protocols;
 using Privitix.Reflection;
 
-using WelmeRel.Configure;
 
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Net.Nmea;
 using WelmeRel.Online.Net.Sms;
 
 namespace WelmeRel.ATrack

@@ -7,7 +7,6 @@ using Privitix.Message;
 using Privitix.Directory;
 
 using Privitix.Geo;
-using Privitix.Geo.Accelerometer;
 
 using WelmeRel.Online;
 using WelmeRel.Online.Net;

@@ -2,7 +2,6 @@ using System;
 
 using Privitix.Message;
 using Privitix.DAO;
-using Privitix.DAO.DatabaseInitializers;
 using Privitix.Reflection;
 using Privitix.Nmea;
 

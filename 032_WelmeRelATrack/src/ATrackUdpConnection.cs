@@ -1,9 +1,8 @@
+using WelmeRel.Online.Net.Udp;
 using Privitix.Geo;
-using Privitix.Geo.Accelerometer;
 
 using WelmeRel.Online;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Net.Udp;
 
 using NLog;
 

@@ -1,12 +1,11 @@
+using WelmeRel.Online.Net.Udp;
 using Privitix.Message;
 using Privitix.DAO;
-using Privitix.DAO.DatabaseInitializers;
 using Privitix.Reflection;
 using Privitix.Nmea;
 
 using WelmeRel.Online;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Net.Udp;
 
 using NLog;
 

@@ -2,7 +2,6 @@
 
 using System;
 using Privitix.DAO;
-using Privitix.DAO.Implementation;
 
 #endregion
 

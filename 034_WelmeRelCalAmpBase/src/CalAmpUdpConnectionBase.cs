@@ -1,9 +1,9 @@
+using WelmeRel.Online.Net.Udp;
 using System;
 using NLog;
 
 using System.Net.Sockets;
 
-using WelmeRel.Online.Net.Udp;
 
 namespace WelmeRel.CalAmp.Base
 {

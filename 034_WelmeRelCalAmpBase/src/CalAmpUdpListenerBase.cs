@@ -1,6 +1,6 @@
+using WelmeRel.Online.Net.Udp;
 using System.Net;
 
-using WelmeRel.Online.Net.Udp;
 
 using NLog;
 

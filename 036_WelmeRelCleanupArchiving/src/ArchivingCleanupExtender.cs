@@ -1,14 +1,8 @@
 using System;
 using System.Collections.Generic;
-using WelmeRel.Archiving;
-using WelmeRel.Archiving.Export;
-using WelmeRel.Archiving.Factories;
-using WelmeRel.Archiving.Status;
-using WelmeRel.Archiving.Storages;
 using WelmeRel.Cleanup.Providers;
 using WelmeRel.Cleanup.Providers.TrackData;
 using WelmeRel.Online;
-using WelmeRel.Online.Archiving.Tracks;
 using Privitix.Reflection;
 
 namespace WelmeRel.Cleanup.Archiving

@@ -1,5 +1,5 @@
-using System;
 using WelmeRel.Online.Net.Udp;
+using System;
 using Privitix.Message;
 using WelmeRel.Online.Net;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Privitix.DAO;
-using Privitix.DB;
 using WelmeRel.CustomFields;
 using WelmeRel.CustomFields.DAO;
 

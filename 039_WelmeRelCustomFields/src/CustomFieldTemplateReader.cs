@@ -1,5 +1,4 @@
 using Privitix.DAO;
-using Privitix.DB;
 using WelmeRel.CustomFields;
 using WelmeRel.CustomFields.DAO;
 

@@ -5,9 +5,7 @@ using Privitix.Nmea.Command;
 using Privitix.ObjectEvent;
 using Privitix.Profiling;
 using Privitix.DAO;
-using Privitix.DAO.SqlBuilder;
 using Privitix.Threading;
-using Privitix.Messaging;
 
 namespace WelmeRel.CustomFields
 {

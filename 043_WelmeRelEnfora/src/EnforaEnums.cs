@@ -1,6 +1,5 @@
 namespace WelmeRel.Enfora
 {
-    using Privitix.Nmea.Messages;
     using WelmeRel.Online.Directory;
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using NLog;
 using Privitix.Geo;
-using Privitix.BlueTree;
 using Privitix.DAO;
 using Privitix.Reflection;
 using WelmeRel.Online;

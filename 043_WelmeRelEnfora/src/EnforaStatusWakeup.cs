@@ -4,20 +4,13 @@ namespace WelmeRel.Enfora
 	using System.Text;
 
 	using Privitix.Nmea;
-	using Privitix.Nmea.Messages;
 	using Privitix.Serialization;
 	using Privitix.Collections;
 	using Privitix.Geo;
     using Privitix.Reflection;
-    using Privitix.CacheGateway;
     using WelmeRel.Online;
-    using WelmeRel.Online.Messages;
-    using WelmeRel.Online.BGw;
     using WelmeRel.Online.Directory;
 
-	using Privitix.Event;
-	using Privitix.Xml;
-	using Privitix.Protocol;
 
     public class EnforaStatusWakeup : EnforaStatus
     {

@@ -3,15 +3,12 @@ namespace WelmeRel.Enfora
     using System;
     using System.Net.Sockets;
 
-    using Privitix.Nmea.Messages;
-    using Privitix.BlueBird.Net;
     using Privitix.Serialization;
     using Privitix.Nmea;
     using NLog;
     using Privitix.Collections;
     using WelmeRel.Online;
     using WelmeRel.Online.Net;
-    using WelmeRel.Online.Adapters;
     using WelmeRel.Online.Net.Tcp;
     using WelmeRel.Online.Directory;
 

@@ -4,18 +4,11 @@ namespace WelmeRel.Enfora
     using System.Net.Sockets;
 
     using Privitix.Nmea;
-    using Privitix.Event;
-    using Privitix.Xml;
-    using Privitix.BlueBird.Net;
     using Privitix.Reflection;
     using Privitix.Serialization;
-    using Privitix.Protocol;
     using NLog;
-    using Privitix.Nmea.Messages;
-    using Privitix.Platform.Tcp.Server;
     using WelmeRel.Online;
     using WelmeRel.Online.Net;
-    using WelmeRel.Online.Adapters;
     using WelmeRel.Online.Directory;
     using WelmeRel.Online.Net.Tcp;
     using Privitix.Directory;

@@ -1,14 +1,12 @@
 namespace WelmeRel.Enfora
 {
-    using Privitix.Nmea.Messages;
-    using Privitix.BlueBird.Net;
+using WelmeRel.Online.Net.Udp;
     using Privitix.Serialization;
     using Privitix.Nmea;
     using NLog;
     using Privitix.Collections;
     using WelmeRel.Online;
     using WelmeRel.Online.Net;
-    using WelmeRel.Online.Net.Udp;
     using WelmeRel.Online.Directory;
 
 

@@ -1,21 +1,15 @@
 namespace WelmeRel.Enfora
 {
+using WelmeRel.Online.Net.Udp;
     using System.Net;
     using System.Net.Sockets;
 
     using Privitix.Nmea;
-    using Privitix.Event;
-    using Privitix.Xml;
-    using Privitix.BlueBird.Net;
     using Privitix.Reflection;
     using Privitix.Serialization;
-    using Privitix.Protocol;
     using NLog;
-    using Privitix.Nmea.Messages;
-    using Privitix.Platform.Tcp.Server;
     using WelmeRel.Online;
     using WelmeRel.Online.Net;
-    using WelmeRel.Online.Net.Udp;
     using WelmeRel.Online.Net.Tcp;
 
     /// <summary>

@@ -1,7 +1,6 @@
 namespace WelmeRel.Enfora
 {
     using Privitix.Nmea;
-    using Privitix.Nmea.Messages;
     using Privitix.Serialization;
     using Privitix.Collections;
     using Privitix.Geo;

@@ -6,18 +6,12 @@ namespace WelmeRel.Enfora
 
     using Privitix.Serialization;
     using Privitix.Reflection;
-    using Privitix.BlueBird.Net;
-    using Privitix.Net;
-    using Privitix.Protocol;
     using Privitix.Collections;
     using Privitix.Nmea;
-    using Privitix.Nmea.Messages;
     using Privitix.Directory;
     using Privitix.Message;
     using NLog;
     using WelmeRel.Online;
-    using WelmeRel.Online.Adapters;
-    using WelmeRel.Online.BGw;
     using WelmeRel.Online.Directory;
 
 

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Privitix.Nmea;
-using Privitix.BlueBerry;
 using Privitix.Geo;
 using Privitix.Message;
 using WelmeRel.Online.Net;
-using Privitix.Properties;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using WelmeRel.Online;

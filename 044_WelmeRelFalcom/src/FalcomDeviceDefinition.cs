@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Privitix.BlueBerry;
 using Privitix.Message;
-using Privitix.Properties;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using WelmeRel.Online;

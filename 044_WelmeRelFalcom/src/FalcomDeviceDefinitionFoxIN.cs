@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Privitix;
-using Privitix.BlueBerry;
 using Privitix.Message;
-using Privitix.Properties;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using WelmeRel.Online.Directory;

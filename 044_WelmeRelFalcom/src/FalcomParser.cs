@@ -1,6 +1,5 @@
 using Privitix.Nmea;
 using Privitix.Geo;
-using Privitix.BlueBerry;
 
 namespace WelmeRel.Falcom
 { 

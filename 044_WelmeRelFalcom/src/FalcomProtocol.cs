@@ -4,8 +4,6 @@ using Privitix.Message;
 using NLog;
 using System.Text;
 using WelmeRel.Online.Command;
-using Privitix.BlueBerry;
-using Privitix.BlueBerry.Parsing;
 
 namespace WelmeRel.Falcom
 {

@@ -1,5 +1,5 @@
-using NLog;
 using WelmeRel.Online.Net.Udp;
+using NLog;
 
 namespace WelmeRel.Falcom
 {

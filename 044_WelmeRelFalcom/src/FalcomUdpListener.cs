@@ -1,7 +1,7 @@
+using WelmeRel.Online.Net.Udp;
 using System;
 using System.Net.Sockets;
 using Privitix.Reflection;
-using WelmeRel.Online.Net.Udp;
 
 namespace WelmeRel.Falcom
 {

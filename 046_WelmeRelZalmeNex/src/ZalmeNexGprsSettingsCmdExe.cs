@@ -1,15 +1,9 @@
 using Privitix.Reflection;
 using WelmeRel.Online;
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Utilities;
-using WelmeRel.Online.Db;
-using WelmeRel.Online.Command.Incoming;
 using WelmeRel.Online.Command.Outgoing;
-using WelmeRel.Online.Command.Outgoing.Decoder;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Tracking.Report;
-using WelmeRel.Online.Environment.Notification;
 using Privitix.Message;
 using Privitix.Nmea;
 

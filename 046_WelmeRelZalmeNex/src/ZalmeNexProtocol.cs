@@ -1,5 +1,4 @@
 using Privitix.Message;
-using Privitix.Utilities;
 using WelmeRel.Online.Net;
 using System;
 using Buffer = Privitix.Buffer;

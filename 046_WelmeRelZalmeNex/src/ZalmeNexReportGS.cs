@@ -3,8 +3,6 @@ using System.Text;
 using Privitix.Nmea;
 using Privitix.Geo;
 using System.Globalization;
-using Privitix.Nmea.Sentences;
-using WelmeRel.Parsers;
 
 namespace WelmeRel.ZalmeNex
 {    

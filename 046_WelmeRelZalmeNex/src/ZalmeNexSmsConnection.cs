@@ -3,7 +3,6 @@ using Privitix.Message;
 using WelmeRel.Online.Net.Tcp;
 using WelmeRel.Online.Net.Sms;
 using WelmeRel.Online.Net;
-using WelmeRel.Helpers.DateTime;
 
 namespace WelmeRel.ZalmeNex
 {

@@ -1,9 +1,7 @@
 using WelmeRel.Online.Net.Tcp;
 using Privitix.Reflection;
 using NLog;
-using WelmeRel.Messages;
 using Privitix.Message;
-using Privitix.StringManipulation;
 using WelmeRel.Online.Net.Sms;
 using Privitix.Message.Sms;
 

@@ -1,10 +1,7 @@
 using Privitix.Nmea;
-using Privitix.Nmea.Sentences;
 using Privitix.Geo;
 using System.Net.Sockets;
 	
-using WelmeRel.Messages;
-using WelmeRel.Parsers;
 using WelmeRel.Online.Net.Tcp;
 using WelmeRel.Online.Net;
 

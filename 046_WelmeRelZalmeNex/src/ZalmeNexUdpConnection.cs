@@ -1,15 +1,12 @@
+using WelmeRel.Online.Net.Udp;
 using Privitix.Nmea;
-using Privitix.Nmea.Sentences;
 using Privitix.Geo;
 using System.Net.Sockets;
 
-using WelmeRel.Messages;
-using WelmeRel.Parsers;
 using WelmeRel.Online.Net.Tcp;
 using WelmeRel.Online.Net;
 
 using Privitix.Message;
-using WelmeRel.Online.Net.Udp;
 using NLog;
 
 namespace WelmeRel.ZalmeNex

@@ -1,7 +1,6 @@
 using WelmeRel.Online.Net.Udp;
 using Privitix.Reflection;
 
-using WelmeRel.Messages;
 using System.Net.Sockets;
 
 using NLog;

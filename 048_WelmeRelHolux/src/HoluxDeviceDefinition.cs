@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using Privitix.Communications;
 using Privitix.Message;
 using Privitix.Nmea;
-using Privitix.Security;
 
 using WelmeRel.Online;
 using WelmeRel.Online.Directory;

@@ -5,9 +5,6 @@ using NLog;
 using Privitix.Nmea;
 using WelmeRel.Online;
 using System.Net.Sockets;
-using Privitix.Communications;
-using Privitix.BlueBinder;
-using Privitix.Security;
 using WelmeRel.Online.Directory;
 
 namespace WelmeRel.Holux

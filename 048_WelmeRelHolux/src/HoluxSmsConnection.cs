@@ -5,7 +5,6 @@ using WelmeRel.Online;
 using Privitix.Directory;
 using Privitix.Reflection;
 using Privitix.Nmea;
-using Privitix.Communications;
 using WelmeRel.Online.Directory;
 using NLog;
 using WelmeRel.Online.Net;

@@ -1,6 +1,5 @@
 using System;
 using Privitix.Nmea;
-using Privitix.Positioning;
 
 namespace WelmeRel.Holux
 {

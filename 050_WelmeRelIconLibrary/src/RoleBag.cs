@@ -1,4 +1,3 @@
-using Privitix.BusinessObjects;
 using Privitix.Serialization;
 using Privitix.Web;
 using Privitix.Validation.Client;

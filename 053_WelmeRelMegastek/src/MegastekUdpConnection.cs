@@ -1,6 +1,6 @@
+using WelmeRel.Online.Net.Udp;
 using Privitix.Nmea;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Net.Udp;
 using NLog;
 
 namespace WelmeRel.Megastek

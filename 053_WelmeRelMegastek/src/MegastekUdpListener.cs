@@ -1,6 +1,6 @@
+using WelmeRel.Online.Net.Udp;
 using Privitix.Reflection;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Net.Udp;
 using Privitix.Nmea;
 using NLog;
 

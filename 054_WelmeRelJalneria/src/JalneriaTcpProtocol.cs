@@ -4,8 +4,6 @@ using Privitix.Reflection;
 using Privitix.Serialization;
 using Privitix.Nmea;
 using Privitix.Geo;
-using Privitix.DataTypeEx;
-using WelmeRel.Online.Device;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Tcp;
 using WelmeRel.Online.Directory;

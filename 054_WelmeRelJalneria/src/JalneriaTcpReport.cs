@@ -1,7 +1,6 @@
 using System;
 using Privitix;
 using Privitix.Geo;
-using Privitix.DataTypeEx;
 using Privitix.Nmea;
 
 namespace WelmeRel.Jalneria

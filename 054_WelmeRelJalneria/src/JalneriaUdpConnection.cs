@@ -1,5 +1,5 @@
-using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Udp;
+using WelmeRel.Online.Net;
 
 using NLog;
 

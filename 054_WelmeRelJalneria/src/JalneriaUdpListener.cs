@@ -1,6 +1,6 @@
+using WelmeRel.Online.Net.Udp;
 using System;
 using NLog;
-using WelmeRel.Online.Net.Udp;
 using Privitix.Reflection;
 using WelmeRel.Online.Net;
 

@@ -1,19 +1,10 @@
 using System;
 using System.Net.Sockets;
-using Privitix.Communication;
 using Privitix.Logging;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using Privitix.Message;
-using Privitix.Unit;
-using WelmeRel.Agent;
-using WelmeRel.Agent.Server;
-using WelmeRel.Agent.Device;
-using WelmeRel.Agent.Installer;
-using WelmeRel.Agent.Manager;
-using WelmeRel.Addin;
 using WelmeRel.Online.Directory;
-using WelmeRel.DirectoryService;
 using System.Collections.Generic;
 using NLog;
 

@@ -6,7 +6,6 @@ using Privitix.DAO;
 using Privitix.Message;
 using WelmeRel.Online.Directory;
 using System.Globalization;
-using Privitix.Unit;
 
 namespace WelmeRel.Jalneria
 {

@@ -5,7 +5,6 @@ using Privitix.Serialization;
 using Privitix.Message;
 using WelmeRel.Online.Directory;
 using System.Globalization;
-using Privitix.Unit;
 
 namespace WelmeRel.Jalneria
 {

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Globalization;
 using Privitix.Message;
 using WelmeRel.Online.Directory;
-using WelmeRel.Packets.Jalneria;
 using Privitix.Reflection;
 
 namespace WelmeRel.Jalneria

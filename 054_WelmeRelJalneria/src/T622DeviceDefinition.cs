@@ -4,7 +4,6 @@ using Privitix.Serialization;
 using System.Runtime.InteropServices;
 using Privitix.Message;
 using WelmeRel.Online.Directory;
-using WelmeRel.Packets.Jalneria;
 using Privitix.Reflection;
 
 namespace WelmeRel.Jalneria

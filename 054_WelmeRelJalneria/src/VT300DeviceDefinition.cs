@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Privitix.Message;
 using WelmeRel.Online.Directory;
 using Privitix.Serialization;
-using WelmeRel.Packets.Jalneria;
 using Privitix.Reflection;
 
 namespace WelmeRel.Jalneria

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Privitix.Message;
 using Privitix.Serialization;
 using Privitix.Reflection;
-using Privitix.Unit;
 using WelmeRel.Online.Directory;
 
 namespace WelmeRel.Jalneria

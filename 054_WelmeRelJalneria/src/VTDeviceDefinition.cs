@@ -1,7 +1,6 @@
 using Privitix.Message;
 using Privitix.Serialization;
 using Privitix.Reflection;
-using Privitix.Unit;
 using WelmeRel.Online.Directory;
 
 namespace WelmeRel.Jalneria

@@ -1,6 +1,5 @@
 using System;
 
-using WelmeRel.Camera;
 
 
 namespace WelmeRel.Jalneria.Camera

@@ -1,8 +1,8 @@
+using WelmeRel.Online.Net.Udp;
 using System;
 using System.Net.Sockets;
 using WelmeRel.CalAmp.Base;
 using WelmeRel.Online.Net.Sms;
-using WelmeRel.Online.Net.Udp;
 using Privitix.Reflection;
 using Privitix.Message;
 

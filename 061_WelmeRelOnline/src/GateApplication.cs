@@ -1,3 +1,6 @@
+using Privitix.IocSetup;
+using WelmeRel.Online.Net.Udp;
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -11,7 +14,6 @@ using System.Configuration;
 using System.Net.Sockets;
 using Privitix.Reflection;
 using Privitix.Ioc;
-using Privitix.IocSetup;
 using Privitix.Collections;
 using Privitix.Configuration;
 using Privitix.Functional.Linq;
@@ -23,12 +25,9 @@ using Privitix.Directory.DAO;
 using Privitix.Directory.Security;
 using Privitix.Localization;
 using Privitix.Message;
-using Privitix.Security;
 using Privitix.Install.DB.DAO;
 using Privitix.Install.DB;
 
-using Privitix.JsonRpcMirroring;
-using Privitix.Json.Rpc;
 
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.License;
@@ -36,7 +35,6 @@ using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.DAO;
 using WelmeRel.Online.Net.Sms;
 using WelmeRel.Online.Net.Tcp;
-using WelmeRel.Online.Net.Udp;
 using WelmeRel.Online.Scripting;
 
 using WelmeRel.Online.Directory;
@@ -46,7 +44,6 @@ using WelmeRel.Online.PostProcessing;
 using WelmeRel.Online.Event;
 using WelmeRel.Online.Command;
 
-using WelmeRel.Online.GpsPipe;
 using WelmeRel.Online.Message;
 using WelmeRel.Online.Link;
 using WelmeRel.Online.Geofence;

@@ -5,7 +5,6 @@ using Privitix.Configuration;
 using Privitix.Threading;
 using Privitix.Directory;
 using System.Threading;
-using Privitix.BusinessObjects;
 using NLog;
 
 namespace WelmeRel.Online

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using Privitix.Reflection;
 using WelmeRel.Online.Directory;
 using Privitix.DAO;
-using Privitix.BusinessObjects;
 using Privitix.Functional.Linq;
 using Privitix.Functional;
-using Privitix.Msg;
 using WelmeRel.Online.Event;
 using System.Data;
 using Privitix.Message;
 using WelmeRel.Online.Message;
-using WelmeRel.Online.Message.DataFieldDict;
-using Privitix.BusinessObjects.BackgroundQueue;
 using NLog;
 
 namespace WelmeRel.Online

@@ -2,7 +2,6 @@ namespace WelmeRel.PointsOfInterest
 {
 	using System;
 	using Privitix;
-	using Privitix.ExceptionExtensions;
 
 	using Privitix.Serialization;
 

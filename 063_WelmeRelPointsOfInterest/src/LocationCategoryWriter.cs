@@ -4,9 +4,6 @@ namespace WelmeRel.PointsOfInterest
     using Privitix;
     using Privitix.Directory;
     using Privitix.DAO;
-    using Privitix.UserManagement;
-    using Privitix.Conversion;
-    using Privitix.ExceptionExtensions;
     using Privitix.ObjectEvent;
     using Privitix.Geo;
     using Privitix.Templating;

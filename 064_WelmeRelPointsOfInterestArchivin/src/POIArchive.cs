@@ -1,5 +1,4 @@
 using System;
-using WelmeRel.Archiving.Archives;
 
 namespace WelmeRel.PointsOfInterest.Archiving
 {

@@ -1,10 +1,7 @@
 using System;
-using WelmeRel.Archiving.Storages;
 using Privitix.Directory;
 using Privitix.Geo;
 using Privitix.Reflection;
-using WelmeRel.Archiving.Archives;
-using WelmeRel.Archiving.Factories;
 using WelmeRel.CustomFields;
 
 namespace WelmeRel.PointsOfInterest.Archiving

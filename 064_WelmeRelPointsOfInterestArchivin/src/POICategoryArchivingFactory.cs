@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Privitix.Directory;
 using Privitix.Reflection;
-using WelmeRel.Archiving.Export;
-using WelmeRel.Archiving.Factories;
 using WelmeRel.CustomFields;
 
 namespace WelmeRel.PointsOfInterest.Archiving

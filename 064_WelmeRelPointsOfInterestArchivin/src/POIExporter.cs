@@ -2,20 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Privitix.Functional.Linq;
-using WelmeRel.Archiving.Archives;
 using Privitix.Directory;
 using Privitix.Geo;
-using WelmeRel.Archiving.Export;
-using WelmeRel.Archiving.Status;
 using Privitix.DAO;
 using Privitix.Templating;
 using Ionic.Zip;
 using NLog;
-using WelmeRel.Archiving.Writers;
 using WelmeRel.CustomFields;
 using WelmeRel.PointsOfInterest.Service;
 using WelmeRel.Import;
-using WelmeRel.Archiving.Storages;
 
 namespace WelmeRel.PointsOfInterest.Archiving
 {

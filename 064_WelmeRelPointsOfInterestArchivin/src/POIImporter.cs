@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using WelmeRel.Archiving.Import;
 using Privitix.DAO;
 using WelmeRel.PointsOfInterest.Import;
 using Privitix.Geo;
 using WelmeRel.CustomFields;
 using Privitix.Templating;
-using WelmeRel.Archiving.Status;
-using WelmeRel.Archiving.Storages;
-using WelmeRel.Archiving.Metafiles;
-using WelmeRel.Archiving;
 using WelmeRel.Import;
 
 namespace WelmeRel.PointsOfInterest.Archiving

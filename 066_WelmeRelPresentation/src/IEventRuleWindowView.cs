@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using WelmeRel.Online;
-using WelmeRel.Online.IO;
-using WelmeRel.Online.Unit;
 using WelmeRel.Online.Notification;
 using WelmeRel.Online.Event;
 

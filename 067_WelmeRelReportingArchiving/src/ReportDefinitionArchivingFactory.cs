@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Privitix.Directory;
 using Privitix.Reflection;
-using WelmeRel.Archiving.Export;
 using WelmeRel.Reporting.v3;
-using WelmeRel.Archiving.Factories;
 
 namespace WelmeRel.Reporting.Archiving
 {

@@ -1,14 +1,10 @@
-using Privitix.BlueCats;
 using Privitix.Directory;
 using Privitix.Localization;
 using Privitix.Reflection;
-using WelmeRel.Archiving.Import;
-using WelmeRel.Archiving.Status;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net.Direct;
 using WelmeRel.Reporting.v3;
 using WelmeRel.Reporting.v3.ScheduledReportProgress;
-using WelmeRel.Reporting.v3.ScheduledReportProgress.Command;
 using NLog;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using Privitix.Directory;
 using Privitix.Localization;
 using Privitix.Reflection;
-using WelmeRel.Archiving.Import;
-using WelmeRel.Archiving.Status;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,9 +5,7 @@ using WelmeRel.Online.Reporting;
 using Privitix.Configuration;
 using WelmeRel.Reporting.v3.Provider;
 using Privitix.DAO;
-using Privitix.ValueTypes;
 using System.Xml.Serialization;
-using WelmeRel.Reporting.v3.QueryParser;
 using System.Collections.Generic;
 
 namespace WelmeRel.Reporting.v3

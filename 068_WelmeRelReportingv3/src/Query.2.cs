@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using WelmeRel.Reporting.v3.DAO;
 using Privitix.Collections;
-using Privitix.BlueTrinity.Directory;
 using Privitix.Directory;
-using WelmeRel.Reporting.v3.QueryEngine;
 using Privitix.Nmea.Command;
-using WelmeRel.Reporting.v3.Queries;
 
 namespace WelmeRel.Reporting.v3
 {

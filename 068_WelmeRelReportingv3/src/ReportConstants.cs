@@ -1,7 +1,6 @@
 using System;
 using Privitix.Localization;
 using WelmeRel.Reporting.v3.StyleClasses;
-using Privitix.CommonControls.Printing;
 
 namespace WelmeRel.Reporting.v3
 {

@@ -16,7 +16,6 @@ using WelmeRel.Reporting.v3.ScheduledReportProgress;
 using WelmeRel.Reporting.v3.DAO;
 using WelmeRel.Online.Configuration;
 using WelmeRel.Online.Reporting;
-using Privitix.Templating.Xml;
 using Privitix.Directory;
 using Privitix.Collections;
 using Privitix.Archiving;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Privitix.Scheduling;
 using Privitix.Directory;
 using WelmeRel.Online;
-using WelmeRel.Reporting.v3.RMS;
 using System.Security.Principal;
 using Privitix.DAO;
 using WelmeRel.Reporting.v3.Job;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data;
 using Privitix.Reflection;
 using WelmeRel.Reporting.v3.DAO;
-using WelmeRel.Online.Orm;
 using WelmeRel.Online;
 using System.Text.RegularExpressions;
 using System.Collections.ObjectModel;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Privitix.Collections.Reflection;
-using Privitix.Facility.Serialization;
 using Privitix.DAO;
 using Privitix.Reflection;
 

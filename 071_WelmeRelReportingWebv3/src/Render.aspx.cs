@@ -6,15 +6,9 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Web.Security;
 using WelmeRel.Reporting.v3;
-using WelmeRel.Reports.v3.WebControls;
-using Privitix.BusinessObjects;
-using Privitix.DataSources.Summation;
 using Privitix.Directory;
 using Privitix.Directory.Security;
 using WelmeRel.Online.Reporting;
-using Privitix.BusinessObjects.Types;
-using Privitix.Common;
-using Privitix.Commands;
 using System.Dynamic;
 using WelmeRel.Reporting.Web.v3.Controls;
 

@@ -5,11 +5,9 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privitix.DAO;
 using Privitix.Web.UI;
-using Privitix.Web.Exceptions;
 using System.Globalization;
 using NLog;
 
-using WelmeRel.Online.Localization;
 using WelmeRel.Online.Reporting;
 
 namespace WelmeRel.Reports.Web

@@ -1,7 +1,7 @@
+using WelmeRel.Online.Net.Udp;
 using System.Net.Sockets;
 using NLog;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Net.Udp;
 
 
 namespace WelmeRel.Robustel

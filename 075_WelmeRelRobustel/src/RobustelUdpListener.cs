@@ -1,8 +1,8 @@
+using WelmeRel.Online.Net.Udp;
 using System.Net.Sockets;
 using NLog;
 using Privitix.Reflection;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Net.Udp;
 
 namespace WelmeRel.Robustel
 {

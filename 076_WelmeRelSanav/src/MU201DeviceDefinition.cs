@@ -7,11 +7,9 @@ using Privitix.Message;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
 using Privitix.Geo;
-using Privitix.ServiceTools;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using System.Net.Sockets;
-using WelmeRel.Online.Command.Smartcommands;
 
 namespace WelmeRel.Sanav
 {

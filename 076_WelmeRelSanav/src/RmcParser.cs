@@ -1,15 +1,12 @@
 using System;
-using Privitix.Path;
 using Privitix.Nmea;
 using System.IO.Ports;
-using Privitix.ReportTools;
 using System.Timers;
 using Privitix.Geo;
 using Privitix.Nmea.Command;
 using System.Net.Sockets;
 using Privitix.Serialization;
 
-using Privitix.ReportTools.Options;
 
 namespace WelmeRel.Sanav
 {

@@ -1,6 +1,5 @@
 using System.Web;
 
-using Privitix.Path;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
 using WelmeRel.Online.Net.Aspx;

@@ -3,7 +3,6 @@ using System.Web;
 
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
-using Privitix.Path;
 using WelmeRel.Online.Net.Aspx;
 using WelmeRel.Online.Net;
 

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
-using Privitix.ReportTools.Options;
-using Privitix.Tracking;
 using Privitix.Directory;
 
 namespace WelmeRel.Sanav

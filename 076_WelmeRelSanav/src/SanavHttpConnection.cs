@@ -3,10 +3,8 @@ using System.Text;
 using System.Net;
 using System.Net.Sockets;
 
-using Privitix.Path;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
-using Privitix.Security.EncryptionTools;
 
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Http;

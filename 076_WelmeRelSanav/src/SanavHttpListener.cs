@@ -1,14 +1,10 @@
 using System;
 using System.Net;
 
-using Privitix.ServiceTools;
 using Privitix.Reflection;
 using Privitix.Nmea;
-using Privitix.ReportTools.Options;
 using Privitix.Geo;
 using Privitix.Nmea.Command;
-using Privitix.ReportTools;
-using Privitix.Path;
 
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Http;

@@ -1,17 +1,11 @@
+using WelmeRel.Online.Net.Udp;
 using Privitix.Message;
 using WelmeRel.Online.Net.Tcp;
 using WelmeRel.Online.Net;
 using Privitix.Reflection;
-using WelmeRel.Online.Net.Udp;
 using Privitix.Directory;
 using Privitix.Nmea;
-using Privitix.Protocols.Clients;
 using Privitix.Collections;
-using Privitix.Tracking;
-using Privitix.Tracking.Events;
-using Privitix.Protocols.Devices;
-using Privitix.Storage;
-using Privitix.Utilities;
 
 namespace WelmeRel.Sanav
 {

@@ -1,7 +1,6 @@
 using System;
 using Privitix.Reflection;
 using WelmeRel.Online.Directory;
-using WelmeRel.OnlineServer;
 using WelmeRel.Tracks;
 
 

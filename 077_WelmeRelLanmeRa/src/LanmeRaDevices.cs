@@ -4,7 +4,6 @@ namespace WelmeRel.LanmeRa
     using System.Collections.Generic;
     using Privitix;
     using Privitix.Reflection;
-    using WelmeRel.OnlineServer;
     using Privitix.Message;
     using WelmeRel.Online.Directory;
 

@@ -1,7 +1,6 @@
 using System;
 using Privitix.Geo;
 using Privitix.Nmea;
-using Privitix.NmeaSupport;
 
 namespace WelmeRel.LanmeRa
 {

@@ -1,6 +1,5 @@
 using Privitix.Geo;
 using Privitix.Nmea;
-using Privitix.NmeaSupport;
 
 namespace WelmeRel.LanmeRa
 {

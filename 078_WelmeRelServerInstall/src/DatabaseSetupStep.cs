@@ -1,5 +1,6 @@
 #region Using Directives
 
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -7,11 +8,9 @@ using System.Data.Odbc;
 using System.Diagnostics;
 
 using Privitix;
-using Privitix.Util;
 using Privitix.Functional;
 
 using Privitix.Diagnostics;
-using Privitix.IO;
 
 
 using OdbcDsnInfo = Privitix.Diagnostics.DatabaseInfo.OdbcDsnInfo;

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using NLog;
 using Privitix.Sys;
-using Privitix.Util;
 using Privitix.Diagnostics;
 
 namespace WelmeRel.ServerInstall

@@ -1,12 +1,11 @@
+using Privitix.IO;
 using System;
 using NLog;
 using System.ServiceProcess;
 using System.IO;
 using System.ComponentModel;
 using System.Security.AccessControl;
-using Privitix.IO;
 
-using Privitix.Util;
 using Privitix.Diagnostics;
 using Privitix.Sys;
 

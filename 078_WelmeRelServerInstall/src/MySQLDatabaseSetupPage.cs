@@ -1,3 +1,4 @@
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,7 +7,6 @@ using System.Windows.Forms;
 
 using NLog;
 
-using Privitix.IO;
 using Privitix.Diagnostics;
 using OdbcDsnInfo = Privitix.Diagnostics.DatabaseInfo.OdbcDsnInfo;
 using OdbcDriverInfo = Privitix.Diagnostics.DatabaseInfo.OdbcDriverInfo;

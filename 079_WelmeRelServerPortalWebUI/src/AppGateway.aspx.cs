@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web.UI.WebControls;
 using Privitix.Directory;
 using Privitix.Localization;
-using Privitix.Common;
 using System.Text;
 using Privitix.Configuration;
 

@@ -10,7 +10,6 @@ namespace WelmeRel.ServerPortal.WebUI
 	using System.Data.Odbc;
 
 	using Privitix.DAO;
-	using Privitix.Common;
 	using Privitix.Directory;
 	using Privitix.Localization;
 

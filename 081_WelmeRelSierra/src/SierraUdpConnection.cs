@@ -1,6 +1,6 @@
+using WelmeRel.Online.Net.Udp;
 using System;
 using System.Net.Sockets;
-using WelmeRel.Online.Net.Udp;
 using WelmeRel.Online.Net;
 using System.Globalization;
 

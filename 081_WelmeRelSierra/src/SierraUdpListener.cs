@@ -1,8 +1,8 @@
+using WelmeRel.Online.Net.Udp;
 using System;
 using System.Net;
 using Privitix.Reflection;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Net.Udp;
 using Privitix.Taip;
 using WelmeRel.Online.Directory;
 using NLog;

@@ -3,7 +3,6 @@ using Privitix.Threading;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Web.UI;
-using Privitix.Web.UI.Exceptions;
 using Privitix.Web.UI.Access;
 
 using System.Collections.Specialized;
@@ -19,7 +18,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Security;
 using System.Threading;
 
-using Privitix.ILocalize;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
 using Privitix.Restarter.Client;
@@ -29,7 +27,6 @@ using WelmeRel.Client;
 using WelmeRel.SiteAdmin.WebUI.Controls;
 using WelmeRel.Online.Configuration;
 using Jayrock.JsonRpc;
-using WelmeRel.SiteAdmin.WebUI.Ajax;
 
 namespace WelmeRel.SiteAdmin.WebUI
 {

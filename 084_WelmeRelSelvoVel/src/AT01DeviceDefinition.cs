@@ -3,7 +3,6 @@ using System;
 namespace WelmeRel.SelvoVel
 {
     using System.Collections.Generic;
-    using Privitix.Communication;
     using Privitix.Geo;
     using Privitix.Message;
     using Privitix.Nmea;
@@ -12,7 +11,6 @@ namespace WelmeRel.SelvoVel
     using WelmeRel.Online;
     using WelmeRel.Online.Command;
     using WelmeRel.Online.Directory;
-    using Privitix.Unit;
 
     /// <summary>
     /// Represents an AT-01 device in Gate Tool.

@@ -5,7 +5,6 @@ namespace WelmeRel.SelvoVel
     using System.Collections.Generic;
     using Privitix.Nmea;
     using Privitix.Geo;
-    using Privitix.Communication;
     
     /// <summary>
     /// Parses NMEA data encoded with the EvleTec RX8 and RV8 protocol.

@@ -8,7 +8,6 @@ using Privitix.Reflection;
 
 using WelmeRel.Online.Directory;
 using WelmeRel.Online;
-using WelmeRel.Online.Enum;
 using WelmeRel.Online.Command;
 
 namespace WelmeRel.SelvoVel

@@ -1,9 +1,6 @@
 using System;
 
-using Privitix.WelmeRel.Communication.Protocols;
-using Privitix.SqlCE.Database;
 using Privitix.Message;
-using Privitix.Core.Log;
 
 
 namespace WelmeRel.SelvoVel

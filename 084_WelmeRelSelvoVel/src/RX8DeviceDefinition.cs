@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Privitix.Reflection;
 using Privitix.Message;
-using Privitix.Unit;
 using Privitix.Serialization;
 
 using WelmeRel.Online.Directory;

@@ -1,43 +1,21 @@
 using System;
 using System.Collections.Generic;
 
-using Privitix.Core.Log;
-using Privitix.Communication.FileAccess;
-using Privitix.BlueCove.Bluetooth;
-using Privitix.WelmeRel.Communication.Protocols;
-using Privitix.SqlCE.Database;
-using Privitix.BlueCove.Bluetooth.Obex;
-using Privitix.WelmeRel.Analyser;
-using Privitix.CommonNavigation;
-using Privitix.Core;
-using Privitix.Core.Language;
 
 using Privitix.Message;
-using Privitix.Message.Data;
 using Privitix;
-using Privitix.Resource;
 
 using Privitix.Serialization;
 using Privitix.Reflection;
-using Privitix.Provisioning.ProvConstants.Stars;
 
 using WelmeRel.Online;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Command;
-using WelmeRel.Online.DirectorySet;
-using WelmeRel.Online.Communication;
-using WelmeRel.Online.Directory.ManagementObjects;
-using WelmeRel.Online.Directory.DAL;
-using WelmeRel.Online.Communication.BinaryMessage;
 
 
-using Privitix.WelmeRel.Communication;
 
 using NLog;
-using Privitix.WelmeRel.Devices;
-using WelmeRel.Online.Map;
 
-using Privitix.WelmeRel.Communication.Protocols.Sms;
 
 namespace WelmeRel.SelvoVel
 {

@@ -1,7 +1,6 @@
 namespace WelmeRel.SelvoVel
 {
     using System.Collections.Generic;
-    using Privitix.Communication;
     using Privitix.Geo;
     using Privitix.Message;
     using Privitix.Nmea;
@@ -10,7 +9,6 @@ namespace WelmeRel.SelvoVel
     using WelmeRel.Online;
     using WelmeRel.Online.Command;
     using WelmeRel.Online.Directory;
-    using Privitix.Unit;
 
     /// <summary>
     /// Standard SelvoVel device representation in Gate Tool.

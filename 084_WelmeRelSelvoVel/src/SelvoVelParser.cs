@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Privitix.Buffer;
-using Privitix.Buffer.IO;
 using Privitix.Nmea;
 using Privitix.Message;
 

@@ -2,12 +2,10 @@ using System;
 using System.Text;
 using Privitix.Geo;
 using Privitix.Message;
-using Privitix.Message.Provider;
 using Privitix.Message.Sms;
 using WelmeRel.Online;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net;
-using Privitix.Storage;
 using Privitix.DAO;
 using Privitix.Directory;
 

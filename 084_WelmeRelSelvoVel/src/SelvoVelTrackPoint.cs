@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Privitix.Buffer;
 using Privitix.Message;
-using Privitix.Unit;
 
 using WelmeRel.Online.Directory;
 

@@ -1,7 +1,6 @@
   using WelmeRel.Online.Net.Sms;
   using Privitix.Message;
   using WelmeRel.Online.Net;
-  using WelmeRel.Online.Service;
   using WelmeRel.Online.Message;
   using WelmeRel.Online.Directory;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Privitix;
 using Privitix.Message;
-using Privitix.Communication;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using WelmeRel.Online.Directory;

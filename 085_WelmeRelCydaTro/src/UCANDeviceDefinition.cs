@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Privitix;
-using Privitix.Communication;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using Privitix.Message;

@@ -4,14 +4,9 @@ using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.Xml.Serialization;
 using NLog;
-using Privitix.ValueFormatter;
-using Privitix.TransportLayer;
 using Privitix.Nmea;
-using Privitix.Properties;
 using Privitix.Reflection;
 using Privitix.Directory;
-using Privitix.BlackBox;
-using Privitix.BlackBox.Open;
 using Privitix.DAO;
 using WelmeRel.Directory;
 using WelmeRel.Online;
@@ -20,7 +15,6 @@ using WelmeRel.Online.Directory;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Command.Template;
 using WelmeRel.Online.Directory.Service;
-using WelmeRel.Utilities;
 
 namespace WelmeRel.Terminal
 {

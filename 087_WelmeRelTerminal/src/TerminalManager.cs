@@ -4,11 +4,8 @@ using System.Collections;
 
 using System.Threading;
 
-using WelmeRel.Reflection;
 using WelmeRel.Online;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Data;
-using WelmeRel.Logging;
 using System.Collections.Generic;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Directory.Service;

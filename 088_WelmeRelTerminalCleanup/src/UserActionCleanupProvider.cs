@@ -3,7 +3,6 @@
 using System;
 using WelmeRel.Cleanup.Providers;
 using Privitix.Reflection;
-using WelmeRel.Terminal.DAO;
 using WelmeRel.Terminal.UserAction;
 
 #endregion Using Directives

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using Privitix.Nmea;
 using Privitix.Directory;
 using Privitix.Reflection;
-using Privitix.BlueBerry;
 using WelmeRel.Online;
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Server;
 using Privitix.Profiling;
 
 namespace WelmeRel.Terminal.Profiler

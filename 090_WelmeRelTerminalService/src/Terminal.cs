@@ -1,5 +1,5 @@
-using System.Web;
 using Privitix.Json.Rpc;
+using System.Web;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using Privitix.Web;

@@ -1,3 +1,4 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using WelmeRel.Client;
@@ -12,7 +13,6 @@ using Privitix.Message;
 using Privitix.Directory;
 using WelmeRel.Online.Configuration;
 using Privitix;
-using Privitix.Json.Rpc;
 
 namespace WelmeRel.Terminal.Service
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using WelmeRel.Online.Net;
 using Privitix.Buffer.CRC;
-using Privitix.BlueBullet.Buffer;
 using Privitix.Buffer;
 using WelmeRel.Online.Command.Outgoing;
-using WelmeRel.Online.Command.Incoming;
 using Privitix.Reflection;
 
 namespace WelmeRel.BelroVel

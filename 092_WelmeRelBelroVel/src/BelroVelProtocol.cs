@@ -5,7 +5,6 @@ using Privitix.Message;
 using WelmeRel_Shared;
 using WelmeRel.Online.Command;
 using System.Diagnostics;
-using WelmeRel.Online.Command.Incoming;
 using WelmeRel.Online.Command.Outgoing;
 using WelmeRel.Online;
 using Privitix.Reflection;

@@ -7,7 +7,6 @@ using NLog;
 using WelmeRel.BelroVel.Camera;
 using WelmeRel.Tracks;
 using Privitix.Geo;
-using WelmeRel.Camera;
 using System.Globalization;
 
 #endregion

@@ -5,7 +5,6 @@ using NLog;
 using WelmeRel.BelroVel.Camera;
 using WelmeRel.Tracks;
 using Privitix.Geo;
-using WelmeRel.Camera;
 using Privitix.Reflection;
 using Privitix.Text;
 using WelmeRel.Online.Command.Outgoing;

@@ -11,7 +11,6 @@ using Privitix.Nmea;
 using WelmeRel.Tracks;
 using Privitix.Geo;
 using WelmeRel.Online.Net;
-using WelmeRel.Camera;
 
 #endregion
 

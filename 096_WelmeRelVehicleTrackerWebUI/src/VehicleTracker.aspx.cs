@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Configuration;
 using System.Data;
@@ -13,11 +14,8 @@ using Privitix.Configuration;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using Privitix.WelmeRel.VehicleTracker;
 using Privitix.Localization;
-using Privitix.Localization.Language;
 using Privitix.Web.Script.Plugin;
-using WelmeRel.VehicleTracker.Backend;
 using WelmeRel.VehicleTracker.WebUI;
 using WelmeRel.WebControls;
 using Privitix.Web.UI;

@@ -8,9 +8,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using Privitix.Reflection;
-using Privitix.BlackBox;
-using Privitix.BlackBox.Sorting;
-using Privitix.Security.Principal;
 
 using Privitix.Validation;
 using Privitix.Validation.Client;

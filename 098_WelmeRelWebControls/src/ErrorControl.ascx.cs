@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
-using Privitix.BlackBox.Configuration.Info;
 
 namespace WelmeRel.WebControls
 {

@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,12 +6,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Privitix.Presentation;
-using Privitix.Security.Principal;
 using Privitix.Validation;
 using Privitix.Web.UI;
 using WelmeRel.Online.Event;
-using WelmeRel.Online.Event.EventExpressions;
 using WelmeRel.Online.Notification;
 using WelmeRel.Presentation;
 using NLog;
@@ -18,18 +16,10 @@ using Privitix.Directory;
 using WelmeRel.Online.Notification.Channel;
 using WelmeRel.WebControls.Notifiers;
 using Privitix.Reflection;
-using WelmeRel.Online.Event.PreCondition;
 using WelmeRel.WebControls.EvaluatorConditions;
 using WelmeRel.WebControls.EventExpressions;
 using Privitix;
 using Privitix.Text;
-using Privitix.ModuleCommon;
-using Privitix.Helpers;
-using Privitix.ObjectRelationalMapping.DescribedObject;
-using Privitix.Localization.Language;
-using WelmeRel.Online.Event.PostCondition;
-using Privitix.Collection;
-using Privitix.Deploy;
 
 namespace WelmeRel.WebControls
 {

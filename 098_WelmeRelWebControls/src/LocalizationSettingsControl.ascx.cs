@@ -7,19 +7,12 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
-using Privitix.BlueCoat.EnterpriseReporting.Exceptions;
 using Privitix.Directory;
 using Privitix.Directory.DAO;
-using Privitix.Presentation;
-using Privitix.Presentation.Navigation;
 using Privitix.Text;
 using Privitix.Web;
 using Privitix.Web.UI;
-using Privitix.Resources;
 
-using WelmeRel.Common;
-using WelmeRel.DAO.Database;
-using WelmeRel.ImportFilters;
 using WelmeRel.Online;
 using WelmeRel.Online.Directory;
 

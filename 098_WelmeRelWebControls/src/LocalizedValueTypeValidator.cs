@@ -6,7 +6,6 @@ using System.Globalization;
 
 using Privitix.Directory;
 using System.Security.Permissions;
-using Privitix.Directory.Command;
 
 namespace WelmeRel.WebControls
 {

@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Configuration;
 using System.Data;
@@ -14,9 +15,7 @@ using Privitix.Configuration;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Directory.Activity;
-using Privitix.Directory.Command;
 using Privitix.License;
-using Privitix.Localization.Language;
 using Privitix.Web;
 using NLog;
 

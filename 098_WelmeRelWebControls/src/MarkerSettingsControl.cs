@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Data;
 using System.Web;
@@ -6,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using Privitix.Localization.Language;
 using Privitix.Directory;
 using System.Collections.Generic;
 using Privitix.DAO;

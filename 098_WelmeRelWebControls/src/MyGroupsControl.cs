@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Data;
 using System.Web;
@@ -8,7 +9,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Privitix.Directory;
 using WelmeRel.Presentation;
-using Privitix.Localization.Language;
 using WelmeRel.Online;
 
 namespace WelmeRel.WebControls

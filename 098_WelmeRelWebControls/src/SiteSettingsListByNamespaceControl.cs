@@ -8,7 +8,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
 using WelmeRel; 
-using Privitix.BusinessTier;
 using Privitix.Directory;
 using Privitix.Web.UI;
 

@@ -7,31 +7,20 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Linq;
-using Privitix.BlueCoat.EnterpriseReporting.Exceptions;
 using Privitix.Directory;
 using Privitix.Directory.DAO;
-using Privitix.Presentation;
-using Privitix.Presentation.Navigation;
 using Privitix.Text;
 using Privitix.Web;
 using Privitix.Web.UI;
-using Privitix.Resources;
 using Privitix.Message;
 
-using WelmeRel.Common;
-using WelmeRel.DAO.Database;
-using WelmeRel.ImportFilters;
 using WelmeRel.Online;
 using WelmeRel.Online.Configuration;
 using WelmeRel.Online.Directory;
 using WelmeRel.Client;
 using WelmeRel.Deploy;
-using Privitix.Security;
-using WelmeRel.Services;
-using Privitix.Application;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
-using WelmeRel.Services.Routers;
 
 namespace WelmeRel.WebControls
 {

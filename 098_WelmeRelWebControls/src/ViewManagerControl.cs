@@ -16,7 +16,6 @@ using Privitix.Web.UI;
 
 
 using WelmeRel.Online.Directory;
-using Privitix.Tracking.LightCommunication;
 using View = WelmeRel.Online.Directory.View;
 
 namespace WelmeRel.WebControls

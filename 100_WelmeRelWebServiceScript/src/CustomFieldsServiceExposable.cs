@@ -4,7 +4,6 @@ using Jint;
 using Jint.Native;
 using WelmeRel.CustomFields;
 using Privitix.Collections;
-using Privitix.BlueBullet.Utilities;
 using WelmeRel.Online.Scripting.WebServiceScript;
 using WelmeRel.WebServiceScript.ServiceFacade;
 

@@ -3,7 +3,6 @@ using WelmeRel.WebServiceScript.DAO;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Reflection;
-using Privitix.BlackBox;
 using Privitix.Templating;
 using WelmeRel.Online.Scripting;
 

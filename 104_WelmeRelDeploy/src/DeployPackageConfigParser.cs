@@ -1,8 +1,8 @@
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Privitix.IO;
 
 using WelmeRel;
 using Privitix.Configuration;

@@ -1,8 +1,8 @@
+using Privitix.Serialization.Xml;
 using System;
 using System.Collections.Generic;
 using Privitix.Serialization;
 using System.Xml;
-using Privitix.Serialization.Xml;
 
 namespace WelmeRel.Deploy
 {

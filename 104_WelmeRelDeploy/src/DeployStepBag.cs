@@ -1,9 +1,9 @@
+using Privitix.Serialization.Xml;
 using System;
 using System.Collections.Generic;
 using System.Xml;
 using Privitix.Reflection;
 using Privitix.Serialization;
-using Privitix.Serialization.Xml;
 using WelmeRel.Deploy.Operation;
 
 namespace WelmeRel.Deploy

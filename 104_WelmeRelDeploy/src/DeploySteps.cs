@@ -1,7 +1,7 @@
+using Privitix.Serialization.Xml;
 using System;
 using System.Collections.Generic;
 using Privitix.Serialization;
-using Privitix.Serialization.Xml;
 using System.Xml;
 using WelmeRel.Deploy.Operation;
 

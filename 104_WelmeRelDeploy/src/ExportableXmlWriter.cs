@@ -1,9 +1,9 @@
+using Privitix.IO;
+using Privitix.Serialization.Xml;
 using System;
 using System.Text;
 using System.Xml;
 using System.Threading;
-using Privitix.IO;
-using Privitix.Serialization.Xml;
 
 namespace WelmeRel.Deploy
 {

@@ -1,6 +1,6 @@
+using Privitix.IO;
 using System;
 using System.Xml;
-using Privitix.IO;
 using System.Threading;
 using NLog;
 using System.IO;

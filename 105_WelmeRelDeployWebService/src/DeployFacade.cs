@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Privitix.BlackBox;
 using Privitix.Web.Services;
 using WelmeRel.Client;
 using WelmeRel.Deploy.Command;
@@ -20,7 +19,6 @@ using Jayrock.Json;
 using Privitix.Directory.Security;
 using Privitix.Serialization;
 using Privitix.Web.Script.Plugin;
-using Privitix.Message.Sentences;
 using Privitix.Message;
 using Privitix.Configuration;
 using Privitix.License;

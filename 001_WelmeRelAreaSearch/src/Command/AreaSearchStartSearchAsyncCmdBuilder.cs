@@ -1,6 +1,6 @@
+using Privitix.Nmea.Parser;
 using Privitix.Nmea;
 using System.Collections.Generic;
-using Privitix.Nmea.Parser;
 
 namespace WelmeRel.AreaSearch.Command
 {   

@@ -8,8 +8,6 @@ using WelmeRel.Online.Command;
 
 using Privitix.Nmea;
 using Privitix.Reflection;
-using Privitix.TextCommand.Command;
-using Privitix.Error;
 using Privitix.Directory;
 using Privitix.Geo;
 using Privitix.Message;
@@ -20,7 +18,6 @@ using WelmeRel.AreaSearch.DAO;
 using WelmeRel.AreaSearch.Security;
 
 using WelmeRel.Online.DAO;
-using WelmeRel.DAO;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Directory.DAO;
 using WelmeRel.Online.Configuration;
@@ -31,8 +28,6 @@ using WelmeRel.Online.Message;
 using WelmeRel.Online.Event;
 using Privitix;
 using Privitix.DAO;
-using WelmeRel.Online.Rule.Parser.BaseClasses;
-using WelmeRel.Localization;
 using Privitix.Localization;
 
 namespace WelmeRel.AreaSearch.Command

@@ -4,7 +4,6 @@ using System.Linq;
 using NLog;
 
 using Privitix.DAO;
-using Privitix.CommonDBAccess;
 
 
 namespace Privitix.Statistic.DAO

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 
-using Privitix.CommonDBAccess;
 using Privitix.DAO;
 using System.Data.SqlClient;
 

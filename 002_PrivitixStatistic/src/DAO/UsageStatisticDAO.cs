@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 
-using Privitix.CommonDBAccess;
 using Privitix.DAO;
 
 

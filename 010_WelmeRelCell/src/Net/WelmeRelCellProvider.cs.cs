@@ -1,6 +1,6 @@
+using Privitix.IO;
 using System;
 using Privitix.Geo;
-using Privitix.IO;
 using Privitix.Message;
 using Privitix.Nmea.Command;
 using WelmeRel.Client;

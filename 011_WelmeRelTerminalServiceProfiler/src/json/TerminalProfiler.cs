@@ -1,5 +1,5 @@
-using System;
 using Privitix.Json.Rpc;
+using System;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using Jayrock.JsonRpc;

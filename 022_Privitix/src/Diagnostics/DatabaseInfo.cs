@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Management;
 using System.Threading;
-using Privitix.Util;
 using Microsoft.Win32;
 using NLog;
 

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using Microsoft.Win32;
 using NLog;
 using System.DirectoryServices;
-using Privitix.Util;
 using System.Data;
 
 namespace Privitix.Diagnostics

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Privitix.Util;
 using NLog;
 
 namespace Privitix.Diagnostics

@@ -1,6 +1,5 @@
 using Privitix.Reflection;
 
-using Privitix.Log;
 
 using Jayrock.JsonRpc;
 using Jayrock.JsonRpc.Web;
@@ -8,7 +7,6 @@ using Jayrock.JsonRpc.Web;
 using Jint.Native;
 using Jint.Native.Object;
 
-using Privitix.Serialization.Jayrock;
 using Privitix.Serialization;
 
 using WelmeRel.Online.Net.Http.Rpc;

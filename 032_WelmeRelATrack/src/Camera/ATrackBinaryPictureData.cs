@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using Privitix.Reflection.Bit;
 
 namespace WelmeRel.ATrack.Camera
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 
 using Privitix.DAO;
-using Privitix.Geo.Accelerometer;
 using Privitix.Geo;
-using WelmeRel.Camera;
 
 using WelmeRel.Online.Net;
 using WelmeRel.Tracks;

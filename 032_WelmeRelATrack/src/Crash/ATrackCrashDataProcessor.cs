@@ -1,9 +1,7 @@
 using System;
 
 using Privitix.DAO;
-using Privitix.Geo.Accelerometer;
 
-using WelmeRel.Crash;
 using WelmeRel.Online.Net;
 
 

@@ -2,7 +2,6 @@ using System;
 
 using Privitix.Reflection;
 using Privitix.DAO;
-using WelmeRel.Crash;
 using NLog;
 
 

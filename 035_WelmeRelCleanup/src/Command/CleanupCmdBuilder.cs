@@ -1,6 +1,5 @@
 using Privitix.Nmea;
 using WelmeRel.Cleanup.Providers;
-using Privitix.Nmea.Commands;
 
 namespace WelmeRel.Cleanup.Command
 {

@@ -1,12 +1,9 @@
 using System;
 using WelmeRel.Cleanup.Providers;
 using Privitix.Reflection;
-using WelmeRel.Online.Command.Incoming;
 using WelmeRel.Online.Command.Outgoing;
 using Privitix.Message;
 using Privitix.Nmea;
-using Privitix.Nmea.Commands;
-using Privitix.Nmea.NmeaCommands;
 using Privitix.DAO;
 
 namespace WelmeRel.Cleanup.Command

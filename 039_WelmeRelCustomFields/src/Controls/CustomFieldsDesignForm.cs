@@ -1,8 +1,5 @@
-using WelmeRel.Web;
-using WelmeRel.Localization;
-using WelmeRel.Web.UI;
-using Privitix.Web.UI;
 using Privitix.Localization.Language;
+using Privitix.Web.UI;
 using System.Web;
 using WelmeRel.CustomFields;
 using WelmeRel.CustomFields.Controls;

@@ -1,9 +1,7 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using WelmeRel.CustomFields;
-using Privitix.Json.Rpc;
-using Privitix.Json.Rpc.Reflection;
-using Privitix.Json.JSON;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Reflection;

@@ -1,7 +1,7 @@
+using Privitix.Localization.Language;
 using System.Web;
 
 using Privitix.DAO;
-using Privitix.Localization.Language;
 using Privitix.Web.UI;
 
 using ASP = System.Web.UI.WebControls;

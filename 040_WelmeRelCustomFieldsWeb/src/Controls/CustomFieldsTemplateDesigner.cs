@@ -1,11 +1,10 @@
+using Privitix.Localization.Language;
 using System.Web;
 
 using Privitix.DAO;
-using Privitix.Localization.Language;
 using Privitix.Web.UI;
 
 using ASP = System.Web.UI.WebControls;
-using Privitix.Web.Resource;
 
 namespace WelmeRel.CustomFields.Web.Controls
 {

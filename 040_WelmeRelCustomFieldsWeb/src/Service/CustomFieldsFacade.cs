@@ -1,11 +1,10 @@
+using Privitix.Localization.Language;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 
 using Privitix.Directory;
-using Privitix.Directory.Log;
 using Privitix.Directory.Security;
-using Privitix.Localization.Language;
 using Privitix.Profiling;
 using Privitix.Serialization;
 
@@ -13,7 +12,6 @@ using WelmeRel.Online;
 
 using Privitix.Web;
 using Privitix.Web.UI;
-using Privitix.Web.Resource;
 using Privitix.Web.Services;
 
 using Privitix.DAO;

@@ -1,6 +1,5 @@
 using Privitix.DAO;
 using Privitix.Geo;
-using Privitix.Protocol;
 
 namespace WelmeRel.Dispatch.DAO
 {

@@ -1,5 +1,5 @@
-using System;
 using Privitix.Localization.Language;
+using System;
 using Privitix.Web.UI;
 
 namespace WelmeRel.Dispatch.Web.Controls

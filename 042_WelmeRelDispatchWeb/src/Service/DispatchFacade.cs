@@ -1,19 +1,15 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 
 using Privitix;
-using Privitix.Json;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
 using Privitix.Logging;
-using Privitix.Json.Rpc;
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using Privitix.Pagination.Paginators;
-using Privitix.All;
 using Privitix.Serialization;
 using Privitix.Web;
-using Privitix.Web.Security;
 using Privitix.Web.Services;
 
 using WelmeRel.Client;

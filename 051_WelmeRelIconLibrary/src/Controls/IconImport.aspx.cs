@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Web;
 using System.Web.Security;
@@ -6,7 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
-using Privitix.Localization.Language;
 using Privitix.Web.UI;
 using WelmeRel.IconLibrary.Import;
 

@@ -1,5 +1,4 @@
 using System.Web;
-using Privitix.Security;
 using Privitix.Web.UI;
 using WelmeRel.IconLibrary;
 

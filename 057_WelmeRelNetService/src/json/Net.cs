@@ -1,6 +1,6 @@
 namespace WelmeRel.Net.Service.json
 {
-    using Privitix.Json.Rpc;
+using Privitix.Json.Rpc;
     using Privitix.Reflection;
     using Privitix.Serialization;
     using WelmeRel.Online;

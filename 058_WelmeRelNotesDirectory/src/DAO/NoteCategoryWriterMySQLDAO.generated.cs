@@ -2,7 +2,6 @@ namespace WelmeRel.Notes.Directory.DAO {
 	using Privitix;
 	using Privitix.DAO;
 	using WelmeRel.Notes.Directory;
-	using WelmeRel.Notes.Directory.Entities;
 
 	/// <summary>
 	/// Data access Writer for NOTECATEGORY

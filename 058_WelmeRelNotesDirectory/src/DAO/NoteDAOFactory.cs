@@ -3,7 +3,6 @@ namespace WelmeRel.Notes.Directory.DAO {
 	using Privitix;
 	using Privitix.DAO;
 	using Privitix.Threading;
-	using WelmeRel.Notes.Directory.BO;
 
 	/// <summary>
 	/// The NOTE BO Factory. This is the object which will create new instances of the correct DAO's

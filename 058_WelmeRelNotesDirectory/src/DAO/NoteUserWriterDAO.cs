@@ -1,6 +1,5 @@
 using System;
 using WelmeRel.Notes.Directory;
-using WelmeRel.Notes.Directory.Entities;
 using Privitix.DAO;
 
 namespace WelmeRel.Notes.Directory.DAO

@@ -1,10 +1,9 @@
+using Privitix.Json.Rpc;
 using System.Web;
 using NLog;
 using WelmeRel.Notes.Directory;
 using Jayrock.JsonRpc;
 using Privitix.Serialization;
-using Privitix.Json.Rpc;
-using Privitix.Json.Rpc.Exceptions;
 using Privitix.Web;
 
 namespace WelmeRel.Notes.Web.Service.json

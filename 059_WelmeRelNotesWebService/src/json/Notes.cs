@@ -1,9 +1,8 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Web;
 using Jayrock.JsonRpc;
-using Privitix.Json.Rpc;
 using Privitix.Reflection;
-using Privitix.Json.Rpc.Exceptions;
 using NLog;
 using WelmeRel.Notes.Directory;
 using Privitix.Serialization;

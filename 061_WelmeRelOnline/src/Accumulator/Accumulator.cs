@@ -11,7 +11,6 @@ using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Direct;
 using WelmeRel.Online.Net.Tcp;
 using Privitix.Diagnostics;
-using Privitix.Commands;
 using WelmeRel.Online.Accumulator.DAO;
 using Privitix.ObjectEvent;
 using WelmeRel.Online.Accumulator.Command;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Privitix.Functional.Linq;
-using Privitix.MathExt;
 using NLog;
 using Privitix.DAO;
 using WelmeRel.Online.Accumulator.DAO;

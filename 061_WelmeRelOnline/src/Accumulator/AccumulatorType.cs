@@ -1,11 +1,10 @@
+using Privitix.DAO.AutoTransaction;
 using System;
 using System.IO;
 using System.Collections.Generic;
 using Privitix.ObjectEvent;
 using Privitix.Reflection ;
 using Privitix.DAO;
-using Privitix.DAO.AutoTransaction ;
-using Privitix.DAO.DataModel;
 using Privitix.Message ; 
 using System.Globalization;
 using Privitix.Templating;

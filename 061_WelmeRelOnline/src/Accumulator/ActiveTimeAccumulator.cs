@@ -12,7 +12,6 @@ using WelmeRel.Online.Accumulator.DAO;
 using Privitix.ObjectEvent;
 using WelmeRel.Online.Net;
 using NLog;
-using WelmeRel.Localization;
 namespace WelmeRel.Online.Accumulator
 {
     /// <summary>

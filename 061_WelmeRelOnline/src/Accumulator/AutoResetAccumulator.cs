@@ -3,7 +3,6 @@ namespace WelmeRel.Online.Accumulator
     using System;
     using System.Collections.Generic;
 
-    using Privitix.BlueBerry;
     using Privitix.Message;
     using Privitix.Reflection;
 

@@ -1,7 +1,7 @@
+using WelmeRel.Diagnostics;
 using System;
 using System.IO;
 using NLog;
-using WelmeRel.Diagnostics;
 
 namespace WelmeRel.Online.CSV
 {

@@ -1,9 +1,9 @@
+using WelmeRel.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Privitix.Nmea;
 using NLog;
-using WelmeRel.Diagnostics;
 using Privitix.Reflection;
 using Privitix.Nmea.Command;
 

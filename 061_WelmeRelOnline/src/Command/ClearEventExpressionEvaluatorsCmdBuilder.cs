@@ -1,7 +1,7 @@
+using WelmeRel.Diagnostics;
 using System.Collections.Generic;
 using Privitix.Nmea;
 using NLog;
-using WelmeRel.Diagnostics;
 using Privitix.Reflection;
 using System.Collections;
 

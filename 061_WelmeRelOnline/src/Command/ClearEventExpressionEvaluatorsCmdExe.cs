@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Privitix.Nmea;
 using Privitix.Reflection;
 using Privitix.Functional.Linq;
-using WelmeRel.Online.Navteq;
 using NLog;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Directory;

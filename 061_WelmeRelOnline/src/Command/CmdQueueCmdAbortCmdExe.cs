@@ -1,6 +1,5 @@
 using Privitix.Nmea;
 using Privitix.Reflection;
-using WelmeRel.Online.Navteq;
 using NLog;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Directory;

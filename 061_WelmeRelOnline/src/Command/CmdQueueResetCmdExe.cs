@@ -2,7 +2,6 @@ using System;
 using Privitix.Directory;
 using Privitix.Message;
 using Privitix.Nmea;
-using Privitix.Nmea.Utils;
 using Privitix.Reflection;
 using WelmeRel.Online.DAO;
 using Privitix.DAO;

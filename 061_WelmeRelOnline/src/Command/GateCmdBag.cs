@@ -7,7 +7,6 @@ using Privitix.Functional.Linq;
 using Privitix.Reflection;
 using Privitix.Localization;
 using NLog;
-using Privitix.BlackBox;
 
 namespace WelmeRel.Online.Command
 {

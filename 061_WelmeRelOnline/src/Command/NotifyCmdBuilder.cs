@@ -1,5 +1,4 @@
 using Privitix.Nmea;
-using WelmeRel.Online.Community;
 
 namespace WelmeRel.Online.Command
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using WelmeRel.Online.Message;
 using Privitix.Message;
 using Privitix.Message.DAO;
-using Privitix.BlackBox;
 using Privitix.DAO;
 using Privitix.Nmea;
 using Privitix.Reflection;

@@ -1,5 +1,4 @@
 using Privitix.Nmea;
-using Privitix.BlackBox;
 using System.Globalization;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Command.Template;

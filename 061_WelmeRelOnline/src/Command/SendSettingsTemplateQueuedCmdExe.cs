@@ -4,8 +4,6 @@ using Privitix.Nmea;
 using Privitix.Reflection;
 using Privitix.Geo;
 using Privitix.Message;
-using Privitix.Commands.BLI;
-using Privitix.BlackBox;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net.Direct;
 using WelmeRel.Online.Message;

@@ -1,5 +1,4 @@
 using System;
-using WelmeRel.Nmea;
 using Privitix.Nmea;
 using WelmeRel.Online.Net;
 using WelmeRel.Tracks;

@@ -1,12 +1,9 @@
-using WelmeRel.Nmea;
 using Privitix.Nmea;
 using WelmeRel.Online.Net;
 using WelmeRel.Tracks;
 using WelmeRel.Online.DAO;
 using Privitix.Reflection;
 using WelmeRel.Online.Command.DAO;
-using Privitix.Common;
-using WelmeRel.Common.Nmea;
 
 
 namespace WelmeRel.Online.Command

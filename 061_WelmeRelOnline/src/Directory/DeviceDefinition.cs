@@ -1,3 +1,5 @@
+using Privitix.IocSetup;
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using WelmeRel.Online.DAO;
@@ -8,22 +10,16 @@ using WelmeRel.Online.Directory.DAO;
 using System.Diagnostics.CodeAnalysis;
 using WelmeRel.Online.Net;
 using Privitix.Serialization;
-using Privitix.IocSetup;
 using Privitix.Reflection;
 using System.Collections;
-using Privitix.Json.Rpc;
 using Privitix.Collections;
 using Jayrock;
 using Jayrock.Json;
-using Privitix.TimeHandling;
 using Privitix.Configuration;
-using Privitix.Proxies;
 using Privitix.Functional.Linq;
 using Privitix.Functional;
-using Privitix.Interfaces;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Command.Template;
-using WelmeRel.Online.Odometry;
 
 namespace WelmeRel.Online.Directory
 {

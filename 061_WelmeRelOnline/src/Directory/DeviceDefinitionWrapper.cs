@@ -4,7 +4,6 @@ using Privitix.DAO;
 
 using Privitix.Message;
 using WelmeRel.Online.Message;
-using WelmeRel.Online.Util;
 using Privitix.Nmea.Command;
 using Privitix.Geo;
 using System.IO;

@@ -1,7 +1,5 @@
 using Privitix.DAO;
-using Privitix.Nmea.Util;
 using Privitix.Geo;
-using WelmeRel.Online.AddIn;
 using WelmeRel.Online.Message;
 using Privitix.Validation;
 using Privitix.Reflection;

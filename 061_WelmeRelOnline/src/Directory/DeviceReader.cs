@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Privitix.DAO;
 using Privitix.Logging;
-using Privitix.StringExtensions;
 using WelmeRel.Online.DAO;
 namespace WelmeRel.Online.Directory
 {

@@ -5,13 +5,10 @@ using System.Text;
 using System.Data;
 using System.Data.SqlClient;
 
-using Privitix.DataHelper.Command;
-using Privitix.DataHelper.Parameters;
 using System.Xml.Serialization;
 
 using WelmeRel.Online.DAO;
 using Privitix.DAO;
-using Privitix.Security;
 
 using System.Linq;
 using Privitix.Directory;

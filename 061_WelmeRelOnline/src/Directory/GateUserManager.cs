@@ -5,12 +5,9 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 
-using Privitix.BlackBox;
-using Privitix.Communication;
 using Privitix.Message;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
-using Privitix.BlackBox.Command.Dist;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Directory.Security;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Privitix.Directory;
 using Privitix.Directory.DAO;
-using Privitix.BlueBox;
 using Privitix.Geo;
 using NLog;
 #if !NO_ICONBAG
-using WelmeRel.Online.Icons;
 #endif
 using WelmeRel.Online.DAO;
 using Privitix.DAO;

@@ -6,19 +6,13 @@ using Privitix.Directory.DAO;
 using Privitix.Directory;
 using Privitix.Geo;
 using Privitix.Message;
-using Privitix.Plugin;
 using Privitix.Nmea;
 using NLog;
-using Privitix.BlueBox;
 using Privitix.Serialization;
-using Privitix.Xml;
-using Privitix.Protocol;
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Directory.DAO;
-using Privitix.Application.Plugins;
 
 #if !NO_ICONBAG
-using WelmeRel.Online.Icons;
 #endif
 
 namespace WelmeRel.Online.Directory

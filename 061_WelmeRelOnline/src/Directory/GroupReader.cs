@@ -8,17 +8,11 @@ using System.Xml.Serialization;
 using Privitix.Directory;
 using Privitix.Geo;
 using Privitix.Message;
-using Privitix.Plugin;
 using Privitix.Nmea;
 using NLog;
-using Privitix.BlueBox;
 using Privitix.Serialization;
-using Privitix.Xml;
-using Privitix.Protocol;
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Directory.DAO;
-using Privitix.Application.Plugins;
-using WelmeRel.Online.Views;
 using WelmeRel.Online.Directory.Representation;
 
 namespace WelmeRel.Online.Directory

@@ -1,5 +1,3 @@
-using Privitix.BlueBox.DAO;
-using Privitix.BlueBox;
 using Privitix.Serialization;
 
 namespace WelmeRel.Online.Directory

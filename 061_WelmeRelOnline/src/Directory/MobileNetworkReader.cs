@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Privitix.BlueBox.DAO;
 using Privitix.DAO;
-using Privitix.BlueBox;
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Directory.DAO;
 

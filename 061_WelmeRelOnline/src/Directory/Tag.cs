@@ -1,6 +1,5 @@
 using System;
 using Privitix.Directory;
-using Privitix.Common;
 using Privitix.Serialization;
 using Privitix.DAO;
 

@@ -1,4 +1,3 @@
-using Privitix.Common;
 using Privitix.Directory;
 using System;
 

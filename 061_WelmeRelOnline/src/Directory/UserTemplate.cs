@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic; 
 using Privitix.DAO; 
 using Privitix.ObjectEvent; 
-using WelmeRel.Online.DirectoryProvider;
 using Privitix.Directory; 
 using Privitix.Templating;  
-using Privitix.Security; 
 using WelmeRel.Online.Directory.DAO; 
-using WelmeRel.Online.ObjectPublishing; 
 using WelmeRel.CustomFields;
 
 namespace WelmeRel.Online.Directory

@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Privitix;
-using Privitix.Block.Attributes;
 using Privitix.Validation.Client;
-using Privitix.Guid;
 using Privitix.Serialization;
-using Privitix.BlueCollar;
 using WelmeRel.CustomFields;
-using Privitix.Extensions;
 using Privitix.Templating;
-using Privitix.Tracking;
 using Privitix.Web;
 
 namespace WelmeRel.Online.Directory

@@ -1,6 +1,3 @@
-using Privitix.BlueCollar;
-using Privitix.BlueCollar.BO;
-using Privitix.BlueCollar.Db;
 
 
 namespace WelmeRel.Online.Directory

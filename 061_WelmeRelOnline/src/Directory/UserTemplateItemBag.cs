@@ -1,6 +1,4 @@
-using Privitix.Block.Attributes;
 using Privitix.Validation.Client;
-using Privitix.Guid;
 using Privitix.Serialization;
 using Privitix.Web;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Privitix.DataStructures;
 using Privitix.Functional.Linq;
 using Privitix.ObjectEvent;
 

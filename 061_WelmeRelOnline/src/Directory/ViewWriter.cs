@@ -10,7 +10,6 @@ using NLog;
 using WelmeRel.Online.DAO;
 using Privitix.ObjectEvent;
 using Privitix.DomainEvent;
-using Privitix.DomainEvents;
 using Privitix.Templating;
 
 namespace WelmeRel.Online.Directory

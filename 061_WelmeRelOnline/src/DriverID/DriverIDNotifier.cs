@@ -1,16 +1,11 @@
-using Privitix.BlackBox;
 using System.Collections.Generic;
-using Privitix.ComponentModel;
 using Privitix.Text;
 using Privitix.Reflection;
-using Privitix.AttributeBasedOperationPermissions;
 using WelmeRel.Online.DriverID.DAO;
 using NLog;
 using System;
-using WelmeRel.Online.Report;
 using WelmeRel.Online.Notification;
 using WelmeRel.Online.VirtualTrack;
-using WelmeRel.Online.Instrumentation;
 
 namespace WelmeRel.Online.DriverID
 {

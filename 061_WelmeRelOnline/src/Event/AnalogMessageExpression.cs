@@ -5,16 +5,11 @@ using Privitix.Localization;
 using Privitix.Reflection;
 using Privitix.Text;
 
-using WelmeRel.Online.Communication;
 
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Event.DAO;
-using WelmeRel.Online.Language;
 using WelmeRel.Online.Message;
-using WelmeRel.Online.Unit;
 using System.Web;
-using Privitix.Download;
-using WelmeRel.Online.Security;
 using Privitix.Templating;
 using Privitix.Directory;
 

@@ -1,5 +1,4 @@
 using System;
-using WelmeRel.Online.Event.Subscription;
 using WelmeRel.Online.Message;
 
 using Privitix;

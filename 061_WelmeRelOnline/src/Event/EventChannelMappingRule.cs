@@ -8,29 +8,20 @@ using Privitix.Reflection.Web;
 
 using WelmeRel.Online.Message;
 using WelmeRel.Online.Event;
-using WelmeRel.Online.Geo;
-using WelmeRel.Online.Spatial;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Geo.Projection;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Configuration;
 using WelmeRel.Online.DriverID;
 using Privitix.Configuration;
 using NLog;
 using Privitix.DAO;
-using WelmeRel.SDK;
-using WelmeRel.Online.Statistics;
-using Privitix.Repository;
 using WelmeRel.Online.Directory.Net;
-using WelmeRel.Online.Directory.GPP;
 using Jayrock.Json;
 using Jayrock.Json.Conversion;
 using WelmeRel.UserImages;
-using Privitix.Reflection.Web.UI;
 using WelmeRel.Online.Event.DAO;
 using Comparer = Privitix.Reflection.LoadableComparer;
 using WelmeRel.Online.Net.Http.Push;
-using WelmeRel.Expressions;
 
 namespace WelmeRel.Online.Event
 {

@@ -1,20 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Privitix.Reflection.Web.UI;
 using WelmeRel.Online.Event.DAO;
 using WelmeRel.CustomFields;
 using NLog;
 using WelmeRel.Online.DriverID;
-using Privitix.Security.Web;
-using WelmeRel.Online.Security;
 using System.Linq;
 using Privitix.Configuration;
 
 using Comparer = System.Collections.Generic.Comparer<WelmeRel.Online.Event.EventExpression>;
 using WelmeRel.Online.Message;
-using WelmeRel.Database;
-using WelmeRel.Online.Geo;
 using Privitix.Reflection;
 using Privitix.Text;
 using Privitix.Templating;

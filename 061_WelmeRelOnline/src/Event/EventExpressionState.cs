@@ -1,9 +1,9 @@
+using Privitix.IocSetup;
 using System;
 using System.Collections.Generic;
 using Jayrock.Json.Conversion;
 
 using Jayrock.Json;
-using Privitix.IocSetup;
 
 namespace WelmeRel.Online.Event
 {

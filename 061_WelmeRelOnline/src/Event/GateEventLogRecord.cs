@@ -1,11 +1,8 @@
 using System;
-using Privitix.ObjectRelationalBridge;
-using Privitix.Common;
 using Privitix.Directory;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Event;
 using WelmeRel.Online.Event.DAO;
-using Privitix.Globalization;
 using Privitix.Serialization;
 
 using WelmeRel.Online.Reporting;

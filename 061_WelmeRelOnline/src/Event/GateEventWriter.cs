@@ -7,7 +7,6 @@ using System.IO;
 using Privitix.DAO; 
 using Privitix.Directory;
 using Privitix.ObjectEvent;
-using Privitix.ValueTypes;
 using WelmeRel.Online.Event.DAO;
 using WelmeRel.Online.Message;
 using WelmeRel.Online.DAO;

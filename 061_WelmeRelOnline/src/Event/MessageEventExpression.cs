@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using Privitix.Message;
 using WelmeRel.Online.Event.DAO;
-using Privitix.Util;
 using Privitix.DAO;
 using Privitix.Templating;
-using Privitix.FunctionalLinqExtensions;
 using Privitix.Text;
 namespace WelmeRel.Online.Event
 {

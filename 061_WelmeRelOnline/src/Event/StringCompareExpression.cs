@@ -6,7 +6,6 @@ using WelmeRel.Online.Message;
 
 using Privitix.Text;
 using Privitix.Templating;
-using Privitix.Validity;
 
 using WelmeRel.Online.Event.DAO;
 using WelmeRel.Online.DAO;

@@ -7,7 +7,6 @@ using Privitix.Geo;
 using Privitix.Serialization;
 using NLog;
 using Privitix.Templating;
-using Privitix.SiteUtilities;
 
 namespace WelmeRel.Online.Geofence
 {

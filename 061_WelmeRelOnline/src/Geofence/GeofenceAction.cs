@@ -4,8 +4,6 @@ using WelmeRel.Online.DAO;
 using Privitix.Nmea.Command;
 using Privitix.Nmea;
 using WelmeRel.Online.Directory;
-using Privitix.Directory.SpecialUsersAndGroups;
-using Privitix.Combinator;
 using Privitix.Geo;
 using WelmeRel.Online.Net.Direct;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Privitix.BlackBox;
 using Privitix.DAO;
 
 using WelmeRel.Online.DAO;

@@ -14,7 +14,6 @@ using WelmeRel.Online.Geofence.Security;
 using WelmeRel.Online.Geofence.DAO;
 using System.Data.Common;
 using Privitix.Templating;
-using WelmeRel.Online.Units;
 
 
 namespace WelmeRel.Online.Geofence

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 
-using Privitix.Security;
 using Privitix.DAO;
 using Privitix.Geo;
 using Privitix.Serialization;
@@ -11,7 +10,6 @@ using WelmeRel.Online.DAO;
 using WelmeRel.Online.Geofence.DAO;
 using System.Data.Common;
 using Privitix.Templating;
-using WelmeRel.Online.Units;
 
 namespace WelmeRel.Online.Geofence
 {

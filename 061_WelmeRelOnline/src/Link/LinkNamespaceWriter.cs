@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 
 using Privitix.DAO;
 using Privitix.Message;
-using Privitix.Protocol.Log;
 using Privitix.Nmea.Command;
 using Privitix.Templating;
 

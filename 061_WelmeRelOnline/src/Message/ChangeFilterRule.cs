@@ -7,15 +7,12 @@ using Privitix.Directory;
 using Privitix.Message;
 using Privitix.Reflection;
 using Privitix.Localization;
-using Privitix.ColorCoding;
-using Privitix.BusinessLogic;
 using Privitix.Threading;
 using Privitix.Diagnostics;
 
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Message.DAO;
-using WelmeRel.Online.SMS;
 using NLog;
 
 namespace WelmeRel.Online.Message

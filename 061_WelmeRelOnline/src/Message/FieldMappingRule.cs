@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using Privitix.Block;
 using Privitix.Message;
 using Privitix.Reflection;
 using Privitix.Serialization;

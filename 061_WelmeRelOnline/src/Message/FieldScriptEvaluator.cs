@@ -5,7 +5,6 @@ namespace WelmeRel.Online.Message
 	using System.Collections.Generic;
 	using WelmeRel.Online.Scripting;
 	using Jint.Delegates;
-	using Privitix.Scripting.JintExtensions;
 	using Privitix.Parallel;
 	using Privitix.Collections;
 	using Privitix.Geo;

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Privitix.Geo;
 using Privitix.Message;
 using Privitix.Serialization;
-using Privitix.Util.Xml;
 using WelmeRel.Online.Net;
 
 namespace WelmeRel.Online.Message

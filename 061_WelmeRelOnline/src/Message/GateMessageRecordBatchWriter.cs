@@ -1,5 +1,4 @@
 using Privitix.DAO;
-using Privitix.Jayrock;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Message.DAO;
 using WelmeRel.Online.Message.v6.DAO;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Privitix.BlackBox;
 using Privitix.DAO;
 using Privitix.Geo;
 using Privitix.Message;

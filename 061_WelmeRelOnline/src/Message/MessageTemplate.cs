@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Xml.XPath;
-using Privitix.BlackBox;
 using Privitix.Localization;
 using Privitix.Message;
 using Privitix.Text;

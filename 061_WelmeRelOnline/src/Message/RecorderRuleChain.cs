@@ -1,4 +1,3 @@
-using Privitix.Properties;
 using Privitix.DAO;
 
 namespace WelmeRel.Online.Message

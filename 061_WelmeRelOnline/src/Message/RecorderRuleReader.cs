@@ -1,4 +1,3 @@
-using Privitix.Properties;
 using Privitix.Reflection;
 using Privitix.DAO;
 using NLog;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using NLog;
-using Privitix.Properties;
 using Privitix.Reflection;
 using Privitix.DAO;
 using Privitix.Directory;

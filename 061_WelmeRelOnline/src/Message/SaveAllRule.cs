@@ -1,5 +1,4 @@
 using System;
-using Privitix.Properties;
 using Privitix.Reflection;
 using Privitix.DAO;
 using WelmeRel.Online.Message;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 
-using Privitix.Double;
 using Privitix.Nmea;
 using Privitix.Threading;
 

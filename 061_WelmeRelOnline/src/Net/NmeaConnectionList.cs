@@ -10,7 +10,6 @@ using WelmeRel.Online.Directory;
 using Privitix.Threading;
 using Privitix.DAO;
 
-using WelmeRel.Online.BuildInMessage;
 
 using NLog;
 

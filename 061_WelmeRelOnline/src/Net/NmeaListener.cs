@@ -6,22 +6,16 @@ using System.Threading;
 using System.Collections;
 using System.Collections.Generic;
 
-using Privitix.UtilityClasses;
 using Privitix.Reflection;
 using Privitix.Directory;
 using Privitix.Message;
-using Privitix.Messaging;
 using Privitix.Nmea;
 using Privitix.Threading;
 using Privitix.Text;
-using Privitix.Preferences;
-using Privitix.Double;
 
-using Privitix.ObjectRelation;
 using Privitix.DAO;
 
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.BuildInMessage;
 
 using WelmeRel.Online.Net.DAO;
 using WelmeRel.Online.DAO;

@@ -9,7 +9,6 @@ using Privitix.Threading;
 using Privitix.Web;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.UnknownDevice;
-using Privitix.Nmea.KeepAlives;
 
 namespace WelmeRel.Online.Net
 {

@@ -5,11 +5,9 @@ using System.Data.OleDb;
 
 using Privitix;
 using Privitix.DAO;
-using Privitix.DAO.OleDB;
 
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Net.DAO;
-using WelmeRel.Online.Common;
 
 namespace WelmeRel.Online.Net
 {

@@ -3,7 +3,6 @@ using WelmeRel.Online;
 
 using Privitix;
 using Privitix.DAO;
-using Privitix.DAO.OleDB;
 
 using WelmeRel.Online.DAO;
 

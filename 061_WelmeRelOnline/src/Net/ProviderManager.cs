@@ -5,42 +5,18 @@ using System.Collections.Generic;
 using System.Threading;
 
 using Privitix.DAO;
-using Privitix.BusinessObjects;
-using Privitix.Communication;
-using Privitix.Communication.Listener;
 using Privitix.Message;
-using Privitix.Navigation;
 using Privitix.Reflection;
-using Privitix.ProviderFramework;
 using Privitix.Profiling;
-using Privitix.QuepasaAPI;
 using Privitix.Localization;
-using Privitix.Security;
 using Privitix.Mail;
 using Privitix.Threading;
 using Privitix.Directory;
 
-using WelmeRel.Communication.Plugins;
-using WelmeRel.Communication.Plugins.Connections;
-using WelmeRel.DAO;
-using WelmeRel.Mail;
-using WelmeRel.Net.Commands;
-using WelmeRel.Net.Commands.Management;
-using WelmeRel.Net.Commands.ValidationCode;
-using WelmeRel.Net.Listeners;
 
-using WelmeRel.Navigation;
 using WelmeRel.Online.Directory.Sms;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Net.Commands;
-using WelmeRel.Online.Net.Subscribers;
 using WelmeRel.Online;
-using WelmeRel.Online.Directory.Accounts;
-using WelmeRel.Online.Directory.Search;
-using WelmeRel.Online.Net.Commands.FriendCmd.AcceptRequest;
-using WelmeRel.Online.Net.Commands.FriendCmd.RejectRequest;
-using WelmeRel.Online.Net.Commands.FriendCmd.SendRequest;
-using WelmeRel.Online.Directory.Filter;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Providers;
 

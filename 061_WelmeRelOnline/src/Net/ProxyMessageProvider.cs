@@ -12,7 +12,6 @@ using Privitix.Nmea.Command;
 using Privitix.Reflection;
 using Privitix.Directory;
 using Privitix.DAO;
-using Privitix.Script;
 using Privitix.Threading;
 
 using WelmeRel.Online;

@@ -1,3 +1,4 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -7,19 +8,14 @@ using NLog;
 using Privitix;
 using Privitix.DAO;
 using Privitix.Dispatcher;
-using Privitix.Json.Rpc;
 using Privitix.Message;
-using Privitix.Script.Java;
 using Privitix.Directory;
-using Privitix.Commands;
 using Privitix.Reflection;
-using Privitix.Script;
 using Privitix.Configuration;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
 
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Reports;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Net.Providers;
 using WelmeRel.Online.Directory.Sms;

@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using Privitix.Reflection;
 using Privitix.Reflection.Web;
-using Privitix.GIS.UserControls.RuleControls;
 using Privitix.Validation;
 using WelmeRel.Online.Notification.DAO;
 using Privitix.DAO;
 using Privitix.Localization;
 using Privitix.Text;
-using Privitix.Configuration.Web;
 using Privitix.Templating;
-using Privitix.Templating.Extensions;
 
 namespace WelmeRel.Online.Notification
 {

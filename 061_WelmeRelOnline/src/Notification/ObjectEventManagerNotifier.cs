@@ -6,12 +6,10 @@ using Privitix.Message.DAO;
 using Privitix.ObjectEvent;
 using Privitix.ObjectEvent.DAO;
 using WelmeRel.Online.Message;
-using Privitix.ObjectEvent.Message;
 using Privitix.Text;
 using Privitix.Reflection;
 using WelmeRel.Online.Event;
 using Privitix.Collections;
-using Privitix.Templating.Extensions;
 using Privitix.Templating;
 
 namespace WelmeRel.Online.Notification

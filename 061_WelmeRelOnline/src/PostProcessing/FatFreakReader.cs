@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using NLog;
 
 using Privitix.Geo;
-using Privitix.BlueCoat.TrackProcessing;
-using Privitix.Extensions.SystemCore.NetFx35;
 using Privitix.Functional.Linq;
 using Privitix.Message;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Privitix.Geo;
 using WelmeRel.Tracks;
-using WelmeRel.Online.Tracks;
 
 namespace WelmeRel.Online.PostProcessing
 {

@@ -1,6 +1,5 @@
 using Privitix.Nmea;
 using Privitix.Reflection;
-using Privitix.Security.Principal;
 using Privitix.Message;
 using WelmeRel.Online.Command.Outgoing;
 using WelmeRel.Online.Command;

@@ -1,7 +1,6 @@
 using System;
 using Privitix.Geo;
 using Privitix.DAO;
-using Privitix.Common.Settings;
 using WelmeRel.Online.Track.DAO;
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.PostProcessing.DAO;

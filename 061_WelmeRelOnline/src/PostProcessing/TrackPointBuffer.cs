@@ -1,16 +1,11 @@
 using System;
-using Privitix.BlueTrident;
 using Privitix.Geo;
 using Slf=NLog;
 using WelmeRel.Online.PostProcessing.DAO;
-using Privitix.Common;
 using WelmeRel.Online.DAO;
 using Privitix.DAO;
-using Privitix.ExceptionHandling;
-using WelmeRel.Business;
 using WelmeRel.Online.VirtualTrack;
 using Jayrock.Json.Conversion;
-using Privitix.Goedel;
 
 namespace WelmeRel.Online.PostProcessing
 {

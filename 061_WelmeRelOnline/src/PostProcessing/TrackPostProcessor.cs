@@ -5,7 +5,6 @@ using Privitix.DAO;
 using Privitix.Profiling;
 using Privitix.Threading;
 using WelmeRel.Online.DAO;
-using Privitix.Common;
 using WelmeRel.Online.PostProcessing;
 using WelmeRel.Online.VirtualTrack;
 using Slf=NLog;

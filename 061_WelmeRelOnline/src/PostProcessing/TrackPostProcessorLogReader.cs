@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using WelmeRel.Online.PostProcessing.DAO;
-using Privitix.Common;
 using WelmeRel.Online.DAO;
 using Privitix.DAO;
 

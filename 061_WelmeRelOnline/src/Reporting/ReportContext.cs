@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Privitix.Localization;
-using Privitix.Web.MVC;
 namespace WelmeRel.Online.Reporting
 {
     /// <summary>

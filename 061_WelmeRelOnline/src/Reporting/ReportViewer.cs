@@ -4,7 +4,6 @@ using WelmeRel.Online.Directory;
 using WelmeRel.Online.Reporting.DAO;
 using WelmeRel.Online.DAO;
 using Privitix.Reflection;
-using Privitix.ValueObjects;
 
 namespace WelmeRel.Online.Reporting
 {

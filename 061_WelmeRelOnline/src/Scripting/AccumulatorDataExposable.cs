@@ -1,6 +1,4 @@
 using System;
-using Privitix.Obj;
-using Privitix.Text.ObjectSerializer;
 using Jint.Native;
 using Privitix.Geo;
 

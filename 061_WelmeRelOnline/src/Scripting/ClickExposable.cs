@@ -1,5 +1,4 @@
 using Privitix.Geo;
-using Privitix.Text.ObjectSerializer;
 using Jint.Native;
 namespace WelmeRel.Online.Scripting
 {    

@@ -12,7 +12,6 @@ using Privitix.Scheduling.Triggers;
 using WelmeRel.Client;
 
 using WelmeRel.Online.Scripting.DAO;
-using WelmeRel.Online.Scripting.Historic;
 
 namespace WelmeRel.Online.Scripting
 {

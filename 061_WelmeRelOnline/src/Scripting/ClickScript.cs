@@ -10,7 +10,6 @@ using Privitix.Reflection;
 using Privitix.Localization;
 using Privitix.Localization.DAO;
 using Privitix.Templating;
-using WelmeRel.Online.Scripting.Schedule;
 using WelmeRel.Online.ApplicationConsole;
 using NLog;
 

@@ -1,8 +1,5 @@
-using Privitix.Obj;
-using Privitix.Text.ObjectSerializer;
 using Jint.Native;
 using Privitix.Geo;
-using Privitix.Reflection.Serialization;
 
 namespace WelmeRel.Online.Scripting
 {    

@@ -1,7 +1,5 @@
 using System;
 using Jint.Native;
-using Privitix.Obj;
-using Privitix.Text.ObjectSerializer;
 using System;
 
 

@@ -1,5 +1,3 @@
-using Privitix.Obj;
-using Privitix.Text.ObjectSerializer;
 using Jint.Native;
 using Privitix.Geo;
 using Privitix.Message;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Privitix.Obj;
-using Privitix.Text.ObjectSerializer;
 using Jint.Native;
 using Privitix.Geo;
 using Privitix.Directory;

@@ -1,5 +1,3 @@
-using Privitix.Obj;
-using Privitix.Text.ObjectSerializer;
 using Jint.Native;
 using System.Collections.Generic;
 

@@ -1,7 +1,5 @@
 using WelmeRel.Online.Message;
 using System.Collections.Generic;
-using Privitix.Obj;
-using Privitix.Text.ObjectSerializer;
 using Jint.Native;
 using Privitix.Message;
 

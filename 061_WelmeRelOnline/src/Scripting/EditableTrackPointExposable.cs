@@ -1,6 +1,4 @@
 using System;
-using Privitix.Obj;
-using Privitix.Text.ObjectSerializer;
 using Privitix.Geo;
 using Jint.Native;
 

@@ -1,6 +1,4 @@
 using Privitix.Localization;
-using Privitix.Obj;
-using Privitix.Text.ObjectSerializer;
 using WelmeRel.Online.Event;
 using Jint.Native;
 using NLog;

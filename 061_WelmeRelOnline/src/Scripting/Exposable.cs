@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Privitix.Obj;
-using Privitix.Text.ObjectSerializer;
 using Jayrock.Json;
 using Jayrock.Json.Conversion;
 using Jint.Native;

@@ -4,7 +4,6 @@ using Jint.Native;
 using Jint.Runtime.Environments;
 
 using Privitix.Message;
-using Privitix.Net;
 using WelmeRel.Online.Event;
 using WelmeRel.Online.Message;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Privitix.Message;
-using Privitix.Net;
 using WelmeRel.Online.Message;
 
 namespace WelmeRel.Online.Scripting

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using Privitix.Net;
 
 namespace WelmeRel.Online.Scripting
 {

@@ -1,5 +1,4 @@
 using WelmeRel.Online.Event;
-using WelmeRel.Online.Pipes;
 using Jint.Json;
 
 namespace WelmeRel.Online.Scripting

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Privitix.Xml;
 using Privitix.Templating;
 using Privitix.Serialization;
 using Privitix.DAO;

@@ -1,18 +1,11 @@
 using WelmeRel.Online.Geofence;
-using WelmeRel.Online.Pois;
 using WelmeRel.Online.Directory;
-using Privitix.Net;
-using WelmeRel.Online.UserImages;
 using Jint.Native;
 using WelmeRel.Online.Event;
 using Privitix.Geo;
 using Privitix.Directory;
 using Privitix.Message;
-using WelmeRel.Online.Directory.Net.Bookmarks;
-using WelmeRel.Online.Notes;
-using Privitix.Gui;
 using Privitix.DAO;
-using Privitix.Interval;
 	
 namespace WelmeRel.Online.Scripting
 {

@@ -1,5 +1,4 @@
 using System;
-using Privitix.BlackBox;
 using Privitix.Geo;
 using WelmeRel.Online.Event;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Privitix.Common;
 using Privitix.Directory;
 
 namespace WelmeRel.Online.Scripting

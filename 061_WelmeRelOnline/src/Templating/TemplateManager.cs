@@ -6,7 +6,6 @@ using NLog;
 using Privitix.Templating;
 using System.Web;
 using Privitix.ObjectEvent;
-using Privitix.Properties;
 using WelmeRel.Client;
 using WelmeRel.Online.Configuration;
 using WelmeRel.Online.Command;

@@ -1,3 +1,4 @@
+using Privitix.Json.Rpc;
 using System;
 using WelmeRel.Online.Directory;
 using Privitix.Directory;
@@ -5,10 +6,6 @@ using WelmeRel.Online.Directory.Service;
 using WelmeRel.Online.DAO;
 using Privitix.Reflection;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Serialization;
-using Privitix.Json.Rpc;
-using Privitix.Json.Rpc.Service;
-using WelmeRel.Online.Json.Rpc.Service;
 using WelmeRel.Online.UnknownDevice.DAO;
 
 namespace WelmeRel.Online.UnknownDevice

@@ -1,6 +1,5 @@
 using System;
 using Privitix.Serialization;
-using WelmeRel.Online.Serialization;
 using Privitix.Web;
 
 namespace WelmeRel.Online.UnknownDevice

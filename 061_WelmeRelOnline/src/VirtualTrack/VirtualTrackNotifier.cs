@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using Privitix.DAO.Cache;
-using Privitix.Messaging;
 
 using WelmeRel.Online.Notification;
 using WelmeRel.Online.VirtualTrack.DAO;

@@ -11,7 +11,6 @@ using WelmeRel.Online.DriverID;
 using Privitix.Geo;
 using Privitix.Directory;
 using NLog;
-using WelmeRel.Online.ApplicationContext;
 
 namespace WelmeRel.Online.VirtualTrack
 {

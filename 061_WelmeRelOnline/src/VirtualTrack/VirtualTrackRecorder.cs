@@ -3,7 +3,6 @@ using WelmeRel.Tracks;
 using Privitix.DAO;
 using WelmeRel.Online.Message;
 using Privitix.Geo;
-using Privitix.DAO.Cache;
 
 namespace WelmeRel.Online.VirtualTrack
 {

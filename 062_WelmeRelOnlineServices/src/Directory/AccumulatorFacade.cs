@@ -4,7 +4,6 @@ using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Functional.Linq;
 using Privitix.Web.Services;
-using WelmeRel.Capabilities;
 using WelmeRel.Client;
 using WelmeRel.Online.Accumulator;
 using WelmeRel.Online.Accumulator.Command;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using WelmeRel.Online.Directory.CustomFields;
 using Privitix.Directory;
 using System.Globalization;
 using WelmeRel.Online.Accumulator;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using WelmeRel.Online.Geofence;
-using Privitix.BlackBox;
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using Privitix.Json;
 using Privitix.Web.Services;
 using WelmeRel.Online.Geofence.Security;
 using Privitix.DAO;

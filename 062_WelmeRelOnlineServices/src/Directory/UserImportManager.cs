@@ -1,3 +1,4 @@
+using Privitix.Json.Rpc;
 using System;
 using System.IO;
 using NVelocity;
@@ -5,8 +6,6 @@ using Privitix.Directory;
 using WelmeRel.Import;
 using NLog;
 using System.Collections.Generic;
-using WelmeRel.JsonParameterMapper;
-using Privitix.Json.Rpc;
 using Privitix.Templating;
 using Privitix.DAO;
 using WelmeRel.Online.Directory;
@@ -16,9 +15,6 @@ using WelmeRel.VehicleTracker;
 using WelmeRel.Online.Services.Directory.Rpc;
 using WelmeRel.Online.Accumulator;
 using Privitix.Directory.Security;
-using WelmeRel.Online.Basetypes;
-using Privitix.Directory.Security.Password;
-using WelmeRel.Online.CustomFields;
 
 namespace WelmeRel.Online.Services.Directory
 { 

@@ -1,8 +1,8 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Privitix.DAO;
-using Privitix.Json.Rpc;
 using Privitix.Directory.Security;
 using Privitix.Web.Services;
 using WelmeRel.Online.Directory;

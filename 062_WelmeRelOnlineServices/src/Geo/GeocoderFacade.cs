@@ -3,7 +3,6 @@ using Privitix.Directory;
 using Privitix.Geo;
 using Privitix.Geo.Geocoding;
 using Privitix.Web.Services;
-using Privitix.Directory.Bags.VehicleTracker;
 
 using NLog;
 

@@ -2,8 +2,6 @@ using System;
 using System.Net;
 using System.Xml.Serialization;
 using System.IO;
-using Privitix.Directory.Bags;
-using Privitix.Directory.Bags.SiteAdmin;
 using Privitix.Web.Services;
 using Privitix.Directory;
 

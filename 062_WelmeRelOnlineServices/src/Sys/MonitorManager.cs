@@ -9,7 +9,6 @@ using WelmeRel.Online.Net.Http.Push;
 using Privitix.Dispatcher;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Http;
-using Privitix.Member;
 
 namespace WelmeRel.Online.Services.Sys { 
     public class MonitorManager {

@@ -1,7 +1,6 @@
 using System;
 using Privitix.Scheduling;
 using Privitix.DAO;
-using WelmeRel.Online.Net.Tcp.Session;
 
 namespace WelmeRel.Online.Services.Sys
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Privitix.Nmea;
-using Privitix.Online.Command;
 using Privitix.Reflection;
 using WelmeRel.Online.Command.Outgoing;
 using WelmeRel.Import;

@@ -1,8 +1,6 @@
 using System;
 
 using Privitix.Web.UI;
-using WelmeRel.PointsOfInterest.Controls.Renderer;
-using Privitix.BlueTree;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online;
 

@@ -1,9 +1,7 @@
 using Privitix.DAO;
-using Privitix.UserInterface.Web;
 using Privitix.Directory;
 using Privitix.Geo;
 using Privitix.Geo.DAO;
-using Privitix.Xml;
 
 namespace WelmeRel.PointsOfInterest.DAO
 {

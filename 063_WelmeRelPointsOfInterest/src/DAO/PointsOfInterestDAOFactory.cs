@@ -1,4 +1,3 @@
-using Privitix.Geo.Index.DAO;
 using Privitix.Geo.Index;
 using Privitix.DAO;
 using Privitix.Threading;

@@ -7,11 +7,8 @@ using Privitix.Text;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Templating;
-using Privitix.Web.APIRequest;
-using Privitix.UserInterface.Web;
 using WelmeRel.Online.Message;
 using WelmeRel.Online.Event;
-using WelmeRel.Online.TripLog;
 using WelmeRel.PointsOfInterest.DAO;
 
 namespace WelmeRel.PointsOfInterest.EventExpression

@@ -1,12 +1,9 @@
+using Privitix.IO;
 using System.Collections.Generic;
 using WelmeRel.CustomFields;
 using WelmeRel.Import;
 using Privitix.DAO;
-using Privitix.Merlin.Files;
-using Privitix.Merlin.Files.Runtime;
-using Privitix.SST.DAO;
 using Privitix.Geo;
-using Privitix.IO;
 
 namespace WelmeRel.PointsOfInterest.Import
 {

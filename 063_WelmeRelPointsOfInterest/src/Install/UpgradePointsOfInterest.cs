@@ -4,10 +4,8 @@ using Privitix.Reflection;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.ObjectEvent;
-using Privitix.OS;
 using Privitix.Directory.Security;
 using Privitix.Scripting;
-using Privitix.MapDrawing;
 using Jayrock.Json;
 using Privitix.Web.Script;
 using Privitix.Web.Script.Plugin;
@@ -20,11 +18,6 @@ using WelmeRel.Online.Scripting;
 using WelmeRel.Online;
 using WelmeRel.Online.Net.Direct;
 using WelmeRel.Online.Command;
-using WelmeRel.Online.OnlineData;
-using WelmeRel.Online.Browser;
-using WelmeRel.Online.Scripting.ClickScript.Wizards;
-using WelmeRel.Online.Sql;
-using WelmeRel.Online.Methods;
 
 namespace WelmeRel.PointsOfInterest.Install
 {

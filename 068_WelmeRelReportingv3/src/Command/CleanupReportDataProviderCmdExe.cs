@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Privitix.DAO;
-using Privitix.WelmeRel;
 using Privitix.Message;
 using Privitix.Nmea;
 using Privitix.Reflection;
@@ -9,7 +8,6 @@ using WelmeRel.Online.Command.Outgoing;
 using WelmeRel.Online;
 using NLog;
 using WelmeRel.Reporting.v3.Provider;
-using WelmeRel.Reporting.v3.Util;
 
 namespace WelmeRel.Reporting.v3.Command
 {

@@ -6,7 +6,6 @@ using Privitix.Geo;
 using Privitix.Geo.Geocoding;
 using Privitix.Message;
 using Privitix.Nmea;
-using Privitix.Progress;
 using Privitix.Reflection;
 
 using WelmeRel.Online.Command.Outgoing;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Privitix.DAO;
-using Privitix.Common;
 
 namespace WelmeRel.Reporting.v3.DAO
 {

@@ -4,8 +4,6 @@ using System.Text;
 
 using NLog;
 
-using Privitix.BlueBird;
-using Privitix.Common;
 using Privitix.DAO;
 
 namespace WelmeRel.Reporting.v3.DAO

@@ -7,9 +7,6 @@ using Privitix.Scheduling;
 using Privitix.Scheduling.Parameters;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net.Direct;
-using WelmeRel.Reporting.v3.Net;
-using WelmeRel.Reporting.v3.Net.Server;
-using WelmeRel.Reporting.v3.Settings;
 using NLog;
 namespace WelmeRel.Reporting.v3.Install
 {

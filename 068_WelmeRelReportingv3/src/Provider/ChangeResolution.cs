@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Privitix.Reflection ;
-using Privitix.BlueFish.DataAccess;
 using WelmeRel.Reporting.v3;
 
 namespace    WelmeRel.Reporting.v3.Provider

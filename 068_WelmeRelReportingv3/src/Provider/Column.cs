@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using WelmeRel.Online;
-using Privitix.BlueFish;
 using System.Globalization;
 using WelmeRel.Reporting.v3;
 using System.Data;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Privitix.BlueFish.DataAccess;
 using WelmeRel.Online;
 using System.Globalization;
-using Privitix.BlueFish.Reporting.Generator;
 using System.Text.RegularExpressions;
 using Privitix.Scripting ;
 using Privitix.Reflection ;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using WelmeRel.Tracks;
 using Privitix.Geo;
 using Privitix.Geo.Geocoding;
-using Privitix.Colloboration;
 using WelmeRel.Online.Message;
 using Privitix.Reflection;
 

@@ -1,8 +1,6 @@
 using System;
 using WelmeRel.Online.Message;
-using Privitix.GISFramework.Geometry;
 using Privitix.Reflection;
-using Privitix.BlueMoon.Framework;
 
 namespace WelmeRel.Reporting.v3.Provider
 {

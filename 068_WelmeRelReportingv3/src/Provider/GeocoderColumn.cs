@@ -7,8 +7,6 @@ using NLog;
 using BlueMoon.Framework.Localization;
 using BlueMoon.Framework;
 using Privitix.Reflection;
-using Privitix.BlueMoon.Framework;
-using Privitix.Colloboration;
 using WelmeRel.Online.Message;
 
 namespace WelmeRel.Reporting.v3.Provider

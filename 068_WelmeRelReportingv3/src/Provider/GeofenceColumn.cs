@@ -4,9 +4,6 @@ using WelmeRel.Online.Geofence;
 using Privitix.Geo;
 using NLog;
 using Privitix.Reflection;
-using Privitix.BlueMoon.Framework.Localization;
-using Privitix.Colloboration;
-using Privitix.BlueMoon.Framework;
 using WelmeRel.Online.Message;
 
 namespace WelmeRel.Reporting.v3.Provider

@@ -2,7 +2,6 @@ using Privitix.Geo;
 using BlueMoon.Framework.Localization;
 using WelmeRel.Online.Message;
 using Privitix.Reflection;
-using Privitix.BlueMoon.Framework;
 
 namespace WelmeRel.Reporting.v3.Provider
 {

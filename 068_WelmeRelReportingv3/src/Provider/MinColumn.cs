@@ -1,12 +1,7 @@
 using System;
 using WelmeRel.Online.Message;
 using Privitix.Reflection;
-using Privitix.Common;
-using Privitix.BlueMoon.Framework.Localization;
-using Privitix.BlueMoon.Framework;
 using Privitix.Localization;
-using Privitix.GISFramework.Geometry;
-using Privitix.BlueMoon.Shared.DataContracts;
 
 namespace WelmeRel.Reporting.v3.Provider
 {

@@ -1,6 +1,4 @@
 using Privitix.Reflection;
-using Privitix.BlueMoon.Framework.Localization;
-using Privitix.BlueMoon.Framework;
 
 namespace WelmeRel.Reporting.v3.Provider
 {

@@ -1,4 +1,3 @@
-using WelmeRel.Reporting.v3.Output;
 using WelmeRel.Reporting.v3.Provider;
 
 namespace WelmeRel.Reporting.v3.Provider

@@ -1,16 +1,9 @@
 using System;
-using Privitix.BlueBox;
 using Privitix.DAO;
 using WelmeRel.Online;
-using WelmeRel.Online.ReadingData;
 using WelmeRel.Reporting.v3.Job;
-using Privitix.CustomFields;
-using WelmeRel.Reporting.v3.Report.Object;
 using Privitix.Collections;
-using Privitix.Common.DataAccess;
 using NLog;
-using WelmeRel.Reporting.v3.Report.Definition;
-using WelmeRel.Reporting.v3.Report;
 using Privitix.Configuration;
 using WelmeRel.Reporting.v3.Provider;
 using System.Collections.Concurrent;

@@ -2,15 +2,10 @@ using System;
 using System.Runtime.Remoting;
 using System.Xml;
 using System.Xml.Serialization;
-using Privitix.BlueBox;
 using Privitix.Collections;
-using Privitix.Common.Localization;
-using Privitix.Common.Text;
 using Privitix.DAO;
 using Privitix.Directory;
-using Privitix.Reporting;
 using WelmeRel.Online;
-using WelmeRel.Reporting.v3.Report.Object;
 
 namespace WelmeRel.Reporting.v3.Provider
 {

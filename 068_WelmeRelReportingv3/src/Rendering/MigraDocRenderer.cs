@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using WelmeRel.Reporting.v3.Output;
 using WelmeRel.Reporting.v3.StyleClasses;
-using WelmeRel.Reporting.v3.Parser;
 
 using Privitix.Localization;
 using Privitix.Reflection;

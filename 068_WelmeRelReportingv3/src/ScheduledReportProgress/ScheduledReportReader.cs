@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Privitix.DAO;
-using WelmeRel.Reporting.v3.ScheduledReportProgress.DAO;
 using WelmeRel.Online;
 
 namespace WelmeRel.Reporting.v3.ScheduledReportProgress

@@ -3,8 +3,6 @@ using System;
 using Privitix.DAO;
 
 using WelmeRel;
-using WelmeRel.DAO;
-using WelmeRel.Reporting.v3.ScheduledReportProgress.DAO;
 
 namespace WelmeRel.Reporting.v3.ScheduledReportProgress
 {

@@ -1,5 +1,4 @@
 using System;
-using Privitix.Facility.Serialization;
 using Privitix.Serialization;
 using Privitix.Web;
 using Privitix.Directory;

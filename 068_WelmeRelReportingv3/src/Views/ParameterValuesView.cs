@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Privitix.CommunicationServer.Commands;
 using Privitix.Serialization;
 using Privitix.Directory;
 using WelmeRel.Online.Directory;
-using Privitix.ValueExpressions;
 using WelmeRel.Online.Reporting;
-using Privitix.PropertyObjects;
 
-using WelmeRel.Reporting.v3.CoreExtensions;
 
 namespace WelmeRel.Reporting.v3.Views
 {

@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 
 using WelmeRel.Online.Reporting;
 using WelmeRel.Reporting.v3;
-using WelmeRel.Reporting.v3.DatabaseUtility;
 using WelmeRel.Reporting.Web.v3.Controls;
 using WelmeRel.WebControls;
 using NLog;

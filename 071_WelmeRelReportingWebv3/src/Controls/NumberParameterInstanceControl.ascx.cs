@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI;
 using Privitix.Web.UI;
-using WelmeRel.Web.Controls;
 using WelmeRel.Reporting.v3;
 using WelmeRel.Reporting;
 using System.Web.UI.WebControls;

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI;
 using Privitix.Directory;
 using Privitix.Serialization;
-using Privitix.Web.WebControls;
 using NLog;
 using WelmeRel.Reporting.v3.Job;
 

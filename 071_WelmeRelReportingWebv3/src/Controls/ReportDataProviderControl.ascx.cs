@@ -12,13 +12,10 @@ using WelmeRel.Reporting.v3.Provider;
 using WelmeRel.Reporting.v3.Command;
 
 using WelmeRel.Client;
-using WelmeRel.Nmea;
-using WelmeRel.Commands;
 using WelmeRel.Online.Configuration;
 
 using Privitix.Templating;
 using Privitix.DAO;
-using Privitix.Online;
 using System.ComponentModel;
 using Privitix.Reflection;
 

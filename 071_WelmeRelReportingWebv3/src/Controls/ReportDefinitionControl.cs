@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Collections.Specialized;
-using Privitix.ExpressionEngine;
 using WelmeRel.Reporting.v3;
 using System.IO;
 

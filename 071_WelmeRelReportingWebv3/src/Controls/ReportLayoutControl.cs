@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
 using WelmeRel.Reporting.v3;
-using Privitix.ExpressionEngine;
 using Privitix.Web.UI;
 using Privitix.Web.Script.Plugin;
 using Privitix.Web.Script;

@@ -15,7 +15,6 @@ using Privitix.DAO;
 
 using WelmeRel.WebControls.Overview;
 using WelmeRel.Online.Reporting;
-using WelmeRel.Online.UserInterface;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Directory.Email;
 using WelmeRel.Online.Directory;
@@ -24,10 +23,8 @@ using WelmeRel.Online.Net;
 
 using Privitix.Web.UI;
 using Privitix.Directory;
-using Privitix.Setting;
 using WelmeRel.Online.Directory.Security;
 using Privitix.Directory.Security;
-using Privitix.Online;
 using Privitix.Message;
 using Privitix.Nmea;
 using System.Globalization;

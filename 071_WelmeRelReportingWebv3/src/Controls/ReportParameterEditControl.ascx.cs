@@ -11,15 +11,12 @@ using System.IO;
 using Privitix.Web.UI;
 
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Nmea;
 using WelmeRel.Reporting.v3;
 
 using Privitix.DAO;
 using Privitix.Nmea;
 using Privitix.Directory;
 using Privitix.Reflection;
-using Privitix.Diagnostic;
-using Privitix.Web.UI.LocalizationProvider;
 #endregion Using Directives
 
 namespace WelmeRel.Reporting.Web.v3.Controls

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using WelmeRel.Reporting.v3.Quota;
 using WelmeRel.Online.PluginableSettings;
 using WelmeRel.Reporting.v3;
-using WelmeRel.Server;
 using Privitix.Validation;
 
 namespace WelmeRel.Reporting.Web.v3.Controls

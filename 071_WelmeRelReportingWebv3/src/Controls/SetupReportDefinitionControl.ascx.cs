@@ -10,7 +10,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using WelmeRel.Reporting.v3;
 using Privitix.Web.UI;
-using Privitix.Utils;
 using Privitix.DAO;
 using System.IO;
 using System.Xml.Serialization;
@@ -18,7 +17,6 @@ using Privitix.Validation;
 using WelmeRel.WebControls;
 using NLog;
 using System.Web.Services;
-using WelmeRel.Model;
 
 namespace WelmeRel.Reporting.Web.v3.Controls
 {

@@ -8,7 +8,6 @@ using Privitix.Text;
 using System.Web.UI.HtmlControls;
 using Privitix.DAO;
 using Privitix.Web.UI;
-using WelmeRel.Reporting.v3.Notification;
 
 namespace WelmeRel.Reporting.Web.v3.Notification 
 {

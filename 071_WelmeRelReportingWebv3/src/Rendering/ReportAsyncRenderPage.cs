@@ -14,7 +14,6 @@ using NLog;
 using WelmeRel.Client;
 using WelmeRel.Reporting.v3;
 using WelmeRel.Reporting.v3.Job;
-using WelmeRel.Reporting.v3.Druid.Controls;
 using WelmeRel.Reporting.v3.Rendering;
 using WelmeRel.Reporting.v3.Views;
 using WelmeRel.Online;
@@ -25,7 +24,6 @@ using Privitix.Nmea.Command;
 using Privitix.Nmea;
 
 using Privitix.DAO;
-using Privitix.DAO.Attributes;
 using Privitix.Directory;
 using Privitix.Directory.Security;
 

@@ -5,7 +5,6 @@ using System.Xml.Xsl;
 using System.Xml.Serialization;
 using WelmeRel;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.IO;
 using WelmeRel.Online.Reporting;
 using WelmeRel.VehicleTracker;
 using Privitix.Localization;

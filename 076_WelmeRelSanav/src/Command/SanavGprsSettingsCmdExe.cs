@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Privitix.Communication;
 using Privitix.Directory;
-using Privitix.CommunicationHub;
 using Privitix.Reflection;
 using NLog;
 using WelmeRel.Online;

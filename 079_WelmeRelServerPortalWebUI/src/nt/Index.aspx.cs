@@ -10,7 +10,6 @@ using System.Threading;
 using Privitix.Directory;
 using Privitix.Directory.DAO;
 using Privitix.Directory.Security;
-using Privitix.Common;
 using Privitix.Web;
 
 using NLog;

@@ -1,3 +1,4 @@
+using Privitix.Nmea.Parser;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -12,7 +13,6 @@ using Privitix.DAO;
 using Privitix.Message;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
-using Privitix.Nmea.Parser;
 
 using WelmeRel.Client;
 using WelmeRel.Online;

@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Collections.Generic;
 using System.Web.UI;
@@ -9,20 +10,12 @@ using Privitix.Web.Application;
 using Privitix.Directory;
 using Privitix.DAO;
 using Privitix.Reflection;
-using Privitix.X500;
 using Privitix.Message;
 using Privitix.Localization;
-using Privitix.Localization.Language;
 using Privitix.Mail;
-using Privitix.Core.Expression;
-using Privitix.BlackBox;
-using Privitix.Communication;
-using Privitix.Communication.Remoting;
-using Privitix.Catalog;
 
 using WelmeRel.Online;
 using WelmeRel.Online.Directory;
-using WelmeRel.Server;
 using WelmeRel.VehicleTracker;
 
 namespace WelmeRel.SignUp.Application

@@ -1,10 +1,10 @@
+using Privitix.Nmea.Parser;
 using System;
 
 using Privitix;
 using Privitix.Directory;
 using Privitix.Nmea;
 using Privitix.Serialization;
-using Privitix.Nmea.Parser;
 using Privitix.Message;
 
 

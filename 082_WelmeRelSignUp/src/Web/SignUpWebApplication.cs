@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.IO;
 using System.Web;
@@ -8,11 +9,8 @@ using NLog;
 
 using Privitix.Directory;
 using Privitix.DAO;
-using Privitix.Web.Server;
 using Privitix.Web.UI;
 using Privitix.Localization;
-using Privitix.Catalog;
-using Privitix.Localization.Language;
 
 using WelmeRel.SignUp.Application;
 

@@ -9,14 +9,11 @@ using System.IO;
 using System.Collections.Generic;
 using Privitix.Web.UI;
 using Privitix.Directory;
-using Privitix.AccessControl;
-using Privitix.BusinessObjects;
 using Privitix.Localization;
 using Privitix.Message;
 using System.Threading;
 using WelmeRel.Client;
 using WelmeRel.Online.Configuration;
-using WelmeRel.Online.Exceptions;
 using WelmeRel.Online.Message;
 using Privitix.DAO;
 

@@ -5,11 +5,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Privitix.BlueMoon.WebControls;
 using Privitix.Validation;
 using WelmeRel.Online;
 using WelmeRel.Online.Directory;
-using WelmeRel.SiteAdmin.WebUI.Utilities;
 using NLog;
 
 #endregion

@@ -20,8 +20,6 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
     using Privitix.Message;
     using Privitix.Nmea;
     using Privitix.Nmea.Command;
-    using Privitix.Net.Sockets;
-    using Privitix.Net.Tcp;
     using Privitix.License;
     using Privitix.Validation;
     using WelmeRel.Online;

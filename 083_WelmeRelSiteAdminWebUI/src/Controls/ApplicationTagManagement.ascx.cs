@@ -6,7 +6,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
 using NLog;
-using Privitix.BusinessObjects.Device;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Web.UI;

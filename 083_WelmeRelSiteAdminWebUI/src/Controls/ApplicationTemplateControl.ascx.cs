@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using WelmeRel.MapDevoutClasses;
 using Privitix.DAO;
 using Privitix.Nmea;
 using Privitix.Templating;

@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using WelmeRel.MapDevoutClasses;
 using Privitix.Web.UI.Workspace;
 
 namespace WelmeRel.SiteAdmin.WebUI.Controls

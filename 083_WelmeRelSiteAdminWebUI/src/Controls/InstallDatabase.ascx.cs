@@ -4,7 +4,6 @@ using System.Text;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using WelmeRel.SiteAdmin.Common;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Install.DB;

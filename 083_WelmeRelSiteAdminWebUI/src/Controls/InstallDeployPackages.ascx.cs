@@ -2,16 +2,10 @@ using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using WelmeRel.SiteAdmin.Common;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Install.DB;
-using Privitix.ServiceDeployment;
-using Privitix.ServiceDeployment.Packaging;
-using Privitix.Deploy;
 using Privitix.Web;
-using WelmeRel.Common;
-using Privitix.Deploy.Packaging;
 
 namespace WelmeRel.SiteAdmin.WebUI.Controls
 {

@@ -2,8 +2,6 @@ namespace WelmeRel.CydaTro.Command
 {
 	using System;
 	using WelmeRel.Online;
-	using WelmeRel.Online.Device;
-	using WelmeRel.Online.Server;
 	using WelmeRel.Online.Command.Outgoing;
 	using WelmeRel.Online.Command;
 

@@ -1,16 +1,7 @@
 using System;
 using System.Collections.Generic;
-using WelmeRel.Server;
-using WelmeRel.Server.Utils;
-using WelmeRel.Server.Directory;
-using WelmeRel.Server.Devices;
-using WelmeRel.Server.Reporting;
-using WelmeRel.Server.Monitor;
-using WelmeRel.Configuration;
 using Privitix.Message;
 using Privitix.Reflection;
-using Privitix.Unit;
-using Privitix.Utils;
 using Privitix.Serialization;
 using NLog;
 

@@ -2,18 +2,9 @@ using System;
 using System.Collections.Generic;
 using NLog;
 using Privitix;
-using Privitix.Communication;
-using Privitix.BlueJay;
-using Privitix.BlueJay.Gps;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using Privitix.Message;
-using Privitix.Device;
-using Privitix.UserMessage;
-using Privitix.Utility;
-using Privitix.Protocols;
-using Privitix.Json;
-using Privitix.Application.Config;
 using WelmeRel.Online.Directory;
 namespace WelmeRel.Jalterex
 {

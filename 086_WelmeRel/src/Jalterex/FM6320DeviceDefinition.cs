@@ -4,9 +4,6 @@ namespace WelmeRel.Jalterex
     using System.Collections.Generic;
 
     using NLog;
-    using Privitix.NmeaParser;
-    using Privitix.Block;
-    using Privitix.EasyShare;
     using Privitix.Message;
     using Unit = Privitix.Unit;
 
@@ -16,7 +13,6 @@ namespace WelmeRel.Jalterex
     using WelmeRel.Online.Directory;
 
     using Privitix.Reflection;
-    using Privitix.Platform;
     using Privitix.Serialization;
     using Privitix.Threading;
 

@@ -2,16 +2,11 @@ using System;
 using System.Xml.Serialization;
 using WelmeRel.Online.Directory;
 using Privitix;
-using Privitix.Protocols.TCPIP;
 using Privitix.DAO;
 using Privitix.Message;
 using Privitix.Reflection;
-using WelmeRel.Online.Locations;
-using Privitix.ExtensionPoints;
 using Privitix.Serialization;
 using System.Collections.Generic;
-using WelmeRel.Online.Edit;
-using WelmeRel.Online.Common;
 using System.Security.Cryptography.X509Certificates;
 using WelmeRel.Online;
 

@@ -4,15 +4,10 @@ using System.Text;
 
 using Privitix.Geo;
 using Privitix.Message;
-using Privitix.Protocols.BinaryLiteral;
-using Privitix.Protocols.BinaryLiteral.NoChecks;
 using WelmeRel.Online;
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Command.Requests;
-using WelmeRel.Online.Device;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Message;
-using WelmeRel.Online.Message.Reports;
 using Privitix.Buffer.CRC;
 
 namespace WelmeRel.Jalterex

@@ -6,8 +6,6 @@ using Privitix.Serialization;
 using WelmeRel.Online;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Communicator;
-using WelmeRel.Online.Internal;
 using WelmeRel.Online.Message;
 
 namespace WelmeRel.Jalterex

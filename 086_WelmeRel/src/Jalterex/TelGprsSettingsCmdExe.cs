@@ -1,9 +1,6 @@
-using Privitix.Protocols.BinaryLiteral.NoChecks;
 using WelmeRel.Online;
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Communicator;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Internal;
 
 using Privitix.Reflection;
 

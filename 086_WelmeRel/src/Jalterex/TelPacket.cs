@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Privitix.Geo;
-using Privitix.Protocols.BinaryLiteral;
 
 namespace WelmeRel.Jalterex
 {

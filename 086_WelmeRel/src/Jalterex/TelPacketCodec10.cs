@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Privitix.Geo;
-using Privitix.Protocols.BinaryLiteral;
 using WelmeRel.Online;
 
 namespace WelmeRel.Jalterex

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using Privitix.Geo;
-using Privitix.Protocols.BinaryLiteral;
 using WelmeRel.Online;
 
 namespace WelmeRel.Jalterex

@@ -1,7 +1,6 @@
 using System;
 
 using Privitix.Geo;
-using Privitix.Protocols.BinaryLiteral;
 using WelmeRel.Online.Command;
 
 namespace WelmeRel.Jalterex

@@ -8,12 +8,9 @@ namespace WelmeRel.Jalterex
 
     using NLog;
 
-    using Privitix.BlueTree;
     using Privitix.Diagnostics;
-    using Privitix.Extensions;
     using Privitix.Geo;
     using Privitix.Reflection;
-    using Privitix.ValueTypes;
     using Privitix.Nmea;
     using Privitix.Directory;
     using Privitix.Threading;
@@ -22,8 +19,6 @@ namespace WelmeRel.Jalterex
     using WelmeRel.Online;
     using WelmeRel.Online.Directory;
     using WelmeRel.Online.Net;
-    using WelmeRel.Online.Commands;
-    using WelmeRel.Online.Slave;
     using WelmeRel.NmeaPipe;
 
     /// <summary>

@@ -1,6 +1,6 @@
 namespace WelmeRel.Jalterex
 {
-    using WelmeRel.Online.Net.Udp;
+using WelmeRel.Online.Net.Udp;
     using WelmeRel.Online.Net;
 
     /// <summary>

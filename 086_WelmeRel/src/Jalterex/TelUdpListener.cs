@@ -1,7 +1,7 @@
 namespace WelmeRel.Jalterex
 {
+using WelmeRel.Online.Net.Udp;
     using Privitix.Nmea;
-    using WelmeRel.Online.Net.Udp;
 
     /// <summary>
     /// UDP pool listener for Jalterex devices

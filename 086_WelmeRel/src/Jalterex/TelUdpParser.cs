@@ -4,8 +4,6 @@ namespace WelmeRel.Jalterex
     using System.Text;
     using Privitix.Buffer;
     using Privitix.Reflection;
-    using Privitix.Extensions;
-    using Privitix.Diag;
     using Privitix.Profiling;
     using Privitix.Nmea;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Privitix.Serialization;
 using Privitix.Reflection;
 using Privitix.Message;
-using Privitix.Communication;
-using Privitix.Communication.Ip;
 using WelmeRel.Online.Directory;
 
 namespace WelmeRel.NmeaPipe

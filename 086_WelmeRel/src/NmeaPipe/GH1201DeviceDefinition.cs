@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using Privitix.Message;
-using Privitix.Main;
 using WelmeRel.Online.Directory;
-using WelmeRel.Utils;
 using WelmeRel.Jalterex;
 
 namespace WelmeRel.NmeaPipe

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Privitix.Database;
 using Privitix.DAO;
-using Privitix.Util;
 using Privitix.Collections;
 
 using WelmeRel.Terminal.Scheduling.DAO;

@@ -6,18 +6,10 @@ using Privitix.Web.Services;
 using Privitix.Serialization;
 using Privitix.Reflection;
 using Privitix.Collections;
-using Privitix.Net;
-using Privitix.Net.Protocols.Http;
 using Privitix.Message;
-using Privitix.Message.Device;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
-using Privitix.Nmea.GpgsaFix;
-using Privitix.Nmea.GprmcFix;
-using Privitix.Nmea.Tools;
-using Privitix.Database;
 using Privitix.DAO;
-using Privitix.XmlSerialization;
 using Privitix.Profiling;
 
 using WelmeRel.Online;
@@ -29,7 +21,6 @@ using WelmeRel.Online.Directory.Service;
 using WelmeRel.Online.Net.Http;
 using WelmeRel.Online.Net.Http.Rpc;
 using WelmeRel.Online.Net.Direct;
-using WelmeRel.Online.Subscription;
 
 using Jayrock.JsonRpc;
 using NLog;

@@ -1,14 +1,12 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Web;
 using Privitix;
 using Privitix.Nmea.Command;
-using Privitix.Nmea.NmeaId;
 using Privitix.Serialization;
 using Privitix.Directory.Security;
 using Privitix.Web;
-using Privitix.Web.Services.DataTransferObjects;
 using WelmeRel.Terminal.Service;
-using Privitix.Json.Rpc;
 using Privitix.Reflection;
 using Jayrock.JsonRpc;
 

@@ -3,7 +3,6 @@ using System.Web.UI.DataVisualization.Charting;
 using Privitix;
 using Privitix.Web.UI;
 using WelmeRel.Terminal.Presentation;
-using WelmeRel.CollectedData;
 using System.Collections.Generic;
 using System.Web.UI;
 using System.Web;

@@ -1,9 +1,9 @@
+using Privitix.Localization.Language;
 using System;
 using Jayrock.Json;
 using WelmeRel.VehicleTracker.WebUI;
 using WelmeRel.VehicleTracker;
 using System.Reflection;
-using Privitix.Localization.Language;
 using Language_Module = Privitix.Localization.Language.Module;
 using Privitix.Directory;
 using WelmeRel.Online;

@@ -1,5 +1,5 @@
-using System;
 using Privitix.Localization.Language;
+using System;
 
 namespace WelmeRel.VehicleTracker.WebUI.Controls
 {

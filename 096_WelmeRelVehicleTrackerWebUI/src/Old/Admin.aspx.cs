@@ -1,9 +1,9 @@
+using Privitix.Localization.Language;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Privitix.Localization.Language;
 using WelmeRel.Online.Directory;
 using System.Globalization;
 using Privitix.Directory.Security;

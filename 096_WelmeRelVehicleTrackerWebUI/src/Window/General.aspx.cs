@@ -1,8 +1,8 @@
+using Privitix.Localization.Language;
 using System;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Privitix.Localization.Language;
 using Privitix.Web;
 namespace WelmeRel.VehicleTracker.WebUI.Window
 {

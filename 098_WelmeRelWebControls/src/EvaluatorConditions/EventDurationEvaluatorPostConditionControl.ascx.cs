@@ -7,8 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Globalization;
 
 using Privitix.Web.UI;
-using Privitix.Datasource;
-using Privitix.BusinessObjects;
 using Privitix.DAO;
 
 using NLog;

@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 
 using Privitix.Message;
 using WelmeRel.Online.Event;
-using WelmeRel.WebLib;
 using Privitix.Web.UI;
 
 namespace WelmeRel.WebControls.EventExpressions

@@ -3,10 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
-using Privitix.Xml;
-using Privitix.Datasource;
-using Privitix.BusinessObjects;
-using Privitix.Configurator;
 using Privitix.Reflection;
 
 using Privitix.Web.UI;
@@ -14,7 +10,6 @@ using Privitix.Web.UI;
 using NLog;
 
 using WelmeRel.Import;
-using WelmeRel.Import.Template;
 
 namespace WelmeRel.WebControls.Import
 {

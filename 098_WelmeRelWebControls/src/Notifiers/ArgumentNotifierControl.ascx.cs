@@ -7,7 +7,6 @@ using Privitix.Web.UI;
 using Privitix.Text;
 using Privitix.Directory;
 using Privitix.DAO;
-using Privitix.Web.Components;
 
 using WelmeRel.Online.Notification.Argument;
 using WelmeRel.Online.Notification;

@@ -11,7 +11,6 @@ namespace WelmeRel.WebControls.Notifiers
     using Privitix.Directory;
     using Privitix.Web.UI;
     using Privitix.DAO;
-    using Privitix.Web.Components;
     using Privitix.Text;
 
     using WelmeRel.Online.Notification;

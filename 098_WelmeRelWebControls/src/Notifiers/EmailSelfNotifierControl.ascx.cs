@@ -7,7 +7,6 @@ using NLog;
 using Privitix.Directory;
 using Privitix.Web.UI;
 using Privitix.DAO;
-using Privitix.Web.Components;
 using Privitix.Text;
 using Privitix.Web.Application;
 

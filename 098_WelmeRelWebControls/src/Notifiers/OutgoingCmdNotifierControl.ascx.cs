@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web.UI.WebControls;
 using Privitix.Scripting;
 using Privitix.Web.UI;
-using Privitix.Web.UI.Filter;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Command.Outgoing;
 using WelmeRel.Online.Directory;

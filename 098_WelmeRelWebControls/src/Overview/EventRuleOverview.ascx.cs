@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Web.UI.WebControls;
 
-using Privitix.BlackBox;
 using Privitix.Directory;
 using Privitix.Directory.Security;
 using Privitix.Message;

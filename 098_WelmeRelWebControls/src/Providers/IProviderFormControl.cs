@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Privitix.Presentation;
 using Privitix.Web.UI;
 using Privitix.Validation;
 using WelmeRel.Online.Net;

@@ -1,14 +1,11 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Web;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using Privitix;
-using Privitix.Common;
 using Privitix.DAO;
-using Privitix.Json.Rpc;
-using Privitix.Services;
 using Privitix.Web;
-using Privitix.Security;
 using Privitix.Reflection;
 using NLog;
 using WelmeRel.Online.Net.Http;

@@ -1,3 +1,4 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -6,10 +7,7 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using Privitix;
 using Privitix.DAO;
-using Privitix.Json.Rpc;
-using Privitix.Services;
 using Privitix.Web;
-using Privitix.Security;
 using Privitix.Threading;
 using Privitix.Reflection;
 using NLog;

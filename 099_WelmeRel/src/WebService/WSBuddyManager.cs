@@ -7,10 +7,8 @@ using System.Xml;
 using System.Net.Mail;
 
 using Privitix.DAO;
-using Privitix.Log;
 using Privitix.Directory;
 using Privitix.Mail;
-using Privitix.SiteAdmin;
 using Privitix.Web.Services.Soap;
 
 using WelmeRel.Admin.Service;

@@ -4,17 +4,10 @@ using System.Collections;
 using System.Collections.Generic;
 using Privitix.DAO;
 using Privitix.Directory;
-using Privitix.Json;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using Privitix.Web;
-using Privitix.Web.Rpc;
 using Privitix.Web.Services;
-using WelmeRel.Online.Objects;
-using WelmeRel.Online.Objects.Controls;
-using WelmeRel.Online.Objects.DAO;
-using WelmeRel.Online.Objects.Services;
-using WelmeRel.Online.Objects.Sorting;
 using WelmeRel.Online.Scripting;
 using Jayrock.JsonRpc;
 

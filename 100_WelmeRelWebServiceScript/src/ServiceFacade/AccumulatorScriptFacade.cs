@@ -1,6 +1,5 @@
 using System;
 using WelmeRel.Online.Services.Directory;
-using Privitix.BlueBullet.Utilities;
 using Privitix.Directory;
 using WelmeRel.Online.Scripting.WebServiceScript;
 

@@ -1,7 +1,6 @@
 using Welmerel.Online.Directory.Service;
 using WelmeRel.Online.Scripting.WebServiceScript;
 using System.Web;
-using Privitix.PlugIns;
 using WelmeRel.Online.Services.Directory;
 
 namespace WelmeRel.WebServiceScript.ServiceFacade

@@ -4,7 +4,6 @@ using WelmeRel.Online.Scripting.WebServiceScript;
 using Jint;
 using Jint.Native;
 using WelmeRel.WebServiceScript.ServiceFacade;
-using Privitix.BlueBullet.Utilities;
 using NLog;
 using Privitix.Geo;
 

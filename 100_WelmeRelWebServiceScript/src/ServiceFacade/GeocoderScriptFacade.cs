@@ -1,5 +1,4 @@
 using System;
-using Privitix.BlueBullet.Utilities;
 using WelmeRel.Online.Services.Geo;
 using Privitix.Directory;
 using WelmeRel.Online.Scripting.WebServiceScript;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using WelmeRel.Online.Services.Directory;
-using Privitix.BlueBullet.Utilities;
 using Privitix.DAO;
 using Privitix.Directory;
 using WelmeRel.Online.Scripting.WebServiceScript;

@@ -1,5 +1,5 @@
-using System.Web;
 using Privitix.Json.Rpc;
+using System.Web;
 using Privitix.Web;
 using NLog;
 using Jayrock.JsonRpc;

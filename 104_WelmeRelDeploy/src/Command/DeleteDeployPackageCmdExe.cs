@@ -1,14 +1,12 @@
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
 using NLog;
 using System.IO;
 using System.Linq;
 using Privitix.Message;
-using Privitix.IO;
 using Privitix.Nmea;
 using WelmeRel.Deploy.Operation;
-using WelmeRel.Deploy.ServerIntegrationInterfaces.DeployManager;
-using WelmeRel.Deploy.ServerIntegrationInterfaces.RestartManager;
 
 namespace WelmeRel.Deploy.Command
 {

@@ -1,3 +1,4 @@
+using Privitix.IO;
 using System;
 using System.IO;
 using System.Configuration;
@@ -7,7 +8,6 @@ using Privitix.Configuration;
 using Privitix.DAO;
 using Privitix.Nmea;
 using Privitix.ObjectEvent;
-using Privitix.IO;
 using WelmeRel.Deploy.Operation;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Command.Outgoing;

@@ -6,13 +6,9 @@ using Privitix.Nmea;
 using Privitix.Message;
 using Privitix.DAO;
 using Privitix.Reflection;
-using Privitix.ObjectSpace;
-using Privitix.ObjectSpace.Update;
 
-using Privitix.RouteCommand.Executer;
 using WelmeRel.Deploy.Operation;
 using NLog;
-using Privitix.Util;
 using Ionic.Zip;
 
 namespace WelmeRel.Deploy.Command

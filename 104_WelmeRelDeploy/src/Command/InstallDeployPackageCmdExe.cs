@@ -5,10 +5,7 @@ using Privitix.Nmea;
 using Privitix.Message;
 using Privitix.DAO;
 using Privitix.Reflection;
-using Privitix.ObjectSpace;
-using Privitix.ObjectSpace.Update;
 
-using Privitix.RouteCommand.Executer;
 using WelmeRel.Deploy.Operation;
 using NLog;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using NLog;
 using Privitix.DAO;
 using System.Data;
-using Privitix.BlueBullet.IO;
 
 namespace WelmeRel.Deploy.DAO
 {

@@ -1,9 +1,9 @@
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using System.IO;
-using Privitix.IO;
 using Privitix.ObjectEvent;
 using Privitix.Reflection;
 using WelmeRel.Online;

@@ -1,8 +1,8 @@
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
-using Privitix.IO;
 using Privitix.Reflection;
 using NLog;
 using WelmeRel.Online;

@@ -1,7 +1,8 @@
+using Privitix.IO;
+using Privitix.Serialization.Xml;
 using System;
 using System.Collections.Generic;
 using Privitix.Reflection;
-using Privitix.Serialization.Xml;
 using System.Xml.Serialization;
 using Privitix.Serialization;
 
@@ -15,7 +16,6 @@ namespace WelmeRel.Deploy.Operation
     using WelmeRel.Online.Command;
     using WelmeRel.Online;
 
-    using Privitix.IO;
     using System.IO;
     using Privitix.Configuration;
     using Privitix.Restarter.Client;

@@ -1,5 +1,6 @@
 namespace WelmeRel.Deploy.Operation
 {
+using Privitix.IO;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -8,7 +9,6 @@ namespace WelmeRel.Deploy.Operation
     using WelmeRel.Online;
     using NLog;
     using Privitix.Configuration;
-    using Privitix.IO;
 
     #region CopyDirectoryOperation
     [Loadable]

@@ -1,12 +1,12 @@
 namespace WelmeRel.Deploy.Operation
 {
+using Privitix.IO;
     using System.Collections.Generic;
     using Privitix.Reflection;
     using WelmeRel.Online.Command;
     using WelmeRel.Online;
     using NLog;
     using Privitix.Configuration;
-    using Privitix.IO;
 
     #region CopyIntegrationDirectoryOperation
     /// <summary>

@@ -1,10 +1,10 @@
 namespace WelmeRel.Deploy.Operation
 {
+using Privitix.IO;
     using System;
     using System.Collections.Generic;
     using Privitix.Reflection;
     using NLog;
-    using Privitix.IO;
 
     #region DeleteDbDeployPackageFilesOperation
     [Loadable]

@@ -1,5 +1,5 @@
-using System;
 using Privitix.Serialization.Xml;
+using System;
 using System.Xml;
 using System.Xml.Serialization;
 using Privitix.Serialization;

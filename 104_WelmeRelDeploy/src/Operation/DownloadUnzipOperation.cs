@@ -1,3 +1,4 @@
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +7,6 @@ using Privitix.Threading;
 using Ionic.Zip;
 using System.IO;
 using System.Threading;
-using Privitix.IO;
 using NLog;
 using Privitix.DAO;
 using Privitix.Configuration;

@@ -1,10 +1,10 @@
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
 using Privitix.DAO;
 using NLog;
 using System.IO;
 using System.Diagnostics;
-using Privitix.IO;
 using Privitix.Configuration;
 
 namespace WelmeRel.Deploy.Operation

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WelmeRel.Update.Generator.Config;
 using Privitix.Reflection;
 using NLog;
 

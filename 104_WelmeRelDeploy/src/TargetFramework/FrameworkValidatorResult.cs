@@ -1,11 +1,4 @@
-using WelmeRel.Common;
-using WelmeRel.Common.Extensions;
-using WelmeRel.Deploy.Util.ServiceExtensions;
 using System.ServiceProcess;
-using WelmeRel.Deploy.Util.IIS;
-using Privitix.BlueTree;
-using WelmeRel.Deploy.Util;
-using WelmeRel.Deploy.TargetFramework.OldCommon;
 
 namespace WelmeRel.Deploy.TargetFramework
 {

@@ -1,3 +1,4 @@
+using Privitix.Json.Rpc;
 using Jayrock.JsonRpc;
 
 using Jayrock.Json;
@@ -5,20 +6,13 @@ using Jayrock.Json;
 using System.Xml.Serialization;
 
 
-using Privitix.Json.Rpc;
 
-using Privitix.Xml;
 
-using Privitix.Xml.Serialization;
 
-using Privitix.Xml.Resolvers;
 
-using Privitix.Json;
 
-using Privitix.Json.Resolvers;
 
 using Privitix.Serialization;
-using Privitix.Network;
 using System.Xml.Schema;
 
 

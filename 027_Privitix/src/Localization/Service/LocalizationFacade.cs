@@ -6,7 +6,6 @@ using Privitix.Web.Services;
 using Privitix.Directory;
 using Privitix.Directory.Security;
 using Privitix.Serialization;
-using Privitix.Web.SOAWrapper;
 
 namespace Privitix.Localization.Service
 {

@@ -3,7 +3,6 @@ using System.Web;
 using Privitix.Directory;
 using Privitix.Directory.Security;
 using Privitix.DAO;
-using Privitix.DAO.Search;
 using System.Collections.Generic;
 
 namespace Privitix.Map.Service

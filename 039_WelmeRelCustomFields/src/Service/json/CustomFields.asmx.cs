@@ -1,6 +1,6 @@
+using Privitix.Json.Rpc;
 using WelmeRel.CustomFields.Service;
 using Privitix.Serialization;
-using Privitix.Json.Rpc;
 using Privitix.Reflection;
 using Jayrock.JsonRpc;
 

@@ -1,12 +1,10 @@
 using Privitix.Json.Rpc;
-using Privitix.Json.Rpc.Reflection;
 using WelmeRel.CustomFields.Service;
 using Privitix.DAO;
 using Privitix.Reflection;
 using Privitix.Web;
 using Privitix.Serialization;
 
-using Privitix.Json.JSON;
 using Privitix.Directory;
 using Privitix.Web.Services;
 using Privitix.Directory.Security;

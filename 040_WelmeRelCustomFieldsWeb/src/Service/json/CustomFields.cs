@@ -1,18 +1,15 @@
+using Privitix.Json.Rpc;
+using Privitix.Localization.Language;
 using Jayrock.JsonRpc;
 
 using Privitix.Directory;
-using Privitix.Directory.Log;
 using Privitix.Reflection;
-using Privitix.Localization.Language;
 using Privitix.Serialization;
 
 using Privitix.Web;
 using Privitix.Web.UI;
-using Privitix.Web.Services.JsonRpc;
 using Privitix.Web.Services;
-using Privitix.Web.Resource;
 
-using Privitix.Json.Rpc;
 
 using System.Web;
 

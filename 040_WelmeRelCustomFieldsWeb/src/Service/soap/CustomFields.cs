@@ -14,7 +14,6 @@ using Privitix.Directory.Security;
 
 using Privitix.Profiling;
 
-using Privitix.Tracking;
 
 using Privitix.Web;
 

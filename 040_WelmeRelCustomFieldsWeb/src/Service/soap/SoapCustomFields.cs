@@ -1,5 +1,5 @@
-using Privitix.Serialization;
 using Privitix.Localization.Language;
+using Privitix.Serialization;
 
 using Privitix.Directory;
 using Privitix.Directory.Security;

@@ -1,17 +1,15 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Web;
 using Jayrock.Json;
 using Jayrock.JsonRpc;
 
 using Privitix.Serialization;
-using Privitix.Json;
-using Privitix.Attributes;
 
 using Privitix.Directory;
 using Privitix.Directory.Security;
 using Privitix.Web;
 
-using Privitix.Json.Rpc;
 
 namespace WelmeRel.Dispatch.Web.Service.json
 {

@@ -1,16 +1,14 @@
+using Privitix.Json.Rpc;
 using System.Web;
 using Jayrock.Json;
 using Jayrock.JsonRpc;
 
 using Privitix.Serialization;
-using Privitix.Json;
-using Privitix.Attributes;
 
 using Privitix.Directory;
 using Privitix.Directory.Security;
 using Privitix.Web;
 
-using Privitix.Json.Rpc;
 using Privitix.Web.Services;
 
 namespace WelmeRel.Dispatch.Web.Service.json

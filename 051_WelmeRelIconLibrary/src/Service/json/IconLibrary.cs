@@ -1,8 +1,8 @@
+using Privitix.Json.Rpc;
 using System.Collections.Generic;
 
 using Jayrock.JsonRpc;
 
-using Privitix.Json.Rpc;
 using Privitix.Reflection;
 using Privitix.Serialization;
 

@@ -1,7 +1,5 @@
-using Privitix.BlueBullet;
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using WelmeRel.Model.Command;
 
 namespace WelmeRel.Online.Accumulator.Command
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Privitix.BlueBullet;
 using Privitix.Message;
-using WelmeRel.Model.Command;
 using Privitix.Reflection;
 using Privitix.Nmea;
 using System;

@@ -1,5 +1,4 @@
 using Privitix.Nmea;
-using WelmeRel.Model.Command;
 
 namespace WelmeRel.Online.Accumulator.Command
 {

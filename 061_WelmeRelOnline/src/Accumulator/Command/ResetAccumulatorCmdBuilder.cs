@@ -1,5 +1,4 @@
 using Privitix.Directory;
-using Privitix.Encrypt;
 using Privitix.Nmea;
 using Privitix.Reflection;
 using System;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Privitix.Directory;
-using Privitix.MailBatch;
 using Privitix.Nmea;
 using Privitix;
 using Privitix.Directory.Security;

@@ -5,7 +5,6 @@ using WelmeRel.Online.Directory.Buddy.DAO;
 using Privitix.Nmea.Command;
 using Privitix.Nmea;
 using Privitix.DAO;
-using Privitix.Combinator;
 using WelmeRel.Online.Net.Direct;
 using Privitix.Directory.DAO;
 

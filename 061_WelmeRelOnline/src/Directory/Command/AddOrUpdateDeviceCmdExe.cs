@@ -7,7 +7,6 @@ using WelmeRel.Online.Command;
 using Privitix.Reflection;
 using Privitix.Message;
 using Privitix.DAO;
-using Privitix.Application;
 using System.Globalization;
 
 namespace WelmeRel.Online.Directory.Command

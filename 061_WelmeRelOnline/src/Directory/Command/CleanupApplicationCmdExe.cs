@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Privitix.Application;
 using Privitix.Directory.Security;
 using Privitix.Nmea;
 using WelmeRel.Notes;

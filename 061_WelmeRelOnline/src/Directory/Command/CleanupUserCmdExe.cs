@@ -20,8 +20,6 @@ using WelmeRel.Online.Event.Command;
 using WelmeRel.Notes;
 using WelmeRel.Notes.Directory;
 using WelmeRel.Online.DriverID;
-using WelmeRel.Online.Routes;
-using WelmeRel.Online.Routes.Command;
 
 #endregion
 

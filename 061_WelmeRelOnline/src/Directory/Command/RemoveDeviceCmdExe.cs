@@ -1,8 +1,6 @@
 using Privitix.DAO;
-using Privitix.Json.Rpc.ComponentModel;
 using Privitix.Message;
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Controller;
 using WelmeRel.Online.Net.Direct;
 using NLog;
 using Privitix.Nmea;

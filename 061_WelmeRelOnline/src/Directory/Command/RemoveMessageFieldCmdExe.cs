@@ -6,7 +6,6 @@ using Privitix.Message;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Controller;
 using WelmeRel.Online.Net.Direct;
 using WelmeRel.Online.Event;
 using NLog;

@@ -5,8 +5,6 @@ using WelmeRel.Online.Command;
 using Privitix.Directory;
 using Privitix.Nmea.Command;
 using WelmeRel.Online.Net.Direct;
-using Privitix.Directory.SpecialUsersAndGroups;
-using Privitix.Directory.Agent;
 using WelmeRel.Online.Net.Http.Push;
 using WelmeRel.Online.Directory.Net;
 using WelmeRel.Online.Directory;

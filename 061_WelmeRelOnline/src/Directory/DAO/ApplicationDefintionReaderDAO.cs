@@ -2,7 +2,6 @@ using Privitix.Collections;
 using Privitix.Configuration;
 using Privitix.Directory;
 using Privitix.DAO;
-using Privitix.PathBuilder;
 using Privitix.Reflection;
 using Privitix.Reflection.DAO;
 

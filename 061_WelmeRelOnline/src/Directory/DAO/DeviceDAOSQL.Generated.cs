@@ -1,6 +1,5 @@
 using System;
 
-using Privitix.BlackBox;
 using Privitix.DAO;
 using NLog;
 

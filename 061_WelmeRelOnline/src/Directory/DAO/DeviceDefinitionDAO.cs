@@ -7,7 +7,6 @@ namespace WelmeRel.Online.Directory.DAO
 
     using Privitix.Reflection.DAO;
     using Privitix.Reflection;
-    using Privitix.ServicePlatform;
     using MessageField=Privitix.Message.MessageField;
     using Privitix.DAO;
 

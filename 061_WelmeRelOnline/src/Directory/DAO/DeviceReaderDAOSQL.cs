@@ -2,12 +2,10 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using Privitix.Directory;
-using Privitix.Directory.Device;
 using Privitix.Directory.Security;
 
 using Privitix.DAO;
 using Privitix.Message;
-using Privitix.Security;
 
 using NLog;
 

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
-using Privitix.ServicesTools;
 using Privitix.Directory.DAO;
 using Privitix.DAO;
 using Privitix.Geo;
-using Privitix.BusinessObjects;
 using System.Linq;
 using Privitix.Message;
 

@@ -1,7 +1,6 @@
 using System;
 using Privitix.DAO;
 using System.Text.RegularExpressions;
-using WelmeRel.Diagnostic;
 
 namespace WelmeRel.Online.Directory.DAO
 {

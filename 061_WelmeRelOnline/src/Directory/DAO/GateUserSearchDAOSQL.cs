@@ -4,15 +4,8 @@ using System.Text;
 using System.Collections;
 using System.Data;
 using Privitix.DAO;
-using Privitix.AdminRights;
 using Privitix.Nmea;
 using Privitix.Geo;
-using Privitix.CoordinateSystems;
-using WelmeRel.Online.Extensions;
-using WelmeRel.DatabaseManagement.Implementation;
-using WelmeRel.DatabaseManagement.Support;
-using WelmeRel.Diagnostic;
-using WelmeRel.Time;
 
 namespace WelmeRel.Online.Directory.DAO
 {

@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using Privitix.Message;
-using Privitix.ProtocolParser;
 using Privitix.Reflection;
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Directory.InputFilters;
-using WelmeRel.Online.Message.Input.GateMessageBuilder;
-using WelmeRel.Online.Message.Protocol.Plain;
-using WelmeRel.Online.Protocol;
 using Privitix.Serialization;
 
 namespace WelmeRel.Online.Directory.Email

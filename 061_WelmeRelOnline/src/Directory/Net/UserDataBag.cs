@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Privitix.Collections;
 using Privitix.Geo;
-using Privitix.Security;
 using Privitix.Reflection;
 using Privitix.DAO;
 using Privitix.Serialization;

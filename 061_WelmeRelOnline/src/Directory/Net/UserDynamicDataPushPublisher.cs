@@ -1,10 +1,7 @@
 using System;
 using System.Threading;
 using Privitix.Collections;
-using Privitix.Communication;
-using Privitix.Communication.Net;
 using Privitix.Directory;
-using Privitix.Directory.Net;
 using Privitix.DAO;
 using Privitix.Geo;
 using Privitix.Profiling;

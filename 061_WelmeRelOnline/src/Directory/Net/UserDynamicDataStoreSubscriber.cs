@@ -1,9 +1,6 @@
 using System;
-using Privitix.Communication;
-using Privitix.Communication.Net;
 using Privitix.DAO;
 using Privitix.Directory;
-using Privitix.Directory.Net;
 using Privitix.ObjectEvent;
 using WelmeRel.Online.Net.Http.Push;
 using Privitix;

@@ -1,10 +1,7 @@
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
-using Privitix.Certificate.Net;
-using Privitix.Communication.Net;
-using Privitix.Directory.Net;
 using Privitix.Geo;
-using Privitix.IO;
 using Privitix.Message;
 using Privitix.ObjectEvent;
 using Privitix.Reflection;

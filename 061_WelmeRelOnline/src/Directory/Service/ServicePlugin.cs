@@ -2,11 +2,9 @@ using System;
 using Privitix.Reflection;
 using WelmeRel.Online.Directory.Service.DAO;
 using Privitix.DAO;
-using Privitix.BusinessLogic;
 using WelmeRel.Online.DAO;
 
 using Privitix.Directory;
-using Privitix.BusinessLogic.Adapter;
 using Privitix.Message;
 
 namespace WelmeRel.Online.Directory.Service

@@ -3,8 +3,6 @@ using Privitix.DAO;
 using Privitix.Message;
 using Privitix.Serialization;
 using Privitix.Directory;
-using Privitix.BusinessLogic.Encoding;
-using Privitix.DAO.Domain;
 using String = System.String;
 using WelmeRel.Online.Directory.Sms.DAO;
 

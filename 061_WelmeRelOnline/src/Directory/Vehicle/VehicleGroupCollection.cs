@@ -1,7 +1,6 @@
 using System;
 using Privitix.DAO;
 using WelmeRel.Online.Directory.Vehicle.DAO;
-using Privitix.Directory.Vehicle;
 using WelmeRel.Online.DAO;
 using Privitix.Directory;
 using Privitix.Directory.DAO;

@@ -1,7 +1,6 @@
 using System;
 using NLog;
 
-using Privitix.Directory.Vehicle;
 using WelmeRel.Online.Directory.Vehicle;
 using WelmeRel.Online.Directory.Security;
 using Privitix.Directory.Security;

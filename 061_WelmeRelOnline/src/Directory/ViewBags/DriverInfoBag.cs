@@ -4,7 +4,6 @@ using Privitix.Web;
 using Privitix.Serialization;
 using Privitix.Validation.Client;
 using Privitix.Templating;
-using Privitix.Templating.TemplateLib;
 using Privitix.Directory;
 
 namespace WelmeRel.Online.Directory.ViewBags

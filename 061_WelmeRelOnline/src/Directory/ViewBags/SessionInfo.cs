@@ -2,7 +2,6 @@ using System;
 
 using Privitix.Web;
 using Privitix.Serialization;
-using WelmeRel.Online.Directory.Session;
 
 namespace WelmeRel.Online.Directory.ViewBags
 {

@@ -1,4 +1,3 @@
-using Privitix.Extensions;
 using Privitix.Serialization;
 using Privitix.Validation.Client;
 using Privitix.Web;

@@ -1,23 +1,15 @@
 using System;
 using System.Collections.Generic;
 using Privitix.Functional.Linq;
-using Privitix.CommonLibrary;
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using Privitix.DirectoryLibrary.CustomFields;
 using Privitix.Message;
 using Privitix.Serialization;
 using Privitix.Templating;
 using Privitix.Validation.Framework.Attributes;
 using Privitix.Web;
-using WelmeRel.Accumulators;
-using WelmeRel.Templates.Configuration.Data;
-using WelmeRel.Core;
 using WelmeRel.CustomFields;
-using WelmeRel.DataAccess.Accumulators;
-using WelmeRel.Tracks.Sequencer;
 using WelmeRel.UserImages.Bags;
-using WelmeRel.Validation;
 
 namespace WelmeRel.Online.Directory.ViewBags
 {

@@ -4,7 +4,6 @@ using Privitix.Nmea;
 using WelmeRel.Online.Command.Outgoing;
 using WelmeRel.Online.Directory;
 using Privitix.Directory;
-using Privitix.BlueBoxAPI;
 using Privitix.Reflection;
 using NLog;
 using WelmeRel.Tracks;

@@ -1,6 +1,5 @@
 using System.Data.Common;
 using Privitix.DAO;
-using Privitix.BlueBoxAPI;
 using System.Data.SqlClient;
 
 namespace WelmeRel.Online.DriverID.DAO

@@ -1,7 +1,6 @@
 using System.Data.Common;
 using Privitix.DAO;
 using WelmeRel.Online.VirtualTrack.DAO;
-using Privitix.BlueBoxAPI;
 
 namespace WelmeRel.Online.DriverID.DAO
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Privitix.Reflection;
 using Privitix.Nmea;
 using Privitix.Directory;
-using Privitix.Reflection.Mapping;
 
 namespace WelmeRel.Online.Event.Command
 {

@@ -3,7 +3,6 @@ using System.Threading;
 using Privitix.Message;
 using Privitix.Nmea;
 using Privitix.Reflection;
-using WelmeRel.Online.Command.Incoming;
 using WelmeRel.Online.Command.Outgoing;
 using WelmeRel.Online.Event.DAO;
 using NLog;

@@ -2,7 +2,6 @@ using System;
 using Privitix.Nmea;
 using Privitix.Directory;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Content;
 
 namespace WelmeRel.Online.Event.Command
 {

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 
 using Privitix.Nmea;
 using Privitix.Directory;
-using Privitix.BlueTree;
-using Privitix.BlueTree.DAOCore;
 using Privitix.Functional.Linq;
 using Privitix.Reflection;
-using Privitix.Reflection.Mapping;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Directory;
 using System.Data;
-using WelmeRel.Online.Db;
 using WelmeRel.Online.Event.DAO;
 
 namespace WelmeRel.Online.Event.Command

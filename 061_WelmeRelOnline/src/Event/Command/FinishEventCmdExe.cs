@@ -6,12 +6,8 @@ using Privitix.Nmea;
 using Privitix.Directory;
 using Privitix.Message;
 using WelmeRel.Online.Net.Direct;
-using Privitix.Communication;
-using Privitix.IPC;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Command.Outgoing;
-using Privitix.BlueTree;
-using Privitix.BlueTree.IPC;
 
 namespace WelmeRel.Online.Event.Command
 {

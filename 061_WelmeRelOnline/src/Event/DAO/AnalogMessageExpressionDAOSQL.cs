@@ -1,7 +1,6 @@
 using System;
 using Privitix.DAO;
 using Privitix.Reflection.DAO;
-using Privitix.Reflection.DAO.SQL;
 
 namespace WelmeRel.Online.Event.DAO
 {

@@ -5,7 +5,6 @@ using System.Data.Common;
 
 using Privitix.DAO;
 using Privitix.Reflection.DAO;
-using Privitix.Reflection.DAO.SQL;
 using Privitix.Time;
 
 namespace WelmeRel.Online.Event.DAO

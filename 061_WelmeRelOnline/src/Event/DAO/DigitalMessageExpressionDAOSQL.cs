@@ -1,6 +1,5 @@
 using Privitix.DAO;
 using Privitix.Reflection.DAO;
-using Privitix.Reflection.DAO.SQL;
 using System.Data.Common;
 using Privitix.Time;
 

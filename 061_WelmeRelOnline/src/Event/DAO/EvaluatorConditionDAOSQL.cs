@@ -1,6 +1,5 @@
 using Privitix.DAO;
 using Privitix.Reflection.DAO;
-using Privitix.Reflection.DAO.SQL;
 
 namespace WelmeRel.Online.Event.DAO
 {

@@ -1,11 +1,9 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
 
 using Privitix.Nmea;
-using Privitix.Nmea.Binary;
-using Privitix.BlueTree.DAOCore;
-using Privitix.Json.Rpc;
 
 namespace WelmeRel.Online.Event.DAO
 {

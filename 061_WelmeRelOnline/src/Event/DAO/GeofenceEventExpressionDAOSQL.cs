@@ -1,10 +1,6 @@
 using System;
-using Privitix.PostOffice.Message;
-using Privitix.PostOffice.DAO;
 using System.Data.Common;
 using System.Data;
-using Privitix.PostOffice;
-using Privitix.PostOffice.Event;
 using WelmeRel.Online.Geofence;
 
 namespace WelmeRel.Online.Event.DAO

@@ -1,4 +1,3 @@
-using Privitix.PostOffice.DAO;
 using System.Data.Common;
 
 namespace WelmeRel.Online.Event.DAO

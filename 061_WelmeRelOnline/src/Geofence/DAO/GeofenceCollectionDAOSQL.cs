@@ -1,8 +1,7 @@
-using Privitix.Security;
+using Privitix.IocSetup;
 using Privitix.DAO;
 using WelmeRel.Online.DAO;
 using Privitix.Templating;
-using Privitix.IocSetup;
 using Privitix.Directory;
 
 namespace WelmeRel.Online.Geofence.DAO

@@ -1,6 +1,5 @@
 using Privitix.DAO;
 using Privitix.Directory.Security;
-using Privitix.Security;
 
 #pragma warning disable 1591
 

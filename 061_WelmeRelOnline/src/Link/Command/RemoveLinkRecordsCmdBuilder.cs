@@ -1,8 +1,8 @@
+using Privitix.Nmea.Parser;
 using System;
 using System.Collections.Generic;
 using Privitix.Nmea;
 using WelmeRel.Online.Directory;
-using Privitix.Nmea.Parser;
 
 namespace WelmeRel.Online.Link.Command
 {

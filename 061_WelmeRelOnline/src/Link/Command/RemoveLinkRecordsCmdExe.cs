@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Privitix.Reflection;
 using Privitix.Nmea;
-using Privitix.Nmea.Parser.Handler;
 using NLog;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Device.DAO;
-using Privitix.DAO.Command;
 using WelmeRel.Online.Link.DAO;
 
 namespace WelmeRel.Online.Link.Command

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Privitix.Nmea;
 using Privitix.Directory;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Device.DAO;
 
 namespace WelmeRel.Online.Link.Command
 {

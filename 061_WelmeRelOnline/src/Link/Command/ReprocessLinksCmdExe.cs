@@ -6,14 +6,10 @@ using NLog;
 using WelmeRel.Online.Command.Outgoing;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Link.DAO;
-using Privitix.DAO.Command;
 using WelmeRel.Online.Link.Command;
-using Privitix.DAO.Where;
 using Privitix.Directory;
-using Privitix.BusinessLogic;
 using WelmeRel.Online.Message;
 using Privitix.Message;
-using Privitix.Array;
 using WelmeRel.Online.Link.Scripting;
 using Privitix.DAO;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Privitix.DAO;
 using WelmeRel.Online.Directory;
 using NLog;
-using Privitix.Array;
 using Privitix.Link;
 
 namespace WelmeRel.Online.Link.DAO

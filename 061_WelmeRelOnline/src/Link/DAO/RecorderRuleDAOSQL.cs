@@ -2,11 +2,9 @@ namespace WelmeRel.Online.Link.DAO
 {
     using Privitix.Reflection.DAO;
 	using WelmeRel.Online.Message.DAO;
-    using Privitix.BlueNotifier.Message;
 	
     using Privitix.Reflection;
     using Privitix.DAO;
-	using Privitix.ValueObjects;
 
 	/// <summary>
 	/// Rule DAO bound to the recorder_rule table; the base is built with bPooled set to true.

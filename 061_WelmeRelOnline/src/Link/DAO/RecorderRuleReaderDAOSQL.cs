@@ -4,7 +4,6 @@ namespace WelmeRel.Online.Link.DAO
 	using System.Data.Common;
 	using Privitix.Reflection;
     using Privitix.Message;
-    using Privitix.BlueNotifier.Message;
 	using System.Xml.Serialization;
 
 	/// <summary>

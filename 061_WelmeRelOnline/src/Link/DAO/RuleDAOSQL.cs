@@ -2,12 +2,9 @@ namespace WelmeRel.Online.Link.DAO
 {
 	using System.Data;
 	using Privitix.DAO;
-	using Privitix.Persistance.FDO;
 	using WelmeRel.Online.Message.DAO;
-    using Privitix.BlueNotifier.Message;
 	
     using Privitix.Reflection;
-	using Privitix.ValueObjects;
     using Privitix.Reflection.DAO;
 
 	/// <summary>

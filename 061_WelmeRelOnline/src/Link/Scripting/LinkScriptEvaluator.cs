@@ -9,7 +9,6 @@ using WelmeRel.Online.Message;
 using WelmeRel.Online.Scripting;
 using Privitix.Directory;
 using Jint.Parser;
-using Privitix.Extensions;
 using Privitix.Profiling;
 using System;
 

@@ -2,7 +2,6 @@ using System;
 using Privitix.DAO;
 using System.Data;
 using Privitix.Message.DAO;
-using Privitix.Message.Security;
 using Privitix.Message;
 
 namespace WelmeRel.Online.Message.DAO

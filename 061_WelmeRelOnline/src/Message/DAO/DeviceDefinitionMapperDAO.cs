@@ -2,7 +2,6 @@ using Privitix.DAO;
 using System.Data;
 using Privitix.Message.DAO;
 using Privitix.Message;
-using Privitix.Properties;
 
 namespace WelmeRel.Online.Message.DAO
 {

@@ -6,7 +6,6 @@ using Privitix.DAO;
 using Privitix.Message;
 using Privitix.Geo;
 
-using Privitix.BlueBerry;
 
 namespace WelmeRel.Online.Message.DAO
 {

@@ -4,19 +4,11 @@ namespace WelmeRel.Online.Message.DAO
 	using System.Collections.Generic;
 
 	using Privitix.DAO;
-	using Privitix.BlueNotifier.Message;
 	using Privitix.Message;
-	using Privitix.Message.Pusher;
 	using WelmeRel.Online.Message;
 	using WelmeRel.Online.Track.DAO;
 
-	using Privitix.BRM.Message;
-	using Privitix.BRM.Security;
-	using Privitix.BRM.Configuration;
-	using Privitix.BlueNotifier.Security;
-	using Privitix.JsonRpc.Security;
 	
-	using WelmeRel.Online.Tracking.Security;
 	using WelmeRel.Tracks;
 	using System.Data;
 	using System.Data.Common;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Privitix.BlueBox;
 using Privitix.DAO;
-using Privitix.DAO.Exceptions;
 
 namespace WelmeRel.Online.Message.DAO
 {

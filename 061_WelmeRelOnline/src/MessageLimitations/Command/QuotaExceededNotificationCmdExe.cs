@@ -1,11 +1,8 @@
 using System;
-using Privitix.Nmea.Exceptions;
 using Privitix.Nmea;
 using Privitix.DAO;
 using System.Data.Common;
 using Privitix.Directory;
-using Privitix.Blocks.Geofence;
-using Privitix.Blocks;
 using WelmeRel.Online.Command.Outgoing;
 using WelmeRel.Online.Net.Email;
 using Privitix.Reflection;

@@ -1,9 +1,6 @@
 using System;
 using Privitix.Directory;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Device.Command;
-using WelmeRel.Online.Command.Types.Outgoing;
-using WelmeRel.Online.Command.Route;
 using Privitix.Nmea;
 
 namespace WelmeRel.Online.MessageLimitations.Command

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Web;
 using System.Xml.Serialization;
-using WelmeRel.Directory.DAO;
 using Privitix.Geo;
 using NLog;
 using Privitix.Nmea;

@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Xml.Serialization;
-using WelmeRel.Directory.DAO;
 using Privitix.Geo;
 using NLog;
 using Privitix.Nmea;

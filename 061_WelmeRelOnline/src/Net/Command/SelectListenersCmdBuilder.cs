@@ -1,4 +1,3 @@
-using Privitix.Protocols.SSL;
 using WelmeRel.Online.Net.Command;
 using Privitix.Nmea;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using NLog;
-using WelmeRel.Online.Object;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.DAO;
 using Privitix.DAO;

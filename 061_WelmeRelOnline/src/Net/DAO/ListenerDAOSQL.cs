@@ -1,7 +1,5 @@
 using Privitix.DAO;
 using NLog;
-using Privitix.Protocols.SSL;
-using Privitix.Common;
 using Privitix.Reflection.DAO;
 
 namespace WelmeRel.Online.Net.DAO

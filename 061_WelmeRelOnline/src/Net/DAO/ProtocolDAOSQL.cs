@@ -1,8 +1,6 @@
 using System;
 using System.Data.Common;
-using Privitix.Protocols.SSL;
 using System.Collections.Generic;
-using Privitix.Common;
 using Privitix.DAO;
 
 namespace WelmeRel.Online.Net.DAO

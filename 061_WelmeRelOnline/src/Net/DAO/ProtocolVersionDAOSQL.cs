@@ -1,7 +1,5 @@
 using System;
-using Privitix.Protocols.SSL;
 using Privitix.DAO;
-using Privitix.Common;
 using NLog;
 
 namespace WelmeRel.Online.Net.DAO

@@ -3,7 +3,6 @@ using WelmeRel.Client;
 using WelmeRel.Online.Message;
 using Privitix.Directory;
 using NLog;
-using WelmeRel.Client.Lib;
 using Privitix.Nmea;
 using WelmeRel.Online.Directory;
 

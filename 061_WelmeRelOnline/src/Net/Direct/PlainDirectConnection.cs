@@ -7,7 +7,6 @@ using Privitix.Nmea;
 using WelmeRel.Online.Directory;
 using Jayrock.Json;
 using WelmeRel.Online.Net.Providers;
-using Privitix.CustomFields;
 using Privitix.Mail;
 using Ionic.Zip;
 

@@ -1,14 +1,9 @@
 using System;
 using System.Net.Sockets;
 using Privitix.DAO;
-using Privitix.Distributed;
 using WelmeRel.Online;
 using WelmeRel.Online.Net;
-using WelmeRel.Online.Object;
 using Privitix.Message;
-using Privitix.Servers;
-using Privitix.Security.Cryptography;
-using WelmeRel.Online.Geo;
 using Privitix.Nmea;
 using WelmeRel.Online.Net.Command;
 using Privitix.Reflection;

@@ -2,14 +2,8 @@ using System.Net.Sockets;
 
 using WelmeRel;
 using Privitix;
-using Privitix.Servers;
 using WelmeRel.Online.Net.DAO;
-using WelmeRel.DAO;
-using WelmeRel.Security.Cryptography;
-using WelmeRel.Online.Object;
-using WelmeRel.Online.Exceptions;
 using WelmeRel.Online.Message;
-using WelmeRel.Services;
 using WelmeRel.Online.Net.Command;
 using Privitix.Reflection;
 

@@ -1,16 +1,11 @@
 using System;
 using Privitix.Message;
 using Privitix.Nmea;
-using WelmeRel.Geo;
 using Privitix.Geo;
-using WelmeRel.Exceptions;
 using System.Collections.Generic;
 using System.IO.Compression;
 using WelmeRel.Online.Net.Command;
 using WelmeRel.Online.Net.DAO;
-using WelmeRel.Online.Object;
-using WelmeRel.Online.Geo;
-using WelmeRel.Device;
 
 namespace WelmeRel.Online.Net.Direct
 {

@@ -8,7 +8,6 @@ using WelmeRel.Online.Directory;
 using NLog;
 using Privitix.DAO;
 using Ionic.Zip;
-using WelmeRel.Client.Lib;
 using Privitix.Reflection;
 
 namespace WelmeRel.Online.Net.Email

@@ -1,6 +1,6 @@
+using Privitix.IocSetup;
 using System;
 using Privitix.Directory;
-using Privitix.IocSetup;
 using Privitix.Threading;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net.Http.Command;

@@ -1,12 +1,8 @@
 using System;
-using Privitix.IpApi.TCP;
 using Privitix.Nmea;
 using Privitix.Message;
 using Privitix.Directory;
-using Privitix.Ipm.Locatable;
 using Privitix.DAO;
-using Privitix.Utility;
-using WelmeRel.Online.RouteHandler;
 using WelmeRel.Online.Directory;
 
 using NLog;

@@ -2,8 +2,6 @@ using System;
 using System.Net;
 using System.IO;
 
-using Privitix.IpApi.TCP;
-using Privitix.BlueRoad.Nmea;
 using Privitix.Message;
 using Privitix.Directory;
 using Privitix.DAO;

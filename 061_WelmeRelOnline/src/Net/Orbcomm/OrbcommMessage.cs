@@ -3,7 +3,6 @@ using System.Xml;
 
 using Privitix.DAO;
 using Privitix.Message;
-using Privitix.Utility;
 
 using NLog;
 

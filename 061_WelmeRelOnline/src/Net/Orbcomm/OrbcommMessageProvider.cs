@@ -5,8 +5,6 @@ using System.IO;
 using System.Threading;
 using System.Collections.Generic;
 
-using Privitix.IpApi.TCP;
-using Privitix.BlueRoad.Nmea;
 using Privitix.Message;
 using Privitix.Directory;
 using Privitix.DAO;

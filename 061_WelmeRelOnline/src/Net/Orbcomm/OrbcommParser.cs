@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using Privitix.Utility;
 
 namespace WelmeRel.Online.Net.Orbcomm
 {

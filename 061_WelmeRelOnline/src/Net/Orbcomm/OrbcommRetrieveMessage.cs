@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using Privitix.DAO;
-using Privitix.Utility;
 
 namespace WelmeRel.Online.Net.Orbcomm
 {

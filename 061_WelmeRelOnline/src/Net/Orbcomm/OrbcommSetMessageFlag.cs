@@ -1,6 +1,5 @@
 using System.Xml;
 using Privitix.DAO;
-using Privitix.Utility;
 
 using NLog;
 

@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Privitix.Communicator;
-using Privitix.Communicator.DAO.SQL;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Message;
 using Privitix.Message.DAO;
-using Privitix.Message.DAO.SQL;
-using Privitix.Message.Email;
-using Privitix.Reader;
 using Privitix.Reflection;
 using Privitix.Mail;
 

@@ -1,7 +1,6 @@
 using WelmeRel.Online.Directory;
 using Privitix.Message;
 using Privitix.Nmea;
-using Privitix.Nmea.Sentences;
 
 using Privitix.Directory;
 using WelmeRel.Online;

@@ -1,8 +1,5 @@
 using System;
 using Privitix.DAO;
-using Privitix.Communicator;
-using Privitix.Communicator.Providers;
-using Privitix.Communicator.Dot2net;
 using Privitix.Directory;
 using Privitix.Message;
 using Privitix.Message.Sms;

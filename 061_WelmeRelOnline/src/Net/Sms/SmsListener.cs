@@ -1,7 +1,5 @@
 using System;
 using System.Net.Sockets;
-using Privitix.Communicator;
-using Privitix.Communicator.Dot2net;
 using Privitix.Directory;
 using Privitix.Message;
 using Privitix.Message.Sms;

@@ -1,12 +1,10 @@
 using WelmeRel.Online.Directory;
 using Privitix.Message;
 using Privitix.Nmea;
-using Privitix.Nmea.Sentences;
 
 using Privitix.Directory;
 using Privitix.DAO;
 using WelmeRel.Online;
-using Privitix.DataTranslator;
 
 namespace WelmeRel.Online.Net.Sms
 {

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
-using Privitix.Communication;
 using Privitix.Message;
 using Privitix.Threading;
-using Privitix.CoreServices;
 using Privitix.DAO;
 using Privitix.Directory;
 using WelmeRel.Online.Directory;
-using Privitix.Directory.Bag;
 using Privitix.Profiling;
 using Privitix.Functional;
 

@@ -2,13 +2,11 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 
-using Privitix.BlackBox;
 using WelmeRel.Online.Directory;
 using Privitix.Message;
 using Privitix.Nmea;
 using Privitix.Directory;
 using WelmeRel.Online;
-using Privitix.Authorization;
 using Privitix.Profiling;
 
 namespace WelmeRel.Online.Net.Tcp

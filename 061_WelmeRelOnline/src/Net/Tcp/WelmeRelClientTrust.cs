@@ -3,16 +3,10 @@ using System.Runtime.Remoting.Messaging;
 using Jayrock.Json;
 using Jayrock.Json.Conversion;
 using NLog;
-using Privitix.Blocks;
-using Privitix.Communication;
-using Privitix.Communication.TcpServer;
-using Privitix.BlueTree;
 using WelmeRel.Client;
-using Privitix.Communication.NmeaRouter;
 using Privitix.Nmea;
 using Privitix.Directory;
 using NLog.Targets;
-using Privitix.Properties;
 using Privitix.Nmea.Command;
 
 namespace WelmeRel.Online.Net.Tcp

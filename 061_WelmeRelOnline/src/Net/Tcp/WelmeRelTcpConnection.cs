@@ -6,12 +6,7 @@ using System.Net.Sockets;
 
 using NLog;
 
-using Privitix.Communication;
-using Privitix.Communication.TcpServer;
-using Privitix.Communication.NmeaRouter;
-using Privitix.Communication.Session;
 using Privitix.Directory;
-using Privitix.Blocks;
 using Privitix.Nmea;
 using Privitix.DAO;
 

@@ -1,15 +1,14 @@
+using Privitix.IocSetup;
+using Privitix.Json.Rpc;
 using System;
 
 using System.Collections.Generic;
 using System.Data;
 using Privitix.Configuration;
 using Privitix.Directory;
-using Privitix.IocSetup;
-using Privitix.Json.Rpc;
 using Privitix.Reflection;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Directory.Service;
-using WelmeRel.Online.Directory.Bag;
 using WelmeRel.Online.Message;
 using Privitix.DAO;
 

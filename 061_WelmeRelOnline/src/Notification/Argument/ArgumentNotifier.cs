@@ -4,20 +4,13 @@ using System.Text;
 using System.Data;
 
 using Privitix.Reflection;
-using WelmeRel.Online.Language;
 using Privitix.Localization;
 using Privitix.Text;
 
-using WelmeRel.Online.Communication.DAO;
-using WelmeRel.Online.Communication;
-using WelmeRel.Online.Security;
 using WelmeRel.Online.DAO;
-using WelmeRel.Online.Unit;
 using Privitix.DAO;
 using System.Web;
-using WelmeRel.Online.ManualMessages;
 using WelmeRel.Online.Message;
-using WelmeRel.Online.Enterprise;
 using System.Web.UI;
 using Privitix.Directory;
 using WelmeRel.Online.Notification.Argument.DAO;

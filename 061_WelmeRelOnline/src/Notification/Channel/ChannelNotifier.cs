@@ -1,3 +1,4 @@
+using Privitix.IocSetup;
 using System;
 using System.Collections.Generic;
 using System.Web;
@@ -5,17 +6,8 @@ using System.Web.UI;
 using Privitix.Localization;
 using Privitix.Reflection;
 using Privitix.Templating;
-using WelmeRel.Online.Application;
 using Privitix.DAO;
 using Privitix.Directory;
-using WelmeRel.Online.Communication;
-using WelmeRel.Online.Communication.Channel;
-using WelmeRel.Online.Communication.Channel.Channels;
-using WelmeRel.Online.Communication.Channel.DAO;
-using WelmeRel.Online.Communication.Channel.Upgrade;
-using Privitix.IocSetup;
-using Privitix.Json.Rpc.Client;
-using WelmeRel.Version4.Notification;
 
 namespace WelmeRel.Online.Notification.Channel
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Privitix.DAO;
-using Privitix.DAO.SQLServer;
 using Privitix.Localization;
-using Privitix.Script;
 using Privitix.Directory;
 using Privitix.Text;
 using Privitix.Validation;
@@ -12,17 +10,13 @@ using Privitix.Nmea;
 using Privitix.Reflection;
 
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Device;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Directory.Email;
-using WelmeRel.Online.Filter;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Notification.Command;
 using WelmeRel.Online.Notification.DAO;
 using WelmeRel.Online.Notification.Email.DAO;
 using WelmeRel.Online.Notification.Email.Command;
-using WelmeRel.Online.Notification.Types;
-using WelmeRel.SystemExpression;
 
 namespace WelmeRel.Online.Notification.Email
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Privitix.Text;
 using Privitix.Validation;
 
-using WelmeRel.Notifcation;
 using System.ComponentModel;
 
 namespace WelmeRel.Online.Notification.Script

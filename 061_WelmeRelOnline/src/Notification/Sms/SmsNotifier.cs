@@ -7,9 +7,6 @@ using Privitix.Directory;
 using Privitix.Reflection;
 using Privitix.Validation;
 using Privitix.Message.Sms;
-using Privitix.Message.Mail;
-using Privitix.Notification;
-using Privitix.Validation.Constraint;
 
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Directory;

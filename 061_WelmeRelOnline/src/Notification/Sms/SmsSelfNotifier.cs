@@ -6,12 +6,9 @@ using Privitix.Reflection;
 using Privitix.Validation;
 using Privitix.Text;
 using Privitix.Message.Sms;
-using Privitix.Validation.Constraint;
 
 using WelmeRel.Online.Notification.DAO;
 using WelmeRel.Online.Notification.Sms.DAO;
-using WelmeRel.Online.Notification.PLRules;
-using WelmeRel.Online.Notification.PLVariables;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Directory;
 using Privitix.Templating;

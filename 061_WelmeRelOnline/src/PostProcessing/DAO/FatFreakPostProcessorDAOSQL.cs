@@ -1,5 +1,4 @@
 using Privitix.DAO;
-using Privitix.DAO.Search;
 
 namespace WelmeRel.Online.PostProcessing.DAO
 {

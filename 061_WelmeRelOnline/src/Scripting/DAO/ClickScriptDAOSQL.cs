@@ -1,9 +1,9 @@
+using Privitix.IO;
 using System;
 using System.Data.SqlTypes;
 using System.Data.SqlClient;
 
 using Privitix;
-using Privitix.IO;
 using Privitix.DAO;
 
 namespace WelmeRel.Online.Scripting.DAO

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Privitix.BlueBox;
 using Privitix.DAO;
 
 namespace WelmeRel.Online.Scripting.DAO

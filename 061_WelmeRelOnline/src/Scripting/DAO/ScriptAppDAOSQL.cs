@@ -1,3 +1,4 @@
+using Privitix.IO;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
@@ -5,7 +6,6 @@ using System.Data.SqlClient;
 using System.IO;
 
 using Privitix;
-using Privitix.IO;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Directory.Security;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Privitix.DAO;
 using System.Data;
 using WelmeRel.Online.VirtualTrack;
-using WelmeRel.Online.Interfaces;
 
 namespace WelmeRel.Online.VirtualTrack.DAO
 {

@@ -1,11 +1,9 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using System.Data;
 
-using Privitix.AccessControl;
 using Privitix.DAO;
-using Privitix.General.Database;
-using Privitix.Json.Rpc;
 
 namespace WelmeRel.Online.VirtualTrack.DAO
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Net.Sockets;
-using Privitix.Adler;
 using Privitix.Nmea;
 using Privitix.Geo;
 using Privitix.Threading;

@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System;
 using System.Collections.Specialized;
-using Privitix.Adler;
 using Privitix.Nmea;
 using Privitix.Geo;
 using Privitix.Threading;

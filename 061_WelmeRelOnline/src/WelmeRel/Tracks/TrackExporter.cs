@@ -7,8 +7,6 @@ using WelmeRel.Tracks.v6.DAO;
 using Privitix.Functional.Linq;
 using Privitix.Geo;
 using Privitix.Message;
-using WelmeRel.Databases;
-using WelmeRel.Destinations;
 
 namespace WelmeRel.Tracks
 {

@@ -1,7 +1,5 @@
 using WelmeRel.Tracks.DAO;
-using Privitix.BlueCoat.WorkerThreads;
 using Privitix.DAO;
-using Privitix.DAO.SqlType;
 using Privitix.Geo;
 using System;
 using System.Collections.Generic;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Timers;
-using Privitix.BusinessObjectsInterfaces;
 using Privitix.DAO;
 using Privitix.Directory;
-using Privitix.Driver;
 using Privitix.Geo;
 using Privitix.Serialization;
 using WelmeRel.Online;
@@ -14,14 +12,11 @@ using Privitix.Nmea;
 using Privitix.ObjectEvent;
 using WelmeRel.Online.Track.DAO;
 using WelmeRel.Tracks.v5;
-using WelmeRel.Tracks.v5.TrackList;
 using WelmeRel.Tracks.v6.DAO;
 using Privitix.Profiling;
 using Ionic.Zlib;
 using NLog;
-using Privitix.Factory;
 using Privitix.Localization;
-using WelmeRel.Tracks.Objects;
 namespace WelmeRel.Tracks
 {
     /// <summary>

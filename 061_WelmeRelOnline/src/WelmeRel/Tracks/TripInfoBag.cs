@@ -1,7 +1,6 @@
 using System;
 using Privitix.Geo;
 using Privitix.Serialization;
-using Privitix.FieldType;
 
 namespace WelmeRel.Tracks
 {

@@ -4,7 +4,6 @@ using Jayrock.JsonRpc;
 using WelmeRel.Online.Directory.ViewBags;
 using Privitix.Serialization;
 using Privitix.Reflection;
-using WelmeRel.Online.Lang;
 using Privitix.Directory;
 
 namespace WelmeRel.Online.Services.Directory.Rpc

@@ -5,7 +5,6 @@ using Jayrock.JsonRpc;
 using WelmeRel.Online.Directory.ViewBags;
 using Privitix.Reflection;
 using WelmeRel.Online.Net.Http.Rpc;
-using WelmeRel.Online.Lang;
 
 namespace WelmeRel.Online.Services.Directory.Rpc
 {

@@ -1,16 +1,14 @@
+using Privitix.Web.HttpMultipartFormParser;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using WelmeRel.Online.Net.Http.Rpc;
-using Privitix.Web.HttpMultipartFormParser;
 using Privitix.Directory;
 using Privitix.Reflection;
 using Privitix.Serialization;
-using WelmeRel.Online.Lang;
 using WelmeRel.Online.Batch;
 using WelmeRel.Online.Batch.Bags;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Services.Geofence;
 
 namespace WelmeRel.Online.Services.Directory.Rpc
 {

@@ -3,12 +3,9 @@ using WelmeRel.Online.Net.Http.Rpc;
 
 using System.IO;
 
-using Privitix.Application;
 using Privitix.Reflection;
 using WelmeRel.Online.ApplicationConsole.Service;
 using WelmeRel.Online.Batch;
-using WelmeRel.Online.Lang;
-using WelmeRel.Online.ModuleLoader;
 using Jayrock.JsonRpc;
 
 namespace WelmeRel.Online.Services.Directory.Rpc

@@ -1,15 +1,14 @@
+using Privitix.Web.HttpMultipartFormParser;
 using System.Collections.Generic;
 using System.IO;
 using System;
 using WelmeRel.Online.Geofence;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net.Http.Rpc;
-using Privitix.Web.HttpMultipartFormParser;
 using Privitix.Directory;
 using Privitix.Threading;
 using Privitix.DAO;
 using NLog;
-using Privitix.Properties;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using WelmeRel.Import;

@@ -1,9 +1,9 @@
+using Privitix.Json.Rpc;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Directory.ViewBags;
 using WelmeRel.Online.Net.Http.Rpc;
 using Jayrock.JsonRpc;
 using Privitix.Serialization;
-using Privitix.Json.Rpc;
 using Privitix.Reflection;
 
 namespace WelmeRel.Online.Services.Directory.Rpc

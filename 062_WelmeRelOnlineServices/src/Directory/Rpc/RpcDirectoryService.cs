@@ -5,7 +5,6 @@ using Privitix.Web.Services.Validation;
 using WelmeRel.Online.Net.Http.Rpc;
 using Jayrock.JsonRpc;
 using WelmeRel.Online.Services.Directory;
-using Privitix.ValueTypes;
 
 namespace WelmeRel.Online.Services.Directory.Rpc
 {

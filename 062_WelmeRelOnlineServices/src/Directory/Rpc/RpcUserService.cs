@@ -1,12 +1,11 @@
+using Privitix.Json.Rpc;
 using System;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using Privitix.Web.Services.Validation;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Net.Http.Rpc;
-using WelmeRel.SiteAdmin.CustomFields;
 using Jayrock.JsonRpc;
-using Privitix.Json.Rpc;
 using WelmeRel.Online.Directory.ViewBags;
 
 

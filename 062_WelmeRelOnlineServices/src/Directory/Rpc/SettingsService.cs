@@ -5,7 +5,6 @@ using Privitix.Serialization;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net.Http.Rpc;
 using Jayrock.JsonRpc;
-using Privitix.ValueTypes;
 
 namespace WelmeRel.Online.Services.Directory.Rpc
 {

@@ -1,10 +1,9 @@
+using Privitix.Json.Rpc;
 using Privitix.Serialization;
 using WelmeRel.Online.Net.Http.Rpc;
 using Jayrock.JsonRpc;
 using WelmeRel.Online.Directory.ViewBags;
 using Privitix.Reflection;
-using Privitix.Json.Rpc;
-using Privitix.ValueTypes;
 
 namespace WelmeRel.Online.Services.Directory.Rpc
 {

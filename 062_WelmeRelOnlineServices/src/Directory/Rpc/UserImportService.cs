@@ -1,3 +1,4 @@
+using Privitix.Web.HttpMultipartFormParser;
 using System;
 using System.IO;
 using System.Threading;
@@ -6,11 +7,9 @@ using Privitix.Reflection;
 using Privitix.Serialization;
 using Privitix.Threading;
 using Privitix.Web;
-using Privitix.Web.HttpMultipartFormParser;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net.Http.Rpc;
 using NLog;
-using Privitix.ValueTypes;
 
 namespace WelmeRel.Online.Services.Directory.Rpc
 {

@@ -1,16 +1,14 @@
-using Privitix.ValueTypes;
+using Privitix.Json.Rpc;
 using Privitix.Serialization;
 using WelmeRel.Online.Net.Http.Rpc;
 using Jayrock.JsonRpc;
 using Privitix;
 using Privitix.Exceptions;
 using Privitix.Directory;
-using Privitix.Json;
 using WelmeRel.Online;
 using WelmeRel.Import;
 using WelmeRel.Online.Directory.ViewBags;
 using Privitix.Reflection;
-using Privitix.Json.Rpc;
 
 namespace WelmeRel.Online.Services.Directory.Rpc
 {

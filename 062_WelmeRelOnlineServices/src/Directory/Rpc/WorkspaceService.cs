@@ -1,7 +1,6 @@
 using Privitix.Serialization;
 using WelmeRel.Online.Net.Http.Rpc;
 using Jayrock.JsonRpc;
-using Privitix.ValueTypes;
 using Privitix.Directory;
 using Privitix.Reflection;
 

@@ -4,14 +4,9 @@ using Privitix.Functional;
 using Privitix.Functional.Linq;
 using Privitix.Directory;
 using WelmeRel.Online.Event;
-using WelmeRel.Online.Event.Filtering;
 using WelmeRel.Online.Notification;
-using WelmeRel.Online.Notification.Persistence;
-using WelmeRel.Online.CommandClient;
-using WelmeRel.Online.DataSourceMonitorPoint;
 using WelmeRel.Online.Event.Push;
 using WelmeRel.Online.Services.Event.ViewBags;
-using WelmeRel.Online.VehicleTracker;
 
 namespace WelmeRel.Online.Services.Event.Rpc
 {

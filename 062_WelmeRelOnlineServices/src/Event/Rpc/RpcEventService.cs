@@ -1,20 +1,16 @@
+using WelmeRel.Online.User;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Privitix.Aspects.Logging;
 using Privitix.Collections;
 using Privitix.DAO;
-using Privitix.Functional.Maybe;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using Privitix.Web.Services;
-using WelmeRel.Geometry;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Event;
-using WelmeRel.Online.Exceptions;
 using WelmeRel.Online.Net.Http.Rpc;
 using WelmeRel.Online.Services.Event.ViewBag;
-using WelmeRel.Online.User;
 using Jayrock.Json;
 using Jayrock.JsonRpc;
 

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Jayrock.JsonRpc;
-using Privitix.Data;
 using Privitix.Geo;
 using Privitix.Geo.Geocoding;
 using Privitix.Serialization;
 using Privitix.Reflection;
-using Privitix.Redirection;
 using WelmeRel.Online.Net.Http.Rpc;
 using Jayrock.Json;
 

@@ -1,4 +1,3 @@
-using Privitix.Redirection;
 using Privitix.Reflection;
 using Privitix.Serialization;
 using WelmeRel.Online.Net.Http.Rpc;

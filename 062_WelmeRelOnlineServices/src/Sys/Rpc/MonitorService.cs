@@ -1,22 +1,13 @@
 using System;
 using Privitix.Directory;
 using Privitix.Reflection;
-using Privitix.Redirection;
-using Privitix.Smtp.Message;
-using Privitix.Directory.Bags;
-using Privitix.Directory.Bags.SiteAdmin;
 using Bag = Privitix.Directory.Bags;
 using Bags = Privitix.Directory.Bags;
 using System.Net.Mail;
-using Privitix.Cryptography;
-using Privitix.Caching;
 using maildata = Privitix.Smtp.Message.Data;
 using Privitix.Serialization;
-using Privitix.Net;
 using Privitix.Scheduling;
 using Privitix.Scheduling.Triggers;
-using Privitix.Scheduling.Persistence;
-using WelmeRel.Online.Net.Http.Subscribing;
 using Jayrock.JsonRpc;
 using WelmeRel.Online.Net.Http.Rpc;
 

@@ -6,12 +6,9 @@ using System.Web.UI.HtmlControls;
 using System.Globalization;
 
 using Privitix;
-using Privitix.BlueTree;
 using Privitix.DAO;
-using Privitix.GUI;
 using Privitix.Web.UI;
 using Privitix.Geo;
-using Privitix.Geo.GUI;
 using WelmeRel.Online;
 using WelmeRel.Online.Event;
 using WelmeRel.WebControls;

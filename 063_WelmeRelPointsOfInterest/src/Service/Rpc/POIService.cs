@@ -10,7 +10,6 @@ using Privitix.Serialization;
 
 using WelmeRel.CustomFields;
 
-using Privitix.ServiceLifeCycle;
 using Privitix.Reflection;
 using WelmeRel.Online.Net.Http.Rpc;
 

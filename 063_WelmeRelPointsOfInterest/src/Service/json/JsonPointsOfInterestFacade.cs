@@ -2,20 +2,11 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Web;
 
-using Privitix.Common;
-using Privitix.Common.Database;
-using Privitix.Reporting;
-using Privitix.BlueCoat.WebControls;
 using Privitix.Reflection;
-using Privitix.Security;
-using Privitix.Security.Actions;
 
-using Privitix.ObjectPluginSystem;
-using Privitix.ObjectPluginSystem.Actions;
 
 using Privitix.Geo;
 using GeoImport = Privitix.Garmin.Import;
-using Privitix.MovingMaps;
 
 namespace WelmeRel.PointsOfInterest.Service.json
 {

@@ -1,16 +1,10 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Data.SqlClient;
 
 
 using Privitix.Geo;
-using Privitix.Common.Database;
 using Privitix.Reflection;
-using Privitix.Garmin.Import;
-using Privitix.Json.Rpc;
-using Privitix.ObjectPluginSystem;
-using Privitix.ObjectPluginSystem.Actions;
-using Privitix.Common;
-using Privitix.MovingMaps;
 using Privitix.Serialization;
 
 using Jayrock.JsonRpc;

@@ -4,10 +4,7 @@ using System.Web.Caching;
 
 using WelmeRel.Reporting.v3;
 using WelmeRel.Reporting.v3.Rendering;
-using WelmeRel.Reporting.v3.Druid;
-using WelmeRel.Reporting.v3.Online;
 
-using Privitix.BusinessObjects;
 using Privitix.Directory;
 
 namespace WelmeRel.Reporting.Web.v3.Service.soap

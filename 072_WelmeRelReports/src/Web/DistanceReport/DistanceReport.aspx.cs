@@ -9,14 +9,11 @@ using System.Web.UI.WebControls.WebParts;
 using System.Xml.Serialization;
 
 using WelmeRel;
-using WelmeRel.Expressions;
-using WelmeRel.Expressions.Resolvers;
 using WelmeRel.Online;
 using WelmeRel.Online.Reporting;
 using WelmeRel.Reports.DistanceReport;
 using WelmeRel.Reports.Web;
 using WelmeRel.Reports.Web.DistanceReport;
-using WelmeRel.Web.UI;
 
 using Privitix.Web.UI;
 

@@ -5,10 +5,8 @@ using System.Web.UI.HtmlControls;
 using WelmeRel.Reports.Web.EventReport;
 using Privitix.Collections;
 using WelmeRel.Online;
-using Privitix.Web.Security;
 using WelmeRel.Online.Event;
 using System.IO;
-using Privitix.Globalization;
 using System.Resources;
 using WelmeRel.Online.Reporting;
 using System.Xml.XPath;
@@ -18,7 +16,6 @@ using System.Xml;
 using Privitix.Web.UI;
 using NLog;
 using WelmeRel.Reports.Event;
-using WelmeRel.Online.Resources;
 using Privitix.DAO;
 using WelmeRel.VehicleTracker;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Privitix.Directory;
-using Privitix.Navigator;
 using Privitix.MVP;
 
 namespace WelmeRel.VehicleTracker.Presentation.Mobile

@@ -1,7 +1,6 @@
 using WelmeRel.Online;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Event;
-using Privitix.Geometry;
 using Privitix.Web.Map;
 using Privitix.MVP;
 

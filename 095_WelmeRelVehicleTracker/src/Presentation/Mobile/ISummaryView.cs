@@ -3,7 +3,6 @@ using WelmeRel.Online;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Event;
 using Privitix.Directory;
-using Privitix.Navigator;
 using Privitix.MVP;
 
 namespace WelmeRel.VehicleTracker.Presentation.Mobile

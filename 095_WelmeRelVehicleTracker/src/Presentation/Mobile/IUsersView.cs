@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Privitix.Directory;
-using Privitix.Geometry;
-using Privitix.Navigator;
 using WelmeRel.Online.Directory;
 using Privitix.MVP;
 

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using WelmeRel.Online;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Event;
-using WelmeRel.Online.Data;
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using Privitix.Navigator;
-using Privitix.Navigator.HTML;
 using Privitix.MVP;
 
 namespace WelmeRel.VehicleTracker.Presentation.Mobile

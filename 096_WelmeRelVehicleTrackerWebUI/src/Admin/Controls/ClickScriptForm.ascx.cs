@@ -1,5 +1,4 @@
 using Privitix.Localization.Language;
-using Privitix.Web.Ext;
 using WelmeRel.VehicleTracker.WebUI;
 using Language_Module = Privitix.Localization.Language.Module;
 using Privitix.Web.UI;

@@ -10,7 +10,6 @@ using WelmeRel.WebControls;
 using Privitix.Reflection;
 using Privitix.Directory.Security;
 using Privitix.DAO;
-using Privitix.Reflection.Association;
 using Privitix.Web.UI;
 
 namespace WelmeRel.VehicleTracker.WebUI.Admin.Controls

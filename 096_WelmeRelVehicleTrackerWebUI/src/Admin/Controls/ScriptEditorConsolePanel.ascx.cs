@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -5,7 +6,6 @@ using System.Web.UI.WebControls.WebParts;
 using Privitix.Web.UI;
 using WelmeRel.VehicleTracker.WebUI;
 using Privitix.Directory;
-using Privitix.Localization.Language;
 using Privitix.DAO;
 
 namespace WelmeRel.VehicleTracker.WebUI.Admin.Controls

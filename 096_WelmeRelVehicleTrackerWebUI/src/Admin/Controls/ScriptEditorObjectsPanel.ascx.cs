@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Linq;
 using System.Web;
@@ -8,9 +9,7 @@ using System.Web.UI.WebControls.WebParts;
 using Privitix.Web.UI;
 using WelmeRel.VehicleTracker.WebUI;
 using Privitix.Directory;
-using Privitix.Localization.Language;
 using Privitix.DAO;
-using WelmeRel.VehicleTracker.Backend;
 
 namespace WelmeRel.VehicleTracker.WebUI.Admin.Controls
 {

@@ -1,5 +1,4 @@
 using Privitix.Localization.Language;
-using Privitix.Web.Ext;
 using WelmeRel.VehicleTracker.WebUI;
 
 namespace WelmeRel.VehicleTracker.WebUI.Admin.Controls

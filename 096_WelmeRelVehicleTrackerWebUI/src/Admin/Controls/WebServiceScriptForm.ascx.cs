@@ -1,7 +1,6 @@
 using WelmeRel.VehicleTracker.WebUI;
 using Language_Module = Privitix.Localization.Language.Module;
 using Language = Privitix.Localization.Language;
-using Privitix.Web.Ext;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;

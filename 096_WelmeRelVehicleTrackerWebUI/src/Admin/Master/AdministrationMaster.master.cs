@@ -1,3 +1,4 @@
+using Privitix.Localization.Language;
 using System;
 using System.Web;
 using System.Web.UI;
@@ -8,7 +9,6 @@ using Privitix.Directory.Security;
 using Privitix.Web;
 using Privitix.Web.UI;
 using WelmeRel.VehicleTracker.WebUI;
-using Privitix.Localization.Language;
 using Privitix.Directory;
 using Privitix.DAO;
 

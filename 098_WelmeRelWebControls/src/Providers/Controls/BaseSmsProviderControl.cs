@@ -11,20 +11,16 @@ using System.Collections.Generic;
 using Privitix.Nmea;
 using WelmeRel.Online.Net;
 
-using Privitix.BlueTrace;
 
-using Privitix.BlueTrace.Sql;
 using System.Data.SqlClient;
 using System.IO;
 
-using Privitix.UserManagement;
 
 using WelmeRel;
 using Privitix.Directory;
 
 using WelmeRel.Online.Net.Providers;
 using Privitix.Message;
-using Privitix.Web.Controls;
 using System.Threading;
 
 using NLog;

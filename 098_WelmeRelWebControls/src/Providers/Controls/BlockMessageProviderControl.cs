@@ -8,12 +8,9 @@ using System.Web.UI.WebControls.WebParts;
 using Privitix.Nmea;
 using WelmeRel.Online.Net;
 
-using Privitix.BlueTrace;
 
-using Privitix.BlueTrace.Sql;
 using System.Data.SqlClient;
 
-using Privitix.UserManagement;
 
 using WelmeRel;
 using Privitix.Directory;
@@ -21,7 +18,6 @@ using System.Collections.Generic;
 
 
 using WelmeRel.Online.Net.Providers;
-using Privitix.Web.Controls;
 using Privitix.Message;
 
 namespace WelmeRel.WebControls.Providers.Controls {

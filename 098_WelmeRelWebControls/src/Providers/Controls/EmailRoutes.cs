@@ -9,22 +9,17 @@ using System.Web.UI.WebControls.WebParts;
 using Privitix.Nmea;
 using WelmeRel.Online.Net;
 
-using Privitix.BlueTrace;
 
-using Privitix.BlueTrace.Sql;
 using System.Data.SqlClient;
 
-using Privitix.UserManagement;
 
 using WelmeRel;
 using Privitix.Directory;
 
 using WelmeRel.Online.Net.Command;
 using WelmeRel.Online.Net.Providers;
-using Privitix.Web.Controls;
 
 
-using WelmeRel.Online.Net.Providers.ProviderBags;
 
 namespace WelmeRel.WebControls.Providers.Controls {
 	/// <summary>

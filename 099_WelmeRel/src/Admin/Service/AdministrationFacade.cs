@@ -4,7 +4,6 @@ using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
-using Privitix.SiteAdmin;
 
 using WelmeRel.Online;
 

@@ -5,7 +5,6 @@ using System.Web.Configuration;
 using System.Data.SqlClient;
 
 using NLog;
-using WelmeRel.Configuration;
 using WelmeRel.Import;
 
 namespace WelmeRel.Admin.Service

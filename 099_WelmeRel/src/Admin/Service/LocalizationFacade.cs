@@ -10,7 +10,6 @@ using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Directory.Security;
 using Privitix.Localization;
-using Privitix.Localization.UI;
 using Privitix.Geo.Geocoding;
 using Privitix.Serialization;
 using Privitix.Web;

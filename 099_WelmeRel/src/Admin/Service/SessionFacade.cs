@@ -1,8 +1,6 @@
 namespace WelmeRel.Admin.Service
 {
 	using Privitix;
-    using Privitix.Communication;
-    using Privitix.ExceptionParser;
     using Privitix.Localization;
     using Privitix.Web.Services;
     using Privitix.Serialization;

@@ -2,8 +2,6 @@ namespace WelmeRel.Admin.Service
 {
 	using System;
 	using Privitix;
-    using Privitix.Communication;
-    using Privitix.ExceptionParser;
     using Privitix.Localization;
     using Privitix.Web.Services;
     using Privitix.Serialization;

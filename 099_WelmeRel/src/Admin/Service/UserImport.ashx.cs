@@ -1,3 +1,4 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Web.Configuration;
 using System.Web;
@@ -7,7 +8,6 @@ using WelmeRel.Online.Directory;
 using Privitix.Serialization;
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using Privitix.Json.Rpc;
 using Privitix.DAO;
 using Privitix.Threading;
 using Privitix.Web;

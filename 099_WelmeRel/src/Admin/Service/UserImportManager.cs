@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
-using Privitix.Propel;
 using Privitix.DAO;
 using WelmeRel.Admin.Service.ViewBags;
 using WelmeRel.Online.Accumulator;
 using NLog;
 using Privitix.Directory;
 using WelmeRel.Online.Directory;
-using Privitix.Networking;
 using Privitix.Templating;
 
 namespace WelmeRel.Admin.Service

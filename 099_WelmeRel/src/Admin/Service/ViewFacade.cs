@@ -1,16 +1,14 @@
+using Privitix.Directory.Session;
 using System;
 using System.Collections.Generic;
 
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using Privitix.Directory.Session;
 using WelmeRel.Admin.Service.ViewBags;
 using WelmeRel.Online.Directory;
 using Privitix.Serialization;
 using NLog;
 using Privitix.DAO;
-using Privitix.Web.Services.IServiceInterfaces;
-using Privitix.Web.Services.Container;
 namespace WelmeRel.Admin.Service
 {
     /// <summary>

@@ -1,10 +1,10 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Web;
 using System.IO.Compression;
 using System.Text;
 using Privitix;
 using Privitix.DAO;
-using Privitix.Json.Rpc;
 using Jayrock.JsonRpc.Web;
 using NLog;
 using WelmeRel.Base.Service;

@@ -1,9 +1,8 @@
+using Privitix.Json.Rpc;
 using System.Web;
 using System.Web.SessionState;
 using Privitix;
 using Privitix.DAO;
-using Privitix.Json.Rpc;
-using Privitix.Security;
 using Privitix.Web;
 using Jayrock.Json;
 using Jayrock.JsonRpc;

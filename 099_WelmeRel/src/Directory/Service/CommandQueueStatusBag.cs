@@ -1,10 +1,10 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
-using Privitix.Json.Rpc;
 using Privitix.Serialization;
 
 namespace WelmeRel.Directory.Service

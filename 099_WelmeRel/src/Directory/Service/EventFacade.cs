@@ -6,7 +6,6 @@ using WelmeRel.Online.Event;
 using WelmeRel.Online.Event.Command;
 using Privitix.Geo;
 using Privitix.Geo.Geocoding;
-using Privitix.Log;
 using Privitix.Serialization;
 using Privitix.Web.Services;
 using Privitix.Configuration;

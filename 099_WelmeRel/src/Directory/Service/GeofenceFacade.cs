@@ -9,11 +9,9 @@ using Jayrock.Json.Conversion;
 using Jayrock.Json;
 
 using WelmeRel.Online.Geofence;
-using WelmeRel.Online.Authorization;
 using WelmeRel.Online.Geofence.Security;
 using WelmeRel.Online.Directory;
 
-using Privitix.Static.Extensions;
 using Privitix.Directory;
 using Privitix.DAO;
 using Privitix.Directory.Security;

@@ -8,7 +8,6 @@ namespace WelmeRel.Directory.Service
     using WelmeRel.Import;
     using WelmeRel.Online.Directory;
     using WelmeRel.Online.Geofence;
-    using WelmeRel.Online.Geofence.KmlParser;
     using System;
     using System.Collections.Generic;
     using System.Web;

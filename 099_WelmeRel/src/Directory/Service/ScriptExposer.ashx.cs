@@ -4,7 +4,6 @@ using System.IO;
 using System.Web;
 using System.Web.SessionState;
 using NLog;
-using WelmeRel.VehicleTracker.Web.App;
 using Jayrock.Json.Conversion;
 using Jayrock.Json;
 using System.Reflection;

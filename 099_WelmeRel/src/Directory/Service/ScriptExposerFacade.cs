@@ -1,7 +1,5 @@
 using System.Linq;
 using System.Web;
-using WelmeRel.VehicleTracker.Web.App;
-using Privitix.Directory.DataType;
 using Privitix.Localization;
 using Privitix.Directory;
 using WelmeRel.Directory.Service;

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using Privitix.DAO;
 using Privitix.Serialization;
 using WelmeRel.SignUp.Application;
-using WelmeRel.SignUp.Device;
 using WelmeRel.Online.Directory;
-using Privitix.DAO.Criterion;
-using Privitix.DAO.Query;
 using Privitix.Web;
 
 namespace WelmeRel.SignUp.Service

@@ -1,7 +1,7 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using Jayrock.JsonRpc;
-using Privitix.Json.Rpc;
 using Privitix.Serialization;
 
 using Privitix.Configuration;

@@ -1,10 +1,9 @@
+using Privitix.Json.Rpc;
 using System.Collections.Generic;
 using Jayrock.JsonRpc;
 using Privitix.Directory;
-using Privitix.DAO.Search;
 using Privitix.Map.Service;
 using Privitix.DAO;
-using Privitix.Json.Rpc;
 using System.Web;
 
 namespace Privitix.Map.Service.json

@@ -3,7 +3,6 @@ using Privitix.Message;
 using Privitix.Message.DAO;
 using WelmeRel.Online.Directory.Sms;
 using Privitix.Directory;
-using Privitix.DAO.Domain;
 using Privitix.Directory.DAO;
 using System.Data.Common;
 

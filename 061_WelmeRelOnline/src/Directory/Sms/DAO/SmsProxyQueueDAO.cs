@@ -3,7 +3,6 @@ using Privitix.Message.DAO;
 using Privitix.Message;
 using Privitix.DAO;
 using Privitix.Directory.DAO;
-using Privitix.BusinessLogic;
 using System.Data.Common;
 using System.Data;
 

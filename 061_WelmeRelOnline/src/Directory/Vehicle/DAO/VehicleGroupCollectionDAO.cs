@@ -2,7 +2,6 @@ using System;
 using Privitix.Directory.DAO;
 using Privitix.Message;
 using Privitix.Message.DAO;
-using Privitix.BusinessLogic;
 using Privitix.DAO;
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using WelmeRel.Online.Utility;
 using Privitix.Message;
 using System.Data.Common;
 using Privitix.Geo;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Privitix.DAO;
 using Privitix.Message;
-using Privitix.CommBroker;
 using Gps = WelmeRel.Tracks;
 using WelmeRel.Online.Directory;
 using Privitix.Geo;

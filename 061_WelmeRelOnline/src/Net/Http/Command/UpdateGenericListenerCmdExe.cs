@@ -6,7 +6,6 @@ using WelmeRel.Online.Message;
 using WelmeRel.Online.Net;
 using Privitix.Message;
 using NLog;
-using WelmeRel.Client.Lib;
 using System.Transactions;
 using System.Threading;
 using Privitix.Reflection;

@@ -6,7 +6,6 @@ using Privitix.Profiling;
 using Ionic.Zlib;
 using NLog;
 using Privitix.Serialization;
-using WelmeRel.Online.Net.Http.Push.Buffers;
 using Privitix.Collections;
 using System.Threading;
 using WelmeRel.Online.Net.Http.Push.Message;

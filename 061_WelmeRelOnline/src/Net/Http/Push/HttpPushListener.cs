@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text;
 using System.IO;
-using WelmeRel.Online.Json;
 using NLog;
 using System.Threading;
 using Privitix.Profiling;

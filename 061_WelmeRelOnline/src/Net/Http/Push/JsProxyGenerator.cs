@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.IO;
-using WelmeRel.Online.Json;
 
 namespace WelmeRel.Online.Net.Http.Push
 {

@@ -1,9 +1,9 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 
 using Privitix;
 using Privitix.DAO;
-using Privitix.Json.Rpc;
 using Privitix.Reflection;
 using Privitix.Threading;
 using Jayrock.JsonRpc;

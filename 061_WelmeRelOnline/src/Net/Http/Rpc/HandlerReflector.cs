@@ -1,8 +1,7 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Privitix.Json.Rpc;
-using Privitix.BlueRay;
 using Privitix.Validation.Framework;
 using Jayrock.JsonRpc;
 

@@ -1,9 +1,9 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Net;
 using System.IO;
 
 using Privitix;
-using Privitix.Json.Rpc;
 using Privitix.Reflection;
 using Privitix.Web;
 

@@ -1,11 +1,10 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
 
 using Privitix;
-using Privitix.Json.Rpc;
-using Privitix.BlueRay;
 using Privitix.Web;
 
 using Privitix.Validation.Framework;

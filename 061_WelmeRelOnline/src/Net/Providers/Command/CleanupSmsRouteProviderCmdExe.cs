@@ -1,7 +1,6 @@
 using Privitix.DAO;
 using Privitix.Message;
 using Privitix.Nmea;
-using Privitix.Nmea.InternalCommand.NmeaFen;
 using Privitix.Reflection;
 using WelmeRel.Online.Command.Outgoing;
 using NLog;

@@ -4,9 +4,7 @@ using WelmeRel.Online.Command;
 using WelmeRel.Online.Net.Command;
 using NLog;
 using WelmeRel.Online.Notification;
-using Privitix.Communication;
 using System.Net.Sockets;
-using Privitix.Util;
 using Privitix.Message;
 using Privitix.Directory;
 

@@ -1,5 +1,4 @@
 using Privitix.Nmea;
-using WelmeRel.Online.Net.Notification.Sms;
 using WelmeRel.Online.Net.Email;
 using Privitix.Message;
 

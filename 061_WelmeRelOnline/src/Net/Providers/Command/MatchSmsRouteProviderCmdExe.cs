@@ -4,10 +4,8 @@ using WelmeRel.Online.Command;
 using WelmeRel.Online.Net.Command;
 using NLog;
 using WelmeRel.Online.Notification;
-using Privitix.Communication;
 using System.Net.Sockets;
 using System.IO;
-using Privitix.Util;
 using Privitix.Directory;
 using Privitix.Message;
 

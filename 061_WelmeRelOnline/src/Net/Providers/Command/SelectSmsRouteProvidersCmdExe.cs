@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using WelmeRel.Online.Net.Command;
 using Privitix.Nmea;
-using Privitix.Communication;
 
 namespace WelmeRel.Online.Net.Providers.Command
 {

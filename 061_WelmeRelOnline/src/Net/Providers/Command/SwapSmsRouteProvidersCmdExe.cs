@@ -4,7 +4,6 @@ using WelmeRel.Online.Command;
 using WelmeRel.Online.Net.Command;
 using NLog;
 using WelmeRel.Online.Notification;
-using Privitix.Communication;
 using System.Net.Sockets;
 
 namespace WelmeRel.Online.Net.Providers.Command

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using Privitix.ObjectRelationalBridge;
 using WelmeRel.Online.Notification.DAO;
 using WelmeRel.Online.Notification.Email;
 

@@ -14,7 +14,6 @@ using WelmeRel.Online.Notification.Command.Outgoing.DAO;
 using Privitix.DAO;
 using Privitix.Directory;
 using System.Globalization;
-using Privitix.Nmea.SentenceTypes;
 using System.Text;
 using System.Collections;
 

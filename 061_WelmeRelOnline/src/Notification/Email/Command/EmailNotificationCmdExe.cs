@@ -1,10 +1,8 @@
 using System;
 using Privitix.Nmea;
 using Ionic.Zip;
-using Privitix.SoftwareAdministration;
 using WelmeRel.Online.Net;
 using Privitix.Reflection;
-using WelmeRel.Online.Command.Incoming;
 using Privitix.Message;
 using WelmeRel.Online.MessageLimitations;
 using WelmeRel.Online.Command;

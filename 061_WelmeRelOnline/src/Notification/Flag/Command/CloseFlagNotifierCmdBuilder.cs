@@ -3,7 +3,6 @@ using Privitix.Nmea.Command;
 using WelmeRel.Online;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Notification.Command;
-using WelmeRel.Messaging;
 
 namespace WelmeRel.Online.Notification.Flag.Command
 {

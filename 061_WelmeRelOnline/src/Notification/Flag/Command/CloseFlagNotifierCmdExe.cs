@@ -2,14 +2,9 @@ using System.Collections.Generic;
 
 using Privitix.Nmea;
 using Privitix.Reflection;
-using Privitix.Security.Principal;
 
 using WelmeRel.Online.Command;
-using WelmeRel.Online.Device;
-using WelmeRel.Server.GateCommand;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Filter;
-using WelmeRel.SystemExpression;
 using WelmeRel.Online.Event;
 using NLog;
 

@@ -2,10 +2,7 @@ using System.Data;
 
 using Privitix.Directory;
 using Privitix.DAO;
-using Privitix.DAO.SQLServer;
-using Privitix.DAO.MySQL;
 using Privitix.Text;
-using Privitix.Communication;
 
 namespace WelmeRel.Online.Notification.Flag.DAO
 {

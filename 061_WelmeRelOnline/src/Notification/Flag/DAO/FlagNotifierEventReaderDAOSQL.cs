@@ -2,7 +2,6 @@ using System.Data;
 using System.Collections.Generic;
 using System.Data.Common;
 
-using Privitix.DAO.SQLServer;
 
 namespace WelmeRel.Online.Notification.Flag.DAO
 {

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Data.Common;
 
-using Privitix.DAO.SQLServer;
 using Privitix.DAO;
 
 namespace WelmeRel.Online.Notification.Flag.DAO

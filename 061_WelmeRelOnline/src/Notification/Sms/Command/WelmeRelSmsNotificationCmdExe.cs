@@ -5,9 +5,7 @@ using WelmeRel.Online.Net;
 using Privitix.Directory;
 using Privitix.Message.Sms;
 using Privitix.Message;
-using Privitix.Message.Mail;
 using Privitix.Nmea;
-using Privitix.Directory.Setting;
 using Privitix.Reflection;
 
 namespace WelmeRel.Online.Notification.Sms.Command

@@ -3,12 +3,8 @@ using System.ComponentModel.Design;
 using System.Collections.Generic;
 using System.Data;
 using Privitix.Geo;
-using Privitix.Common;
 using Privitix.DAO;
 using Privitix.Directory;
-using Privitix.DAO.MSSQL;
-using Privitix.Administration;
-using Privitix.ValueTypes;
 
 namespace WelmeRel.Online.PostProcessing.v6.DAO
 {

@@ -1,6 +1,5 @@
 using Privitix.DAO;
 using Privitix.Geo;
-using Privitix.Log;
 
 namespace WelmeRel.Tracks.DAO
 {

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Privitix.Common;
 using Privitix.DAO;
-using Privitix.DAO.MySQL;
 using Privitix.Directory;
 using Privitix.Geo;
-using Privitix.Administration;
-using Privitix.Account;
 using WelmeRel.Tracks.v5.DAO;
 using WelmeRel.Tracks.v6.DAO;
 using WelmeRel.Online.Track.DAO;

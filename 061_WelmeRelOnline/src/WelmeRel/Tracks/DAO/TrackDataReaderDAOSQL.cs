@@ -2,13 +2,9 @@ using System;
 using System.ComponentModel.Design;
 using System.Collections.Generic;
 using System.Data;
-using Privitix.Common;
 using Privitix.DAO;
-using Privitix.DAO.MySQL;
 using Privitix.Directory;
 using Privitix.Geo;
-using Privitix.Administration;
-using Privitix.Account;
 
 namespace WelmeRel.Tracks.DAO
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Privitix.Directory.Security;
 using Privitix.Directory;
-using Privitix.Log;
 
 namespace WelmeRel.Tracks.Security
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using Privitix.Privileges;
 using Privitix.Web;
 using Privitix.Serialization;
 

@@ -1,8 +1,8 @@
+using Privitix.Json.Rpc;
 using System.Collections.Generic;
 using Jayrock.JsonRpc;
 using Jayrock.JsonRpc.Web;
 using Privitix.Serialization;
-using Privitix.Json.Rpc;
 using WelmeRel.Online.Directory;
 using Privitix.Web.Services.Validation;
 using WelmeRel.Admin.Service.ViewBags;

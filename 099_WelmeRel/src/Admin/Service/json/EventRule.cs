@@ -1,7 +1,7 @@
+using Privitix.Json.Rpc;
 using Jayrock.JsonRpc;
 using Jayrock.JsonRpc.Web;
 using Privitix.Serialization;
-using Privitix.Json.Rpc;
 using WelmeRel.Admin.Service.ViewBags;
 using WelmeRel.Online.Directory;
 using Privitix.Reflection;

@@ -1,7 +1,7 @@
+using Privitix.Json.Rpc;
 using Privitix.Web;
 using System.Web;
 using Privitix.Serialization;
-using Privitix.Json.Rpc;
 
 namespace WelmeRel.Admin.Service.json
 {

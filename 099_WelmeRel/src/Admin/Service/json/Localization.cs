@@ -1,9 +1,9 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using Jayrock.JsonRpc;
 using Jayrock.JsonRpc.Web;
 using Privitix.Serialization;
-using Privitix.Json.Rpc;
 using Privitix.Configuration;
 using Privitix.Localization;
 using Privitix.Reflection;

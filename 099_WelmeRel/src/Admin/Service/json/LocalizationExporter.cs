@@ -1,10 +1,10 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using Jayrock.JsonRpc;
 using Privitix.Web;
 using Jayrock.JsonRpc.Web;
 using Privitix.Serialization;
-using Privitix.Json.Rpc;
 using Privitix.Configuration;
 using Privitix.Localization;
 using System.IO;

@@ -1,7 +1,7 @@
+using Privitix.Json.Rpc;
 using Jayrock.JsonRpc;
 using Jayrock.JsonRpc.Web;
 using Privitix.Serialization;
-using Privitix.Json.Rpc;
 using Privitix.Web.Services.Validation;
 using WelmeRel.Admin.Service.ViewBags;
 

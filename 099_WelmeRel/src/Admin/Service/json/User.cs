@@ -1,13 +1,12 @@
+using Privitix.Json.Rpc;
 using Privitix.Directory;
 using Privitix.Directory.Security;
 using Privitix.DAO;
-using Privitix.Json.Rpc;
 using Privitix.Serialization;
 using Privitix.Web.Services.Validation;
 
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.ServerMessaging;
 using Jayrock.JsonRpc;
 using NLog;
 

@@ -1,16 +1,13 @@
-using Privitix.ExceptionHandling;
+using Privitix.Json.Rpc;
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using Privitix.Json;
 using Privitix.Serialization;
 using Privitix.Web.Services.Validation;
 
 using WelmeRel.Admin.Service.ViewBags;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.VehicleTracker.Views;
 
 using Jayrock.JsonRpc;
-using Privitix.Json.Rpc;
 
 namespace WelmeRel.Admin.Service.json
 {

@@ -1,12 +1,11 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Security.Permissions;
 using System.Security.Principal;
 using System.Web.Security;
 using Jayrock.JsonRpc;
 using Jayrock.Json.Conversion;
-using Privitix.Json.Rpc;
 using Privitix.Serialization;
-using Privitix.Protocols.WelmeRelSiteAdmin;
 using Privitix.Reflection;
 
 using WelmeRel.Directory.Service.ViewBags;

@@ -1,8 +1,8 @@
+using Privitix.Json.Rpc;
 using System;
 using System.IO;
 using System.Web;
 using Privitix.DAO;
-using Privitix.Json.Rpc;
 using Privitix.Templating;
 using WelmeRel.Directory.Service.json;
 using WelmeRel.Online.Link.Scripting;

@@ -1,10 +1,9 @@
+using Privitix.Json.Rpc;
 using System;
 using System.Collections.Generic;
 using GxJDirectory = WelmeRel.Directory.Service.view;
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using Privitix.Json.Rpc;
-using Privitix.Nmea.Gateway;
 using Privitix.Nmea;
 using WelmeRel.Online.Event;
 using Privitix.Configuration;

@@ -1,8 +1,8 @@
+using Privitix.Json.Rpc;
 using System.Collections.Generic;
 
 using Privitix.Geo;
 using Privitix.Geo.Geocoding;
-using Privitix.Json.Rpc;
 using Privitix.Serialization;
 
 using Jayrock.Json;

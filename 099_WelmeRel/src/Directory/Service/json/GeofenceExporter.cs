@@ -1,7 +1,7 @@
+using Privitix.Json.Rpc;
 using Privitix.Directory;
 using Privitix.Directory.Security;
 using Privitix.DAO;
-using Privitix.Json.Rpc;
 using Privitix.Reflection;
 using Privitix.Templating;
 using Privitix.Web;

@@ -1,5 +1,4 @@
 using Privitix.Directory;
-using Privitix.Directory.Serialize;
 using Privitix.Serialization;
 using Privitix.Web;
 

@@ -1,5 +1,5 @@
-using Privitix.Directory;
 using Privitix.Json.Rpc;
+using Privitix.Directory;
 using Privitix.Serialization;
 
 using Jayrock.JsonRpc;

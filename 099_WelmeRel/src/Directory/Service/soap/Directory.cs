@@ -9,7 +9,6 @@ using Privitix.Directory.Activity;
 using Privitix.Serialization;
 using Privitix.Web.Services.Soap;
 using Privitix.Profiling;
-using WelmeRel.Directory.Utils;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Directory.ViewBags;
 using WelmeRel.Directory.Service.soap.views;

@@ -2,7 +2,6 @@ using Privitix.Json.Rpc;
 using Jayrock.JsonRpc;
 using Privitix.Web.Services.Security;
 using Privitix.Serialization;
-using Privitix.Session.Persistence;
 using Privitix.Web;
 using NLog;
 

@@ -1,5 +1,5 @@
-using System;
 using Privitix.Json.Rpc;
+using System;
 using Privitix.Serialization;
 
 namespace WelmeRel.Tracks.Service.json

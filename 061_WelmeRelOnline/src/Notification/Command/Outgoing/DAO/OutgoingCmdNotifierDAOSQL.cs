@@ -1,6 +1,4 @@
 using Privitix.DAO;
-using Privitix.DAO.SQL;
-using Privitix.ValueTypes;
 using WelmeRel.Online.Notification.DAO;
 using System.Data.Common;
 

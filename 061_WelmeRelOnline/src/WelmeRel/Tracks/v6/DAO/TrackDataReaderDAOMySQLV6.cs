@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using WelmeRel.Extensions;
 using WelmeRel.Tracks.DAO;
 using Privitix;
 using Privitix.DAO;

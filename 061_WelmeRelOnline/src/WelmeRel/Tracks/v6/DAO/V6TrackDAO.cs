@@ -2,9 +2,7 @@ using System.Data;
 
 using WelmeRel.Tracks.DAO;
 using Privitix.DAO;
-using WelmeRel.Tracks.BAO;
 using Privitix.Geo;
-using Privitix.Geo.V6;
 using Privitix.Threading;
 
 namespace WelmeRel.Tracks.v6.DAO {
