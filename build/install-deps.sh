@@ -10,6 +10,7 @@ command -v odbcinst >/dev/null 2>&1 || need+=(unixodbc)
 command -v nginx >/dev/null 2>&1 || need+=(nginx-light)
 command -v fastcgi-mono-server4 >/dev/null 2>&1 || need+=(mono-fastcgi-server4)
 command -v Xvfb >/dev/null 2>&1 || need+=(xvfb)
+[ -f /usr/share/zoneinfo/zone.tab ] || need+=(tzdata)
 if [ ${#need[@]} -gt 0 ]; then
   SUDO=; [ "$(id -u)" = 0 ] || SUDO=sudo
   export DEBIAN_FRONTEND=noninteractive

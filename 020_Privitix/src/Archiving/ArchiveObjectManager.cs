@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Privitix.BusinessObject;
 using Privitix.Archiving.DAO;
 
 namespace Privitix.Archiving

@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Common;
 using System.Collections.Generic;
 
-using Privitix.BusinessObjects;
 
 #endregion
 

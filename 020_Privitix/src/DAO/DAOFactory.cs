@@ -1149,6 +1149,9 @@ namespace Privitix.DAO {
     public AutoRoundTrip() : this(DAOFactory.PoolID.Default, null, null) {
     }
     
+    public AutoRoundTrip(DAOFactory.PoolID poolID) : this(poolID, null, null) {
+    }
+    
     public void Dispose() {
       DAOFactory.EndRoundTrip(_strLogLabel);
     }

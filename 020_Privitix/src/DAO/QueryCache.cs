@@ -7,7 +7,6 @@ using System.Web;
 
 using Privitix.Threading;
 using Privitix.Configuration;
-using Privitix.TypeUtilities;
 using Privitix.Profiling;
 
 using NLog;

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Data.Common;
 
 using NLog;
-using Privitix.Common;
 using Privitix.Functional;
 using Privitix.Profiling;
 using Privitix.Threading;

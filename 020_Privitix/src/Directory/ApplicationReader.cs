@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Privitix.DAO;
 using Privitix.Directory.Security;
 using Privitix.Directory.DAO;
-using Privitix.Configuration.DBConfig;
 
 namespace Privitix.Directory
 {

@@ -4,7 +4,6 @@ using Privitix.Serialization;
 using Privitix.Directory.Security;
 using Privitix.DAO;
 using Privitix.Directory.DAO;
-using Privitix.Extension;
 
 
 

@@ -8,22 +8,15 @@ using Privitix.Directory;
 using Privitix.Directory.DAO;
 using Privitix.Nmea.Command;
 using Privitix.ObjectEvent;
-using Privitix.Directory.Reports;
 using Privitix.Configuration;
-using Privitix.Comm.XDPPacket;
-using Privitix.Directory.Ports;
 using System.Collections.Generic;
 using Privitix.Threading;
-using Privitix.Reports.Scope;
 using System.Timers;
 using System.Net;
 using System.Security;
-using Privitix.Licensing.Interop;
 using System.IO;
 using Privitix.Scripting;
-using Privitix.Nmea.Command.Rules;
 using System.Threading;
-using Privitix.Security;
 
 
 namespace Privitix.Directory
@@ -131,7 +124,7 @@ namespace Privitix.Directory
         /// <param name="iUserID">The user id to close sessions for</param>
         public static void CloseSession(int iUserID)
         {
-            var lstSessionsToClose = SessionCache.GetSessions().FindAll(_session => _session.UserID == iUserID).ConvertAll(_session => _session.ID);
+            var lstSessionsToClose = SessionCache.GetSessions().FindAll(_session => _session.UserID == iUserID).ConvertAll(_session => (long)_session.ID);
             SessionCache.CloseSessions(lstSessionsToClose);
         }
 

@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using Privitix.Directory.DAO;
 using Privitix.Directory;
-using Privitix.Data;
 using Privitix.DAO;
-using Privitix.Reports;
-using Privitix.Directory.Topic;
-using Privitix.Security;
-using Privitix.Directory.Group;
 
 
 namespace Privitix.Directory

@@ -2,7 +2,6 @@
 
 using System;
 using Privitix.Directory.DAO;
-using Privitix.Payment;
 using Privitix.Serialization;
 
 #endregion

@@ -9,13 +9,11 @@ using System.Threading;
 using Privitix.Directory.Security;
 using Privitix.Directory.DAO;
 using Privitix.Directory.Activity;
-using Privitix.Directory.Hierarchy;
 
 using Privitix.DAO;
 using Privitix.ObjectEvent;
 using Privitix.Localization;
 using Privitix.Configuration;
-using Privitix.Diagnostics;
 using Privitix.Threading;
 
 namespace Privitix.Directory

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Privitix.Data;
 using Privitix.Serialization;
 
 namespace Privitix.Directory

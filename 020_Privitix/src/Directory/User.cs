@@ -610,7 +610,7 @@ namespace Privitix.Directory
       {
         var settings = SettingsManager.GetUserSettings(ID);
         settings.LoadByNamespaceAndUserID(Settings.WelmeRelServerNamespace, ID);
-        foreach (var item in settings)
+        foreach (SettingsItem item in settings)
         {
           settings.RemoveValue(item.key);
         }
@@ -642,7 +642,7 @@ namespace Privitix.Directory
       if (_bIsModified && (_guid != Guid.Empty || IsActivated)) 
       {
         var man = new ObjectEventManager();
-        man.Signal(this, OBJECT_EVENT_OPERATION_UPDATE, _guid, newUser);
+        man.Signal(this, OBJECT_EVENT_OPERATION_UPDATE, new object[] { _guid, newUser });
         _bIsModified = false;
         _guid = Guid.Empty;
       }

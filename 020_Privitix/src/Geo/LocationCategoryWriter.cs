@@ -1,6 +1,5 @@
 using Privitix.ObjectEvent;
 using Privitix.Geo.DAO;
-using Privitix.Properties;
 using Privitix.Templating;
 using Privitix.Directory;
 

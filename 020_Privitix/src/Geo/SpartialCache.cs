@@ -4,7 +4,6 @@ using System.Linq;
 
 using System.Threading;
 using System.Collections;
-using Privitix.Geo.RTree;
 using Privitix.Threading;
 
 using Privitix.DAO;

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Xml.Serialization;                                                                                  
 using System.Xml;
 using System.Xml.Schema;
-using Privitix.Util;
 using Privitix.Serialization;
 
 namespace Privitix.Geo

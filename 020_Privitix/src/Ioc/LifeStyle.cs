@@ -23,5 +23,9 @@ namespace Privitix.Ioc
         /// Transient LifeStyle
         /// </summary>
         Transient = 3,                     
+        /// <summary>
+        /// One instance for the lifetime of the application, the same as Singleton
+        /// </summary>
+        Application = Singleton,
     }
 }

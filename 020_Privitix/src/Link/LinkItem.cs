@@ -1,5 +1,4 @@
 using Privitix.DAO;
-using Privitix.Log;
 using Privitix.Link.DAO;
 using System.Xml.Serialization;
 using Privitix.Serialization;		

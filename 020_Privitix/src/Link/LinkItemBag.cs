@@ -1,7 +1,6 @@
 using System;
 
 using Privitix.DAO;
-using Privitix.Log;
 using Privitix.Link.DAO;
 using System.Xml.Serialization;
 using Privitix.Serialization;		

@@ -4,7 +4,6 @@ using System.Reflection;
 
 using Privitix.DAO;
 using Privitix.Link.DAO;
-using Privitix.Log;
 using Privitix.Serialization;
 
 

@@ -1,6 +1,5 @@
 using System;
 
-using Privitix.BusinessObjects;
 using Privitix.Serialization;
 using Jayrock.Json;
 using Jayrock.Json.Conversion;

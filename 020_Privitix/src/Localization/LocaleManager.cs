@@ -6,7 +6,6 @@ using System.Threading;
 using NLog;
 
 using Privitix.Directory;
-using Privitix.IO;
 using Privitix.Threading;
 
 namespace Privitix.Localization
@@ -262,14 +261,14 @@ namespace Privitix.Localization
 		private void EnsureResources()
 		{
 			bool bLoaded = false;
-			using( new TimedReaderWriterLock.ReaderLock( m_rwLock, "LocaleManager.EnsureResources" ) )
+			using( TimedReaderWriterLock.ReaderLock( m_rwLock, "LocaleManager.EnsureResources" ) )
 			{
 				bLoaded = m_bLoaded;
 			}
 
 			if( !bLoaded )
 			{
-				using( new TimedReaderWriterLock.WriterLock( m_rwLock, "LocaleManager.EnsureResources" ) )
+				using( TimedReaderWriterLock.WriterLock( m_rwLock, "LocaleManager.EnsureResources" ) )
 				{
 					if( !m_bLoaded )
 					{
@@ -292,7 +291,7 @@ namespace Privitix.Localization
 			IEnumerable<TResource> resources = null;
 			EnsureResources();
 
-			using( new TimedReaderWriterLock.ReaderLock( m_rwLock, "LocaleManager.GetResources" ) )
+			using( TimedReaderWriterLock.ReaderLock( m_rwLock, "LocaleManager.GetResources" ) )
 			{
 				// Returns the live Values of the current dictionary after the lock is released; a
 				// later clear swaps the dictionary instead of changing this one.
@@ -307,7 +306,7 @@ namespace Privitix.Localization
 			TResource resource = default(TResource);
 			EnsureResources();
 
-			using( new TimedReaderWriterLock.ReaderLock( m_rwLock, "LocaleManager.GetResource" ) )
+			using( TimedReaderWriterLock.ReaderLock( m_rwLock, "LocaleManager.GetResource" ) )
 			{
 				// A null name makes TryGetValue throw ArgumentNullException.
 				m_diResourceCache.TryGetValue( strResourceName, out resource );
@@ -401,7 +400,7 @@ namespace Privitix.Localization
         /// </summary>
         public virtual void ClearResourceCache()
 		{
-			using( new TimedReaderWriterLock.WriterLock( m_rwLock, "LocaleManager.ClearResourceCache" ) )
+			using( TimedReaderWriterLock.WriterLock( m_rwLock, "LocaleManager.ClearResourceCache" ) )
 			{
                 m_diResourceCache = new Dictionary<string, TResource>();
 				m_bLoaded = false;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using NLog;
 
-using Privitix.IO;
 
 namespace Privitix.Localization
 {

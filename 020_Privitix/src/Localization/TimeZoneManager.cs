@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
-using Privitix.Configuration.Settings;
 using Privitix.Threading;
 
 namespace Privitix.Localization
@@ -80,7 +79,7 @@ namespace Privitix.Localization
 			// once.
 			if (m_ResourceSatelliteAssembly == null)
 			{
-				using (m_rwLock.WriterLock("TimeZoneManager.GetResourceSatelliteAssembly"))
+				using (TimedReaderWriterLock.WriterLock(m_rwLock, "TimeZoneManager.GetResourceSatelliteAssembly"))
 				{
 					if (m_ResourceSatelliteAssembly == null)
 					{

@@ -270,7 +270,7 @@ namespace Privitix.Message
             {
                 // Notify observers for update done
                 ObjectEventManager publisher = new ObjectEventManager();
-                publisher.Signal( this, OBJECT_EVENT_OPERATION_UPDATE, _guid, bIsNewDictionary );
+                publisher.Signal( this, OBJECT_EVENT_OPERATION_UPDATE, new object[] { _guid, bIsNewDictionary } );
                 _guid = Guid.Empty;
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Privitix.Collections;
-using Privitix.Plugin;
 using Privitix.Scripting;
 using Privitix.Serialization;
 

@@ -3,7 +3,6 @@ using System;
 using Privitix.Message.DAO;
 
 using Privitix.Reflection;
-using Privitix.Configuration.DAO;
 using Privitix.Configuration;
 
 namespace Privitix.Message

@@ -57,7 +57,7 @@ namespace Privitix.Nmea {
         /// <param name="strUsername">Username</param>
         /// <param name="strCommand">Command</param>
         /// <param name="arrParams">Inline parameters</param>
-        public FRCMD(string strUsername, string strCommand, string[] arrParams)
+        public FRCMD(string strUsername, string strCommand, params string[] arrParams)
             : base("$FRCMD", strUsername, strCommand, arrParams) {
         }
 
@@ -72,6 +72,37 @@ namespace Privitix.Nmea {
         }
 
         /// <summary>
+        /// Constructs a sentence command whose sentences are added later
+        /// (<see cref="ParameterType.Nmea">Nmea</see>, counted as they are added).
+        /// </summary>
+        /// <param name="strUsername">Username</param>
+        /// <param name="strCommand">Command</param>
+        public FRCMD(string strUsername, string strCommand)
+            : base("$FRCMD", strUsername, strCommand, 0) {
+        }
+
+        /// <summary>
+        /// Constructs a command without username of the given parameter type whose parameters
+        /// or sentences are added later.
+        /// </summary>
+        /// <param name="strCommand">Command</param>
+        /// <param name="paramType">Parameter type</param>
+        public FRCMD(string strCommand, ParameterType paramType)
+            : base("$FRCMD", null, strCommand, paramType, 0, null) {
+        }
+
+        /// <summary>
+        /// Constructs a command of the given parameter type whose parameters or sentences are
+        /// added later.
+        /// </summary>
+        /// <param name="strUsername">Username</param>
+        /// <param name="strCommand">Command</param>
+        /// <param name="paramType">Parameter type</param>
+        public FRCMD(string strUsername, string strCommand, ParameterType paramType)
+            : base("$FRCMD", strUsername, strCommand, paramType, 0, null) {
+        }
+
+        /// <summary>
         /// Constructs a generic FRCMD sentece
         /// </summary>
         /// <param name="strUsername">Username</param>
@@ -80,7 +111,7 @@ namespace Privitix.Nmea {
         /// <param name="iSentenceCount">If <see cref="ParameterType.Nmea">Nmea</see>, the number of sentences</param>
         /// <param name="arrParams">Inline parameters</param>
         public FRCMD(string strUsername, string strCommand, ParameterType paramType,
-            int iSentenceCount, string[] arrParams)
+            int iSentenceCount, params string[] arrParams)
             : base("$FRCMD", strUsername, strCommand, paramType, iSentenceCount, arrParams) {
         }
         #endregion

@@ -27,7 +27,7 @@ namespace Privitix.Nmea
 		/// <param name="strUsername"></param>
 		/// <param name="strCommand"></param>
 		/// <param name="arrParams"></param>
-		public FRRET(string strUsername, string strCommand, string[] arrParams) : 
+		public FRRET(string strUsername, string strCommand, params string[] arrParams) : 
 			base("$FRRET", strUsername, strCommand, arrParams)
 		{
 		}
@@ -50,7 +50,7 @@ namespace Privitix.Nmea
 		/// <param name="paramType"></param>
 		/// <param name="iSize"></param>
 		/// <param name="arrParams"></param>
-		public FRRET(string strUsername, string strCommand, ParameterType paramType, int iSize, string[] arrParams) : 
+		public FRRET(string strUsername, string strCommand, ParameterType paramType, int iSize, params string[] arrParams) : 
 			base("$FRRET", strUsername, strCommand, paramType, iSize, arrParams)
 		{
 

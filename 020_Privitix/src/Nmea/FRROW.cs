@@ -12,7 +12,7 @@ namespace Privitix.Nmea
 		/// Constructs a new FROW
 		/// </summary>
 		/// <param name="arrValues">Values of the row</param>
-		public FRROW(object[] arrValues)
+		public FRROW(params object[] arrValues)
 		{
 			m_arrValues = arrValues;
 		}

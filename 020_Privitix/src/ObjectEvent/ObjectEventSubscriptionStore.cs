@@ -7,8 +7,6 @@ using Privitix.DAO;
 using Privitix.Functional;
 using NLog;
 using Privitix.Threading;
-using Privitix.Network;
-using Privitix.Sockets.Protocol;
 
 namespace Privitix.ObjectEvent
 {

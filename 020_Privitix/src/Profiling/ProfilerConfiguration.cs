@@ -89,7 +89,7 @@ namespace Privitix.Profiling
 				ProfilerConfiguration pluginConfig = null;
 				// The pattern does not match Profiler.config itself, only prefixed files, so the
 				// main file is not merged twice.
-				string[] configFiles = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.Profiler.config");
+				string[] configFiles = System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.Profiler.config");
 				for (int i = 0; i < configFiles.Length; i++) {
 					using (FileStream fs = new FileStream(configFiles[i], FileMode.Open, FileAccess.Read)) {
 						try {

@@ -1,7 +1,6 @@
 using Privitix.Geo;
 using Privitix.Nmea;
 using Privitix.Functional;
-using Privitix.BlackBox;
 
 namespace Privitix.Taip
 {

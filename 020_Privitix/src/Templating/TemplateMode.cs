@@ -13,6 +13,12 @@ namespace Privitix.Templating
 		Copy,	
 		Merge,
 		MergeNewPartial,
-        Archive
+        Archive,
+		Edit,
+		Full,
+		Layout,
+		MergeToExisting,
+		Replace,
+		Update
 	}
 }

@@ -9,6 +9,15 @@ namespace Privitix.Templating
 		/// Default template or application entity.
 		/// </summary>
 		Default,
-		ApplicationEntity
+		ApplicationEntity,
+		Application,
+		Element,
+		EventRule,
+		LinkScript,
+		Normal,
+		Output,
+		Stensil,
+		Tag,
+		Webtool
 	};
 }

@@ -1,16 +1,10 @@
 using System;
 using System.Web;
 using Privitix.DAO;
-using Privitix.DAO.Resource;
-using Privitix.Security.Cryptography;
 using Privitix.Directory;
 using Privitix.Directory.Activity;
 using Privitix.Configuration;
-using Privitix.Directory.Exceptions;
 using System.Configuration;
-using Privitix.Directory.MemberType;
-using Privitix.Directory.MemberType.UnitType;
-using Privitix.Directory.MemberType.UserType;
 
 namespace Privitix.Web
 {

@@ -95,7 +95,7 @@ namespace Privitix.Web
 								int contentLength = endIndex - startIndex;
 
 								byte[] fileContents = new byte[contentLength];
-								Buffer.BlockCopy(inData, startIndex, fileContents, 0, contentLength);
+								System.Buffer.BlockCopy(inData, startIndex, fileContents, 0, contentLength);
 								file.FileContents = fileContents;
 
 								form.Files.Add(file);

@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using Privitix.Common;
 
 namespace Privitix.Web
 {

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Web;
 using System.Web.UI;
-using Privitix.Web.Properties;
 
 namespace Privitix.Web
 {

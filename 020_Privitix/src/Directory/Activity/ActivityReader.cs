@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Privitix.DAO;
 using Privitix.Directory.DAO;
 using Privitix.Directory.Activity.DAO;
-using Privitix.Security;
 
 namespace Privitix.Directory.Activity
 {

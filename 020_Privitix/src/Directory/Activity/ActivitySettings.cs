@@ -1,5 +1,4 @@
 using System;
-using Privitix.Security;
 
 namespace Privitix.Directory.Activity
 {

@@ -15,7 +15,7 @@ namespace Privitix.Directory.DAO
         /// Search results must be SQL Server application objects so rows stay on the same database
         /// variant.
         /// </summary>
-        protected override ApplicationDAOSQL CreateApplicationDAO(DataRow row)
+        protected ApplicationDAOSQL CreateApplicationDAO(DataRow row)
         {
             return new ApplicationDAOMSSQL(row);
         }

@@ -13,7 +13,7 @@ namespace Privitix.Directory.DAO
         /// Each found row is wrapped as a MySQL application, keeping search results on the same
         /// database.
         /// </summary>
-        protected override ApplicationDAOSQL CreateApplicationDAO(DataRow row)
+        protected ApplicationDAOSQL CreateApplicationDAO(DataRow row)
         {
             return new ApplicationDAOMySQL(row);
         }

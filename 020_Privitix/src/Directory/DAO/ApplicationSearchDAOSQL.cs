@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Data;
 
-using Privitix.BlueBoard;
-using Privitix.BlueBoard.Directory;
 
 namespace Privitix.Directory.DAO
 {

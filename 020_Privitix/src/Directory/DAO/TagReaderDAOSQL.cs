@@ -51,7 +51,7 @@ namespace Privitix.Directory.DAO {
 			m_strSQL = "SELECT * FROM tag t LEFT JOIN " +
 					GetReferenceTable() + " tr ON t.tag_id = tr.tag_id " +
 					"WHERE t.tag_id IN " +
-							BuildWhereInSQLString(iTagIDs) + " " +
+							DAOBase.BuildWhereInSQLString(iTagIDs) + " " +
 					"AND t.bo_type LIKE '" + typeof(T).FullName + "%' " +
 					"ORDER BY t.tag_name";
 
@@ -62,7 +62,7 @@ namespace Privitix.Directory.DAO {
 			m_strSQL = "SELECT * FROM tag t LEFT JOIN " +
 					GetReferenceTable() + " tr ON t.tag_id = tr.tag_id " +
 					"WHERE t.tag_id IN " +
-							BuildWhereInSQLString(iTagIDs) + " " +
+							DAOBase.BuildWhereInSQLString(iTagIDs) + " " +
 					"AND t.bo_type LIKE '" + typeof(T).FullName + "%' " +
 					"AND t.application_id = " + iApplicationID + " " +
 					"ORDER BY t.tag_name";

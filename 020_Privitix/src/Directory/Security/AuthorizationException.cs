@@ -1,5 +1,4 @@
 using System;
-using Privitix.Directory.Lang;
 
 namespace Privitix.Directory.Security
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NLog;
-using Privitix.Directory.Plugins;
 using Privitix.Configuration;
 
 namespace Privitix.Directory.Security

@@ -5,12 +5,8 @@ using Privitix.Directory.Security.DAO;
 using Privitix.Templating;
 using Privitix.Templating.DAO;
 using Privitix.Directory.DAO;
-using Privitix.ExceptionObject;
 using Privitix.DAO;
 using System.Diagnostics.CodeAnalysis;
-using Privitix.Directory.Security.Crypto;
-using Privitix.DAO.Transaction;
-using Privitix.DAO.BOItem;
 
 namespace Privitix.Directory.Security
 {
@@ -368,7 +364,7 @@ namespace Privitix.Directory.Security
       Privitix.ObjectEvent.ObjectEventManager evntMngr = new Privitix.ObjectEvent.ObjectEventManager();
       // Subscriptions are dropped and a tag snapshot is taken before base.Remove(), while the role
       // data is still loaded. The snapshot is what the store removes on commit.
-      evntMngr.UnsubscribeAll(this);
+      evntMngr.UnsubscribeAll((Privitix.ObjectEvent.ISubscriber)this);
 
       m_roleRemoved = (RoleTag)ToTag();
       base.Remove();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Privitix.DAO;
-using Privitix.Common.Base;
 using Privitix.Geo.Index;
 
 namespace Privitix.Geo.DAO

@@ -9,8 +9,6 @@ using Privitix.Serialization;
 using Privitix.Directory;
 using Privitix.Configuration;
 using Privitix.Profiling;
-using Privitix.Utility;
-using Privitix.Geo.Utility;
 
 namespace Privitix.Geo.Geocoding {
 	/// <summary>

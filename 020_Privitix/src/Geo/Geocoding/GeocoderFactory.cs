@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Privitix.Configuration;
 using Privitix.Directory;
-using Privitix.Utility;
 
 namespace Privitix.Geo.Geocoding
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Privitix.Utilities;
 
 
 namespace Privitix.Geo.QuadTree

@@ -49,9 +49,9 @@ namespace Privitix.Install.DB
 
             m_strModuleFilename = strModuleFileName;
 
-            // Only backslash separators are recognised; a name without one resolves the scripts
+            // Backslash and slash separators are recognised; a name without one resolves the scripts
             // against the current directory.
-            int i = m_strModuleFilename.LastIndexOf( "\\" );
+            int i = m_strModuleFilename.LastIndexOfAny( new char[] { '\\', '/' } );
             if ( i >= 0 )
             {
                 m_strPath = m_strModuleFilename.Substring( 0, i ) + "\\";

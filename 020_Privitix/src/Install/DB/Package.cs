@@ -44,9 +44,9 @@ namespace Privitix.Install.DB
 
          m_strPackageFileName = strPackageFileName;
 
-         // Only a backslash is treated as a separator. A path with no backslash leaves the base
+         // A backslash or a slash is a separator. A path with neither leaves the base
          // path empty, so module paths stay relative.
-         int nslash = m_strPackageFileName.LastIndexOf("\\");
+         int nslash = m_strPackageFileName.LastIndexOfAny(new char[] { '\\', '/' });
          if ((nslash >= 0) == true)
          {
             m_strPath = m_strPackageFileName.Substring(0, nslash);

@@ -69,7 +69,7 @@ namespace Privitix.Install.DB
 
             try
             {
-               arrFiles = Directory.GetFiles(m_strPath, "*.xml");
+               arrFiles = System.IO.Directory.GetFiles(m_strPath, "*.xml");
             }
             catch (FileNotFoundException)
             {

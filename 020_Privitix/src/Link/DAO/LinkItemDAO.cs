@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Data;
 using Privitix.DAO;
-using Privitix.Common;
 using NLog;
 
 

@@ -37,7 +37,7 @@ namespace Privitix.Message.DAO
 
         /// <summary>
         /// A message counts as a duplicate when this queue already holds one with the same client
-        /// timestamp, address and text whose status is not DS_None. Items that are not
+        /// timestamp, address and text whose status is not Unknown. Items that are not
         /// ProviderMessage are never duplicates.
         /// </summary>
         public override bool IsDuplicate(QueueItem item)
@@ -50,7 +50,7 @@ namespace Privitix.Message.DAO
                 string strSQL = "SELECT COUNT(*) FROM provider_message WHERE queue_id = "+ID+" "+
                                 "AND timestamp_client = " + DAOBase.BuildDateTimeString(message.TimestampClient) + " " +
                                 "AND client_address = '" + DAOBase.EscapeString(message.ClientAddress) + "' " +
-                                "AND delivery_status <> "+(int)DeliveryStatus.DS_None+" " +                    
+                                "AND delivery_status <> "+(int)DeliveryStatus.Unknown+" " +                    
                                 "AND message = '" + DAOBase.EscapeString(message.Message) + "'";
 
                 object result = ExecuteScalar(strSQL);     
@@ -72,10 +72,10 @@ namespace Privitix.Message.DAO
 			
 			int[] iSentStatus = new int[] 
 			{ 
-				(int)DeliveryStatus.DS_Sent,
-				(int)DeliveryStatus.DS_Supervision,
-				(int)DeliveryStatus.DS_Guard,
-				(int)DeliveryStatus.DS_Retry_Timeout
+				(int)DeliveryStatus.Delivered,
+				(int)DeliveryStatus.Pending,
+				(int)DeliveryStatus.QueuedRequiresAck,
+				(int)DeliveryStatus.Queued
 			};
 
             string strSQL = @"SELECT COUNT(*)

@@ -4,8 +4,6 @@ using System.Text;
 using System.Data;
 using NLog;
 
-using Privitix.BusinessLogic;
-using Privitix.Common;
 using Privitix.Configuration;
 using Privitix.DAO;
 
@@ -26,8 +24,8 @@ namespace Privitix.Message.DAO
 				@"SELECT delivery_status, outgoing, transport, count(*) as message_count FROM provider_message " +
 				@" WHERE timestamp_queued >= {0} AND timestamp_queued < {1} " +
 				@" GROUP BY delivery_status,outgoing,transport;",
-				BuildDateTimeString(dtStart),
-				BuildDateTimeString(dtEnd)
+				DAOBase.BuildDateTimeString(dtStart),
+				DAOBase.BuildDateTimeString(dtEnd)
 			);
 
 			this.SetSqlCommand(strSQL);

@@ -1,4 +1,3 @@
-using Privitix.BusinessLogic;
 using Privitix.DAO;
 
 namespace Privitix.Message.DAO

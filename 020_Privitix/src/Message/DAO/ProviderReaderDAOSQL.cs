@@ -1,7 +1,5 @@
 using Privitix.Configuration;
-using Privitix.Message.BusinessLogic;
 using Privitix.DAO;
-using Privitix.Log;
 using Privitix.Reflection.DAO;
 
 namespace Privitix.Message.DAO

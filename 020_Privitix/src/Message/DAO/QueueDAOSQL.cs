@@ -1,4 +1,3 @@
-using Privitix.Common;
 using Privitix.DAO;
 using System;
 using System.Collections.Generic;

@@ -139,13 +139,13 @@ namespace Privitix.Message.DAO
 			if (dtStartTime != DateTime.MinValue)
 			{
 				// Start time (NOTE, BETWEEN is inclusive)
-				sb.Append(" q.timestamp_queued >= " + BuildDateTimeString(dtStartTime));
+				sb.Append(" q.timestamp_queued >= " + DAOBase.BuildDateTimeString(dtStartTime));
 			}
 			// DateTime.MaxValue is also treated as "no end".
 			if (dtEndTime != DateTime.MinValue && dtEndTime != DateTime.MaxValue)
 			{
 				// End time (NOTE, BETWEEN is inclusive)
-				sb.Append(m_BuildAnd(sb) + " q.timestamp_queued <= " + BuildDateTimeString(dtEndTime));
+				sb.Append(m_BuildAnd(sb) + " q.timestamp_queued <= " + DAOBase.BuildDateTimeString(dtEndTime));
 			}
 			if (statusList != null && statusList.Count > 0)
 			{
@@ -156,7 +156,7 @@ namespace Privitix.Message.DAO
 			if (!string.IsNullOrEmpty(strFullText))
 			{
 				// Escape query for LIKE match. % and _ characters only. Strings are complete escaped before.
-				strFullText = EscapeLike(strFullText);
+				strFullText = DAOBase.EscapeLike(strFullText);
 
 				// Query for full string on all fields.
 				sb.Append(m_BuildAnd(sb) + " (");

@@ -23,7 +23,7 @@ namespace Privitix.Nmea.Command
         /// <summary>
         /// Cache operations.
         /// </summary>
-        CLEAR,
-        REMOVE
+        Clear,
+        Remove
     }
 }

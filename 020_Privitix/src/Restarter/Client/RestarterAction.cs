@@ -12,6 +12,16 @@ namespace Privitix.Restarter.Client
         Restart,
         Start,
         Stop,
-        Ping
+        Ping,
+        /// <summary>
+        /// Other spellings the callers use (the restarter service 026 writes them in capitals);
+        /// names match without regard to case on the wire. Status asks whether the target runs,
+        /// which is what Ping answers.
+        /// </summary>
+        RESTART = Restart,
+        START = Start,
+        STOP = Stop,
+        PING = Ping,
+        Status = Ping
     };
 }

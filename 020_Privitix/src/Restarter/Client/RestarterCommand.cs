@@ -116,11 +116,11 @@ namespace Privitix.Restarter.Client
                     m_action = RestarterAction.Undefined;
                     if (strAction != null)
                     {
-                        foreach (RestarterAction RestarterAction in Enum.GetValues(typeof(RestarterAction)))
+                        foreach (string strName in Enum.GetNames(typeof(RestarterAction)))
                         {
-                            if (String.Compare(RestarterAction.ToString(), strAction, true) == 0)
+                            if (String.Compare(strName, strAction, true) == 0)
                             {
-                                m_action = RestarterAction;
+                                m_action = (RestarterAction)Enum.Parse(typeof(RestarterAction), strName);
                                 break;
                             }
                         }
@@ -129,11 +129,11 @@ namespace Privitix.Restarter.Client
                     m_target = RestarterTarget.Undefined;
                     if (strTarget != null)
                     {
-                        foreach (RestarterTarget RestarterTarget in Enum.GetValues(typeof(RestarterTarget)))
+                        foreach (string strName in Enum.GetNames(typeof(RestarterTarget)))
                         {
-                            if (String.Compare(RestarterTarget.ToString(), strTarget, true) == 0)
+                            if (String.Compare(strName, strTarget, true) == 0)
                             {
-                                m_target = RestarterTarget;
+                                m_target = (RestarterTarget)Enum.Parse(typeof(RestarterTarget), strName);
                                 break;
                             }
                         }
@@ -160,8 +160,9 @@ namespace Privitix.Restarter.Client
                     }
                 }
 
-                // Read the next tag
-                reader.Read();
+                // Read the next tag; a reply cut short ends the loop.
+                if (!reader.Read())
+                    break;
             }
         }
 

@@ -74,11 +74,11 @@ namespace Privitix.Restarter.Client
                     this.m_status = RestarterStatus.Undefined;
                     if (strStatus != null)
                     {
-                        foreach (RestarterStatus RestarterStatus in Enum.GetValues(typeof(RestarterStatus)))
+                        foreach (string strName in Enum.GetNames(typeof(RestarterStatus)))
                         {
-                            if (String.Compare(RestarterStatus.ToString(), strStatus, true) == 0)
+                            if (String.Compare(strName, strStatus, true) == 0)
                             {
-                                this.m_status = RestarterStatus;
+                                this.m_status = (RestarterStatus)Enum.Parse(typeof(RestarterStatus), strName);
                                 break;
                             }
                         }
@@ -95,8 +95,9 @@ namespace Privitix.Restarter.Client
                     }
                 }
 
-                // Read the next tag
-                reader.Read();
+                // Read the next tag; a reply cut short ends the loop.
+                if (!reader.Read())
+                    break;
             }
             while (bDone);
         }

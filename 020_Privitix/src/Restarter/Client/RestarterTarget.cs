@@ -9,6 +9,16 @@ namespace Privitix.Restarter.Client
         Computer=0x01,
         Service=0x02,
         Program=0x03,
-        Restarter=0x04
+        Restarter=0x04,
+        /// <summary>
+        /// Other names the callers use: the restarter service 026 names the restarter itself
+        /// SERVICE_MANAGER, the computer SYSTEM and a customer program CUSTOMER; WinService is a
+        /// Windows service.
+        /// </summary>
+        SERVICE_MANAGER=Restarter,
+        SYSTEM=Computer,
+        SERVICE=Service,
+        CUSTOMER=Program,
+        WinService=Service
     }
 }

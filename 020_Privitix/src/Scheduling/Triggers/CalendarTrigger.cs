@@ -68,7 +68,7 @@ namespace Privitix.Scheduling.Triggers
 		private int m_iSeconds = 0;
 
 		public CalendarTrigger(DateTime dtInitialDate, WeekInMonth wim, DaysInWeek diw, int iHours, int iMinutes, int iSeconds, int iOffset, TimeZone timeZone)
-			: base((iOffset < 0) ? 0 : iOffset, repeat: true)
+			: base((iOffset < 0) ? 0 : iOffset, bRepeat: true)
 		{
 			m_tz = timeZone;
 			// Drops sub-second ticks and forces Kind to Utc whatever Kind was passed in.

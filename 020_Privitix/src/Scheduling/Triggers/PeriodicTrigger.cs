@@ -31,7 +31,7 @@ namespace Privitix.Scheduling.Triggers
 		}
 
 		private PeriodicTrigger(DateTime dtOffsetStart, int iOffset, PeriodType periodType, TimeZone tz, DateTime dtStart)
-			: base(iOffset, repeat: true)
+			: base(iOffset, bRepeat: true)
 		{
 			m_tz = tz;
 			m_period = periodType;

@@ -93,6 +93,21 @@ namespace Privitix.Templating.DAO
 		}
 
         //-------------------------------------------------------------
+        public TemplateBag GetTemplateByID(int iTemplateID)
+        {
+            TemplateBag templateBag = null;
+            m_strSqlCommand = "SELECT t.* FROM template t WHERE t.template_id = " + iTemplateID;
+
+            foreach (IDataReader reader in Execute())
+            {
+                templateBag = ReaderToBag(reader);
+                break;
+            }
+
+            return templateBag;
+        }
+
+        //-------------------------------------------------------------
         public IEnumerable<TemplateBag> GetTemplatesByGuid(Guid templateGuid)
         {
             m_strSqlCommand = "SELECT t.* FROM template t WHERE t.template_guid = '" + templateGuid.ToString() + "'";

@@ -186,13 +186,13 @@ namespace Privitix.Validation.Framework
             object[] attributes = property.GetCustomAttributes(false);
             // A property needs both the describer's approval and at least one ValidationAttribute;
             // otherwise null is returned.
-            if (_propertyDescriber.ShouldBeValidated(property) && attributes.Any(x => x is ValidationAttribute))
+            if (_propertyDescriber.ShouldBeValidated(property) && attributes.Any(x => x is Attributes.ValidationAttribute))
             {
                 var validator = new Dictionary<string, object>();
-                foreach (var validationRule in attributes.Where(x => x is ValidationAttribute))
+                foreach (var validationRule in attributes.Where(x => x is Attributes.ValidationAttribute))
                 {
 
-                    var pair = ((ValidationAttribute)validationRule).ReturnValidationJson;
+                    var pair = ((Attributes.ValidationAttribute)validationRule).ReturnValidationJson;
                     // Keyed by rule name; two attributes yielding the same name would make Add
                     // throw.
                     validator.Add(pair.Key, pair.Value);                                        

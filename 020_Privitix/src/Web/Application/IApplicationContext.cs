@@ -1,13 +1,9 @@
 namespace Privitix.Web.Application
 {
     using System.Web;
-    using Privitix.Security;
     using Privitix.Directory.Security;
     using Services;
     using System.Web.Services;
-
-    using C = Services.ServiceContainer;
-    using Privitix.Capabilities;
 
     /// <summary>
     /// Resolves the base path for each kind of web application the platform serves.

@@ -4,7 +4,6 @@ namespace Privitix.Web.Map
 
 	using Privitix.Reflection;
 	using Privitix.Configuration;
-	using Privitix.Configuration.Installation;
 	using Privitix.Geo;
 
 	public interface IStaticMapBuilder

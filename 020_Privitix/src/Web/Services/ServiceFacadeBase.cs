@@ -21,7 +21,7 @@ namespace Privitix.Web.Services
 				bool iMobile = IsMobile();
 				// A mobile referrer wins; otherwise a type name containing ".soap." is counted as
 				// SOAP, and everything else as Web.
-				new ActivityManager().Register(iMobile ? InterfaceType.Mobile : GetType().FullName.Contains(".soap.") ? InterfaceType.SOAP : InterfaceType.Web, ActivityOptions.None);
+				new ActivityManager().Register(iMobile ? InterfaceType.Mobile : GetType().FullName.Contains(".soap.") ? InterfaceType.Soap : InterfaceType.Desktop, ActivityOptions.None);
 			}
 
 			return Session.CurrentSession;

@@ -1,8 +1,6 @@
 namespace Privitix.Web.UI
 {
-    using Privitix.Security;
     using System.Security.Cryptography;
-    using Privitix.Data;
 
     /// <summary>
     /// A page layout that can absorb another layout's content.

@@ -3,8 +3,6 @@ namespace Privitix.Web.UI
     using System;
     using System.Web.UI;
     using Application;
-    using Privitix.Notification;
-    using Privitix.Web.Data;
 
     /// <summary>
     /// Gives pages access to the web context and to session error handling.

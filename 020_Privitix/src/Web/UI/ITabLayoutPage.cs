@@ -2,7 +2,6 @@ namespace Privitix.Web.UI
 {
     using System.Collections.Generic;
     using System.Web.UI;
-    using Privitix.Web.Data;
     using System.Collections.Specialized;
 
     /// <summary>

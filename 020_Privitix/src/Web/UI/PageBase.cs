@@ -25,7 +25,7 @@ namespace Privitix.Web.UI
 		{
 			// The round trip starts before base pre-init so data access during page setup runs
 			// inside it.
-			DAO.DAOFactory.StartRoundTrip();
+			Privitix.DAO.DAOFactory.StartRoundTrip();
 			base.OnPreInit( e );
 		}
 
@@ -39,7 +39,7 @@ namespace Privitix.Web.UI
 			base.OnUnload( e );
 			// The session round trip ends before the DAO round trip.
 			Privitix.Directory.Session.EndSessionRoundTrip();
-			DAO.DAOFactory.EndRoundTrip( String.Empty );
+			Privitix.DAO.DAOFactory.EndRoundTrip( String.Empty );
 		}
 
 		protected virtual void Page_Error( object sender, EventArgs args )

@@ -8,11 +8,9 @@ using NLog;
 using Privitix;
 using Privitix.Directory;
 using Privitix.Directory.Security;
-using Privitix.Reporting;
 using Privitix.Localization;
 using Privitix.Web.UI;
 using Privitix.Web.Application;
-using Privitix.Net;
 
 
 namespace Privitix.Web.UI {

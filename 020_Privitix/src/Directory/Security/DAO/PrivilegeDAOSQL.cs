@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Privitix.DAO;
-using Privitix.BusinessLogic.Security;
 
 namespace Privitix.Directory.Security.DAO
 {

@@ -340,7 +340,9 @@ namespace Privitix.Directory.Security.DAO
 					DAOReaderBase.GetInteger(dr, "application_id"),
 					(RoleTagKind)DAOReaderBase.GetInteger(dr, "role_tag_kind"),
 					DAOReaderBase.GetBool(dr, "hidden"),
-                    diTagUsers.ContainsKey(iTagID) ? diTagUsers[iTagID] : null
+                    diTagUsers.ContainsKey(iTagID) ? diTagUsers[iTagID] : null,
+					null,
+					null
 					);
 				yield return rt;
 			}

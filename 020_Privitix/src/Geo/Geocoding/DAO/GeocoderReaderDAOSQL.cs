@@ -157,7 +157,7 @@ namespace Privitix.Geo.Geocoding.DAO
 					{
 						properties.Add("provider_url", strProviderURL);
 					}
-					var type = new LoadableType(properties);
+					var type = new LoadableType(properties, iGeocoderProviderId);
 					GeocoderProvider gcp = (GeocoderProvider) TypeManager.Load(type);
 					// Two providers with the same priority in one geocoder throw instead of one
 					// replacing the other.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Privitix.Common.Database;
 using Privitix.Reflection;
-using Privitix.BlueFleet;
 using NLog;
 using Privitix.Profiling;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Privitix.Common.Database;
 using Privitix.Reflection;
 
 namespace Privitix.Geo.Geocoding.Providers

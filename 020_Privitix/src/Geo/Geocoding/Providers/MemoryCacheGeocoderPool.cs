@@ -40,7 +40,7 @@ namespace Privitix.Geo.Geocoding.Providers
                 // id, so every caller shares the same cache instance.
                 using (Privitix.Threading.TimedReaderWriterLock.WriterLock(_lock))
                     if (_cache.TryGetValue(iAppID, out cache) == false)
-                        _cache[iAppID] = cache = new MemoryCacheGeocoderProvider();
+                        _cache[iAppID] = cache = new MemoryCacheGeocoderProvider(0);
             }
             return cache;
         }

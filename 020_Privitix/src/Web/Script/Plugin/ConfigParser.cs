@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Privitix.Utility;
 using System.Configuration.Assemblies;
 using Privitix.Directory;
 using NLog;

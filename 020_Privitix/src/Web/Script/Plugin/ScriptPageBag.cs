@@ -3,7 +3,6 @@ using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using Privitix.BlueFox.Kinetic;
 using Privitix.Cache;
 using Privitix.Serialization;
 

@@ -4,23 +4,11 @@ using System.Security.Permissions;
 using System.Runtime.CompilerServices;
 
 using Privitix.DAO;
-using Privitix.SystemTools;
-using Privitix.Security;
 using Privitix.Templating;
 using Privitix.ObjectEvent;
-using Privitix.Security.Authentication;
-using Privitix.SystemTools.License;
 using Privitix.Directory;
-using Privitix.Data;
-using Privitix.BusinessLogic.PerfectoChangeQueue;
 using Privitix.Web.Script.Plugin.DAO;
-using Privitix.Data.Pool;
 using Privitix.Collections;
-using Privitix.BusinessLogic;
-using Privitix.FlowEnvironment;
-using Privitix.Communication.EventCommunication;
-using Privitix.Communication.EventCommunication.Vpac;
-using Privitix.BusinessLogic.Task;
 
 namespace Privitix.Web.Script.Plugin
 {

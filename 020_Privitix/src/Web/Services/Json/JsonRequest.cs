@@ -4,7 +4,6 @@ using System.Net;
 using System.Text;
 using Privitix.Directory;
 using Privitix.Web.Services.Json;
-using Privitix.Web.Services.Rpc;
 using Jayrock.Json;
 using System.Web;
 using NLog;

@@ -1,7 +1,6 @@
 namespace Privitix.Web.Services.Soap
 {
 	using Privitix.Directory;
-	using Privitix.Directory.Account;
 	using Privitix.DAO;
 	using Privitix.Web.Services.Security;
 	using System;

@@ -154,11 +154,11 @@ namespace Privitix.Web.UI.Plugin
         /// </summary>
         private static IEnumerable<PagePlugin> ScanPluginsFromDisk(String strAbsoluteDirectoryPath, String strVirtualDirectoryPath)
         {
-            if (Directory.Exists(strAbsoluteDirectoryPath))
+            if (System.IO.Directory.Exists(strAbsoluteDirectoryPath))
             {
                 PagePlugin pp = null;
 
-                String[] strXmlProfilesPath = Directory.GetFiles(strAbsoluteDirectoryPath, "*.xml", SearchOption.AllDirectories);
+                String[] strXmlProfilesPath = System.IO.Directory.GetFiles(strAbsoluteDirectoryPath, "*.xml", SearchOption.AllDirectories);
                 foreach (String strPluginPath in strXmlProfilesPath)
                 {
                     pp = PagePluginManager.LoadPlugin(strPluginPath);

@@ -8,7 +8,6 @@ namespace Privitix.Web.Script.Plugin.DAO
     using System.Reflection;
     using Privitix.Directory;
     using Privitix.Directory.Security;
-    using Script.DAO;
 
     /// <summary>
     /// Data access for a web plugin's script_plugin row and its child rows in script_page,

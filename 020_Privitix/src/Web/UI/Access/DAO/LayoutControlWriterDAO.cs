@@ -1,6 +1,6 @@
 using System;
 using Privitix.DAO;
-using Privitix.Web.UI.TabLayout.Page;
+using static Privitix.Web.UI.TabLayout.Page;
 
 namespace Privitix.Web.UI.Access.DAO
 {

@@ -1,0 +1,9 @@
+namespace Privitix.MVP
+{
+    /// <summary>
+    /// A presenter driving an IView.
+    /// </summary>
+    public interface IPresenter
+    {
+    }
+}

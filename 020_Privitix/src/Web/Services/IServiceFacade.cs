@@ -1,0 +1,9 @@
+namespace Privitix.Web.Services
+{
+    /// <summary>
+    /// A per-session service facade (ServiceFacadeBase), created by IServiceFacadeFactory.
+    /// </summary>
+    public interface IServiceFacade
+    {
+    }
+}
