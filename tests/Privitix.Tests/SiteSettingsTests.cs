@@ -1,0 +1,35 @@
+using System;
+using Jayrock.Json.Conversion;
+using Privitix.Directory;
+using Xunit;
+
+namespace Privitix.Tests
+{
+	[Collection("Database")]
+	public class SiteSettingsTests
+	{
+		/// <summary>
+		/// A site setting written through the directory DAOs is read back by a fresh instance, and the settings'
+		/// JSON export (what the web UI receives) carries it but never the secret keys.
+		/// </summary>
+		[Fact]
+		public void SiteSettingWrittenIsReadBackAndExportedWithoutSecrets()
+		{
+			SiteSettings settings = new SiteSettings();
+			settings.LoadByNamespace("unittest");
+			settings.SetValue("MaxUsers", 42, "test value", true);
+			settings.SetValue("AES_KEY", "secret-key");
+			settings.Update();
+
+			SiteSettings reread = new SiteSettings();
+			reread.LoadByNamespace("unittest");
+			Assert.Equal(42, Convert.ToInt32(reread.GetValue("MaxUsers")));
+			Assert.Equal("secret-key", reread.GetValue("AES_KEY"));
+
+			string strJson = JsonConvert.ExportToString(reread);
+			Assert.Contains("MaxUsers", strJson);
+			Assert.Contains("42", strJson);
+			Assert.DoesNotContain("secret-key", strJson);
+		}
+	}
+}

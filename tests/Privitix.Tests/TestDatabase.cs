@@ -1,0 +1,55 @@
+using System;
+using System.Configuration;
+using System.Data.Odbc;
+using System.IO;
+using Privitix.Install.DB;
+using Xunit;
+
+namespace Privitix.Tests
+{
+	/// <summary>
+	/// Empties the test database (App.config ConnStr) and installs the schema through the program's own
+	/// PackageManager, from the DB packages laid next to the tests as under IIS\Packages.
+	/// </summary>
+	public class TestDatabase
+	{
+		public static readonly string PackagesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Packages");
+
+		public TestDatabase()
+		{
+			using (OdbcConnection conn = new OdbcConnection(ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString))
+			{
+				conn.Open();
+				string strDatabase = conn.Database;
+				Execute(conn, "DROP DATABASE IF EXISTS `" + strDatabase + "`");
+				Execute(conn, "CREATE DATABASE `" + strDatabase + "` CHARACTER SET utf8mb4");
+			}
+			PackageManager.InstallPackages(PackagesPath);
+		}
+
+		public static object Scalar(string strSql)
+		{
+			using (OdbcConnection conn = new OdbcConnection(ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString))
+			{
+				conn.Open();
+				using (OdbcCommand cmd = new OdbcCommand(strSql, conn))
+				{
+					return cmd.ExecuteScalar();
+				}
+			}
+		}
+
+		private static void Execute(OdbcConnection conn, string strSql)
+		{
+			using (OdbcCommand cmd = new OdbcCommand(strSql, conn))
+			{
+				cmd.ExecuteNonQuery();
+			}
+		}
+	}
+
+	[CollectionDefinition("Database")]
+	public class DatabaseCollection : ICollectionFixture<TestDatabase>
+	{
+	}
+}
