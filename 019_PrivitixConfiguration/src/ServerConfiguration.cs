@@ -719,5 +719,14 @@ namespace Privitix.Configuration
         }
       } // get
     }
+
+    /// <summary>
+    /// The product version the server reports, e.g. "3.0.0.2583": the version of this assembly,
+    /// which is built with the product's version.
+    /// </summary>
+    public static string ProductVersionStr
+    {
+      get { return typeof(ServerConfiguration).Assembly.GetName().Version.ToString(); }
+    }
   } // class ServerConfiguration
 } // namespace Privitix.Configuration

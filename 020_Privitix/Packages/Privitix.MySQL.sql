@@ -648,18 +648,23 @@ CREATE TABLE `msg_namespace` (
   PRIMARY KEY (`msg_ns_id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
+-- No code creates the server's own namespace "WelmeRel" (MessageNamespace.GetDefaultNamespace, protocol
+-- WelmeRel), but the loadables' Install steps (LinkLoadable, the reference device definitions) load it.
+INSERT INTO `msg_namespace` (`name`, `description`, `protocol_id`) SELECT 'WelmeRel', 'WelmeRel server messages', 'WelmeRel' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `msg_namespace` WHERE `name` = 'WelmeRel');
+
+-- MessageFieldReader.ReaderToMessageField reads the first nine columns by position, in this order.
 CREATE TABLE `msg_field` (
   `msg_field_id` INT NOT NULL AUTO_INCREMENT,
-  `bo_type` VARCHAR(255) NULL,
   `msg_ns_id` INT NULL,
+  `type` VARCHAR(255) NULL,
   `name` VARCHAR(255) NULL,
   `description` TEXT NULL,
-  `type` VARCHAR(255) NULL,
   `unit_name` VARCHAR(255) NULL,
   `localization_key` VARCHAR(255) NULL,
-  `name_localization_key` VARCHAR(255) NULL,
   `kind` VARCHAR(255) NULL,
+  `name_localization_key` VARCHAR(255) NULL,
   `deleted` TINYINT NULL,
+  `bo_type` VARCHAR(255) NULL,
   PRIMARY KEY (`msg_field_id`),
   KEY `ix_msg_field_ns` (`msg_ns_id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;

@@ -140,7 +140,7 @@ namespace WelmeRel.CustomFields
             if (!Importing)
             {
                 ObjectEventManager mgr = new ObjectEventManager();
-                mgr.Signal(this, "Update", m_guid, isNew);
+                mgr.Signal(this, "Update", new object[] { m_guid, isNew });
                 m_guid = Guid.Empty;
             }
             else

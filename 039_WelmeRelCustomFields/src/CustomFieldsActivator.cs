@@ -295,7 +295,7 @@ namespace WelmeRel.CustomFields
             public IEnumerable<T> ExecuteSQL<T>(string strSQL, Converter<IDataReader, T> converter)
             {
                 m_strSQL = strSQL;
-                foreach (var item in Execute())
+                foreach (IDataReader item in Execute())
                 {
                     yield return converter(item);
                 }
@@ -304,7 +304,7 @@ namespace WelmeRel.CustomFields
             public IEnumerable<IDataReader> ExecuteSQL(string strSQL)
             {
                 m_strSQL = strSQL;
-                foreach (var item in Execute())
+                foreach (IDataReader item in Execute())
                 {
                     yield return item;
                 }

@@ -647,7 +647,7 @@ namespace WelmeRel.CustomFields
                 Privitix.ObjectEvent.ObjectEventManager oem = new Privitix.ObjectEvent.ObjectEventManager();
                 // m_guid is only non-empty after Remove, so an update that follows a removal sends
                 // the same guid as its "Removing" signal. Ordinary saves send Guid.Empty.
-                oem.Signal(this, "Update", m_guid, bIsNew);
+                oem.Signal(this, "Update", new object[] { m_guid, bIsNew });
 			}
             // Reset so a later save is not tied to an earlier removal.
             m_guid = Guid.Empty;

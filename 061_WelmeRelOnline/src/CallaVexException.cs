@@ -273,7 +273,7 @@ namespace WelmeRel.Online
     /// <summary>
     /// This exception is thrown when trying to get bo means but user is not part of the wanted group
     /// </summary>
-    [Privitix.DAO.SoapFaultCode(Privitix.DAO.SoapFaultCode.Client)]
+    [Privitix.DAO.SoapFaultCode(Privitix.DAO.SoapFaultCode.UserNotInGroupError)]
     public class UserNotInGroupException : CallaVexException
     {
         public static class PredefinedLangKeys

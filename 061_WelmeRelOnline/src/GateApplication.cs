@@ -2042,7 +2042,7 @@ namespace WelmeRel.Online
 
 			_AddToSystemGroup(systemUser);
 
-			NmeaProtocol welmeRelPrt = new WelmeRelTcpProtocol(null);
+			WelmeRelProtocol welmeRelPrt = new WelmeRelTcpProtocol(null);
 
 			new SystemDevice(welmeRelPrt);
 		}

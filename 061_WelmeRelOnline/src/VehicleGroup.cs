@@ -351,7 +351,7 @@ namespace WelmeRel.Online {
     /// The user to apply o the group.
     /// </param>
     public void ApplyToGroup(User user) {
-      // If the user is already in the group as Owner, Member, Moderator or Invited, this throws; a
+      // If the user is already in the group as Owner, Member, Moderator or Prospect, this throws; a
       // user already Pending falls through and is added as Pending again.
       if (!user.BOType.Equals(typeof(GateUser).FullName)) {
         throw new InvalidUserException("User must be of type GateUser",
@@ -374,7 +374,7 @@ namespace WelmeRel.Online {
             throw new InvalidGroupOperationException(
               string.Format("The user: {0} is already Moderator of group: {1}", user, this),
               InvalidGroupOperationException.PredefinedLangKeys.EX_INVALIDGROUPOPERATIONEXCEPTION_ALREADYMODERATOR);
-          } else if (rights.AdminRights.AdminRight == AdminRight.Invited) {
+          } else if (rights.AdminRights.AdminRight == AdminRight.Prospect) {
             throw new InvalidGroupOperationException(
               string.Format("The user: {0} is already pending of group: {1}", user, this),
               InvalidGroupOperationException.PredefinedLangKeys.EX_INVALIDGROUPOPERATIONEXCEPTION_ALREADYPENDING);
@@ -425,7 +425,7 @@ namespace WelmeRel.Online {
             GroupAccessViolationException.PredefinedLangKeys.EX_GROUPACCESSVIOLATIONEXCEPTION_NORIGHTS);
         }
 
-        // The user must already be in the group as Pending or Invited; being Owner, Member or
+        // The user must already be in the group as Pending or Prospect; being Owner, Member or
         // Moderator already throws.
         m_preAcceptValidation(userToAccept);
 
@@ -523,7 +523,7 @@ namespace WelmeRel.Online {
 
     /// <summary>
     /// Throws unless the user is in the group with an admin right other than Owner, Member or
-    /// Moderator, which in practice means Pending or Invited.
+    /// Moderator, which in practice means Pending or Prospect.
     /// </summary>
     private void m_preAcceptValidation(User userToAccept) {
       // Check that user is part of the group
@@ -547,7 +547,7 @@ namespace WelmeRel.Online {
         }
       } else {
         throw new UserNotInGroupException(
-          string.Format("User must be in group as {0} or {1}", AdminRight.Pending, AdminRight.Invited),
+          string.Format("User must be in group as {0} or {1}", AdminRight.Pending, AdminRight.Prospect),
           UserNotInGroupException.PredefinedLangKeys.EX_USERNOTINGROUPEXCPTION_NOTINGROUP);
       }
     }
@@ -619,7 +619,7 @@ namespace WelmeRel.Online {
         if (userThatRemoves != null) {
           if ((arToRemove.AdminRight == AdminRight.Member)
             || (arToRemove.AdminRight == AdminRight.Pending)
-            || (arToRemove.AdminRight == AdminRight.Invited)) {
+            || (arToRemove.AdminRight == AdminRight.Prospect)) {
 
             //Additional requirements for removing users
             if ((arThatRemoves.AdminRight != AdminRight.Owner)
@@ -728,7 +728,7 @@ namespace WelmeRel.Online {
           || (adminRights.AdminRight == AdminRight.Moderator)
           || (adminRights.AdminRight == AdminRight.Member)
           || (adminRights.AdminRight == AdminRight.Pending)
-          || (adminRights.AdminRight == AdminRight.Invited)) {
+          || (adminRights.AdminRight == AdminRight.Prospect)) {
           bSupported = true;
         }
       }

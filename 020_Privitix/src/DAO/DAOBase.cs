@@ -577,12 +577,14 @@ namespace Privitix.DAO
             Transaction trans = Transaction.GetThreadTransaction();
             // Works only inside Update, while _daoConn is set; the query runs on the same
             // connection and transaction so it sees this session's insert.
-            IDbCommand cmd = _daoConn.CreateCommand();
-            cmd.CommandText = _daoConn.SelectLastInsertedID();
-            cmd.Connection = (IDbConnection)_daoConn.Connection;
-            cmd.Transaction = trans != null ? (IDbTransaction)trans.NativeTransaction : null;
-            object o = cmd.ExecuteScalar();
-            return o;
+            using (IDbCommand cmd = _daoConn.CreateCommand())
+            {
+                cmd.CommandText = _daoConn.SelectLastInsertedID();
+                cmd.Connection = (IDbConnection)_daoConn.Connection;
+                cmd.Transaction = trans != null ? (IDbTransaction)trans.NativeTransaction : null;
+                object o = cmd.ExecuteScalar();
+                return o;
+            }
         }
 
         /// <summary>
@@ -720,6 +722,65 @@ namespace Privitix.DAO
                         using (cmd)
                         {
                             cmd.Transaction = trans != null ? (IDbTransaction)trans.NativeTransaction : null;
+                            rows = cmd.ExecuteNonQuery();
+                            bRetry = false;
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        bRetry = daoConn.RetryConnect(e, bRetry);
+                    }
+                } while (bRetry);
+            }
+            catch (Exception e)
+            {
+                throw new ExecuteDBException(
+                    string.Format("Failed to execute '{0}'", strCommand), e);
+            }
+            finally
+            {
+                DAOFactory.ReleaseConnection(daoConn);
+                ProfilerManager.EndProfile("EXECUTE");
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// Like ExecuteNonQuery(string), for SQL with ? placeholders: arrValues are their values,
+        /// in order (null is sent as DBNull).
+        /// </summary>
+        /// <param name="strCommand">The SQL</param>
+        /// <param name="arrValues">The placeholder values</param>
+        /// <returns>The number of rows affected</returns>
+        public virtual int ExecuteNonQuery(string strCommand, params object[] arrValues)
+        {
+            int rows = 0;
+            Transaction trans = Transaction.GetThreadTransaction();
+            DAOConnector daoConn = DAOFactory.ResolveConnection();
+            try
+            {
+                string strQueryLabel = GetProfilingSelectLabel(strCommand);
+                ProfilerManager.Profile("EXECUTE", strQueryLabel);
+                if (trans != null) trans.AddProfilingLabel(strQueryLabel);
+                daoConn.QueryString = "EXECUTE " + strCommand;
+
+                bool bRetry = false;
+                do
+                {
+                    try
+                    {
+                        IDbCommand cmd = daoConn.CreateCommand();
+                        cmd.CommandText = strCommand;
+                        cmd.Connection = (IDbConnection)daoConn.Connection;
+                        using (cmd)
+                        {
+                            cmd.Transaction = trans != null ? (IDbTransaction)trans.NativeTransaction : null;
+                            foreach (object oValue in arrValues)
+                            {
+                                IDbDataParameter param = cmd.CreateParameter();
+                                param.Value = oValue ?? DBNull.Value;
+                                cmd.Parameters.Add(param);
+                            }
                             rows = cmd.ExecuteNonQuery();
                             bRetry = false;
                         }

@@ -331,6 +331,7 @@ namespace Privitix.DAO {
     public enum PoolID {
       Default = 0,
       Local = 1,
+      Startup = 2,
       Queue = 3,
       Critical = 4,
       Rpc = 5,
@@ -466,7 +467,7 @@ namespace Privitix.DAO {
         string strAssemblyLocation =
           Assembly.GetExecutingAssembly().GetName().CodeBase;
         string strDirectory =
-          Path.GetDirectoryName(strAssemblyLocation).Replace("file:\\", "");
+          Path.GetDirectoryName(strAssemblyLocation).Replace("file:\\", "").Replace("file:", "");
         return strDirectory + "\\BlockEnabled";
       }
     }
@@ -815,6 +816,11 @@ namespace Privitix.DAO {
               else if (daoPool.PoolID == DAOFactory.PoolID.Queue) {
                 // always create queue connections, they will be created and removed on the fly
                 bDoCreateOneMore = true;
+              }
+              else if(daoPool.PoolID == DAOFactory.PoolID.Startup) {
+                // Used by the service's start or stop and by its licence check
+                if(iPoolCount < 2)
+                  bDoCreateOneMore = true;
               }
               
               // The slot is only reserved here; the connector is built after the lock is left, so

@@ -58,7 +58,35 @@ namespace Privitix.DAO
 		{
 
 		}
+
+		/// <summary>
+		/// The SQL literal helpers of DAOBase, for readers that build their SQL text.
+		/// </summary>
+		protected static string BuildDateTimeString(DateTime dtUTC)
+		{
+			return DAOBase.BuildDateTimeString(dtUTC);
+		}
+
+		protected static string BuildWhereInSQLString<T>(IEnumerable<T> TArrValue)
+		{
+			return DAOBase.BuildWhereInSQLString<T>(TArrValue);
+		}
+		/// <summary>
+		/// Values for the ? placeholders of the next query; Execute takes them (and clears them)
+		/// when its enumeration starts.
+		/// </summary>
+		private object[] _arrSqlValues = null;
+
 		#region Excecute
+		/// <summary>
+		/// Runs the query of GetSqlCommand with the values bound, in order, to its ? placeholders.
+		/// </summary>
+		protected IEnumerable Execute(params object[] arrValues)
+		{
+			_arrSqlValues = arrValues;
+			return Execute();
+		}
+
 		/// <summary>
 		/// An iterator: nothing runs until enumeration starts, and the connection is released only
 		/// when enumeration ends or the enumerator is disposed, so callers that stop early must
@@ -84,6 +112,18 @@ namespace Privitix.DAO
 			string sql = GetSqlCommand();
 			
 			dbCmd.CommandText = sql;
+
+			object[] arrValues = _arrSqlValues;
+			_arrSqlValues = null;
+			if (arrValues != null)
+			{
+				foreach (object oValue in arrValues)
+				{
+					DbParameter param = dbCmd.CreateParameter();
+					param.Value = oValue ?? DBNull.Value;
+					dbCmd.Parameters.Add(param);
+				}
+			}
 
 			// If a transaction is active on this thread, use it
 			System.Data.Common.DbTransaction nativeTransaction = (trans != null) ? trans.NativeTransaction : null;
@@ -176,6 +216,10 @@ namespace Privitix.DAO
 			}
 			finally
 			{
+				// Disposed here, on the reading thread: a command left to the finalizer frees its
+				// statement handle on the finalizer thread, which the ODBC driver does not allow
+				// while another thread uses the connection.
+				dbCmd.Dispose();
 				ProfilerManager.EndProfile("SELECT");
 			}
 		}

@@ -615,34 +615,31 @@ namespace Privitix.Adapters.Castle.Ioc
         }
 
         /// <summary>
-        /// The cast works for Dictionary&lt;string, object&gt;. An IDictionary&lt;string,
-        /// object&gt; implementation that is not also a non-generic IDictionary throws
-        /// InvalidCastException here.
+        /// The arguments are handed to Windsor as named arguments.
         /// </summary>
         public TService Resolve<TService>(IDictionary<string, object> arguments)
             where TService : class
         {
-            return Container.Resolve<TService>((IDictionary)arguments);
+            return Container.Resolve<TService>(global::Castle.MicroKernel.Arguments.FromNamed(arguments));
         }
 
         public object Resolve(Type serviceType, IDictionary<string, object> arguments)
         {
-            return Container.Resolve(serviceType, (IDictionary)arguments);
+            return Container.Resolve(serviceType, global::Castle.MicroKernel.Arguments.FromNamed(arguments));
         }
 
         public TService Resolve<TService>(string name, IDictionary<string, object> arguments)
             where TService : class
         {
-            return Container.Resolve<TService>(m_buildRegisteredName(name, typeof(TService)), (IDictionary)arguments);
+            return Container.Resolve<TService>(m_buildRegisteredName(name, typeof(TService)), global::Castle.MicroKernel.Arguments.FromNamed(arguments));
         }
 
         /// <summary>
-        /// Key first, then type, then arguments, matching Windsor's overload order. The same
-        /// IDictionary cast rule applies.
+        /// Key first, then type, then arguments, matching Windsor's overload order.
         /// </summary>
         public object Resolve(Type serviceType, string name, IDictionary<string, object> arguments)
         {
-            return Container.Resolve(m_buildRegisteredName(name, serviceType), serviceType, (IDictionary)arguments);
+            return Container.Resolve(m_buildRegisteredName(name, serviceType), serviceType, global::Castle.MicroKernel.Arguments.FromNamed(arguments));
         }
 
         public IEnumerable<TService> ResolveAll<TService>()

@@ -628,7 +628,7 @@ namespace Privitix.Diagnostics
                 path = path.Replace(@"Framework64\", @"Framework\");
                 var dir = Path.Combine(path, @"Temporary ASP.NET Files");
                 m_nlog.Info("ASP.NET temporary folder: {0}", dir);
-                if (!Directory.Exists(dir))
+                if (!System.IO.Directory.Exists(dir))
                 {
                     // Grant access to users for the Temporary ASP.NET Files folder
                     SecurityIdentifier currentUserSID = WindowsIdentity.GetCurrent().User;
@@ -1028,10 +1028,10 @@ namespace Privitix.Diagnostics
                         m_nlog.Trace("IISADmin = {0}", iisApp);
 
                         // Create the actual folder to be used by the virtual folder..
-                        if (!Directory.Exists(strPath))
+                        if (!System.IO.Directory.Exists(strPath))
                         {
                             m_nlog.Trace("Found path = {0}", strPath);
-                            Directory.CreateDirectory(strPath);
+                            System.IO.Directory.CreateDirectory(strPath);
                             // deletePath is set only when this call created the folder, so the
                             // rollback in the catch never removes a folder that already existed.
                             // Directory.Delete is non-recursive, so the rollback fails if the
@@ -1106,7 +1106,7 @@ namespace Privitix.Diagnostics
                     m_nlog.ErrorException("Exception thrown in CreateVirtualDirectory", ex);
                     if (deletePath)
                     {
-                        Directory.Delete(strPath);
+                        System.IO.Directory.Delete(strPath);
                     }
 
                     // Rethrow exception all the way up, but give us a chce to cleanup

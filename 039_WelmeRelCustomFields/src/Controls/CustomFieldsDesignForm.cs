@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using Privitix.Web.UI;
 using System.Web;
 using WelmeRel.CustomFields;

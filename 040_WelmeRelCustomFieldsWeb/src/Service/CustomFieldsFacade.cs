@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -74,7 +74,7 @@ namespace WelmeRel.CustomFields.Web.Service
                     }
                     else
                     {
-                        throw new AuthorizationException(s.Locale.Lang["VehicleTracker"].Server
+                        throw new Privitix.Directory.Security.AuthorizationException(s.Locale.Lang["VehicleTracker"].Server
                             ["Found duplicate of label " + customFieldDesignerItems[i].Label + ". Label must be unique."]);
                     }
                 }

@@ -1,5 +1,6 @@
 using System;
 using WelmeRel.Notes.Directory;
+using static WelmeRel.Notes.Directory.Entities;
 using Privitix.DAO;
 
 namespace WelmeRel.Notes.Directory.DAO

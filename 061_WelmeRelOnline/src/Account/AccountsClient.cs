@@ -35,7 +35,7 @@ namespace WelmeRel.Online.Account
             {
                 try
                 {
-                    using (_lock.ReaderLock())
+                    using (TimedReaderWriterLock.ReaderLock(_lock))
                     {
                         foreach (KeyValuePair<string, AccountsClient> ac in _registry)
                         {
@@ -86,7 +86,7 @@ namespace WelmeRel.Online.Account
 
             public AccountsClient GetClient(String apiKey)
             {
-                using (_lock.ReaderLock())
+                using (TimedReaderWriterLock.ReaderLock(_lock))
                 {
                     if (_registry.ContainsKey(apiKey))
                     {
@@ -94,7 +94,7 @@ namespace WelmeRel.Online.Account
                     }
                 }
 
-                using (_lock.WriterLock())
+                using (TimedReaderWriterLock.WriterLock(_lock))
                 {
                     if (_registry.ContainsKey(apiKey))
                     {
@@ -108,7 +108,7 @@ namespace WelmeRel.Online.Account
 
             public AccountsClient GetClient(String apiKey, string endpoint)
             {
-                using (_lock.ReaderLock())
+                using (TimedReaderWriterLock.ReaderLock(_lock))
                 {
                     if (_registry.ContainsKey(apiKey) 
                         && endpoint == _registry[apiKey].Endpoint
@@ -118,7 +118,7 @@ namespace WelmeRel.Online.Account
                     }
                 }
 
-                using (_lock.WriterLock())
+                using (TimedReaderWriterLock.WriterLock(_lock))
                 {
                     if (_registry.ContainsKey(apiKey))
                     {
@@ -136,7 +136,7 @@ namespace WelmeRel.Online.Account
 
             public AccountsClient GetClient(string apiKey, int creditThreshold, int timeFlushThresholdSeconds)
             {
-                using (_lock.ReaderLock())
+                using (TimedReaderWriterLock.ReaderLock(_lock))
                 {
                     if (_registry.ContainsKey(apiKey) 
                         && _registry[apiKey].LocalCreditThreshold == creditThreshold
@@ -147,7 +147,7 @@ namespace WelmeRel.Online.Account
                     }
                 }
 
-                using (_lock.WriterLock())
+                using (TimedReaderWriterLock.WriterLock(_lock))
                 {
                     if (_registry.ContainsKey(apiKey))
                     {
@@ -171,7 +171,7 @@ namespace WelmeRel.Online.Account
 
             public AccountsClient GetClient(string apiKey, string endpoint, int creditThreshold, int timeFlushThresholdSeconds)
             {
-                using (_lock.ReaderLock())
+                using (TimedReaderWriterLock.ReaderLock(_lock))
                 {
                     if (_registry.ContainsKey(apiKey)
                         && _registry[apiKey].Endpoint == endpoint
@@ -183,7 +183,7 @@ namespace WelmeRel.Online.Account
                     }
                 }
 
-                using (_lock.WriterLock())
+                using (TimedReaderWriterLock.WriterLock(_lock))
                 {
                     if (_registry.ContainsKey(apiKey))
                     {
@@ -211,7 +211,7 @@ namespace WelmeRel.Online.Account
 
             public void RemoveClient(string apiKey)
             {
-                using (_lock.ReaderLock())
+                using (TimedReaderWriterLock.ReaderLock(_lock))
                 {
                     if (!_registry.ContainsKey(apiKey))
                     {
@@ -219,7 +219,7 @@ namespace WelmeRel.Online.Account
                     }
 
                 }
-                using (_lock.WriterLock())
+                using (TimedReaderWriterLock.WriterLock(_lock))
                 {
                     if (!_registry.ContainsKey(apiKey))
                     {
@@ -548,7 +548,7 @@ namespace WelmeRel.Online.Account
 
         public static AccountsClient GetClient(string serviceId, string apiKey)
         {
-            using (clientsRegistryLock.ReaderLock())
+            using (TimedReaderWriterLock.ReaderLock(clientsRegistryLock))
             {
                 if (clientsRegistry.ContainsKey(serviceId))
                 {
@@ -556,7 +556,7 @@ namespace WelmeRel.Online.Account
                 }
             }
 
-            using (clientsRegistryLock.WriterLock())
+            using (TimedReaderWriterLock.WriterLock(clientsRegistryLock))
             {
                 if (clientsRegistry.ContainsKey(serviceId))
                 {
@@ -571,7 +571,7 @@ namespace WelmeRel.Online.Account
 
         public static AccountsClient GetClient(string serviceId, string apiKey, string endpoint)
         {
-            using (clientsRegistryLock.ReaderLock())
+            using (TimedReaderWriterLock.ReaderLock(clientsRegistryLock))
             {
                 if (clientsRegistry.ContainsKey(serviceId))
                 {
@@ -579,7 +579,7 @@ namespace WelmeRel.Online.Account
                 }
             }
 
-            using (clientsRegistryLock.WriterLock())
+            using (TimedReaderWriterLock.WriterLock(clientsRegistryLock))
             {
                 if (clientsRegistry.ContainsKey(serviceId))
                 {
@@ -593,7 +593,7 @@ namespace WelmeRel.Online.Account
 
         public static AccountsClient GetClient(string serviceId, string apiKey, int creditSpendFlushThreshold, int timeFlushThresholdSeconds)
         {
-            using (clientsRegistryLock.ReaderLock())
+            using (TimedReaderWriterLock.ReaderLock(clientsRegistryLock))
             {
                 if (clientsRegistry.ContainsKey(serviceId))
                 {
@@ -601,7 +601,7 @@ namespace WelmeRel.Online.Account
                 }
             }
 
-            using (clientsRegistryLock.WriterLock())
+            using (TimedReaderWriterLock.WriterLock(clientsRegistryLock))
             {
                 if (clientsRegistry.ContainsKey(serviceId))
                 {
@@ -615,7 +615,7 @@ namespace WelmeRel.Online.Account
 
         public static AccountsClient GetClient(string serviceId, string apiKey, string endpoint, int creditSpendFlushThreshold, int timeFlushThresholdSeconds)
         {
-            using (clientsRegistryLock.ReaderLock())
+            using (TimedReaderWriterLock.ReaderLock(clientsRegistryLock))
             {
                 if (clientsRegistry.ContainsKey(serviceId))
                 {
@@ -623,7 +623,7 @@ namespace WelmeRel.Online.Account
                 }
             }
 
-            using (clientsRegistryLock.WriterLock())
+            using (TimedReaderWriterLock.WriterLock(clientsRegistryLock))
             {
                 if (clientsRegistry.ContainsKey(serviceId))
                 {
@@ -637,7 +637,7 @@ namespace WelmeRel.Online.Account
 
         public static void TeardownClient(string serviceId, string apiKey)
         {
-            using (clientsRegistryLock.ReaderLock())
+            using (TimedReaderWriterLock.ReaderLock(clientsRegistryLock))
             {
                 if (!clientsRegistry.ContainsKey(serviceId))
                 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using WelmeRel.Net;
 using Privitix.DAO;
 using NLog;
 
@@ -10,7 +9,6 @@ using Privitix.Reflection;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Direct;
 using WelmeRel.Online.Net.Tcp;
-using Privitix.Diagnostics;
 using WelmeRel.Online.Accumulator.DAO;
 using Privitix.ObjectEvent;
 using WelmeRel.Online.Accumulator.Command;

@@ -1,5 +1,4 @@
 using System;
-using WelmeRel.Net;
 
 namespace WelmeRel.Online.Accumulator
 {

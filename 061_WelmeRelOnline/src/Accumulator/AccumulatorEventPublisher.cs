@@ -1,5 +1,4 @@
 using System;
-using WelmeRel.Net;
 using Privitix.ObjectEvent;
 
 namespace WelmeRel.Online.Accumulator

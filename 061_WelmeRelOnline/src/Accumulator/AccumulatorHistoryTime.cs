@@ -7,7 +7,6 @@ namespace WelmeRel.Online.Accumulator
 
 	using Privitix.Threading;
 
-	using WelmeRel.Net;
 
 	/// <summary>
 	/// Caches, per accumulator, the latest time known in its history.

@@ -161,7 +161,7 @@ namespace WelmeRel.Online.Accumulator
         {
             // The round trip is ended in finally, so a failing reset still releases the pooled DAO
             // resources and the session.
-            DAOFactory.StartRoundTrip(DAOFactory.PoolID.Message);
+            DAOFactory.StartRoundTrip(DAOFactory.PoolID.Default);
             try
             {
                 GenericParameter parameter = (GenericParameter)context.TaskDescription.GetParameter("AccumulatorTypeID");

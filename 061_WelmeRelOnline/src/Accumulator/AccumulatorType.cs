@@ -1,4 +1,3 @@
-using Privitix.DAO.AutoTransaction;
 using System;
 using System.IO;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using WelmeRel.Diagnostics;
 using System;
 using System.IO;
 using NLog;

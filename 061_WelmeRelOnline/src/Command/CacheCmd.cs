@@ -1,4 +1,3 @@
-using WelmeRel.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,3 @@
-using WelmeRel.Diagnostics;
 using System.Collections.Generic;
 using Privitix.Nmea;
 using NLog;

@@ -102,8 +102,8 @@ namespace WelmeRel.Online.Command
         {
             get
             {
-                // Items without an outgoing command report Succeeded.
-                DeliveryStatus status = DeliveryStatus.Succeeded;
+                // Items without an outgoing command report Delivered.
+                DeliveryStatus status = DeliveryStatus.Delivered;
 
                 OutgoingCmd cmd = this.GateCmd as OutgoingCmd;
                 if (cmd != null)

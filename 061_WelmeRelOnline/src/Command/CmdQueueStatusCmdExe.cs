@@ -32,7 +32,7 @@ namespace WelmeRel.Online.Command
 		
 		public override void Commit()
 		{
-			RetBuilder ret = new RetBuilder(FRCMD.Command, ParameterType.KeyvaluePairs);
+			RetBuilder ret = new RetBuilder(FRCMD.Command, ParameterType.Nmea);
 			
 			string strQueueType	= FRCMD.GetParameter(0);
 			string strQueueID	= FRCMD.GetParameter(1);

@@ -28,7 +28,7 @@ namespace WelmeRel.Online.Command
         public override void Commit()
         {
             // The reply is built as named parameters, which gives the form IsStarted=True.
-            var ret = new RetBuilder(FRCMD.Command, ParameterType.Named);
+            var ret = new RetBuilder(FRCMD.Command, ParameterType.Nmea);
             ret.AddRetSentence(new FRVAL("IsStarted", NmeaServiceApplication.GetNmeaServiceApplicationSingleton().IsStarted));
             // The reply is sent here; nothing is done in Begin or Rollback.
             NmeaConnection.WelmeRelToProtocol(ret);

@@ -12,7 +12,7 @@ namespace WelmeRel.Online.Command
         /// Constructor accepting destination, url and a message.
         /// </summary>
         public NotifyCmdBuilder(ROUTE route, string url, string message)
-            : base(null, "_Notify", ParameterType.Numeric, 0, null)
+            : base(null, "_Notify", ParameterType.Nmea, 0, null)
         {
             // The route is set before any sentences are added, so it goes out with the command.
             SetRoute(route);

@@ -54,7 +54,7 @@ namespace WelmeRel.Online.Command
 
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.Single; }
+            get { return QueueExecuteMode.DoNotCare; }
         }
 
         public override void Rollback()

@@ -110,6 +110,11 @@ namespace WelmeRel.Online.DAO
         public abstract TrackInfoModWriterDAOSQL GetTrackInfoModWriterDAO();
 
         /// <summary>
+        /// Returns the writer of post-processed points of the old track storage (track_data_mod).
+        /// </summary>
+        public abstract ITrackDataModWriterDAOSQL GetTrackDataModWriterDAO();
+
+        /// <summary>
         /// This class is data access object for the DeviceSearch class.
         /// </summary>
         public abstract DeviceSearchDAOSQL GetDeviceSearchDAO();
@@ -291,6 +296,14 @@ namespace WelmeRel.Online.DAO
         public abstract FlagNotifierDAOSQL GetFlagNotifierDAO();
 
         public abstract ScriptNotifierDAOSQL GetScriptNotifierDAO();
+
+        // Reporting DAO methods
+
+        public abstract Reporting.DAO.ReportViewerDAOSQL GetReportViewerDAO();
+        public abstract Reporting.DAO.ReportViewerInstanceReaderDAOSQL GetReportViewerTypeInstanceReaderDAO();
+
+        public abstract Reporting.DAO.StoredReportDAOSQL GetStoredReportDAO();
+        public abstract Reporting.DAO.StoredReportReaderDAOSQL GetStoredReportReaderDAO();
 
         /// <summary>
         /// Returns data access object for GeofenceTagWriter class.

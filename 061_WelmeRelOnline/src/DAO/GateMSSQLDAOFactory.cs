@@ -201,6 +201,10 @@ namespace WelmeRel.Online.DAO
         {
             return new TrackInfoModWriterDAOMSSQL();
         }
+        public override ITrackDataModWriterDAOSQL GetTrackDataModWriterDAO()
+        {
+            return new TrackDataModDAOMSSQL();
+        }
 
         /// <summary>
         /// Returns through the base reader type. Callers cannot reach members that exist only on
@@ -505,6 +509,26 @@ namespace WelmeRel.Online.DAO
         public override ScriptNotifierDAOSQL GetScriptNotifierDAO()
         {
             return new ScriptNotifierDAOMSSQL();
+        }
+
+        public override Reporting.DAO.ReportViewerDAOSQL GetReportViewerDAO()
+        {
+            return new Reporting.DAO.ReportViewerDAOMSSQL();
+        }
+
+        public override Reporting.DAO.ReportViewerInstanceReaderDAOSQL GetReportViewerTypeInstanceReaderDAO()
+        {
+            return new Reporting.DAO.ReportViewerInstanceReaderDAOMSSQL();
+        }
+
+        public override Reporting.DAO.StoredReportDAOSQL GetStoredReportDAO()
+        {
+            return new Reporting.DAO.StoredReportDAOMSSQL();
+        }
+
+        public override Reporting.DAO.StoredReportReaderDAOSQL GetStoredReportReaderDAO()
+        {
+            return new Reporting.DAO.StoredReportReaderDAOMSSQL();
         }
 
         #endregion

@@ -1,4 +1,3 @@
-using WelmeRel.Diagnostics;
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Directory.DAO;
 
@@ -302,6 +301,14 @@ namespace WelmeRel.Online.DAO
 		}
 
 		/// <summary>
+		/// Gets the writer of post-processed points of the old track storage
+		/// </summary>
+		public override PostProcessing.DAO.ITrackDataModWriterDAOSQL GetTrackDataModWriterDAO()
+		{
+			return new PostProcessing.DAO.TrackDataModDAOMySQL();
+		}
+
+		/// <summary>
 		/// Gets an TrackPostProcessorLogReaderDAO
 		/// </summary>
 		public override PostProcessing.DAO.TrackPostProcessorLogReaderDAO GetTrackPostProcessorLogReaderDAO()
@@ -585,6 +592,26 @@ namespace WelmeRel.Online.DAO
 		public override Notification.Script.DAO.ScriptNotifierDAOSQL GetScriptNotifierDAO()
 		{
 			return new Notification.Script.DAO.ScriptNotifierDAOMySQL();
+		}
+
+		public override Reporting.DAO.ReportViewerDAOSQL GetReportViewerDAO()
+		{
+			return new Reporting.DAO.ReportViewerDAOMySQL();
+		}
+
+		public override Reporting.DAO.ReportViewerInstanceReaderDAOSQL GetReportViewerTypeInstanceReaderDAO()
+		{
+			return new Reporting.DAO.ReportViewerInstanceReaderDAOMySQL();
+		}
+
+		public override Reporting.DAO.StoredReportDAOSQL GetStoredReportDAO()
+		{
+			return new Reporting.DAO.StoredReportDAOMySQL();
+		}
+
+		public override Reporting.DAO.StoredReportReaderDAOSQL GetStoredReportReaderDAO()
+		{
+			return new Reporting.DAO.StoredReportReaderDAOMySQL();
 		}
 
 		public override PostProcessing.DAO.FatFreakPostProcessorDAOSQL GetFatFreakPostProcessorDAO()

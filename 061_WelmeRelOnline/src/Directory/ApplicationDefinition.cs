@@ -291,7 +291,29 @@ namespace WelmeRel.Online.Directory
 		/// Default Implementation is to call <see cref="Upgrade"/> in
 		/// a transaction.
 		/// </summary>
-		public TransactionMode UpgradeTransactionMode { get { return TransactionMode.Transaction; } }
+		public TransactionMode UpgradeTransactionMode { get { return TransactionMode.Auto; } }
+
+		/// <summary>
+		/// IDs of the report viewers given by AddReportViewer; ApplicationDefinitionWriter stores
+		/// them with the definition.
+		/// </summary>
+		private List<int> m_lstReportViewerIDs = new List<int>();
+
+		/// <summary>
+		/// Adds a report viewer this definition offers (called by ReportViewer.Install). Stored by
+		/// ApplicationDefinitionWriter in application_def_report_viewer, where the report viewer
+		/// reader finds the viewers of a definition.
+		/// </summary>
+		public void AddReportViewer( WelmeRel.Online.Reporting.ReportViewer viewer )
+		{
+			if ( !this.m_lstReportViewerIDs.Contains( viewer.ID ) )
+				this.m_lstReportViewerIDs.Add( viewer.ID );
+		}
+
+		internal List<int> ReportViewerIDs
+		{
+			get { return this.m_lstReportViewerIDs; }
+		}
 	}
 
 	#endregion

@@ -1196,7 +1196,7 @@ namespace WelmeRel.Online.Directory
         /// </summary>
         public static void ClearMapperCache()
         {
-            using(_rwCacheLock.WriterLock())
+            using(TimedReaderWriterLock.WriterLock(_rwCacheLock))
             {
                 _SpeedMapperCache.Clear();
                 _speedMsgFieldCachePerMapper.Clear();
@@ -1209,7 +1209,7 @@ namespace WelmeRel.Online.Directory
         /// <param name="iUserID"></param>
         public static void ClearSpeedMapperCacheForUser(int iUserID)
         {
-            using (_rwCacheLock.WriterLock())
+            using (TimedReaderWriterLock.WriterLock(_rwCacheLock))
             {
                 // Only the per-user entry is dropped; the per-mapper cache is kept, so an edited
                 // field dictionary is not seen until ClearMapperCache runs.
@@ -1232,7 +1232,7 @@ namespace WelmeRel.Online.Directory
             {
                 // check if speed dictionary is already cached
                 bHasDictionary = false;
-                using (_rwCacheLock.ReaderLock())
+                using (TimedReaderWriterLock.ReaderLock(_rwCacheLock))
                 {
                     // A cached null is a real entry meaning "no enabled speed mapping for this
                     // user", so TryGetValue, not a null test, decides whether the user is cached.
@@ -1241,7 +1241,7 @@ namespace WelmeRel.Online.Directory
                 // we don't have cache entry for this user, create one
                 if (!bHasDictionary)
                 {
-                    using (_rwCacheLock.WriterLock())
+                    using (TimedReaderWriterLock.WriterLock(_rwCacheLock))
                     {
                         // check again (another thread could have created it while were were waiting)
                         if (!_SpeedMapperCache.ContainsKey(iUserID))

@@ -22,7 +22,7 @@ namespace WelmeRel.Online.Directory
         /// </summary>
         /// <param name="strCommandName">Name of Command</param>
         /// <param name="arrTransport">Transport that command supports</param>
-        public DeviceDefinitionCommandProperty(string strCommandName, string[] arrTransport)
+        public DeviceDefinitionCommandProperty(string strCommandName, params string[] arrTransport)
         {
             this.m_strCommandName = strCommandName;
             // Stores the caller's array reference as given; the Transports getter returns that

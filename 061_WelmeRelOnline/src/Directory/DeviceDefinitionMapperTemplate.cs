@@ -51,7 +51,7 @@ namespace WelmeRel.Online.Directory
             }
 
             // Add TripPropertyEntries.
-            if (TripDefinition.Type == TripDefinitionType.None)
+            if (TripDefinition.Type == TripDefinitionType.GpsMovement)
             {
                 MessageFieldDictionaryTripDefinition entryNew = mapperNew.NewTripDefinition(null,
                                                                                             TripDefinition.Type,
@@ -169,8 +169,8 @@ namespace WelmeRel.Online.Directory
                         }
 
                         // As in Create, OutMessageField is read only when the trip type is not
-                        // None.
-                        if (mapperTemplate.TripDefinition.Type == TripDefinitionType.None)
+                        // GpsMovement.
+                        if (mapperTemplate.TripDefinition.Type == TripDefinitionType.GpsMovement)
                         {
                             MessageFieldDictionaryTripDefinition entryClone = mapperTemplateClone.NewTripDefinition(null,
                                                                                                                     mapperTemplate.TripDefinition.Type,

@@ -180,7 +180,7 @@ namespace WelmeRel.Online.Directory
 
                     // Disconnect with all connected devices
                     clientTrust.CmdToServer(new DisconnectDeviceCmdBuilder(list.ToArray(),
-                            DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.ALLCONNECTED));
+                            DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.DeviceIDs));
 
                     clientTrust.Disconnect();
                 }

@@ -711,7 +711,7 @@ namespace WelmeRel.Online.Directory
 
         SystemUser m_sUser = null;
 
-        public SystemDevice( Net.Protocol proto )
+        public SystemDevice( Online.Net.Protocol proto )
             : base( proto, false )
         {
             // Double-checked initialisation: the outer test avoids taking the lock once the id is

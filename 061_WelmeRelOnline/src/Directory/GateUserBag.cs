@@ -48,11 +48,11 @@ namespace WelmeRel.Online.Directory
 		#region Constructors and public methods
 		/// <summary>
 		/// Shorter constructors all chain to the longest one, filling the missing arguments with
-		/// AdminRight.RightUser, null, 0, a speed taken from the trackpoint and -1 as the original
+		/// AdminRight.Member, null, 0, a speed taken from the trackpoint and -1 as the original
 		/// application id.
 		/// </summary>
 		public GateUserBag(int iID, String strUsername, String strName, String strSurname, String strDescription, String strLastTransport, String strEmail, DateTime dtDeviceActivity, TrackPoint tp, List<AttributeBase> listAttributes)
-            : this(iID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtDeviceActivity, tp, AdminRight.RightUser, listAttributes, null, 0, null, null, null)
+            : this(iID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtDeviceActivity, tp, AdminRight.Member, listAttributes, null, 0, null, null, null)
         {
 
 		}
@@ -64,7 +64,7 @@ namespace WelmeRel.Online.Directory
 		}
 
 		public GateUserBag(int iID, String strUsername, String strName, String strSurname, String strDescription, String strLastTransport, String strEmail, DateTime dtDeviceActivity, TrackPoint tp, List<AttributeBase> listAttributes, string strDriverID)
-            : this(iID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtDeviceActivity, tp, AdminRight.RightUser, listAttributes, strDriverID, 0, null, null, null)
+            : this(iID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtDeviceActivity, tp, AdminRight.Member, listAttributes, strDriverID, 0, null, null, null)
 		{
 
 		}

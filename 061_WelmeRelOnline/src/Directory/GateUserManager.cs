@@ -368,7 +368,7 @@ namespace WelmeRel.Online.Directory
                 // pick up the new assignment.
                 if (setDriverResult.VehiclesAffected.Count > 0)
                 {
-                    _cmdToServer(new DisconnectDeviceCmdBuilder(setDriverResult.VehiclesAffected.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.DisconnectBB));
+                    _cmdToServer(new DisconnectDeviceCmdBuilder(setDriverResult.VehiclesAffected.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
                 }
 
                 // Handling driver changes.
@@ -380,7 +380,7 @@ namespace WelmeRel.Online.Directory
                     // too, so the parent's session sees the driver change.
                     if (writer.ParentUserID > 0)
                     {
-                        _cmdToServer(new DisconnectDeviceCmdBuilder(new int[] {writer.ParentUserID}, DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.DisconnectBB));
+                        _cmdToServer(new DisconnectDeviceCmdBuilder(new int[] {writer.ParentUserID}, DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
                     }
                 }
 
@@ -530,8 +530,8 @@ namespace WelmeRel.Online.Directory
                 oDevice.LoadByID(device.ID);
                 if (oDevice.DeviceOwnerID != writer.ID)
                 {
-                    throw new AuthorizationException("Device does not belong to user which is currently being modified"
-                            , AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
+                    throw new Privitix.Directory.Security.AuthorizationException("Device does not belong to user which is currently being modified"
+                            , Privitix.Directory.Security.AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
                 }
             }
 
@@ -933,7 +933,7 @@ namespace WelmeRel.Online.Directory
         }
 
         private SetDriverResult m_SetDriverInfo(WelmeRel.Online.Directory.ViewBags.UserBag user,
-                                                WelmeRel.Online.Directory.GateUser writer)
+                                                WelmeRel.Online.GateUser writer)
         {
             SetDriverResult result = new SetDriverResult();
 
@@ -1024,7 +1024,7 @@ namespace WelmeRel.Online.Directory
             writer.Update();
         }
         
-        private void m_SetMarker(WelmeRel.Online.Directory.ViewBags.UserBag user, WelmeRel.Online.Directory.GateUser writer, 
+        private void m_SetMarker(WelmeRel.Online.Directory.ViewBags.UserBag user, WelmeRel.Online.GateUser writer, 
             Dictionary<string, AttributeBase> dctAtt)
         {            
             // Black, "000000", counts as no color and removes the attribute.
@@ -1070,15 +1070,15 @@ namespace WelmeRel.Online.Directory
             writerUserAttr.Update();
         }
         
-        private void m_SetPhoneNumberAndEmail(int iApplicationID, WelmeRel.Online.Directory.ViewBags.UserBag user, WelmeRel.Online.Directory.GateUser writer)
+        private void m_SetPhoneNumberAndEmail(int iApplicationID, WelmeRel.Online.Directory.ViewBags.UserBag user, WelmeRel.Online.GateUser writer)
         {
             MSISDN msisdn = MSISDN.Parse(user.Details.PhoneNumber);
             ValidateEmailAddress(user.Details.Email);
 
-            writer.ConfigureEntities(new WelmeRel.Online.Directory.GateUser.UserConfiguration(null, msisdn, user.Details.Email, null, iApplicationID));
+            writer.ConfigureEntities(new WelmeRel.Online.GateUser.UserConfiguration(null, msisdn, user.Details.Email, null, iApplicationID));
         }
 
-        private void m_SetRoles( int iApplicationID, UserBag user, WelmeRel.Online.Directory.GateUser writer
+        private void m_SetRoles( int iApplicationID, UserBag user, WelmeRel.Online.GateUser writer
                                 , UserTemplateBag accessMask
                                 )
         {
@@ -1123,7 +1123,7 @@ namespace WelmeRel.Online.Directory
                     {
                         // Do only perform add/remove operations of roles that is not one of the
                         // default. As of now there is only one default role; GroupManager.
-                        if (tag.Kind != RoleTagKind.Default) // Privitix.Directory.Security.RoleTagKind
+                        if (tag.Kind != RoleTagKind.Master) // Privitix.Directory.Security.RoleTagKind
                         {
                             RoleTagWriter writerTag = null;
                             bool bIsInTag = tag.IsInTag(writer.ID);
@@ -1170,7 +1170,7 @@ namespace WelmeRel.Online.Directory
             _cmdToServer(cmd);
         }
         
-        private void m_SetTags(int iApplicationID, WelmeRel.Online.Directory.ViewBags.UserBag user, WelmeRel.Online.Directory.GateUser writer,
+        private void m_SetTags(int iApplicationID, WelmeRel.Online.Directory.ViewBags.UserBag user, WelmeRel.Online.GateUser writer,
                                 UserTemplateBag accessMask
                                 )
         {
@@ -1443,7 +1443,7 @@ namespace WelmeRel.Online.Directory
                 _cmdToServer(
                     new DisconnectDeviceCmdBuilder(
                         lstUserIDs.ToArray(),
-                        DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.DisconnectBB)
+                        DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs)
                     );
             }
         }
@@ -1610,7 +1610,7 @@ namespace WelmeRel.Online.Directory
                     if (!updatedUser.ContainsEmail) updatedUser.Email = user2.Email;
                     MSISDN userMsdn = MSISDN.Parse(updatedUser.PhoneNumber);
                     ValidateEmailAddress(updatedUser.Email);
-                    user.ConfigureEntities(new WelmeRel.Online.Directory.GateUser.UserConfiguration(null, userMsdn, updatedUser.Email, null, iAppID));
+                    user.ConfigureEntities(new WelmeRel.Online.GateUser.UserConfiguration(null, userMsdn, updatedUser.Email, null, iAppID));
                 }
                 if (updatedUser.ContainsSurname)
                 {
@@ -1648,7 +1648,7 @@ namespace WelmeRel.Online.Directory
         #region props
         private AddUserToApplicationHandler _addUserToApplication = null;
 
-        public delegate void AddUserToApplicationHandler(WelmeRel.Online.Directory.GateUser user, IEnumerable<int> roles);
+        public delegate void AddUserToApplicationHandler(WelmeRel.Online.GateUser user, IEnumerable<int> roles);
 
         #endregion
     }

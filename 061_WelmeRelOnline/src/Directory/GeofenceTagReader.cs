@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using error = WelmeRel.Diagnostics.Log;
 
 using WelmeRel.Online.DAO;
 using Privitix.DAO;

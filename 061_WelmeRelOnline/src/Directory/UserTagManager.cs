@@ -133,7 +133,7 @@ namespace WelmeRel.Online.Directory
                 return;
             try 
             {
-                CmdToServer(new DisconnectDeviceCmdBuilder(userIDsToDisconnect.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.ServerDisconnect));
+                CmdToServer(new DisconnectDeviceCmdBuilder(userIDsToDisconnect.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
             }
             catch (Exception)
             {
@@ -142,7 +142,7 @@ namespace WelmeRel.Online.Directory
         }
 
         /// <summary>
-        /// Sends the tag's ID rather than user IDs, with the admin-requested type. It is skipped
+        /// Sends the tag's ID rather than user IDs, with the TagIDs selector. It is skipped
         /// when the tag has no members.
         /// </summary>
         private void m_disconnectDevicesOfTag(UserTagWriter userTagWriter)
@@ -151,7 +151,7 @@ namespace WelmeRel.Online.Directory
                 return;
             try
             {
-                CmdToServer(new DisconnectDeviceCmdBuilder(new [] {userTagWriter.ID}, DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.AdminRequestedDisconnect));
+                CmdToServer(new DisconnectDeviceCmdBuilder(new [] {userTagWriter.ID}, DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.TagIDs));
             }
             catch (Exception)
             {

@@ -166,7 +166,7 @@ namespace WelmeRel.Online.Directory
 		/// </summary>
 		void m_onUserTagStoreChanged(UserTag tag, UserTagStore.ChangeOperation operation)
 		{
-			if (operation != UserTagStore.ChangeOperation.RemoveTag)
+			if (operation != UserTagStore.ChangeOperation.Remove)
 				return;
 
 			if (!_view.TagIDs.Contains(tag.ID))

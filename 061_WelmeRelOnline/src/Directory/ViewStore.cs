@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Privitix.Functional.Linq;
 using Privitix.Threading;
 
-using error = WelmeRel.Diagnostics.Log;
 
 namespace WelmeRel.Online.Directory
 {

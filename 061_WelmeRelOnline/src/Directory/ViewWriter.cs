@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using error = WelmeRel.Diagnostics.Log;    
     
 using Privitix.DAO;
 using Privitix.Logging;

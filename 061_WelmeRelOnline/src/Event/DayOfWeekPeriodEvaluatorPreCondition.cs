@@ -158,6 +158,19 @@ namespace WelmeRel.Online.Event
         }
 
         /// <summary>
+        /// XOR of the period hash codes, so that, as in Equals, the order of the periods does not matter.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            int iHashCode = 0;
+            foreach (DayOfWeekPeriod period in this.Periods)
+            {
+                iHashCode ^= period.GetHashCode();
+            }
+            return iHashCode;
+        }
+
+        /// <summary>
         /// Determines if this unit will always trigger.
         /// </summary>
         /// <returns>true if the precondtion will always trigger; otherwise false.</returns>
@@ -234,13 +247,13 @@ namespace WelmeRel.Online.Event
                 foreach (DayOfWeekPeriod dowp in Periods)
                 {
                     // Only periods of exactly 00:00:00 to 23:59:59.999 take the full-day path. A
-                    // full-day period with ActiveDuringPartOfPeriod adds no start times at all.
+                    // full-day period with Outside adds no start times at all.
                     if (dowp.StartTimeOfDay == dtStartPointAfterMidnight && dowp.StopTimeOfDay == dtEndPointBeforeMidnight)
                     {
-                        // This means a full day period. When using EvaluationMethod = ActiveDuringWholePeriod, the preconditions evaluates to always true,
+                        // This means a full day period. When using EvaluationMethod = Inside, the preconditions evaluates to always true,
                         // but it is still a odw period defining a precondition. Therefore, the start time of precondition has to be created 
 
-                        if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringWholePeriod)
+                        if (dowp.EvaluationMethod == PeriodEvaluationMethod.Inside)
                         {
                             // Each day flag in the bit mask is tested on its own, so a single
                             // period can add up to seven start times.
@@ -261,7 +274,7 @@ namespace WelmeRel.Online.Event
                                 else
                                     m_nlog.Error("Scheduling day overflow on Monday. Event rule activity interval start time is too close midnight.");
                             }
-                            if ((dowp.DayOfWeek & PeriodDayOfWeek.Thesday) == PeriodDayOfWeek.Thesday)
+                            if ((dowp.DayOfWeek & PeriodDayOfWeek.Tuesday) == PeriodDayOfWeek.Tuesday)
                             {
                                 if (lstEalierWeeks[2].TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[2].Ticks + lOffsetTimeTicks), locale , lstStartTimes);
@@ -307,9 +320,9 @@ namespace WelmeRel.Online.Event
                             // logged.
                             if (lstEalierWeeks[0].AddTicks(dowp.StartTimeOfDay.Ticks).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
-                                    // For ActiveDuringPartOfPeriod, the day's midnight is offered
+                                    // For Outside, the day's midnight is offered
                                     // as well as the period start. m_AddToListIfContained drops
                                     // whichever of the two the period does not contain.
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[0].Ticks + lOffsetTimeTicks), locale, lstStartTimes);
@@ -326,7 +339,7 @@ namespace WelmeRel.Online.Event
                         {
                             if (lstEalierWeeks[1].AddTicks(dowp.StartTimeOfDay.Ticks).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[1].Ticks + lOffsetTimeTicks), locale, lstStartTimes);
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[1].AddTicks(dowp.StartTimeOfDay.Ticks).Ticks + lOffsetTimeTicks), locale, lstStartTimes);
@@ -338,11 +351,11 @@ namespace WelmeRel.Online.Event
                                 m_nlog.Error("Scheduling day overflow on Monday. Event rule activity interval start time is too close midnight.");
                         }
 
-                        if ((dowp.DayOfWeek &  PeriodDayOfWeek.Thesday) == PeriodDayOfWeek.Thesday)
+                        if ((dowp.DayOfWeek &  PeriodDayOfWeek.Tuesday) == PeriodDayOfWeek.Tuesday)
                         {
                             if (lstEalierWeeks[2].AddTicks(dowp.StartTimeOfDay.Ticks).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[2].Ticks + lOffsetTimeTicks), locale, lstStartTimes);
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[2].AddTicks(dowp.StartTimeOfDay.Ticks).Ticks + lOffsetTimeTicks), locale, lstStartTimes);
@@ -358,7 +371,7 @@ namespace WelmeRel.Online.Event
                         {
                             if (lstEalierWeeks[3].AddTicks(dowp.StartTimeOfDay.Ticks).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[3].Ticks + lOffsetTimeTicks), locale, lstStartTimes);
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[3].AddTicks(dowp.StartTimeOfDay.Ticks).Ticks + lOffsetTimeTicks), locale, lstStartTimes);
@@ -374,7 +387,7 @@ namespace WelmeRel.Online.Event
                         {
                             if (lstEalierWeeks[4].AddTicks(dowp.StartTimeOfDay.Ticks).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[4].Ticks + lOffsetTimeTicks), locale, lstStartTimes);
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[4].AddTicks(dowp.StartTimeOfDay.Ticks).Ticks + lOffsetTimeTicks), locale, lstStartTimes);
@@ -390,7 +403,7 @@ namespace WelmeRel.Online.Event
                         {
                             if (lstEalierWeeks[5].AddTicks(dowp.StartTimeOfDay.Ticks).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[5].Ticks + lOffsetTimeTicks), locale, lstStartTimes);
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[5].AddTicks(dowp.StartTimeOfDay.Ticks).Ticks + lOffsetTimeTicks), locale, lstStartTimes);
@@ -406,7 +419,7 @@ namespace WelmeRel.Online.Event
                         {
                             if (lstEalierWeeks[6].AddTicks(dowp.StartTimeOfDay.Ticks).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[6].Ticks + lOffsetTimeTicks), locale, lstStartTimes);
                                     m_AddToListIfContained(dowp, new DateTime(lstEalierWeeks[6].AddTicks(dowp.StartTimeOfDay.Ticks).Ticks + lOffsetTimeTicks), locale, lstStartTimes);
@@ -474,10 +487,10 @@ namespace WelmeRel.Online.Event
                 {
                     if (dowp.StartTimeOfDay == dtStartPointAfterMidnight && dowp.StopTimeOfDay == dtEndPointBeforeMidnight)
                     {
-                        // This means a full day period. When using EvaluationMethod = ActiveDuringWholePeriod, the preconditions evaluates to always true,
+                        // This means a full day period. When using EvaluationMethod = Inside, the preconditions evaluates to always true,
                         // but it is still a odw period defining a precondition. Therefore, the start time of precondition has to be created 
 
-                        if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringWholePeriod)
+                        if (dowp.EvaluationMethod == PeriodEvaluationMethod.Inside)
                         {
                             if ((dowp.DayOfWeek & PeriodDayOfWeek.Sunday) == PeriodDayOfWeek.Sunday)
                             {
@@ -495,7 +508,7 @@ namespace WelmeRel.Online.Event
                                 else
                                     m_nlog.Error("Scheduling day overflow on Monday. Event rule activity interval start time is too close midnight.");
                             }
-                            if ((dowp.DayOfWeek & PeriodDayOfWeek.Thesday) == PeriodDayOfWeek.Thesday)
+                            if ((dowp.DayOfWeek & PeriodDayOfWeek.Tuesday) == PeriodDayOfWeek.Tuesday)
                             {
                                 if (lstStopTime[2].TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                                     m_AddToListIfContained(dowp, new DateTime(lstStopTime[2].Ticks + lOffsetTimeTicks), locale, lstStartTimes);
@@ -534,18 +547,18 @@ namespace WelmeRel.Online.Event
                     }
                     else
                     {
-                        // ActiveDuringWholePeriod ends at the period's stop time.
-                        // ActiveDuringPartOfPeriod uses the start time instead. Example:
+                        // Inside ends at the period's stop time.
+                        // Outside uses the start time instead. Example:
                         // 08:00-17:00 gives 17:00 for the whole-period method and 08:00 for the
                         // part-of-period method.
-                        long lStopTime = dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringWholePeriod ? dowp.StopTimeOfDay.Ticks : dowp.StartTimeOfDay.Ticks;
+                        long lStopTime = dowp.EvaluationMethod == PeriodEvaluationMethod.Inside ? dowp.StopTimeOfDay.Ticks : dowp.StartTimeOfDay.Ticks;
                         if ((dowp.DayOfWeek & PeriodDayOfWeek.Sunday) == PeriodDayOfWeek.Sunday)
                         {
                             // The same-day check as for start times, applied to the chosen stop
                             // tick: 17:00 plus 60 s passes, 23:59:30 plus 60 s does not.
                             if (lstEalierWeeks[0].AddTicks(lStopTime).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     // Always store a UTC time in the start time list
                                     DateTime dt = new DateTime(lstEalierWeeks[0].AddTicks(lStopTime).Ticks + lOffsetTimeTicks);
@@ -570,7 +583,7 @@ namespace WelmeRel.Online.Event
                         {
                             if (lstEalierWeeks[1].AddTicks(lStopTime).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     // Always store a UTC time in the start time list
                                     DateTime dt = new DateTime(lstEalierWeeks[1].AddTicks(lStopTime).Ticks + lOffsetTimeTicks);
@@ -589,11 +602,11 @@ namespace WelmeRel.Online.Event
                                 m_nlog.Error("Scheduling day overflow on Monday. Event rule activity interval start time is too close midnight.");
                         }
 
-                        if ((dowp.DayOfWeek & PeriodDayOfWeek.Thesday) == PeriodDayOfWeek.Thesday)
+                        if ((dowp.DayOfWeek & PeriodDayOfWeek.Tuesday) == PeriodDayOfWeek.Tuesday)
                         {
                             if (lstEalierWeeks[2].AddTicks(lStopTime).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     // Always store a UTC time in the start time list
                                     DateTime dt = new DateTime(lstEalierWeeks[2].AddTicks(lStopTime).Ticks + lOffsetTimeTicks);
@@ -616,7 +629,7 @@ namespace WelmeRel.Online.Event
                         {
                             if (lstEalierWeeks[3].AddTicks(lStopTime).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     // Always store a UTC time in the start time list
                                     DateTime dt = new DateTime(lstEalierWeeks[3].AddTicks(lStopTime).Ticks + lOffsetTimeTicks);
@@ -639,7 +652,7 @@ namespace WelmeRel.Online.Event
                         {
                             if (lstEalierWeeks[4].AddTicks(lStopTime).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     // Always store a UTC time in the start time list
                                     DateTime dt = new DateTime(lstEalierWeeks[4].AddTicks(lStopTime).Ticks + lOffsetTimeTicks);
@@ -662,7 +675,7 @@ namespace WelmeRel.Online.Event
                         {
                             if (lstEalierWeeks[5].AddTicks(lStopTime).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     // Always store a UTC time in the start time list
                                     DateTime dt = new DateTime(lstEalierWeeks[5].AddTicks(lStopTime).Ticks + lOffsetTimeTicks);
@@ -684,7 +697,7 @@ namespace WelmeRel.Online.Event
                         {
                             if (lstEalierWeeks[6].AddTicks(lStopTime).TimeOfDay.Ticks + lOffsetTimeTicks < TimeSpan.TicksPerDay)
                             {
-                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPartOfPeriod)
+                                if (dowp.EvaluationMethod == PeriodEvaluationMethod.Outside)
                                 {
                                     // Always store a UTC time in the start time list
                                     DateTime dt = new DateTime(lstEalierWeeks[6].AddTicks(lStopTime).Ticks + lOffsetTimeTicks);

@@ -82,7 +82,7 @@ namespace WelmeRel.Online.Event
                     throw new IndexOutOfRangeException();
                 }
 
-                EventChannel eventChannel = EventChannelReader.GetReader().GetChannel(chNotifs[index].ChannelID);
+                EventChannel eventChannel = EventChannelReader.GetReader().GetChannel(chNotifs[index].ChannelID.ToString());
                 return eventChannel;
             }
             set
@@ -136,7 +136,7 @@ namespace WelmeRel.Online.Event
 
             for (int i = 0; i < chNotifs.Count; i++)
             {
-                array[arrayIndex] = EventChannelReader.GetReader().GetChannel(chNotifs[i].ChannelID);
+                array[arrayIndex] = EventChannelReader.GetReader().GetChannel(chNotifs[i].ChannelID.ToString());
                 arrayIndex++;
             }
         }
@@ -174,7 +174,7 @@ namespace WelmeRel.Online.Event
             {
                 if (notif is ChannelNotifier)
                 {
-                    EventChannel eventChannel = EventChannelReader.GetReader().GetChannel((notif as ChannelNotifier).ChannelID);
+                    EventChannel eventChannel = EventChannelReader.GetReader().GetChannel((notif as ChannelNotifier).ChannelID.ToString());
                     yield return eventChannel;
                 }
             }
@@ -190,7 +190,7 @@ namespace WelmeRel.Online.Event
             {
                 if (notif is ChannelNotifier)
                 {
-                    EventChannel eventChannel = EventChannelReader.GetReader().GetChannel((notif as ChannelNotifier).ChannelID);
+                    EventChannel eventChannel = EventChannelReader.GetReader().GetChannel((notif as ChannelNotifier).ChannelID.ToString());
                     yield return eventChannel;
                 }
             }

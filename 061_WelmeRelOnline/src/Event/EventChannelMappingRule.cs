@@ -20,7 +20,6 @@ using Jayrock.Json;
 using Jayrock.Json.Conversion;
 using WelmeRel.UserImages;
 using WelmeRel.Online.Event.DAO;
-using Comparer = Privitix.Reflection.LoadableComparer;
 using WelmeRel.Online.Net.Http.Push;
 
 namespace WelmeRel.Online.Event

@@ -29,7 +29,7 @@ namespace WelmeRel.Online.Event
         /// </summary>
         public EventDurationEvaluatorPostCondition()
         {
-            this.SetDaoObject(DAO.GateDAOFactory.GetDAOFactory().GetEventDurationEvaluatorConditionDAO());
+            this.SetDaoObject(WelmeRel.Online.DAO.GateDAOFactory.GetDAOFactory().GetEventDurationEvaluatorConditionDAO());
         }
 
         #region Properties From Script Evaluation

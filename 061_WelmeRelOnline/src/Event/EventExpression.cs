@@ -11,6 +11,7 @@ using Privitix.Configuration;
 using Comparer = System.Collections.Generic.Comparer<WelmeRel.Online.Event.EventExpression>;
 using WelmeRel.Online.Message;
 using Privitix.Reflection;
+using Privitix.Reflection.Web;
 using Privitix.Text;
 using Privitix.Templating;
 using Privitix.Validation;

@@ -50,14 +50,14 @@ namespace WelmeRel.Online.Event
 			UserMatchMethod = UserMatchMethod.Tags; // Default to tagbased in new configurations
 		}
 
-		[PropertyValidation("INVALID_EXPRESSION_EVALUATOR_NAME", Severity.Severe, NotNull = true, MinLength = 1, MaxLength = 64)]
+		[PropertyValidation("INVALID_EXPRESSION_EVALUATOR_NAME", Severity.Error, NotNull = true, MinLength = 1, MaxLength = 64)]
 		public string Name
 		{
 			get { return DAO.Name; }
 			set { DAO.Name = value; }
 		}
 
-		[PropertyValidation("INVALID_EXPRESSION_EVALUATOR_DESCRIPTION", Severity.Severe, NotNull = false, MinLength = 0, MaxLength = 255)]
+		[PropertyValidation("INVALID_EXPRESSION_EVALUATOR_DESCRIPTION", Severity.Error, NotNull = false, MinLength = 0, MaxLength = 255)]
 		public string Description
 		{
 			get { return DAO.Description; }
@@ -481,7 +481,7 @@ namespace WelmeRel.Online.Event
 			// A rule with no expressions fails severely and cannot be saved as valid.
 			if (Expressions.Count <= 0)
 			{
-				yield return new ValidationError("EXPRESSION_EVALUATOR_NO_EXPRESSIONS", Severity.Severe);
+				yield return new ValidationError("EXPRESSION_EVALUATOR_NO_EXPRESSIONS", Severity.Error);
 			}
 		}
 
@@ -510,7 +510,7 @@ namespace WelmeRel.Online.Event
             }
             if (!hasUsers)
 			{
-				yield return new ValidationError("EXPRESSION_EVALUATOR_NO_USERS", Severity.Warning);
+				yield return new ValidationError("EXPRESSION_EVALUATOR_NO_USERS", Severity.Warn);
 			}
 		}
 
@@ -545,7 +545,7 @@ namespace WelmeRel.Online.Event
                             MessageField? f = rd.FindMessageField(mExp.MessageFieldID);
                             if (f.HasValue)
                             {
-                                e = new ValidationError("EXPRESSION_FIELD_NOT_MAPPED", Severity.Warning, new Privitix.Text.ITemplateResolver[] { f.Value });
+                                e = new ValidationError("EXPRESSION_FIELD_NOT_MAPPED", Severity.Warn, new Privitix.Text.ITemplateResolver[] { f.Value });
                                 yield return e;
                             }
                         }
@@ -591,7 +591,7 @@ namespace WelmeRel.Online.Event
 							// If precondition doesn't allow 24*7
 							if (!(cond.Periods != null &&
 								cond.Periods.Count == 1 &&
-								cond.Periods[0].DayOfWeek == Privitix.Time.PeriodDayOfWeek.AllDays))
+								cond.Periods[0].DayOfWeek == Privitix.Time.PeriodDayOfWeek.All))
 							{
 								// Find if the schedule accepts the event expression
 								List<DateTime> startTimeList = cond.GetStartTimeList(expr.MaxDelta, ApplicationID);
@@ -600,7 +600,7 @@ namespace WelmeRel.Online.Event
 								// expression's MaxDelta. A single rule can therefore return
 								// several errors.
 								if (startTimeList.Count == 0)
-									yield return new ValidationError("OFFLINE_EXPRESSION_NOT_INSIDE_SCHEDULE", Severity.Severe);
+									yield return new ValidationError("OFFLINE_EXPRESSION_NOT_INSIDE_SCHEDULE", Severity.Error);
 							}                
 						}
 					}
@@ -622,7 +622,7 @@ namespace WelmeRel.Online.Event
 					{
 						EventDurationEvaluatorPostCondition cond = condition as EventDurationEvaluatorPostCondition;
 						if (cond != null && cond.EventDuration != 0)
-							yield return new ValidationError("OFFLINE_WITH_DURATION_POST_CONDITION", Severity.Severe);
+							yield return new ValidationError("OFFLINE_WITH_DURATION_POST_CONDITION", Severity.Error);
 					}
 				}
 			}
@@ -638,7 +638,7 @@ namespace WelmeRel.Online.Event
 				delegate(Notification.Notifier n) { return n is WelmeRel.Online.DriverID.DriverIDNotifier; }
 			))
                 {
-                    yield return new ValidationError("EXPRESSION_EVALUATOR_DRIVER_ID_NOTIFIER", Severity.Severe);
+                    yield return new ValidationError("EXPRESSION_EVALUATOR_DRIVER_ID_NOTIFIER", Severity.Error);
                 }
 		}
 
@@ -648,7 +648,7 @@ namespace WelmeRel.Online.Event
             // A one-shot expression and end expressions cannot both be present in one rule.
             if (this.HasOneShotExpression && this.HasEndExpressions)
             {
-                yield return new ValidationError("EXPRESSION_EVALUATOR_ONE_SHOT_EXPRESSION_CONFIGURATION_HAS_END_EXPRESSION", Severity.Severe);
+                yield return new ValidationError("EXPRESSION_EVALUATOR_ONE_SHOT_EXPRESSION_CONFIGURATION_HAS_END_EXPRESSION", Severity.Error);
             }
         }
 
@@ -657,7 +657,7 @@ namespace WelmeRel.Online.Event
         {
             if (this.HasOneShotEndExpression)
             {
-                yield return new ValidationError("EXPRESSION_EVALUATOR_ONE_SHOT_EXPRESSION_CONFIGURATION_ONE_SHOT_IS_END_EXPRESSION", Severity.Severe);
+                yield return new ValidationError("EXPRESSION_EVALUATOR_ONE_SHOT_EXPRESSION_CONFIGURATION_ONE_SHOT_IS_END_EXPRESSION", Severity.Error);
             }
         }
 
@@ -668,7 +668,7 @@ namespace WelmeRel.Online.Event
                 delegate(EventExpression ee) { return ee is WelmeRel.Online.DriverID.DriverIDExpression && ee.IsEndExpression; }
             ))
             {
-                yield return new ValidationError("EXPRESSION_EVALUATOR_DRIVER_ID_END_EXPRESSION", Severity.Severe);
+                yield return new ValidationError("EXPRESSION_EVALUATOR_DRIVER_ID_END_EXPRESSION", Severity.Error);
             }
         }
         

@@ -146,7 +146,7 @@ namespace WelmeRel.Online.Event
             {
                 // Collapses the stage to Finished or Ongoing, and any value with the Finished bit
                 // set counts as Finished.
-                return (m_stage & EventStage.Finished) == EventStage.Finished ? EventStage.Finished : EventStage.Ongoing;
+                return (m_stage & EventStage.Finished) == EventStage.Finished ? EventStage.Finished : EventStage.Pending;
             }
         }
 
@@ -179,7 +179,7 @@ namespace WelmeRel.Online.Event
             // The track point time is taken from the box's earliest time, so BoundingBox must not
             // be null.
             GateEvent gateEvent = new GateEvent(e.LongID, user, new TrackPoint(e.StartPosition, new Velocity(), e.BoundingBox.MinTime)
-                                                , e.RuleName, e.Ongoing ? EventStage.Ongoing : EventStage.Finished, e.BoundingBox, false);
+                                                , e.RuleName, e.Ongoing ? EventStage.Pending : EventStage.Finished, e.BoundingBox, false);
 
             gateEvent.EventLog = new List<GateEventLogRecordMock>();
             // The log is built from current fields: always NEW, then CLOSED stamped now rather

@@ -726,7 +726,7 @@ namespace WelmeRel.Online.Event
                 if (IsStage(EventStage.Finished))
                     return EventStage.Finished;
                 else if (IsStage(EventStage.New))
-                    return EventStage.Pending;
+                    return EventStage.New;
                 else
                     return EventStage.Pending;
             }
@@ -765,6 +765,14 @@ namespace WelmeRel.Online.Event
         public static void RemoveEventsByRule(int iEventRuleID)
         {
             GateDAOFactory.GetDAOFactory().GetGateEventWriterDAO().RemoveEventsByRule(iEventRuleID);
+        }
+
+        /// <summary>
+        /// Deletes at most iCount gate events last touched before dtUTC; returns the number deleted.
+        /// </summary>
+        public static int RemoveOldGateEvents(DateTime dtUTC, int iCount)
+        {
+            return GateDAOFactory.GetDAOFactory().GetGateEventWriterDAO().RemoveOldGateEvents(dtUTC, iCount);
         }
     }
 }

@@ -99,7 +99,7 @@ namespace WelmeRel.Online.Event
                 try
                 {
                     ProfilerManager.Profile("Message", "ScheduledEventRuleTask");
-                    using (new AutoRoundTrip(Privitix.DAO.DAOFactory.PoolID.ApplicationServer, null, null))
+                    using (new AutoRoundTrip(Privitix.DAO.DAOFactory.PoolID.Default, null, null))
                     {
                         DAOFactory.SetSharedBatchEnabled();
                         // The rule ID must be stored before _EventRule is first read, because the

@@ -159,9 +159,9 @@ namespace WelmeRel.Online.Event
             set { this.DAO.Script = value; }
         }
 
-        public KeyValuePair<ScriptType, int> ScriptEditorContextKey
+        public KeyValuePair<Privitix.Scripting.ScriptType, int> ScriptEditorContextKey
         {
-            get { return new KeyValuePair<ScriptType, int>(ScriptType.EventScript, this.ID); }
+            get { return new KeyValuePair<Privitix.Scripting.ScriptType, int>(Privitix.Scripting.ScriptType.Event, this.ID); }
         }
 
         public Type OutputType

@@ -164,12 +164,12 @@ namespace WelmeRel.Online.Geofence
             if(bIsNew)
             {
                 if(!Importing)
-                    eventManager.Signal(this, "Add");
+                    eventManager.Signal(this, "Add", null);
             }
             else if(!m_bIsFlagedRemove)
             {
                 if(!Importing)
-                    eventManager.Signal(this, "Edit");
+                    eventManager.Signal(this, "Edit", null);
             }
 
             base.Update();
@@ -190,7 +190,7 @@ namespace WelmeRel.Online.Geofence
             m_guid = Guid.NewGuid();
             ObjectEventManager eventManager = new ObjectEventManager();
             if(!Importing)
-                eventManager.Signal(this, "Delete");
+                eventManager.Signal(this, "Delete", null);
             eventManager.Signal(this, "Removing", m_guid);
             eventManager.Signal(this, "Remove", this.ID);
 

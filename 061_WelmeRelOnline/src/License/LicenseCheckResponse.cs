@@ -80,7 +80,7 @@ namespace WelmeRel.Online.License
 		//
 		public FRRET ToCommand(string strSigningKey)
 		{
-			RetBuilder retB = new RetBuilder("_LicCheck", ParameterType.COMMA);
+			RetBuilder retB = new RetBuilder("_LicCheck", ParameterType.Nmea);
 			retB.AddRetSentence(new FRROW("server_info", Server.IP, FRVAL.ToField(Server.IsNew)));
 			foreach (KeyInfo key in Keys)
 			{

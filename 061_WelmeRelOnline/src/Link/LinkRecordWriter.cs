@@ -75,7 +75,7 @@ namespace WelmeRel.Online.Link
 					// Only looked up when the record targets a specific item; LinkID 0 means the
 					// user is linked to nothing.
 					LinkRecord existing = reader.GetContainerAtTimestamp(rec.Namespace.ID,
-							rec.LinkID, rec.LinkableType, rec.Timestamp);
+							rec.LinkID, rec.LinkableType, rec.Timestamp, false, null);
 
 					// Same user, old record must not be removed if we are removing (that would e.g. remove
 					// the traker's partial assignment list that we want to continue with)
@@ -102,7 +102,7 @@ namespace WelmeRel.Online.Link
 				// Set current linked object to break time for all objects other than the added one
 				if (rec.LinkID == 0)
 				{
-					LinkRecord[] activeList = reader.GetActiveLinkRecordsAtTimestamp(rec.Namespace.ID, rec.UserID, rec.Timestamp);
+					LinkRecord[] activeList = new List<LinkRecord>(reader.GetActiveLinkRecordsAtTimestamp(rec.Namespace.ID, rec.UserID, rec.Timestamp, false, false, null)).ToArray();
 					for (int i=0; i<activeList.Length; i++)
 					{
 						LinkRecordWriter writer = new LinkRecordWriter();
@@ -345,7 +345,7 @@ namespace WelmeRel.Online.Link
                         {
                             // Every round trip started here is closed in the finally below,
                             // including on failure.
-                            DAOFactory.StartRoundTrip(DAOFactory.PoolID.POOL1);
+                            DAOFactory.StartRoundTrip(DAOFactory.PoolID.Queue);
 
                             if (currentOperation == Operation.Add)
                             {

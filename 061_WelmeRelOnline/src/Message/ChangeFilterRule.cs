@@ -8,7 +8,6 @@ using Privitix.Message;
 using Privitix.Reflection;
 using Privitix.Localization;
 using Privitix.Threading;
-using Privitix.Diagnostics;
 
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Directory;
@@ -61,7 +60,7 @@ namespace WelmeRel.Online.Message
                                 setts.LoadByNamespace("SaveIfList");
                                 for (int i = 0; i < setts.Count; i++)
                                 {
-                                    SettingsItem setting = setts[i] as SettingsItem;
+                                    SettingsItem setting = (SettingsItem)setts[i];
 
                                     String key = setting.key;
                                     // A setting set to false removes the key, and any other value,

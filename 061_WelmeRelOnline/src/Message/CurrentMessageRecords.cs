@@ -134,7 +134,7 @@ namespace WelmeRel.Online.Message
             /// <param name="iUserID">User ID.</param>
             /// <param name="iMessageFieldID">Message field ID.</param>
             public CurrentMessageRecordWriterDAO(int iUserID, int iMessageFieldID)
-                : base("gate_record_latest_v2", PoolingMode.PoolAndCache)
+                : base("gate_record_latest_v2", PoolingMode.SingleRow)
             {
                 Fill("SELECT * FROM gate_record_latest_v2 WHERE user_id = " + iUserID + " AND msg_field_id = " + iMessageFieldID,
                     "gate_record_latest_v2");

@@ -206,7 +206,7 @@ namespace WelmeRel.Online.Message
 					if(session != null) 
 					{
 						Session.StartSessionRoundTrip (session);
-						Privitix.DAO.DAOFactory.StartRoundTrip(Privitix.DAO.DAOFactory.PoolID.SettingCacheThread);
+						Privitix.DAO.DAOFactory.StartRoundTrip(Privitix.DAO.DAOFactory.PoolID.Default);
 					}
 				},
 				OnThreadEnd = () => 

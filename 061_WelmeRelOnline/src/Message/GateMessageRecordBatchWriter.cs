@@ -1,3 +1,4 @@
+using System;
 using Privitix.DAO;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Message.DAO;
@@ -29,6 +30,14 @@ namespace WelmeRel.Online.Message
         public void Add(long trackDataID, GateMessageRecord record)
         {
             m_DAO.Add(trackDataID, record);
+        }
+
+        /// <summary>
+        /// The rows are records, not BOItems, so the list cannot be indexed (as in its DAO).
+        /// </summary>
+        protected override Type GetItemType()
+        {
+            throw new NotSupportedException();
         }
     } //end class GateMessageRecordBatchWriter 
 } //end namespace

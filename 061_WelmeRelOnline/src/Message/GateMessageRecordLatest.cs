@@ -8,7 +8,6 @@ using WelmeRel.Online.Directory;
 using WelmeRel.Online.Directory.Net;
 using WelmeRel.Online.Message.DAO;
 using NLog;
-using SqlUtils.SqlUtilities;
 
 namespace WelmeRel.Online.Message
 {

@@ -4,7 +4,6 @@ using WelmeRel.Online.DAO;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Message.DAO;
 using NLog;
-using SqlUtils.SqlUtilities;
 
 namespace WelmeRel.Online.Message
 {

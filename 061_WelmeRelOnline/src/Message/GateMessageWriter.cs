@@ -11,6 +11,7 @@ using WelmeRel.Tracks;
 using WelmeRel.Tracks.v5;
 using WelmeRel.Online.Track.DAO;
 using WelmeRel.Online.Message.v6.DAO;
+using GateMessageWriterDAOSQL = WelmeRel.Online.Message.DAO.GateMessageWriterDAOSQL;
 using NLog;
 
 namespace WelmeRel.Online.Message
@@ -49,7 +50,7 @@ namespace WelmeRel.Online.Message
 				m_tpUse = new TrackPoint(new Position(0,0), (Velocity)null, DateTime.UtcNow, false);
 			}
 			
-			SetDaoObject(m_CreateDAO());
+			SetDaoObject((DAOBase)m_CreateDAO());
 			SetTrackRecorder(m_device.DeviceOwner.LifeTrackRecorder);
 			DAO.UserID = device.DeviceOwnerID;
 			DAO.DeviceID = device.ID;
@@ -67,7 +68,7 @@ namespace WelmeRel.Online.Message
 				m_tpUse = new TrackPoint(new Position(0,0), (Velocity)null, DateTime.Now, false);
 			}
 			
-			SetDaoObject(m_CreateDAO());
+			SetDaoObject((DAOBase)m_CreateDAO());
 			SetTrackRecorder(user.LifeTrackRecorder);
 			DAO.UserID = user.ID;
 			DAO.DeviceID = 0;
@@ -449,7 +450,7 @@ namespace WelmeRel.Online.Message
 				throw new InvalidOperationException("DAO is not set.");
 			if (DAO.TrackPointId <= 0)
 				throw new InvalidOperationException("TP is not saved.");
-			if (DAO.IsBaseNew == false)
+			if (((DAOBase)DAO).IsBaseNew == false)
 				throw new InvalidOperationException("Impossible to switch DAO since it is already saved.");
 
 			// If the track's version differs from the default chosen at construction, the
@@ -470,7 +471,7 @@ namespace WelmeRel.Online.Message
 				}
 				
 				// Update DAO
-				SetDaoObject(newDao);
+				SetDaoObject((DAOBase)newDao);
 			}
 		}
 

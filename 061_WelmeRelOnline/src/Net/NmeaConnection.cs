@@ -2463,7 +2463,7 @@ namespace WelmeRel.Online.Net
                             // enabled proxy message provider is owned by this user.
                             if (!bDeviceLogin && this.Protocol.StringID == "WelmeRel") // Proxy ask to login with its own username
                             {
-                                List<MessageProvider> lMp = NmeaServiceApplication.GetNmeaServiceApplicationSingleton().ProviderManager.GetMessageProvidersByType(typeof(ProxyMessageProvider));
+                                List<MessageProvider> lMp = new List<MessageProvider>(NmeaServiceApplication.GetNmeaServiceApplicationSingleton().ProviderManager.GetMessageProvidersByType(typeof(ProxyMessageProvider)));
                                 foreach (MessageProvider mp in lMp)
                                 {
                                     ProxyMessageProvider pro = (ProxyMessageProvider)mp;

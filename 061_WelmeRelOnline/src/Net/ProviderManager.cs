@@ -72,12 +72,12 @@ namespace WelmeRel.Online.Net
 		{
             if (msgListener != null)
             {
-                using (m_rwLockListeners.WriterLock("ProviderManager.AddMessageListener"))
+                using (TimedReaderWriterLock.WriterLock(m_rwLockListeners, "ProviderManager.AddMessageListener"))
                 {
 				    m_listMessageListeners.Add(msgListener);				
                 }
 				
-				if (UnknownMessageListener.ClassType == msgListener.GetType())
+				if (typeof(UnknownMessageListener) == msgListener.GetType())
 				{
 					m_unknownListener = msgListener as UnknownMessageListener;
 				}					
@@ -92,7 +92,7 @@ namespace WelmeRel.Online.Net
 		{
 			if (msgListener != null)
 			{
-                using (m_rwLockListeners.WriterLock("ProviderManager.RemoveMessageListener"))
+                using (TimedReaderWriterLock.WriterLock(m_rwLockListeners, "ProviderManager.RemoveMessageListener"))
                 {
 				    m_listMessageListeners.Remove(msgListener);		
                 }			
@@ -107,7 +107,7 @@ namespace WelmeRel.Online.Net
 		private void provider_MessageReceived(MessageProvider msgProvider, ProviderMessage msgIncomming)
 		{			
 			MessageListener msgListener = null;
-            using (m_rwLockListeners.ReaderLock("ProviderManager.provider_MessageReceived"))
+            using (TimedReaderWriterLock.ReaderLock(m_rwLockListeners, "ProviderManager.provider_MessageReceived"))
             {
 			    //find compatible listener
 			    for (int i = 0; i < m_listMessageListeners.Count; i++)
@@ -156,7 +156,7 @@ namespace WelmeRel.Online.Net
 		/// <param name="iDeviceID"></param>
 		public void ResetQueue(int iDeviceID)
 		{
-			using (m_rwLockProvider.ReaderLock("ProviderManager.ResetQueue"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.ResetQueue"))
 			{
 				foreach (MessageProvider provider in m_listMessageProviders)
 				{
@@ -180,7 +180,7 @@ namespace WelmeRel.Online.Net
 		{
 			string label = msg != null ? msg.OutgoingRouteLabel : null; // could have been set in ProviderMessageSMSAdapter
 			
-			using (m_rwLockProvider.ReaderLock("ProviderManager.ResetQueue"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.ResetQueue"))
 			{
 				QueuedMessageProvider matchingProvider = null;
 
@@ -235,12 +235,12 @@ namespace WelmeRel.Online.Net
 		{
 		    DAOFactory.EnsureConnection();
 
-			using (m_rwLockProvider.WriterLock("ProviderManager.Start"))
+			using (TimedReaderWriterLock.WriterLock(m_rwLockProvider, "ProviderManager.Start"))
 			{
 				m_listMessageProviders = LoadMessageProviders();
 			}
 
-			using (m_rwLockProvider.ReaderLock("ProviderManager.Start"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.Start"))
 			{
 				foreach (MessageProvider client in m_listMessageProviders)
 				{
@@ -264,7 +264,7 @@ namespace WelmeRel.Online.Net
 		/// </summary>
 		public void Stop()
 		{
-			using (m_rwLockProvider.ReaderLock("ProviderManager.Stop"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.Stop"))
 			{
 				foreach (MessageProvider msgProvider in m_listMessageProviders)
 				{
@@ -280,7 +280,7 @@ namespace WelmeRel.Online.Net
 				}
 			}
 
-			using (m_rwLockProvider.WriterLock("ProviderManager.Stop"))
+			using (TimedReaderWriterLock.WriterLock(m_rwLockProvider, "ProviderManager.Stop"))
 			{
 				m_listMessageProviders.Clear();
 			}
@@ -307,7 +307,7 @@ namespace WelmeRel.Online.Net
 			MessageProvider provider = null;
 			int iFound = 0;
 
-			using (m_rwLockProvider.ReaderLock("ProviderManager.GetMessageProvider"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.GetMessageProvider"))
 			{
 				foreach (MessageProvider msgProvider in m_listMessageProviders)
 				{
@@ -332,7 +332,7 @@ namespace WelmeRel.Online.Net
 		/// <returns>A list of all message provider of specified type, or empty list</returns>
 		public virtual IEnumerable<MessageProvider> GetMessageProvidersByType(Type typeProv)
 		{
-			using (m_rwLockProvider.ReaderLock("ProviderManager.GetMessageProvidersByType"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.GetMessageProvidersByType"))
 			{
 				foreach (MessageProvider msgProvider in m_listMessageProviders)
 				{
@@ -353,7 +353,7 @@ namespace WelmeRel.Online.Net
 			List<ProviderBag> arrBag = new List<ProviderBag>();
 
 			// start with getting the enabled providers :
-			using (m_rwLockProvider.ReaderLock("ProviderManager.GetProviderInformation"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.GetProviderInformation"))
 			{
 				// make snapshot list
 				if (m_listMessageProviders != null)
@@ -404,7 +404,7 @@ namespace WelmeRel.Online.Net
 			
 			foreach (LoadableType loadable in reader.LoadLoadableTypes)
 			{
-				using (this.m_rwLockProvider.ReaderLock("ProviderManager.GetProviderInformation"))
+				using (TimedReaderWriterLock.ReaderLock(this.m_rwLockProvider, "ProviderManager.GetProviderInformation"))
 				{
 					if (m_listMessageProviders.Contains(loadable.InstanceID))
 					{
@@ -543,7 +543,7 @@ namespace WelmeRel.Online.Net
 		{
 			List<SmsRouteProvider> sms = new List<SmsRouteProvider>();
 
-			using (m_rwLockProvider.ReaderLock("ProviderManager.GetSmsRouteProviderInformation"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.GetSmsRouteProviderInformation"))
 			{
 				foreach(MessageProvider srp in m_listMessageProviders)
 				{
@@ -754,7 +754,7 @@ namespace WelmeRel.Online.Net
 		{
 			List<EmailRouteProvider> emailprovider = new List<EmailRouteProvider>();
 
-			using (m_rwLockProvider.ReaderLock("ProviderManager.GetEmailRouteProviderInformation"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.GetEmailRouteProviderInformation"))
 			{
 				foreach(MessageProvider emp in m_listMessageProviders)
 				{
@@ -827,7 +827,7 @@ namespace WelmeRel.Online.Net
 
 			// if allready in collection - return
 			bool bAlreadyInList = false;
-			using (m_rwLockProvider.ReaderLock("ProviderManager.RegisterProvider(int)"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.RegisterProvider(int)"))
 			{
 				if (m_listMessageProviders.Contains(iProviderID))
 				{
@@ -870,7 +870,7 @@ namespace WelmeRel.Online.Net
 
 			try
 			{
-				using (m_rwLockProvider.ReaderLock("ProviderManager.RegisterProvider(MessageProvider)"))
+				using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.RegisterProvider(MessageProvider)"))
 				{
 					if (!m_listMessageProviders.Contains(provider.ID))
 					{
@@ -900,7 +900,7 @@ namespace WelmeRel.Online.Net
 			bool bRetValue = false;
 
 			MessageProvider provider = null;
-			using (m_rwLockProvider.ReaderLock("ProviderManager.UnregisterProvider(int)"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "ProviderManager.UnregisterProvider(int)"))
 			{
 				if (m_listMessageProviders.Contains(iProviderID))
 				{
@@ -936,7 +936,7 @@ namespace WelmeRel.Online.Net
 
 			try 
 			{
-				using (m_rwLockProvider.WriterLock("ProviderManager.UnregisterProvider(MessageProvider)"))
+				using (TimedReaderWriterLock.WriterLock(m_rwLockProvider, "ProviderManager.UnregisterProvider(MessageProvider)"))
 				{
 					provider.MessageReceived -= new MessageProvider.MessageReceivedHandler(provider_MessageReceived);
 					provider.Stop();
@@ -960,7 +960,7 @@ namespace WelmeRel.Online.Net
 		/// <param name="providerBag">ProviderBag that contains provider information.</param>
 		public virtual void UpdateProvider(ProviderBag providerBag)
 		{
-			using (m_rwLockProvider.ReaderLock("GateApplication.UpdateProvider"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "GateApplication.UpdateProvider"))
 			{
 				// Check if provider "exists" in collection of started providers
 				if (m_listMessageProviders.Contains(providerBag.ID))
@@ -1074,7 +1074,7 @@ namespace WelmeRel.Online.Net
 		/// <param name="iProviderID">Provider id to delete.</param>
 		public virtual void DeleteProvider(int iProviderID)
 		{
-			using (m_rwLockProvider.ReaderLock("GateApplication.DeleteProvider"))
+			using (TimedReaderWriterLock.ReaderLock(m_rwLockProvider, "GateApplication.DeleteProvider"))
 			{
 				// Check if provider "exists" in collection of started providers
 				if (m_listMessageProviders.Contains(iProviderID))

@@ -9,6 +9,7 @@ using Privitix;
 using Privitix.DAO;
 using Privitix.Dispatcher;
 using Privitix.Message;
+using Privitix.Message.Sms;
 using Privitix.Directory;
 using Privitix.Reflection;
 using Privitix.Configuration;
@@ -138,9 +139,9 @@ namespace WelmeRel.Online.Net
 					m_listThreadIncoming.Add(Thread.CurrentThread.ManagedThreadId);
 					// Runs synchronously, so the delivery status can be checked as soon as this
 					// returns.
-					m_queueIn.QueueItem(this, msgIncomming, QueueExecuteMode.Synchronous, false, 0, 0, 0);
+					m_queueIn.QueueItem(this, msgIncomming, QueueExecuteMode.ForceSync, false, 0, 0, 0);
 					// Check for messages that weren't processed and report as error
-					if (msgIncomming.DeliveryStatus == DeliveryStatus.Error)
+					if (msgIncomming.DeliveryStatus == DeliveryStatus.PermanentFailure)
 					{
 						if (msgIncomming.Error != null)
 						{
@@ -204,18 +205,18 @@ namespace WelmeRel.Online.Net
 			if (m_queueOut != null)
 			{
 				/* Fire & Forget or Fire & Wait message semantics */
-				QueueExecuteMode executeMode = QueueExecuteMode.Queued;
+				QueueExecuteMode executeMode = QueueExecuteMode.DoNotCare;
 				switch (QueueSendMode)
 				{
 					case QueueSendMode.AsyncOnReply:
 						// the provider decides which run mode is used, not the session; async is only used when already on an incoming thread
-						executeMode = m_listThreadIncoming.IndexOf(Thread.CurrentThread.ManagedThreadId) != -1 ? QueueExecuteMode.Asynchronous : QueueExecuteMode.Queued;
+						executeMode = m_listThreadIncoming.IndexOf(Thread.CurrentThread.ManagedThreadId) != -1 ? QueueExecuteMode.ForceAsync : QueueExecuteMode.DoNotCare;
 						break;
 					case QueueSendMode.ForceAsync:
-						executeMode = QueueExecuteMode.Asynchronous;
+						executeMode = QueueExecuteMode.ForceAsync;
 						break;
 					case QueueSendMode.ForceSync:
-						executeMode = QueueExecuteMode.Synchronous;
+						executeMode = QueueExecuteMode.ForceSync;
 						break;
 				}
 

@@ -25,7 +25,7 @@ namespace WelmeRel.Online.Net
 				{
 					if (_instance == null)
 					{
-						instance = new Dispatcher(TaskType.RoundTrip, maxConnections, "RoundTripDispatcher");
+						instance = new Dispatcher(TaskType.LongTask, maxConnections, "RoundTripDispatcher");
 						_instance = instance;
 					}
 					else

@@ -411,11 +411,11 @@ namespace WelmeRel.Online.Net
                             //Queued...(never for system user)
                             outcmd.CommitAsync();
 
-                            if (outcmd.QueueExecuteMode == QueueExecuteMode.None)
+                            if (outcmd.QueueExecuteMode == QueueExecuteMode.DoNotCare)
                             {
                                 CmdQueueManager.Manager.ExecuteNewItems();
                             }
-                            else if (outcmd.QueueExecuteMode == QueueExecuteMode.Async)
+                            else if (outcmd.QueueExecuteMode == QueueExecuteMode.ForceAsync)
                             {
                                 //ok
                             }

@@ -16,7 +16,7 @@ namespace WelmeRel.Online.Notification
     /// has occurred.
     /// </summary>
     [BaseType(Description="Capabel of notify external entities")]
-    public abstract class Notifier : TypeInstance, ILoadableASCX, ITemplate
+    public abstract class Notifier : TypeInstance, ILoadableASCX, ITemplate, IValidatable
     {
         public enum ExecutionMode
         {

@@ -183,12 +183,12 @@ namespace WelmeRel.Online.PostProcessing
                         m_nlog.ErrorException("Error get odometer in distance report value", ex);
                     }
 
-                    // A point counts when it is valid, when the user has a trip definition, or
-                    // when the odometer in fat points is trusted. The caller's predicate must also
-                    // accept it.
+                    // A point counts when it is valid, when the user's trip definition is not
+                    // position based, or when the odometer in fat points is trusted. The caller's
+                    // predicate must also accept it.
                     bool bInclude = tp != null
                         && (tp.Valid
-                            || (gateUser.DeviceMapperWithTripDefinition != null && gateUser.DeviceMapperWithTripDefinition.TripDefinition.Type != TripDefinitionType.None)
+                            || (gateUser.DeviceMapperWithTripDefinition != null && gateUser.DeviceMapperWithTripDefinition.TripDefinition.Type != TripDefinitionType.GpsMovement)
                             || gateUser.TrustOdometerInFatPoint)
                         && (predExclude == null || predExclude(gm));
 

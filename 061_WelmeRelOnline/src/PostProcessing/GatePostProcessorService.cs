@@ -50,7 +50,7 @@ namespace WelmeRel.Online.PostProcessing
                 try
                 {
                     // Start a roundtrip
-                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.TRANSIENT);
+                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.Default);
 
                     SystemUser su = new SystemUser();
                     AuthenticationManager am = new AuthenticationManager();

@@ -13,7 +13,7 @@ namespace WelmeRel.Online.PostProcessing
         {}
         
         public MaintenanceCleanupCmdBuilder(ROUTE route, DateTime dtStarted) 
-            : base(null, "_MaintenanceCleanup", ParameterType.NONE)
+            : base(null, "_MaintenanceCleanup", ParameterType.Nmea)
         {
             // DateTime.MinValue means "not started". Only a real start time is sent, so a requeued
             // chain keeps its first start time.

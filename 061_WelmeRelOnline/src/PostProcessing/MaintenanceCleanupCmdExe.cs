@@ -285,7 +285,7 @@ namespace WelmeRel.Online.PostProcessing
         {
             get
             {
-                return QueueExecuteMode.Parallell;
+                return QueueExecuteMode.ForceAsync;
             }
         }
 

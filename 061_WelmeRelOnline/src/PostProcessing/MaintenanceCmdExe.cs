@@ -127,7 +127,7 @@ namespace WelmeRel.Online.PostProcessing
         {
             get
             {
-                return QueueExecuteMode.Parallell;
+                return QueueExecuteMode.ForceAsync;
             }
         }
 

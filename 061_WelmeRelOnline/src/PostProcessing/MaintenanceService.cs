@@ -3,6 +3,7 @@ using Privitix.Directory;
 using Privitix.Directory.DAO;
 using Privitix.DAO;
 using Privitix.Geo;
+using Privitix.Localization;
 using Privitix.Message;
 using Privitix.Nmea;
 using Privitix.Reflection;

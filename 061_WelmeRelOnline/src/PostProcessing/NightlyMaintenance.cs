@@ -11,6 +11,7 @@ using WelmeRel.Online.Directory.DAO;
 using WelmeRel.Online.Directory.Service;
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Net;
+using WelmeRel.Online.Net.Direct;
 using WelmeRel.Tracks;
 using NLog;
 using Privitix.Scheduling;
@@ -30,7 +31,7 @@ namespace WelmeRel.Online.PostProcessing
                 try
                 {
                     // Start a roundtrip
-                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.TRANSIENT);
+                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.Default);
 
                     SystemUser su = new SystemUser();
                     AuthenticationManager am = new AuthenticationManager();
@@ -75,7 +76,7 @@ namespace WelmeRel.Online.PostProcessing
     public class MaintenanceCmdBuilder : FRCMD
     {
         public MaintenanceCmdBuilder(ROUTE route) 
-            : base(null, "_Maintenance", ParameterType.NONE)
+            : base(null, "_Maintenance", ParameterType.Inline)
         {
             // The route to the _BACKGROUND device decides which queue executes the command.
             SetRoute(route);

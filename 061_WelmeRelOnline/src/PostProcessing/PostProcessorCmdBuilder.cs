@@ -9,7 +9,7 @@ namespace WelmeRel.Online.PostProcessing
     {
         // PostProcessorCmdBuilder
         public PostProcessorCmdBuilder(ROUTE route) 
-            : base(null, "_PostProcessor", ParameterType.NONE)
+            : base(null, "_PostProcessor", ParameterType.Inline)
         {
             SetRoute(route);
         }

@@ -55,8 +55,8 @@ namespace WelmeRel.Online.PostProcessing
         {
             get
             {
-                // Parallel mode, so this command does not wait behind other queued commands.
-                return QueueExecuteMode.Parallell;
+                // Always queued, so the sender does not wait while the post processor runs.
+                return QueueExecuteMode.ForceAsync;
             }
         }
 

@@ -87,7 +87,7 @@ namespace WelmeRel.Online.PostProcessing
 			// Defaults used when the user has no device mapper with a trip definition: 120 minimum
 			// idle, distance-based trips, no scripts.
 			double valueSMinTimeSpan = 120;
-            TripDefinitionType valueType = TripDefinitionType.Distance;
+            TripDefinitionType valueType = TripDefinitionType.GpsMovement;
             bool valueExtended = false;
             List<MessageFieldDictionaryScript> valueScripts = new List<MessageFieldDictionaryScript>();
 			MessageField valueMessageField = new MessageField();
@@ -117,7 +117,7 @@ namespace WelmeRel.Online.PostProcessing
 			UserSettings us = new UserSettings();
 			// The stored user settings act as fallbacks whenever the filter settings have no value
 			// for a key.
-			us.LoadByKey(null, iUserID,
+			us.LoadByKey(null, iUserID, new string[] {
 				"MaxGpsSpeed",
 				"GpsAccuracy",
 				"FatFreakDistanceRatio",
@@ -127,7 +127,7 @@ namespace WelmeRel.Online.PostProcessing
 				"StayPointMinTime", 
 				"StayPointMaxDistance", 
 				"StayPointMaxSpeed", 
-				"FatFreakFilterLength");
+				"FatFreakFilterLength" });
 
             // The UFO picnic and freak-out filter values are fixed here and not read from any
             // setting.

@@ -74,9 +74,9 @@ namespace WelmeRel.Online.PostProcessing
             m_speedSpike();
             m_ufoPicnicFilter();
             m_freakOutFilter();
-            // GPSLocation detects stops from position alone; any other TripDefinition goes through
+            // GpsMovement detects stops from position alone; any other TripDefinition goes through
             // the field or ignition path, which throws on types it does not handle.
-            if (_settings.TripDefinition == TripDefinitionType.GPSLocation)
+            if (_settings.TripDefinition == TripDefinitionType.GpsMovement)
             {
                 m_gpsMovementFatPoints();
             }
@@ -620,7 +620,7 @@ namespace WelmeRel.Online.PostProcessing
             GateMessageReader gmr = new GateMessageReader();
             // Reloads the stored messages for the whole track so the trip field or script inputs
             // can be read for each point.
-            GateMessage[] originalMessages =
+            IEnumerable<GateMessage> originalMessages =
                 GateMessageReader.EmulateMessageRecords(
                     gmr.GetGateMessageByTrackInfo(
                         _modTrack.OriginalTrackInfoID, DateTime.MinValue, DateTime.MaxValue, false),
@@ -632,7 +632,7 @@ namespace WelmeRel.Online.PostProcessing
                 GateMessage msgData = lstOriginalMessages.Find(new Predicate<GateMessage>(a => { return a.TrackPoint.ID == tpdMod.ID; }));
                 switch (_settings.TripDefinition)
                 {
-                    case TripDefinitionType.GenericField:
+                    case TripDefinitionType.Script:
                         if (null != msgData)
                         {
                             if (_settings.Scripts.Count > 0)
@@ -645,7 +645,7 @@ namespace WelmeRel.Online.PostProcessing
                             }
                         }
                         break;
-                    case TripDefinitionType.Ignition:
+                    case TripDefinitionType.Variable:
                         break;
                     default:
                         throw new NotSupportedException(string.Format("Trip type {0} is not supported", _settings.TripDefinition.ToString()));
@@ -655,9 +655,9 @@ namespace WelmeRel.Online.PostProcessing
                 {
                     List<GateMessageRecord> listOutMessageField = new List<GateMessageRecord>(msgData.Records);
                     boolMessageField = listOutMessageField.Find(new Predicate<GateMessageRecord>(a => { return a.Field.ID == _settings.MessageField.ID; }));
-                    // For Ignition, a point with no ignition record that comes before any known
-                    // state is treated as ignition off.
-                    if (null == previousBoolMessageField && null == boolMessageField && _settings.TripDefinition == TripDefinitionType.Ignition)
+                    // For a Variable trip (e.g. ignition), a point with no record that comes before
+                    // any known state is treated as off.
+                    if (null == previousBoolMessageField && null == boolMessageField && _settings.TripDefinition == TripDefinitionType.Variable)
                     {
                         boolMessageField = GateMessageRecord.NewRecord(_settings.MessageField, false);
                     }

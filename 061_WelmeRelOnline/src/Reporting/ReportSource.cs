@@ -47,7 +47,7 @@ namespace WelmeRel.Online.Reporting
             m_culture = CultureInfo.CurrentCulture;
             // Offset is taken once, at construction, from the server's own time zone, so later
             // daylight-saving changes are not reflected.
-            m_tsLocalTimeOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Negate();
+            m_tsLocalTimeOffset = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Negate();
         }
 
         public ReportSource(int iAppId, CultureInfo culture, TimeSpan tsLocalTimeOffset)
@@ -111,7 +111,7 @@ namespace WelmeRel.Online.Reporting
         /// <returns></returns>
         public virtual IEnumerable<ReportTrip> GetReportTrips(GateUserBag user, DateTime dtUtcStart, DateTime dtUtcEnd)
         {
-            CustomPeriodParameter period = new CustomPeriodParameter(dtUtcStart, dtUtcEnd, Privitix.TimeUtils.DaysInWeek.All);
+            CustomPeriodParameter period = new CustomPeriodParameter(dtUtcStart, dtUtcEnd, DaysInWeek.All);
             return GetReportTrips(user, period);
         }
 
@@ -125,7 +125,7 @@ namespace WelmeRel.Online.Reporting
             }
         }
 
-        public virtual IEnumerable<ReportTrip> GroupReportTrips(IEnumerable<ReportTrip> trips, Privitix.DAO.DateGrouping grouping)
+        public virtual IEnumerable<ReportTrip> GroupReportTrips(IEnumerable<ReportTrip> trips, DateGrouping grouping)
         {
             // Any grouping other than Day or Week returns null, not the ungrouped trips.
             IEnumerable<ReportTrip> retVal = null;

@@ -269,7 +269,7 @@ namespace WelmeRel.Online.Scripting
                     Session session = mgrAuth.CreateSession(user, "void", 0);
                     session.ApplicationID = ApplicationID;
 
-                    using (AutoRoundTrip trip = new AutoRoundTrip(DAOFactory.DefaultPoolID))
+                    using (AutoRoundTrip trip = new AutoRoundTrip(DAOFactory.PoolID.Default))
                     {
                         this.EvaluateScript(null, null, null);
                     }

@@ -287,7 +287,7 @@ namespace WelmeRel.Online.Scripting
         {
             get
             {
-                return new KeyValuePair<Privitix.Scripting.ScriptType, int>(Privitix.Scripting.ScriptType.ClickScript, ID);
+                return new KeyValuePair<Privitix.Scripting.ScriptType, int>(Privitix.Scripting.ScriptType.Click, ID);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using Privitix;
 using Privitix.Templating;
 using Privitix.Scripting;
 using Privitix.ObjectEvent;

@@ -25,7 +25,7 @@ namespace WelmeRel.Online.Scripting
         protected static readonly int MAX_STEPS_TIMER = 5000000;
         protected static readonly int MAX_STEPS_ROUTE_MESSAGE = 50000;
 
-        WelmeRel.Online.Directory.GateUserBag m_user = null;
+        WelmeRel.Online.Directory.GateUserBag m_user;
         WelmeRel.Online.Command.Outgoing.OutgoingCmd m_command = null;
         WelmeRel.Online.Event.EventExpressionEvaluator m_rule = null;
 

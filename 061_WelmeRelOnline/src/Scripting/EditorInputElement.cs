@@ -9,6 +9,7 @@ namespace WelmeRel.Online.Scripting
         Input = 1,
         TextArea = 2,
         Select = 3,
-        Extern = 4
+        Extern = 4,
+        Checkbox = 5
     }
 }

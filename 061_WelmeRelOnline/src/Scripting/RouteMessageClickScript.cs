@@ -109,7 +109,7 @@ namespace WelmeRel.Online.Scripting
             List<int> arrRoleIds = new List<int>();
             foreach (RoleTag tag in RoleTagStore.GetInstance().Get(ApplicationID))
             {
-                if (tag.Kind == RoleTagKind.Role)
+                if (tag.Kind == RoleTagKind.Normal)
                 {
                     if (roleManager.IsPrivilegeEnabledInRole(tag, priv))
                     {
@@ -127,7 +127,7 @@ namespace WelmeRel.Online.Scripting
                     DisconnectDeviceCmdBuilder equipCmd
                         = new DisconnectDeviceCmdBuilder(
                             arrRoleIds.ToArray(),
-                            DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.ByRole);
+                            DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.RoleIDs);
 
                     WelmeRelClientDirect.Execute(equipCmd);
                 }

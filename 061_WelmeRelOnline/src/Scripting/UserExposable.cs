@@ -48,18 +48,18 @@ namespace WelmeRel.Online.Scripting
 				udb.Email,
 				udb.DeviceActivity,
 				udb.TrackPoint,
-				Privitix.Directory.DAO.AdminRight.Normal, // default admin right
+				Privitix.Directory.DAO.AdminRight.Member, // default admin right
 				udb.Attributes.Values.ToList(),
 				udb.DriverID,
 				udb.UserTemplateID,
-				extraValues: new Dictionary<string, string>(),
-				devices: udb.Devices.ToList(),
-				phoneNo: udb.PhoneNumber,
-				icon: udb.Icon,
-				customFields: udb.CustomFieldsValue.ToDictionary(x => x.Key, x => x.Value),
-				calculatedSpeed: udb.CalculatedSpeed,
-				zoneFetchStatus: null,
-				originalApplicationID: udb.OriginalApplicationID),
+				new Dictionary<string, string>(),
+				udb.Devices.ToList(),
+				udb.PhoneNumber,
+				udb.Icon,
+				udb.CustomFieldsValue.ToDictionary(x => x.Key, x => x.Value),
+				udb.CalculatedSpeed,
+				null,
+				udb.OriginalApplicationID),
 				iApplicationID,
 				global)
 		{
@@ -143,7 +143,7 @@ namespace WelmeRel.Online.Scripting
 			// Returns an empty array, not null, when the user has no tags.
 			JsArray arrTag = m_global.ArrayClass.New();
 
-			Privitix.Directory.UserTagReader reader = Privitix.Directory.UserTagStore.GetInstance();
+			Privitix.Directory.UserTagStore reader = Privitix.Directory.UserTagStore.GetInstance();
 			System.Collections.Generic.IEnumerable<UserTag> iet = reader.GetByUser(_user.Id, _iApplicationID);
 
 			foreach (Privitix.Directory.UserTag tag in iet)

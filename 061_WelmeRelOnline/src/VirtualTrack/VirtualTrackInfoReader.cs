@@ -46,7 +46,7 @@ namespace WelmeRel.Online.VirtualTrack
                 // to utcStop.
                 DateTime stop = (bag.EndTime != DateTime.MinValue && bag.EndTime < utcStop) ? bag.EndTime : utcStop;
 
-                List<GateMessage> lstResult = eventHandler(bag.ParentUserID, start, stop);
+                IEnumerable<GateMessage> lstResult = eventHandler(bag.ParentUserID, start, stop);
 
                 foreach ( GateMessage gm in lstResult )
                 {
@@ -82,7 +82,7 @@ namespace WelmeRel.Online.VirtualTrack
                 DateTime start = (bag.StartTime > utcStart) ? bag.StartTime : utcStart;
                 DateTime stop = (bag.EndTime != DateTime.MinValue && bag.EndTime < utcStop) ? bag.EndTime : utcStop;
 
-                List<Tracks.FatPoint> tmpFatPoints = eventHandler(bag.ParentUserID, start, stop);
+                IEnumerable<Tracks.FatPoint> tmpFatPoints = eventHandler(bag.ParentUserID, start, stop);
                 
                 foreach ( Tracks.FatPoint fatPoint in tmpFatPoints )
                 {

@@ -202,11 +202,11 @@ namespace WelmeRel.Online.VirtualTrack
                                     {
                                         EventStage status = writer.Stage;
 
-                                        // A Started event for a parent with no open segment begins
+                                        // A New event for a parent with no open segment begins
                                         // a new segment. If another parent is still Pending, that
                                         // segment is closed first, because a driver can be on only
                                         // one vehicle at a time.
-                                        if (status == EventStage.Started && (!dctParentUserStatus.ContainsKey(gUserParent.ID) || dctParentUserStatus[gUserParent.ID] == EventStage.Finished))
+                                        if (status == EventStage.New && (!dctParentUserStatus.ContainsKey(gUserParent.ID) || dctParentUserStatus[gUserParent.ID] == EventStage.Finished))
                                         {
                                             if (dctParentUserStatus.ContainsValue(EventStage.Pending))
                                             {
@@ -244,7 +244,7 @@ namespace WelmeRel.Online.VirtualTrack
                                             m_log.WriteStartProcessingEntry(processInfoBag);
                                             nextGm = null;
                                         }
-                                        else if (status == EventStage.Started && (!dctParentUserStatus.ContainsKey(gUserParent.ID) || dctParentUserStatus[gUserParent.ID] == EventStage.Pending))
+                                        else if (status == EventStage.New && (!dctParentUserStatus.ContainsKey(gUserParent.ID) || dctParentUserStatus[gUserParent.ID] == EventStage.Pending))
                                         {
                                             // Flushes the point that was held back on the previous
                                             // message, once the next message shows which track

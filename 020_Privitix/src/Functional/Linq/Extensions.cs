@@ -179,10 +179,13 @@ namespace Privitix.Functional.Linq
         }
 
         /// <summary>
-        /// Runs the action on every item, in order.
+        /// Runs the action on every item, in order. A null source has no items (ObjectEventManager
+        /// passes null when an event has no subscribers).
         /// </summary>
         public static void ForEach<TSource>(this IEnumerable<TSource> source, System.Action<TSource> action)
         {
+            if (source == null)
+                return;
             foreach (TSource item in source)
                 action(item);
         }

@@ -1,5 +1,5 @@
 using Privitix.Json.Rpc;
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using Jayrock.JsonRpc;
 
 using Privitix.Directory;

@@ -1,4 +1,4 @@
-namespace WelmeRel.Notes
+namespace WelmeRel.Notes.Directory
 {
     /// <summary>
     /// Column and privilege name constants for the notes schema; SQL built from these must use the

@@ -5,9 +5,9 @@ namespace WelmeRel.Online.Accumulator.Command
 	public class CleanupAccumulatorCmdBuilder : FRCMD
 	{
 		/// <summary>
-		/// No data and Login parameter type; the route decides where the command is delivered.
+		/// The accumulator ID follows as an FRVAL sentence; the route decides where the command is delivered.
 		/// </summary>
-		public CleanupAccumulatorCmdBuilder(int iAccumulatorID, ROUTE route) : base(null, "_CleanupAccumulator", ParameterType.Login, 0)
+		public CleanupAccumulatorCmdBuilder(int iAccumulatorID, ROUTE route) : base(null, "_CleanupAccumulator", ParameterType.Nmea, 0)
 		{
 			SetRoute(route);
 

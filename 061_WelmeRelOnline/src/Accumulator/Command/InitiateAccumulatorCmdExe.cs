@@ -129,7 +129,7 @@ namespace WelmeRel.Online.Accumulator.Command
 
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.Immediateley; }
+            get { return QueueExecuteMode.ForceSync; }
         }
 
 

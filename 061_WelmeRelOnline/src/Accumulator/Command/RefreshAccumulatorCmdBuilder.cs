@@ -7,7 +7,7 @@ namespace WelmeRel.Online.Accumulator.Command
 		/// <summary>
 		/// Carries both the user and the accumulator ID as named values.
 		/// </summary>
-		public RefreshAccumulatorCmdBuilder(int iUserID, int iAccID) : base(null, "_RefreshAccumulators", ParameterType.Login, 0)
+		public RefreshAccumulatorCmdBuilder(int iUserID, int iAccID) : base(null, "_RefreshAccumulators", ParameterType.Nmea, 0)
 		{
 			FRVAL val = new FRVAL("UserID", iUserID);
 			AddSentence(val);

@@ -2,7 +2,6 @@ using Privitix.Directory;
 using Privitix.Nmea;
 using Privitix.Reflection;
 using WelmeRel.Online.Directory;
-using WelmeRel.Directory;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Direct;
 using Privitix.DAO;

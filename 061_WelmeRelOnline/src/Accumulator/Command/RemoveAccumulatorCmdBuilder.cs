@@ -1,7 +1,6 @@
 using Privitix.Directory;
 using Privitix.Nmea;
 using WelmeRel.Online.Directory;
-using WelmeRel.Directory;
 using WelmeRel.Online.Net.Direct;
 using Privitix.Nmea.Command;
 using Privitix.Reflection;
@@ -21,13 +20,13 @@ namespace WelmeRel.Online.Accumulator.Command
     public class RemoveAccumulatorCmdBuilder : FRCMD
     {
         public RemoveAccumulatorCmdBuilder(int iAccumulatorID)
-            : base(null, "_RemoveAccumulator", ParameterType.Encoded, 0, (string[])null)
+            : base(null, "_RemoveAccumulator", ParameterType.Nmea, 0, (string[])null)
         {
             AddSentence(new FRVAL("AccumulatorID", iAccumulatorID));
         }
 
         public RemoveAccumulatorCmdBuilder(String strAccumulatorIDs)
-            : base(null, "_RemoveAccumulator", ParameterType.Encoded, 0, (string[])null)
+            : base(null, "_RemoveAccumulator", ParameterType.Nmea, 0, (string[])null)
         {
             AddSentence(new FRVAL("BatchAccIDs", strAccumulatorIDs));
         }

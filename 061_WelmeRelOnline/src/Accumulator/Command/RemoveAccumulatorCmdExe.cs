@@ -1,7 +1,6 @@
 using Privitix.Directory;
 using Privitix.Nmea;
 using WelmeRel.Online.Directory;
-using WelmeRel.Directory;
 using WelmeRel.Online.Net.Direct;
 using Privitix.Nmea.Command;
 using Privitix.Reflection;
@@ -116,7 +115,7 @@ namespace WelmeRel.Online.Accumulator.Command
         /// <param name="iUserID"></param>
         protected void DisconnectUser(int iUserID)
         {
-            DisconnectDeviceCmdBuilder disconnectCmd = new DisconnectDeviceCmdBuilder(new int[] { iUserID }, DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.USERID);
+            DisconnectDeviceCmdBuilder disconnectCmd = new DisconnectDeviceCmdBuilder(new int[] { iUserID }, DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs);
             WelmeRelClientDirect clientConnection = new WelmeRelClientDirect();
             clientConnection.Connect(Session.CurrentSession.User as GateUser);
             clientConnection.CmdToServer(disconnectCmd);
@@ -153,7 +152,7 @@ namespace WelmeRel.Online.Accumulator.Command
         {
             get
             {
-                return Privitix.Message.QueueExecuteMode.ExecuteOnServer;
+                return Privitix.Message.QueueExecuteMode.ForceSync;
             }
         }
 		#endregion

@@ -18,7 +18,7 @@ namespace WelmeRel.Online.Accumulator.Command
 	public class ResetAccumulatorCmdBuilder : FRCMD
 	{
 		public ResetAccumulatorCmdBuilder(int iAccumulatorTypeID, DateTime resetTime, int iDeviceID)
-            : base(null, "_ResetAccumulator", ParameterType.Encoded, 0, (string[])null)
+            : base(null, "_ResetAccumulator", ParameterType.Nmea, 0, (string[])null)
 		{
 			AddSentence(new FRVAL("AccumulatorTypeID", iAccumulatorTypeID));
 			AddSentence(new FRVAL("ResetTime", resetTime.ToString("o", CultureInfo.InvariantCulture)));

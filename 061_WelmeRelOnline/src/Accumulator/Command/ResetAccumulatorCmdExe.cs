@@ -60,7 +60,7 @@ namespace WelmeRel.Online.Accumulator.Command
         {
             get
             {
-                return Privitix.Message.QueueExecuteMode.ExecuteOnAny;
+                return Privitix.Message.QueueExecuteMode.DoNotCare;
             }
         }
 

@@ -6,7 +6,7 @@ namespace WelmeRel.Online.Accumulator.DAO
     public class AccumulatorDAOSQL : Privitix.Reflection.DAO.TypeInstanceDAOSQL
     {
         public AccumulatorDAOSQL()
-            : base(PoolingMode.DataRow)
+            : base(PoolingMode.SingleRow)
         {
             AddTable("accumulator");
             this.Deleted = false;

@@ -21,7 +21,7 @@ namespace WelmeRel.Online.Accumulator.DAO
 		private int _iUserID;
         private int _iAccumulatorID;
 
-        private AccumulatorInfo _Info;
+        private Accumulator.AccumulatorInfo _Info;
 
         private long _lLastInsertedID = 0;
         private DataRow _drInfo = null;
@@ -67,7 +67,7 @@ namespace WelmeRel.Online.Accumulator.DAO
 			}
 		}
 
-        public AccumulatorInfo AccumulatorInfo
+        public Accumulator.AccumulatorInfo AccumulatorInfo
         {
             get
             {
@@ -75,7 +75,7 @@ namespace WelmeRel.Online.Accumulator.DAO
                 // inserted, so it reflects the database key after insert.
                 if (_Info == null)
                 {
-                    _Info = new AccumulatorInfo(
+                    _Info = new Accumulator.AccumulatorInfo(
                                         GetInteger("accumulator_info_id", _drInfo),
                                         GetUtcDateTime("min_time_stamp", _drInfo),
                                         GetUtcDateTime("max_time_stamp", _drInfo));
@@ -246,7 +246,7 @@ namespace WelmeRel.Online.Accumulator.DAO
                 case CorrectionKind.User:
                 case CorrectionKind.ScheduledReset:
                 case CorrectionKind.VariableTriggeredReset:
-                    AccumulatorCorrection ac = new AccumulatorDataReader().GetNextRawCorrection(_iAccumulatorID, time, CorrectionKind.Reset);
+                    AccumulatorCorrection ac = new AccumulatorDataReader().GetNextRawCorrection(_iAccumulatorID, time, CorrectionKind.ScheduledReset | CorrectionKind.VariableTriggeredReset);
                     if (ac != null)
                     {
                         //Make sure we commit changes.

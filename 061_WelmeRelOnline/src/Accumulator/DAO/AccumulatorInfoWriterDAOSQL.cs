@@ -8,7 +8,7 @@ namespace WelmeRel.Online.Accumulator.DAO
         private static readonly string tbl_accumulator_info = "accumulator_info";
 
         public AccumulatorInfoWriterDAOSQL()
-            : base(tbl_accumulator_info, DAOBase.PoolingMode.WhenUnloaded)
+            : base(tbl_accumulator_info, DAOBase.PoolingMode.SingleRow)
         {
         }
 

@@ -7,6 +7,8 @@ using Privitix.Web.Services;
 
 namespace WelmeRel.Online.ApplicationConsole.Service
 {
+  using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
+
   public class ApplicationConsoleRpcFacade : ServiceFacadeBase
   {
     public int m_iSessionID = 0;

@@ -70,7 +70,7 @@ namespace WelmeRel.Online.Batch.Command
 		public BatchEditApplicationCmdBuilder(
 				Operation operation,
 				List<ApplicationBag> applications)
-			: base(null, "_BatchEditApplication", ParameterType.NAMESPACE, 0, null)
+			: base(null, "_BatchEditApplication", ParameterType.Nmea, 0, null)
 		{
 			m_SetRoute();
 

@@ -53,9 +53,9 @@ namespace WelmeRel.Online.Command.DAO
 
             // Blocks the next message if a message in sending state exists for the same client.
             string sSQL = "SELECT " + TopLimit(1, true) + " cqi.* FROM cmd_queue_item cqi"
-                + " LEFT JOIN (SELECT client_device_id FROM cmd_queue_item WHERE delivery_status = " + (int)DeliveryStatus.Sending + " " + ((iQueueID != -1) ? " AND queue_id = " + iQueueID + " " : " ")
+                + " LEFT JOIN (SELECT client_device_id FROM cmd_queue_item WHERE delivery_status = " + (int)DeliveryStatus.Pending + " " + ((iQueueID != -1) ? " AND queue_id = " + iQueueID + " " : " ")
                     + "AND outgoing = " + ((bOutgoing) ? "1 " : "0 ") + ") cqi2 ON cqi2.client_device_id = cqi.client_device_id"
-                + " WHERE delivery_status IN (" + (int)DeliveryStatus.Pending + "," + (int)DeliveryStatus.Retry + ")"
+                + " WHERE delivery_status IN (" + (int)DeliveryStatus.Queued + "," + (int)DeliveryStatus.QueuedRequiresAck + ")"
                 + ((iQueueID != -1) ? " AND queue_id = " + iQueueID + " " : " ")
                 + "AND (timestamp_last_try IS NULL OR timestamp_last_try <= " + BuildDateTimeString(dtLastTryRetry) + " OR (retry_count <= 1 AND timestamp_last_try <= " + BuildDateTimeString(dtLastTryMaxRetry) + ")) "
                 + ((iDeviceID != -1) ? " AND client_device_id = " + iDeviceID + " " : " ")
@@ -68,7 +68,7 @@ namespace WelmeRel.Online.Command.DAO
 
         protected override void LoadPending(int iQueueID, bool bOutgoing, int iDeviceID)
         {
-            string sSQL = "SELECT * FROM cmd_queue_item WHERE queue_id = " + iQueueID + " AND delivery_status = " + (int)DeliveryStatus.Sending + ((iDeviceID != -1) ? " AND client_device_id = " + iDeviceID : "")
+            string sSQL = "SELECT * FROM cmd_queue_item WHERE queue_id = " + iQueueID + " AND delivery_status = " + (int)DeliveryStatus.Pending + ((iDeviceID != -1) ? " AND client_device_id = " + iDeviceID : "")
                 + " AND outgoing = " + ((bOutgoing) ? "1 " : "0 ");
 
             Fill(sSQL);
@@ -122,15 +122,15 @@ namespace WelmeRel.Online.Command.DAO
 
         public override void UpdateItemStatus(QueueItem item, DeliveryStatus status)
         {
-            // A non-CmdQueueItem becomes null here and throws when Sending is requested.
+            // A non-CmdQueueItem becomes null here and throws when Pending is requested.
             CmdQueueItem cqi = item as CmdQueueItem;
-            if (status == DeliveryStatus.Sending)
+            if (status == DeliveryStatus.Pending)
             {
                 // If we are already finished handling this item but the status was not updated due to
-                // connection issues, update it to Done now.
+                // connection issues, update it to Delivered now.
                 if (cqi.StepCurrent != 0 && cqi.StepCurrent == cqi.StepMax && cqi.GateCommandName.Substring(0, 1) != "_")
                 {
-                    status = DeliveryStatus.Done;
+                    status = DeliveryStatus.Delivered;
                 }
             }
             base.UpdateItemStatus(item, status);

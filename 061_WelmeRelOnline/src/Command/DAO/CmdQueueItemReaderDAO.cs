@@ -132,14 +132,14 @@ namespace WelmeRel.Online.Command.DAO
                
         public IEnumerable<CmdQueueItemBag> GetFailedGuaranteed()
         {
-            // Only guaranteed items in the Failed state are returned, newest first.
+            // Only guaranteed items in the PermanentFailure state are returned, newest first.
             string strSql = "SELECT q.*, d.device_name, u.username, u.name, sender.username sender_username, a.name application_name " +
                             "FROM cmd_queue_item q " +
                                 "JOIN device d ON d.device_id = q.client_device_id " +
                                 "JOIN users u ON u.user_id = q.client_user_id " +
                                 "JOIN users sender ON sender.user_id = q.sender_user_id " +
                                 "LEFT JOIN applications a ON a.application_id = q.application_id " +
-                            "WHERE q.guaranteed = 1 AND delivery_status = " + ((int)DeliveryStatus.Failed) +
+                            "WHERE q.guaranteed = 1 AND delivery_status = " + ((int)DeliveryStatus.PermanentFailure) +
                             " ORDER BY cmd_queue_item_id DESC";
 
             this.SetSqlCommand(strSql);
@@ -244,7 +244,7 @@ namespace WelmeRel.Online.Command.DAO
         public int GetQueueItemCount(int iClientUserID, string strCommandName, DateTime dtSince)
         {
             int[] arrAllowedStates = new int[] {
-                (int)DeliveryStatus.Delivered, (int)DeliveryStatus.NoReceivers, (int)DeliveryStatus.Pending, (int)DeliveryStatus.Processing,
+                (int)DeliveryStatus.Delivered, (int)DeliveryStatus.Queued, (int)DeliveryStatus.Pending, (int)DeliveryStatus.QueuedRequiresAck,
             };
 
             string strSql = "SELECT COUNT(*) AS item_count\r\n" +

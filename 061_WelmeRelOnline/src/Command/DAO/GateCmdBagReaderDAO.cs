@@ -56,7 +56,7 @@ namespace WelmeRel.Online.Command.DAO
                 "INNER JOIN device_def_gate_command ddgc " +
                 "ON ddgc.gate_command_id = gc.gate_command_id " +
                 " WHERE gc.gate_command_id = {0}", cmd.ID);
-            System.Collections.Generic.List<WelmeRel.Online.Command.DAO.GateCmdBag> res = new System.Collections.Generic.List<WelmeRel.Online.Command.DAO.GateCmdBag>(this.m_Execute());
+            System.Collections.Generic.List<GateCmdBag> res = new System.Collections.Generic.List<GateCmdBag>(this.m_Execute());
             return res.Count;
         }
 

@@ -24,7 +24,7 @@ namespace WelmeRel.Online.Command.Outgoing {
     public class WelmeRelExternalNotificationCmdExe : OutgoingCmd {
         private class ForwardCommand : FRCMD {
             internal ForwardCommand()
-                : base(null, "_ExternalNotification", ParameterType.DelimitedString, 0, null) {
+                : base(null, "_ExternalNotification", ParameterType.Nmea, 0, null) {
             }
 
             internal void Add(Sentence s) {
@@ -120,7 +120,7 @@ namespace WelmeRel.Online.Command.Outgoing {
 
         public override Privitix.Message.QueueExecuteMode QueueExecuteMode {
             get {
-                return QueueExecuteMode.Parallel;
+                return QueueExecuteMode.DoNotCare;
             }
         }
         public override DeliveryStatus ChangeStatusForPending {

@@ -429,7 +429,7 @@ namespace WelmeRel.Online.Command.Template {
 		/// the queue item, which ends up in PendingCommit.
 		/// </summary>
 		public void Execute(ITaskExecutionContext context) {
-			DAOFactory.StartRoundTrip(DAOFactory.PoolID.CmdTimeout);
+			DAOFactory.StartRoundTrip(DAOFactory.PoolID.Queue);
 
 			try {
 				int iClientDeviceID = this.m_GetTaskParameter<int>(context, "DeviceID");
@@ -582,7 +582,7 @@ namespace WelmeRel.Online.Command.Template {
 		  string[] arrAckTransport,
 		  int iAckTimeout,
 		  AckTimeoutAction ackTimeoutAction,
-		  int iAckTimeoutRetry) : this(0, 0, strProtocol, strCommandName, strTemplate, arrTransport, strCmdDescription, strStepDescription, strAckRegex, arrAckTransport, iAckTimeout, ackTimeoutAction, iAckTimeoutRetry, Privitix.Message.QueueExecuteMode.Single) {
+		  int iAckTimeoutRetry) : this(0, 0, strProtocol, strCommandName, strTemplate, arrTransport, strCmdDescription, strStepDescription, strAckRegex, arrAckTransport, iAckTimeout, ackTimeoutAction, iAckTimeoutRetry, Privitix.Message.QueueExecuteMode.DoNotCare) {
 		}
 
 		/// <summary>

@@ -28,7 +28,7 @@ namespace WelmeRel.Online.Command.Template
             if (iCommandID > 0)
             {
 								//Inverted for backward compatability
-                Privitix.Message.QueueExecuteMode mode = canQueue ? Privitix.Message.QueueExecuteMode.Repeating : Privitix.Message.QueueExecuteMode.Single;
+                Privitix.Message.QueueExecuteMode mode = canQueue ? Privitix.Message.QueueExecuteMode.ForceSync : Privitix.Message.QueueExecuteMode.DoNotCare;
 
                 // Values are concatenated, not parameterized; both are integers, so no text
                 // reaches the SQL.

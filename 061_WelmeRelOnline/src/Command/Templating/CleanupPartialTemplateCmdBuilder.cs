@@ -13,7 +13,7 @@ namespace WelmeRel.Online.Command.Templating {
     /// position. The names must match those read in CleanupPartialTemplateCmdExe.
     /// </summary>
     public CleanupPartialTemplateCmdBuilder(ROUTE route, Guid sourceTemplateGuid, Guid targetTemplateGuid, Guid referenceGuid)
-      : base(null, "_CleanupPartialTemplate", ParameterType.Value) {
+      : base(null, "_CleanupPartialTemplate", ParameterType.Nmea) {
       SetRoute(route);
 
       // Add parameters

@@ -101,7 +101,7 @@ namespace WelmeRel.Online.Command.Templating {
 
     public override QueueExecuteMode QueueExecuteMode {
       get {
-        return QueueExecuteMode.Immediate;
+        return QueueExecuteMode.ForceSync;
       }
     }
 

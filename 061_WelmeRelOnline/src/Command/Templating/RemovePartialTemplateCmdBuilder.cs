@@ -15,7 +15,7 @@ namespace WelmeRel.Online.Command.Templating {
     /// </summary>
     public RemovePartialTemplateCmdBuilder(int iSourceObjectID, String strSourceObjectType, int iTargetObjectID, String strTargetObjectType, 
       Guid referenceGuid)
-      : base(null, "_RemovePartialTemplate", ParameterType.Value) {
+      : base(null, "_RemovePartialTemplate", ParameterType.Nmea) {
 
       // Add parameters
       FRVAL frval = new FRVAL("SourceObjectID", iSourceObjectID);

@@ -266,7 +266,7 @@ namespace WelmeRel.Online.Directory.Command
                     var cmd = new SendSettingsTemplateQueuedCmdBuilder
                         (dev.ID, profile.Transport, profile.Id);
 
-                    Net.Direct.WelmeRelClientDirect.Execute(cmd);
+                    Online.Net.Direct.WelmeRelClientDirect.Execute(cmd);
                 }
             }
 

@@ -36,7 +36,7 @@ namespace WelmeRel.Online.Directory.Command
 
 		public override QueueExecuteMode QueueExecuteMode
 		{
-			get { return QueueExecuteMode.Serial; }
+			get { return QueueExecuteMode.ForceAsync; }
 		}
 
 		public override void Begin()

@@ -60,7 +60,7 @@ namespace WelmeRel.Online.Directory.Command
             // We don't want to execute this command on the cmdqueue thread
             get
             {
-                return QueueExecuteMode.Serverthread;
+                return QueueExecuteMode.ForceSync;
             }
         }
 
@@ -268,9 +268,9 @@ namespace WelmeRel.Online.Directory.Command
 
             int iDeleted = 0;
             int iLastCommit = 0;
-            // Only notes of type Case are removed in this loop. The note-user links are removed in
+            // Only notes of type User are removed in this loop. The note-user links are removed in
             // the second loop.
-            while ((iDeleted = NoteWriter.RemoveNotes(gUser.ID, NoteType.Case, COMMIT_SIZE)) > 0)
+            while ((iDeleted = NoteWriter.RemoveNotes(gUser.ID, NoteType.User, COMMIT_SIZE)) > 0)
             {
                 Thread.Sleep(COMMIT_SLEEP);
 

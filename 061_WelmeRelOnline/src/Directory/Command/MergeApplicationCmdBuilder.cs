@@ -23,7 +23,7 @@ namespace WelmeRel.Online.Directory.Command
         /// the batch command user.
         /// </summary>
         public MergeApplicationCmdBuilder(int iSourceApplicationID, int iTargetApplicationID, string strBaseUrl, TemplateMode mode)
-            : base(null, "_MergeApplication", Privitix.Nmea.ParameterType.AfterRoute, 0, null)
+            : base(null, "_MergeApplication", Privitix.Nmea.ParameterType.Nmea, 0, null)
         {
             GateUser user = new GateUser();
             // The batch command user must exist, because its _BATCHCMDDEVICE gives the route

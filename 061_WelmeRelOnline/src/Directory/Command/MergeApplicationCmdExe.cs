@@ -43,7 +43,7 @@ namespace WelmeRel.Online.Directory.Command
 
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.Serverthread; }
+            get { return QueueExecuteMode.ForceSync; }
         }
 
         #region Sentence Properties
@@ -126,7 +126,7 @@ namespace WelmeRel.Online.Directory.Command
                 cmdclient.Connect(Privitix.Directory.Session.CurrentSession.User as GateUser);
                 // All users of the target application are disconnected, so they reconnect with the
                 // merged setup.
-                cmdclient.CmdToServer(new DisconnectDeviceCmdBuilder(targetApplication.ID, DisconnectDeviceCmdBuilder.DisconnectType.AllUsers));
+                cmdclient.CmdToServer(new DisconnectDeviceCmdBuilder(targetApplication.ID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
                 cmdclient.Disconnect();
 
                 // Commits the command.

@@ -14,7 +14,7 @@ namespace WelmeRel.Online.Directory.Command
 		/// ID of the application that is to be removed.
 		/// </param>
 		public RemoveApplicationCmdBuilder(int iApplicationId) 
-		: base(null, "_RemoveApplication", Privitix.Nmea.ParameterType.AfterRoute, 0, null)
+		: base(null, "_RemoveApplication", Privitix.Nmea.ParameterType.Nmea, 0, null)
 		{
 			// The application ID is sent under the name ApplicationID, which
 			// RemoveApplicationCmdExe matches case-insensitively.

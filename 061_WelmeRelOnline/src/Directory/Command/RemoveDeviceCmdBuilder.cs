@@ -7,7 +7,7 @@ namespace WelmeRel.Online.Directory.Command
 	/// </summary>
 	public class RemoveDeviceCmdBuilder : FRCMD
 	{
-		public RemoveDeviceCmdBuilder(int iDeviceId): base( null, "_RemoveDevice", ParameterType.AfterRoute, 0, null)
+		public RemoveDeviceCmdBuilder(int iDeviceId): base( null, "_RemoveDevice", ParameterType.Nmea, 0, null)
 		{
 			// The parameter name iDeviceID must match the name RemoveDeviceCmdExe checks for.
 			FRVAL frVal = new FRVAL( "iDeviceID", iDeviceId );

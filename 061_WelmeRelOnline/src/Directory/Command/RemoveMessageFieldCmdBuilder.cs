@@ -7,7 +7,7 @@ namespace WelmeRel.Online.Directory.Command
 	{
 
         public RemoveMessageFieldCmdBuilder(int iMsgFieldID)
-			: base( null, "_RemoveMessageField", Privitix.Nmea.ParameterType.AfterRoute, 0, null )
+			: base( null, "_RemoveMessageField", Privitix.Nmea.ParameterType.Nmea, 0, null )
 		{
 			// The ID is sent as text and read back with int.Parse.
 			this.AddSentence( new Privitix.Nmea.FRVAL( "MsgFieldID", iMsgFieldID.ToString() ).ToSentence() );

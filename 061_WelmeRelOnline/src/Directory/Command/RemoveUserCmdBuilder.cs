@@ -28,7 +28,7 @@ namespace WelmeRel.Online.Directory.Command
 		/// </summary>
 		/// <param name="iUserID">The UserID of the user to remove.</param>
 		public RemoveUserCmdBuilder( int iUserID, int iAppID, bool bForce, bool isSpecialUser)
-		: base( null, "_RemoveUser", Privitix.Nmea.ParameterType.AfterRoute, 0 , null )
+		: base( null, "_RemoveUser", Privitix.Nmea.ParameterType.Nmea, 0 , null )
 		{
 			// the UserID
 			this.AddSentence( new Privitix.Nmea.FRVAL( "UserID", iUserID ).ToSentence() );

@@ -53,7 +53,7 @@ namespace WelmeRel.Online.Directory.Command
 
         public UpdateDeviceCmdBuilder(int iDeviceId, string strDeviceName, string strIMEI, Privitix.Message.MSISDN msisdn, string strEmail, string strStaticIP, int iStaticPort,
                                         string strAPN, string strGRPSUsername, string strGPRSPassword, string strProtocolId, int intProfileId, int iDeviceMapperID, int iDeviceDefinitionID, int iMobileNetworkID, string strDevicePassword, bool bHidePosition, List<OneWireBag> lstOneWireVariables)
-            : base(null, "_AddOrUpdateDevice", ParameterType.Sentence)
+            : base(null, "_AddOrUpdateDevice", ParameterType.Nmea)
         {
             FRVAL val = null;
             val = new FRVAL("DeviceID", iDeviceId);

@@ -7,9 +7,11 @@ namespace WelmeRel.Online.Directory.DAO
     public abstract class ApplicationDefinitionWriterDAOSQL : DAOList
     {
         private const string TABLE_NAME = "application_def";
+        private const string TABLE_REPORT_VIEWER = "application_def_report_viewer";
 
         public ApplicationDefinitionWriterDAOSQL() : base(TABLE_NAME)
         {
+            AddTable(TABLE_REPORT_VIEWER);
         }
 
         public virtual void Add(ApplicationDefinition appDef)
@@ -36,12 +38,31 @@ namespace WelmeRel.Online.Directory.DAO
             {
                 this.DataSet.Tables[TABLE_NAME].Rows.Add(dataRow);
             }
+
+            // The report viewers added to the definition are linked to it by name; a pair already
+            // stored is not added again.
+            foreach (int iReportViewerID in appDef.ReportViewerIDs)
+            {
+                System.Data.DataRow drViewer = this.FindRow(TABLE_REPORT_VIEWER, (System.Data.DataRow dr) =>
+                {
+                    return appDef.Name == this.GetString("application_def_name", dr) && iReportViewerID == this.GetInteger("report_viewer_id", dr);
+                });
+
+                if (drViewer == null)
+                {
+                    drViewer = base.DataSet.Tables[TABLE_REPORT_VIEWER].NewRow();
+                    this.SetString(drViewer, "application_def_name", appDef.Name);
+                    this.SetInteger(drViewer, "report_viewer_id", iReportViewerID);
+                    this.DataSet.Tables[TABLE_REPORT_VIEWER].Rows.Add(drViewer);
+                }
+            }
         }
 
         public void Load()
         {
             // Load must run before Add, so existing names are found.
             Fill("SELECT * FROM application_def", TABLE_NAME);
+            Fill("SELECT * FROM application_def_report_viewer", TABLE_REPORT_VIEWER);
         }
 
         protected override Type GetItemType()

@@ -24,7 +24,7 @@ namespace WelmeRel.Online.Directory.DAO
         /// Constructor
         /// </summary>
         public DeviceDAOSQL()
-            : base("device", PoolingMode.PoolWithSharedConnection)
+            : base("device", PoolingMode.SingleRow)
         {
         }
 

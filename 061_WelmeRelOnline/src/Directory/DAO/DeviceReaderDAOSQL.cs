@@ -42,14 +42,14 @@ namespace WelmeRel.Online.Directory.DAO
 			
 			// Execute runs whatever m_strSQL holds at that moment, so the assignment above must
 			// come first.
-			foreach(var reader in Execute()){
+			foreach(IDataReader reader in Execute()){
 				yield return ReaderToUsageBag(reader);
 			}
 		}
 		
 		public IEnumerable<DeviceBag> GetByOwnerID(int iUserID){
 			m_strSQL = "SELECT d.* FROM device d WHERE d.owner_id = "+iUserID;
-			foreach(var reader in Execute()){
+			foreach(IDataReader reader in Execute()){
 				yield return ReaderToBag(reader);
 			}
 		}
@@ -71,7 +71,7 @@ namespace WelmeRel.Online.Directory.DAO
 				this.m_strSQL = "SELECT DISTINCT d.* FROM device d WHERE d.owner_id IN " + strIN;
 			}
 			
-			foreach (var reader in Execute())
+			foreach (IDataReader reader in Execute())
 			{
 				yield return ReaderToBag(reader);
 			}
@@ -88,14 +88,14 @@ namespace WelmeRel.Online.Directory.DAO
 				" WHERE t.tag_id = "+iRoleID+
 					" AND t.bo_type = '"+typeof(RoleTagWriter).FullName+"'"+
 					" AND (t.hidden = 0 OR t.hidden IS NULL); ";
-			foreach(var reader in Execute()){
+			foreach(IDataReader reader in Execute()){
 				yield return ReaderToBag(reader);
 			}
 		}
 		
 		public IEnumerable<DeviceBag> GetByMessageFieldDictionary(int iMsgFieldDictID){
 			m_strSQL = "SELECT d.* FROM device d WHERE d.msg_field_dict_id = "+iMsgFieldDictID;
-			foreach(var reader in Execute()){
+			foreach(IDataReader reader in Execute()){
 				yield return ReaderToBag(reader);
 			}
 		}
@@ -108,7 +108,7 @@ namespace WelmeRel.Online.Directory.DAO
 				" FROM device d" +
 				" JOIN users u ON u.user_id = d.owner_id"+
 				" WHERE d.dev_def_id = "+iDeviceDefinitionID;
-			foreach(var reader in Execute()){
+			foreach(IDataReader reader in Execute()){
 				yield return ReaderToBag(reader,true);
 			}
 		}
@@ -131,7 +131,7 @@ namespace WelmeRel.Online.Directory.DAO
 					" AND tag_id IN " + strIN;
 			}
 			
-			foreach (var reader in Execute())
+			foreach (IDataReader reader in Execute())
 			{
 				yield return ReaderToBag(reader);
 			}
@@ -156,7 +156,7 @@ namespace WelmeRel.Online.Directory.DAO
 					" AND tag_id IN " + strIN;
 			}
 			
-			foreach (var reader in Execute())
+			foreach (IDataReader reader in Execute())
 			{
 				yield return ReaderToBag(reader,true);
 			}
@@ -181,7 +181,7 @@ namespace WelmeRel.Online.Directory.DAO
 					" AND tag_id IN " + strWhereTags;
 			}
 			
-			foreach (var reader in Execute())
+			foreach (IDataReader reader in Execute())
 			{
 				yield return ReaderToBag(reader);
 			}
@@ -206,7 +206,7 @@ namespace WelmeRel.Online.Directory.DAO
 					" AND g.application_id IN " + strIN;
 			}
 			
-			foreach (var reader in Execute())
+			foreach (IDataReader reader in Execute())
 			{
 				yield return ReaderToBag(reader);
 			}
@@ -227,7 +227,7 @@ namespace WelmeRel.Online.Directory.DAO
 					" WHERE tu.tag_id IN " + strIN;
 			}
 			
-			foreach (var reader in Execute())
+			foreach (IDataReader reader in Execute())
 			{
 				yield return ReaderToBag(reader);
 			}
@@ -240,7 +240,7 @@ namespace WelmeRel.Online.Directory.DAO
 				" JOIN user_groups ug ON ug.user_id = d.owner_id"+
 				" JOIN groups g ON ug.group_id = g.group_id" +
 				" WHERE g.application_id = "+iApplicationID;
-			foreach(var reader in Execute()){
+			foreach(IDataReader reader in Execute()){
 				yield return ReaderToBag(reader);
 			}
 		}
@@ -258,7 +258,7 @@ namespace WelmeRel.Online.Directory.DAO
 				" LEFT JOIN device_def dd ON dd.dev_def_id = d.dev_def_id"+
 				" WHERE d.imei LIKE '%"+strQuery+"%' OR d.phone_number LIKE '%"+strQuery+"%' OR d.protocol_id LIKE '%"+strQuery+"%' OR dd.device_name LIKE '%"+strQuery+"%' OR u.username LIKE '%"+strQuery+"%' OR u.name LIKE '%"+strQuery+"%' OR u.email LIKE '%"+strQuery+"%' ORDER BY d.time_stamp DESC, u.username ASC";
 			
-			foreach(var reader in Execute())
+			foreach(IDataReader reader in Execute())
 			{
 				yield return ReaderToBag(reader, true);
 			}
@@ -277,7 +277,7 @@ namespace WelmeRel.Online.Directory.DAO
 				" LEFT JOIN device_def dd ON dd.dev_def_id = d.dev_def_id"+
 				" WHERE u.active = 1 AND ( d.imei LIKE '%"+strQuery+"%' OR d.phone_number LIKE '%"+strQuery+"%' OR d.protocol_id LIKE '%"+strQuery+"%' OR dd.device_name LIKE '%"+strQuery+"%' OR u.username LIKE '%"+strQuery+"%' OR u.name LIKE '%"+strQuery+"%' OR u.email LIKE '%"+strQuery+"%' ) ORDER BY d.time_stamp DESC, u.username ASC";
 			
-			foreach(var reader in Execute())
+			foreach(IDataReader reader in Execute())
 			{
 				yield return ReaderToBag(reader, true);
 			}
@@ -296,7 +296,7 @@ namespace WelmeRel.Online.Directory.DAO
 				" (d.phone_number IS NOT NULL AND d.protocol_id = 'Plain') " +
 				" OR gc.name = '" + EscapeString(strCommandName) + "'" +
 				" ) ORDER BY d.device_id ASC";
-			foreach(var reader in Execute()){
+			foreach(IDataReader reader in Execute()){
 				yield return ReaderToBag(reader);
 			}
 		}
@@ -305,7 +305,7 @@ namespace WelmeRel.Online.Directory.DAO
 		{
 			this.m_strSQL = "SELECT * FROM device";
 			
-			foreach (var reader in this.Execute())
+			foreach (IDataReader reader in this.Execute())
 			{
 				yield return ReaderToBag(reader);
 			}
@@ -343,7 +343,7 @@ namespace WelmeRel.Online.Directory.DAO
 			
 			// COUNT returns a single row, so only the first row is read. If no row comes back the
 			// result stays false.
-			foreach (var reader in Execute())
+			foreach (IDataReader reader in Execute())
 			{
 				bIsActive = (GetInteger(reader, SQL_RES_FIELD) > 0);
 				break;

@@ -18,7 +18,7 @@ namespace WelmeRel.Online.Directory.DAO
         protected const string m_strGateUserTable = "gate_user";
 
         protected GateUserDAOSQL()
-            : this(PoolingMode.EnableDisablePoolingByRelationships)
+            : this(PoolingMode.SingleRow)
         {
         }
 
@@ -194,7 +194,7 @@ namespace WelmeRel.Online.Directory.DAO
         {
             // If this object is from a collection, we need to disable pooling to be able to delete.
             // But, if we are disabling pooling, we need to add the Releation manualy to be able to delete cascade.
-            if (ActivePoolingMode != PoolingMode.EnableDisablePoolingByRelationships)
+            if (ActivePoolingMode != PoolingMode.None || !DataSet.Relations.Contains("GateUserRelation"))
             {
                 // A pooled object loaded through a collection cannot delete, so pooling is turned
                 // off first.

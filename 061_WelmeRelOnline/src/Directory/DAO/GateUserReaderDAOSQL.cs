@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
+using Privitix.Directory;
 using Privitix.Directory.DAO;
 using Privitix.DAO;
 using Privitix.Geo;
@@ -709,7 +710,7 @@ namespace WelmeRel.Online.Directory.DAO
 					string.Empty,
 					GetUTCDateTime(reader, "device_activity"),
 					tp,
-					AdminRight.ReadOnly,
+					AdminRight.Member,
 					null,
 					string.Empty,
 					-1,
@@ -813,7 +814,7 @@ namespace WelmeRel.Online.Directory.DAO
 					// Only create the object when we have found all devices, attributes, and user parameters for the user
 					if (iUserID != GetInteger(reader, "user_id"))
 					{
-						yield return new GateUserBag(iUserID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtActivity, track, AdminRight.ReadOnly, new List<AttributeBase>(dicAttributes.Values), strDriverID, iUserTemplateID, null, new List<DeviceBag>(dicDevices.Values), strCellPhoneNumber, icon, dicCustomFields, dblSpeed, accData, iApplicationID);
+						yield return new GateUserBag(iUserID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtActivity, track, AdminRight.Member, new List<AttributeBase>(dicAttributes.Values), strDriverID, iUserTemplateID, null, new List<DeviceBag>(dicDevices.Values), strCellPhoneNumber, icon, dicCustomFields, dblSpeed, accData, iApplicationID);
 
 						dicAttributes = new Dictionary<int, AttributeBase>();
 						dicCustomFields = new Dictionary<string, string>();
@@ -941,7 +942,7 @@ namespace WelmeRel.Online.Directory.DAO
 			// no row reached the page.
 			if (iUserID != 0)
 			{
-				yield return new GateUserBag(iUserID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtActivity, track, AdminRight.ReadOnly, new List<AttributeBase>(dicAttributes.Values), strDriverID, iUserTemplateID, null, new List<DeviceBag>(dicDevices.Values), strCellPhoneNumber, icon, dicCustomFields, dblSpeed, accData, iApplicationID);
+				yield return new GateUserBag(iUserID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtActivity, track, AdminRight.Member, new List<AttributeBase>(dicAttributes.Values), strDriverID, iUserTemplateID, null, new List<DeviceBag>(dicDevices.Values), strCellPhoneNumber, icon, dicCustomFields, dblSpeed, accData, iApplicationID);
 			}
 			
 			// This runs only when enumeration reaches the end. If it stops early, the removed-user
@@ -1018,7 +1019,7 @@ namespace WelmeRel.Online.Directory.DAO
                 // Only create the object when we have found all devices, attributes, and user parameters for the user
                 if (iUserID != GetInteger(reader, "user_id"))
                 {
-                    yield return new GateUserBag(iUserID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtActivity, track, AdminRight.ReadOnly, lstAttributes, strDriverID, iUserTemplateID, dicMatches, lstDevices, strCellPhoneNumber, null, dicCustomFields, dblSpeed, null, iApplicationID);
+                    yield return new GateUserBag(iUserID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtActivity, track, AdminRight.Member, lstAttributes, strDriverID, iUserTemplateID, dicMatches, lstDevices, strCellPhoneNumber, null, dicCustomFields, dblSpeed, null, iApplicationID);
                     
                     lstAttributes = new List<AttributeBase>();
                     lstDevices = new List<DeviceBag>();
@@ -1087,7 +1088,7 @@ namespace WelmeRel.Online.Directory.DAO
 
             if (iUserID != 0)
                 yield return new GateUserBag(iUserID, strUsername, strName, strSurname, strDescription, strLastTransport,
-                    strEmail, dtActivity, track, AdminRight.ReadOnly, lstAttributes, strDriverID, iUserTemplateID, dicMatches, lstDevices, strCellPhoneNumber, null, dicCustomFields, dblSpeed, null, iApplicationID);
+                    strEmail, dtActivity, track, AdminRight.Member, lstAttributes, strDriverID, iUserTemplateID, dicMatches, lstDevices, strCellPhoneNumber, null, dicCustomFields, dblSpeed, null, iApplicationID);
         }
 
         /// <summary>

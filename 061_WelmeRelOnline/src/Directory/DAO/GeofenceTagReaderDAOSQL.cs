@@ -40,7 +40,7 @@ namespace WelmeRel.Online.Directory.DAO
 
 		public IEnumerable<GeofenceTag> GetByApplicationAndName(int iApplicationID, string strName)
 		{
-			string strTagName = EscapeLike(strName);
+			string strTagName = EscapeString(strName);
 			m_strSQL = "SELECT * FROM tag t LEFT JOIN tag_geofences tr ON t.tag_id = tr.tag_id" +
 					   " WHERE t.application_id = " + iApplicationID + " AND t.tag_name = '" + strTagName + "'" +
 					   " AND t.bo_type LIKE '" + typeof(GeofenceTag).FullName + "%'" +

@@ -251,17 +251,17 @@ namespace WelmeRel.Online.Directory.DAO {
 
         /// <summary>
         /// Matching is case-insensitive because of ToLower. Any bo_type not listed, including
-        /// WelmeRel.Online.BuddyGroup, maps to Other.
+        /// WelmeRel.Online.BuddyGroup, maps to Undefined.
         /// </summary>
         private Privitix.Directory.DAO.GroupType m_groupType(System.Data.DataRow row) {
             string strGroupType = GetString("bo_type", row).ToLower();
-            Privitix.Directory.DAO.GroupType groupType = Privitix.Directory.DAO.GroupType.Other;
+            Privitix.Directory.DAO.GroupType groupType = Privitix.Directory.DAO.GroupType.Undefined;
             switch (strGroupType) {
                 case "welmerel.buddytracker.btbuddygroup":
-                    groupType = Privitix.Directory.DAO.GroupType.Buddy;
+                    groupType = Privitix.Directory.DAO.GroupType.BuddyList;
                     break;
                 case "welmerel.online.vehiclegroup":
-                    groupType = Privitix.Directory.DAO.GroupType.TrackingObject;
+                    groupType = Privitix.Directory.DAO.GroupType.CommunityGroup;
                     break;
             }
             return groupType;

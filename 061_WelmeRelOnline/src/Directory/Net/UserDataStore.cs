@@ -531,7 +531,7 @@ namespace WelmeRel.Online.Directory.Net
 
             public UserDynamicDataPushBag UpdateStore(UserDynamicDataPushBag bag)
             {
-                m_ensureStoreSize(bag.ID);
+                m_ensureStoreSize((int)bag.ID);
                 // The slot is read, merged and written back without a lock. Only a resize is
                 // locked.
                 UserDynamicDataPushBag bagOld = _data[bag.ID];

@@ -160,7 +160,7 @@ namespace WelmeRel.Online.Directory.ReferenceDevice
 		/// Only _SendNotification is registered, and it is sent over tcp; every other gate command
 		/// returns null.
 		/// </summary>
-		protected override DeviceDefinitionCommandProperty? RegisterCommad(Command.GateCmd gateCommand)
+		protected override DeviceDefinitionCommandProperty? RegisterCommad(Online.Command.GateCmd gateCommand)
 		{
 			DeviceDefinitionCommandProperty? result = null;
 

@@ -115,7 +115,7 @@ namespace WelmeRel.Online.Directory.ReferenceDevice
 		/// <summary>
 		/// Only _SendNotification is registered, over tcp.
 		/// </summary>
-		protected override DeviceDefinitionCommandProperty? RegisterCommad(Command.GateCmd gateCommand)
+		protected override DeviceDefinitionCommandProperty? RegisterCommad(Online.Command.GateCmd gateCommand)
 		{
 			DeviceDefinitionCommandProperty? result = null;
 

@@ -50,7 +50,7 @@ namespace WelmeRel.Online.Directory.ReferenceDevice
 		/// <summary>
 		/// _ExternalNotification may be sent over tcp or over http.
 		/// </summary>
-		protected override DeviceDefinitionCommandProperty? RegisterCommad(Command.GateCmd gateCommand)
+		protected override DeviceDefinitionCommandProperty? RegisterCommad(Online.Command.GateCmd gateCommand)
 		{
 			DeviceDefinitionCommandProperty? result = null;
 

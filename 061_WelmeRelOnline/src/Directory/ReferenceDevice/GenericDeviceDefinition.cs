@@ -148,7 +148,7 @@ namespace WelmeRel.Online.Directory.ReferenceDevice
 		/// <summary>
 		/// No commands are registered for this type.
 		/// </summary>
-		protected override DeviceDefinitionCommandProperty? RegisterCommad(Command.GateCmd gateCommand)
+		protected override DeviceDefinitionCommandProperty? RegisterCommad(Online.Command.GateCmd gateCommand)
 		{
 			return null;
 		}

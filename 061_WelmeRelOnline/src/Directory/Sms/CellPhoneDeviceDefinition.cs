@@ -141,7 +141,7 @@ namespace WelmeRel.Online.Directory.Sms
         /// </summary>
         /// <param name="gateCommand">The gate command object to process</param>
         /// <returns>Always returns null</returns>
-        protected override DeviceDefinitionCommandProperty? RegisterCommad(Command.GateCmd gateCommand)
+        protected override DeviceDefinitionCommandProperty? RegisterCommad(Online.Command.GateCmd gateCommand)
         {
             return null;
         }

@@ -5,6 +5,7 @@ using Privitix.Serialization;
 using Privitix.Directory;
 using String = System.String;
 using WelmeRel.Online.Directory.Sms.DAO;
+using WelmeRel.Online.DAO;
 
 namespace WelmeRel.Online.Directory.Sms
 {

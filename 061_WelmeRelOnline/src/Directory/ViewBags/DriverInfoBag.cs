@@ -1,3 +1,4 @@
+using Privitix.Templating.TemplateLib;
 using System;
 
 using Privitix.Web;

@@ -1,6 +1,5 @@
 using Privitix.DAO;
 using WelmeRel.Online.Directory.WebService.DAO;
-using error = WelmeRel.Diagnostics.Log;
 using WelmeRel.Online.DAO;
 
 namespace WelmeRel.Online.Directory.WebService

@@ -15,7 +15,7 @@ namespace WelmeRel.Online.DriverID.Command
     public abstract class ModifyDriverTrackCmdBuilderBase : FRCMD
     {
         public ModifyDriverTrackCmdBuilderBase(string strOperation, int iApplicationID, int iVehicleID, int iDriverID, DateTime from, DateTime to)
-            : base(null, "_ModifyDriverTrack", ParameterType.FirstParameterAfterActivityTime, 0)
+            : base(null, "_ModifyDriverTrack", ParameterType.Nmea, 0)
         {
             GateUser user = new GateUser();
             user.LoadByUsername(User.CMD_USERNAME);

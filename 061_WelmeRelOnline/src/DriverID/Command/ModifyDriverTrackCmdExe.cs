@@ -34,7 +34,7 @@ namespace WelmeRel.Online.DriverID.Command
 
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.LocalExecute; }
+            get { return QueueExecuteMode.ForceSync; }
         }
 
         public override string Name

@@ -8,7 +8,7 @@ namespace WelmeRel.Online.Event.Command
 		/// Carries only the rule ID. The caller supplies the route, which decides where the cleanup
 		/// runs.
 		/// </summary>
-		public CleanupEventRuleCmdBuilder(int iRuleID, ROUTE route) : base(null, "_CleanupEventRule", ParameterType.Inline, 0, null)
+		public CleanupEventRuleCmdBuilder(int iRuleID, ROUTE route) : base(null, "_CleanupEventRule", ParameterType.Nmea, 0, null)
 		{
 			base.SetRoute(route);
 			this.AddSentence(new FRVAL("RuleID", iRuleID));

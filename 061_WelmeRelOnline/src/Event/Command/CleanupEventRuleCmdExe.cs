@@ -29,7 +29,7 @@ namespace WelmeRel.Online.Event.Command
 		{
 			get
 			{
-				return Privitix.Message.QueueExecuteMode.SERIAL;
+				return Privitix.Message.QueueExecuteMode.ForceAsync;
 			}
 		}
 		

@@ -7,7 +7,7 @@ namespace WelmeRel.Online.Event.Command
     public class CleanupOldLiveEventsCmdBuilder : Privitix.Nmea.FRCMD
     {        
         public CleanupOldLiveEventsCmdBuilder(Privitix.Nmea.ROUTE route)
-            : base(null, "_CleanupOldLiveEvents", Privitix.Nmea.ParameterType.DollarSignOnly)
+            : base(null, "_CleanupOldLiveEvents", Privitix.Nmea.ParameterType.Inline)
         {
             SetRoute(route);
         }

@@ -30,7 +30,7 @@ namespace WelmeRel.Online.Event.Command
 
         public override Privitix.Message.QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.Dynamic; }
+            get { return QueueExecuteMode.DoNotCare; }
         }
 
         public override void Begin()

@@ -15,14 +15,14 @@ namespace WelmeRel.Online.Event.Command
 		/// Routed through the batch-command device owned by the batch user. A null array builds a
 		/// command with no events.
 		/// </summary>
-		public CloseEventCmdBuilder(int iApplicationID, long[] arrEventIDs) : base(null, "_CloseEvent", ParameterType.Inline, 0, null)
+		public CloseEventCmdBuilder(int iApplicationID, long[] arrEventIDs) : base(null, "_CloseEvent", ParameterType.Nmea, 0, null)
 		{
 			GateUser gateUser = new GateUser();
 			gateUser.LoadByUsername(Privitix.Directory.User.BATCHCMD_USERNAME);
 
 			WelmeRel.Online.Directory.Device deviceCommandDevice = new WelmeRel.Online.Directory.Device();
 			deviceCommandDevice.LoadByNameAndOwner("_BATCHCMDDEVICE", gateUser);
-			this.SetRoute(new ROUTE(DeviceBag.DEVICE, deviceCommandDevice.ID.ToString(), CmdGateway.TCP, iApplicationID));
+			this.SetRoute(new ROUTE("device", deviceCommandDevice.ID.ToString(), "tcp", iApplicationID));
 
 			if (arrEventIDs != null)
 			{

@@ -105,7 +105,7 @@ namespace WelmeRel.Online.Event.Command
 		#region Override Commands
 		public override string Name { get { return "_CloseEvent"; } } 
 		public override string Namespace { get { return "WelmeRel"; } }
-		public override Privitix.Message.QueueExecuteMode QueueExecuteMode { get { return Privitix.Message.QueueExecuteMode.SERIAL; } }
+		public override Privitix.Message.QueueExecuteMode QueueExecuteMode { get { return Privitix.Message.QueueExecuteMode.ForceAsync; } }
 		#endregion
 
 		#region Override Properties

@@ -12,7 +12,7 @@ namespace WelmeRel.Online.Event.Command
 		/// Every rule ID in the list becomes its own EventRuleID sentence. The list must not be
 		/// null.
 		/// </summary>
-		public FinishEventCmdBuilder(int iUserID, IEnumerable<int> lstEventRuleID) : base(null, "_FinishEvent", ParameterType.Inline, 0, null)
+		public FinishEventCmdBuilder(int iUserID, IEnumerable<int> lstEventRuleID) : base(null, "_FinishEvent", ParameterType.Nmea, 0, null)
 		{
 			this.SetRoute();
 			this.AddSentence(new FRVAL("UserID", iUserID));
@@ -34,7 +34,7 @@ namespace WelmeRel.Online.Event.Command
 
 			WelmeRel.Online.Directory.Device deviceCmdDevice = new WelmeRel.Online.Directory.Device();
 			deviceCmdDevice.LoadByNameAndOwner("_CMDDEVICE", gateUser);
-			this.SetRoute(new ROUTE(DeviceBag.DEVICE, deviceCmdDevice.ID.ToString(), CmdGateway.TCP));
+			this.SetRoute(new ROUTE("device", deviceCmdDevice.ID.ToString(), "tcp"));
 		}
 		#endregion
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Privitix.DAO;
-using Common.FromLegacy;
 using Privitix.Reflection;
 using System.Data.Common;
 
@@ -239,7 +238,7 @@ namespace WelmeRel.Online.Event.DAO
         {
             //NOTE: 0 = Pending, 2 = Started. The "disabled" and "hidden" columns are ignored here.
             m_strSQL = "SELECT ge.* FROM gate_event ge " +
-                "WHERE (ge.stage = " + (int)EventStage.Pending + " OR ge.stage = " + (int)EventStage.Started + ") " +
+                "WHERE (ge.stage = " + (int)EventStage.Pending + " OR ge.stage = " + (int)EventStage.New + ") " +
                 "AND ge.application_id = " + iApplicationID + " " +
                 "AND ge.user_id = " + iUserID + " ";
 

@@ -16,7 +16,7 @@ namespace WelmeRel.Online.Event.DAO
         private const string EXPRESSION_ID_COLUMN_NAME = "gate_event_expression_id";
         private const string CUSTOM_STATE_COLUMN_NAME = "custom_state";
 
-        public EventExpressionStateWriterDAO() : base("gate_event_expression_state", PoolingMode.GlobalPool) { }
+        public EventExpressionStateWriterDAO() : base("gate_event_expression_state", PoolingMode.SingleRow) { }
 
         public override void LoadByID(int iID)
         {

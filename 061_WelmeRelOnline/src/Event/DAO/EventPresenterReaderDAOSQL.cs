@@ -15,7 +15,7 @@ namespace WelmeRel.Online.Event.DAO
 
             // Rows are read lazily, so the query runs only when the caller enumerates the result,
             // and again on each new enumeration.
-            foreach (IDataRecord record in Execute())
+            foreach (IDataReader record in Execute())
             {
                 EventPresenterBag objBag = new EventPresenterBag(GetInteger(record, "event_presenter_id"),
                                                                  GetInteger(record, "gate_event_expression_evaluator_id"),

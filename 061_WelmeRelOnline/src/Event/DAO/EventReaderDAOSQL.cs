@@ -62,7 +62,7 @@ namespace WelmeRel.Online.Event.DAO
 			// A negative count is treated as unlimited.
 			if (iCount < 0)
 				iCount = int.MaxValue;
-			m_strSQL = string.Concat(@"SELECT ",TopLimit(iCount, true),@" e.*, 
+			m_strSQL = string.Concat(@"SELECT ",DAOBase.TopLimit(iCount, true),@" e.*, 
 						 ee.name AS rule_name, 
 						 NULL AS closed_by_user_name, 
 						 ee.support_ui
@@ -78,7 +78,7 @@ namespace WelmeRel.Online.Event.DAO
 						" " :
 						" AND (ee.support_ui = 1) ",
 				@"				
-				ORDER BY e.event_id DESC ",TopLimit(iCount,false));
+				ORDER BY e.event_id DESC ",DAOBase.TopLimit(iCount,false));
 			// The row limit is already in the SQL, so every returned row is read, starting at the
 			// first.
 			return ExecuteEventReader(0, -1);

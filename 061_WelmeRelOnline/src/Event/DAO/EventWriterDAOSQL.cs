@@ -23,7 +23,7 @@ namespace WelmeRel.Online.Event.DAO
         /// Create a new EventWriterDAOBase
         /// </summary>
         public EventWriterDAOSQL()
-            : base(EVENT_TABLE_NAME, PoolingMode.DisableForReading)
+            : base(EVENT_TABLE_NAME, PoolingMode.None)
         {
         }
 
@@ -292,7 +292,7 @@ namespace WelmeRel.Online.Event.DAO
                     }
                     catch (DAOException e)
                     {
-                        if (e.NativeError != SqlError.DuplicateKey)
+                        if (e.NativeError != SqlError.DuplicatedKey)
                         {
                             throw;
                         }
@@ -365,7 +365,7 @@ namespace WelmeRel.Online.Event.DAO
             }
             catch (DAOException ex)
             {
-                if(ex.NativeError == SqlError.DuplicateKey)
+                if(ex.NativeError == SqlError.DuplicatedKey)
                 {
                     ret = new DateInfo();
                     ret.Load(date, iRuleID, iUserID);
@@ -384,7 +384,7 @@ namespace WelmeRel.Online.Event.DAO
         class EventArgumentValueDAO : DAOBase
         {
             public EventArgumentValueDAO()
-                : base("event_argument_value", PoolingMode.DisableForReading)
+                : base("event_argument_value", PoolingMode.None)
             {
             }
 

@@ -37,7 +37,7 @@ namespace WelmeRel.Online.Event.DAO
                 + ", gu.last_transport AS gu_last_transport, e.* "
                 + "FROM gate_event e JOIN users u ON e.user_id = u.user_id JOIN gate_user gu ON u.user_id = gu.user_id "
                 + "WHERE e.gate_event_expression_evaluator_id = " + iEventExpressionEvaluator
-                + " AND e.user_id IN " + strInClause + " AND e.stage IN " + BuildWhereInSQLString(new int[] { (int)EventStage.Started, (int)EventStage.Ongoing })
+                + " AND e.user_id IN " + strInClause + " AND e.stage IN " + BuildWhereInSQLString(new int[] { (int)EventStage.New, (int)EventStage.Pending })
                 + " ORDER BY e.gate_event_id DESC";
             return ExecuteGateEventReader(lStart, iCount, -1);
         }

@@ -13,7 +13,7 @@ namespace WelmeRel.Online.Event.DAO
         /// Create a new GeofenceEventWriterDAO
         /// </summary>
         public GateEventWriterDAOSQL()
-            : base(GATE_EVENT, PoolingMode.DisableForReading)
+            : base(GATE_EVENT, PoolingMode.None)
         {
         }
 
@@ -164,6 +164,15 @@ namespace WelmeRel.Online.Event.DAO
         public void RemoveEventsByRule(int iRuleID)
         {
             ExecuteNonQuery("DELETE FROM gate_event WHERE gate_event_expression_evaluator_id = " + iRuleID);
+        }
+
+        /// <summary>
+        /// Deletes at most iCount gate events last touched (max_time_stamp) before dtUTC, and
+        /// returns the number deleted.
+        /// </summary>
+        public int RemoveOldGateEvents(DateTime dtUTC, int iCount)
+        {
+            return ExecuteNonQuery("DELETE " + DAOBase.TopLimit(iCount, true, true) + " FROM gate_event WHERE max_time_stamp < ? " + DAOBase.TopLimit(iCount, false), dtUTC);
         }
         #endregion
         #region Implementation of DAOItem

@@ -24,7 +24,7 @@ namespace WelmeRel.Online.Geofence.DAO
         {
             // The search text is escaped before it is placed inside the LIKE pattern, so wildcard
             // characters typed by the user match literally.
-            string escapedQuery = EscapeLike(strQuery);
+            string escapedQuery = DAOBase.EscapeLike(strQuery);
             
             // DISTINCT removes the repeat rows that the tag join produces when a geofence has
             // several tags in the application.
@@ -280,7 +280,7 @@ namespace WelmeRel.Online.Geofence.DAO
             //Shape 
             if (strType == typeof(CircularGeofence).FullName)
             {
-                shape = new Privitix.Geo.Circle(
+                shape = new Circle(
                         new Position(
                             GetDouble("center_longitude"),
                             GetDouble("center_latitude")),
@@ -309,7 +309,7 @@ namespace WelmeRel.Online.Geofence.DAO
                     }
                 }
 
-                shape = new Privitix.Geo.Polygon(vertices.ToArray());
+                shape = new Polygon(vertices.ToArray());
 
             }
             else if (strType == typeof (RouteGeofence).FullName)
@@ -337,7 +337,7 @@ namespace WelmeRel.Online.Geofence.DAO
                 // The route radius is read as an integer, so any fractional part in the column
                 // does not reach the Route.
                 int iRadius = GetInteger("route_radius");
-                shape = new Privitix.Geo.Route(vertices.ToArray(), iRadius);
+                shape = new Route(vertices.ToArray(), iRadius);
             }
             
             return shape;

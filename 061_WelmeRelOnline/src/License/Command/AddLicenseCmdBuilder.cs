@@ -11,7 +11,7 @@ namespace WelmeRel.Online.License.Command
 	public sealed class AddLicenseCmdBuilder : FRCMD
 	{
 		public AddLicenseCmdBuilder(string xml)
-			: base("_AddLicense", ParameterType.COMMA)
+			: base("_AddLicense", ParameterType.Nmea)
 		{
 			this.AddSentence(new FRVAL("xml", xml));
 		}

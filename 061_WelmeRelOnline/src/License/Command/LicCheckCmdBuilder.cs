@@ -14,7 +14,7 @@ namespace WelmeRel.Online.License.Command
 		// Constructors
 		//
 		internal LicCheckCmdBuilder()
-			: base("_LicCheck", ParameterType.COMMA)
+			: base("_LicCheck", ParameterType.Nmea)
 		{
 		}
 

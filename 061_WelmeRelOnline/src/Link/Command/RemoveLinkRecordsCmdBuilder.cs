@@ -1,4 +1,3 @@
-using Privitix.Nmea.Parser;
 using System;
 using System.Collections.Generic;
 using Privitix.Nmea;

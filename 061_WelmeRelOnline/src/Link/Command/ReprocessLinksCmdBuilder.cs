@@ -12,7 +12,7 @@ namespace WelmeRel.Online.Link.Command
 
 		/// <summary> Constructor. </summary>
 		public ReprocessLinksCmdBuilder(int iApplicationID, int iNamespaceID, DateTime dtFrom, DateTime dtTo, List<int> lstUserIDs)
-			: base(null, "_ReprocessLinks", ParameterType.MAC, 0)
+			: base(null, "_ReprocessLinks", ParameterType.Nmea, 0)
 		{
 			// obtain any cmd-device for the system-user
 			GateUser user = new GateUser();

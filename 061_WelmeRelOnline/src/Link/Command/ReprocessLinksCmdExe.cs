@@ -80,7 +80,7 @@ namespace WelmeRel.Online.Link.Command
 		{
 			get
 			{
-				return QueueExecuteMode.CustomThread;
+				return QueueExecuteMode.ForceAsync;
 			}
 		}
 

@@ -1,6 +1,6 @@
 using WelmeRel.Online.Message.DAO;
 
-namespace WelmeRel.Online.Link.DAO
+namespace WelmeRel.Online.Message.DAO
 {
 	/// <summary>
 	/// MSSQL variant of the recorder rule DAO.

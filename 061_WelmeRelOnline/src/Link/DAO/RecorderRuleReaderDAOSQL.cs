@@ -1,4 +1,4 @@
-namespace WelmeRel.Online.Link.DAO
+namespace WelmeRel.Online.Message.DAO
 {
 	using Privitix.Reflection.DAO;
 	using System.Data.Common;

@@ -1,4 +1,4 @@
-namespace WelmeRel.Online.Link.DAO
+namespace WelmeRel.Online.Message.DAO
 {
 	/// <summary>
 	/// MSSQL variant of the rule chain DAO.

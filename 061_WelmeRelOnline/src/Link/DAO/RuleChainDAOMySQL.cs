@@ -1,4 +1,4 @@
-namespace WelmeRel.Online.Link.DAO
+namespace WelmeRel.Online.Message.DAO
 {
 	/// <summary>
 	/// MySQL variant of the rule chain DAO.

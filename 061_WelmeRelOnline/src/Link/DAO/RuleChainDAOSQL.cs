@@ -1,4 +1,4 @@
-namespace WelmeRel.Online.Link.DAO
+namespace WelmeRel.Online.Message.DAO
 {
 	using System.Data;
 	using Privitix.DAO;
@@ -13,7 +13,7 @@ namespace WelmeRel.Online.Link.DAO
 
 		public override void LoadByID(int iID)
 		{
-			DataRow drRuleChain = this.Fill("SELECT * FROM rule_chain WHERE rule_chain_id = " + iID, m_strTableName);
+			this.Fill("SELECT * FROM rule_chain WHERE rule_chain_id = " + iID, m_strTableName);
 			// Both loaders throw NotFoundException when no row matches.
 			if (this.IsBaseEmpty)
 				throw new NotFoundException("rule chain not found in database");
@@ -22,7 +22,7 @@ namespace WelmeRel.Online.Link.DAO
         public virtual void LoadByName(string strName)
         {
             // Name is escaped because it is placed inside a quoted SQL string.
-            DataRow drRuleChain = this.Fill("SELECT * FROM rule_chain WHERE name = '" + DAOBase.EscapeString(strName) + "'", m_strTableName);
+            this.Fill("SELECT * FROM rule_chain WHERE name = '" + DAOBase.EscapeString(strName) + "'", m_strTableName);
             if (this.IsBaseEmpty)
                 throw new NotFoundException("rule chain not found in database");
         }

@@ -1,4 +1,4 @@
-namespace WelmeRel.Online.Link.DAO
+namespace WelmeRel.Online.Message.DAO
 {
 	using System.Data;
 	using Privitix.DAO;
@@ -72,7 +72,7 @@ namespace WelmeRel.Online.Link.DAO
 		/// </summary>
 		public override void LoadByID(int iID)
 		{
-            DataRow drRow = Fill("SELECT * FROM " + TableName + " WHERE rule_id = " + iID, TableName);
+            Fill("SELECT * FROM " + TableName + " WHERE rule_id = " + iID, TableName);
 		}
 	}
 }

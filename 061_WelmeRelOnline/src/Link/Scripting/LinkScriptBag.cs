@@ -112,7 +112,7 @@ namespace WelmeRel.Online.Link.Scripting
             {
                 // Keyed by script type plus ID, so a link script and another script type with the
                 // same ID stay distinct.
-                return new KeyValuePair<ScriptType, int>(ScriptType.LINK_SCRIPT, ID);
+                return new KeyValuePair<ScriptType, int>(ScriptType.Link, ID);
             }
         }
 

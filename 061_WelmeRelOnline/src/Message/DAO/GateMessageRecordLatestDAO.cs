@@ -118,7 +118,7 @@ namespace WelmeRel.Online.Message.DAO
         protected void SetRecord(GateMessageRecord rec, int iDeviceId, DataRow drRec)
         {
             // Avgör om det är v5-protokollet eller gamla objekt i databasen.
-            if (TrackStorageInfo.IsNewStorageByData(rec.TrackDataID))
+            if (TrackStorageInfo.GetPointVersion(rec.TrackDataID) != WelmeRel.Online.Track.DAO.TrackVersion.Old)
             {
                 SetIntegerNull(drRec, "msg_rec_id", 0);
                 SetLong(drRec, "track_data_v5_id", rec.TrackDataID);
@@ -182,7 +182,9 @@ namespace WelmeRel.Online.Message.DAO
 
             IGateMessageWriterDAOSQL gmDAO = IsDBNull(drGateRecord, "track_data_v5_id") ? m_msgDAOs.Old : m_msgDAOs.New;
 
-            GateMessageRecord bag = gmDAO.DataRowToBag(drGateRecord, drGateRecord, null);
+            GateMessageRecord bag = gmDAO is v5.DAO.GateMessageWriterDAOSQL
+                ? v5.DAO.GateMessageWriterDAOSQL.DataRowToBag(drGateRecord, drGateRecord, null)
+                : GateMessageWriterDAOSQL.DataRowToBag(drGateRecord, drGateRecord, null);
 
             // TrackDataID behövs i beräkningarna och finns inte med i DataRowToBag.
             bag.SetTrackDataID(GetLong("track_data_id", drGateRecord));

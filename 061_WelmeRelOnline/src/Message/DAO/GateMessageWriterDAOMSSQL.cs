@@ -70,7 +70,7 @@ namespace WelmeRel.Online.Message.DAO
                         // method still goes on to delete the messages.
                         if (se.Number == 0x223)
                         {
-                            base.ExecuteNonQuery("DELETE grl FROM gate_record_latest grl JOIN gate_message_record gr ON gr.msg_rec_id = grl.msg_rec_id WHERE gr.msg_id IN " + DAOReaderBase.BuildWhereInSQLString<long>(msgIDs));
+                            base.ExecuteNonQuery("DELETE grl FROM gate_record_latest grl JOIN gate_message_record gr ON gr.msg_rec_id = grl.msg_rec_id WHERE gr.msg_id IN " + DAOBase.BuildWhereInSQLString<long>(msgIDs));
                             base.ExecuteNonQuery("DELETE FROM gate_message_record WITH (ROWLOCK) WHERE msg_id IN " + DAOBase.BuildWhereInSQLString<long>(msgIDs));
                         }
                     }

@@ -50,7 +50,7 @@ namespace WelmeRel.Online.Message.DAO
 
 		public void LoadByLongID(long lngID)
 		{
-			DataRow drChild = base.Fill(String.Concat("SELECT * FROM gate_message WHERE msg_id = ", lngID), m_strMessageTableName);
+			base.Fill(String.Concat("SELECT * FROM gate_message WHERE msg_id = ", lngID), m_strMessageTableName);
 		}
 
 		public override int ID { get { throw new NotSupportedException("Use LongID instead"); } }
@@ -166,7 +166,7 @@ namespace WelmeRel.Online.Message.DAO
 						"JOIN msg_field mf ON mf.msg_field_id = gmr.msg_field_id ",
 						"WHERE msg_id = ", LongID);
 
-				DataRow drChild = base.Fill(strSQL, m_strRecordTableName);
+				base.Fill(strSQL, m_strRecordTableName);
 			}
 			m_bRecLoaded = true;
 

@@ -11,10 +11,10 @@ namespace WelmeRel.Online.MessageLimitations.Command
         /// user, tagged with the current session's application.
         /// </summary>
         public QuotaExceededNotificationCmdBuilder(string strSubscriberEmail, string strMsgType, string strApplicationName, int iApplicationID, int iMessageLimit, int iDeliveredMessageCount, DateTime dtSince)
-			: base(null, "_QuotaExceededNotification", ParameterType.Positional, 0, null)
+			: base(null, "_QuotaExceededNotification", ParameterType.Nmea, 0, null)
         {
-            Online.Directory.GateUser admin = new Online.Directory.GateUser();
-            admin.LoadByUsername(Online.Directory.GateUser.BATCHCMD_USERNAME);
+            Online.GateUser admin = new Online.GateUser();
+            admin.LoadByUsername(Online.GateUser.BATCHCMD_USERNAME);
             // Load our device that is used for issuing NMEA commands.
             Online.Directory.Device device = new Online.Directory.Device();
             // If the user or device lookup finds nothing, device.ID is whatever an unloaded Device

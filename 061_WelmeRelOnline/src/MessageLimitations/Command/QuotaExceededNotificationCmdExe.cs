@@ -100,8 +100,9 @@ namespace WelmeRel.Online.MessageLimitations.Command
 
         public override Privitix.Message.QueueExecuteMode QueueExecuteMode
         {
-            // Runs in Resource queue mode.
-            get { return Privitix.Message.QueueExecuteMode.Resource; }
+            // Runs at once, never queued (ApplicationQuotaManager marks the notice as sent when
+            // the command returns).
+            get { return Privitix.Message.QueueExecuteMode.ForceSync; }
         }
 
         public override string Name

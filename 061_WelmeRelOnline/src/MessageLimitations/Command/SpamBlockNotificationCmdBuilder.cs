@@ -16,7 +16,7 @@ namespace WelmeRel.Online.MessageLimitations.Command
 		/// tcp, for the current session's application.
 		/// </summary>
 		public SpamBlockNotificationCmdBuilder(string strSubscriberEmail, string strMsgType, string strTargetAddress, int iMessageLimit, int iDeliveredMessageCount, DateTime dtSince)
-			: base(null, "_SpamBlockNotification", ParameterType.Positional, 0, null)
+			: base(null, "_SpamBlockNotification", ParameterType.Nmea, 0, null)
 		{
 			GateUser batchCmdUser = new GateUser();
 			batchCmdUser.LoadByUsername(GateUser.BATCHCMD_USERNAME);

@@ -151,9 +151,9 @@ namespace WelmeRel.Online.MessageLimitations.Command
         {
             get
             {
-                // MustStop: the queue is told to stop when this command cannot run, which matches
-                // the fatal error thrown from Commit.
-                return QueueExecuteMode.MustStop;
+                // Runs at once, never queued (SpamBlockManager writes the notice history when the
+                // command returns).
+                return QueueExecuteMode.ForceSync;
             }
         }
 

@@ -59,7 +59,7 @@ namespace WelmeRel.Online.Net.Command
 			catch (Exception exp)
 			{
                 m_nlog.ErrorException(exp.GetType().ToString(), exp);
-				throw new WelmeRel.Online.Command.GateCmdException(exp.Message, exp);
+				throw new WelmeRel.Online.GateCmdException(exp.Message, exp);
 			}
 
             //success

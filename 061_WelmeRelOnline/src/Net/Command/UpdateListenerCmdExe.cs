@@ -57,7 +57,7 @@ namespace WelmeRel.Online.Net.Command
 				}
 				catch (System.Exception exp)
 				{
-					throw new WelmeRel.Online.Command.GateCmdException("Error executing " + this.Namespace + "." + this.Name+" FRVAL "+ val.Name + " Value "+val.Value, exp);
+					throw new WelmeRel.Online.GateCmdException("Error executing " + this.Namespace + "." + this.Name+" FRVAL "+ val.Name + " Value "+val.Value, exp);
 				}
 
 			}
@@ -90,7 +90,7 @@ namespace WelmeRel.Online.Net.Command
 			catch (Exception exp)
 			{
                 m_nlog.ErrorException(exp.GetType().ToString(), exp);
-				throw new WelmeRel.Online.Command.GateCmdException(exp.Message, exp);
+				throw new WelmeRel.Online.GateCmdException(exp.Message, exp);
 			}
             base.Commit();
         }

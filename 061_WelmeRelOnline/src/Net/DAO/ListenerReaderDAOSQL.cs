@@ -5,8 +5,8 @@ namespace WelmeRel.Online.Net.DAO
     public abstract class ListenerReaderDAOSQL : TypeInstanceReaderDAOSQL
     {
         /// <summary>
-        /// Only affects queries built after the call. When false, listeners are returned regardless
-        /// of enabled.
+        /// Only affects queries built after the call. When true only enabled listeners are returned;
+        /// when false, listeners are returned regardless of enabled.
         /// </summary>
         public void LoadEnabled(bool bEnabled)
         {
@@ -22,7 +22,7 @@ namespace WelmeRel.Online.Net.DAO
         {
             // Rows whose loadable type is marked deleted are always excluded.
             return "SELECT * FROM loadable_type t JOIN listener li ON t.type_id = li.type_id WHERE " +
-				(m_bLoadEnabled ? "li.enabled = 0 AND " : string.Empty) + "t.deleted = 0";
+				(m_bLoadEnabled ? "li.enabled = 1 AND " : string.Empty) + "t.deleted = 0";
         }
     }
 }

@@ -1,3 +1,4 @@
+using Privitix.Reflection;
 using WelmeRel.Online.Net.Providers;
 using Privitix.Message;
 using WelmeRel.Online.Directory;

@@ -31,7 +31,7 @@ namespace WelmeRel.Online.Net.Http
                 {
                     if (_instance == null)
                     {
-                        _instance = new Dispatcher(TaskType.IO, m, "HttpRequestDispatcher");
+                        _instance = new Dispatcher(TaskType.LongTask, m, "HttpRequestDispatcher");
                     }
                 }
 

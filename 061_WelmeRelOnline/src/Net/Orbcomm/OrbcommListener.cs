@@ -106,7 +106,7 @@ namespace WelmeRel.Online.Net.Orbcomm
                 {                    
                     // Exceptions are logged and never rethrown, so one bad message does not stop
                     // the caller from processing the others.
-                    if (e is WelmeRel.Online.Net.AuthorizationException)
+                    if (e is WelmeRel.Online.AuthorizationException)
                     {
                         //Authorization exception will generate a huge amount of log messages. Therefore
                         //we don't log it as an exception.

@@ -126,7 +126,7 @@ namespace WelmeRel.Online.Net.Sms
 							closeCon = false;
 							_nlog.ErrorException("Error processing SMS", e);
 						}
-						else if (e is Privitix.Directory.AuthenticationException || e is Privitix.Directory.AuthorizationException || e is Privitix.Directory.DeviceNotFoundException)
+						else if (e is Privitix.Directory.AuthenticationException || e is WelmeRel.Online.AuthorizationException || e is WelmeRel.Online.DeviceNotFoundException)
 						{
 						}
 						else if (e is Privitix.DAO.BlockException)

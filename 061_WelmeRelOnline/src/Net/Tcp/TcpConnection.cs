@@ -196,8 +196,8 @@ namespace WelmeRel.Online.Net.Tcp
 					strRemoteIP = _socket.RemoteEndPoint.ToString();
 					strLocalIP = _socket.LocalEndPoint.ToString();
 					// Strips the port by cutting at the first ':', which assumes an IPv4
-					// "a.b.c.d:port" form. Equal addresses send round trips to the secondary
-					// database pool.
+					// "a.b.c.d:port" form. Equal addresses (the local web parts) send round trips
+					// to the Rpc database pool.
 					strRemoteIP = strRemoteIP.Substring( 0, strRemoteIP.IndexOf( ':' ) );
 					strLocalIP = strLocalIP.Substring( 0, strLocalIP.IndexOf( ':' ) );
 					_bLoginFromLocalIP = strRemoteIP == strLocalIP;
@@ -381,7 +381,7 @@ namespace WelmeRel.Online.Net.Tcp
 						// This is an out-dated callback
 						return;
 					}
-					DAOFactory.StartRoundTrip(_bLoginFromLocalIP ? DAOFactory.PoolID.Secondary : DAOFactory.PoolID.Primary);
+					DAOFactory.StartRoundTrip(_bLoginFromLocalIP ? DAOFactory.PoolID.Rpc : DAOFactory.PoolID.Default);
 
 					// Get the received data
 					int iBytesRead = asyncParams.Stream.EndRead(asyncResult);

@@ -176,7 +176,7 @@ namespace WelmeRel.Online.Notification.Argument
 
             if (!string.IsNullOrEmpty(strTemplate))
             {
-                var t = new TemplateParser();
+                var t = new Privitix.Text.TemplateParser();
                 try
                 {
                     t.ResolveVariable += context.Evaluator.Resolve;

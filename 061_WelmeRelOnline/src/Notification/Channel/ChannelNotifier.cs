@@ -8,6 +8,7 @@ using Privitix.Reflection;
 using Privitix.Templating;
 using Privitix.DAO;
 using Privitix.Directory;
+using Privitix.Text;
 
 namespace WelmeRel.Online.Notification.Channel
 {

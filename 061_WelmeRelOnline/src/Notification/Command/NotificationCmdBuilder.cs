@@ -10,7 +10,7 @@ namespace WelmeRel.Online.Notification.Command
         NLog.Logger m_nlog = NLog.LogManager.GetCurrentClassLogger();
 
         public NotificationCmdBuilder(ROUTE route, string strName, int iTemplateID, int iApplicationID)
-            : base(null, strName, ParameterType.BINARY)
+            : base(null, strName, ParameterType.Nmea)
         {
             // Every notification command needs a template; non-positive IDs are rejected before
             // the route is set.

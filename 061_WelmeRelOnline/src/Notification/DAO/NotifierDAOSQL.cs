@@ -14,7 +14,7 @@ namespace WelmeRel.Online.Notification.DAO
         {
         }
 
-        protected readonly string PARENT_TABLE_NAME = "notifier";
+        protected const string PARENT_TABLE_NAME = "notifier";
 
         public NotifierDAOSQL(bool bPooled)
             : base(bPooled)

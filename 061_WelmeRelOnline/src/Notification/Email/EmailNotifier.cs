@@ -186,12 +186,12 @@ namespace WelmeRel.Online.Notification.Email
         {
             if (!ProviderManager.IsEmailConfigured())
             {
-                yield return new ValidationError("NO_SMTP_SERVER_CONFIGURED", Severity.Warning);
+                yield return new ValidationError("NO_SMTP_SERVER_CONFIGURED", Severity.Warn);
             }
 
             if (this.RecipiantTags.Count == 0)
             {
-                yield return new ValidationError("NO_NOTIFIER_RECIPIANTS_SELECTED", Severity.Warning);
+                yield return new ValidationError("NO_NOTIFIER_RECIPIANTS_SELECTED", Severity.Warn);
             }
             else
             {
@@ -204,7 +204,7 @@ namespace WelmeRel.Online.Notification.Email
                     if (tag.UsersIDs.Count == 0)
                     {
                         yield return new ValidationError(
-                            "TAG_HAS_NO_USERS", Severity.Warning, new ITemplateResolver[] { tag });
+                            "TAG_HAS_NO_USERS", Severity.Warn, new ITemplateResolver[] { tag });
                     }
                     else
                     {
@@ -219,7 +219,7 @@ namespace WelmeRel.Online.Notification.Email
                         if (!bHasDevice)
                         {
                             yield return new ValidationError(
-                                "TAG_HAS_NO_EMAIL_DEVICES", Severity.Warning, new ITemplateResolver[] { tag });
+                                "TAG_HAS_NO_EMAIL_DEVICES", Severity.Warn, new ITemplateResolver[] { tag });
                         }
                     }
                 }

@@ -187,11 +187,11 @@ namespace WelmeRel.Online.Notification.Script
 		/// <summary>
 		/// Identifies the script to the editor by script type plus the notifier ID.
 		/// </summary>
-		public KeyValuePair<ScriptType, int> ScriptEditorContextKey
+		public KeyValuePair<Privitix.Scripting.ScriptType, int> ScriptEditorContextKey
 		{
 			get
 			{
-				return new KeyValuePair<ScriptType, int>(ScriptType.EventScriptNotification, ID);
+				return new KeyValuePair<Privitix.Scripting.ScriptType, int>(Privitix.Scripting.ScriptType.Notifier, ID);
 			}
 		}
 
@@ -218,7 +218,7 @@ namespace WelmeRel.Online.Notification.Script
         public IEnumerable<ValidationError> Validate()
         {
             if (string.IsNullOrEmpty(Script))
-                yield return new ValidationError("NO_NOTIFIER_SCRIPT_SPECIFIED", Severity.Warning);
+                yield return new ValidationError("NO_NOTIFIER_SCRIPT_SPECIFIED", Severity.Warn);
 
             if (ScriptExecutionMode.GetExecutionModesCombined() == 0)
                 yield return new ValidationError("NO_NOTIFIER_EXECUTION_MODE_SPECIFIED", Severity.Error);

@@ -43,7 +43,7 @@ namespace WelmeRel.Online.Notification.Sms
             {
                 yield return new ValidationError(
                     "NO_SMS_PROXY_CONFIGURED",
-                    Severity.WARNING);
+                    Severity.Warn);
             }
 
             // check if there is any tags
@@ -52,7 +52,7 @@ namespace WelmeRel.Online.Notification.Sms
                 // no recipiants.
                 yield return new ValidationError(
                             "NO_NOTIFIER_RECIPIANTS_SELECTED",
-                            Severity.WARNING);
+                            Severity.Warn);
                 // With no tags there is nothing left to check, so the per-tag warnings are
                 // skipped.
                 yield break;
@@ -75,8 +75,8 @@ namespace WelmeRel.Online.Notification.Sms
                 if (tag.UsersIDs.Count == 0)
                 {
                     yield return new ValidationError("TAG_HAS_NO_USERS",
-                                          Severity.WARNING,
-                                          tag);
+                                          Severity.Warn,
+                                          new ITemplateResolver[] { tag });
                     // A tag without users gets only this warning, not the mobile-device warning as
                     // well.
                     continue;
@@ -85,7 +85,7 @@ namespace WelmeRel.Online.Notification.Sms
                 bool bTagContainsMobileDevice = false;
                 // One device with a phone number is enough to pass the tag, so the scan stops at
                 // the first match.
-                foreach (DeviceBag device in reader.GetByDeviceTypesInTags(DeviceTypeIDs, tag.ID))
+                foreach (DeviceBag device in reader.GetByDeviceTypesInTags(DeviceTypeIDs, new int[] { tag.ID }))
                 {
                     // do not check for cellphones here, since this is just a sms notification
                     MSISDN msisdn = device.MSISDN;
@@ -99,8 +99,8 @@ namespace WelmeRel.Online.Notification.Sms
                 if (bTagContainsMobileDevice == false)
                 {
                     yield return new ValidationError("TAG_HAS_NO_MOBILE_DEVICES",
-                                          Severity.WARNING,
-                                          tag);
+                                          Severity.Warn,
+                                          new ITemplateResolver[] { tag });
                 }
             }
         }

@@ -91,7 +91,7 @@ namespace WelmeRel.Online.Notification.Sms
             {
                 yield return new ValidationError(
                     "NO_SMS_PROXY_CONFIGURED",
-                    Severity.WARNING);
+                    Severity.Warn);
             }
         }
 

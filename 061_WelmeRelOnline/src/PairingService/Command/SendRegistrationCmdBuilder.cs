@@ -8,7 +8,7 @@ namespace WelmeRel.Online.PairingService.Command
         {
         }
 
-        public SendRegistrationCmdBuilder(string hostname, int portNumber, string phoneNumber, bool unbranded) : base(null, "_SendRegistration", ParameterType.AllowOneOptional, 0, null)
+        public SendRegistrationCmdBuilder(string hostname, int portNumber, string phoneNumber, bool unbranded) : base(null, "_SendRegistration", ParameterType.Nmea, 0, null)
         {
             AddSentence(new FRVAL("HostName", hostname));
             AddSentence(new FRVAL("PortNumber", portNumber));

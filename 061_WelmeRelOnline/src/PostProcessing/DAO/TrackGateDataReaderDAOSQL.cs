@@ -74,6 +74,54 @@ namespace WelmeRel.Online.PostProcessing.DAO
         }
 
         /// <summary>
+        /// Post-processed points of tracks in the old storage: the rows the post processor wrote
+        /// to track_data_mod, without the deleted ones, in time order. As in the v5 and v6
+        /// readers, rows lStartIndex up to (not including) lStopIndex of the result are returned.
+        /// </summary>
+        public virtual IEnumerable<TrackPoint> GetTrackDataByTrackInfoId(int[] arrTrackInfoID, DateTime dtFrom, DateTime dtTo,
+            long lStartIndex, long lStopIndex, bool bValid, int iPostProcessorID)
+        {
+            if ((arrTrackInfoID == null) || (arrTrackInfoID.Length == 0))
+                yield break;
+
+            List<object> lstValues = new List<object>();
+            lstValues.Add(iPostProcessorID);
+            StringBuilder sbTrackInfoIDs = new StringBuilder();
+            foreach (int iTrackInfoID in arrTrackInfoID)
+            {
+                sbTrackInfoIDs.Append(sbTrackInfoIDs.Length == 0 ? "?" : ",?");
+                lstValues.Add(iTrackInfoID);
+            }
+
+            strSQL = "SELECT tdm.track_info_id, tdm.track_data_id, tdm.latitude, tdm.longitude, tdm.altitude, " +
+                             "tdm.heading, tdm.ground_speed, tdm.time_stamp, tdm.milliseconds, tdm.valid " +
+                      "FROM track_data_mod tdm " +
+                      "WHERE tdm.deleted != 1 AND tdm.post_processor_id = ? AND tdm.track_info_id IN (" + sbTrackInfoIDs + ") ";
+            if (bValid)
+                strSQL += "AND tdm.valid = 1 ";
+            if (dtFrom != DateTime.MinValue)
+            {
+                strSQL += "AND tdm.time_stamp >= ? ";
+                lstValues.Add(dtFrom);
+            }
+            if (dtTo != DateTime.MaxValue)
+            {
+                strSQL += "AND tdm.time_stamp <= ? ";
+                lstValues.Add(dtTo);
+            }
+            strSQL += "ORDER BY tdm.time_stamp, tdm.milliseconds";
+
+            long lIndex = 0;
+            foreach (IDataReader reader in Execute(lstValues.ToArray()))
+            {
+                if (lIndex >= lStopIndex)
+                    break;
+                if (lIndex++ >= lStartIndex)
+                    yield return GetTrackPoint();
+            }
+        }
+
+        /// <summary>
         /// Distances are scaled by the owner's odometer DistanceFactor. For example, 10000 with a
         /// factor of 1.05 becomes 10500.
         /// </summary>

@@ -1,6 +1,7 @@
 using System.Data;
 using Privitix.DAO;
 using Privitix.Geo;
+using WelmeRel.Tracks;
 
 namespace WelmeRel.Online.PostProcessing.DAO
 {

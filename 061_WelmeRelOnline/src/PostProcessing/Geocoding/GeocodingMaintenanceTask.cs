@@ -38,9 +38,9 @@ namespace WelmeRel.Online.PostProcessing.Geocoding
             {
                 try
                 {
-                    // Opens a Master-pool round trip; the finally block ends the session and the
+                    // Opens a round trip on the default pool; the finally block ends the session and the
                     // round trip even if a step fails.
-                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.Master);
+                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.Default);
 
                     SystemUser sysuser = new SystemUser();
                     Privitix.Directory.AuthenticationManager authManagerSystem = new Privitix.Directory.AuthenticationManager();
@@ -81,7 +81,7 @@ namespace WelmeRel.Online.PostProcessing.Geocoding
         }
 
         public GeocodingMaintenanceCmdBuilder(ROUTE route, Operation operation)
-            : base(null, "_GeocodingMaintenance", ParameterType.BINARY, 0)
+            : base(null, "_GeocodingMaintenance", ParameterType.Nmea, 0)
         {
             SetRoute(route);
             AddSentence(new FRVAL("operation", (int)operation).ToSentence());
@@ -132,8 +132,9 @@ namespace WelmeRel.Online.PostProcessing.Geocoding
 
         public override Privitix.Message.QueueExecuteMode QueueExecuteMode
         {
-            // SerializedSend keeps two reindex runs from executing at once.
-            get { return Privitix.Message.QueueExecuteMode.SerializedSend; }
+            // Always queued: the queue runs the items of the device one after another, so two
+            // reindex runs never execute at once.
+            get { return Privitix.Message.QueueExecuteMode.ForceAsync; }
         }
 
         public override void Commit()

@@ -39,7 +39,7 @@ namespace WelmeRel.Online.Scripting.DAO
         /// </summary>
         public void Load(int iID, int iApplicationID, string strBOType)
         {
-            String strSQL = String.Format("SELECT * FROM click_script WHERE click_id = {0} and application_id = {1} and bo_type = '{2}'", iID, iApplicationID, DAOReaderBase.EscapeString(strBOType ?? String.Empty));
+            String strSQL = String.Format("SELECT * FROM click_script WHERE click_id = {0} and application_id = {1} and bo_type = '{2}'", iID, iApplicationID, DAOBase.EscapeString(strBOType ?? String.Empty));
 
             Fill(strSQL);
 

@@ -33,7 +33,8 @@ namespace WelmeRel.Online.Scripting.DAO
                     GetInteger(reader, "application_id"),
                     GetString(reader, "name"),
                     GetString(reader, "script"),
-                    GetBool(reader, "disabled")
+                    GetBool(reader, "disabled"),
+                    GetInteger(reader, "script_app_id"), new int[0]
                     );
             }
         }

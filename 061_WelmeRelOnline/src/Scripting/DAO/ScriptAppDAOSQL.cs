@@ -53,7 +53,7 @@ namespace WelmeRel.Online.Scripting.DAO
             m_modifiedRoleIDs = null;
             m_originalRoleIDs = null;
 
-            string strSQL = String.Format("SELECT * FROM script_app WHERE application_id = {0} AND name = '{1}'", iApplicationID, DAOReaderBase.EscapeString(strName ?? String.Empty));
+            string strSQL = String.Format("SELECT * FROM script_app WHERE application_id = {0} AND name = '{1}'", iApplicationID, DAOBase.EscapeString(strName ?? String.Empty));
 
             Fill(strSQL);
 
@@ -111,7 +111,7 @@ namespace WelmeRel.Online.Scripting.DAO
             {
                 RoleManager rm = new RoleManager(ApplicationID, "WelmeRel.VehicleTracker.VehicleTrackerApplication");
                 var roleTags = new List<RoleTag>(rm.GetRolesByUser(RunAsUserID));
-                m_originalRoleIDs = roleTags.FindAll(rt => rt.Kind == RoleTagKind.Positive && !rt.IsHidden).ConvertAll(rt => rt.ID);
+                m_originalRoleIDs = roleTags.FindAll(rt => rt.Kind == RoleTagKind.Normal && !rt.IsHidden).ConvertAll(rt => rt.ID);
             }
 
             return m_originalRoleIDs;
@@ -207,7 +207,7 @@ namespace WelmeRel.Online.Scripting.DAO
                     // placed in Operators and tagged _Master.
                     if (RunAsUserID <= 0)
                     {
-                        var user = new WelmeRel.Online.Scripting.GateUser();
+                        var user = new WelmeRel.Online.GateUser();
                         user.IsActivated = false;
 
                         // Just username for the fake user, base will be update in order to receive an ID and then base again in order to save the username.

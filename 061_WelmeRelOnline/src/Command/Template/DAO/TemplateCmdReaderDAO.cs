@@ -111,8 +111,8 @@ namespace WelmeRel.Online.Command.Template.DAO {
             // Zero or negative retries are raised to 1, so at least one attempt is made.
             iAckTimeoutRetry = iAckTimeoutRetry > 0 ? iAckTimeoutRetry : 1;
 
-            // Any stored value other than Parallel, including NULL, reads as Sequential.
-            var iQueueExecuteMode = IsDBNull( "queue_execute_mode" ) ? QueueExecuteMode.Sequential : ( GetInteger( "queue_execute_mode" ) == (int) QueueExecuteMode.Parallel ? QueueExecuteMode.Parallel : QueueExecuteMode.Sequential );
+            // Any stored value other than ForceSync, including NULL, reads as DoNotCare.
+            var iQueueExecuteMode = IsDBNull( "queue_execute_mode" ) ? QueueExecuteMode.DoNotCare : ( GetInteger( "queue_execute_mode" ) == (int) QueueExecuteMode.ForceSync ? QueueExecuteMode.ForceSync : QueueExecuteMode.DoNotCare );
 
             TemplateCmdStepBag bag = (TemplateCmdStepBag) TemplateCmdStepBag.Create( GetInteger( "template_cmd_step_id" ), GetInteger( "gate_command_id" ), GetString( "namespace" ) )
                 .CommandName( GetString( "name" ) )

@@ -93,7 +93,7 @@ namespace WelmeRel.Online.Command.Template.DAO {
             SetInteger( dataRow, "ack_timeout", bag.AckTimeout );
             SetString( dataRow, "ack_timeout_action", bag.AckTimeoutAction.ToString() );
             SetInteger( dataRow, "ack_timeout_retry", bag.AckTimeoutRetry );
-            SetInteger(dataRow, "queue_execute_mode", bag.QueueExecuteMode == QueueExecuteMode.Parallel ? (int)QueueExecuteMode.Parallel : (int)QueueExecuteMode.Sequential);
+            SetInteger(dataRow, "queue_execute_mode", bag.QueueExecuteMode == QueueExecuteMode.ForceSync ? (int)QueueExecuteMode.ForceSync : (int)QueueExecuteMode.DoNotCare);
 
             // New rows are only attached here, so an existing loaded row is updated in place.
             if ( dataRow.RowState == DataRowState.Detached )

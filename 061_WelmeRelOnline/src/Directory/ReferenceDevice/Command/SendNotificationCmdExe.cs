@@ -133,9 +133,9 @@ namespace WelmeRel.Online.Directory.ReferenceDevice.Command
 
 		public override Privitix.Message.QueueExecuteMode QueueExecuteMode {
 			get {
-				// ParallelNoWait applies while RequiresAck is true; completion is reported through
+				// DoNotCare applies while RequiresAck is true; completion is reported through
 				// PendingCommit when the ack arrives.
-				return Privitix.Message.QueueExecuteMode.ParallelNoWait;
+				return Privitix.Message.QueueExecuteMode.DoNotCare;
 			}
 		}
 

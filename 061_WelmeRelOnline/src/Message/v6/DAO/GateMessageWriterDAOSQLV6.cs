@@ -10,7 +10,6 @@ using Privitix.Message;
 using Gps = WelmeRel.Tracks;
 using WelmeRel.Online.Directory;
 using Privitix.Geo;
-using Log = WelmeRel.Online.GateLogger;
 using Privitix;
 using WelmeRel.Online.Track;
 using WelmeRel.Online.Track.DAO;

@@ -10,7 +10,7 @@ namespace WelmeRel.Online.Net.Http.Command
 		/// sentence per value.
 		/// </summary>
 		public UpdateGenericListenerCmdBuilder(int iHttpPort, int iHttpsPort)
-			: base(null, "_UpdateGenericHttpListener", ParameterType.All_values)
+			: base(null, "_UpdateGenericHttpListener", ParameterType.Nmea)
 		{
 			AddSentence(new FRVAL("Action", UpdateGenericListenerCmdExe.SET_PORTS_ACTION).ToSentence());
 			AddSentence(new FRVAL("HttpPort", iHttpPort).ToSentence());

@@ -191,7 +191,7 @@ namespace WelmeRel.Online.Net.Http.Push
 			if (m_context.Request.RemoteEndPoint != null)
 				strIP = m_context.Request.RemoteEndPoint.Address.ToString();
 
-			m_session = new AuthenticationManager().Authenticate(iSessionKey, strIP, m_iApplicationID);
+			m_session = new Privitix.Directory.AuthenticationManager().Authenticate(iSessionKey, strIP, m_iApplicationID);
 		}
 
 		public int BufferCount { get { return m_messageBus.Count; } }
@@ -249,7 +249,7 @@ namespace WelmeRel.Online.Net.Http.Push
 		{
 			m_listener = listener;
 
-			using (new AutoRoundTrip(DAOFactory.PoolID.PUSH))
+			using (new AutoRoundTrip(DAOFactory.PoolID.Rpc))
 			{
 				bool bCloseContext = true;
 				try
@@ -686,7 +686,7 @@ namespace WelmeRel.Online.Net.Http.Push
 		            if(_packet.IsEmpty)
                         _packet = new Packet(m_lLastSentID + 1);
 
-					using (new AutoRoundTrip(DAOFactory.PoolID.PUSH))
+					using (new AutoRoundTrip(DAOFactory.PoolID.Rpc))
 					{
 						/// NOTE: Do processing within DAO Scope!
 						QueueItem item;

@@ -67,7 +67,7 @@ namespace WelmeRel.Online.Net.Http.Push
 
 				if (type == "proxy")
 				{
-					using (new Privitix.DAO.AutoRoundTrip(DAOFactory.PoolID.SMALL_REQUEST, null, null))
+					using (new Privitix.DAO.AutoRoundTrip(DAOFactory.PoolID.Local, null, null))
 					{
 						try
 						{

@@ -84,7 +84,7 @@ namespace WelmeRel.Online.Net.Http.Rpc
 				{
 					object arrResults = result;
 
-					RpcHandler.writeResponse(RpcHandler.createResponse("0", arrResults, error), writer, null/*strCallback*/);
+					writeResponse(RpcHandler.createResponse("0", arrResults, error), writer, null/*strCallback*/);
 				}
 			}
 			finally

@@ -127,7 +127,7 @@ namespace WelmeRel.Online.Net.Http.Rpc
 						throw new RpcRuntimeException("No method name supplied for this request.");
 					
 					ProfilerManager.Profile("Rpc", Namespace + "." + strMethodName );
-					using( new AutoRoundTrip( DAOFactory.PoolID.DAOManagerToRemote ) )
+					using( new AutoRoundTrip( DAOFactory.PoolID.Rpc ) )
 					{
 						response = Invoke(request);
 						writeResponse(response, output, strJSONPCallback);

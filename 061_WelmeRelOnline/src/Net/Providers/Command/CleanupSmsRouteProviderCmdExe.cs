@@ -112,7 +112,7 @@ namespace WelmeRel.Online.Net.Providers.Command
 
     public override QueueExecuteMode QueueExecuteMode
     {
-      get { return QueueExecuteMode.Transaction; }
+      get { return QueueExecuteMode.ForceAsync; }
     }
 
     /// <summary>

@@ -191,7 +191,7 @@ namespace WelmeRel.Online.Notification.Command.Outgoing
             int iRetDeviceID = iOrgDeviceID;
 
             DeviceReader reader = new DeviceReader();
-            IList<DeviceBag> lstDeviceBags = reader.GetByOwnerIDAndCommand(iUserID, CommandName);
+            IEnumerable<DeviceBag> lstDeviceBags = reader.GetByOwnerIDAndCommand(iUserID, CommandName);
 
             foreach (DeviceBag dvb in lstDeviceBags)
             {
@@ -462,7 +462,7 @@ namespace WelmeRel.Online.Notification.Command.Outgoing
         /// </summary>
         /// <param name="route">Command's route.</param>
         /// <param name="strCmdName">Command name.</param>
-        public OutgoingNotificationCmdBuilder(ROUTE route, string strCmdName) : base(null, strCmdName, ParameterType.Switch, 0, null)
+        public OutgoingNotificationCmdBuilder(ROUTE route, string strCmdName) : base(null, strCmdName, ParameterType.Nmea, 0, null)
         {
             SetRoute(route);
         }

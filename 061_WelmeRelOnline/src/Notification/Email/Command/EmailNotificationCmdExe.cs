@@ -84,7 +84,7 @@ namespace WelmeRel.Online.Notification.Email.Command
             {
                 // When executing an email the command should be added to the queue to be executed by the EmailIncomingQueueProcessor:
 
-                return QueueExecuteMode.ADD_TO_QUEUE;
+                return QueueExecuteMode.ForceAsync;
             }
         }
 

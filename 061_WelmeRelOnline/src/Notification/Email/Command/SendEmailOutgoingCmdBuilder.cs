@@ -15,7 +15,7 @@ namespace WelmeRel.Online.Notification.Email.Command
         /// the To string is valid before creating the command.
         /// </summary>
         public SendEmailOutgoingCmdBuilder(string from, string to, string subject, string body, bool isBodyHtml)
-            : base(null, "_SendEmailOutgoingCmd", ParameterType.BINARY)
+            : base(null, "_SendEmailOutgoingCmd", ParameterType.Nmea)
         {
             // Routed to the admin user's _CMDDEVICE over tcp; loading fails if that user or device
             // is missing.

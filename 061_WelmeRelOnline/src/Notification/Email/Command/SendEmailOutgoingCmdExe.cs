@@ -77,7 +77,7 @@ namespace WelmeRel.Online.Notification.Email.Command
         {
             get
             {
-                return QueueExecuteMode.ADD_TO_QUEUE;
+                return QueueExecuteMode.ForceAsync;
             }
         }
 

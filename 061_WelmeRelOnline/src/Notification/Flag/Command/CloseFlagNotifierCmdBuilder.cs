@@ -14,7 +14,7 @@ namespace WelmeRel.Online.Notification.Flag.Command
         // We use the _ in order to prevent any users from writing _CloseFlagNotifier 
         // in their device command and thus closing notifications
         public CloseFlagNotifierCmdBuilder(string strOperation, int iUserID)
-            : base(null, "_CloseFlagNotifier", ParameterType.Sentences, 0, null)
+            : base(null, "_CloseFlagNotifier", ParameterType.Nmea, 0, null)
         {
             // Operation, name of operation to close
             AddSentence(new FRVAL("Operation", strOperation).ToSentence());

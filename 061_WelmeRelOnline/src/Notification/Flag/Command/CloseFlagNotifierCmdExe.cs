@@ -40,7 +40,7 @@ namespace WelmeRel.Online.Notification.Flag.Command
             if (!string.IsNullOrEmpty(m_strOperation) && m_iUserID > 0)
             {
                 EventExpressionEvaluatorReader eeeReader = new EventExpressionEvaluatorReader();
-                WelmeRel.Online.Notification.Flag.Event.FlagNotifierEventReader reader = new WelmeRel.Online.Notification.Flag.Event.FlagNotifierEventReader();
+                WelmeRel.Online.Notification.Flag.FlagNotifierEventReader reader = new WelmeRel.Online.Notification.Flag.FlagNotifierEventReader();
                 // The IDs are copied into a list before any event is finished, so finishing events
                 // cannot disturb the open reader.
                 List<long> ids = new List<long>(reader.GetIDsByOperationAndUser(m_strOperation, m_iUserID));

@@ -33,7 +33,7 @@ namespace WelmeRel.Online.Notification.Sms.Command
 
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.Quit; }
+            get { return QueueExecuteMode.ForceAsync; }
         }
         #endregion
 

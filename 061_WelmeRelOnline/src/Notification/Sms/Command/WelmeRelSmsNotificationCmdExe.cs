@@ -33,8 +33,8 @@ namespace WelmeRel.Online.Notification.Sms.Command
 
         public override QueueExecuteMode QueueExecuteMode
         {
-            // Quit execute mode applies to the queued command.
-            get { return QueueExecuteMode.Quit; }
+            // Always queued, like the e-mail notification.
+            get { return QueueExecuteMode.ForceAsync; }
         }
 
         public override string Name { get { return "_SmsNotification"; } }

@@ -72,6 +72,8 @@ namespace WelmeRel.Tracks.DAO
 
         internal abstract TrackDataWriterDAOBase GetTrackDataWriterDAO();
 
+        public abstract TrackDataReaderDAOSQL GetTrackDataReaderDAO();
+
         #endregion Abstract Daos
 
 	}

@@ -50,5 +50,10 @@ namespace WelmeRel.Tracks.DAO
             return new TrackDataWriterDAOMSSQL();
         }
 
+        public override TrackDataReaderDAOSQL GetTrackDataReaderDAO()
+        {
+            return new TrackDataReaderDAOMSSQL();
+        }
+
 	}
 }

@@ -49,5 +49,10 @@ namespace WelmeRel.Tracks.DAO
         {
             return new TrackDataWriterDAOMySQL();
         }
+
+        public override TrackDataReaderDAOSQL GetTrackDataReaderDAO()
+        {
+            return new TrackDataReaderDAOMySQL();
+        }
     }
 }

@@ -17,10 +17,10 @@ namespace WelmeRel.Tracks.DAO
 		private bool	m_bBoxUpdated = false;
 		
 		/// <summary>
-		/// Locked pooling mode is passed to the base; the SQL Server and MySQL subclasses only add
-		/// their own SetDirty.
+		/// Single-row pooling mode is passed to the base; the SQL Server and MySQL subclasses only
+		/// add their own SetDirty.
 		/// </summary>
-		protected TrackInfoDAOSQL() : base(m_strTableName, PoolingMode.Locked) {}
+		protected TrackInfoDAOSQL() : base(m_strTableName, PoolingMode.SingleRow) {}
 
 		/// <summary>
 		/// Throws TrackInfoNotFoundException when no row matches, so callers never get an empty

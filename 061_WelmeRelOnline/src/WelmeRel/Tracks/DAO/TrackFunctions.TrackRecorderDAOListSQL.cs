@@ -4,6 +4,8 @@ using Privitix.DAO;
 
 namespace WelmeRel.Tracks.DAO
 {
+#if false
+	// A second, shorter copy of the base: the one built is in TrackRecorderListDAOSQL.cs.
 	/// <summary>
 	/// Each subclass sets the item type its list creates, so the list matches the database flavour.
 	/// </summary>
@@ -11,6 +13,7 @@ namespace WelmeRel.Tracks.DAO
 	{
 		public TrackRecorderListDAOSQL() {}
 	}
+#endif
 
 	public class TrackRecorderListDAOMSSQL : TrackRecorderListDAOSQL
 	{

@@ -10,7 +10,7 @@ namespace WelmeRel.Tracks.DAO
 	/// </summary>
 	public abstract class TrackRecorderDAOSQL : DAOItem
 	{
-    protected TrackRecorderDAOSQL() : base("track_recorder", PoolingMode.Locked) { }
+    protected TrackRecorderDAOSQL() : base("track_recorder", PoolingMode.SingleRow) { }
 
     public override void LoadByID(int iID)
     {

@@ -9,6 +9,7 @@ namespace WelmeRel.Tracks.v5.DAO
         public abstract TrackDataListDAOSQL GetTrackDataListDAO();
         public abstract TrackDataWriterDAOBase GetTrackWriterDAO();
         internal abstract TrackStorageInfoDAOSQL GetTrackStorageInfoDAO();
+        public abstract TrackDataReaderDAOSQL GetTrackDataReaderDAO();
 
         /// <summary>
         /// Lazy singleton with double-checked locking; a database type other than "MySQL" or
@@ -61,6 +62,11 @@ namespace WelmeRel.Tracks.v5.DAO
         {
             return new TrackStorageInfoDAOMSSQL();
         }
+
+        public override TrackDataReaderDAOSQL GetTrackDataReaderDAO()
+        {
+            return new TrackDataReaderDAOMSSQL();
+        }
     }
     #endregion mssql impolementation
 
@@ -81,6 +87,11 @@ namespace WelmeRel.Tracks.v5.DAO
         internal override TrackStorageInfoDAOSQL GetTrackStorageInfoDAO()
         {
             return new TrackStorageInfoDAOMySQL();
+        }
+
+        public override TrackDataReaderDAOSQL GetTrackDataReaderDAO()
+        {
+            return new TrackDataReaderDAOMySQL();
         }
     }
 

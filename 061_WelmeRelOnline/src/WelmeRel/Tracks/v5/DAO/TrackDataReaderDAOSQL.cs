@@ -141,12 +141,9 @@ namespace WelmeRel.Tracks.v5.DAO
 		/// </summary>
 		protected IEnumerable<TrackPoint> ExecuteTrackReader()
 		{
-			using (IDataReader drd = Execute())
+			foreach (IDataReader drd in Execute())
 			{
-				while (drd.Read())
-				{
-					yield return GetTrackPointv5();
-				}
+				yield return GetTrackPointv5();
 			}
 		}
 	}

@@ -139,12 +139,9 @@ namespace WelmeRel.Tracks.v6.DAO
 		/// </summary>
 		protected IEnumerable<TrackPoint> ExecuteTrackReader()
 		{
-			using (IDataReader drd = Execute())
+			foreach (IDataReader drd in Execute())
 			{
-				while (drd.Read())
-				{
-					yield return GetTrackPointV6();
-				}
+				yield return GetTrackPointV6();
 			}
 		}
 		#endregion

@@ -34,6 +34,7 @@ namespace WelmeRel.Tracks.v6.DAO {
 
     public abstract TrackDataListDAOSQL GetTrackDataListDAO();
     public abstract TrackDataWriterDAOBase GetTrackWriterDAO();
+    public abstract TrackDataReaderDAOSQLV6 GetTrackDataReaderDAO();
   }
 
   internal class TrackDAOMSSQLFactoryV6 : TrackDAOFactoryV6 {
@@ -44,6 +45,10 @@ namespace WelmeRel.Tracks.v6.DAO {
     public override TrackDataWriterDAOBase GetTrackWriterDAO() {
       return new TrackDataWriterDAOMSSQLV6();
     }
+
+    public override TrackDataReaderDAOSQLV6 GetTrackDataReaderDAO() {
+      return new TrackDataReaderDAOMSSQLV6();
+    }
   }
 
   internal class TrackDAOMySQLFactoryV6 : TrackDAOFactoryV6 {
@@ -53,6 +58,10 @@ namespace WelmeRel.Tracks.v6.DAO {
 
     public override TrackDataWriterDAOBase GetTrackWriterDAO() {
       return new TrackDataWriterDAOMySQLV6();
+    }
+
+    public override TrackDataReaderDAOSQLV6 GetTrackDataReaderDAO() {
+      return new TrackDataReaderDAOMySQLV6();
     }
   }
 

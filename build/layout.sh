@@ -1,0 +1,32 @@
+#!/usr/bin/env bash
+# Lays the built gateway service out the way 019 ServerConfiguration expects (root = parent of the service folder):
+#   <root>/Privitix NMEA Service/  the service exe with every DLL of 061 and its parts, WelmeRel.Service.exe.config
+#   <root>/IIS/Packages/           the database package files of every part (package XML, module XML, SQL), flat, and the
+#                                  PostDbInstallPackages folder GateApplication reads after the loadable scan
+# usage: build/layout.sh <root> [--no-build]
+# Then start it (MariaDB running: bash build/db-setup.sh):
+#   cd "<root>/Privitix NMEA Service" && MONO_IOMAP=all mono-service -l:<lockfile> -d:. WelmeRel.Service.exe
+set -euo pipefail
+cd "$(dirname "$0")/.."
+root=${1:?usage: build/layout.sh <root> [--no-build]}
+if [ "${2:-}" != "--no-build" ]; then
+  dotnet build 080_WelmeRelService/WelmeRel.Service.csproj -nologo -v:q
+fi
+bin=080_WelmeRelService/bin/Debug
+[ -f "$bin/WelmeRel.Service.exe" ] || { echo "$bin/WelmeRel.Service.exe is missing: build 080 first" >&2; exit 1; }
+svc="$root/Privitix NMEA Service"
+mkdir -p "$svc" "$root/IIS/Packages/PostDbInstallPackages"
+cp -a "$bin"/. "$svc"/
+# Plug-ins (device drivers and other [Loadable] parts) are found by a scan of the service folder's DLLs:
+# the projects listed in build/service-plugins.txt (one .csproj a line) are built and their DLLs copied in.
+if [ -f build/service-plugins.txt ]; then
+  { grep -v '^\s*\(#\|$\)' build/service-plugins.txt || true; } | while read -r proj; do
+    [ "${2:-}" = "--no-build" ] || dotnet build "$proj" -nologo -v:q
+    cp -a "$(dirname "$proj")/bin/Debug/"*.dll "$svc"/
+  done
+fi
+# Every part's Packages folder (020, 061 and the parts with tables of their own): the service installs them all.
+for pkg in */Packages; do
+  cp -a "$pkg"/. "$root/IIS/Packages"/
+done
+echo "laid out in $root"
