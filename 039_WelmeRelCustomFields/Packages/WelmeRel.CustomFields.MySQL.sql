@@ -1,9 +1,6 @@
 -- Schema of the custom fields (039_WelmeRelCustomFields), MySQL/MariaDB dialect, written from the code's SQL
 -- (DAO/*DAO.cs, CustomFieldsActivator.cs). Same conventions as Privitix.MySQL.sql: the id of a DAO base table
 -- is its first column, GetBool columns are TINYINT. The DAOs override BOType, so the tables have no bo_type.
--- 061's module creates custom_field_designer_item, custom_field_template_item and custom_field_value with
--- only the columns 061 reads; whichever module runs first creates a table, and the ALTER TABLE statements
--- below add the rest of the columns (errors 1050 and 1060 are ignored on a re-run).
 
 -- A designer holds the fields of one application and namespace ("user", "poi" ...).
 CREATE TABLE `custom_field_designer` (
@@ -25,10 +22,6 @@ CREATE TABLE `custom_field_designer_item` (
   KEY `ix_custom_field_designer_item_designer` (`designer_id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
-ALTER TABLE `custom_field_designer_item` ADD COLUMN `designer_id` INT NULL;
-ALTER TABLE `custom_field_designer_item` ADD COLUMN `type` VARCHAR(255) NULL;
-ALTER TABLE `custom_field_designer_item` ADD COLUMN `default_value` TEXT NULL;
-
 -- A template picks fields of a designer (template_id 0 in custom_field_template_item: the items for all objects).
 CREATE TABLE `custom_field_template` (
   `template_id` INT NOT NULL AUTO_INCREMENT,
@@ -47,10 +40,6 @@ CREATE TABLE `custom_field_template_item` (
   KEY `ix_custom_field_template_item_template` (`template_id`),
   KEY `ix_custom_field_template_item_designer_item` (`designer_item_id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
-
-ALTER TABLE `custom_field_template_item` ADD COLUMN `template_id` INT NULL;
-ALTER TABLE `custom_field_template_item` ADD COLUMN `default_value` TEXT NULL;
-ALTER TABLE `custom_field_template_item` ADD COLUMN `required` TINYINT NULL;
 
 -- The value of a template item for one object (a user, a point of interest ...).
 CREATE TABLE `custom_field_value` (

@@ -1387,32 +1387,8 @@ CREATE TABLE `report_parameter` (
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 -- Tables of other parts that 061's SQL joins --------------------------------------------------------
--- custom_field_* belong to 039 (custom fields), iconlib_icon to 050/051 (icon library), deploy_package
--- to 104 (deploy). Only the columns 061 reads are here; those parts add the rest of their columns
--- with ALTER TABLE ... ADD COLUMN in their own modules (error 1060 is ignored on a re-run).
-
-CREATE TABLE `custom_field_designer_item` (
-  `designer_item_id` INT NOT NULL AUTO_INCREMENT,
-  `field_label` VARCHAR(255) NULL,
-  PRIMARY KEY (`designer_item_id`)
-) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
-
-CREATE TABLE `custom_field_template_item` (
-  `template_item_id` INT NOT NULL AUTO_INCREMENT,
-  `designer_item_id` INT NULL,
-  `visible` TINYINT NULL,
-  PRIMARY KEY (`template_item_id`)
-) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
-
-CREATE TABLE `custom_field_value` (
-  `custom_field_value_id` INT NOT NULL AUTO_INCREMENT,
-  `template_item_id` INT NULL,
-  `object_id` INT NULL,
-  `namespace` VARCHAR(255) NULL,
-  `value` TEXT NULL,
-  PRIMARY KEY (`custom_field_value_id`),
-  KEY `ix_custom_field_value_object` (`object_id`, `namespace`)
-) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+-- iconlib_icon belongs to 050/051 (icon library), deploy_package to 104 (deploy). Only the columns 061
+-- reads are here, until those parts bring their own modules (the custom_field_* tables are 039's).
 
 CREATE TABLE `iconlib_icon` (
   `iconlib_icon_id` INT NOT NULL AUTO_INCREMENT,

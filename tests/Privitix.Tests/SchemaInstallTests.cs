@@ -19,7 +19,8 @@ namespace Privitix.Tests
 			}
 			long lTables = Convert.ToInt64(TestDatabase.Scalar("SELECT COUNT(*) FROM information_schema.tables WHERE table_schema = DATABASE() AND table_name <> 'version'"));
 			Assert.Equal(iExpected, lTables);
-			Assert.Equal(2L, Convert.ToInt64(TestDatabase.Scalar("SELECT COUNT(*) FROM version WHERE module_name IN ('Privitix', 'WelmeRel.Online')")));
+			int iModules = System.IO.Directory.GetFiles(TestDatabase.PackagesPath, "*.Module.xml").Length;
+			Assert.Equal((long)iModules, Convert.ToInt64(TestDatabase.Scalar("SELECT COUNT(*) FROM version")));
 		}
 	}
 }
