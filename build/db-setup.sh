@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the local MariaDB (loopback only) when it is not running, and creates the program's database and user.
-# usage: build/db-setup.sh [database-name]   (default: welmerel; user welmerel, password welmerel)
+# usage: build/db-setup.sh [database-name]   (default: welmerel; user welmerel, password welmerel, who may also
+# create the test databases welmerel_*)
 set -euo pipefail
 db=${1:-welmerel}
 if ! mysqladmin -uroot ping >/dev/null 2>&1; then
@@ -13,6 +14,6 @@ mysql -uroot <<SQL
 CREATE DATABASE IF NOT EXISTS \`$db\` CHARACTER SET utf8mb4;
 CREATE USER IF NOT EXISTS 'welmerel'@'localhost' IDENTIFIED BY 'welmerel';
 CREATE USER IF NOT EXISTS 'welmerel'@'127.0.0.1' IDENTIFIED BY 'welmerel';
-GRANT ALL ON \`$db\`.* TO 'welmerel'@'localhost';
-GRANT ALL ON \`$db\`.* TO 'welmerel'@'127.0.0.1';
+GRANT ALL ON \`welmerel%\`.* TO 'welmerel'@'localhost';
+GRANT ALL ON \`welmerel%\`.* TO 'welmerel'@'127.0.0.1';
 SQL

@@ -669,6 +669,29 @@ CREATE TABLE `msg_field` (
   KEY `ix_msg_field_ns` (`msg_ns_id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
+-- Nor does any code create the default fields of that namespace. Device definitions (061's reference
+-- devices, the drivers) map their own fields onto them by name (MessageFieldReader.FindMessageField(name,
+-- MessageNamespace.GetDefaultNamespace())), and Protocol.AddDefaultMessageFields records Speed in m/s.
+INSERT INTO `msg_field` (`msg_ns_id`, `type`, `name`, `description`, `unit_name`, `localization_key`, `name_localization_key`, `deleted`)
+SELECT ns.`msg_ns_id`, f.`type`, f.`name`, f.`name`, f.`unit_name`, f.`name`, f.`name`, 0
+FROM `msg_namespace` ns
+JOIN (SELECT 'System.Boolean' AS `type`, 'SOS' AS `name`, 'bool' AS `unit_name`
+  UNION ALL SELECT 'System.Boolean', 'Low Battery', 'bool'
+  UNION ALL SELECT 'System.Boolean', 'Ignition', 'bool'
+  UNION ALL SELECT 'System.Boolean', 'PowerOn', 'bool'
+  UNION ALL SELECT 'System.Boolean', 'PowerOff', 'bool'
+  UNION ALL SELECT 'System.Double', 'Speed', 'm/s'
+  UNION ALL SELECT 'System.Double', 'BatteryLevel', ''
+  UNION ALL SELECT 'System.Double', 'Battery Voltage', 'V'
+  UNION ALL SELECT 'System.Double', 'Odometer', 'm'
+  UNION ALL SELECT 'System.Double', 'OdometerAcc', 'm'
+  UNION ALL SELECT 'System.String', 'ChatMessage', ''
+  UNION ALL SELECT 'System.String', 'JobAssignmentState', ''
+  UNION ALL SELECT 'System.String', 'EventCode', ''
+  UNION ALL SELECT 'System.String', 'PictureName', '') f
+WHERE ns.`name` = 'WelmeRel'
+  AND NOT EXISTS (SELECT 1 FROM `msg_field` m WHERE m.`msg_ns_id` = ns.`msg_ns_id` AND m.`name` = f.`name`);
+
 CREATE TABLE `msg_field_dictionary` (
   `msg_field_dict_id` INT NOT NULL AUTO_INCREMENT,
   `bo_type` VARCHAR(255) NULL,
