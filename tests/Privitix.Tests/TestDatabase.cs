@@ -17,10 +17,13 @@ namespace Privitix.Tests
 
 		public TestDatabase()
 		{
-			using (OdbcConnection conn = new OdbcConnection(ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString))
+			// The server connection without a database: the test database is dropped and created anew.
+			OdbcConnectionStringBuilder builder = new OdbcConnectionStringBuilder(ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString);
+			string strDatabase = (string)builder["Database"];
+			builder.Remove("Database");
+			using (OdbcConnection conn = new OdbcConnection(builder.ConnectionString))
 			{
 				conn.Open();
-				string strDatabase = conn.Database;
 				Execute(conn, "DROP DATABASE IF EXISTS `" + strDatabase + "`");
 				Execute(conn, "CREATE DATABASE `" + strDatabase + "` CHARACTER SET utf8mb4");
 			}
