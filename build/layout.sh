@@ -18,11 +18,12 @@ svc="$root/Privitix NMEA Service"
 mkdir -p "$svc" "$root/IIS/Packages/PostDbInstallPackages"
 cp -a "$bin"/. "$svc"/
 # Plug-ins (device drivers and other [Loadable] parts) are found by a scan of the service folder's DLLs:
-# the projects listed in build/service-plugins.txt (one .csproj a line) are built and their DLLs copied in.
+# the projects listed in build/service-plugins.txt (one .csproj a line) are built and their DLLs copied in
+# (without overwriting the service's own copies of the shared assemblies).
 if [ -f build/service-plugins.txt ]; then
   { grep -v '^\s*\(#\|$\)' build/service-plugins.txt || true; } | while read -r proj; do
     [ "${2:-}" = "--no-build" ] || dotnet build "$proj" -nologo -v:q
-    cp -a "$(dirname "$proj")/bin/Debug/"*.dll "$svc"/
+    cp -an "$(dirname "$proj")/bin/Debug/"*.dll "$svc"/
   done
 fi
 # Every part's Packages folder (020, 061 and the parts with tables of their own): the service installs them all.

@@ -131,7 +131,7 @@ namespace WelmeRel.AreaSearch.Web.Service
         /// </summary>
         /// <param name="iQueryId">The id of the query. See <see cref="AreaSearchWriter"/>.</param>
         public AreaSearchStartSearchBuilder(int iQueryId)
-            : base(null, "_AreaSearchStartSearch", Privitix.Nmea.ParameterType.Normal, 0, null)
+            : base(null, "_AreaSearchStartSearch", Privitix.Nmea.ParameterType.Nmea, 0, null)
         {
             // The server gets only the query id and reads the search itself from the database, so
             // the row must be written before this command is sent.

@@ -1,3 +1,4 @@
+using WelmeRel.Chat.Command;
 using Privitix.Reflection;
 using Privitix.Message;
 
@@ -35,7 +36,7 @@ namespace WelmeRel.Jalneria.Chat
         {
             get
             {
-                return Privitix.Message.QueueExecuteMode.QueueExecuteMultiPendingCommit;
+                return Privitix.Message.QueueExecuteMode.DoNotCare;
             }
         }
 

@@ -1,3 +1,4 @@
+using WelmeRel.Chat;
 using Privitix.Reflection;
 using WelmeRel.Online.Directory;
 

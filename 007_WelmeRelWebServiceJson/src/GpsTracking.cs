@@ -133,7 +133,7 @@ namespace WelmeRel.WebService.Json {
                         }
                     );
                 },
-                "users"
+                "users", null
             );
             return sWrap;
         }
@@ -160,7 +160,7 @@ namespace WelmeRel.WebService.Json {
                         }
                     );
                 },
-                "users")
+                "users", null)
                 {
                     QueryTimeStamp = gs.QueryUtcTimeStamp
                 };
@@ -190,7 +190,7 @@ namespace WelmeRel.WebService.Json {
                 throw new Exception(string.Format("User has disabled tracks for Group: '{0}'", groupName));
             }
 
-            WelmeRel.Tracks.ITrackDataReader tReader = WelmeRel.Online.Directory.TrackReaderFactory.GetTrackDataReader(appId);
+            WelmeRel.Tracks.ITrackDataReader tReader = WelmeRel.Online.Directory.TrackReaderFactory.GetTrackDataReader(tinfo.OwnerID, appId);
             SerializationWrapper sWrapper = new SerializationWrapper(
                 tReader.GetTrackDataByTrackInfoId(trackId, start.ToUniversalTime(),stop.ToUniversalTime(), true),
                 delegate(object obj) {

@@ -282,8 +282,8 @@ namespace WelmeRel.SiteAdminApplication
 				if (false == bSpecialTagsExist)
 				{
 					ApplicationTagManager atm = new ApplicationTagManager();
-					atm.CreateApplicationTag(this.ID, "_AllVehicleTracker", ApplicationTagKind.Vehicle);
-					atm.CreateApplicationTag(this.ID, "_SiteAdmin", ApplicationTagKind.User);
+					atm.CreateApplicationTag(this.ID, "_AllVehicleTracker", ApplicationTagKind.AllVehicleTracker);
+					atm.CreateApplicationTag(this.ID, "_SiteAdmin", ApplicationTagKind.SiteAdmin);
 				}
 			  
 				// Copied to a list so the same tags can be enumerated once per privilege and role
@@ -328,9 +328,9 @@ namespace WelmeRel.SiteAdminApplication
 			foreach (ApplicationTag tag in existingTags)
 			{
 				//All new applications will be added for roles that auto allow new items;
-				if ((rtw.AutoAllowNewItems && tag.ApplicationTagKind == ApplicationTagKind.Virtual) ||
-					(tag.ApplicationTagKind == ApplicationTagKind.Vehicle) ||
-					(tag.ApplicationTagKind == ApplicationTagKind.User) && (rtw.Name == "_Administrator" || rtw.Name == "_Master")) //Also user...;
+				if ((rtw.AutoAllowNewItems && tag.ApplicationTagKind == ApplicationTagKind.Normal) ||
+					(tag.ApplicationTagKind == ApplicationTagKind.AllVehicleTracker) ||
+					(tag.ApplicationTagKind == ApplicationTagKind.SiteAdmin) && (rtw.Name == "_Administrator" || rtw.Name == "_Master")) //Also user...;
 					rtw.SetObjectAccess(p, tag, true);
 			}
 			rtw.Update();
@@ -406,9 +406,9 @@ namespace WelmeRel.SiteAdminApplication
 
         public string GetApplicationPath(Privitix.Web.Application.WebApplicationType type)
         {
-            // Only User and Mobile map to a path. Any other type returns null.
+            // Only Main and Mobile map to a path. Any other type returns null.
             string retVal=null;
-            if (type == Privitix.Web.Application.WebApplicationType.User)
+            if (type == Privitix.Web.Application.WebApplicationType.Main)
                 retVal = "SiteAdmin";
             else if (type == Privitix.Web.Application.WebApplicationType.Mobile)
                 retVal = "SiteAdmin";
@@ -479,7 +479,7 @@ namespace WelmeRel.SiteAdminApplication
                     String[] admandop = { "_Administrator", "_Operator" };
                     // _UsePlugin is instance-level over script plugins and is listed for both
                     // _Administrator and _Operator.
-                    pm.Save(new Privilege("_UsePlugin", "Plugins", "Plugins", false, admandop, typeof(Privitix.Web.Script.Plugin.ScriptPluginReader), PrivilegeKind.Instnace), this.ApplicationType.FullName, new Guid("{CEFFA85D-0F2B-42b4-97B6-12861B0684F9}"));
+                    pm.Save(new Privilege("_UsePlugin", "Plugins", "Plugins", false, admandop, typeof(Privitix.Web.Script.Plugin.ScriptPluginReader), PrivilegeKind.Allow), this.ApplicationType.FullName, new Guid("{CEFFA85D-0F2B-42b4-97B6-12861B0684F9}"));
                     pm.Save(new Privilege("_UseSingleLogin", "Allow only one active session per user", "Login", true, new String[] { "_Administrator" }), this.ApplicationType.FullName, new Guid("{303CA934-D0BD-4C47-B05C-6161BA6ECB5A}"));
                 }
 				if (oldVersion <= new Version("4.0.0.1157"))
@@ -497,13 +497,13 @@ namespace WelmeRel.SiteAdminApplication
 				//Create set privileges with BOR ApplicationTagReader
 				if (oldVersion <= new Version("4.0.0.2197"))
 				{
-					Privilege applicationManagement = new Privilege("_EditApplication", "Allow editing applications", "Application", true, new string[] { "_Administrator" }, typeof(ApplicationTagReader), PrivilegeKind.Instnace); ;
+					Privilege applicationManagement = new Privilege("_EditApplication", "Allow editing applications", "Application", true, new string[] { "_Administrator" }, typeof(ApplicationTagReader), PrivilegeKind.Allow); ;
 					applicationManagement = pm.Save(applicationManagement, this.ApplicationType.FullName, new Guid("{7B050507-F463-4BE4-BFCF-F9FDB72101FD}"));
-					applicationManagement = new Privilege("_DeleteApplication", "Allow deleting applications", "Application", true, new string[] { "_Administrator" }, typeof(ApplicationTagReader), PrivilegeKind.Instnace); ;
+					applicationManagement = new Privilege("_DeleteApplication", "Allow deleting applications", "Application", true, new string[] { "_Administrator" }, typeof(ApplicationTagReader), PrivilegeKind.Allow); ;
 					applicationManagement = pm.Save(applicationManagement, this.ApplicationType.FullName, new Guid("{C0E3CAC8-2A2C-41C0-8C4D-583BC2B04DBE}"));
-					applicationManagement = new Privilege("_UseImpersonatedLogin", "Allow use of impersonated login", "Application", true, new string[] { "_Administrator" }, typeof(ApplicationTagReader), PrivilegeKind.Instnace); ;
+					applicationManagement = new Privilege("_UseImpersonatedLogin", "Allow use of impersonated login", "Application", true, new string[] { "_Administrator" }, typeof(ApplicationTagReader), PrivilegeKind.Allow); ;
 					applicationManagement = pm.Save(applicationManagement, this.ApplicationType.FullName, new Guid("{F4D1C293-6548-4D2A-8C75-D46F44CEFBBA}"));
-					applicationManagement = new Privilege("_ReadApplication", "Show application in application list", "Application", true, new string[] { "_Administrator" }, typeof(ApplicationTagReader), PrivilegeKind.Instnace); ;
+					applicationManagement = new Privilege("_ReadApplication", "Show application in application list", "Application", true, new string[] { "_Administrator" }, typeof(ApplicationTagReader), PrivilegeKind.Allow); ;
 					applicationManagement = pm.Save(applicationManagement, this.ApplicationType.FullName, new Guid("{F4BEA15C-C0EA-4556-A3A6-D2A68EFEAAA9}"));
 				}
 				

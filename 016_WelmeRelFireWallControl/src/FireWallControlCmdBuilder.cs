@@ -18,7 +18,7 @@ namespace WelmeRel.FireWallControl
         /// Constructor.
         /// </summary>
         public FireWallControlCmdBuilder()
-            : base(null, "_FireWallCMD", ParameterType.None, 0, null)
+            : base(null, "_FireWallCMD", ParameterType.Nmea, 0, null)
         {
             // The route is set in the constructor, so every built command is addressed before any
             // FRVAL sentence is added.

@@ -50,7 +50,7 @@ namespace WelmeRel.FireWallControl
         /// </summary>
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.UseDefined; }
+            get { return QueueExecuteMode.DoNotCare; }
         }
 
         #region Methods

@@ -344,7 +344,7 @@ namespace Privitix.Sys
             {
                 using (ServerManager serverManager = new ServerManager())
                 {
-                    Configuration config = serverManager.GetWebConfiguration(siteName);
+                    Microsoft.Web.Administration.Configuration config = serverManager.GetWebConfiguration(siteName);
                     ConfigurationSection mimeTypesSection = config.GetSection("system.webServer/staticContent");
                     ConfigurationElementCollection mimeTypesCollection = mimeTypesSection.GetCollection();
                     // Each mapping is added separately, so one rejected extension, such as a
@@ -384,7 +384,7 @@ namespace Privitix.Sys
             {
                 using (ServerManager serverManager = new ServerManager())
                 {
-                    Configuration config = serverManager.GetWebConfiguration(siteName);
+                    Microsoft.Web.Administration.Configuration config = serverManager.GetWebConfiguration(siteName);
                     ConfigurationSection defaultDocumentSection = config.GetSection("system.webServer/defaultDocument");
                     defaultDocumentSection["enabled"] = true;
                     ConfigurationElementCollection defaultDocumentsCollection = defaultDocumentSection.GetCollection("files");

@@ -5,7 +5,6 @@ using System;
 using Privitix.Serialization;
 using System.Collections.Generic;
 using Privitix.Map.DAO;
-using ShareDB;
 using NLog;
 using NLog.Fluent;
 

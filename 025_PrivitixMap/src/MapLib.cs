@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Privitix.Map.DAO;
 using Privitix.DAO;
 using Privitix;
-using ShareDB;
 using Privitix.ObjectEvent;
 using Privitix.Serialization;
 using Privitix.Templating;

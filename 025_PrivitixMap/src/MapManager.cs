@@ -77,13 +77,13 @@ namespace Privitix.Map
             mds.LoadAllMapData();
             foreach (MapData mdExisting in mds.MapDatas)
             {
-                // A virtual path such as "Maps/North/Area1" becomes "North\Area1\MapData.xml"
-                // here, the tail a file on disk must end with.
+                // A virtual path such as "Maps/North/Area1" becomes "North\Area1\MapData.xml" (on
+                // Windows) here, the tail a file on disk must end with.
                 string xmlPath = mdExisting.VirtualPath.Replace("Maps/", String.Empty);
                 xmlPath = Path.Combine(xmlPath, "MapData.xml");
-                // Slashes are turned into backslashes after Combine, so the separator Combine adds
-                // and the ones in the path all match Windows file paths.
-                xmlPath = xmlPath.Replace("/", "\\");
+                // Slashes are turned into the directory separator after Combine, so the separator
+                // Combine adds and the ones in the path all match the file paths found on disk.
+                xmlPath = xmlPath.Replace('/', Path.DirectorySeparatorChar);
                 foreach (string findFile in mapDataFiles)
                 {
                     // The match is a case-insensitive suffix test, so a folder with the same
@@ -152,10 +152,10 @@ namespace Privitix.Map
             mds.LoadAllMapData();
             foreach (MapData mdExisting in mds.MapDatas)
             {
-                // Backslashes are set before Combine here, giving the same
+                // Directory separators are set before Combine here, giving the same
                 // "North\Area1\MapData.xml" form as in RefreshMapData.
                 string xmlPath = mdExisting.VirtualPath.Replace("Maps/", String.Empty);
-                xmlPath = xmlPath.Replace('/', '\\');
+                xmlPath = xmlPath.Replace('/', Path.DirectorySeparatorChar);
                 xmlPath = Path.Combine(xmlPath, "MapData.xml");
                 bool found = false;
                 foreach (string findFile in mapDataFiles)

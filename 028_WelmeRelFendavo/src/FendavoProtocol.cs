@@ -36,7 +36,7 @@ namespace WelmeRel.Fendavo
                 while ((report = m_parser.NextReport()) != null)
                 {
                     //Check if there's pooling information command on the report
-                    if (!PoolLogin(report.ToByteArray(), report.DeviceSerialNumber)) return;
+                    if (PoolLogin(report.ToByteArray(), report.DeviceSerialNumber)) return;
 
                     if (report.HasTrackPoint)
                     {

@@ -343,7 +343,7 @@ namespace WelmeRel.ATrack
                                     }
                                     else if (s.StartsWith("JH"))
                                     {
-                                        AddFMS(s, ATrackBinaryParser.ParseUInt16(arrData, pos)); pos += 2;
+                                        AddFMS(s, (uint)ATrackBinaryParser.ParseUInt16(arrData, pos)); pos += 2;
                                     }
                                     else if (s.StartsWith("JL"))
                                     {

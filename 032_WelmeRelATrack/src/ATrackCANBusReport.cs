@@ -9,7 +9,7 @@ namespace WelmeRel.ATrack
 	public class ATrackCANBusReport : ATrackReport
 	{
 		public ATrackCANBusReport(ATrackSentence sen)
-			: base(sen)
+			: base(sen, null)
 		{
 			
 		}		

@@ -1,3 +1,4 @@
+using Unit = Privitix.Unit;
 using System;
 using System.Collections.Generic;
 using Privitix.Reflection;

@@ -1,3 +1,5 @@
+using Unit = Privitix.Unit;
+using WelmeRel.Camera;
 using System;
 using System.Collections.Generic;
 using Privitix.Serialization;

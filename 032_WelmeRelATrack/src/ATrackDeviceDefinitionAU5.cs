@@ -1,5 +1,6 @@
 namespace WelmeRel.ATrack
 {
+    using UnitType = Privitix.Unit;
     using System;
     using Privitix.Message;
     using Privitix.Reflection;

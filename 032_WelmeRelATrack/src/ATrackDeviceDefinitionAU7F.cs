@@ -1,3 +1,6 @@
+using Unit = Privitix.Unit;
+using WelmeRel.Crash;
+using WelmeRel.Camera;
 using System;
 using System.Collections.Generic;
 
@@ -73,7 +76,7 @@ namespace WelmeRel.ATrack
         {
             // One local is reused for every field. Each Add wraps the field just created, so every
             // line pair has to stay together in order.
-            MessageField fld = null;
+            MessageField fld;
             fld = new MessageField("ReportID", "", deviceNamespace, typeof(double), Unit.NONE);
             retListEntries.Add(new DeviceFieldProperty(fld, true));
             // The odometer is declared in meters. Fed 12.5 km, the field would hold 12500.

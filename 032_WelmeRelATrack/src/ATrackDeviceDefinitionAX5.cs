@@ -1,3 +1,5 @@
+using Unit = Privitix.Unit;
+using WelmeRel.Crash;
 using System;
 using System.Collections.Generic;
 
@@ -69,7 +71,7 @@ namespace WelmeRel.ATrack
         {
             // The single local is reassigned before each Add, so every construction and Add stay
             // paired.
-            MessageField fld = null;
+            MessageField fld;
             fld = new MessageField("ReportID", "", deviceNamespace, typeof(double), Unit.NONE);
             retListEntries.Add(new DeviceFieldProperty(fld, true));
             fld = new MessageField("OdometerAcc", "", deviceNamespace, typeof(double), Unit.METER);

@@ -1,3 +1,4 @@
+using UnitConstants = Privitix.Unit;
 using System;
 using System.Collections.Generic;
 

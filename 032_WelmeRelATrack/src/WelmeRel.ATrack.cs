@@ -1,4 +1,5 @@
 namespace WelmeRel.ATrack {
+    using Unit = Privitix.Unit;
     using System;
     using System.Collections.Generic;
     using Privitix.Message;

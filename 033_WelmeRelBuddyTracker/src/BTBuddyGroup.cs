@@ -150,7 +150,7 @@ namespace WelmeRel.BuddyTracker
                 collection.Add("ApplicationID", this.ApplicationID.ToString());
 
                 Privitix.Mail.SMTPSettings settings = Privitix.Mail.MailSettingsFactory.GetSMTPSettings(this.ApplicationID);
-                Privitix.Mail.MailSender.SendMail(strEmailAddress, collection, Privitix.Mail.MailTemplates.WelmeRelBuddyInviteReminder, settings);
+                Privitix.Mail.MailSender.SendMail(strEmailAddress, collection, Privitix.Mail.MailTemplates.InviteReminder, settings);
                 m_nlog.Info("InviteReminder mail sent: Inviter = {0}, To = {1}, AppId = {2}", Owner.Username, strEmailAddress, this.ApplicationID);
             }
             catch (System.Net.Mail.SmtpException ex)
@@ -188,7 +188,7 @@ namespace WelmeRel.BuddyTracker
             try
             {
                 settings = Privitix.Mail.MailSettingsFactory.GetSMTPSettings(this.ApplicationID);
-                Privitix.Mail.MailSender.SendMail(userToInvite.Email, collection, Privitix.Mail.MailTemplates.WelmeRelBuddyInvite, settings);
+                Privitix.Mail.MailSender.SendMail(userToInvite.Email, collection, Privitix.Mail.MailTemplates.InviteNew, settings);
                 m_nlog.Info("Invite e-mail sent to = {0}", userToInvite.Email);
             }
             catch (Exception ex)

@@ -396,7 +396,7 @@ namespace WelmeRel.BuddyTracker
                 Rights buddyRights = new Rights();
 
                 //add admin rights to the gategroup
-                buddyRights.AdminRights = AdminRights.GetRights(GateGroup.GateGroupNamespace, AdminRight.Read);
+                buddyRights.AdminRights = AdminRights.GetRights(GateGroup.GateGroupNamespace, AdminRight.Pending);
                 // The user matches a group only by holding read admin rights together with the
                 // pending data right on it, which is how an open invite is expressed.
                 buddyRights.DataRights = GroupRights.GetRights(GateGroup.GateGroupNamespace, GateGroup.GroupRightPending);
@@ -550,8 +550,8 @@ namespace WelmeRel.BuddyTracker
 
         private GateUserBag m_CreateGateUserStruct(GateUser gateUser)
         {
-            // Every bag built here is given ReadWrite rights whatever the user's real rights are.
-            GateUserBag guResult = new GateUserBag(gateUser.ID, gateUser.Username, gateUser.Name, gateUser.Surname, gateUser.Description, gateUser.LastTransport, gateUser.Email, gateUser.DeviceActivity, gateUser.TrackPoint, AdminRight.ReadWrite, null);
+            // Every bag built here is given Member rights whatever the user's real rights are.
+            GateUserBag guResult = new GateUserBag(gateUser.ID, gateUser.Username, gateUser.Name, gateUser.Surname, gateUser.Description, gateUser.LastTransport, gateUser.Email, gateUser.DeviceActivity, gateUser.TrackPoint, AdminRight.Member, null);
             return guResult;
         }
 
@@ -563,8 +563,8 @@ namespace WelmeRel.BuddyTracker
         {
             string writeUrl = null;
 
-            // Standard and Mobile both resolve to the same path. Any other type returns null.
-            if (type == WebApplicationType.Standard)
+            // Main and Mobile both resolve to the same path. Any other type returns null.
+            if (type == WebApplicationType.Main)
             {
                 writeUrl = "BuddyTracker";
             }
@@ -626,7 +626,7 @@ namespace WelmeRel.BuddyTracker
             masterRoleWriter.Hidden = true;
             // An exclude-kind role lists privileges it can deny. Giving it the full admin set lets
             // a track owner block any of them.
-            masterRoleWriter.Kind = RoleTagKind.Exclude;
+            masterRoleWriter.Kind = RoleTagKind.Master;
             masterRoleWriter.ApplicationID = ID;
 
            

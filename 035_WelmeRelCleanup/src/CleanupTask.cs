@@ -25,7 +25,7 @@ namespace WelmeRel.Cleanup
         {
             try
             {
-                DAOFactory.StartRoundTrip(DAOFactory.PoolID.ROUNDTRIP);
+                DAOFactory.StartRoundTrip(DAOFactory.PoolID.Default);
 
                 SystemUser sysUser = new SystemUser();
                 AuthenticationManager authMgr = new AuthenticationManager();

@@ -26,6 +26,14 @@ namespace WelmeRel.Falcom
 		}
 
 		/// <summary>
+		/// Reports are only parsed from a device sentence, never built.
+		/// </summary>
+		protected override Privitix.Nmea.Sentence BuildSentence()
+		{
+			throw new NotImplementedException("FalcomReport.BuildSentence() The method or operation is not implemented.");
+		}
+
+		/// <summary>
 		/// Parse Sentence
 		/// </summary>
 		/// <param name="sentence"></param>

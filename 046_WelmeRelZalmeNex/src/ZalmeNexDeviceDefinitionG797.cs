@@ -1,3 +1,4 @@
+using Unit = Privitix.Unit;
 using System;
 using Privitix.Geo;
 using Privitix.Nmea;

@@ -100,7 +100,7 @@ namespace WelmeRel.HttpMessage
         {
             get
             {
-                return QueueSendMode.Asynchronous;                
+                return QueueSendMode.ForceAsync;                
             }
         }
 

@@ -60,13 +60,13 @@ namespace WelmeRel.HttpMessage
 			{
 				DetailsControlBase.nLogger.Warn("No URL specified for message provider");
 				LabelUrlError.Text = "You must enter a URL";
-				yield return new ValidationError("You must enter a URL", Severity.High);
+				yield return new ValidationError("You must enter a URL", Severity.Error);
 			}
 			if (TextBoxProviderUrl.Text != null && TextBoxProviderUrl.Text.Trim().Length > 255)
 			{
 				DetailsControlBase.nLogger.Warn("URL is more than 255 characters for message provider");
 				LabelUrlError.Text = "Please enter a maximum of 255 characters for URL";
-				yield return new ValidationError("Please enter a maximum of 255 characters for URL", Severity.High);
+				yield return new ValidationError("Please enter a maximum of 255 characters for URL", Severity.Error);
 			}
 
 			// Username
@@ -74,7 +74,7 @@ namespace WelmeRel.HttpMessage
 			{
 				DetailsControlBase.nLogger.Warn("Username is more than 64 characters for message provider");
 				LabelUsernameError.Text = "Please enter a maximum of 64 characters for username";
-				yield return new ValidationError("Please enter a maximum of 64 characters for username", Severity.High);
+				yield return new ValidationError("Please enter a maximum of 64 characters for username", Severity.Error);
 			}
 
 			// Password
@@ -82,7 +82,7 @@ namespace WelmeRel.HttpMessage
 			{
 				DetailsControlBase.nLogger.Warn("Password is more than 64 characters for message provider");
 				LabelPasswordError.Text = "Please enter a maximum of 64 characters for password";
-				yield return new ValidationError("Please enter a maximum of 64 characters for password", Severity.High);
+				yield return new ValidationError("Please enter a maximum of 64 characters for password", Severity.Error);
 			}
 
 			// Check so passwords match
@@ -90,7 +90,7 @@ namespace WelmeRel.HttpMessage
 			{
 				DetailsControlBase.nLogger.Warn("Passwords do not match for message provider");
 				LabelConfirmPasswordError.Text = "Passwords do not match";
-				yield return new ValidationError("Passwords do not match", Severity.High);
+				yield return new ValidationError("Passwords do not match", Severity.Error);
 			}            
 		}
 

@@ -66,8 +66,8 @@ namespace WelmeRel.IconLibrary
 
 				// Instance-specific privileges are granted per category through
 				// IconCategoryReader. Their fixed GUIDs identify them across installs.
-				privMgr.Save(new Privilege("_EditIconCategory", "Allows editing of the specified category", "IconLibrary", true, new string[] { "_Administrator" }, typeof(IconCategoryReader), PrivilegeKind.InstanceSpecific), "WelmeRel.VehicleTracker.VehicleTrackerApplication", new Guid("{6D0775B5-9A25-470C-AB8C-8697FBC39FBE}"));
-                privMgr.Save(new Privilege("_UseIconCategory", "Allows view of the specified category", "IconLibrary", true, new string[] { "_Administrator", "_Operator" }, typeof(IconCategoryReader), PrivilegeKind.InstanceSpecific), "WelmeRel.VehicleTracker.VehicleTrackerApplication", new Guid("{E3FAE3A8-08B6-4B50-B6A1-549962210FF1}"));
+				privMgr.Save(new Privilege("_EditIconCategory", "Allows editing of the specified category", "IconLibrary", true, new string[] { "_Administrator" }, typeof(IconCategoryReader), PrivilegeKind.Allow), "WelmeRel.VehicleTracker.VehicleTrackerApplication", new Guid("{6D0775B5-9A25-470C-AB8C-8697FBC39FBE}"));
+                privMgr.Save(new Privilege("_UseIconCategory", "Allows view of the specified category", "IconLibrary", true, new string[] { "_Administrator", "_Operator" }, typeof(IconCategoryReader), PrivilegeKind.Allow), "WelmeRel.VehicleTracker.VehicleTrackerApplication", new Guid("{E3FAE3A8-08B6-4B50-B6A1-549962210FF1}"));
                 
                 //Categories
                 lstCategories.Add(ICON_CAT_BASIC_ICONS_COLORED);

@@ -7,11 +7,6 @@ using Privitix.Serialization;
 
 namespace WelmeRel.Jalneria
 {
-	public enum JalneriaProtocolVersion
-	{
-		GRP308, BCE904, AT311
-	}
-
 	public abstract class JalneriaDeviceDefinition : DeviceDefinition
 	{
 		/// <summary>

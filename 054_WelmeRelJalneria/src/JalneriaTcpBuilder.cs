@@ -1,3 +1,4 @@
+using Privitix.Buffer.CRC;
 using System;
 using System.Collections.Generic;
 using System.Text;

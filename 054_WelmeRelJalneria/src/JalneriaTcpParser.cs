@@ -1,3 +1,4 @@
+using Privitix.Buffer.CRC;
 using System.Text;
 using Privitix.Nmea;
 

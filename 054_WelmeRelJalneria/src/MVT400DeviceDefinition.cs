@@ -1,3 +1,4 @@
+using Unit = Privitix.Unit;
 using System;
 using System.Net.Sockets;
 using Privitix.Logging;

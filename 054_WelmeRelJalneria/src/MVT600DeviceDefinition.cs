@@ -1,3 +1,4 @@
+using Unit = Privitix.Unit;
 using System;
 using System.Collections.Generic;
 using Privitix.Reflection;
@@ -354,7 +355,7 @@ namespace WelmeRel.Jalneria
                 // Upgrades the type for OBD_DTC1 to OBD_DTC4 to System.String.
                 MessageNamespace msgNs = new MessageNamespace();
                 // Loading by NamespaceName gives the namespace ID that the SQL below needs.
-                msgNs.LoadByName(MVT600DeviceDefinition.NamespaceName);
+                msgNs.LoadByName(NamespaceName);
                 // Mapper entries that use the DTC fields as input are deleted before the type
                 // change, so no mapping is left pointing at the old numeric type.
                 DAO.ExecuteNonQuery("DELETE mfde FROM msg_field_dictionary_entry mfde JOIN msg_field mf ON mf.msg_field_id = mfde.in_msg_field_id WHERE mf.msg_ns_id = " + msgNs.ID + " AND mf.name IN ('OBD_DTC1', 'OBD_DTC2', 'OBD_DTC3', 'OBD_DTC4');");

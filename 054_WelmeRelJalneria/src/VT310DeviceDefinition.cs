@@ -1,3 +1,4 @@
+using Unit = Privitix.Unit;
 using System.Collections.Generic;
 using Privitix.Message;
 using Privitix.Serialization;

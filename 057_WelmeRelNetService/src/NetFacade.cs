@@ -26,6 +26,7 @@ using WelmeRel.FireWallControl;
 
 namespace WelmeRel.Net.Service
 {
+    using AuthenticationManager = Privitix.Directory.AuthenticationManager;
     /// <summary>
     /// NetFacade creates instances of Services that perform actions on or retrieve information 
     /// from the WelmeRel application.
@@ -749,7 +750,7 @@ namespace WelmeRel.Net.Service
             {
                 // Clearing the gateway cache and pushing the user are best effort. Their failures
                 // are only logged, because the user and the device already exist.
-                this.SendCommandTrusted(new Cache(new AuthenticationManager(), ICacheAction.None, null));
+                this.SendCommandTrusted(new Cache(new AuthenticationManager(), ICacheAction.Clear, null));
             }
             catch (Exception e)
             {

@@ -5,6 +5,7 @@ using WelmeRel.CalAmp.Base;
 using WelmeRel.Online.Net.Sms;
 using Privitix.Reflection;
 using Privitix.Message;
+using Privitix.Serialization;
 
 
 namespace WelmeRel.Renmelio
@@ -16,6 +17,8 @@ namespace WelmeRel.Renmelio
 	/// <summary>
 	/// Implements the CalAmp Generic device.
 	/// </summary>
+	[Loadable(Description = "Renmelio Generic", Installable = true)]
+	[Serialize]
 	public class RenmelioDeviceDefinitionGeneric : CalAmpDeviceDefinitionGenericBase
 	{
 		#region Property Name
@@ -23,6 +26,7 @@ namespace WelmeRel.Renmelio
 		/// <summary>
 		/// Gets the device name.
 		/// </summary>
+		[Serialize]
 		public override string Name
 		{
 			get { return "Renmelio Generic"; }
@@ -47,6 +51,7 @@ namespace WelmeRel.Renmelio
 		/// <summary>
 		/// Gets the default Guid that identifies the device.
 		/// </summary>
+		[Serialize]
 		public override Guid DefaultGuid
 		{
 			// This fixed Guid identifies the device type, so changing it makes this a different
@@ -108,6 +113,7 @@ namespace WelmeRel.Renmelio
 	/// <summary>
 	/// Implements the UDP listener class for the CalAmp Generic device.
 	/// </summary>
+	[Loadable(Installable = true, Description = "Renmelio Protocol over UDP")]
 	public class RenmelioUdpListener : CalAmpUdpListenerBase
 	{
 		/// <summary>
@@ -199,6 +205,7 @@ namespace WelmeRel.Renmelio
 	/// <summary>
 	/// Implements a SMS packet listener class for the CalAmp Generic device.
 	/// </summary>
+	[Loadable(Installable = true, Description = "Renmelio Protocol over SMS")]
 	public class RenmelioSmsListener : CalAmpSmsListenerBase
 	{
 		#region Install
@@ -289,6 +296,7 @@ namespace WelmeRel.Renmelio
 	/// <summary>
 	/// Implements Gprs Settings Command Executer for CalAmp Generic type device.
 	/// </summary>
+	[Loadable(Installable = true, Description = "Renmelio implementation of _GprsSettings. Informs user to use Template Commands.")]
 	public class RenmelioGprsSettingsCmdExe : CalAmpGprsSettingsCmdExeBase
     {
         #region Namespace

@@ -1385,27 +1385,3 @@ CREATE TABLE `report_parameter` (
   `parameter_data` MEDIUMTEXT NULL,
   PRIMARY KEY (`report_parameter_id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
-
--- Tables of other parts that 061's SQL joins --------------------------------------------------------
--- iconlib_icon belongs to 050/051 (icon library), deploy_package to 104 (deploy). Only the columns 061
--- reads are here, until those parts bring their own modules (the custom_field_* tables are 039's).
-
-CREATE TABLE `iconlib_icon` (
-  `iconlib_icon_id` INT NOT NULL AUTO_INCREMENT,
-  `icon_guid` VARCHAR(64) NULL,
-  `icon_offset_x` INT NULL,
-  `icon_offset_y` INT NULL,
-  `rotatable` TINYINT NULL,
-  PRIMARY KEY (`iconlib_icon_id`)
-) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
-
-CREATE TABLE `deploy_package` (
-  `deploy_package_id` INT NOT NULL AUTO_INCREMENT,
-  `name` VARCHAR(255) NULL,
-  `namespace` VARCHAR(255) NULL,
-  `category` VARCHAR(255) NULL,
-  `package_version` VARCHAR(64) NULL,
-  `install_status` INT NULL,
-  `deleted` TINYINT NULL DEFAULT 0,
-  PRIMARY KEY (`deploy_package_id`)
-) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;

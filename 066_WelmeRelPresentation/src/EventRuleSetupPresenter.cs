@@ -203,10 +203,10 @@ namespace WelmeRel.Presentation
 
                     m_View.Name = rulebag.Name;
                     m_View.Description = rulebag.Description;
-                    m_View.OfflineOnly = rulebag.OfflineOnly;
+                    m_View.OfflineOnly = !rulebag.SupportUI;
                     m_View.FinishOnPreCondition = rulebag.FinishOnPreCondition;
-                    m_View.ExpressionOperatorMatchAll = (rulebag.EvaluationOperator == BooleanOperator.And);
-                    m_View.EndExpressionOperatorMatchAll = (rulebag.EndEvaluationOperator == BooleanOperator.And);
+                    m_View.ExpressionOperatorMatchAll = (rulebag.EvaluationOperator == BooleanOperator.AND);
+                    m_View.EndExpressionOperatorMatchAll = (rulebag.EndEvaluationOperator == BooleanOperator.AND);
 
                     m_View.ListRuleTags(this.TagSource, rulebag.TagIDs);
 
@@ -378,7 +378,7 @@ namespace WelmeRel.Presentation
             }
 		}
 
-		private void View_OnSaveRule(int iEventRuleID, bool bIgnoreWarnings)
+		private void View_OnSaveRule(ref int iEventRuleID, bool bIgnoreWarnings)
 		{
             m_nlog.Info("Saving EventExpressionEvaluator ID = {0}, IgnoreWarnings = {1}", iEventRuleID, bIgnoreWarnings);
 			// Populate bag from the view if ID is less than one.
@@ -413,7 +413,7 @@ namespace WelmeRel.Presentation
                 var errors = new List<ValidationError>();
                 foreach (var issue in viewValidationErrors)
                 {
-                    if (issue.Severity == Severity.Warning)
+                    if (issue.Severity == Severity.Warn)
                     {
                         warnings.Add(issue);
                     }
@@ -438,9 +438,8 @@ namespace WelmeRel.Presentation
 				{
 					rule.Update();
 					saved = true;
-                    // Tasks are scheduled from a bag of the saved rule, using the view's locale.
+                    // The rule's tasks were scheduled by Update (the writer tells its conditions).
                     // The schedulers are only told to reload afterwards.
-                    rule.ToBag().ScheduleTasks(m_View.ApplicationContext.Locale);
 
 					// Refresh schedulers later, do not wait for it here.
 					RefreshSchedulers();
@@ -556,7 +555,7 @@ namespace WelmeRel.Presentation
             {
                 // A rule with no tags disconnects every device in its application.
                 DisconnectDevices(deletedBag.TagIDs, deletedBag.ApplicationID);
-                deletedBag.ClearScheduleTasks();
+                // The rule's tasks were removed with the rule (the writer tells its conditions).
 
                 RefreshSchedulers();
             }
@@ -716,7 +715,7 @@ namespace WelmeRel.Presentation
                                              else
                                              {
                                                  // Tagless rule disconnects all devices in application.
-                                                 disconnect = new DisconnectDeviceCmdBuilder(iApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.IgnoreCurrentConnections);
+                                                 disconnect = new DisconnectDeviceCmdBuilder(iApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID);
                                              }
                                              WelmeRelClientCmd client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
                                              client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
@@ -754,15 +753,20 @@ namespace WelmeRel.Presentation
 			var returnValue = new EventExpressionEvaluator(
                     0,
                     new List<EventExpression>(m_View.Expressions),
+                    UserMatchMethod.Tags,
                     new List<int>(m_View.Tags),
                     m_View.Name,
                     m_View.Description,
-                    m_View.OfflineOnly,
+                    !m_View.OfflineOnly,
+                    false,
                     default(BooleanOperator),
                     new List<Notifier>(m_View.Notifiers),
                     GetEvaluatorConditions(m_View),
+                    default(BooleanOperator),
+                    m_View.ApplicationContext.Application.ID,
                     m_View.FinishOnPreCondition,
-                    DateTime.MinValue
+                    DateTime.MinValue,
+                    false
                     );
 
 			return returnValue;
@@ -789,14 +793,14 @@ namespace WelmeRel.Presentation
         {
             rule.Name = m_View.Name;
             rule.Description = m_View.Description;
-            rule.OfflineOnly = m_View.OfflineOnly;
+            rule.SupportUI = !m_View.OfflineOnly;
             rule.FinishOnPreCondition = m_View.FinishOnPreCondition;
             // The application always comes from the current view context, even when an existing
             // rule is being edited.
             rule.ApplicationID = m_View.ApplicationContext.Application.ID;
             // An unchecked "match all" is saved as Or.
-            rule.EvaluationOperator = m_View.ExpressionOperatorMatchAll ? BooleanOperator.And : BooleanOperator.Or;
-            rule.EndEvaluationOperator = m_View.EndExpressionOperatorMatchAll ? BooleanOperator.And : BooleanOperator.Or;
+            rule.EvaluationOperator = m_View.ExpressionOperatorMatchAll ? BooleanOperator.AND : BooleanOperator.OR;
+            rule.EndEvaluationOperator = m_View.EndExpressionOperatorMatchAll ? BooleanOperator.AND : BooleanOperator.OR;
 
             // Tags are fully replaced, not merged. The caller must copy the old tags before
             // calling this method.

@@ -96,7 +96,7 @@ namespace WelmeRel.Presentation
                 m_View.Disabled = false;
                 m_View.AutoClose = true;
                 m_View.FinishOnPreCondition = true;
-                m_View.UserMatchMethod = UserMatchMethod.MatchByName;
+                m_View.UserMatchMethod = UserMatchMethod.Tags;
                 m_View.ListRuleTags(TagSource, new List<int>());
                 m_View.ListRuleRoles(RoleSource, new List<int>());
 
@@ -177,8 +177,8 @@ namespace WelmeRel.Presentation
                     m_View.Disabled = bag.Disabled;
                     m_View.FinishOnPreCondition = bag.FinishOnPreCondition;
                     m_View.UserMatchMethod = bag.UserMatchMethod;
-                    m_View.ExpressionOperatorMatchAll = bag.EvaluationOperator == BooleanOperator.MatchAll;
-                    m_View.EndExpressionOperatorMatchAll = bag.EndEvaluationOperator == BooleanOperator.MatchAll;
+                    m_View.ExpressionOperatorMatchAll = bag.EvaluationOperator == BooleanOperator.AND;
+                    m_View.EndExpressionOperatorMatchAll = bag.EndEvaluationOperator == BooleanOperator.AND;
 
                     m_View.ListRuleTags(TagSource, bag.TagIDs);
                     m_View.ListRuleRoles(RoleSource, new List<int>(m_getRuleRoles(iEventRuleID)));
@@ -410,7 +410,7 @@ namespace WelmeRel.Presentation
 
                     foreach (ValidationError err in iErrors)
                     {
-                        if (err.Severity == Severity.Warning)
+                        if (err.Severity == Severity.Warn)
                         {
                             iWarnings.Add(err);
                         }
@@ -765,7 +765,7 @@ namespace WelmeRel.Presentation
                     }
                     else
                     {
-                        cmd = new DisconnectDeviceCmdBuilder(iApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ConnectedDevices);
+                        cmd = new DisconnectDeviceCmdBuilder(iApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID);
                     }
 
                     WelmeRelClientCmd cl = new WelmeRelClientCmd(WelmeRel.Online.Configuration.ServerCapabilities.ServiceAddress(), WelmeRel.Online.Configuration.ServerCapabilities.TcpNmeaPort());
@@ -814,10 +814,10 @@ namespace WelmeRel.Presentation
                 m_View.Description,
                 m_View.SupportUI,
                 m_View.AutoClose,
-                m_View.ExpressionOperatorMatchAll ? BooleanOperator.MatchAll : BooleanOperator.MatchAny,
+                m_View.ExpressionOperatorMatchAll ? BooleanOperator.AND : BooleanOperator.OR,
                 new List<Notifier>(m_View.Notifiers),
                 GetEvaluatorConditions(m_View),
-                m_View.EndExpressionOperatorMatchAll ? BooleanOperator.MatchAll : BooleanOperator.MatchAny,
+                m_View.EndExpressionOperatorMatchAll ? BooleanOperator.AND : BooleanOperator.OR,
                 m_View.ApplicationContext.Application.ID,
                 m_View.FinishOnPreCondition,
                 DateTime.MinValue,
@@ -851,7 +851,7 @@ namespace WelmeRel.Presentation
 
             foreach (RoleTag role in RoleTagStore.GetInstance().Get(eeer.Evaluator.ApplicationID))
             {
-                if (role.Kind == RoleTagKind.Role)
+                if (role.Kind == RoleTagKind.Normal)
                 {
                     if (RolesInView.Contains(role.ID) && !role.ContainsAccessRestriction("_UseRoleBasedEventRule", eeer.ID))
                     {
@@ -896,8 +896,8 @@ namespace WelmeRel.Presentation
             rule.FinishOnPreCondition = m_View.FinishOnPreCondition;
             rule.UserMatchMethod = m_View.UserMatchMethod;
             rule.ApplicationID = m_View.ApplicationContext.Application.ID;
-            rule.EvaluationOperator = m_View.ExpressionOperatorMatchAll ? BooleanOperator.MatchAll : BooleanOperator.MatchAny;
-            rule.EndEvaluationOperator = m_View.EndExpressionOperatorMatchAll ? BooleanOperator.MatchAll : BooleanOperator.MatchAny;
+            rule.EvaluationOperator = m_View.ExpressionOperatorMatchAll ? BooleanOperator.AND : BooleanOperator.OR;
+            rule.EndEvaluationOperator = m_View.EndExpressionOperatorMatchAll ? BooleanOperator.AND : BooleanOperator.OR;
             rule.TagIDs.Clear();
                         
             foreach (int iTagID in m_View.Tags)
@@ -1196,7 +1196,7 @@ namespace WelmeRel.Presentation
                     List<RoleTag> l = new List<RoleTag>();
                     foreach (RoleTag role in m_RoleManager.GetRoles())
                     {
-                        if (role.Kind == Privitix.Directory.Security.RoleTagKind.Role)
+                        if (role.Kind == Privitix.Directory.Security.RoleTagKind.Normal)
                         {
                             l.Add(role);
                         }

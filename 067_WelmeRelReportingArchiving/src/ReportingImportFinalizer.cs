@@ -5,6 +5,7 @@ using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net.Direct;
 using WelmeRel.Reporting.v3;
 using WelmeRel.Reporting.v3.ScheduledReportProgress;
+using WelmeRel.Reporting.v3.ScheduledReportProgress.Command;
 using NLog;
 using System;
 using System.Collections.Generic;

@@ -35,7 +35,7 @@ namespace WelmeRel.Reporting.Archiving
                 {
                     foreach (var appTag in applicationReader.GetByApplicationAndApplicationTag(iAdminApplicationID, rule.ApplicationTagIDs))
                     {
-                        if (appTag.IsInTag(iApplicationID) || appTag.ApplicationTagKind == ApplicationTagKind.AdministratorTag)
+                        if (appTag.IsInTag(iApplicationID) || appTag.ApplicationTagKind == ApplicationTagKind.SiteAdmin)
                         {
                             // Statuses are loaded lazily, at most once per call, and only once
                             // some rule applies.

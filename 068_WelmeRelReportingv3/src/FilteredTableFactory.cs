@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Data;
+using WelmeRel.Reporting.v3.Output;
 
 namespace WelmeRel.Reporting.v3
 {

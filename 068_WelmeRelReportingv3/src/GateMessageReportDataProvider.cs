@@ -389,7 +389,7 @@ namespace WelmeRel.Reporting.v3
 							}
 							else if (stateEnd.IsEmpty || userTrackstatus.DirtyTimeStamp > stateEnd.ProcessTime || trackCountChanged)
 							{
-								context.Statistics.AddCheckpointInfo(m_iUserID, gubUser.Name, GetStateKey(), dtPeriodStart, userTrackstatus.DirtyTimeStamp, stateEnd.ProcessTime, stateEnd.IsEmpty ? ProcessCause.MissingState : trackCountChanged ? ProcessCause.TrackCountChanged : ProcessCause.DirtyData);
+								context.Statistics.AddCheckpointInfo(m_iUserID, gubUser.Name, GetStateKey(), dtPeriodStart, userTrackstatus.DirtyTimeStamp, stateEnd.ProcessTime, stateEnd.IsEmpty ? ProcessCause.Unprocessed : trackCountChanged ? ProcessCause.Modified : ProcessCause.Dirty);
 								bool bReprocessing = !stateEnd.IsEmpty;
 								
 								// Set extended start

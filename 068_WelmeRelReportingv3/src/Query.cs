@@ -639,10 +639,10 @@ namespace WelmeRel.Reporting.v3
 				{
 					// A variable missing from the values falls back to the declared default; a
 					// parameter with no default keeps "(SELECT '')".
-					ReportSqlParameter p = GetParameter(strVariable);
-					if (p != null && p.DefaultValue != null)
+					ReportSqlParameter sqlParam = GetParameter(strVariable);
+					if (sqlParam != null && sqlParam.DefaultValue != null)
 					{
-						strValue = ToSqlString(p.DefaultValue);
+						strValue = ToSqlString(sqlParam.DefaultValue);
 					}
 				}
 				return new TemplateVariable(strVariable, strValue, typeof(string));

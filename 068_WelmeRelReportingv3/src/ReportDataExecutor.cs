@@ -45,7 +45,7 @@ namespace WelmeRel.Reporting.v3
             {
                 if (IsProviderDirty(provider, parameters))
                 {
-                    provider.Process( new ReportDataProviderContext( new CustomPeriodParameter( m_dtFrom, m_dtTo, DaysInWeek.AllDays ), parameters, m_iApplicationID ) );
+                    provider.Process( new ReportDataProviderContext( new CustomPeriodParameter( m_dtFrom, m_dtTo, DaysInWeek.All ), parameters, m_iApplicationID ) );
                 }
             }
         }
@@ -72,7 +72,7 @@ namespace WelmeRel.Reporting.v3
             
             // These are added to the caller's ParameterValues object itself, so they remain on it
             // after the call.
-            parameters.AddParameter( "Period", new CustomPeriodParameter( m_dtFrom, m_dtTo, DaysInWeek.AllDays ) );
+            parameters.AddParameter( "Period", new CustomPeriodParameter( m_dtFrom, m_dtTo, DaysInWeek.All ) );
             parameters.AddParameter( "ApplicationID", new GenericReportParameter( m_iApplicationID ) );
             // Only the first table of the result set is returned; any further tables are dropped.
             DataTable dt = m_definition.Query.Execute( parameters ).Tables[0];

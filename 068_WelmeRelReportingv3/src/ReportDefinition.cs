@@ -1,3 +1,4 @@
+using WelmeRel.Online.Reporting;
 using System;
 using System.Collections.Generic;
 using WelmeRel.Reporting.v3.Provider;
@@ -290,7 +291,7 @@ namespace WelmeRel.Reporting.v3
         public static void MergeApplicationTemplates(RoleTagWriter rtw, Guid partialTemplateGuid, int iReportDefinitionID)
         {
             // This report is enabled to a template and we need to merge some of the content 
-            if (rtw.Kind == RoleTagKind.Template && partialTemplateGuid != Guid.Empty)
+            if (rtw.Kind == RoleTagKind.Master && partialTemplateGuid != Guid.Empty)
             {
                 // Only template roles with a partial template Guid are merged; all other roles
                 // leave settings unchanged.
@@ -326,7 +327,7 @@ namespace WelmeRel.Reporting.v3
         public static void UnmergeApplicationTemplates(RoleTagWriter rtw, Guid partialApplicationGuid, int iReportDefinitionID)
         {
             // This report is disabled due to a template and we need to merge som of the content 
-            if (rtw.Kind == RoleTagKind.Template && partialApplicationGuid != Guid.Empty)
+            if (rtw.Kind == RoleTagKind.Master && partialApplicationGuid != Guid.Empty)
             {
                 // Settings are removed only when no report in the application still uses this
                 // definition, so shared settings stay while any report needs them.
@@ -369,7 +370,7 @@ namespace WelmeRel.Reporting.v3
         /// </summary>
         public static void Sync(RoleTagWriter rtw)
         {
-            if (rtw.Kind == RoleTagKind.Template)
+            if (rtw.Kind == RoleTagKind.Master)
             {
                 if( m_OnUpdating == null)
                 {

@@ -295,7 +295,7 @@ namespace WelmeRel.Reporting.v3
 			a_srWr.PeriodStart = periodStart;
 			a_srWr.PeriodEnd = periodEnd;
 			// A report whose transport is Invalid is recorded as using Email.
-			a_srWr.Transport = a_report.DeliveryTransport == ReportDeliveryTransport.Invalid ? ReportDeliveryTransport.Email : a_report.DeliveryTransport;
+			a_srWr.Transport = a_report.DeliveryTransport == ReportDeliveryTransport.None ? ReportDeliveryTransport.Email : a_report.DeliveryTransport;
 			a_srWr.Update();
 
 			// Within a thread transaction, the running scheduler is notified only once the
@@ -587,6 +587,140 @@ namespace WelmeRel.Reporting.v3
 		public Report ToReport()
 		{
 			return new ReportReader().GetById(ID);
+		}
+
+		/// <summary>
+		/// Reads what ExportObjectDataXML writes. The report joins the application being imported
+		/// into; the definition, recipients and object parameters are mapped through their guids,
+		/// and a schedule in the template is set up once the report is stored.
+		/// </summary>
+		public void ImportObjectDataXML(TemplateXmlNode node, TemplateImportContext context)
+		{
+			TemplateXmlNode xmlNode = node.SelectSingleNode("ggs:Report");
+
+			Name = xmlNode.ReadValue<string>("Name");
+			Description = xmlNode.ReadValue<string>("Description", null);
+			ShowParameters = Convert.ToBoolean(xmlNode.ReadValue<string>("ShowParameters", "False"));
+			FileName = xmlNode.ReadValue<string>("FileName", null);
+			IgnoreSendingBlank = Convert.ToBoolean(xmlNode.ReadValue<string>("IgnoreSendingBlank", "False"));
+			string strTransport = xmlNode.ReadValue<string>("DeliveryTransport", null);
+			DeliveryTransport = string.IsNullOrEmpty(strTransport) ? ReportDeliveryTransport.Email : (ReportDeliveryTransport)Enum.Parse(typeof(ReportDeliveryTransport), strTransport);
+			ApplicationID = context.ParentObjectID;
+
+			string strRendererType = xmlNode.ReadValue<string>("RendererType", null);
+			foreach (ReportRenderer renderer in new ReportRendererReader().GetAll())
+			{
+				if (renderer.GetType().FullName == strRendererType)
+				{
+					RendererID = renderer.ID;
+					break;
+				}
+			}
+
+			BOItem definition = context.GetRef(new Guid(xmlNode.ReadValue<string>("ReportDefinition")));
+			if (definition != null)
+				ReportDefinitionID = definition.ID;
+
+			ParameterValues parameters = new ParameterValues();
+			TemplateXmlNode parametersNode = xmlNode.SelectSingleNode("ggs:Parameters");
+			if (parametersNode.Node != null)
+			{
+				foreach (TemplateXmlNode parameterNode in parametersNode.SelectNodes("ggs:Parameter"))
+				{
+					string strName = parameterNode.ReadValue<string>("Name");
+					Type type = FindType(parameterNode.ReadValue<string>("Assembly"), parameterNode.ReadValue<string>("Type"));
+					System.Xml.XmlNode valueNode = null;
+					foreach (System.Xml.XmlNode child in parameterNode.Node.ChildNodes)
+					{
+						if (child is System.Xml.XmlElement && child.LocalName == "ReportParameter")
+							valueNode = child;
+					}
+					if (type == null || valueNode == null)
+						continue;
+
+					ReportParameter parameter;
+					using (System.Xml.XmlReader reader = new System.Xml.XmlNodeReader(valueNode))
+					{
+						parameter = (ReportParameter)new XmlSerializer(typeof(ReportParameter), new Type[] { type }).Deserialize(reader);
+					}
+					parameter.Visible = Convert.ToBoolean(parameterNode.ReadValue<string>("Visible", "True"));
+					m_ResolveParameterGuids(parameter, context);
+					parameters.AddParameter(strName, parameter);
+				}
+			}
+			Parameters = parameters;
+
+			List<int> lstRecipients = new List<int>();
+			TemplateXmlNode recipientsNode = xmlNode.SelectSingleNode("ggs:Recipients");
+			if (recipientsNode.Node != null)
+			{
+				foreach (TemplateXmlNode recipientNode in recipientsNode.SelectNodes("ggs:Recipient"))
+				{
+					BOItem tag = context.GetRef(new Guid(recipientNode.ReadValue<string>()));
+					if (tag != null)
+						lstRecipients.Add(tag.ID);
+				}
+			}
+			Recipients = lstRecipients;
+
+			TemplateXmlNode triggerNode = xmlNode.SelectSingleNode("ggs:Trigger");
+			if (triggerNode.Node != null)
+			{
+				System.Xml.XmlElement triggerElement = (System.Xml.XmlElement)triggerNode.Node;
+				Type triggerType = FindType(triggerElement.GetAttribute("Assembly"), triggerElement.GetAttribute("Type"));
+				System.Xml.XmlNode valueNode = null;
+				foreach (System.Xml.XmlNode child in triggerElement.ChildNodes)
+				{
+					if (child is System.Xml.XmlElement)
+						valueNode = child;
+				}
+				if (triggerType != null && valueNode != null)
+				{
+					IScheduleTrigger trigger;
+					using (System.Xml.XmlReader reader = new System.Xml.XmlNodeReader(valueNode))
+					{
+						trigger = (IScheduleTrigger)new XmlSerializer(triggerType).Deserialize(reader);
+					}
+					OnImportCompleted = delegate()
+					{
+						OnImportCompleted = null;
+						Schedule(ID, RendererID, trigger, DeliveryTransport);
+					};
+				}
+			}
+		}
+
+		/// <summary>
+		/// Object IDs of the source installation are replaced by the local objects of their guids.
+		/// </summary>
+		private static void m_ResolveParameterGuids(ReportParameter parameter, TemplateImportContext context)
+		{
+			GenericReportParameter generic = parameter as GenericReportParameter;
+			if (generic != null && generic.Guid.HasValue)
+			{
+				BOItem bo = context.GetRef(generic.Guid.Value);
+				if (bo != null)
+					generic.Value = bo.ID;
+				return;
+			}
+
+			ArrayReportParameter array = parameter as ArrayReportParameter;
+			if (array != null && array.Guids != null && array.Guids.Count > 0)
+			{
+				List<object> lstValues = new List<object>(array.Value ?? new object[0]);
+				foreach (Pair<int, Guid> pair in array.Guids)
+				{
+					BOItem bo = context.GetRef(pair.Second);
+					if (bo == null)
+						continue;
+					int iIndex = lstValues.FindIndex(o => o is int && (int)o == pair.First);
+					if (iIndex >= 0)
+						lstValues[iIndex] = bo.ID;
+					else
+						lstValues.Add(bo.ID);
+				}
+				array.Value = lstValues.ToArray();
+			}
 		}
 
 		#endregion

@@ -29,7 +29,7 @@ namespace WelmeRel.Reporting.v3
 
             // Every DAO object created below belongs to this round trip; the finally block must
             // end it on every path, including the early return.
-            DAOFactory.StartRoundTrip(DAOFactory.PoolID.SchedulingPool); // Start a round trip
+            DAOFactory.StartRoundTrip(DAOFactory.PoolID.Default); // Start a round trip
 
             try
             {
@@ -110,7 +110,7 @@ namespace WelmeRel.Reporting.v3
 
                     // Unspecified transport falls back to Email; this value is used for both
                     // sending and the next run's status row.
-                    ReportDeliveryTransport deliveryTransport =  rReport.DeliveryTransport == ReportDeliveryTransport.Unspecified?ReportDeliveryTransport.Email: rReport.DeliveryTransport;
+                    ReportDeliveryTransport deliveryTransport =  rReport.DeliveryTransport == ReportDeliveryTransport.None?ReportDeliveryTransport.Email: rReport.DeliveryTransport;
                     WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportStatusWriter oStatusWritter =
                         new WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportStatusWriter();
                     oStatusWritter.LoadAScheduledReportByReportID(iReportID);

@@ -123,7 +123,7 @@ namespace WelmeRel.Reporting.v3
             // PeriodSettings "MatchEnd" and FalseBreak false are fixed for every stored run and
             // cannot be changed by callers.
             result.AddParameter("PeriodSettings", new Online.Reporting.GenericReportParameter("MatchEnd"));
-            result.AddParameter("Period", new WelmeRel.Online.Reporting.CustomPeriodParameter(dtPeriodStart, dtPeriodEnd, Online.Reporting.DaysInWeek.Week_Long));
+            result.AddParameter("Period", new WelmeRel.Online.Reporting.CustomPeriodParameter(dtPeriodStart, dtPeriodEnd, Online.Reporting.DaysInWeek.All));
 
             return result;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using Privitix.Serialization;
+using WelmeRel.Reporting.v3.StyleClasses;
 namespace WelmeRel.Reporting.v3
 {
     /// <summary>

@@ -124,7 +124,7 @@ namespace WelmeRel.Reports.Web
                     ReportViewerTypeInstanceReader reader = ReportViewerTypeInstanceReader.GetReader();
                     foreach (ReportViewer rv in reader.GetByApplication(WebContext.Application.ID))
                     {
-                        if (rv.Type == ViewerType.HTML)
+                        if (rv.Type == ViewerType.Html)
                             this.m_listHtmlReports.Add(rv);
                     }
                 }

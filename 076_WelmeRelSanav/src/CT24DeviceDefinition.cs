@@ -90,12 +90,12 @@ namespace WelmeRel.Sanav
             switch (inField.Name)
             {
                 case "SOS":
-                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("SOS", defaultNamespace).Value);
+                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("SOS", defaultNamespace).Value, true);
                     break;
 
                 // The LP signal on this model feeds the shared "Low Battery" field.
                 case "LP":
-                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("Low Battery", defaultNamespace).Value);
+                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("Low Battery", defaultNamespace).Value, true);
                     break;
             }
 

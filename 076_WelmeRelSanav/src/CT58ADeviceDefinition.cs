@@ -84,13 +84,13 @@ namespace WelmeRel.Sanav
             switch (inField.Name)
             {
                 case "SOS":
-                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("SOS", defaultNamespace).Value);
+                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("SOS", defaultNamespace).Value, true);
                     break;
 
                 case "LowBattery":
                     // The default field is named "Low Battery", with a space. This differs from
                     // the device field name.
-                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("Low Battery", defaultNamespace).Value);
+                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("Low Battery", defaultNamespace).Value, true);
                     break;
             }
 

@@ -90,11 +90,11 @@ namespace WelmeRel.Sanav
             switch (inField.Name)
             {
                 case "SOS":
-                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("SOS", defaultNamespace).Value);
+                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("SOS", defaultNamespace).Value, true);
                     break;
 
                 case "LowBattery":
-                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("Low Battery", defaultNamespace).Value);
+                    fieldEntry = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("Low Battery", defaultNamespace).Value, true);
                     break;
             }
 

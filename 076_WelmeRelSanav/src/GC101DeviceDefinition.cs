@@ -90,10 +90,10 @@ namespace WelmeRel.Sanav
 
 
             // Numeric field in volts, unlike the boolean event flags above, and the only one here
-            // passed allowGeoFence true.
+            // passed true.
             field = new MessageField("BatteryVoltage", "",
                 deviceNamespace, typeof(double), Unit.VOLT);
-            props.Add(new DeviceFieldProperty(field, allowGeoFence: true));
+            props.Add(new DeviceFieldProperty(field, true));
 
             return props;
         }

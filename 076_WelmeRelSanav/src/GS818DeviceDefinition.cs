@@ -63,11 +63,11 @@ using WelmeRel.Online.Directory; namespace WelmeRel.Sanav
 #pragma warning disable 219
             MessageField field;
 
-            // Event is a free-text string rather than a flag and, unlike the other flags, allows
-            // geofencing.
+            // Event is a free-text string rather than a flag and, unlike the other flags, passes
+            // true.
             field = new MessageField("Event", "",
                 deviceNamespace, typeof(string), Unit.NONE);
-            props.Add(new DeviceFieldProperty(field, allowGeoFence: true));
+            props.Add(new DeviceFieldProperty(field, true));
 
 
             field = new MessageField("SOS", "SOS", deviceNamespace, typeof(bool),

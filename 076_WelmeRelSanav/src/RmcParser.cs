@@ -12,9 +12,10 @@ namespace WelmeRel.Sanav
 {
     /// <summary>
     /// Accepts a line only if it can be turned into an RMC sentence. The line is wrapped as
-    /// "$...\r\n" and fed to an inner NMEA parser.
+    /// "$...\r\n" and fed to an inner NMEA parser. Lines are cut as OldNmeaParser cuts them, at
+    /// the checksum, so the report fields after it stay in the buffer (ReadBuffer).
     /// </summary>
-    public class RmcParser : Parser
+    public class RmcParser : OldNmeaParser
     {
         Sentence m_rmc = null;
         Parser m_parser = new OldNmeaParser();

@@ -20,6 +20,15 @@ namespace WelmeRel.LanmeRa
         /// Makes the field-count check in Write run only on the first write of a session.
         /// </summary>
         bool m_bGLcheckMade;
+
+        /// <summary>
+        /// Messages run from '+' ("+RESP:", "+BUFF:", "+ACK:", "+GTHBD") to the '$' terminator, or to CR LF
+        /// when no '$' is buffered.
+        /// </summary>
+        public LanmeRaParser()
+            : base(new string[] { "+" }, new string[] { "$", "\r\n" })
+        {
+        }
         
         /// <summary>
         /// Parses the date time as it is defined in the SENSOR manual

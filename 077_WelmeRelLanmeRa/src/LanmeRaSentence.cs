@@ -8,6 +8,15 @@ namespace WelmeRel.LanmeRa
     /// </summary>
     public class LanmeRaSentence : Sentence
     {
+        /// <summary>
+        /// Comma separated fields; the text ends at the '$' terminator (or CR), which is not part of
+        /// the last field.
+        /// </summary>
+        internal LanmeRaSentence(byte[] arrSentence)
+            : base(arrSentence, new char[] { ',' }, new string[] { "$", "\r" })
+        {
+        }
+
         public String IMEI
         {
             get

@@ -127,7 +127,7 @@ namespace WelmeRel.ServerInstall
                     comboBoxDatabases.DropDownStyle = ComboBoxStyle.DropDownList;
                 }
 
-                comboBoxDatabases.DropDownStyle = Authentication == (int)Privitix.Data.SQLServerAuthentication.WindowsAuthentication ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
+                comboBoxDatabases.DropDownStyle = Authentication == (int)Privitix.Diagnostics.eMSSQLServerAuth.eWindowsAuth ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
 
                 // The host list depends on the auth mode, so it is rebuilt after every switch.
                 BindComboBoxHostnames();
@@ -177,7 +177,7 @@ namespace WelmeRel.ServerInstall
             IList<string> localInstances;
             // With Windows auth, only servers whose name starts with this machine's name are
             // offered.
-            if (Authentication == (int)Privitix.Data.SQLServerAuthentication.WindowsAuthentication)
+            if (Authentication == (int)Privitix.Diagnostics.eMSSQLServerAuth.eWindowsAuth)
             {
                 foreach (Privitix.Diagnostics.DatabaseInfo.MsSqlVersionInfo mi in m_servers)
                 {
@@ -339,11 +339,11 @@ namespace WelmeRel.ServerInstall
             {
                 if (this.radioButtonAuthWindows.Checked)
                 {
-                    return (int)Privitix.Data.SQLServerAuthentication.WindowsAuthentication;
+                    return (int)Privitix.Diagnostics.eMSSQLServerAuth.eWindowsAuth;
                 }
                 else if (this.radioButtonAuthSqlServer.Checked)
                 {
-                    return (int)Privitix.Data.SQLServerAuthentication.UsernamePassword;
+                    return (int)Privitix.Diagnostics.eMSSQLServerAuth.eSQLServerAuth;
                 }
                 // Returns 0 when neither button is checked. The setter ignores any value other
                 // than the two known modes.
@@ -351,13 +351,13 @@ namespace WelmeRel.ServerInstall
             }
             set
             {
-                if (value == (int)Privitix.Data.SQLServerAuthentication.WindowsAuthentication)
+                if (value == (int)Privitix.Diagnostics.eMSSQLServerAuth.eWindowsAuth)
                 {
                     this.radioButtonAuthWindows.Checked = true;
                     this.radioButtonAuthSqlServer.Checked = false;
 
                 }
-                else if (value == (int)Privitix.Data.SQLServerAuthentication.UsernamePassword)
+                else if (value == (int)Privitix.Diagnostics.eMSSQLServerAuth.eSQLServerAuth)
                 {
                     this.radioButtonAuthWindows.Checked = false;
                     this.radioButtonAuthSqlServer.Checked = true;
@@ -406,7 +406,7 @@ namespace WelmeRel.ServerInstall
             if (bUseAdvancedMode)
             {
 
-                if (this.Authentication == (int)Privitix.Data.SQLServerAuthentication.WindowsAuthentication)
+                if (this.Authentication == (int)Privitix.Diagnostics.eMSSQLServerAuth.eWindowsAuth)
                 {
                     textBoxDbUser.Enabled = false;
                     textBoxDbUser.Text = string.Empty;
@@ -439,7 +439,7 @@ namespace WelmeRel.ServerInstall
                 comboBoxDatabases.Text = "WelmeRelServer";
             }
 
-            comboBoxDatabases.DropDownStyle = Authentication == (int)Privitix.Data.SQLServerAuthentication.WindowsAuthentication ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
+            comboBoxDatabases.DropDownStyle = Authentication == (int)Privitix.Diagnostics.eMSSQLServerAuth.eWindowsAuth ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
         }
 
         protected override void Dispose(bool disposing)

@@ -388,7 +388,7 @@ namespace WelmeRel.ServerInstall
                     return;
                 }
 
-                Privitix.Util.Sys.DisplayHtmlDoc(doc2);
+                Privitix.Diagnostics.Sys.DisplayHtmlDoc(doc2);
             }
             catch (Exception ex)
             {

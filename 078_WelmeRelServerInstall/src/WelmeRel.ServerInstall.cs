@@ -18,7 +18,7 @@ namespace WelmeRel.ServerInstall
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            installWizard = new Privitix.Util.Windows.Installers.WizardSheet();
+            installWizard = new WizardSheet();
 
             Privitix.Diagnostics.SystemInfo.PrivitixAppInfo? dllInfo = Privitix.Diagnostics.DllInfo.GetWelmeRelServerDllVersion(strProductDirectory);
             if (dllInfo.HasValue)
@@ -40,7 +40,7 @@ namespace WelmeRel.ServerInstall
                 return true;
             }
 
-            using (Privitix.Windows.Forms.NonModalMessageBox nmmb = new Privitix.Windows.Forms.NonModalMessageBox("Installing required Windows IIS Features.."))
+            using (NonModalMessageBox nmmb = new NonModalMessageBox("Installing required Windows IIS Features.."))
             {
                 System.Collections.Generic.List<string> failedFeatures = new List<string>();
                 m_logger.Info("Starting installing required Windows Features");
@@ -68,7 +68,7 @@ namespace WelmeRel.ServerInstall
 
         public void Start()
         {
-            if(Privitix.Util.Sys.IsThisAppAlreadyRunning())
+            if(Privitix.Diagnostics.Sys.IsThisAppAlreadyRunning())
             {
                 MessageBox.Show("You are already running an instance of the WelmeRel Server installer!", "WelmeRel Server Setup");
                 return;
@@ -76,7 +76,7 @@ namespace WelmeRel.ServerInstall
 
 
             m_logger.Info("WelmeRel Server Installer v: {0}", Privitix.Diagnostics.SystemInfo.GetWelmeRelServerInstallerVersion());
-            bool bIsAdmin = Privitix.Util.Sys.IsAdmin();
+            bool bIsAdmin = Privitix.Diagnostics.Sys.IsAdmin();
 
             m_logger.Info("User is Admin = {0}", bIsAdmin);
             m_logger.Info("Windows: {0}, Version: {1}, Edition: {2}, 64-bit?: {3}",
@@ -102,7 +102,7 @@ namespace WelmeRel.ServerInstall
 
                 // Create the wizard and pages
 
-                Privitix.Util.Windows.Installers.WelcomePage welcomePage = new Privitix.Util.Windows.Installers.WelcomePage();
+                WelcomePage welcomePage = new WelcomePage();
 
                 // The admin check runs before the wizard is shown, so a non-admin user never
                 // reaches a page with Next enabled.
@@ -169,7 +169,7 @@ namespace WelmeRel.ServerInstall
                             welcomePage.ActivePanel = ActivePanelMode.InstallNew;
                         }
 
-                        welcomePage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Next, bIsAdmin);
+                        welcomePage.GetWizard().EnableButton(WizardButtons.Next, bIsAdmin);
 
                         string strInstallerPath = Application.StartupPath;
                          
@@ -179,7 +179,7 @@ namespace WelmeRel.ServerInstall
                         if (this.WizardMode == WizardMode.Install && strInstallerPath.Length > 50)
                         {
                             Prerequirements.ShowHelpFile("WizardPathTooLong.html");
-                            welcomePage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Next, false);
+                            welcomePage.GetWizard().EnableButton(WizardButtons.Next, false);
                         }
                 });
 
@@ -193,8 +193,8 @@ namespace WelmeRel.ServerInstall
                         welcomePage.GetWizard().SideStepVisible = true;
                     });
 
-                welcomePage.WizardNext += new Privitix.Windows.Forms.WizardPageEventHandler(
-                    delegate(object sender, Privitix.Windows.Forms.WizardPageEventArgs wizArg)
+                welcomePage.WizardNext += new WizardPageEventHandler(
+                    delegate(object sender, WizardPageEventArgs wizArg)
                     {
                         m_logger.Info("WelcomePage Next click");
                         if (welcomePage.WizardType == WizardMode.Uninstall)
@@ -242,7 +242,7 @@ namespace WelmeRel.ServerInstall
                             {
                                 welcomePage.ShowErrorDialog("Could not load config file. (Make sure you're not running the installer from withing the .zip or from a path with security settings (shared drive?)");
                                 welcomePage.StepDone = false;
-                                welcomePage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Next, false);
+                                welcomePage.GetWizard().EnableButton(WizardButtons.Next, false);
                                 // A template load failure keeps the user on the welcome page with
                                 // Next disabled.
                                 wizArg.Cancel = true;
@@ -276,7 +276,7 @@ namespace WelmeRel.ServerInstall
             if (WizardMode == WizardMode.Uninstall)
             {
                 // Declare the wizard and wizard pages
-                Privitix.Util.Windows.Installers.UninstallPage uninstallPage = new Privitix.Util.Windows.Installers.UninstallPage();
+                UninstallPage uninstallPage = new UninstallPage();
                 InstallStep isUninstaller = new InstallStep();
 
                 installWizard.Pages.Add(uninstallPage);
@@ -286,8 +286,8 @@ namespace WelmeRel.ServerInstall
                         if (InstalledPrivitixAppInfo != null)
                         {
                             uninstallPage.StepDone = false;
-                            uninstallPage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Finish, false);
-                            uninstallPage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Back, false);
+                            uninstallPage.GetWizard().EnableButton(WizardButtons.Finish, false);
+                            uninstallPage.GetWizard().EnableButton(WizardButtons.Back, false);
                             uninstallPage.CheckIISDirs = false;
                             uninstallPage.CheckMonitorService = false;
                             uninstallPage.CheckNMEAService = false;
@@ -528,7 +528,7 @@ namespace WelmeRel.ServerInstall
 
                                             try
                                             {
-                                                string strStartMenu = Privitix.Util.Sys.GetSpecialFolderPath(Privitix.Util.Sys.CSIDL.COMMON_PROGRAMS);
+                                                string strStartMenu = Privitix.Diagnostics.Sys.GetSpecialFolderPath(Privitix.Diagnostics.Sys.CSIDL.COMMON_PROGRAMS);
                                                 string strStartMenuPath = System.IO.Path.Combine(strStartMenu, "WelmeRel Server");
                                                 isUninstaller.RemoveFiles(strStartMenuPath);
                                             }
@@ -552,7 +552,7 @@ namespace WelmeRel.ServerInstall
                                         // Finish is enabled even after an error so the user can
                                         // always leave the wizard. Finish itself is cancelled
                                         // unless StepDone was reached.
-                                        uninstallPage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Finish, true);
+                                        uninstallPage.GetWizard().EnableButton(WizardButtons.Finish, true);
                                         System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = true;
                                     }
 
@@ -595,8 +595,8 @@ namespace WelmeRel.ServerInstall
                         dbSetupPage = GetDatabaseSetupWizardPage(dbSelectPage.SelectedDatabase);
                         if (dbSetupPage != null)
                         {
-                            dbSetupPage.WizardNext += new Privitix.Windows.Forms.WizardPageEventHandler(
-                                delegate(object sender, Privitix.Windows.Forms.WizardPageEventArgs wizArg)
+                            dbSetupPage.WizardNext += new WizardPageEventHandler(
+                                delegate(object sender, WizardPageEventArgs wizArg)
                                 {
                                     DBTestStatus dbTestStatus = TestAndCreateDatabaseSetup(dbSetupPage);
 
@@ -637,8 +637,8 @@ namespace WelmeRel.ServerInstall
 
                                 });
 
-                            dbSetupPage.WizardBack += new Privitix.Windows.Forms.WizardPageEventHandler(
-                                delegate(object sender, Privitix.Windows.Forms.WizardPageEventArgs wizArg)
+                            dbSetupPage.WizardBack += new WizardPageEventHandler(
+                                delegate(object sender, WizardPageEventArgs wizArg)
                                 {
                                     m_logger.Info("Database Setup step BACK Click");
                                     installWizard.NextButtonEnabled = true;
@@ -661,8 +661,8 @@ namespace WelmeRel.ServerInstall
                     });
 
                 // do IIS check, => NEXT on database selection page
-                dbSelectPage.WizardNext += new Privitix.Windows.Forms.WizardPageEventHandler(
-                    delegate(object sender, Privitix.Windows.Forms.WizardPageEventArgs wizArg)
+                dbSelectPage.WizardNext += new WizardPageEventHandler(
+                    delegate(object sender, WizardPageEventArgs wizArg)
                     {
                         m_logger.Info("database selection page NEXT click");
 
@@ -809,7 +809,7 @@ namespace WelmeRel.ServerInstall
 
                         if (!m_bIsAspNetRegistered)
                         {
-                            using (Privitix.Windows.Forms.NonModalMessageBox nmmb = new Privitix.Windows.Forms.NonModalMessageBox("Registering ASP.NET, this might take a while..."))
+                            using (NonModalMessageBox nmmb = new NonModalMessageBox("Registering ASP.NET, this might take a while..."))
                             {
                                 m_logger.Info("Registering ASP.NET");
                                 nmmb.progressBar.Minimum = 1;
@@ -861,8 +861,8 @@ namespace WelmeRel.ServerInstall
 
 
 
-                dbSelectPage.WizardBack += new Privitix.Windows.Forms.WizardPageEventHandler(
-                    delegate(object sender, Privitix.Windows.Forms.WizardPageEventArgs wizArg)
+                dbSelectPage.WizardBack += new WizardPageEventHandler(
+                    delegate(object sender, WizardPageEventArgs wizArg)
                     {
                         m_logger.Info("Database Selection BACK click");
                         installWizard.NextButtonEnabled = true;
@@ -903,15 +903,15 @@ namespace WelmeRel.ServerInstall
                                     }
 
                                     pathSetupPage.GetWizard().EnableButton(
-                                        Privitix.Util.Windows.Installers.WizardButtons.Next,
-                                        Privitix.Util.Sys.ValidateFilePath(pathSetupPage.FilePath));
+                                        WizardButtons.Next,
+                                        Privitix.Diagnostics.Sys.ValidateFilePath(pathSetupPage.FilePath));
                                 });
 
-                            pathSetupPage.WebSites = WelmeRel.ServerInstall.IISUtil.GetIISInterface().GetWebSites();
+                            pathSetupPage.WebSites = new List<Privitix.Diagnostics.IISInfo.WebSite>(WelmeRel.ServerInstall.IISUtil.GetIISInterface().GetWebSites());
                             if (pathSetupPage.WebSites.Count == 0)
                             {
                                 pathSetupPage.Enabled = false;
-                                pathSetupPage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Next, false);
+                                pathSetupPage.GetWizard().EnableButton(WizardButtons.Next, false);
                                 // Without any web site there is nothing to bind the virtual
                                 // directory to. The exception ends up in the dialog of the catch
                                 // below.
@@ -951,8 +951,8 @@ namespace WelmeRel.ServerInstall
                         }
                     });
 
-                pathSetupPage.WizardNext += new Privitix.Windows.Forms.WizardPageEventHandler(
-                    delegate(object sender, Privitix.Windows.Forms.WizardPageEventArgs wizArg)
+                pathSetupPage.WizardNext += new WizardPageEventHandler(
+                    delegate(object sender, WizardPageEventArgs wizArg)
                     {
                         m_strVDirTarget = pathSetupPage.VirtualDirectory;
                         // The virtual directory always ends in "/" after this line, for example
@@ -1023,8 +1023,8 @@ namespace WelmeRel.ServerInstall
 
                     });
 
-                pathSetupPage.WizardBack += new Privitix.Windows.Forms.WizardPageEventHandler(
-                    delegate(object sender, Privitix.Windows.Forms.WizardPageEventArgs wizArg)
+                pathSetupPage.WizardBack += new WizardPageEventHandler(
+                    delegate(object sender, WizardPageEventArgs wizArg)
                     {
                         m_logger.Info("Path Setup Step BACK");
                     });
@@ -1040,7 +1040,7 @@ namespace WelmeRel.ServerInstall
             if (this.WizardMode == WizardMode.Install || this.WizardMode == WizardMode.Upgrade)
             {
                 //====================================================
-                Privitix.Util.Windows.Installers.InstallPage installPage = new Privitix.Util.Windows.Installers.InstallPage();
+                InstallPage installPage = new InstallPage();
                 installWizard.Pages.Add(installPage);
 
                 InstallStep m_ISInstaller = new InstallStep();
@@ -1053,8 +1053,8 @@ namespace WelmeRel.ServerInstall
                     if (!installPage.StepDone)
                     {
                         System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
-                        installPage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Next, false);
-                        installPage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Back, false);
+                        installPage.GetWizard().EnableButton(WizardButtons.Next, false);
+                        installPage.GetWizard().EnableButton(WizardButtons.Back, false);
                         installPage.StepDone = false;
                         installPage.CheckCopyResources = false;
                         installPage.CheckConfigIIS = false;
@@ -1643,8 +1643,8 @@ namespace WelmeRel.ServerInstall
 
                                 // Back and Next are re-enabled only at the end of the worker, so
                                 // the page cannot be left while work is in progress.
-                                installPage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Next, true);
-                                installPage.GetWizard().EnableButton(Privitix.Util.Windows.Installers.WizardButtons.Back, true);
+                                installPage.GetWizard().EnableButton(WizardButtons.Next, true);
+                                installPage.GetWizard().EnableButton(WizardButtons.Back, true);
                                 installPage.StepDone = true;
                                 installPage.LabelDoneVisibility = true;
                             }
@@ -1652,15 +1652,15 @@ namespace WelmeRel.ServerInstall
 
                     }
                 });
-                installPage.WizardNext += new Privitix.Windows.Forms.WizardPageEventHandler(
-                    delegate(object sender, Privitix.Windows.Forms.WizardPageEventArgs wizArg)
+                installPage.WizardNext += new WizardPageEventHandler(
+                    delegate(object sender, WizardPageEventArgs wizArg)
                     {
                         // Next stays blocked until the worker has marked the step done.
                         wizArg.Cancel = !installPage.StepDone;
                         m_logger.Info("File installer Step NEXT");
                     });
-                installPage.WizardBack += new Privitix.Windows.Forms.WizardPageEventHandler(
-                delegate(object sender, Privitix.Windows.Forms.WizardPageEventArgs wizArg)
+                installPage.WizardBack += new WizardPageEventHandler(
+                delegate(object sender, WizardPageEventArgs wizArg)
                 {
                     // Going back undoes the install. Navigation is cancelled here and performed by
                     // the worker once services, directories and files are removed.
@@ -1778,7 +1778,7 @@ namespace WelmeRel.ServerInstall
 
             if (WizardMode == WizardMode.Install || WizardMode == WizardMode.Upgrade)
             {
-                Privitix.Util.Windows.Installers.CompletePage complete = new Privitix.Util.Windows.Installers.CompletePage();
+                CompletePage complete = new CompletePage();
                 installWizard.Pages.Add(complete);
 
                 complete.SetActive += new System.ComponentModel.CancelEventHandler(
@@ -1853,7 +1853,7 @@ namespace WelmeRel.ServerInstall
                     }
 
                     m_logger.Info("Setup URL = {0}", complete.StartURL);
-                    string strStartMenu = Privitix.Util.Sys.GetSpecialFolderPath(Privitix.Util.Sys.CSIDL.COMMON_PROGRAMS);
+                    string strStartMenu = Privitix.Diagnostics.Sys.GetSpecialFolderPath(Privitix.Diagnostics.Sys.CSIDL.COMMON_PROGRAMS);
                     string strStartMenuPath = System.IO.Path.Combine(strStartMenu, "WelmeRel Server");
 
                     // Old Start menu entries are removed first, so shortcuts from an earlier
@@ -1888,20 +1888,20 @@ namespace WelmeRel.ServerInstall
                 });
 
                 complete.LinkClick += new EventHandler(
-                    (object sender, EventArgs e) => Privitix.Util.Sys.DisplayHtmlDoc(complete.StartURL)
+                    (object sender, EventArgs e) => Privitix.Diagnostics.Sys.DisplayHtmlDoc(complete.StartURL)
                     );
 
                 complete.WizardFinish += new System.ComponentModel.CancelEventHandler(
                 delegate(object sender, System.ComponentModel.CancelEventArgs cArg)
                 {
                     m_logger.Info("Complete step FINISH");
-                    Privitix.Util.Sys.DisplayHtmlDoc(complete.StartURL);
+                    Privitix.Diagnostics.Sys.DisplayHtmlDoc(complete.StartURL);
                 });
 
             
 
-                complete.WizardBack += new Privitix.Windows.Forms.WizardPageEventHandler(
-                    delegate(object sender, Privitix.Windows.Forms.WizardPageEventArgs wizArg)
+                complete.WizardBack += new WizardPageEventHandler(
+                    delegate(object sender, WizardPageEventArgs wizArg)
                     {
                         m_logger.Info("Complete step BACK");
                         
@@ -2557,7 +2557,7 @@ namespace WelmeRel.ServerInstall
         Privitix.IO.ConfigurationFile m_wcConfig;
         Privitix.IO.ConfigurationFile m_serviceConfig;
         
-        Privitix.Util.Windows.Installers.WizardSheet installWizard;
+        WizardSheet installWizard;
         Version version;
 
         System.Nullable<Privitix.Diagnostics.SystemInfo.PrivitixAppInfo> appInfo;

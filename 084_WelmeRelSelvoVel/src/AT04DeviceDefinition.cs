@@ -11,6 +11,7 @@ namespace WelmeRel.SelvoVel
     using WelmeRel.Online;
     using WelmeRel.Online.Command;
     using WelmeRel.Online.Directory;
+    using Unit = Privitix.Unit;
 
 
     /// <summary>

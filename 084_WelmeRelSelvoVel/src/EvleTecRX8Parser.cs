@@ -12,7 +12,7 @@ namespace WelmeRel.SelvoVel
     public class EvleTecRX8Parser : Parser
     {
         private string m_strIMEI;
-        private List<Sentence> m_lstSen;
+        private List<Sentence> m_lstSen = new List<Sentence>();
         
         public static double ParseCoordinate(string strField)
         {

@@ -73,7 +73,7 @@ namespace WelmeRel.SelvoVel
 
             // One variable is reused for every field; each field is added to the list before the
             // variable is overwritten.
-            MessageField field = null;
+            MessageField field;
 
             // Field names are the keys the parsed messages use, so renaming one breaks the link to
             // values already recorded under it.

@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 
 using Privitix.Reflection;
 using Privitix.Message;
+using Unit = Privitix.Unit;
 using Privitix.Serialization;
 using Privitix.DAO;
 
@@ -90,50 +91,50 @@ namespace WelmeRel.SelvoVel
 			// Every field is added with the flag true; the field names are the keys parsed data
 			// and stored rows are matched by, so renaming one needs an upgrade step like the one
 			// below.
-			MessageField fieldHDOP = new MessageField("HDOP", "", deviceNamespace, typeof(double), Unit.Unit.NONE);
+			MessageField fieldHDOP = new MessageField("HDOP", "", deviceNamespace, typeof(double), Unit.NONE);
 			listEntries.Add(new DeviceFieldProperty(fieldHDOP, true));
-			MessageField fieldSatellites = new MessageField("SatelliteCount", "", deviceNamespace, typeof(double), Unit.Unit.NONE);
+			MessageField fieldSatellites = new MessageField("SatelliteCount", "", deviceNamespace, typeof(double), Unit.NONE);
 			listEntries.Add(new DeviceFieldProperty(fieldSatellites, true));
 
-			MessageField fieldInput1 = new MessageField("IN1", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldInput1 = new MessageField("IN1", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldInput1, true));
-			MessageField fieldInput2 = new MessageField("IN2", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldInput2 = new MessageField("IN2", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldInput2, true));
-			MessageField fieldInput3 = new MessageField("IN3", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldInput3 = new MessageField("IN3", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldInput3, true));
-			MessageField fieldInput4 = new MessageField("IN4", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldInput4 = new MessageField("IN4", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldInput4, true));
-			MessageField fieldInput5 = new MessageField("IN5", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldInput5 = new MessageField("IN5", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldInput5, true));
 
-			MessageField fieldOutput1 = new MessageField("OUT1", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldOutput1 = new MessageField("OUT1", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldOutput1, true));
-			MessageField fieldOutput2 = new MessageField("OUT2", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldOutput2 = new MessageField("OUT2", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldOutput2, true));
-			MessageField fieldOutput3 = new MessageField("OUT3", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldOutput3 = new MessageField("OUT3", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldOutput3, true));
-			MessageField fieldOutput4 = new MessageField("OUT4", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldOutput4 = new MessageField("OUT4", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldOutput4, true));
-			MessageField fieldOutput5 = new MessageField("OUT5", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldOutput5 = new MessageField("OUT5", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldOutput5, true));
-			MessageField fieldOutput6 = new MessageField("OUT6", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldOutput6 = new MessageField("OUT6", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldOutput6, true));
 
-			MessageField fieldRoaming = new MessageField("Roaming", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldRoaming = new MessageField("Roaming", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldRoaming, true));
 
-			MessageField fieldBatteryLow = new MessageField("BatteryLow", "Battery low", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldBatteryLow = new MessageField("BatteryLow", "Battery low", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldBatteryLow, true));
-			MessageField fieldExtVoltage = new MessageField("ExternalVoltage", "", deviceNamespace, typeof(double), Unit.Unit.VOLT);
+			MessageField fieldExtVoltage = new MessageField("ExternalVoltage", "", deviceNamespace, typeof(double), Unit.VOLT);
 			listEntries.Add(new DeviceFieldProperty(fieldExtVoltage, true));
-			MessageField fieldBatteryVoltage = new MessageField("BatteryVoltage", "", deviceNamespace, typeof(double), Unit.Unit.VOLT);
+			MessageField fieldBatteryVoltage = new MessageField("BatteryVoltage", "", deviceNamespace, typeof(double), Unit.VOLT);
 			listEntries.Add(new DeviceFieldProperty(fieldBatteryVoltage, true));
 			// Holds a percentage, so the unit is NONE and "%" is carried in the second argument
 			// instead.
-			MessageField fieldBatteryLevel = new MessageField("BatteryLevel", "%", deviceNamespace, typeof(double), Unit.Unit.NONE);
+			MessageField fieldBatteryLevel = new MessageField("BatteryLevel", "%", deviceNamespace, typeof(double), Unit.NONE);
 			listEntries.Add(new DeviceFieldProperty(fieldBatteryLevel, true));
 
-			MessageField fieldOdometer = new MessageField("OdometerAcc", "", deviceNamespace, typeof(double), Unit.Unit.METER);
+			MessageField fieldOdometer = new MessageField("OdometerAcc", "", deviceNamespace, typeof(double), Unit.METER);
 			listEntries.Add(new DeviceFieldProperty(fieldOdometer, true));
 
 
@@ -141,34 +142,34 @@ namespace WelmeRel.SelvoVel
 			// _BatteryLevel.
 			foreach (string name in OneWireVariables)
 			{
-				listEntries.Add(new DeviceFieldProperty(new MessageField(name + "_ID", "", deviceNamespace, typeof(string), Unit.Unit.NONE), true));
-				listEntries.Add(new DeviceFieldProperty(new MessageField(name + "_Status", "", deviceNamespace, typeof(double), Unit.Unit.NONE), true));
-				listEntries.Add(new DeviceFieldProperty(new MessageField(name + "_Pressure", "", deviceNamespace, typeof(double), Unit.Unit.PASCAL), true));
-				listEntries.Add(new DeviceFieldProperty(new MessageField(name + "_Temp", "", deviceNamespace, typeof(double), Unit.Unit.CELCIUS), true));
+				listEntries.Add(new DeviceFieldProperty(new MessageField(name + "_ID", "", deviceNamespace, typeof(string), Unit.NONE), true));
+				listEntries.Add(new DeviceFieldProperty(new MessageField(name + "_Status", "", deviceNamespace, typeof(double), Unit.NONE), true));
+				listEntries.Add(new DeviceFieldProperty(new MessageField(name + "_Pressure", "", deviceNamespace, typeof(double), Unit.PASCAL), true));
+				listEntries.Add(new DeviceFieldProperty(new MessageField(name + "_Temp", "", deviceNamespace, typeof(double), Unit.CELCIUS), true));
 				// The tyre battery level is stored in volts, unlike the device BatteryLevel above.
-				listEntries.Add(new DeviceFieldProperty(new MessageField(name + "_BatteryLevel", "", deviceNamespace, typeof(double), Unit.Unit.VOLT), true));
+				listEntries.Add(new DeviceFieldProperty(new MessageField(name + "_BatteryLevel", "", deviceNamespace, typeof(double), Unit.VOLT), true));
 			}
-			listEntries.Add(new DeviceFieldProperty(new MessageField("IButton", "", deviceNamespace, typeof(string), Unit.Unit.NONE), true));
+			listEntries.Add(new DeviceFieldProperty(new MessageField("IButton", "", deviceNamespace, typeof(string), Unit.NONE), true));
 
-			MessageField fieldSuddenAcceleration = new MessageField("SuddenAcceleration", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldSuddenAcceleration = new MessageField("SuddenAcceleration", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldSuddenAcceleration, true));
-			MessageField fieldHarshBraking = new MessageField("HarshBraking", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldHarshBraking = new MessageField("HarshBraking", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldHarshBraking, true));
-			MessageField fieldGForce = new MessageField("GForce", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldGForce = new MessageField("GForce", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldGForce, true));
-			MessageField fieldHarshTurnRight = new MessageField("HarshTurnRight", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldHarshTurnRight = new MessageField("HarshTurnRight", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldHarshTurnRight, true));
-			MessageField fieldHarshTurnLeft = new MessageField("HarshTurnLeft", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldHarshTurnLeft = new MessageField("HarshTurnLeft", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldHarshTurnLeft, true));
-			MessageField fieldSpeedLimitAlert = new MessageField("SpeedLimitAlert", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldSpeedLimitAlert = new MessageField("SpeedLimitAlert", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldSpeedLimitAlert, true));
-			MessageField fieldOsnlineMode = new MessageField("OnlineMode", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldOsnlineMode = new MessageField("OnlineMode", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldOsnlineMode, true));
-			MessageField fieldGsmLowSignal = new MessageField("GsmLowSignal", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldGsmLowSignal = new MessageField("GsmLowSignal", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldGsmLowSignal, true));
-			MessageField fieldGsmNoSignal = new MessageField("GsmNoSignal", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldGsmNoSignal = new MessageField("GsmNoSignal", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldGsmNoSignal, true));
-			MessageField fieldGsmNoNetworkService = new MessageField("GsmNoNetworkService", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldGsmNoNetworkService = new MessageField("GsmNoNetworkService", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldGsmNoNetworkService, true));
 
 		}

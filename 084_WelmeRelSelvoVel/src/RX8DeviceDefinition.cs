@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 
 using Privitix.Reflection;
 using Privitix.Message;
+using Unit = Privitix.Unit;
 using Privitix.Serialization;
 
 using WelmeRel.Online.Directory;
@@ -46,45 +47,45 @@ namespace WelmeRel.SelvoVel
 		protected override void InstallMessageFields(MessageNamespace deviceNamespace, List<DeviceFieldProperty> listEntries)
 		{
 
-			MessageField fieldHDOP = new MessageField("HDOP", "", deviceNamespace, typeof(double), Unit.Unit.NONE);
+			MessageField fieldHDOP = new MessageField("HDOP", "", deviceNamespace, typeof(double), Unit.NONE);
 			listEntries.Add(new DeviceFieldProperty(fieldHDOP, true));
-			MessageField fieldSatellites = new MessageField("SatelliteCount", "", deviceNamespace, typeof(double), Unit.Unit.NONE);
+			MessageField fieldSatellites = new MessageField("SatelliteCount", "", deviceNamespace, typeof(double), Unit.NONE);
 			listEntries.Add(new DeviceFieldProperty(fieldSatellites, true));
 
-			MessageField fieldInput1 = new MessageField("IN1", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldInput1 = new MessageField("IN1", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldInput1, true));
-			MessageField fieldInput2 = new MessageField("IN2", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldInput2 = new MessageField("IN2", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldInput2, true));
 
-			MessageField fieldOutput1 = new MessageField("OUT1", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldOutput1 = new MessageField("OUT1", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldOutput1, true));
-			MessageField fieldOutput2 = new MessageField("OUT2", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldOutput2 = new MessageField("OUT2", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldOutput2, true));
 
-			MessageField fieldRoaming = new MessageField("Roaming", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldRoaming = new MessageField("Roaming", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldRoaming, true));
 
-			MessageField fieldBatteryLow = new MessageField("BatteryLow", "Battery low", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldBatteryLow = new MessageField("BatteryLow", "Battery low", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldBatteryLow, true));
-			MessageField fieldExtVoltage = new MessageField("ExternalVoltage", "", deviceNamespace, typeof(double), Unit.Unit.VOLT);
+			MessageField fieldExtVoltage = new MessageField("ExternalVoltage", "", deviceNamespace, typeof(double), Unit.VOLT);
 			listEntries.Add(new DeviceFieldProperty(fieldExtVoltage, true));
-			MessageField fieldBatteryVoltage = new MessageField("BatteryVoltage", "", deviceNamespace, typeof(double), Unit.Unit.VOLT);
+			MessageField fieldBatteryVoltage = new MessageField("BatteryVoltage", "", deviceNamespace, typeof(double), Unit.VOLT);
 			listEntries.Add(new DeviceFieldProperty(fieldBatteryVoltage, true));
 
-			MessageField fieldOdometer = new MessageField("OdometerAcc", "", deviceNamespace, typeof(double), Unit.Unit.METER);
+			MessageField fieldOdometer = new MessageField("OdometerAcc", "", deviceNamespace, typeof(double), Unit.METER);
 			listEntries.Add(new DeviceFieldProperty(fieldOdometer, true));
 
-			listEntries.Add(new DeviceFieldProperty(new MessageField("IButton", "", deviceNamespace, typeof(string), Unit.Unit.NONE), true));
+			listEntries.Add(new DeviceFieldProperty(new MessageField("IButton", "", deviceNamespace, typeof(string), Unit.NONE), true));
 			// Only this model has the iButton connected flag alongside the iButton value.
-			listEntries.Add(new DeviceFieldProperty(new MessageField("IButton_Connected", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN), true));
+			listEntries.Add(new DeviceFieldProperty(new MessageField("IButton_Connected", "", deviceNamespace, typeof(bool), Unit.BOOLEAN), true));
 
-			MessageField fieldSuddenAcceleration = new MessageField("SuddenAcceleration", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldSuddenAcceleration = new MessageField("SuddenAcceleration", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldSuddenAcceleration, true));
-			MessageField fieldSpeedLimitAlert = new MessageField("SpeedLimitAlert", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldSpeedLimitAlert = new MessageField("SpeedLimitAlert", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldSpeedLimitAlert, true));
-			MessageField fieldHarshBraking = new MessageField("HarshBraking", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldHarshBraking = new MessageField("HarshBraking", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldHarshBraking, true));
-			MessageField fieldGForce = new MessageField("GForce", "", deviceNamespace, typeof(bool), Unit.Unit.BOOLEAN);
+			MessageField fieldGForce = new MessageField("GForce", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldGForce, true));
 		}
 

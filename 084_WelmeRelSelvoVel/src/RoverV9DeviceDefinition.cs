@@ -72,7 +72,7 @@ namespace WelmeRel.SelvoVel
 
             // One variable is reused for each field; each is added to the list before the next
             // assignment.
-            MessageField field = null;
+            MessageField field;
 
             // Field names are the keys the parsed messages use, so renaming one breaks the link to
             // values already recorded under it.

@@ -37,7 +37,7 @@ namespace WelmeRel.SelvoVel
 				IMEI? imei;
 				// The IMEI is set only if the first comma field parses; otherwise the record
 				// carries no IMEI.
-				if( IMEI.TryParse( arrParts[0], out imei ) )
+				if( WelmeRel.Online.Directory.IMEI.TryParse( arrParts[0], out imei ) )
 				{
 					SetIMEI( imei.Value.ToString() );
 				}

@@ -9,6 +9,7 @@ namespace WelmeRel.SelvoVel
     using WelmeRel.Online;
     using WelmeRel.Online.Command;
     using WelmeRel.Online.Directory;
+    using Unit = Privitix.Unit;
 
     /// <summary>
     /// Standard SelvoVel device representation in Gate Tool.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Privitix.Buffer;
 using Privitix.Message;
+using Unit = Privitix.Unit;
 
 using WelmeRel.Online.Directory;
 

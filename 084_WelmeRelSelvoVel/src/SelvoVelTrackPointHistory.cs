@@ -52,7 +52,7 @@ namespace WelmeRel.SelvoVel
 
                 string strIMEI = parts[0];
                 IMEI? imei;
-                if (IMEI.TryParse(strIMEI, out imei))
+                if (WelmeRel.Online.Directory.IMEI.TryParse(strIMEI, out imei))
                 {
                     SetIMEI(parts[0]);                                       
                 }

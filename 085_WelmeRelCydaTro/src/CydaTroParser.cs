@@ -6,6 +6,15 @@ namespace WelmeRel.CydaTro
     public class CydaTroParser : Parser
     {
         /// <summary>
+        /// Report format set on the units (site setting "Format" of the CydaTro namespace).
+        /// </summary>
+        public enum CydaTroFormat
+        {
+            Ascii = 0,
+            Binary = 1
+        }
+
+        /// <summary>
         /// Expects yyyyMMddHHmmss in UTC, for example 20240305070809. Bad input is rethrown as
         /// NmeaParserException.
         /// </summary>

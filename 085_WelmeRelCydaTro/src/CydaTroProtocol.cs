@@ -54,7 +54,7 @@
       public override void TranslateFromDevice(Privitix.Message.ProviderMessage msg)
       {
         // SMS traffic is identified by the sender's number before any content is parsed.
-        NmeaConnection.Login("MSISDN", msg.ClientAddress);
+        NmeaConnection.Login("MSISDN", msg.ClientAddress, null);
       
         // Check if this message is an SmsReport
         if (CydaTroSmsReport.IsSmsReport(msg.Message))
@@ -130,7 +130,7 @@
             _bUseAsciiParser = false;
             _bUseBinaryParser = false;
             IridiumReport iRep = new IridiumReport(arrData);
-            NmeaConnection.Login("imei", iRep.IMEI);
+            NmeaConnection.Login("imei", iRep.IMEI, null);
             ToWelmeRel(iRep.TrackPoint, iRep.Status);
           }
         }
@@ -616,12 +616,12 @@
           {
             // A failed login with the ID as sent is retried with the full IMEI found by partial
             // lookup.
-            NmeaConnection.Login("IMEI", strPartialImei);
+            NmeaConnection.Login("IMEI", strPartialImei, null);
           }
           catch(Exception)
           {
             _FindFullImei(strPartialImei);
-            NmeaConnection.Login("IMEI", _devAuth.IMEI);
+            NmeaConnection.Login("IMEI", _devAuth.IMEI, null);
           }
 
           // If there was a TCP connection established, find a new client for it. E.g. TCP, UDP

@@ -8,7 +8,6 @@ using Privitix.Nmea;
 using Privitix.Reflection;
 using Privitix.Directory;
 using Privitix.DAO;
-using WelmeRel.Directory;
 using WelmeRel.Online;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Directory;

@@ -9,7 +9,6 @@ using NLog;
 using Privitix.Nmea;
 using Privitix.Reflection;
 using Privitix.Directory;
-using WelmeRel.Directory;
 using WelmeRel.Online;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Directory;

@@ -33,6 +33,48 @@ namespace WelmeRel.Terminal
             return list;
         }
 
+        /// <summary>
+        /// Returns the latest messages of a terminal session (strType "TerminalSessionID") or of the
+        /// current session of a device (strType "DeviceID") with a time stamp after dtLastUpdate.
+        /// </summary>
+        public static IEnumerable<TerminalMessageBag> GetMessageList(long lngID, string strType, DateTime dtLastUpdate)
+        {
+            // client must supply time in UTC
+            dtLastUpdate = dtLastUpdate.ToUniversalTime();
+
+            List<TerminalMessageBag> list = new List<TerminalMessageBag>();
+            SelectTerminalMessagesCmdBuilder findCmd = new SelectTerminalMessagesCmdBuilder(lngID, strType);
+            GenericCmd resultCmd = m_SendCommand(findCmd);
+            TableCmdBuilder tblOut = new TableCmdBuilder(resultCmd);
+            foreach (FRROW row in tblOut.GetRows())
+            {
+                TerminalMessageBag bag = new TerminalMessageBag(row);
+                if (bag.TimeStamp > dtLastUpdate)
+                    list.Add(bag);
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Sends raw data to a terminal session (strType "TerminalSessionID") or to a device (any
+        /// other type; lngID is then the device ID) over the given transport.
+        /// </summary>
+        public static void SendMessage(long lngID, string strType, string strTransport, string strData)
+        {
+            if (strType == "TerminalSessionID")
+                m_SendCommand(new SendRawDataCmdBuilder(lngID, strTransport, strData));
+            else
+                m_SendCommand(new SendRawDataCmdBuilder((int)lngID, strTransport, strData));
+        }
+
+        /// <summary>
+        /// Closes every connection of the terminal session.
+        /// </summary>
+        public static void DisconnectTerminalSession(long lngID)
+        {
+            m_SendCommand(new DisconnectTerminalSessionCmdBuilder(lngID));
+        }
+
         private static GenericCmd m_SendCommand(FRCMD cmd)
         {
             // Falls back to localhost and port 30175 when the settings are missing or the port is

@@ -28,11 +28,11 @@ namespace WelmeRel.Terminal.Cleanup
         }
 
         /// <summary>
-        /// DateLess period spec; the cutoff comes from PeriodDateTime.
+        /// All periods (days to years); the cutoff comes from PeriodDateTime.
         /// </summary>
         public override CleanupProvider.TimeSpanSpec TimeSpan
         {
-            get { return TimeSpanSpec.DateLess; }
+            get { return TimeSpanSpec.All; }
         }
 
         #endregion Properties

@@ -494,6 +494,47 @@ namespace WelmeRel.Terminal.Profiler
         
         public FlushList(){}
 
+        /// <summary>
+        /// Rebuilds the list from the reply of _TerminalProfileFlushItems, whose sentences are the
+        /// ones ToNmeaSentenceList writes: a count before each group of rows, then the rows of the
+        /// flushes, of the channels per flush and of the results per channel.
+        /// </summary>
+        public FlushList(Privitix.Nmea.Command.GenericCmd response)
+        {
+            int iIndex = 0;
+            Sentence sentence;
+            // The rows follow the reply sentence (and its route, if any), starting at FlushCount.
+            while ((sentence = response.ToSentence(iIndex)) != null && !(FRVAL.IsFRVAL(sentence) && new FRVAL(sentence).IsName("FlushCount")))
+                iIndex++;
+            if (sentence == null)
+                return;
+
+            int iFlushCount = int.Parse(new FRVAL(response.ToSentence(iIndex++)).Value);
+            for (int i = 0; i < iFlushCount; i++)
+            {
+                FRROW flushRow = new FRROW(response.ToSentence(iIndex++));
+                Flush flush = new Flush(new DateTime(long.Parse(flushRow.GetField(0)), DateTimeKind.Utc), new DateTime(long.Parse(flushRow.GetField(1)), DateTimeKind.Utc), bool.Parse(flushRow.GetField(2)));
+
+                int iChannelCount = int.Parse(new FRVAL(response.ToSentence(iIndex++)).Value);
+                for (int ii = 0; ii < iChannelCount; ii++)
+                {
+                    FRROW channelRow = new FRROW(response.ToSentence(iIndex++));
+                    CalcChannelBag channel = new CalcChannelBag(channelRow.GetField(0), double.Parse(channelRow.GetField(1)), int.Parse(channelRow.GetField(2)),
+                        new DateTime(long.Parse(channelRow.GetField(3)), DateTimeKind.Utc), new DateTime(long.Parse(channelRow.GetField(4)), DateTimeKind.Utc));
+
+                    int iResultCount = int.Parse(new FRVAL(response.ToSentence(iIndex++)).Value);
+                    for (int iii = 0; iii < iResultCount; iii++)
+                    {
+                        FRROW resultRow = new FRROW(response.ToSentence(iIndex++));
+                        channel.AppendResult(new CalcChannelBag.LabelResultBag(resultRow.GetField(0), int.Parse(resultRow.GetField(1)), double.Parse(resultRow.GetField(2)),
+                            double.Parse(resultRow.GetField(3)), double.Parse(resultRow.GetField(4)), DateTime.Parse(resultRow.GetField(5)), channel));
+                    }
+                    flush.Add(channel);
+                }
+                m_lstFlush.Add(flush);
+            }
+        }
+
         void RemoveOldData()
         {
             DateTime dtNow = DateTime.UtcNow;

@@ -112,7 +112,7 @@ namespace WelmeRel.Terminal.Service
 
             // The queue is read directly through the reader, not through the terminal server, so
             // it reflects stored queue entries for iDeviceID.
-            List<CmdQueueItem> oList = oReader.GetQueueListByDevice(iDeviceID);
+            IEnumerable<CmdQueueItemBag> oList = oReader.GetQueueListByDevice(iDeviceID);
 
             return new SerializationWrapper(oList, "queue");
         }
@@ -135,7 +135,7 @@ namespace WelmeRel.Terminal.Service
             ProviderMessageReader oReader = new ProviderMessageReader();
             // SMS queue entries come from the provider message store, keyed by the same device id
             // as the command queue.
-            List<ProviderMessage> list = oReader.GetQueueListByDevice(iDeviceID);
+            IEnumerable<ProviderMessageBag> list = oReader.GetQueueListByDevice(iDeviceID);
 
             return new SerializationWrapper(list, "queue");
         }

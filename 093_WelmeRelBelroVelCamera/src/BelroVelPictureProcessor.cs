@@ -2,6 +2,8 @@
 
 using System;
 using WelmeRel.Online.Net;
+using WelmeRel.Camera;
+using WelmeRel_Shared;
 using Privitix.Nmea;
 using NLog;
 using WelmeRel.BelroVel.Camera;
@@ -53,6 +55,10 @@ namespace WelmeRel.BelroVel.Camera
                     if (base.PoolLogin(arrData, picBase.IMEI))
                         return bPicturePacket;
                 }
+
+                // The parser also returns the text reports of the stream; only picture chunks are stored.
+                if (picBase == null)
+                    continue;
 
                 try
                 {

@@ -1,5 +1,7 @@
 using System;
 using WelmeRel.Online.Net;
+using WelmeRel.Camera;
+using WelmeRel_Shared;
 using Privitix.Nmea;
 using NLog;
 using WelmeRel.BelroVel.Camera;
@@ -46,12 +48,12 @@ namespace WelmeRel.BelroVel.Camera
                 // existing.
                 if (pictureReport.PictureNumber == 1)
                 {
-                    sp.NewPicture(NmeaConnection.GateUser.ID, strPictureID,
-                        pictureReport.TrackPoint.UTC, pictureReport.TrackPoint, pictureReport.TotalPackets, -1);
+                    sp.NewPicture(strPictureID, NmeaConnection.Device.ID,
+                        pictureReport.TrackPoint.UTC, null, pictureReport.TotalPackets, -1, null);
                 }
 
                 // Every chunk, including the first, stores its data under its chunk number.
-                sp.SavePictureData(NmeaConnection.GateUser.ID, strPictureID,
+                sp.SavePictureData(strPictureID, NmeaConnection.Device.ID,
                     pictureReport.PictureNumber, pictureReport.PictureData);
             }
             catch(Exception ex)

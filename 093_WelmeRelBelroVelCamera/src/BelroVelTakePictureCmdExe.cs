@@ -11,6 +11,7 @@ using Privitix.Nmea;
 using WelmeRel.Tracks;
 using Privitix.Geo;
 using WelmeRel.Online.Net;
+using WelmeRel.Camera;
 
 #endregion
 

@@ -66,7 +66,7 @@ namespace WelmeRel.WebServiceScript
             get { return m_strBody; }
         }
 
-        [CustomEditorInputElement(EditorInputElement.TextBox)]
+        [CustomEditorInputElement(EditorInputElement.Input)]
         [EditorDescription("Request query string.")]
         public string query
         {

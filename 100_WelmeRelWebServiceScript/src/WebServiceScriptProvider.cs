@@ -13,6 +13,7 @@ using System.Web;
 using NLog;
 using WelmeRel.Online.Scripting;
 using WelmeRel.Online.ApplicationConsole;
+using ScriptLogger = WelmeRel.Online.Scripting.ScriptLogger;
 
 namespace WelmeRel.WebServiceScript
 {
@@ -122,9 +123,9 @@ namespace WelmeRel.WebServiceScript
                             WebServiceScriptAuth auth = new WebServiceScriptAuthBasic(bag.ApplicationID, context.Request.RemoteEndPoint.Address.ToString());
 
                             WebServiceScriptEvaluator evaluator = new WebServiceScriptEvaluator();
-                            evaluator.SetScriptLogger(
+                            evaluator.SetScriptLogger(new IScriptLogger[] {
                                 fileScriptLogger,
-                                consoleLogger);
+                                consoleLogger });
 
                             evaluator.Run(bag, requestExposable, auth);
 

@@ -20,7 +20,7 @@ namespace WelmeRel.VelvoTro
 
 		public override void TranslateFromDevice(ProviderMessage msg)
 		{
-			NmeaConnection.Login("msisdn", msg.ClientAddress);
+			NmeaConnection.Login("msisdn", msg.ClientAddress, null);
 			ProcessPendingCommand(msg.Message);
 		}
 
@@ -42,7 +42,7 @@ namespace WelmeRel.VelvoTro
 							Device dev = new Device();
 							dev.LoadByIMEI(msg.UnitID);
 
-							NmeaConnection.Login("imei", msg.UnitID);
+							NmeaConnection.Login("imei", msg.UnitID, null);
 						}
 						catch (Exception)
 						{
@@ -51,7 +51,7 @@ namespace WelmeRel.VelvoTro
 					}
 					else
 					{
-						NmeaConnection.Login("imei", msg.UnitID);
+						NmeaConnection.Login("imei", msg.UnitID, null);
 					}
 				}
 

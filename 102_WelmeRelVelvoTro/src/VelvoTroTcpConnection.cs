@@ -25,7 +25,7 @@ namespace WelmeRel.VelvoTro
 		{
 			byte[] arrMsg = VelvoTroProtocol.WrapData(arrData, m_iSeqNum);
 			if (arrData.Length != arrMsg.Length)
-				((NmeaConnection)this).TriggerRawDataToDevice(arrMsg);
+				TriggerRawDataToDevice(arrMsg);
 			base.DoProtocolToDevice(arrMsg);
 
 			m_iSeqNum++;

@@ -598,9 +598,9 @@ namespace WelmeRel.Deploy
 
                 try
                 {
-                    // Pool threads have no database context, so a Deploy round trip is started
+                    // Pool threads have no database context, so a Local round trip is started
                     // here and ended in the inner finally; failure to reserve one is caught below.
-                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.Deploy);
+                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.Local);
                     try
                     {
                         DAOFactory.BlockRoundTrip = false;

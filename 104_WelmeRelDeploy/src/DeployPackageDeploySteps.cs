@@ -1,4 +1,4 @@
-using Privitix.Serialization.Xml;
+using static Privitix.Serialization.Xml;
 using System;
 using System.Collections.Generic;
 using Privitix.Serialization;

@@ -1,5 +1,5 @@
 using Privitix.IO;
-using Privitix.Serialization.Xml;
+using static Privitix.Serialization.Xml;
 using System;
 using System.Text;
 using System.Xml;

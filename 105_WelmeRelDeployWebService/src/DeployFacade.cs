@@ -24,6 +24,7 @@ using Privitix.Configuration;
 using Privitix.License;
 using WelmeRel.Online.Configuration;
 using WelmeRel.Online.License;
+using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 
 namespace WelmeRel.Deploy.Web.Service
 {
@@ -1142,9 +1143,9 @@ namespace WelmeRel.Deploy.Web.Service
                     // Enum.Parse throws on an unknown status text. That exception is caught below
                     // and reported as a queue-status failure, not as "no pending command".
                     DeliveryStatus deliveryStatus = (DeliveryStatus)Enum.Parse(typeof(DeliveryStatus), strDeliveryStatus);
-                    // Only Pending and InProgress block a new command. Any other status lets the
+                    // Only Pending and Queued block a new command. Any other status lets the
                     // next install, upgrade or download be queued.
-                    if (deliveryStatus == DeliveryStatus.Pending || deliveryStatus == DeliveryStatus.InProgress)
+                    if (deliveryStatus == DeliveryStatus.Pending || deliveryStatus == DeliveryStatus.Queued)
                     {
                         hasPendingCommand = true;
                     }

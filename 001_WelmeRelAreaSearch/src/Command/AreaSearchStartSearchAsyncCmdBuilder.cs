@@ -1,4 +1,3 @@
-using Privitix.Nmea.Parser;
 using Privitix.Nmea;
 using System.Collections.Generic;
 
@@ -11,7 +10,7 @@ namespace WelmeRel.AreaSearch.Command
         /// sentences in order.
         /// </summary>
         public AreaSearchStartSearchAsyncCmdBuilder(Privitix.Nmea.ROUTE route, ICollection<Sentence> sentences) : 
-            base(null, "_AreaSearchStartSearchAsync", Privitix.Nmea.ParameterType.REQUEST)
+            base(null, "_AreaSearchStartSearchAsync", Privitix.Nmea.ParameterType.Nmea)
         {
             SetRoute(route);
 

@@ -19,6 +19,7 @@ using WelmeRel.AreaSearch.Security;
 
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.Directory;
+using View = WelmeRel.Online.Directory.View;
 using WelmeRel.Online.Directory.DAO;
 using WelmeRel.Online.Configuration;
 using WelmeRel.Online.Command.Outgoing;
@@ -67,7 +68,7 @@ namespace WelmeRel.AreaSearch.Command
         /// <exclude/>
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.PROC_THREAD; }
+            get { return QueueExecuteMode.ForceAsync; }
         }
 
 
@@ -260,7 +261,7 @@ namespace WelmeRel.AreaSearch.Command
 
             bool bHasRule = m_eee!=null;
 
-            EventStage eventStage = EventStage.NONE;
+            EventStage eventStage = EventStage.Unknown;
 
             IEnumerable<GateMessage> recs;
             
@@ -269,13 +270,13 @@ namespace WelmeRel.AreaSearch.Command
                 // With a rule the read starts at the earliest time, so the rule state is already
                 // built up when the query window begins; the window is applied afterwards.
                 recs = m_ffReader.GetGateMessageByTrackInfo(iTrackInfoId,
-                    0, -1, DateTime.MinValue, query.EndTime);
+                    0, -1, DateTime.MinValue, query.EndTime, false, null);
                 recs = GateMessageReader.EmulateMessageRecords(recs, new Dictionary<int, GateMessageRecord>());
             }
             else
             {
                 recs = m_ffReader.GetGateMessageByTrackInfo(iTrackInfoId,
-                    0, -1, query.StartTime, query.EndTime);
+                    0, -1, query.StartTime, query.EndTime, false, null);
             }
 
             DateTime dtm = DateTime.Now;
@@ -312,11 +313,11 @@ namespace WelmeRel.AreaSearch.Command
                     {
                         // A period is opened or closed only when the stage changes, so repeated
                         // results with the same stage do not split it.
-                        if (rlr.Stage == EventStage.EXPRESSION_EVALUATION && eventStage != EventStage.EXPRESSION_EVALUATION)
+                        if (rlr.Stage == EventStage.New && eventStage != EventStage.New)
                         {
                             currentRuleSubTrack = new SubTrack(dtm,dtm);
                         }
-                        else if (rlr.Stage == EventStage.FINISHED && eventStage != EventStage.FINISHED)
+                        else if (rlr.Stage == EventStage.Finished && eventStage != EventStage.Finished)
                         {
                             // A FINISHED stage with no open period is treated as a rule that was
                             // already running, and its period starts at the query start.

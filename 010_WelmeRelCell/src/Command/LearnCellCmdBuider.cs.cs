@@ -14,7 +14,7 @@ namespace WelmeRel.Cell.Command
 		/// </summary>
 		/// <param name="cellTP">The cell trackpoint.</param>
 		public LearnCellCmdBuider(WelmeRel.Cell.Directory.CellTrackPoint cellTP)
-			: base(null, "_LearnCell",ParameterType.Request,0, null)
+			: base(null, "_LearnCell",ParameterType.Nmea,0, null)
 		{
 			// The FCELL goes first and the FRPOS second. Together they pair the cell reading with
 			// the device's own fix, which is what the server learns from.

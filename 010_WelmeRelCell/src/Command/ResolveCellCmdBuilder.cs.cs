@@ -14,7 +14,7 @@ namespace WelmeRel.Cell.Command
 		/// </summary>
 		/// <param name="cellTP">The cell trackpoint.</param>
 		public ResolveCellCmdBuilder(WelmeRel.Cell.Directory.CellTrackPoint cellTP)
-			: base(null, "_ResolveCell",ParameterType.Request,0, null)
+			: base(null, "_ResolveCell",ParameterType.Nmea,0, null)
 		{
 			// Only the cell reading is sent here. The position is what the reply is expected to
 			// hold.

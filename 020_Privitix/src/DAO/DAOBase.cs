@@ -1173,8 +1173,10 @@ namespace Privitix.DAO
                 // values survive a second AddTable.
                 if (!_dicPoolModified.ContainsKey(strTableName))
                 {
-                    _dicPoolModified[strTableName] = new Dictionary<string, object>();
-                    _dicPoolOriginal[strTableName] = new Dictionary<string, object>();
+                    // Column names match without regard to case, as DataRow columns do (MariaDB gives
+                    // the schema's lower-case names where the code asks e.g. for "IMEI").
+                    _dicPoolModified[strTableName] = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                    _dicPoolOriginal[strTableName] = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                     // Update order is the order tables were added: the next free index, counting
                     // from 0.
                     _dictUpdateOrderNames.Add(_dictUpdateOrderNames.Count, strTableName);

@@ -14,7 +14,7 @@ namespace Privitix.Directory
     /// Holds a tag together with a copy of its command ids.
     /// </summary>
     [Privitix.Serialization.Serialize]
-    public class CommandTag : Tag, IApplicationAwarePublisher
+    public class CommandTag : Tag, IBORepresentation, IApplicationAwarePublisher
     {
         private List<int> m_listCommands;
 

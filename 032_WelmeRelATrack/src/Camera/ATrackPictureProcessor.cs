@@ -1,3 +1,4 @@
+using WelmeRel.Camera;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

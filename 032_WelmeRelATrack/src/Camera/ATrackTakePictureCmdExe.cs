@@ -103,7 +103,7 @@ namespace WelmeRel.ATrack.Camera
                 ATrackBinaryReport report = oDeviceData as ATrackBinaryReport;
                 if (report != null && report.Status.ContainsKey("ReportID"))
                 {
-                    iReportID = (int)report.Status["ReportID"];
+                    iReportID = (int)(double)report.Status["ReportID"];
                 }
                 else
                 {

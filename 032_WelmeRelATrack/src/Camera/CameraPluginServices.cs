@@ -1,3 +1,4 @@
+using WelmeRel.Camera;
 using System;
 
 using Privitix.Reflection;

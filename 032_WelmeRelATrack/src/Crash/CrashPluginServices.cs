@@ -1,3 +1,4 @@
+using WelmeRel.Crash;
 using System;
 
 using Privitix.Reflection;

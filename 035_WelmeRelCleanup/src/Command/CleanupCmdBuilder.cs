@@ -9,7 +9,7 @@ namespace WelmeRel.Cleanup.Command
         /// Builds the "_Cleanup" command that CleanupCmdExe reads back; the value names here must
         /// match its case-insensitive switch.
         /// </summary>
-        public CleanupCmdBuilder(ROUTE route, int iApplicationID, int iTypeID, string strName, PeriodHelper period) : base(null, "_Cleanup", ParameterType.UserDefined, 0, null)
+        public CleanupCmdBuilder(ROUTE route, int iApplicationID, int iTypeID, string strName, PeriodHelper period) : base(null, "_Cleanup", ParameterType.Nmea, 0, null)
         {
             SetRoute(route);
 

@@ -28,7 +28,7 @@ namespace WelmeRel.Cleanup.Command
 
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.Wait; }
+            get { return QueueExecuteMode.ForceAsync; }
         }
 
         int m_iApplicationID = 0;

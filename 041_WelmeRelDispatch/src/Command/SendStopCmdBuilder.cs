@@ -41,7 +41,7 @@ namespace WelmeRel.Dispatch.Command
         }
 
         public SendStopCmdBuilder(ROUTE route, Job job)
-            : base(null, "_SendStop", ParameterType.Manual, 0, null)
+            : base(null, "_SendStop", ParameterType.Nmea, 0, null)
         {
             SetRoute(route);
 

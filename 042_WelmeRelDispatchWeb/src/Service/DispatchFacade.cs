@@ -19,6 +19,7 @@ using WelmeRel.Online.Directory;
 using WelmeRel.Dispatch;
 using WelmeRel.Dispatch.Security;
 using WelmeRel.Dispatch.Command;
+using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 
 namespace WelmeRel.Dispatch.Web.Service
 {

@@ -12,6 +12,7 @@ using WelmeRel.Online;
 using WelmeRel.Online.Directory;
 
 using File = System.IO.File;
+using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 
 namespace WelmeRel.IconLibrary.Service {
 	/// <summary>

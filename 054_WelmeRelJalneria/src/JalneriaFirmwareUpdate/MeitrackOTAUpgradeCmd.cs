@@ -136,7 +136,7 @@ namespace WelmeRel.Jalneria.JalneriaFirmwareUpdate
             {
                 //Command 2 check firmware
                 /////////////////////////////////
-                data = CheckFirmwareVersion(strServer.Substring(strServer.LastIndexOf(@"\") + 1, strServer.Length - strServer.LastIndexOf(@"\") - 1));
+                data = CheckFirmwareVersion(strServer.Substring(strServer.LastIndexOfAny(new char[] { '\\', '/' }) + 1));
                 SendToDevice(data, "tcp", true);
                 UpdateProgress(3, 10, "Checking firmware version...", "FC6_response");
             }

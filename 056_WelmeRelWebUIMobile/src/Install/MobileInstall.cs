@@ -37,7 +37,7 @@ namespace WelmeRel.WebUI.Mobile.Install
             if (oldVersion <= new Version("3.0.0.3242")) //#43324 not BOVersion set then, we cannot use older.
             {
                 // The mobile login privilege is granted to the _Administrator and _Operator roles.
-                var p = new Privitix.Directory.Security.Privilege("_MobileLogin", "Enables Mobile UI", "Login", true, "_Administrator", "_Operator");
+                var p = new Privitix.Directory.Security.Privilege("_MobileLogin", "Enables Mobile UI", "Login", true, new string[] { "_Administrator", "_Operator" });
                 p = new PrivilegeManager().Save(p, "WelmeRel.VehicleTracker.VehicleTrackerApplication");
                 new PrivilegeManager().EnablePrivilegeForAllApplications(p, "WelmeRel.VehicleTracker.VehicleTrackerApplication");
             }

@@ -29,7 +29,7 @@ namespace WelmeRel.WebUI.Mobile.PagePlugin
                 catch (Exception ex)
                 {
                     m_nlog.ErrorException(ex.Message, ex);
-                    SetStatus(string.Format("An error occurred: {0}", ex.Message));
+                    SetStatus(string.Format("An error occurred: {0}", ex.Message), StatusType.Error);
                 }
             }
 
@@ -48,20 +48,20 @@ namespace WelmeRel.WebUI.Mobile.PagePlugin
                     configFile.ContentUrl = TextBoxRepository.Text;
                     ChcpConfigFile.Save(configFile);
 
-                    SetStatus("Settings saved successfully!", StatusType.Ok);
+                    SetStatus("Settings saved successfully!", StatusType.Success);
                 }
                 else
                 {
                     // No file is created when none exists, since Load returns null for a missing
                     // file.
-                    SetStatus("Unable to save new config file. The old config file could not be loaded.");
+                    SetStatus("Unable to save new config file. The old config file could not be loaded.", StatusType.Error);
                 }
 
             }
             catch (Exception ex)
             {
                 m_nlog.ErrorException(ex.Message, ex);
-                SetStatus(string.Format("An error occurred: {0}", ex.Message));
+                SetStatus(string.Format("An error occurred: {0}", ex.Message), StatusType.Error);
             }
         }
 

@@ -29,6 +29,14 @@ namespace WelmeRel.Online.Directory
         }
 
         /// <summary>
+        /// A field whose changes only are saved (the usual case).
+        /// </summary>
+        public DeviceFieldProperty(Privitix.Message.MessageField msgField)
+            : this(msgField, true)
+        {
+        }
+
+        /// <summary>
         /// Gets the message field
         /// </summary>
         [Serialize]

@@ -1248,6 +1248,22 @@ namespace WelmeRel.Online.Directory
             return reader;
         }
 
+        static public Tracks.ITrackDataReader GetTrackDataReader( int iUserId, int iApplicationId )
+        {
+            Tracks.ITrackDataReader reader = null;
+
+            if ( m_UseFatFreakReader( iUserId, iApplicationId ) )
+            {
+                reader = new PostProcessing.FatFreakReader();
+            }
+            else
+            {
+                reader = new Tracks.TrackDataReader();
+            }
+
+            return reader;
+        }
+
         static public Online.Message.IGateMessageReader GetGateMessageReader( int iUserId, int iApplicationId )
         {
             Online.Message.IGateMessageReader reader = null;

@@ -17,7 +17,7 @@ namespace WelmeRel.Online.Directory
     /// Persistent form of a view; saving also updates the ViewStore cache once the transaction
     /// commits and raises object events.
     /// </summary>
-    public class ViewWriter : BOItem, Privitix.Templating.ITemplate, IApplicationAwarePublisher
+    public class ViewWriter : BOItem, Privitix.Templating.ITemplate, IApplicationAwarePublisher, IApplicationAwareBOItem
     {
 	    private static NLog.Logger m_nlog = NLog.LogManager.GetCurrentClassLogger();
 

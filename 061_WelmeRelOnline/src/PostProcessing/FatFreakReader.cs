@@ -15,7 +15,7 @@ using WelmeRel.Online.VirtualTrack;
 
 namespace WelmeRel.Online.PostProcessing
 {
-    public class FatFreakReader : TrackGateDataReader
+    public class FatFreakReader : TrackGateDataReader, ITrackDataReader
     {
         #region private fields
 
@@ -68,6 +68,26 @@ namespace WelmeRel.Online.PostProcessing
             // ToList runs the processing now instead of when the sequence is enumerated.
             return GetGateMessageByTrackInfo(iTrackInfoID, utcStart, utcStop, bValid).ToList().Select(p => p.TrackPoint);
 
+        }
+
+        public IEnumerable<TrackPoint> GetTrackDataByTrackInfoId(int iTrackInfoID, bool bValid)
+        {
+            return GetTrackDataByTrackInfoId(iTrackInfoID, DateTime.MinValue, DateTime.MaxValue, bValid);
+        }
+
+        /// <summary>
+        /// The points from lStartIndex (0 based) up to, not including, lStopIndex, as the MySQL
+        /// track data reader counts them.
+        /// </summary>
+        public IEnumerable<TrackPoint> GetTrackDataByTrackInfoId(int iTrackInfoID, DateTime utcStart, DateTime utcStop, long lStartIndex, long lStopIndex, bool bValid)
+        {
+            int iSkip = (int)Math.Max(0, lStartIndex);
+            return GetGateMessageByTrackInfo(iTrackInfoID, utcStart, utcStop, bValid).Skip(iSkip).Take((int)(lStopIndex - iSkip)).ToList().Select(p => p.TrackPoint);
+        }
+
+        public IEnumerable<TrackPoint> GetTrackDataByOwner(int iOwnerID, bool bValid)
+        {
+            return GetTrackDataByOwner(iOwnerID, DateTime.MinValue, DateTime.MaxValue, bValid);
         }
 
         private static NLog.Logger m_nlog = NLog.LogManager.GetCurrentClassLogger();

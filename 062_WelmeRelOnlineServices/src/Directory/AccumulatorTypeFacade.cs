@@ -215,7 +215,7 @@ namespace WelmeRel.Online.Services.Directory
                 WelmeRel.Online.Net.Direct.WelmeRelClientDirect.Execute (
                                     new Privitix.Nmea.Command.DisconnectDeviceCmdBuilder (
                                         lstUsers.ToArray(), 
-                                        Privitix.Nmea.Command.DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.NormalDisconnect));                
+                                        Privitix.Nmea.Command.DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));                
             }
 
             return accType.ID;

@@ -26,6 +26,7 @@ using WelmeRel.VehicleTracker;
 
 namespace WelmeRel.Online.Services.Directory
 {
+    using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
     /// <summary>
     /// Each public call first resolves the session for the given application and then checks the
     /// caller's rights before reading data.

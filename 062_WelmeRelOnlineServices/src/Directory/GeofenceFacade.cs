@@ -13,6 +13,8 @@ using System.Collections;
 
 namespace WelmeRel.Online.Services.Directory
 {
+    using Geofence = WelmeRel.Online.Geofence.Geofence;
+    using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
     /// <summary>
     /// Service facade for geofences and geofence tags
     /// </summary>

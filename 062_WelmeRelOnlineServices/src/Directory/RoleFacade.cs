@@ -76,7 +76,7 @@ namespace WelmeRel.Online.Services.Directory
                     using (AutoTransaction transaction = new AutoTransaction())
                     {
                         role.LoadByApplicationAndID(iApplicationID, iRoleID);
-                        if (role.Kind == RoleTagKind.System || role.Hidden)
+                        if (role.Kind == RoleTagKind.Master || role.Hidden)
                         {
                             throw new System.InvalidOperationException("Role cannot be deleted");
                         }
@@ -109,7 +109,7 @@ namespace WelmeRel.Online.Services.Directory
                 {
                     if (iDisconnectAndTerminateUserIDs != null && iDisconnectAndTerminateUserIDs.Count > 0)
                     {
-                        CmdToServer(new DisconnectDeviceCmdBuilder(iDisconnectAndTerminateUserIDs.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.DisconnectAndTerminateUserIDs));
+                        CmdToServer(new DisconnectDeviceCmdBuilder(iDisconnectAndTerminateUserIDs.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
                     }
                 }
                 catch { }
@@ -134,7 +134,7 @@ namespace WelmeRel.Online.Services.Directory
                     if (rsBag.ID > 0)
                     {
                         role.LoadByApplicationAndID(iApplicationID, rsBag.ID);
-                        if (role.Kind == RoleTagKind.System || role.Hidden)
+                        if (role.Kind == RoleTagKind.Master || role.Hidden)
                         {
                             throw new System.InvalidOperationException("Role cannot be modified");
                         }
@@ -261,12 +261,12 @@ namespace WelmeRel.Online.Services.Directory
             {
                 if (role.UserIDs.Count > 0)
                 {
-                    CmdToServer(new DisconnectDeviceCmdBuilder(role.ID, DisconnectDeviceCmdBuilder.DisconnectType.DisconnectGroup));
+                    CmdToServer(new DisconnectDeviceCmdBuilder(role.ID, DisconnectDeviceCmdBuilder.DisconnectType.RoleID));
                 }
 
                 if (iDisconnectAndTerminateUserIDs.Count > 0)
                 {
-                    CmdToServer(new DisconnectDeviceCmdBuilder(iDisconnectAndTerminateUserIDs.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.DisconnectAndTerminateUserIDs));
+                    CmdToServer(new DisconnectDeviceCmdBuilder(iDisconnectAndTerminateUserIDs.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
                 }
             }
             catch { }
@@ -283,7 +283,7 @@ namespace WelmeRel.Online.Services.Directory
 
             // System and hidden roles are reported as not found instead of being exposed for
             // editing.
-            if (role == null || role.Kind == RoleTagKind.System || role.IsHidden)
+            if (role == null || role.Kind == RoleTagKind.Master || role.IsHidden)
                 return null;
 
             RoleDetailsBag rdbag = new RoleDetailsBag();
@@ -652,7 +652,7 @@ namespace WelmeRel.Online.Services.Directory
             {
                 if(!role.IsHidden)
                 {
-                    RoleStateBag.RoleState state = RoleStateBag.RoleState.Undefined;
+                    RoleStateBag.RoleState state = RoleStateBag.RoleState.Unknown;
 
                     // The state folds over every checked item. Once it becomes Partial it stays
                     // Partial, so the loops stop early.
@@ -667,7 +667,7 @@ namespace WelmeRel.Online.Services.Directory
 
                         // When the privilege check already made the state Partial, its object
                         // checks are skipped.
-                        if (state != RoleStateBag.RoleState.Partial)
+                        if (state != RoleStateBag.RoleState.Mixed)
                         {
                             foreach (ObjectPrivilegeBag objBag in privBag.Objects)
                             {
@@ -675,13 +675,13 @@ namespace WelmeRel.Online.Services.Directory
                                 {
                                     state = m_GetRoleState(mgr.RoleHasAccess(role, priv, objBag.ID), state);
 
-                                    if (state == RoleStateBag.RoleState.Partial)
+                                    if (state == RoleStateBag.RoleState.Mixed)
                                         break;
                                 }
                             }
                         }
 
-                        if (state == RoleStateBag.RoleState.Partial)
+                        if (state == RoleStateBag.RoleState.Mixed)
                             break;
                     }
 
@@ -714,9 +714,9 @@ namespace WelmeRel.Online.Services.Directory
 
                     // Only Allow or NotAllowed can be applied. Undefined and Partial have no
                     // single value to write, so they abort the whole batch.
-                    if (roleStateBag.State == RoleStateBag.RoleState.NotAllowed)
+                    if (roleStateBag.State == RoleStateBag.RoleState.AllDisabled)
                         bAllow = false;
-                    else if (roleStateBag.State == RoleStateBag.RoleState.Allow)
+                    else if (roleStateBag.State == RoleStateBag.RoleState.AllEnabled)
                         bAllow = true;
                     else
                         throw new InvalidOperationException(String.Format("Not allowed role state. ID={0}, State={1}", roleStateBag.ID, roleStateBag.State));
@@ -788,7 +788,7 @@ namespace WelmeRel.Online.Services.Directory
             {
                 if (iDisconnectAndTerminateUserIDs.Count > 0)
                 {
-                    CmdToServer(new DisconnectDeviceCmdBuilder(iDisconnectAndTerminateUserIDs.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.DisconnectAndTerminateUserIDs));
+                    CmdToServer(new DisconnectDeviceCmdBuilder(iDisconnectAndTerminateUserIDs.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
                 }
             }
             catch { }
@@ -807,17 +807,17 @@ namespace WelmeRel.Online.Services.Directory
             RoleStateBag.RoleState newState;
 
             if (!bAccessAllowed)
-                newState = RoleStateBag.RoleState.NotAllowed;
+                newState = RoleStateBag.RoleState.AllDisabled;
             else
-                newState = RoleStateBag.RoleState.Allow;
+                newState = RoleStateBag.RoleState.AllEnabled;
 
-            if (oldState == RoleStateBag.RoleState.Undefined)
+            if (oldState == RoleStateBag.RoleState.Unknown)
             {
                 return newState;
             }
             else if (oldState != newState)
             {
-                return RoleStateBag.RoleState.Partial;
+                return RoleStateBag.RoleState.Mixed;
             }
             return oldState;
         }

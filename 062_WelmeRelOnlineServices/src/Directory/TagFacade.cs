@@ -9,6 +9,8 @@ using Privitix.Directory.Security;
 
 namespace WelmeRel.Online.Services.Directory
 {
+    using Tag = Privitix.Directory.Tag;
+    using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
     public class TagFacade : ServiceFacadeBase
     {
         private static readonly NLog.Logger m_nlog = NLog.LogManager.GetCurrentClassLogger();
@@ -88,7 +90,7 @@ namespace WelmeRel.Online.Services.Directory
                 tagBag.Name,
                 tagBag.Description,
                 iApplicationID,
-                UserTagKind.ManualTag,
+                UserTagKind.Normal,
                 tagBag.UserIDs);
             Tag savedTag = _userTagManager.SaveUserTag(tag);
             return savedTag == null ? 0 : savedTag.ID;

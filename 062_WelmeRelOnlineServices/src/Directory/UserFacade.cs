@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Directory.Net;
 using WelmeRel.VehicleTracker;
-using WelmeRel.SiteAdmin;
 using Privitix.DAO;
 using Privitix.Parsers;
 using Privitix.Nmea;
@@ -37,6 +36,8 @@ using WelmeRel.Online.Batch.Bags;
 
 namespace WelmeRel.Online.Services.Directory
 {
+    using Settings = Privitix.Directory.Settings;
+    using ViewBags = WelmeRel.Online.Directory.ViewBags;
     public abstract class UserFacade : Privitix.Web.Services.ServiceFacadeBase
     {
         protected static readonly Logger m_nlog = LogManager.GetCurrentClassLogger();  
@@ -45,7 +46,7 @@ namespace WelmeRel.Online.Services.Directory
         public class FRCMDBuilder : FRCMD
         {
             public FRCMDBuilder(string cmdName, IEnumerable<Sentence> parameters)
-                : base(null, cmdName, ParameterType.Binary)
+                : base(null, cmdName, ParameterType.Nmea)
             {
                 foreach (Sentence p in parameters) AddSentence(p);
             }
@@ -129,6 +130,56 @@ namespace WelmeRel.Online.Services.Directory
             }
             WelmeRel.UserImages.Bags.UserImageBag image = new GateUserManager().LoadPrimaryUserImage(iUserID, loadFullSizeImage);
             return image;
+        }
+
+        /// <summary>
+        /// Creates (ID 0) or updates a user of the application, within the roles and the user
+        /// access mask of the session's user, and returns the saved user.
+        /// </summary>
+        public GateUserBag SaveUser(int iApplicationID, ViewBags.UserBag user)
+        {
+            Session session = GetSession(iApplicationID);
+            session.AssertApplicationPrivileges("_EditUsers");
+
+            if (user.ID > 0)
+            {
+                if (!session.Application.IsInApplication(user.ID))
+                    throw new Privitix.Directory.Security.AuthorizationException("User does not belong to this application", Privitix.Directory.Security.AuthorizationException.PredefinedLangKeys.EX_ITEM_NOT_FOUND_IN_APP);
+
+                if (!session.CheckUserLevelAccess(user.ID))
+                    throw new Privitix.Directory.Security.AuthorizationException("You have insufficient rights to perform this operation (_ReadData)", Privitix.Directory.Security.AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
+
+                AssertPrivilegeSiteAdminCase(session, user.ID);
+                AssertSharedUserCase(session, user.ID);
+            }
+            else
+            {
+                session.AssertApplicationPrivileges("_CreateUser");
+            }
+
+            foreach (string strRoleID in user.Roles)
+            {
+                int roleID = Convert.ToInt32(strRoleID);
+                session.AssertApplicationPrivilege("_EditUsers", roleID);
+            }
+
+            // A user restricted by an access mask may not create users, nor change what the mask hides.
+            UserTemplateBag accessMask = m_GetEditUserAccessMask(session);
+            if (accessMask != null)
+            {
+                if (user.ID == 0)
+                    throw new Privitix.Directory.Security.AuthorizationException(session.User.Name + " is restricted by a 'User Access Mask' and are not allowed to create users");
+
+                List<string> lstViolation = GetEditUserAccessViolations(LoadUser(iApplicationID, user.ID), user, accessMask);
+                if (lstViolation.Count > 0)
+                    throw new Privitix.Directory.Security.AuthorizationException(String.Format("Not allowed to edit {0}", string.Join(", ", lstViolation.ToArray())));
+            }
+
+            VehicleTrackerApplication application = (VehicleTrackerApplication)session.Application;
+            GateUser gateUser = new GateUserManager().SaveUser(application, user, accessMask, application.AddUser);
+            Privitix.Directory.AuthenticationManager.Clear();
+
+            return new List<GateUserBag>(new GateUserReader().GetFullUsersByIDs(new int[] { gateUser.ID }, 0, -1))[0];
         }
 
         public bool SendConfigurationRequests(int iApplicationID, int deviceId)
@@ -1531,7 +1582,7 @@ namespace WelmeRel.Online.Services.Directory
             session.AssertApplicationPrivileges("_BatchUpdateUsers");
 
             CsvUserUpdateParser parser = new CsvUserUpdateParser(stream);
-            List<BatchUpdateUserBag> users = parser.Parse();
+            List<UserUpdateBag> users = parser.Parse();
             GateUserManager gum = new GateUserManager();
             return gum.BatchUpdateUsersProperties(iAppID, users);
         }
@@ -1607,7 +1658,7 @@ namespace WelmeRel.Online.Services.Directory
             }
             if (lstUserIDsTobeDisconnected.Count > 0)
             {
-                DisconnectDeviceCmdBuilder cmd = new DisconnectDeviceCmdBuilder(lstUserIDsTobeDisconnected.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.IMMEDIETELY);
+                DisconnectDeviceCmdBuilder cmd = new DisconnectDeviceCmdBuilder(lstUserIDsTobeDisconnected.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs);
                 WelmeRel.Online.Net.Direct.WelmeRelClientDirect.Execute(cmd);
             }
             return result;

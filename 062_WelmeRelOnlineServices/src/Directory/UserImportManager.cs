@@ -1,7 +1,6 @@
 using Privitix.Json.Rpc;
 using System;
 using System.IO;
-using NVelocity;
 using Privitix.Directory;
 using WelmeRel.Import;
 using NLog;

@@ -13,6 +13,7 @@ using Privitix.Directory;
 
 namespace WelmeRel.Online.Services.Directory
 { 
+	using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 	public class ViewFacade : ServiceFacadeBase
 	{
         private readonly int _iSessionID;		

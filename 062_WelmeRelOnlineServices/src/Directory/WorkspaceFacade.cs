@@ -10,6 +10,7 @@ using Privitix.Web.Services;
 
 namespace WelmeRel.Online.Services.Directory
 {
+	using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 	public class WorkspaceFacade : ServiceFacadeBase
 	{
 	    private readonly int _iSessionID;
@@ -62,8 +63,8 @@ namespace WelmeRel.Online.Services.Directory
                     bool isOwner = writer.OwnerID == sess.UserID;
                     // Both the current and the requested sharing state must be authorised, so
                     // changing a workspace between shared and private needs rights for each.
-                    var currentOperation = new WorkspaceAuthorize(shared: writer.Shared, isOwner: isOwner);
-                    var workspaceOperation = new WorkspaceAuthorize(shared: bShared, isOwner: isOwner);
+                    var currentOperation = new WorkspaceAuthorize(bShared: writer.Shared, bIsOwner: isOwner);
+                    var workspaceOperation = new WorkspaceAuthorize(bShared: bShared, bIsOwner: isOwner);
                     if (!currentOperation.Authorize(sess) || !workspaceOperation.Authorize(sess))
                     {
                         throw new AuthorizationException("You have insufficient rights to edit workspace", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
@@ -82,7 +83,7 @@ namespace WelmeRel.Online.Services.Directory
 			{
 				// A new workspace is always owned by the session user in the session's
 				// application, whatever iUserID says.
-				WorkspaceAuthorize workspaceOperation = new WorkspaceAuthorize(shared: bShared, isOwner: true);
+				WorkspaceAuthorize workspaceOperation = new WorkspaceAuthorize(bShared: bShared, bIsOwner: true);
 				if (!workspaceOperation.Authorize(sess))
 				{
                     throw new AuthorizationException("You have insufficient rights to publish workspace", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
@@ -123,7 +124,7 @@ namespace WelmeRel.Online.Services.Directory
                     throw new AuthorizationException("You can not delete a workspace from another application.", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
                 }
 
-				WorkspaceAuthorize workspaceOperation = new WorkspaceAuthorize(writer.Shared, isOwner: writer.OwnerID == sess.UserID, operation: WorkspaceAuthorize.Action.Delete);
+				WorkspaceAuthorize workspaceOperation = new WorkspaceAuthorize(writer.Shared, bIsOwner: writer.OwnerID == sess.UserID, operation: WorkspaceAuthorize.Action.Delete);
 				if (!workspaceOperation.Authorize(sess))
 				{
                     throw new AuthorizationException("You have insufficient rights to delete workspace.", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Privitix.DAO;
-using Nmea = Privitix.Nmea.Nmea;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
 using Privitix.Geo;
@@ -34,6 +33,7 @@ using Privitix.Web.Services;
 
 namespace WelmeRel.Online.Services.Event
 {
+  using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
   /// <summary>
   /// Low level description of EventService.
   /// </summary>

@@ -15,6 +15,7 @@ using Privitix.Web.Services;
 
 namespace WelmeRel.Online.Services.Exporter
 {
+    using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 
     /// <summary>
     /// ExportFacade base class, this class does not implement any message exchange interface,

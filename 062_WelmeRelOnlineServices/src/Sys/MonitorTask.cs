@@ -17,7 +17,7 @@ namespace WelmeRel.Online.Services.Sys
         {
             // The stats are read inside an app-pool round trip, which is open for the whole body
             // and disposed at the end.
-            using (new AutoRoundTrip(DAOFactory.PoolID.APP_POOL, null, null))
+            using (new AutoRoundTrip(DAOFactory.PoolID.Default, null, null))
             {
                 MonitorManager monitor = new MonitorManager();
                 

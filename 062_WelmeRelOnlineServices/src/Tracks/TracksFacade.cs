@@ -18,12 +18,12 @@ using WelmeRel.Tracks.Security;
 using WelmeRel.Online.PostProcessing;
 using Privitix.Nmea;
 using WelmeRel.Online.Net;
-using AuthorizationException=Privitix.Directory.Security.AuthorizationException;
 
 using WelmeRel.Online;
 
 namespace WelmeRel.Online.Services.Tracks
 {
+    using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
     public abstract class TracksFacade : ServiceFacadeBase
     {
         protected abstract void SendCommand(FRCMD cmd);

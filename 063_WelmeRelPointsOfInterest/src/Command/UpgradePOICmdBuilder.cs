@@ -13,7 +13,7 @@ namespace WelmeRel.PointsOfInterest.Command
 		/// The command is routed over tcp to the background device of the command user.
 		/// </summary>
 		public UpgradePOICmdBuilder(string from, string to) :
-			base(null, "_UpgradePOI", ParameterType.Undefined, 0, null)
+			base(null, "_UpgradePOI", ParameterType.Nmea, 0, null)
 		{
 			GateUser user = new GateUser();
 			user.LoadByUsername(Privitix.Directory.User.CMD_USERNAME);

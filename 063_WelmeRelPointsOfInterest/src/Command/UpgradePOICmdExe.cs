@@ -236,7 +236,7 @@ namespace WelmeRel.PointsOfInterest.Command
         }
         public override Privitix.Message.QueueExecuteMode QueueExecuteMode
         {
-            get { return Privitix.Message.QueueExecuteMode.CommandEngine; }
+            get { return Privitix.Message.QueueExecuteMode.DoNotCare; }
         }
         #endregion
 

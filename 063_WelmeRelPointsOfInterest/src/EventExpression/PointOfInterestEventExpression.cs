@@ -13,6 +13,7 @@ using WelmeRel.PointsOfInterest.DAO;
 
 namespace WelmeRel.PointsOfInterest.EventExpression
 {
+	using EventExpression = WelmeRel.Online.Event.EventExpression;
 	/// <summary>
 	/// An event expression checking whether a position enters or exits a point of interest.
 	/// </summary>

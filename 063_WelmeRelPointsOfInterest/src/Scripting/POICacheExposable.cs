@@ -42,7 +42,7 @@ namespace WelmeRel.PointsOfInterest.Scripting
 			LocationCategoryBag categoryBag = m_listCategories.Find(x => String.Compare(x.Name, category, true) == 0);
 			// An unknown name gives ID 0, and since no search runs at 0 or below, the result is an
 			// empty array.
-			int iCategoryID = (categoryBag != null) ? categoryBag.ID : 0;
+			int iCategoryID = categoryBag.ID;
 			if (iCategoryID > 0)
 			{
 				// The search uses the shared POI cache, not the database, with the distance in

@@ -387,7 +387,7 @@ namespace WelmeRel.PointsOfInterest.Service
                     customFieldValueMapping[_customFieldValueBag.TemplateItemID] = _customFieldValueBag;
                 }
 
-                List<WelmeRel.Online.Directory.CustomFieldTemplateItemBag> customFieldTemplateItemBagWithValue = new List<WelmeRel.Online.Directory.CustomFieldTemplateItemBag>();
+                List<WelmeRel.CustomFields.CustomFieldTemplateItemBag> customFieldTemplateItemBagWithValue = new List<WelmeRel.CustomFields.CustomFieldTemplateItemBag>();
                 foreach(CustomFieldTemplateItemBag _customFieldTemplateItemBag in customFieldTemplateItemBag) {
                     CustomFieldDesignerItemWriter customFieldDesignerItemWriter = new CustomFieldDesignerItemWriter();
                     customFieldDesignerItemWriter.LoadByID(_customFieldTemplateItemBag.DesignerItemID);
@@ -399,7 +399,7 @@ namespace WelmeRel.PointsOfInterest.Service
                     } else {
                         value += _customFieldTemplateItemBag.DefaultValue;
                     }
-                    customFieldTemplateItemBagWithValue.Add(new WelmeRel.Online.Directory.CustomFieldTemplateItemBag(_customFieldTemplateItemBag.TemplateItemID, _customFieldTemplateItemBag.DesignerItemID,
+                    customFieldTemplateItemBagWithValue.Add(new WelmeRel.CustomFields.CustomFieldTemplateItemBag(_customFieldTemplateItemBag.TemplateItemID, _customFieldTemplateItemBag.DesignerItemID,
                         _customFieldTemplateItemBag.TemplateID, customFieldDesignerItemWriter.Type, customFieldDesignerItemWriter.Label,
                         value, _customFieldTemplateItemBag.Visible, _customFieldTemplateItemBag.Required));
                 }
@@ -424,7 +424,7 @@ namespace WelmeRel.PointsOfInterest.Service
                     List<CustomFieldTemplateItemBag> customFieldTemplateItemBag = new List<CustomFieldTemplateItemBag>();
                     customFieldTemplateItemBag.AddRange(customFieldTemplateItemReader.GetCustomFieldTemplateItemsByTemplateID(customFieldTemplateWriter.ID));
 
-                    List<WelmeRel.Online.Directory.CustomFieldTemplateItemBag> customFieldTemplateItemBagWithValue = new List<WelmeRel.Online.Directory.CustomFieldTemplateItemBag>();
+                    List<WelmeRel.CustomFields.CustomFieldTemplateItemBag> customFieldTemplateItemBagWithValue = new List<WelmeRel.CustomFields.CustomFieldTemplateItemBag>();
                     for (int i = 0; i < customFieldTemplateItemBag.Count; i++)
                     {
                         CustomFieldDesignerItemWriter customFieldDesignerItemWriter = new CustomFieldDesignerItemWriter();
@@ -433,7 +433,7 @@ namespace WelmeRel.PointsOfInterest.Service
                         if (customFieldDesignerItemWriter.Type == "List")
                             value = customFieldDesignerItemWriter.DefaultValue + "SelectedItem<";
                         value += customFieldTemplateItemBag[i].DefaultValue;
-                        customFieldTemplateItemBagWithValue.Add(new WelmeRel.Online.Directory.CustomFieldTemplateItemBag(customFieldTemplateItemBag[i].TemplateItemID,
+                        customFieldTemplateItemBagWithValue.Add(new WelmeRel.CustomFields.CustomFieldTemplateItemBag(customFieldTemplateItemBag[i].TemplateItemID,
                             customFieldDesignerItemWriter.ID, customFieldTemplateItemBag[i].TemplateID, customFieldDesignerItemWriter.Type,
                             customFieldDesignerItemWriter.Label, value,
                             customFieldTemplateItemBag[i].Visible, customFieldTemplateItemBag[i].Required));
@@ -448,10 +448,10 @@ namespace WelmeRel.PointsOfInterest.Service
                     CustomFieldDesignerItemReader customFieldDesignerItemReader = new CustomFieldDesignerItemReader();
                     List<CustomFieldDesignerItemBag> customFieldDesignerItemBag = new List<CustomFieldDesignerItemBag>();
                     customFieldDesignerItemBag.AddRange(customFieldDesignerItemReader.GetCustomFieldDesignerItems(customFieldDesignerWriter.ID));
-                    List<WelmeRel.Online.Directory.CustomFieldTemplateItemBag> customFieldTemplateItemBagWithValue = new List<WelmeRel.Online.Directory.CustomFieldTemplateItemBag>();
+                    List<WelmeRel.CustomFields.CustomFieldTemplateItemBag> customFieldTemplateItemBagWithValue = new List<WelmeRel.CustomFields.CustomFieldTemplateItemBag>();
                     for (int i = 0; i < customFieldDesignerItemBag.Count; i++)
                     {
-                        customFieldTemplateItemBagWithValue.Add(new WelmeRel.Online.Directory.CustomFieldTemplateItemBag(
+                        customFieldTemplateItemBagWithValue.Add(new WelmeRel.CustomFields.CustomFieldTemplateItemBag(
                             0, customFieldDesignerItemBag[i].DesignerItemID, 0, customFieldDesignerItemBag[i].Type,
                             customFieldDesignerItemBag[i].Label, customFieldDesignerItemBag[i].DefaultValue,
                             true, false
@@ -621,10 +621,10 @@ namespace WelmeRel.PointsOfInterest.Service
                 CustomFieldDesignerItemReader customFieldDesignerItemReader = new CustomFieldDesignerItemReader();
                 List<CustomFieldDesignerItemBag> customFieldDesignerItemBag = new List<CustomFieldDesignerItemBag>();
                 customFieldDesignerItemBag.AddRange(customFieldDesignerItemReader.GetCustomFieldDesignerItems(customFieldDesignerWriter.ID));
-                List<WelmeRel.Online.Directory.CustomFieldTemplateItemBag> customFieldTemplateItemBagWithValue = new List<WelmeRel.Online.Directory.CustomFieldTemplateItemBag>();
+                List<WelmeRel.CustomFields.CustomFieldTemplateItemBag> customFieldTemplateItemBagWithValue = new List<WelmeRel.CustomFields.CustomFieldTemplateItemBag>();
                 for (int i = 0; i < customFieldDesignerItemBag.Count; i++)
                 {
-                    customFieldTemplateItemBagWithValue.Add(new WelmeRel.Online.Directory.CustomFieldTemplateItemBag(
+                    customFieldTemplateItemBagWithValue.Add(new WelmeRel.CustomFields.CustomFieldTemplateItemBag(
                         0, customFieldDesignerItemBag[i].DesignerItemID, 0, customFieldDesignerItemBag[i].Type,
                         customFieldDesignerItemBag[i].Label, customFieldDesignerItemBag[i].DefaultValue,
                         false, false
@@ -638,7 +638,7 @@ namespace WelmeRel.PointsOfInterest.Service
                 List<CustomFieldTemplateItemBag> customFieldTemplateItemBag = new List<CustomFieldTemplateItemBag>();
                 customFieldTemplateItemBag.AddRange(customFieldTemplateItemReader.GetCustomFieldTemplateItemsByTemplateID(customFieldTemplateWriter.ID));
 
-                List<WelmeRel.Online.Directory.CustomFieldTemplateItemBag> customFieldTemplateItemBagWithValue = new List<WelmeRel.Online.Directory.CustomFieldTemplateItemBag>();
+                List<WelmeRel.CustomFields.CustomFieldTemplateItemBag> customFieldTemplateItemBagWithValue = new List<WelmeRel.CustomFields.CustomFieldTemplateItemBag>();
 
                 CustomFieldDesignerWriter customFieldDesignerWriter = new CustomFieldDesignerWriter();
                 customFieldDesignerWriter.LoadByApplicationIDAndNamespace(locationCategoryWriter.ApplicationID, "poi");
@@ -681,7 +681,7 @@ namespace WelmeRel.PointsOfInterest.Service
                     }
 
 
-                    customFieldTemplateItemBagWithValue.Add(new WelmeRel.Online.Directory.CustomFieldTemplateItemBag(
+                    customFieldTemplateItemBagWithValue.Add(new WelmeRel.CustomFields.CustomFieldTemplateItemBag(
                         iTemplateItemID,
                         customFieldDesignerItemBag[i].DesignerItemID,
                         iTemplateID,
@@ -757,7 +757,7 @@ namespace WelmeRel.PointsOfInterest.Service
         {
             int iSiteAdminID = 0;
             ApplicationReader appr = new ApplicationReader();
-            ApplicationBag[] apps = appr.GetAll(0, -1);
+            IEnumerable<ApplicationBag> apps = appr.GetAll(0, -1);
             foreach (ApplicationBag app in apps)
             {
                 if (app.BOType == "WelmeRel.SiteAdminApplication.SiteAdminApplication")

@@ -1,3 +1,4 @@
+using WelmeRel.Reporting.v3.StyleClasses;
 using System;
 using System.Xml.Serialization;
 using Privitix.Serialization;

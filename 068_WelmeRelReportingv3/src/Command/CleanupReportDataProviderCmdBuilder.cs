@@ -12,7 +12,7 @@ namespace WelmeRel.Reporting.v3.Command
         /// CleanupReportDataProviderCmdExe, or the receiving side will not pick it up.
         /// </summary>
         public CleanupReportDataProviderCmdBuilder(int iProviderID, ROUTE route)
-            : base(null, "_CleanupReportDataProvider", ParameterType.Fap, 0, null)
+            : base(null, "_CleanupReportDataProvider", ParameterType.Nmea, 0, null)
         {
             SetRoute(route);
             // The field name must stay "ProviderID"; the executing command only reads a value

@@ -111,7 +111,7 @@ namespace WelmeRel.Reporting.v3.Command
         {
             // Serial mode keeps this cleanup from running at the same time as other commands in
             // the queue.
-            get { return QueueExecuteMode.Serial; }
+            get { return QueueExecuteMode.DoNotCare; }
         }
         #endregion 
     }

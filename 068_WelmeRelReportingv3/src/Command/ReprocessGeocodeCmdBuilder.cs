@@ -19,7 +19,7 @@ namespace WelmeRel.Reporting.v3.Command
             DateTime dtFrom,
             DateTime dtTo,
             List<int> lstEventRuleIDs,
-            List<int> lstUserIDs) : base(null, "_ReprocessGeocode", ParameterType.Positional, 0, null)
+            List<int> lstUserIDs) : base(null, "_ReprocessGeocode", ParameterType.Nmea, 0, null)
         {
 
             GateUser gateUser = new GateUser();

@@ -47,7 +47,7 @@ namespace WelmeRel.Reporting.v3.Command
 
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.Parallel; }
+            get { return QueueExecuteMode.ForceAsync; }
         }
 
         protected override void DoProcessSentence(Sentence sentence)

@@ -18,7 +18,7 @@ namespace WelmeRel.Reporting.v3.Command
             string strAttachmentMimeType,
             string strAttachmentFileExtension,
             int iReportID,
-            int iReportRecipientID) : base(null, "_SendEmailReport", ParameterType.Positional, 0, null)
+            int iReportRecipientID) : base(null, "_SendEmailReport", ParameterType.Nmea, 0, null)
         {
             SetRoute(new ROUTE("device", iDeviceID.ToString(), "email", Session.CurrentSession.ApplicationID));
 

@@ -176,7 +176,7 @@ namespace WelmeRel.Reporting.v3.Command
         }
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.Parallel; }
+            get { return QueueExecuteMode.ForceAsync; }
         }
         public override bool RequiresAck
         {

@@ -80,7 +80,7 @@ namespace WelmeRel.Reporting.v3.Install
 			if (oldVersion < new Version("3.0.0.2940"))
 			{
 				Privilege p = new Privilege("_ViewReport", "View a report instance", "Reporting", true, 
-					new string[] { "_Administrator", "_Operator" }, typeof(ReportReader));
+					new string[] { "_Administrator", "_Operator" }, typeof(ReportReader), PrivilegeKind.Deny);
 
 				p = new PrivilegeManager().Save(p, "WelmeRel.VehicleTracker.VehicleTrackerApplication");
 				var plugins = new Privitix.Web.Script.Plugin.PluginManager().GetPlugins(true);
@@ -199,7 +199,7 @@ namespace WelmeRel.Reporting.v3.Install
 			if (oldVersion < new Version("3.1.0.5389"))
 			{
 				Privilege p = new Privilege("_UseFormat", "Use report output format", "Reporting", true,
-					new string[] { "_Administrator", "_Operator" }, typeof(WelmeRel.Reporting.v3.Rendering.ReportRendererReader));
+					new string[] { "_Administrator", "_Operator" }, typeof(WelmeRel.Reporting.v3.Rendering.ReportRendererReader), PrivilegeKind.Deny);
 				p = new PrivilegeManager().Save(p, "WelmeRel.VehicleTracker.VehicleTrackerApplication", guidUseFormat);
 
 				PrivilegeManager pm = new PrivilegeManager();
@@ -310,7 +310,7 @@ namespace WelmeRel.Reporting.v3.Install
 
 						// Assign new parameter values
 						var report = new WelmeRel.Reporting.v3.ReportReader().GetById(id);
-						var defaultTransport = report.DeliveryTransport == WelmeRel.Reporting.v3.ReportDeliveryTransport.Default ? WelmeRel.Reporting.v3.ReportDeliveryTransport.Email : report.DeliveryTransport;
+						var defaultTransport = report.DeliveryTransport == WelmeRel.Reporting.v3.ReportDeliveryTransport.None ? WelmeRel.Reporting.v3.ReportDeliveryTransport.Email : report.DeliveryTransport;
 
 						// Without a Period parameter, both period bounds are set to the current
 						// UTC time.

@@ -15,7 +15,7 @@ namespace WelmeRel.Reporting.v3.Install
 	public class UpgradeReportingCmdBuilder : FRCMD
 	{
 		public UpgradeReportingCmdBuilder(string from, string to)
-			: base(null, "_UpgradeReporting", ParameterType.FRVAL, 0)
+			: base(null, "_UpgradeReporting", ParameterType.Nmea, 0)
 		{
 			WelmeRel.Online.GateUser gg = new WelmeRel.Online.GateUser();
 			gg.LoadByUsername(Privitix.Directory.User.CMD_USERNAME);

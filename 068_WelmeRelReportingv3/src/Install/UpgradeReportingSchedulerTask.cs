@@ -25,7 +25,7 @@ namespace WelmeRel.Reporting.v3.Install
                 {
                     // The round trip and system session must exist before the client connects,
                     // since the connection is made as this system user.
-                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.FMS);
+                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.Default);
                     SystemUser user = new SystemUser();
                     AuthenticationManager manager = new AuthenticationManager();
                     manager.CreateSession(user, "void");

@@ -1,3 +1,4 @@
+using Privitix.Web.UI;
 using System;
 using System.Collections.Generic;
 using WelmeRel.Online;

@@ -71,7 +71,7 @@ namespace   WelmeRel.Reporting.v3.Provider
 
         protected override void DoEval(DataFieldResolver fncItemValueProvider)
         {
-            OdometerType odomType = OdometerType.None;
+            OdometerType odomType = OdometerType.GpsDistance;
             GateMessage record = fncItemValueProvider(m_dfGM) as GateMessage;
             m_guLast = fncItemValueProvider(m_dfGateUser) as GateUser;
             bool trustOdometer = false;
@@ -107,7 +107,7 @@ namespace   WelmeRel.Reporting.v3.Provider
                 // is trusted it adds no odometer distance.
                 bIsDuplicate = (m_posLastValid != null) && (record.TrackPoint != null) && m_posLastValid.Equals(record.TrackPoint.Position);
 
-                if (odomType == OdometerType.AccumulatedOdometer)
+                if (odomType == OdometerType.OdometerAcc)
                 {
                     double? odomAcc = fncItemValueProvider(new DataField("OdometerAcc", typeof(GateMessageRecord))) as double?;
                     if (odomAcc != null)
@@ -135,7 +135,7 @@ namespace   WelmeRel.Reporting.v3.Provider
                         }
                     }
                 }
-                else if (odomType == OdometerType.ComputedOdometer)
+                else if (odomType == OdometerType.DeltaOdometer)
                 {
                     if (bIsDuplicate && !trustOdometer)
                         ; // Do not update distance if it is an exact duplicate.

@@ -1,11 +1,10 @@
+using Privitix.Web.UI;
 using System;
 using System.Collections.Generic;
 using Privitix.Geo.Geocoding;
 using WelmeRel.Online.Geofence;
 using Privitix.Geo;
 using NLog;
-using BlueMoon.Framework.Localization;
-using BlueMoon.Framework;
 using Privitix.Reflection;
 using WelmeRel.Online.Message;
 

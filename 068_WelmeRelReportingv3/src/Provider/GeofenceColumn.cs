@@ -1,3 +1,4 @@
+using Privitix.Web.UI;
 using System;
 using System.Text;
 using WelmeRel.Online.Geofence;

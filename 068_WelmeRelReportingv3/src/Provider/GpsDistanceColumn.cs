@@ -1,5 +1,4 @@
 using Privitix.Geo;
-using BlueMoon.Framework.Localization;
 using WelmeRel.Online.Message;
 using Privitix.Reflection;
 

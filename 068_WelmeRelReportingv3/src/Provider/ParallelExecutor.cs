@@ -135,7 +135,7 @@ namespace WelmeRel.Reporting.v3.Provider
                     if (_isDisposed) return;
 
 
-                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.Reporting);
+                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.SharedBatch);
                     try
                     {
                         // A user ID of zero means there was no session to carry over, so the

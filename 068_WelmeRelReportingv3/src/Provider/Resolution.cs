@@ -6,10 +6,9 @@ using Privitix.Reflection;
 namespace WelmeRel.Reporting.v3.Provider
 {
     /// <summary>
-    /// Registers this abstract type under the "Resolution" and "Generic" names used to find
-    /// resolution types.
+    /// Registers this abstract type as the base type of resolution types.
     /// </summary>
-    [BaseType("Resolution", "Generic")]
+    [BaseType(Description = "Resolution")]
     public abstract class Resolution : ILoadable
     {
         /// <summary>

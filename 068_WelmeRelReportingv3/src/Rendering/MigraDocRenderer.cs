@@ -7,15 +7,16 @@ using WelmeRel.Reporting.v3.StyleClasses;
 using Privitix.Localization;
 using Privitix.Reflection;
 
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
 
-using MigraDoc.Rendering;
+using MigraDocCore.Rendering;
 
 using System.Text.RegularExpressions;
 
-using Row = MigraDoc.DocumentObjectModel.Tables.Row;
-using Cell = MigraDoc.DocumentObjectModel.Tables.Cell;
+using Row = MigraDocCore.DocumentObjectModel.Tables.Row;
+using Cell = MigraDocCore.DocumentObjectModel.Tables.Cell;
+using Unit = MigraDocCore.DocumentObjectModel.Unit;
 
 namespace WelmeRel.Reporting.v3.Rendering
 {
@@ -115,10 +116,10 @@ namespace WelmeRel.Reporting.v3.Rendering
 			WritePDFToOuStream(outStream);
 		}
 		
-		protected Document GenerateMigraDocDocument(ReportOutput reportOutput)
+		protected Document GenerateMigraDocDocument(Output.ReportOutput reportOutput)
 		{            
 			string prevKind = null;
-			MigraDoc.DocumentObjectModel.Tables.Table pdfTable = null;
+			MigraDocCore.DocumentObjectModel.Tables.Table pdfTable = null;
 			Cell pdfTableCell = null;
 			
 			Row prevRow = null, pdfTableRow = null;
@@ -258,7 +259,7 @@ namespace WelmeRel.Reporting.v3.Rendering
 			}
 
 			// Any page size other than A4 is mapped to Letter.
-			m_document.DefaultPageSetup.PageFormat = m_tableDefinition.PageDefinition.PageSize == PageSize.A4 ? MigraDoc.DocumentObjectModel.PageFormat.A4 : MigraDoc.DocumentObjectModel.PageFormat.Letter;
+			m_document.DefaultPageSetup.PageFormat = m_tableDefinition.PageDefinition.PageSize == PageSize.A4 ? MigraDocCore.DocumentObjectModel.PageFormat.A4 : MigraDocCore.DocumentObjectModel.PageFormat.Letter;
 			m_document.DefaultPageSetup.BottomMargin = DEFAULT_MARGIN;
 			m_document.DefaultPageSetup.TopMargin = DEFAULT_MARGIN;
 			m_document.DefaultPageSetup.RightMargin = DEFAULT_MARGIN;
@@ -403,9 +404,9 @@ namespace WelmeRel.Reporting.v3.Rendering
 			SetPDFCellBorders(pdf_format.Borders, layout.Borders);
 		}
 		
-		private MigraDoc.DocumentObjectModel.Tables.Table GetPdfTable(Output.Table table, Section pdf_section)
+		private MigraDocCore.DocumentObjectModel.Tables.Table GetPdfTable(Output.Table table, Section pdf_section)
 		{
-			MigraDoc.DocumentObjectModel.Tables.Table pdf_table = pdf_section.AddTable();
+			MigraDocCore.DocumentObjectModel.Tables.Table pdf_table = pdf_section.AddTable();
 			
 			/* if no columns have been defined than use an auto sized table */
 			if (m_dColWidths == null)
@@ -464,7 +465,7 @@ namespace WelmeRel.Reporting.v3.Rendering
 			return pdf_table;
 		}
 
-		private void SetTableWithAutoSizedColumns(MigraDoc.DocumentObjectModel.Tables.Table tbl)
+		private void SetTableWithAutoSizedColumns(MigraDocCore.DocumentObjectModel.Tables.Table tbl)
 		{
 			// The column count is summed from the first row's colspans and computed only once per
 			// renderer.
@@ -494,7 +495,7 @@ namespace WelmeRel.Reporting.v3.Rendering
 			SetStyle(layout, paragraph.Format, true);
 		}
 		
-		private void SetStyle(Layout layout, MigraDoc.DocumentObjectModel.Tables.Cell pdfCell, bool bSetPadding)
+		private void SetStyle(Layout layout, MigraDocCore.DocumentObjectModel.Tables.Cell pdfCell, bool bSetPadding)
 		{
 			pdfCell.Shading.Color = new Color(layout.BackgroundColor.R, layout.BackgroundColor.G, layout.BackgroundColor.B);
 			SetStyle(layout, pdfCell.Format, bSetPadding);
@@ -507,7 +508,7 @@ namespace WelmeRel.Reporting.v3.Rendering
 			pdf_table_cell.MergeRight = int.Parse(cell.MetaColumn.Colspan) - 1;
 		}
 
-		private void SetPDFCellBorders(MigraDoc.DocumentObjectModel.Borders pdfBorders, ElementBorders layoutBorders)
+		private void SetPDFCellBorders(MigraDocCore.DocumentObjectModel.Borders pdfBorders, ElementBorders layoutBorders)
 		{
 			SetPDFBorder(pdfBorders.Top, layoutBorders.Top);
 			SetPDFBorder(pdfBorders.Left, layoutBorders.Left);
@@ -519,18 +520,36 @@ namespace WelmeRel.Reporting.v3.Rendering
         /// Converts the border width to points, which is the common 
         /// description used by all renderers.
         /// </summary>
-		private static void SetPDFBorder(MigraDoc.DocumentObjectModel.Border pdfBorder, BorderDefinition layoutBorder)
+		private static void SetPDFBorder(MigraDocCore.DocumentObjectModel.Border pdfBorder, BorderDefinition layoutBorder)
 		{
 			if (layoutBorder != null)
 			{
 				pdfBorder.Color = new Color(layoutBorder.BorderColor.R, layoutBorder.BorderColor.G, layoutBorder.BorderColor.B);
-				pdfBorder.Style = layoutBorder.Style;
+				pdfBorder.Style = ToPdfBorderStyle(layoutBorder.Style);
 				// Layout widths are pixels at 96 per inch; 72/96 converts to points, e.g. 4px
 				// becomes 3pt. Integer arithmetic truncates if Width is an integer type.
 				pdfBorder.Width = layoutBorder.Width * 72 / 96 + "pt";
 			}
 		}
 		
+		/// <summary>
+		/// MigraDoc has no double border; it is drawn single.
+		/// </summary>
+		private static BorderStyle ToPdfBorderStyle(BorderStyles style)
+		{
+			switch (style)
+			{
+				case BorderStyles.None:
+					return BorderStyle.None;
+				case BorderStyles.Dotted:
+					return BorderStyle.Dot;
+				case BorderStyles.Dashed:
+					return BorderStyle.DashLargeGap;
+				default:
+					return BorderStyle.Single;
+			}
+		}
+
 		private void WritePDFToOuStream(Stream outStream)
 		{
 			using (MemoryStream memoryStream = new MemoryStream())

@@ -7,12 +7,12 @@ namespace WelmeRel.Reporting.v3.StyleClasses
         /// <summary>
         /// White is used when no default is given.
         /// </summary>
-        public static Color GetColorFromHtmlOrDefault( string value )
+        public static Color GetColorFromHtmlOrDefault( this string value )
         {
             return GetColorFromHtmlOrDefault( value, Color.White );
         }
 
-        public static Color GetColorFromHtmlOrDefault( string value, Color default_color )
+        public static Color GetColorFromHtmlOrDefault( this string value, Color default_color )
         {
             // Only "#" followed by exactly three or six hex digits is passed on. Named colours,
             // rgb() forms and malformed input all fall back to the default, so FromHtml is never

@@ -5,6 +5,7 @@ using Privitix.Serialization;
 using Privitix.Directory;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Reporting;
+using WelmeRel.Reporting.v3.CoreExtensions;
 
 
 namespace WelmeRel.Reporting.v3.Views

@@ -230,7 +230,7 @@ namespace WelmeRel.Reports.Event
                         // An address is written for the stop only once the event has reached the
                         // END stage. The check on non-negative duration also excludes events whose
                         // MaxTime precedes MinTime.
-                        if (duration.TotalSeconds >= 0 && gateEvent.Stage == EventStage.END)
+                        if (duration.TotalSeconds >= 0 && gateEvent.Stage == EventStage.Finished)
                         {
                             // Event is stopped, write out the address (or same as start address)
                             WriteAddress(writer, eventStopPoint);

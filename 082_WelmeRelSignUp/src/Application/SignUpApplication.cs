@@ -1,4 +1,4 @@
-using Privitix.Nmea.Parser;
+using static Privitix.Nmea.Parser;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -428,12 +428,12 @@ namespace WelmeRel.SignUp.Application
         {
             string strRelativWebSitePath = null;
 
-            if (type == WebApplicationType.Public)
+            if (type == WebApplicationType.Main)
             {
                 strRelativWebSitePath = "SignUp";
             }
 
-            if (type == WebApplicationType.Anonymous)
+            if (type == WebApplicationType.Main)
             {
                 strRelativWebSitePath = "SignUp";
             }

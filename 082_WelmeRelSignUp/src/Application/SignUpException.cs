@@ -1,4 +1,4 @@
-using Privitix.Nmea.Parser;
+using static Privitix.Nmea.Parser;
 using System;
 
 using Privitix;

@@ -38,7 +38,7 @@ namespace WelmeRel.Jalterex
     protected override void InstallMessageFields(Privitix.Message.MessageNamespace deviceNamespace,
                                                  System.Collections.Generic.List<WelmeRel.Online.Directory.DeviceFieldProperty> listFields)
     {
-      MessageField field = null;
+      MessageField field;
       field = new MessageField("BatteryLevel", "(0 to 100%) battery level",
                                deviceNamespace, typeof(double), Privitix.Unit.NONE);
       listFields.Add(new DeviceFieldProperty(field, true));

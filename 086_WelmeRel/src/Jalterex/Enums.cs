@@ -40,4 +40,17 @@ namespace WelmeRel.Jalterex
         Configuration = 0xFF,
         Sap89 = 0x89
     }
+
+    /// <summary>
+    /// Type byte of a codec 12 packet (see TelPacketCodec12 and TelBuilder)
+    /// </summary>
+    public enum TelCodec12Type
+    {
+        ExecCommand_GPRS = 0x05,
+        ExecCommand_RS232 = 0x06,
+        GarminSendCommand = 0x07,
+        GarminRawData = 0x08,
+        GarminCommandResponse = 0x09,
+        DDD = 0x11
+    }
 }

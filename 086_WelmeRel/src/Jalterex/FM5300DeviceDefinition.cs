@@ -52,7 +52,7 @@ namespace WelmeRel.Jalterex
 		{
             // One variable is reused for every field. Each assignment creates a new MessageField
             // before it is wrapped and added, so no two list entries share an instance.
-            MessageField mfld = null;
+            MessageField mfld;
 
 
 

@@ -8,7 +8,6 @@ namespace WelmeRel.Jalterex
     using Unit = Privitix.Unit;
 
     using MessageField = Privitix.Message.MessageField;
-    using Message = Privitix.Message.Message;
 
     using WelmeRel.Online.Directory;
 

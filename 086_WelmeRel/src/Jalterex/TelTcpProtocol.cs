@@ -8,7 +8,6 @@ namespace WelmeRel.Jalterex
 
     using NLog;
 
-    using Privitix.Diagnostics;
     using Privitix.Geo;
     using Privitix.Reflection;
     using Privitix.Nmea;

@@ -6,6 +6,7 @@ using Privitix.Serialization;
 using Privitix.Reflection;
 
 using WelmeRel.Online.Directory;
+using Unit = Privitix.Unit;
 
 using WelmeRel.Jalterex;
 

@@ -4,6 +4,7 @@ using Privitix.Serialization;
 using Privitix.Reflection;
 using Privitix.Message;
 using WelmeRel.Online.Directory;
+using Unit = Privitix.Unit;
 
 namespace WelmeRel.NmeaPipe
 {

@@ -42,7 +42,7 @@ namespace WelmeRel.NmeaPipe
     {
       // One variable is reused for every field; each block must assign a new MessageField before
       // adding, or the previous field would be added twice.
-      MessageField field = null;
+      MessageField field;
       field = new MessageField("DigitalInput1", "Digital input status 1",
                               deviceNamespace, typeof(bool), Privitix.Unit.BOOLEAN);
       listFields.Add(new DeviceFieldProperty(field, true));

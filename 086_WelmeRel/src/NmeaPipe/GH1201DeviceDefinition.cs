@@ -37,7 +37,7 @@ namespace WelmeRel.NmeaPipe
     protected override void InstallMessageFields(Privitix.Message.MessageNamespace deviceNamespace,
                                                  System.Collections.Generic.List<WelmeRel.Online.Directory.DeviceFieldProperty> listFields)
     {
-      MessageField field = null;
+      MessageField field;
 
       field = new MessageField("SOS", "Alarm point",
            deviceNamespace, typeof(bool), Privitix.Unit.NONE);

@@ -53,9 +53,9 @@ namespace WelmeRel.Terminal.UserAction
             {
                 Session session = null;
 
-                // Avoid deadlock if GateApplication.IsService, some dependency... and DAOFactory.RoundTripPoolID == Pool.ID.RoundTrip (0)
+                // Avoid deadlock if GateApplication.IsService, some dependency... and DAOFactory.RoundTripPoolID == PoolID.Default (0)
                                 // This will happen when opening and closing websites that modify DAO entities.
-                if (GateApplication.IsService && DAOFactory.RoundTripPoolID == DAOFactory.PoolID.RoundTrip)
+                if (GateApplication.IsService && DAOFactory.RoundTripPoolID == DAOFactory.PoolID.Default)
                 {
                 }
                 else if (Session.TryGetCurrentSession(out session))

@@ -107,9 +107,9 @@ namespace WelmeRel.Terminal.Web
                 this.ddlApplications.Items.Add(new ListItem(application.Name, application.ID.ToString()));
             }
 
-            this.cblInterfaces.Items.Add(InterfaceType.Tcp.ToString("g"));
-            this.cblInterfaces.Items.Add(InterfaceType.Http.ToString("g"));
-            this.cblInterfaces.Items.Add(InterfaceType.Ssl.ToString("g"));
+            this.cblInterfaces.Items.Add(InterfaceType.Desktop.ToString("g"));
+            this.cblInterfaces.Items.Add(InterfaceType.Mobile.ToString("g"));
+            this.cblInterfaces.Items.Add(InterfaceType.Soap.ToString("g"));
         }
 
         private void m_InitGridView(GridView gv)

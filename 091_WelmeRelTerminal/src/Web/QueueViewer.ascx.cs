@@ -334,10 +334,10 @@ namespace WelmeRel.Terminal.Web
                     row.Cells[11].Text = bag.TimestampDelivered > DateTime.MinValue ? bag.TimestampDelivered.AddMinutes(-TimezoneOffset).ToString("yyyy-MM-dd HH:mm:ss") : bag.TimestampLastTry > DateTime.MinValue ? bag.TimestampLastTry.AddMinutes(-TimezoneOffset).ToString("yyyy-MM-dd HH:mm:ss") : "-";
                     row.Cells[12].Text = bag.RetryCount.ToString();
 
-                    // Only Queued, Pending and Audited items can still be aborted.
+                    // Only Queued, Pending and QueuedRequiresAck items can still be aborted.
                     if (bag.DeliveryStatus == DeliveryStatus.Queued ||
                         bag.DeliveryStatus == DeliveryStatus.Pending ||
-                        bag.DeliveryStatus == DeliveryStatus.Audited)
+                        bag.DeliveryStatus == DeliveryStatus.QueuedRequiresAck)
                     {
                         row.Cells[13].Text =
                             "<select name=\"ddlAbort_" + row.RowIndex + "\" id=\"ddlAbort_" + row.RowIndex + "\" style=\"width:50px;\"><option value=\"0\">All for this device</option><option value=\"" + bag.ID + "\">This command only</option></select>"
@@ -377,7 +377,7 @@ namespace WelmeRel.Terminal.Web
 
                     if (bag.DeliveryStatus == DeliveryStatus.Queued || 
                         bag.DeliveryStatus == DeliveryStatus.Pending ||
-                        bag.DeliveryStatus == DeliveryStatus.Audited)
+                        bag.DeliveryStatus == DeliveryStatus.QueuedRequiresAck)
                     {
                         row.Cells[11].Text =
                             "<input type=\"button\" id=\"btnAbort_" + row.RowIndex + "\" value=\"Abort\" onclick=\"return queueViewer.abortSms("

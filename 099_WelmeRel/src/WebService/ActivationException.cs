@@ -4,7 +4,7 @@ using Privitix.DAO;
 
 namespace WelmeRel.WebService
 {
-    [SoapFaultCode(SoapFaultCode.SignupFlowActivationFailed)]
+    [SoapFaultCode(SoapFaultCode.ActivationError)]
     public class ActivationException : ArgumentException
     {       
         public ActivationException(string message)

@@ -225,7 +225,7 @@ namespace WelmeRel.WebServiceScript.Service
 		/// </summary>
 		void m_ClearServiceScriptCache()
 		{
-			Online.Scripting.WebServiceScript.CachedWebServiceScriptReader.ClearCache();
+			CachedWebServiceScriptReader.ClearCache();
 		}
 
 		[Serialize]

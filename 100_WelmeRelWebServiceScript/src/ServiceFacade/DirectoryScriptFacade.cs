@@ -1,4 +1,4 @@
-using Welmerel.Online.Directory.Service;
+using WelmeRel.Online.Directory.Service;
 using WelmeRel.Online.Scripting.WebServiceScript;
 using System.Web;
 using WelmeRel.Online.Services.Directory;

@@ -94,7 +94,7 @@ namespace WelmeRel.WebServiceScript.ServiceFacade
                     transaction.Commit();
                 }
                 // Sent after commit so affected clients reconnect against the stored membership.
-                CmdToServer(new DisconnectDeviceCmdBuilder(removedUsers.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.Client));
+                CmdToServer(new DisconnectDeviceCmdBuilder(removedUsers.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
             }
 
             return tag.ToTag();

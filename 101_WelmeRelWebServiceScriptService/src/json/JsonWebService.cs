@@ -10,6 +10,11 @@ namespace WelmeRel.WebServiceScript.Service.json
 {
     public class JsonWebServiceScriptFacade : WebServiceScriptFacade
     {
+        public JsonWebServiceScriptFacade()
+            : base(0)
+        {
+        }
+
         /// <summary>
         /// The session comes from the cookie of the current HTTP request, so this facade only works
         /// inside a web request.
@@ -47,13 +52,14 @@ namespace WelmeRel.WebServiceScript.Service.json
         /// Get all service scripts for the given application
         /// </summary>
         /// <param name="appId">The application id</param>
+        /// <param name="iScriptAppID">The script app the scripts belong to</param>
         /// <returns></returns>
         [JsonRpcMethod(Idempotent = true)]
-        public SerializationWrapper GetServiceScripts(int appId)
+        public SerializationWrapper GetServiceScripts(int appId, int iScriptAppID)
         {
             // Results are wrapped under the key "scripts"; the single script uses "script" and
             // templates use "data".
-            return new SerializationWrapper(Facade.GetServiceScripts(appId), "scripts");
+            return new SerializationWrapper(Facade.GetServiceScripts(appId, iScriptAppID), "scripts");
         }
 
         /// <summary>
@@ -99,11 +105,11 @@ namespace WelmeRel.WebServiceScript.Service.json
         /// <param name="strScript">The script</param>
         /// <returns>Script run result, containing log data, and if any exceptions were caught</returns>
         [JsonRpcMethod(Idempotent = true)]
-        public SerializationWrapper RunServiceScript(int appId, string strScript, bool bUseCurrentSession, string strRequestUrl, string strRequestBody)
+        public SerializationWrapper RunServiceScript(int appId, string strScript, bool bUseCurrentSession, string strRequestUrl, string strRequestBody, int iScriptAppID)
         {
             // The browser's request URL is passed to the facade as the query for the sample
             // request.
-            return Facade.RunServiceScript(appId, strScript, bUseCurrentSession, strRequestUrl, strRequestBody).Serialize();
+            return Facade.RunServiceScript(appId, strScript, bUseCurrentSession, strRequestUrl, strRequestBody, iScriptAppID).Serialize();
         }
 
         /// <summary>

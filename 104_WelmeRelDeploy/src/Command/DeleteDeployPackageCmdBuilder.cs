@@ -17,7 +17,7 @@ namespace WelmeRel.Deploy.Command
         /// </summary>
         /// <param name="iDeployPackageID">The deploy package ID</param>
         public DeleteDeployPackageCmdBuilder(ROUTE route, int iDeployPackageID)
-            : base(null, "_DeleteDeployPackage", ParameterType.SingleValue, 0, null)
+            : base(null, "_DeleteDeployPackage", ParameterType.Nmea, 0, null)
         {               
             // Zero and negative IDs are rejected here, since the executor treats an ID it cannot
             // find as an error.

@@ -255,7 +255,7 @@ namespace WelmeRel.Deploy.Command
         public override Privitix.Message.QueueExecuteMode QueueExecuteMode
         {
             // Must be CmdQueue
-            get { return QueueExecuteMode.CmdQueue; }
+            get { return QueueExecuteMode.DoNotCare; }
         }
         #endregion
     }

@@ -227,7 +227,7 @@ namespace WelmeRel.Deploy.Command
         public override QueueExecuteMode QueueExecuteMode
         {
             // Runs in the system message queue.
-            get { return Privitix.Message.QueueExecuteMode.System; }
+            get { return Privitix.Message.QueueExecuteMode.DoNotCare; }
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace WelmeRel.Deploy.Command
 		/// <param name="strCommandName">Name of the command.</param>
 		public ExecuteDeployOperationsCmdBaseBuilder(Privitix.Nmea.ROUTE route, int iDeployPackageID,
 			string strCommandName) : base ( // FRCMD constructor call
-			null/*command parameters*/, strCommandName, Privitix.Nmea.ParameterType.Arrow, 0/*resends == retry attempts*/, null/*receivers*/ )
+			null/*command parameters*/, strCommandName, Privitix.Nmea.ParameterType.Nmea, 0/*resends == retry attempts*/, null/*receivers*/ )
 		{
 			//Set the route.
 			SetRoute(route);

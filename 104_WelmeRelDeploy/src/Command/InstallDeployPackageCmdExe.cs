@@ -37,7 +37,7 @@ namespace WelmeRel.Deploy.Command
 
 		public override Privitix.Message.QueueExecuteMode QueueExecuteMode
 		{
-			get { return Privitix.Message.QueueExecuteMode.Serial; }
+			get { return Privitix.Message.QueueExecuteMode.DoNotCare; }
 		}
 
 		protected override List<DeployPackageDeploySteps> CreateDeployPackagesDeploySteps()

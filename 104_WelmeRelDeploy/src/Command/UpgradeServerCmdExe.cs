@@ -416,7 +416,7 @@ namespace WelmeRel.Deploy.Command
 			{
 				// Other queued messages are held while the upgrade runs so device sentences are
 				// not interleaved.
-				return Privitix.Message.QueueExecuteMode.PauseAllMessagesExceptThoseOfThisCommand;
+				return Privitix.Message.QueueExecuteMode.ForceSync;
 			}
 		}
 

@@ -38,6 +38,29 @@ namespace WelmeRel.Deploy.DAO
             DataSet.Tables["deploy_package_dependency"].Columns["deploy_package_dependency_id"].AutoIncrementStep = -1;
         }
 
+        /// <summary>
+        /// The items of this list are deploy_package rows.
+        /// </summary>
+        protected override Type GetItemType()
+        {
+            return typeof(DeployPackageItemDAO);
+        }
+
+        /// <summary>
+        /// DAO of one deploy_package row.
+        /// </summary>
+        public class DeployPackageItemDAO : DAOItem
+        {
+            public DeployPackageItemDAO() : base("deploy_package")
+            {
+            }
+
+            public override void LoadByID(int iID)
+            {
+                Fill("SELECT * FROM deploy_package WHERE deploy_package_id = " + iID);
+            }
+        }
+
         public void SetDeployPackageInstallStatus(string strDeployPackageName, string strDeployPackageNamespace, InstallStatus installStatus)
         {
             // The enum's integer value is what is stored, so renumbering InstallStatus members

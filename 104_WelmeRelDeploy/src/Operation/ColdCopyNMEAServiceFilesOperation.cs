@@ -234,9 +234,9 @@ namespace WelmeRel.Deploy.Operation
 				try
 				{
 					iRestarterListenerPort = Int32.Parse(strRestarterListenerPort);
-					// The command is START with a 120000 ms client timeout. Any failure to reach
+					// The command is RESTART with a 120000 ms client timeout. Any failure to reach
 					// SysMonitor or to parse the port becomes a DeployOperationException.
-					RestarterCommand restartCommand = new RestarterCommand(RestarterAction.START, RestarterTarget.SERVICE, strServiceName, null);
+					RestarterCommand restartCommand = new RestarterCommand(RestarterAction.RESTART, RestarterTarget.SERVICE, strServiceName, null);
 					RestarterClient restarterClient = null;
 					if (strNMEAServiceIP != null)
 					{

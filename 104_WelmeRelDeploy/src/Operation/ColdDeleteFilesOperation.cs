@@ -178,10 +178,10 @@ namespace WelmeRel.Deploy.Operation
 			string strServiceName = "Privitix NMEA Service";
 			try
 			{
-				// The command is START with a 120000 ms client timeout. The reply status is only
+				// The command is RESTART with a 120000 ms client timeout. The reply status is only
 				// logged.
 				int iRestarterListenerPort = Int32.Parse(strRestarterListenerPort);
-				RestarterCommand restartCommand = new RestarterCommand(RestarterAction.START, RestarterTarget.SERVICE, strServiceName, null);
+				RestarterCommand restartCommand = new RestarterCommand(RestarterAction.RESTART, RestarterTarget.SERVICE, strServiceName, null);
 				RestarterClient restarterClient = null;
 				if (strNMEAServiceIP != null)
 				{

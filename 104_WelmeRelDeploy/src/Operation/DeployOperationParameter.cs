@@ -1,4 +1,4 @@
-using Privitix.Serialization.Xml;
+using static Privitix.Serialization.Xml;
 using System;
 using System.Xml;
 using System.Xml.Serialization;

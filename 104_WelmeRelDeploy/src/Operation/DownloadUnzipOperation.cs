@@ -118,7 +118,7 @@ namespace WelmeRel.Deploy.Operation
         {
             try
             {
-                DAOFactory.StartRoundTrip(DAOFactory.PoolID.INTERNAL);
+                DAOFactory.StartRoundTrip(DAOFactory.PoolID.Local);
                 try
                 {
                     try

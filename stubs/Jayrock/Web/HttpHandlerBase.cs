@@ -17,6 +17,14 @@ namespace Jayrock.Web
 			get { return m_context; }
 		}
 
+		/// <summary>
+		/// The server utilities (MapPath ...) of the request being served.
+		/// </summary>
+		public HttpServerUtility Server
+		{
+			get { return m_context.Server; }
+		}
+
 		public void ProcessRequest(HttpContext context)
 		{
 			if (context == null)

@@ -134,6 +134,14 @@ namespace Privitix.Directory.Security
       : base(-1, -1, bRequireWrite, strValueName)
     {
     }
+
+    /// <summary>
+    /// Site settings in general, without a value name to check against the block list.
+    /// </summary>
+    public SiteSettingAuthorize(bool bRequireWrite)
+      : base(-1, -1, bRequireWrite)
+    {
+    }
   }
 
   public class UserSettingAuthorize : SettingAuthorize

@@ -191,7 +191,7 @@ namespace Privitix.Localization.Service
         public SerializationWrapper GetSiteMeasurementTable(string strPath)
         {
             // A fresh locale is built from the path on every call; no session is involved.
-            Locale loc = Privitix.Directory.LocaleFactory.CreateLocale(strPath);
+            Locale loc = Privitix.Localization.LocaleFactory.CreateLocale(strPath);
             SerializationWrapper msTable = new SerializationWrapper(loc.Measurement, "result");
             return msTable;
         }

@@ -46,13 +46,13 @@ namespace Privitix.Map.Service
 			foreach (MapData md in ret.NewMapData)
 			{
 				string xmlpath = md.XmlFilePath;
-				// Cuts the file name off the XML path. The path must contain a backslash,
+				// Cuts the file name off the XML path. The path must contain a directory separator,
 				// otherwise LastIndexOf returns -1 and Substring throws.
-				string singledir = xmlpath.Substring(0, xmlpath.LastIndexOf('\\'));
-				// Removes the physical root and turns backslashes into URL slashes. Replace
+				string singledir = xmlpath.Substring(0, xmlpath.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
+				// Removes the physical root and turns directory separators into URL slashes. Replace
 				// removes every occurrence of strPath, and the match is case-sensitive, so a root
 				// written with different casing is left in place.
-				string virtualpath = singledir.Replace(strPath, String.Empty).Replace('\\', '/');
+				string virtualpath = singledir.Replace(strPath, String.Empty).Replace(System.IO.Path.DirectorySeparatorChar, '/');
 
 				// The root is stripped without its trailing separator, so a leading slash remains
 				// and must go before prefixing. Example: root C:\site\Maps, folder

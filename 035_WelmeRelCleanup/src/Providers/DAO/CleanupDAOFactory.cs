@@ -1,6 +1,7 @@
 using Privitix.DAO;
 using System.Threading;
 using WelmeRel.Cleanup.Providers.Session.DAO;
+using WelmeRel.Cleanup.Providers.TrackData.DAO;
 using Privitix.Threading;
 
 namespace WelmeRel.Cleanup.Providers.DAO
@@ -11,6 +12,21 @@ namespace WelmeRel.Cleanup.Providers.DAO
     {
       return new SessionDAOMySQL();
     }
+
+    public override TrackDataDAO GetTrackDataDAO()
+    {
+      return new TrackDataDAOMySQL();
+    }
+
+    public override GateMessageDAO GetGateMessageDAO()
+    {
+      return new GateMessageDAOMySQL();
+    }
+
+    public override GateMessageRecordLatestDAO GetGateMessageRecordLatestDAO()
+    {
+      return new GateMessageRecordLatestDAOMySQL();
+    }
   }
 
   public class CleanupMSSQLDAOFactory : CleanupDAOFactory
@@ -19,6 +35,21 @@ namespace WelmeRel.Cleanup.Providers.DAO
     {
       return new SessionDAOMSSQL();
     }
+
+    public override TrackDataDAO GetTrackDataDAO()
+    {
+      return new TrackDataDAOMSSQL();
+    }
+
+    public override GateMessageDAO GetGateMessageDAO()
+    {
+      return new GateMessageDAOMSSQL();
+    }
+
+    public override GateMessageRecordLatestDAO GetGateMessageRecordLatestDAO()
+    {
+      return new GateMessageRecordLatestDAOMSSQL();
+    }
   }
 
   public abstract class CleanupDAOFactory : DAOFactory
@@ -26,6 +57,9 @@ namespace WelmeRel.Cleanup.Providers.DAO
     private static CleanupDAOFactory m_daoFactory = null;
 
     public abstract SessionDAO GetSessionDAO();
+    public abstract TrackDataDAO GetTrackDataDAO();
+    public abstract GateMessageDAO GetGateMessageDAO();
+    public abstract GateMessageRecordLatestDAO GetGateMessageRecordLatestDAO();
 
     /// <summary>
     /// Double-checked locking creates the factory once per process.

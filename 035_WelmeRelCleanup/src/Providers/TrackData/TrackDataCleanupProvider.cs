@@ -33,7 +33,7 @@ namespace WelmeRel.Cleanup.Providers.TrackData
     protected override void DoExecute()
     {
       // Let extenders register before getting data.
-      this.Extend();
+      Extender.Extend( this );
 
       GateUserReader gateUserReader = new GateUserReader();
       var lstUsers = new List<GateUserBag>( gateUserReader.GetGateUserByApplication( ApplicationID ) );
@@ -81,7 +81,7 @@ namespace WelmeRel.Cleanup.Providers.TrackData
           TrackInfo ti = new TrackInfo();
           ti.LoadByID( tiBag.ID );
           // Track data is cleaned before its info row is removed.
-          TrackDataWriter.CleanupTrackInfo( ti );
+          WelmeRel.Tracks.TrackDataWriter.CleanupTrackInfo( ti );
           ti.Remove();
           ti.Update();
           iItemCount++;
@@ -124,7 +124,7 @@ namespace WelmeRel.Cleanup.Providers.TrackData
     private void m_CleanupGateRecordLatest( int iUserID )
     {
       // Removes latest position records from the earliest possible time up to the cutoff.
-      GateMessageRecordLatestWriter.RemoveGateRecordLatestByPeriod( iUserID, DateTime.MinValue, PeriodDateTime );
+      WelmeRel.Online.Message.GateMessageRecordLatestWriter.RemoveGateRecordLatestByPeriod( iUserID, DateTime.MinValue, PeriodDateTime );
     }
 
     private void m_CleanupAccumulatorData( Online.Accumulator.Accumulator acc )

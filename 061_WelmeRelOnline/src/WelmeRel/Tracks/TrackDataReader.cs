@@ -8,7 +8,7 @@ using WelmeRel.Online.Message;
 namespace WelmeRel.Tracks
 {
     [Obsolete("2017-01-18: Anna. Use GateMessageReader instead and select the TrackPoints")]
-    public class TrackDataReader : BOReaderBase
+    public class TrackDataReader : BOReaderBase, ITrackDataReader
     {
         /// <summary>
         /// Returns only the track points of the matching messages. A message without a point yields
@@ -24,6 +24,17 @@ namespace WelmeRel.Tracks
         {
             return new GateMessageReader().GetGateMessageByTrackInfo(iTrackInfoID, utcStart, utcStop, bValid)
                 .Select(gm => gm.TrackPoint).ToList();
+        }
+
+        /// <summary>
+        /// The points from lStartIndex (0 based) up to, not including, lStopIndex, as the MySQL
+        /// track data reader counts them.
+        /// </summary>
+        public virtual IEnumerable<TrackPoint> GetTrackDataByTrackInfoId(int iTrackInfoID, DateTime utcStart, DateTime utcStop, long lStartIndex, long lStopIndex, bool bValid)
+        {
+            int iSkip = (int)Math.Max(0, lStartIndex);
+            return new GateMessageReader().GetGateMessageByTrackInfo(iTrackInfoID, utcStart, utcStop, bValid)
+                .Skip(iSkip).Take((int)(lStopIndex - iSkip)).Select(gm => gm.TrackPoint).ToList();
         }
 
         public virtual IEnumerable<TrackPoint> GetTrackDataByOwner(int iOwnerID, bool bValid)

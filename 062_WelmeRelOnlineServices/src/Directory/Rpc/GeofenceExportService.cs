@@ -10,6 +10,7 @@ using Privitix.Directory.Security;
 
 namespace WelmeRel.Online.Services.Directory.Rpc
 {
+    using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
     /// <summary>
     /// Geofence tag exporter that utilizes Rpc module to interact with javascript browser side scripts.
     /// </summary>

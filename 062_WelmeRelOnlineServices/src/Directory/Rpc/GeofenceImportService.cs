@@ -1,4 +1,4 @@
-using Privitix.Web.HttpMultipartFormParser;
+using static Privitix.Web.HttpMultipartFormParser;
 using System.Collections.Generic;
 using System.IO;
 using System;
@@ -70,7 +70,7 @@ namespace WelmeRel.Online.Services.Directory.Rpc
                 var formfile = form.Files[0];
                 // Filename added for debugging purpose if unclear what causing problems
                 string filename = formfile.Filename; 
-                m_nlog.Info("Importing polygon geofences from KML file:", filename);
+                m_nlog.Info("Importing polygon geofences from KML file: {0}", filename);
                 var importRef = new ImportRefReader();
                 var importRefWriter = new ImportRefWriter();
                 try

@@ -1,4 +1,4 @@
-using Privitix.Web.HttpMultipartFormParser;
+using static Privitix.Web.HttpMultipartFormParser;
 using System;
 using System.IO;
 using System.Threading;

@@ -1,4 +1,3 @@
-using WelmeRel.Online.User;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -70,8 +69,8 @@ namespace WelmeRel.Online.Services.Event.Rpc
                     DateTimeKind.Utc);
 
                 return new SerializationWrapper(
-                    result: new List<EventBag>(Facade.GetUpdatedEvents(appId, users, clampedSince)),
-                    key: "result");
+                    new List<EventBag>(Facade.GetUpdatedEvents(appId, users, clampedSince)),
+                    "result");
             }
             catch (ConnectionException)
             {

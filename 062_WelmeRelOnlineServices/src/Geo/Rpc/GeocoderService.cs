@@ -20,7 +20,7 @@ namespace WelmeRel.Online.Services.Geo.Rpc
 			get {
 				// Created once per handler instance with the session ID current at the first
 				// access.
-				if(_facade == null) _facade = new GeocoderFacade(SessionID);
+				if(_facade == null) _facade = new GeocoderFacade((int)SessionID);
 				return _facade;
 			}
 		}

@@ -14,7 +14,7 @@ namespace WelmeRel.Online.Services.News.Rpc
 
 		[JsonRpcMethod]
 		public SerializationWrapper GetNews(int iApplicationID) {
-			SiteAdminNews cList = new NewsFacade(SessionID).GetSiteAdminNews(iApplicationID);
+			SiteAdminNews cList = new NewsFacade((int)SessionID).GetSiteAdminNews(iApplicationID);
 			// The result is wrapped under the key siteAdminNews, which clients read by that name.
 			return new SerializationWrapper(cList, "siteAdminNews");
 		}

@@ -1,10 +1,7 @@
 using System;
 using Privitix.Directory;
 using Privitix.Reflection;
-using Bag = Privitix.Directory.Bags;
-using Bags = Privitix.Directory.Bags;
 using System.Net.Mail;
-using maildata = Privitix.Smtp.Message.Data;
 using Privitix.Serialization;
 using Privitix.Scheduling;
 using Privitix.Scheduling.Triggers;
@@ -28,43 +25,43 @@ namespace WelmeRel.Online.Services.Sys.Rpc
 
 		[JsonRpcMethod]
 		public bool IsRunning(int appId) {
-			return new MonitorFacade(SessionID).IsRunning(appId);
+			return new MonitorFacade((int)SessionID).IsRunning(appId);
 		}
 
 
 		[JsonRpcMethod]
 		public bool SetSSEAsyncWrite(int appId, bool async) {
-			return new MonitorFacade(SessionID).SetSSEAsyncWrite(appId, async);
+			return new MonitorFacade((int)SessionID).SetSSEAsyncWrite(appId, async);
 		}
 
 		[JsonRpcMethod]
 		public int SetSpinCount(int appId, int count) {
-			return new MonitorFacade(SessionID).SetSpinCount(appId, count);
+			return new MonitorFacade((int)SessionID).SetSpinCount(appId, count);
 		}
 
 		[JsonRpcMethod]
 		public SerializationWrapper GetPushStats(int appId) {
-			return new SerializationWrapper(new MonitorFacade(SessionID).GetPushStats(appId));
+			return new SerializationWrapper(new MonitorFacade((int)SessionID).GetPushStats(appId));
 		}
 
 		[JsonRpcMethod]
 		public SerializationWrapper GetThreadStats(int appId) {
-			return new SerializationWrapper(new MonitorFacade(SessionID).GetThreadStats(appId));
+			return new SerializationWrapper(new MonitorFacade((int)SessionID).GetThreadStats(appId));
 		}
 
 		[JsonRpcMethod]
 		public SerializationWrapper GetRoundTripDispatcherStats(int appId) {
-			return new SerializationWrapper(new MonitorFacade(SessionID).GetRoundTripDispatcherStats(appId));
+			return new SerializationWrapper(new MonitorFacade((int)SessionID).GetRoundTripDispatcherStats(appId));
 		}
 
 		[JsonRpcMethod]
 		public SerializationWrapper TestRoundTripDispatcherQueueTime(int appId) {
-			return new SerializationWrapper(new MonitorFacade(SessionID).TestRoundTripDispatcherQueueTime(appId));
+			return new SerializationWrapper(new MonitorFacade((int)SessionID).TestRoundTripDispatcherQueueTime(appId));
 		}
 
 		[JsonRpcMethod]
 		public SerializationWrapper GetRpcDispatcherStats(int appId) {
-			return new SerializationWrapper(new MonitorFacade(SessionID).GetRpcDispatcherStats(appId));
+			return new SerializationWrapper(new MonitorFacade((int)SessionID).GetRpcDispatcherStats(appId));
 		}
 
 		[JsonRpcMethod]

@@ -6,7 +6,6 @@ using Privitix.Reflection;
 
 
 using Privitix.Geo;
-using GeoImport = Privitix.Garmin.Import;
 
 namespace WelmeRel.PointsOfInterest.Service.json
 {
@@ -16,6 +15,13 @@ namespace WelmeRel.PointsOfInterest.Service.json
     /// </summary>
     public class JsonPointsOfInterestFacade : PointsOfInterestFacade
     {
+        /// <summary>
+        /// The session comes from the cookie (GetSessionID), not from a constructor argument.
+        /// </summary>
+        public JsonPointsOfInterestFacade() : base(0)
+        {
+        }
+
         protected override int GetSessionID
         {
             // Read on every access, so each call is bound to whichever request is current, and it

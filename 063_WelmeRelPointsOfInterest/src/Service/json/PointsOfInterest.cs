@@ -11,6 +11,7 @@ using Jayrock.JsonRpc;
 using Jayrock.Json;
 using WelmeRel.Online;
 using WelmeRel.Online.Directory;
+using WelmeRel.CustomFields;
 using WelmeRel.PointsOfInterest.Service.json;
 
 namespace WelmeRel.PointsOfInterest.Service.json

@@ -197,8 +197,8 @@ namespace WelmeRel.PointsOfInterest.Service.soap
 				try
 				{
 					// SOAP clients can only set the ID and the name; every other category field
-					// gets a fixed value and the General category type.
-					LocationCategoryBag category = new LocationCategoryBag(iCategoryID, strCategoryName, 3, 0, null, null, 0, -1, -1,  Privitix.ScriptableData.ScriptableDataCategory.CategoryEnum.General);
+					// gets a fixed value and no custom field template (0).
+					LocationCategoryBag category = new LocationCategoryBag(iCategoryID, strCategoryName, 3, 0, null, null, 0, -1, -1, 0);
 					response = XmlResponse.Create(GetPOIService( strSessionID ).SaveCategory(iApplicationID, category));
 				}
 				catch (System.Exception ex)

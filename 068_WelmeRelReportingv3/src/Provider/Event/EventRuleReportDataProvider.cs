@@ -336,7 +336,7 @@ namespace WelmeRel.Reporting.v3.Provider.Event
 			{
 				DayOfWeekPeriod period = m_preCondition.Periods[i];
 
-				dtEvent = dtStart.Add(period.EvaluationMethod == PeriodEvaluationMethod.AtEnd ? period.StopTimeOfDay : period.StartTimeOfDay);
+				dtEvent = dtStart.Add(period.EvaluationMethod == PeriodEvaluationMethod.Outside ? period.StopTimeOfDay : period.StartTimeOfDay);
 				if (period.Contains(dtEvent, tz))
 				{
 					// The next period wraps round to the first one, so the last period is compared

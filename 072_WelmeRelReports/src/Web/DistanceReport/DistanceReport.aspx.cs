@@ -71,7 +71,7 @@ namespace WelmeRel.Reports.Web.DistanceReport
             {
                 // In Run mode the editing controls are not filled, so the labels, user list,
                 // weekdays and hour lists exist only when creating or editing.
-                if (StoredReportControl.Mode != StoredReportControl.ReportMode.Run)
+                if (StoredReportControl.Mode != StoredReportControl.ReportMode.View)
                 {
                     // Add text to controls.
                     RadioButtonDaily.Text = WebContext.Locale.Lang["Reports"].Server["REPORT_PARAM_DAILY"];
@@ -84,7 +84,7 @@ namespace WelmeRel.Reports.Web.DistanceReport
                     CheckBoxListUsers.DataBind();
                     // Bind data to days in week.
                     ChekcBoxListDaysInWeek.Items.Clear();
-                    foreach (var day in Privitix.Collections.Enumerable.GetEnumeration<DaysInWeek>(DaysInWeek.Everyday))
+                    foreach (var day in Privitix.Collections.Enumerable.GetEnumeration<DaysInWeek>(DaysInWeek.All))
                     {
                         // Only single days get a check box. The combined values are skipped
                         // because they would overlap the single days when the selections are ORed
@@ -94,8 +94,8 @@ namespace WelmeRel.Reports.Web.DistanceReport
                             // For weekends, weeks etc. Just skip
                             // those lists items.
                             case DaysInWeek.Weekend:
-                            case DaysInWeek.Workdays:
-                            case DaysInWeek.Everyday:
+                            case DaysInWeek.Weekdays:
+                            case DaysInWeek.All:
                                 break;
                             default:
                             {
@@ -104,7 +104,7 @@ namespace WelmeRel.Reports.Web.DistanceReport
                                 // For a single weekday this test is always true, so every listed
                                 // day starts out checked until a stored report overrides the
                                 // selection.
-                                listItem.Selected = (((int)day & (int)DaysInWeek.Everyday) != 0);
+                                listItem.Selected = (((int)day & (int)DaysInWeek.All) != 0);
                                 ChekcBoxListDaysInWeek.Items.Add(listItem);
                                 
                             }
@@ -187,7 +187,7 @@ namespace WelmeRel.Reports.Web.DistanceReport
         {
             // A report object is created only in New mode. In every other mode e.Report already
             // holds the stored report, and its parameters are overwritten below.
-            if (e.Mode == StoredReportControl.ReportMode.New)
+            if (e.Mode == StoredReportControl.ReportMode.Insert)
             {
                 // Report type.
                 DistanceReportViewer d = null;

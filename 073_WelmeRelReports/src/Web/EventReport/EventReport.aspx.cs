@@ -62,13 +62,13 @@ namespace WelmeRel.Reports.Web.EventReport
                     ChekcBoxListDaysInWeek.Items.Clear();
                     // The Weekdays, Weekends and AllBinary combination flags are skipped so that
                     // only single days become checkboxes. Each day starts selected.
-                    foreach (DaysInWeek day in Enumerable.GetEnumeration(DaysInWeek.AllBinary))
+                    foreach (DaysInWeek day in Enumerable.GetEnumeration(DaysInWeek.All))
                     {
-                        if (day != DaysInWeek.Weekdays && day != DaysInWeek.Weekends && day != DaysInWeek.AllBinary)
+                        if (day != DaysInWeek.Weekdays && day != DaysInWeek.Weekend && day != DaysInWeek.All)
                         {
                             string strDay = WebContext.Locale.Lang["GenericComponents"].Server["WEEKDAY_" + day.ToString().ToUpper()];
                             ListItem item = new ListItem(strDay, ((int)day).ToString());
-                            item.Selected = ((int)day & (int)DaysInWeek.AllBinary) != 0;
+                            item.Selected = ((int)day & (int)DaysInWeek.All) != 0;
                             ChekcBoxListDaysInWeek.Items.Add(item);
                         }
                     }
@@ -170,7 +170,7 @@ namespace WelmeRel.Reports.Web.EventReport
 
         protected void ReportCreateorControl_CollectReport(object sender, StoredReportControl.ReportEventArgs e)
         {
-            if (e.Mode == StoredReportControl.ReportMode.New)
+            if (e.Mode == StoredReportControl.ReportMode.Insert)
             {
                 // Create new stored report instance.
                 EventReportViewer report = new WelmeRel.Reports.Event.EventReportViewer();
@@ -277,7 +277,7 @@ namespace WelmeRel.Reports.Web.EventReport
                 LabelError.Text = WebContext.Locale.Lang["Reports"].Server["REPORT_ERROR_INVALID_TIMESPAN"];
                 e.Cancel = true;
             }
-            else if (period is DaysInWeekPeriodicalParameter && ((DaysInWeekPeriodicalParameter)period).Days == DaysInWeek.none)
+            else if (period is DaysInWeekPeriodicalParameter && ((DaysInWeekPeriodicalParameter)period).Days == (DaysInWeek)0)
             {
                 LabelError.Text = WebContext.Locale.Lang["Reports"].Server["REPORT_ERROR_NO_WEEKDAYS"];
                 e.Cancel = true;

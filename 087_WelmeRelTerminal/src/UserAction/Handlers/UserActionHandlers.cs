@@ -341,7 +341,7 @@ namespace WelmeRel.Terminal.UserAction.Handlers
 
         public override void Process(IPublisher sender, string strOperation, object arg, UserActionWriter writer)
         {
-            TagWriter tag = (TagWriter)sender;
+            Privitix.Directory.TagWriter tag = (Privitix.Directory.TagWriter)sender;
 
             writer.Category = "Tags";
 

@@ -178,7 +178,7 @@ namespace WelmeRel.Admin.Service
 										{// ClientServer
 											TranslationReader customReader = new TranslationReader();
 											foreach (TranslationEntry translation in
-																 customReader.GetTranslationsForModule(language.ID, module, CustomTranslationType.Both, true))
+																 customReader.GetTranslationsForModule(language.ID, module, CustomTranslationType.ClientServer, true))
 											{
 												using (new Element(writer, "Phrase"))
 												{
@@ -377,7 +377,7 @@ namespace WelmeRel.Admin.Service
 				custom.Module = strModule;
 				if (bClient && bServer)
 				{
-					custom.Type = CustomTranslationType.Both;
+					custom.Type = CustomTranslationType.ClientServer;
 				}
 				else if (bClient)
 				{
@@ -432,7 +432,7 @@ namespace WelmeRel.Admin.Service
 				{
 					if (bClient && bServer)
 					{
-						writer.Type = CustomTranslationType.Both;
+						writer.Type = CustomTranslationType.ClientServer;
 					}
 					else if (bClient)
 					{

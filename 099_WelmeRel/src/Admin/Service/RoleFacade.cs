@@ -119,7 +119,7 @@ namespace WelmeRel.Admin.Service
 				{
 					if (lstConnToDisconnect != null && lstConnToDisconnect.Count > 0)
 					{
-						CmdToServer(new DisconnectDeviceCmdBuilder(lstConnToDisconnect.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.ConnectionId));
+						CmdToServer(new DisconnectDeviceCmdBuilder(lstConnToDisconnect.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
 						ResetNmeaSessionCache();
 					}
 				}
@@ -274,12 +274,12 @@ namespace WelmeRel.Admin.Service
 				// Disconnect devices assigned to this role, since they may lost access to some objects.
 				if (writerRole.UserIDs.Count > 0)
 				{
-					CmdToServer(new DisconnectDeviceCmdBuilder(writerRole.ID, DisconnectDeviceCmdBuilder.DisconnectType.Role));
+					CmdToServer(new DisconnectDeviceCmdBuilder(writerRole.ID, DisconnectDeviceCmdBuilder.DisconnectType.RoleID));
 				}
 
 				if (lstDisconnect.Count > 0)
 				{
-					CmdToServer(new DisconnectDeviceCmdBuilder(lstDisconnect.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.ConnectionId));
+					CmdToServer(new DisconnectDeviceCmdBuilder(lstDisconnect.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
 				}
 
 				ResetNmeaSessionCache();
@@ -889,7 +889,7 @@ namespace WelmeRel.Admin.Service
 				if (lstUsersToDisconnect.Count > 0)
 				{
 					CmdToServer(
-						new DisconnectDeviceCmdBuilder(lstUsersToDisconnect.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.ConnectionId));
+						new DisconnectDeviceCmdBuilder(lstUsersToDisconnect.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
 
 					ResetNmeaSessionCache();
 				}

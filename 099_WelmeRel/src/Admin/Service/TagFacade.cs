@@ -149,11 +149,11 @@ namespace WelmeRel.Admin.Service
                 {
                     // Users still tagged are disconnected by tag ID; users who lost the tag are
                     // disconnected individually below.
-                    CmdToServer(new DisconnectDeviceCmdBuilder(new int[] { writer.ID }, DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.TagUpdate));
+                    CmdToServer(new DisconnectDeviceCmdBuilder(new int[] { writer.ID }, DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.TagIDs));
                 }
                 if (listUserIDsToDisconnect.Count > 0)
                 {
-                    CmdToServer(new DisconnectDeviceCmdBuilder(listUserIDsToDisconnect.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.User));
+                    CmdToServer(new DisconnectDeviceCmdBuilder(listUserIDsToDisconnect.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
                 }
 
                 ResetNmeaSessionCache();
@@ -215,7 +215,7 @@ namespace WelmeRel.Admin.Service
                 // users.
                 if (listUserIDsAll.Count > 0)
                 {
-                    CmdToServer(new DisconnectDeviceCmdBuilder(listUserIDsAll.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.User));
+                    CmdToServer(new DisconnectDeviceCmdBuilder(listUserIDsAll.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
                     ResetNmeaSessionCache();
                 }
    

@@ -33,6 +33,10 @@ using System.Configuration;
 using System.Net;
 using WelmeRel.CustomFields;
 using WelmeRel.SiteAdminApplication;
+using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
+using AuthenticationManager = Privitix.Directory.AuthenticationManager;
+using Settings = Privitix.Directory.Settings;
+using MobileNetworkBag = WelmeRel.Admin.Service.ViewBags.MobileNetworkBag;
 
 namespace WelmeRel.Admin.Service
 {
@@ -127,7 +131,7 @@ namespace WelmeRel.Admin.Service
             }
             catch( Exception exc )
             {
-                this.ia.ErrorException( exc.GetType().ToString(), exc );
+                this.m_logger.ErrorException( exc.GetType().ToString(), exc );
                 throw;
             }
             return new SerializationWrapper( matches, "result" );
@@ -451,14 +455,14 @@ namespace WelmeRel.Admin.Service
 
                     GenericCmd regCmdResult = clientCmd.CmdToServer(regCmdBuild);
 
-                    ia.Info(regCmdResult.ToString());
+                    m_logger.Info(regCmdResult.ToString());
 
                     isPairingSuccess = true;
                 }
                 catch (Exception ex)
                 {
-                    ia.ErrorException(ex.GetType().ToString(), ex);
-                    ia.Error("Internal pairing service error.");
+                    m_logger.ErrorException(ex.GetType().ToString(), ex);
+                    m_logger.Error("Internal pairing service error.");
                 }
                 finally
                 {
@@ -470,8 +474,8 @@ namespace WelmeRel.Admin.Service
             }
             catch ( Exception ex )
             {
-                ia.ErrorException( ex.GetType().ToString(), ex );
-                ia.Error( "Internal pairing service error." );
+                m_logger.ErrorException( ex.GetType().ToString(), ex );
+                m_logger.Error( "Internal pairing service error." );
             }
 
             return isPairingSuccess;
@@ -859,7 +863,7 @@ namespace WelmeRel.Admin.Service
             catch (Exception exc)
             {
                 trans.Rollback(exc);
-                this.ia.ErrorException(exc.GetType().ToString(), exc);
+                this.m_logger.ErrorException(exc.GetType().ToString(), exc);
                 throw;
             }
 
@@ -894,7 +898,7 @@ namespace WelmeRel.Admin.Service
                 if (driverResult.VehiclesAffected.Count > 0)
                 {
                     this.CmdToServer(new DisconnectDeviceCmdBuilder(driverResult.VehiclesAffected.ToArray(),
-                        DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.Permanent));
+                        DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.UserIDs));
                 }
 
                 //Write the Devices.
@@ -923,7 +927,7 @@ namespace WelmeRel.Admin.Service
                     accBagAcc.Acc.Update();
                 }
 
-                this.ia.ErrorException(exc.GetType().ToString(), exc);
+                this.m_logger.ErrorException(exc.GetType().ToString(), exc);
                 throw;
             }
 
@@ -1011,14 +1015,14 @@ namespace WelmeRel.Admin.Service
 
 
                 PrivilegeManager pm = new PrivilegeManager();
-                List<RoleTag> appRoles = pm.GetRoles(iApplicationID);
+                List<RoleTag> appRoles = new List<RoleTag>(pm.GetRoles(iApplicationID));
                 foreach (RoleTag rt in appRoles)
                 {
                     //Check if the assigned role is in the scope of the restrictedRoles.
                     if (iRestrictedRoleIds == null || iRestrictedRoleIds.Contains(rt.ID))
                     {
                         //Update roles containning user required, exclude from these roles because they may not assigned to the editting user.
-                        if (rt.Kind != RoleTagKind.Preset)
+                        if (rt.Kind != RoleTagKind.Master)
                         {
                             RoleTagWriter rtw = null;
                             bool bIsAssigned = rt.IsInTag(writer.ID);
@@ -1240,7 +1244,7 @@ namespace WelmeRel.Admin.Service
             }
             catch (Exception exc)
             {
-                this.ia.InfoException("Unable to load device definition name.", exc);
+                this.m_logger.InfoException("Unable to load device definition name.", exc);
             }
 
             // Based on the device mapper and device dicionary, messages will be translated.
@@ -1629,7 +1633,7 @@ namespace WelmeRel.Admin.Service
                         }
                         else
                         {
-                            ia.Info(String.Format("Data of Accumulator type {0} cannot be corrected using Edit User form.", acc.GetType().Name));
+                            m_logger.Info(String.Format("Data of Accumulator type {0} cannot be corrected using Edit User form.", acc.GetType().Name));
                         }
                     }
                 }
@@ -1711,7 +1715,7 @@ namespace WelmeRel.Admin.Service
             }
             catch (Exception exc)
             {
-                this.ia.ErrorException(exc.GetType().ToString(), exc);
+                this.m_logger.ErrorException(exc.GetType().ToString(), exc);
                 throw;
             }
 
@@ -2217,7 +2221,7 @@ namespace WelmeRel.Admin.Service
                             TemplateBag tbRole = tm.GetTemplateByGuid(guidRole, tbParent.ID);
                             if (null == tbRole)
                             {
-                                ia.Info(String.Format("Role with GUID {0} was not found", s));
+                                m_logger.Info(String.Format("Role with GUID {0} was not found", s));
                                 return 0;
                             }
                             return tbRole.ObjectID;
@@ -2292,7 +2296,7 @@ namespace WelmeRel.Admin.Service
             catch (Exception exc)
             {
                 trans.Rollback(exc);
-                this.ia.ErrorException(exc.GetType().ToString(), exc);
+                this.m_logger.ErrorException(exc.GetType().ToString(), exc);
                 throw;
             }
             return true;
@@ -2322,7 +2326,7 @@ namespace WelmeRel.Admin.Service
             catch (Exception exc)
             {
                 trans.Rollback(exc);
-                this.ia.ErrorException(exc.GetType().ToString(), exc);
+                this.m_logger.ErrorException(exc.GetType().ToString(), exc);
                 throw;
             }
             return true;
@@ -2507,7 +2511,7 @@ namespace WelmeRel.Admin.Service
             catch (Exception exc)
             {
                 trans.Rollback(exc);
-                this.ia.ErrorException(exc.GetType().ToString(), exc);
+                this.m_logger.ErrorException(exc.GetType().ToString(), exc);
                 throw;
             }
             return true;
@@ -2665,7 +2669,7 @@ namespace WelmeRel.Admin.Service
             List<MobileNetworkBag> result = new List<MobileNetworkBag>();
             MobileNetworkReader mnreader = new MobileNetworkReader();
 
-            foreach (MobileNetworkBag mnb in mnreader.GetByCountry(strCountry))
+            foreach (var mnb in mnreader.GetByCountry(strCountry))
             {
                 result.Add(new MobileNetworkBag()
                 {
@@ -2745,7 +2749,7 @@ namespace WelmeRel.Admin.Service
             /// <param name="cmdName"></param>
             /// <param name="parameters"></param>
             public FRCMDBuilder(string cmdName, IEnumerable<Sentence> parameters)
-                : base(null, cmdName, ParameterType.Empty, 0, (string[]) null)
+                : base(null, cmdName, ParameterType.Nmea, 0, (string[]) null)
             {
                 foreach (Sentence s in parameters)
                 {

@@ -137,7 +137,7 @@ namespace WelmeRel.Admin.Service
 
 					// The round trip opened here is always closed in the finally block, even when
 					// the import throws.
-					DAOFactory.StartRoundTrip( DAOFactory.PoolID.RoundTrip );
+					DAOFactory.StartRoundTrip( DAOFactory.PoolID.Default );
 					try
 					{
 						//results

@@ -10,6 +10,7 @@ using NLog;
 using Privitix.Directory;
 using WelmeRel.Online.Directory;
 using Privitix.Templating;
+using WelmeRel.CustomFields;
 
 namespace WelmeRel.Admin.Service
 {

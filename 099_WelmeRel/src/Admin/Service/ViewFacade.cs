@@ -1,4 +1,3 @@
-using Privitix.Directory.Session;
 using System;
 using System.Collections.Generic;
 

@@ -52,7 +52,7 @@ using WelmeRel.Online.Scripting.Evaluator;
 using WelmeRel.Online.Services.Directory;
 using WelmeRel.VehicleTracker;
 using WelmeRel.Online.Batch.Command;
-using Attribute = Privitix.Directory.Attribute;
+using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 
 
 namespace WelmeRel.Directory.Service
@@ -83,7 +83,7 @@ namespace WelmeRel.Directory.Service
 
             if (HttpContext.Current.Request.UrlReferrer != null)
                 new Privitix.Directory.Activity.ActivityManager().Register(
-                    HttpContext.Current.Request.UrlReferrer.AbsolutePath.Contains("/m/") ? Privitix.Directory.Activity.InterfaceType.Mobile : Privitix.Directory.Activity.InterfaceType.Web,
+                    HttpContext.Current.Request.UrlReferrer.AbsolutePath.Contains("/m/") ? Privitix.Directory.Activity.InterfaceType.Mobile : Privitix.Directory.Activity.InterfaceType.Desktop,
                     Privitix.Directory.Activity.ActivityOptions.Login, session);
 
             Locale locale = session.Locale;
@@ -147,7 +147,7 @@ namespace WelmeRel.Directory.Service
 
             if (HttpContext.Current != null && HttpContext.Current.Request.UrlReferrer != null) {
                 new Privitix.Directory.Activity.ActivityManager().Register(HttpContext.Current != null &&
-                   HttpContext.Current.Request.UrlReferrer.AbsolutePath.Contains("/m/") ? Privitix.Directory.Activity.InterfaceType.Mobile : Privitix.Directory.Activity.InterfaceType.Web,
+                   HttpContext.Current.Request.UrlReferrer.AbsolutePath.Contains("/m/") ? Privitix.Directory.Activity.InterfaceType.Mobile : Privitix.Directory.Activity.InterfaceType.Desktop,
                     Privitix.Directory.Activity.ActivityOptions.Logout);
                 
             }
@@ -211,11 +211,11 @@ namespace WelmeRel.Directory.Service
             CmdQueueItemBag cmdQueueItem = MergeApplicationCmdExe.GetLatestItem(iApplicationID);
             CmdQueueItemBag cmdEditApp = BatchEditApplicationCmdExe.GetLatestItem(iApplicationID);
             if ((cmdQueueItem != null &&
-                !(cmdQueueItem.DeliveryStatus == DeliveryStatus.Processed ||
+                !(cmdQueueItem.DeliveryStatus == DeliveryStatus.Delivered ||
                   cmdQueueItem.DeliveryStatus == DeliveryStatus.PermanentFailure)
                 ) ||
                 (cmdEditApp != null &&
-                !(cmdEditApp.DeliveryStatus == DeliveryStatus.Processed ||
+                !(cmdEditApp.DeliveryStatus == DeliveryStatus.Delivered ||
                   cmdEditApp.DeliveryStatus == DeliveryStatus.PermanentFailure)
                 ))
             {
@@ -483,7 +483,7 @@ namespace WelmeRel.Directory.Service
             // Skip the default tag
             foreach (RoleTag tag in tags)
             {
-                if (tag.Kind == RoleTagKind.DefaultTag)
+                if (tag.Kind == RoleTagKind.Master)
                     continue;
 
                 if (bIsSiteAdminApp && tag.Privileges.Contains(new Privilege("_SiteAdminUILogin")) ||
@@ -1313,7 +1313,7 @@ namespace WelmeRel.Directory.Service
                     }
 
                     TripDefinitionType type = (TripDefinitionType)Enum.Parse(typeof(TripDefinitionType), tripDefinitionType);
-                    if(type == TripDefinitionType.IN_MOVEMENT)
+                    if(type == TripDefinitionType.GpsMovement)
                     {
                         MessageFieldDictionaryTripDefinition def = dmap.NewTripDefinition(null, type, fExtendedIdle, iMinIdleTime);
                         dmap.AddTripDefinition(def);
@@ -1937,7 +1937,7 @@ namespace WelmeRel.Directory.Service
                         // lost link script permission.
                         WelmeRelClientCmd cmdClient = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
                         cmdClient.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
-                        DisconnectDeviceCmdBuilder cmdDiscDev = new DisconnectDeviceCmdBuilder(listTagsToRemove.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.Reload);
+                        DisconnectDeviceCmdBuilder cmdDiscDev = new DisconnectDeviceCmdBuilder(listTagsToRemove.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.TagIDs);
                         cmdClient.CmdToServer(cmdDiscDev);
                         cmdClient.Disconnect();
                     }
@@ -2216,8 +2216,8 @@ namespace WelmeRel.Directory.Service
             int iStart = Math.Max(0, iStartIndex);
             int iCount = iStopIndex < 0 ? int.MaxValue : iStopIndex - iStart;
 
-            var messages = gateMessageReader.GetGateMessageByTrackInfo(iTrackInfoID, DateTime.MinValue, DateTime.MaxValue, bValid)
-                .EmulateMessageRecords(new Dictionary<int, GateMessageRecord>())
+            var messages = GateMessageReader.EmulateMessageRecords(gateMessageReader.GetGateMessageByTrackInfo(iTrackInfoID, DateTime.MinValue, DateTime.MaxValue, bValid),
+                    new Dictionary<int, GateMessageRecord>())
                 .Skip(iStart)
                 .Take(iCount)
                 .Where(message => message.TrackPoint.UTC >= startTime && message.TrackPoint.UTC <= endTime)
@@ -2859,8 +2859,8 @@ namespace WelmeRel.Directory.Service
 
 			var scriptType = (Privitix.Scripting.ScriptType)Enum.Parse(typeof(Privitix.Scripting.ScriptType), strScriptType);
 
-			if ((scriptType == Privitix.Scripting.ScriptType.DeviceMapper && !session.CheckApplicationPrivilege("_EditDeviceMapperScript")) ||
-				(scriptType == Privitix.Scripting.ScriptType.Expression && !session.CheckApplicationPrivilege("_EditScriptExpression")))
+			if ((scriptType == Privitix.Scripting.ScriptType.Field && !session.CheckApplicationPrivilege("_EditDeviceMapperScript")) ||
+				(scriptType == Privitix.Scripting.ScriptType.Event && !session.CheckApplicationPrivilege("_EditScriptExpression")))
 			{
 				throw new AuthorizationException("You have insufficient rights to perform this operation", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
 			}

@@ -433,21 +433,10 @@ namespace WelmeRel.Directory.Service
         {
             try
             {
-                // Clear cache in this process so queries are direct to DB
+                // Clear cache in this process so queries are direct to DB. ClearSingleton also
+                // mirrors the clear to the tracking server (GeofenceCache is no ICache, so the
+                // _ICache command cannot clear it there).
                 GeofenceCache.ClearSingleton();
-
-                // Send signal to Welmerel about context
-                WelmeRelClientCmd cmd = new WelmeRelClientCmd(
-                    WelmeRel.Online.Configuration.ServerCapabilities.ServiceAddress(),
-                    WelmeRel.Online.Configuration.ServerCapabilities.TcpNmeaPort());
-                // Session.CurrentSession.User must be non-null. If it is null, the exception is
-                // swallowed below and only logged.
-                cmd.Connect("TRUST", Session.CurrentSession.User.Username, null);
-                cmd.CmdToServer(new Privitix.Nmea.Command.Cache(
-                    new GeofenceCache(),
-                    Privitix.Nmea.Command.ICacheAction.ClearCache,
-                    null));
-                cmd.Disconnect();
             }
             catch (Exception ex)
             {

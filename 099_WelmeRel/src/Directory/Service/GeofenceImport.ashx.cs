@@ -234,7 +234,7 @@ namespace WelmeRel.Directory.Service
 
                     // Every database call below runs in one round trip; the finally block always
                     // ends it, including on the early returns after a parse failure.
-                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.Directory);
+                    DAOFactory.StartRoundTrip(DAOFactory.PoolID.Default);
                     try
                     {
                         try

@@ -35,7 +35,7 @@ namespace WelmeRel.Directory.Service
                         WelmeRelClientCmd client = new WelmeRelClientCmd(Detect.ServiceAddress(), Detect.TcpNmeaPort());
                         client.Connect(Privitix.Directory.User.SYSTEM_USERNAME, Privitix.Directory.User.SYSTEM_PWD);                        
 
-                        DisconnectDeviceCmdBuilder cmdDiscon = new DisconnectDeviceCmdBuilder(lstDeviceIDs.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.Disconnect | DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.NotifyAllNodes);
+                        DisconnectDeviceCmdBuilder cmdDiscon = new DisconnectDeviceCmdBuilder(lstDeviceIDs.ToArray(), DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.DeviceIDs);
                         client.CmdToServer(cmdDiscon);
 
                         client.Disconnect();
@@ -97,7 +97,7 @@ namespace WelmeRel.Directory.Service
             try
             {
                 //Make NmeaSessions reset their caches
-                SendCommandTrusted(new Privitix.Nmea.Command.Cache(new AuthenticationManager(), Privitix.Nmea.Command.ICacheAction.Reset, null));
+                SendCommandTrusted(new Privitix.Nmea.Command.Cache(new AuthenticationManager(), Privitix.Nmea.Command.ICacheAction.Clear, null));
             }
             catch (Exception ex)
             {

@@ -179,7 +179,7 @@ namespace WelmeRel.Directory.Service
 
             List<string> includeFilesList = new List<string>(new[] { "core.js" });
 
-            string onlineScriptsPath = m_GetOnlineScriptsDir() + "\\WelmeRel.VehicleTracker\\scripting\\api\\worker\\";
+            string onlineScriptsPath = Path.Combine(m_GetOnlineScriptsDir(), "WelmeRel.VehicleTracker", "scripting", "api", "worker");
             foreach (string fileName in scriptNotifier.IncludeFiles)
             {
                 if (File.Exists(Path.Combine(onlineScriptsPath, fileName)))
@@ -227,7 +227,7 @@ namespace WelmeRel.Directory.Service
             List<string> includeFilesList = new List<string>(new[] { "core.js" });
 
             // use string coming from Script editor
-            string onlineScriptsPath = m_GetOnlineScriptsDir() + "\\WelmeRel.VehicleTracker\\scripting\\api\\worker\\";
+            string onlineScriptsPath = Path.Combine(m_GetOnlineScriptsDir(), "WelmeRel.VehicleTracker", "scripting", "api", "worker");
             foreach (string fileName in requestInfo.IncludedFiles)
             {
                 if (File.Exists(Path.Combine(onlineScriptsPath, fileName)))
@@ -270,7 +270,7 @@ namespace WelmeRel.Directory.Service
         {
             string apiFileContent = string.Empty;
 
-            string onlineScriptsPath = m_GetOnlineScriptsDir() + "\\WelmeRel.VehicleTracker\\scripting\\api\\worker\\";
+            string onlineScriptsPath = Path.Combine(m_GetOnlineScriptsDir(), "WelmeRel.VehicleTracker", "scripting", "api", "worker");
             IEnumerable<string> jsFileName = System.IO.Directory.GetFiles(onlineScriptsPath, "*.js");
             foreach (string fileName in jsFileName)
             {

@@ -480,7 +480,7 @@ namespace WelmeRel.Directory.Service
             // Logs in as the current session user. The null third argument is passed as is.
             cmd.Connect("TRUST", Privitix.Directory.Session.CurrentSession.User.Username, null);
 
-            Cache command = new Cache(new SettingsManager(), ICacheAction.FLUSH, null);
+            Cache command = new Cache(new SettingsManager(), ICacheAction.Clear, null);
             // If the command throws, Disconnect is not reached.
             cmd.CmdToServer(command);
             cmd.Disconnect();

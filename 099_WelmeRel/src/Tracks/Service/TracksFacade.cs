@@ -12,6 +12,7 @@ using Privitix.Directory.Security;
 using Privitix.Web;
 using WelmeRel.Online.PostProcessing;
 using Privitix.Geo.Index;
+using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 
 
 namespace WelmeRel.Tracks.Service

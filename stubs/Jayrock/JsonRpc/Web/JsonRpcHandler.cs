@@ -64,6 +64,15 @@ namespace Jayrock.JsonRpc.Web
 				joResponse = CreateResponse(id, null, JsonRpcError.FromException(e));
 			}
 
+			WriteResponse(joResponse);
+		}
+
+		/// <summary>
+		/// Writes the { "id", "result" | "error" } reply as the JSON body of the response. A handler
+		/// whose methods write the response themselves overrides it.
+		/// </summary>
+		protected virtual void WriteResponse(JsonObject joResponse)
+		{
 			HttpResponse response = Context.Response;
 			response.ContentType = "application/json";
 			response.ContentEncoding = new UTF8Encoding(false);

@@ -109,9 +109,9 @@ namespace WelmeRel.Deploy.Operation
 
                     IconWriter iconW = new IconWriter();
                     iconW.IconCategoryID = catW.ID;
-                    // Removing the folder path and a backslash leaves the bare file name, for
+                    // Removing the folder path and the path separator leaves the bare file name, for
                     // example "car.png".
-                    iconW.IconName = filePaths[n].Replace(cfg.DirectoryName + "\\", "");
+                    iconW.IconName = filePaths[n].Replace(cfg.DirectoryName + System.IO.Path.DirectorySeparatorChar, "");
                     // The icon GUID comes from the package GUID and the file name, so the same
                     // package and file always give the same value. It is written as 32 hex digits
                     // without dashes or braces, followed by the extension, for example

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Jayrock.Json.Conversion;
 
-using FST = Privitix.Serialization.FieldType;
 
 namespace WelmeRel.Admin.Service.ViewBags
 {

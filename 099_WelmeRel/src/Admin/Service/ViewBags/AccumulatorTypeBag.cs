@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Jayrock.Json.Conversion;
 using WelmeRel.Online.Accumulator;
 
-using FST = Privitix.Serialization.FieldType;
 
 namespace WelmeRel.Admin.Service.ViewBags
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using FST = Privitix.Serialization.FieldType;
 
 namespace WelmeRel.Admin.Service.ViewBags
 {

@@ -1,4 +1,3 @@
-using FST = Privitix.Serialization.FieldType;
 
 namespace WelmeRel.Admin.Service.ViewBags
 {

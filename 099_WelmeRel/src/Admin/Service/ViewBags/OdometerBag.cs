@@ -58,20 +58,20 @@ namespace WelmeRel.Admin.Service.ViewBags
 				if (ID > 0)
 				{
 					AccumulatorDataReader accReader = new AccumulatorDataReader();
-					AccumulatorValue anAccumulatorValue = accReader.GetValue(ID, CurrentValueTime);
+					AccumulatorData anAccumulatorValue = accReader.GetValue(ID, CurrentValueTime);
 					// DateTime.MinValue as TimeStamp means the reader found no value at or before
 					// CurrentValueTime.
 					if (anAccumulatorValue.TimeStamp == DateTime.MinValue) // No previous value exists before this date
 					{
 						ValidationError ve = new ValidationError("Value prior to first warning", "odometerWarning");
-						ve.Severity = Severity.Warning;
+						ve.Severity = Severity.Warn;
 						ve.ErrorCode = 1;
 						yield return ve;
 					}
-					else if (accReader.GetNextCorrection(ID, CurrentValueTime, CorrectionKind.Other).TimeStamp > DateTime.MinValue) // this value might overwrite a manual created value: alert user
+					else if (accReader.GetNextCorrection(ID, CurrentValueTime, CorrectionKind.User).TimeStamp > DateTime.MinValue) // this value might overwrite a manual created value: alert user
 					{
 						ValidationError ve = new ValidationError("Value prior to other warning", "odometerWarning");
-						ve.Severity = Severity.Warning;
+						ve.Severity = Severity.Warn;
 						ve.ErrorCode = 2;
 						yield return ve;
 					}

@@ -60,7 +60,7 @@ namespace WelmeRel.Admin.Service.ViewBags
         }
 
         [Serialize]
-        public List<OnlineDirecory.CustomFieldTemplateItemBag> CustomFieldsValues
+        public List<CustomFields.CustomFieldTemplateItemBag> CustomFieldsValues
         {
             get { return m_CustomFieldsValues; }
             set { m_CustomFieldsValues = value; }
@@ -185,7 +185,7 @@ namespace WelmeRel.Admin.Service.ViewBags
                     TrackRecorder        = tr,
                     MarkerColor          = "000000",
                     MarkerIconID         = 0,
-                    CustomFieldsValues   = new List<OnlineDirecory.CustomFieldTemplateItemBag>(),
+                    CustomFieldsValues   = new List<CustomFields.CustomFieldTemplateItemBag>(),
                     Accumulators         = new List<AccumulatorBag>()
                 };
 
@@ -276,7 +276,7 @@ namespace WelmeRel.Admin.Service.ViewBags
                 }
             }
             
-            List<OnlineDirecory.CustomFieldTemplateItemBag> customFields = m_GetCustomFields(iCustomFieldTemplateID, gu, iApplicationID);
+            List<CustomFields.CustomFieldTemplateItemBag> customFields = m_GetCustomFields(iCustomFieldTemplateID, gu, iApplicationID);
             List<AccumulatorBag> accumulators = new List<AccumulatorBag>();
             
             OnlineAccumulator.AccumulatorTypeReader typeReader = new OnlineAccumulator.AccumulatorTypeReader();
@@ -625,11 +625,11 @@ namespace WelmeRel.Admin.Service.ViewBags
         /// The first pass builds the fields that have stored values for this user and application
         /// in the "user" namespace. The second pass adds the rest of the "user" designer fields.
         /// </summary>
-        private static List<OnlineDirecory.CustomFieldTemplateItemBag> m_GetCustomFields(Int32 iCustomFieldTemplate,
+        private static List<CustomFields.CustomFieldTemplateItemBag> m_GetCustomFields(Int32 iCustomFieldTemplate,
                                                                                          Online.GateUser gu,
                                                                                          Int32 iApplicationID)
         {
-            List<OnlineDirecory.CustomFieldTemplateItemBag> customFields = new List<OnlineDirecory.CustomFieldTemplateItemBag>();
+            List<CustomFields.CustomFieldTemplateItemBag> customFields = new List<CustomFields.CustomFieldTemplateItemBag>();
             CustomFields.CustomFieldValueReader r = new CustomFields.CustomFieldValueReader();
             List<CustomFields.CustomFieldValueBag> values = new List<CustomFields.CustomFieldValueBag>();
             Dictionary<int, int> designerIdTemplateIdMap = new Dictionary<int, int>();
@@ -657,7 +657,7 @@ namespace WelmeRel.Admin.Service.ViewBags
                     // marker. For example, default "X" and value "Y" become "XSelectedItem<Y".
                     if (designerItem.Type == "List")
                     {
-                        customFields.Add(new OnlineDirecory.CustomFieldTemplateItemBag(templateItem.ID,
+                        customFields.Add(new CustomFields.CustomFieldTemplateItemBag(templateItem.ID,
                                                                                        designerItem.ID,
                                                                                        0,
                                                                                        designerItem.Type,
@@ -669,7 +669,7 @@ namespace WelmeRel.Admin.Service.ViewBags
                     }
                     else
                     {
-                        customFields.Add(new OnlineDirecory.CustomFieldTemplateItemBag(templateItem.ID,
+                        customFields.Add(new CustomFields.CustomFieldTemplateItemBag(templateItem.ID,
                                                                                        designerItem.ID,
                                                                                        0,
                                                                                        designerItem.Type,
@@ -703,7 +703,7 @@ namespace WelmeRel.Admin.Service.ViewBags
                     // field is hidden and not required.
                     if (templateItem.ID > 0)
                     {
-                        customFields.Add(new OnlineDirecory.CustomFieldTemplateItemBag(templateItem.ID,
+                        customFields.Add(new CustomFields.CustomFieldTemplateItemBag(templateItem.ID,
                                                                                        designerItems[i].ID,
                                                                                        templateItem.TemplateID,
                                                                                        designerItems[i].Type,
@@ -714,7 +714,7 @@ namespace WelmeRel.Admin.Service.ViewBags
                     }
                     else
                     {
-                        customFields.Add(new OnlineDirecory.CustomFieldTemplateItemBag(0,
+                        customFields.Add(new CustomFields.CustomFieldTemplateItemBag(0,
                                                                                        designerItems[i].ID,
                                                                                        0,
                                                                                        designerItems[i].Type,
@@ -760,7 +760,7 @@ namespace WelmeRel.Admin.Service.ViewBags
                 OnlineAccumulator.AccumulatorDataReader reader = new OnlineAccumulator.AccumulatorDataReader();
                 // LatestEntry is the most recent manual correction before now.
                 OnlineAccumulator.AccumulatorData prev =
-                    reader.GetPreviousCorrection(acc.ID, DateTime.UtcNow, OnlineAccumulator.CorrectionKind.Manual);
+                    reader.GetPreviousCorrection(acc.ID, DateTime.UtcNow, OnlineAccumulator.CorrectionKind.User);
 
                 OnlineAccumulator.AccumulatorData curr = acc.GetCurrentData();
                 
@@ -790,7 +790,7 @@ namespace WelmeRel.Admin.Service.ViewBags
         private int m_iID;
         private int m_iUserTemplateID;
         private UserDetailsBag m_Details;
-        private List<OnlineDirecory.CustomFieldTemplateItemBag> m_CustomFieldsValues;
+        private List<CustomFields.CustomFieldTemplateItemBag> m_CustomFieldsValues;
         private DriverInfoBag m_DriverInfo;
         private List<string> m_Roles;
         private List<string> m_Tags;

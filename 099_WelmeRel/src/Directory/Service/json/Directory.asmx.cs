@@ -18,6 +18,7 @@ using Jayrock.Json;
 using Jayrock.JsonRpc;
 using Jayrock.Services;
 using Session=Privitix.Directory.Session;
+using WelmeRel.Online.Net.Http.Rpc;
 
 namespace WelmeRel.Directory.Service.json
 {

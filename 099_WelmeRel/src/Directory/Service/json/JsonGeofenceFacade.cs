@@ -16,6 +16,7 @@ using Privitix.DAO;
 
 
 using System.Web;
+using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 
 namespace WelmeRel.Directory.Service.json
 {

@@ -77,7 +77,7 @@ namespace WelmeRel.Directory.Service.soap
                         // after authentication has returned a session; if Authenticate throws,
                         // nothing is registered and the catch block returns the error XML.
                         Session tmp = new AuthenticationManager().Authenticate( strUsername, strPassword, Context.Request.UserHostAddress, iApplicationID );
-                        new ActivityManager().Register( InterfaceType.WS, ActivityOptions.Manual, tmp );
+                        new ActivityManager().Register( InterfaceType.Soap, ActivityOptions.Login, tmp );
 
 						oSession = tmp;
 					}

@@ -23,10 +23,10 @@ namespace WelmeRel.Directory.Service.soap
 {
     [global::System.Web.Services.WebServiceBindingAttribute(ConformsTo=global::System.Web.Services.WsiProfiles.BasicProfile1_1)]
     [global::System.Web.Services.WebServiceAttribute(Namespace="http://tracker.example/services/")]
-    public class Geocoder : WebService
+    public class Geocoder : System.Web.Services.WebService
     {
         private NLog.Logger       m_nlog  = NLog.LogManager.GetCurrentClassLogger();   
-        private GeocoderFacade    m_GeocoderBase;
+        private WelmeRel.Online.Services.Geo.GeocoderFacade    m_GeocoderBase;
 
         #region Profiling
         /// <summary>
@@ -160,7 +160,7 @@ namespace WelmeRel.Directory.Service.soap
         /// Creates the facade on first use from the first session ID passed and reuses it for the
         /// life of this service instance; later session IDs are ignored.
         /// </summary>
-        protected GeocoderFacade GetGeocoderService(string strEncSessionID)
+        protected WelmeRel.Online.Services.Geo.GeocoderFacade GetGeocoderService(string strEncSessionID)
         {
             if (m_GeocoderBase == null)
             {

@@ -22,10 +22,10 @@ namespace WelmeRel.Directory.Service.soap
 {
     [global::System.Web.Services.WebServiceBindingAttribute(ConformsTo=global::System.Web.Services.WsiProfiles.BasicProfile1_1)]
     [global::System.Web.Services.WebServiceAttribute(Namespace="http://tracker.example/services/")]
-    public class Geofence : WebService
+    public class Geofence : System.Web.Services.WebService
     {
         private NLog.Logger       m_nlog  = NLog.LogManager.GetCurrentClassLogger();   
-        private GeofenceFacade    m_GeofenceBase;
+        private WelmeRel.Online.Services.Directory.GeofenceFacade    m_GeofenceBase;
         #region Profiling
         class Profile : IDisposable
         {
@@ -140,7 +140,7 @@ namespace WelmeRel.Directory.Service.soap
         /// Lazily creates one facade per service instance, bound to the first session ID it is
         /// given.
         /// </summary>
-        protected GeofenceFacade GetGeofenceService(string strEncSessionID)
+        protected WelmeRel.Online.Services.Directory.GeofenceFacade GetGeofenceService(string strEncSessionID)
         {
             if (m_GeofenceBase == null)
             {

@@ -6,7 +6,7 @@ namespace WelmeRel.Directory.Service.soap
     /// Passes the decrypted session ID straight to the base constructor instead of overriding a
     /// property.
     /// </summary>
-    public class SoapGeocoderFacade : GeocoderFacade
+    public class SoapGeocoderFacade : WelmeRel.Online.Services.Geo.GeocoderFacade
     {
         // constructor
         public SoapGeocoderFacade(string strEncryptedSessionID): 

@@ -7,7 +7,7 @@ namespace WelmeRel.Directory.Service.soap
     /// Decrypts the session ID once at construction; GetSessionID returns that same value for every
     /// geofence call on this instance.
     /// </summary>
-    public class SoapGeofenceFacade : GeofenceFacade
+    public class SoapGeofenceFacade : WelmeRel.Online.Services.Directory.GeofenceFacade
     {
         // fields
         private int m_iSessionID = 0;

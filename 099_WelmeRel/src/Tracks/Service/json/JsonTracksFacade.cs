@@ -14,7 +14,7 @@ namespace WelmeRel.Tracks.Service.json
             get
             {
                 // Depends on HttpContext.Current, so it only works on a request thread.
-                ISessionCookie sessionCookie = SessionCookie.Get(HttpContext.Current);
+                SessionCookie sessionCookie = SessionCookie.Get(HttpContext.Current);
                 return sessionCookie.SessionID;
 
             }

@@ -50,7 +50,7 @@ namespace WelmeRel.Tracks.Service.json
         }
 
         [Jayrock.JsonRpc.JsonRpcMethodAttribute(Idempotent=true)]
-        public WelmeRel.Tracks.Service.TrackRecorder GetLifeRecorderByUser(int appId, int iOwnerID)
+        public WelmeRel.Tracks.TrackRecorder GetLifeRecorderByUser(int appId, int iOwnerID)
         {
             return TracksFacade.GetLifeRecorderByUser(appId, iOwnerID);
         }

@@ -7,7 +7,7 @@ namespace WelmeRel.Tracks.Service.soap
     /// <summary>
     /// Tracks facade for SOAP calls. It binds one decrypted session id at construction.
     /// </summary>
-    public class SoapTracksFacade : TracksFacade
+    public class SoapTracksFacade : WelmeRel.Online.Services.Tracks.TracksFacade
     {
         private readonly int m_iSessionID;
 

@@ -48,7 +48,7 @@ namespace WelmeRel.Tracks.Service.soap
         /// <summary>
         /// Created lazily by GetTracksFacade and reused for later calls on this service instance.
         /// </summary>
-        private TracksFacade m_TracksFacade;
+        private WelmeRel.Online.Services.Tracks.TracksFacade m_TracksFacade;
 
         #region [  WebMethods  ]
 
@@ -285,7 +285,7 @@ namespace WelmeRel.Tracks.Service.soap
         /// Builds the facade from the first session id seen by this instance and returns that same
         /// facade on later calls, whatever id they pass.
         /// </summary>
-        protected TracksFacade GetTracksFacade(string strEncSessionID)
+        protected WelmeRel.Online.Services.Tracks.TracksFacade GetTracksFacade(string strEncSessionID)
         {
             if (m_TracksFacade == null)
             {

@@ -1,0 +1,85 @@
+using System;
+using Privitix.Directory;
+using WelmeRel.Online;
+using WelmeRel.Online.Directory;
+
+namespace WelmeRel.Reporting.v3.Job
+{
+	/// <summary>
+	/// How a report job is run and delivered.
+	/// </summary>
+	public class JobOptions
+	{
+		public JobOptions()
+		{
+			DoSend = SendReport.No;
+			DeliveryTransaport = ReportDeliveryTransport.Email;
+		}
+
+		/// <summary>
+		/// What happens with the result once the data is ready.
+		/// </summary>
+		public SendReport DoSend { get; set; }
+
+		/// <summary>
+		/// The renderer (format) of the result; 0 takes the report's own renderer.
+		/// </summary>
+		public int RendererID { get; set; }
+
+		public ReportDeliveryTransport DeliveryTransaport { get; set; }
+
+		/// <summary>
+		/// The device (e-mail address) the result goes to; 0 sends to the report's recipients.
+		/// </summary>
+		public int RecipientDeviceID { get; set; }
+
+		/// <summary>
+		/// Moves the report period by this many periods (-1: the previous one).
+		/// </summary>
+		public int PeriodOffset { get; set; }
+
+		/// <summary>
+		/// The scheduled run the job belongs to, or 0.
+		/// </summary>
+		public int ScheduledReportStatusID { get; set; }
+
+		/// <summary>
+		/// The e-mail device of the current session's user.
+		/// </summary>
+		public static int GetRecipentDeviceID()
+		{
+			return GetRecipentDeviceID(Session.CurrentSession.User.Email);
+		}
+
+		/// <summary>
+		/// The e-mail device of an address in the current session's application; it is created
+		/// (owned by the session's user) when it does not exist yet.
+		/// </summary>
+		public static int GetRecipentDeviceID(string strEmail)
+		{
+			if (string.IsNullOrEmpty(strEmail))
+				throw new ReportingNoEmailException("Email is invalid");
+
+			Device device = new Device();
+			try
+			{
+				device.LoadByEmail(strEmail);
+			}
+			catch (Privitix.DAO.NotFoundException)
+			{
+				device = new Device();
+			}
+
+			if (device.IsNew)
+			{
+				GateUser user = new GateUser();
+				user.LoadByID(Session.CurrentSession.UserID);
+				device.DeviceName = Device.CreateUniqueDevicename(strEmail);
+				device.Email = strEmail;
+				device.DeviceOwner = user;
+				device.Update();
+			}
+			return device.ID;
+		}
+	}
+}
