@@ -235,7 +235,7 @@ namespace WelmeRel.BuddyTracker.WebUI
 					{
 						if(Request.QueryString["id"]!="")
 						{
-							int userId = new Privitix.DAO.DAOCrypto().DecryptID(Request.QueryString["id"], BTBuddyGroup.USER_ID_SALT);
+							int userId = Privitix.DAO.DAOBase.DecryptID(Request.QueryString["id"]);
 							m_userToRegister.LoadByID(userId);
 		                    m_logger.Info("Register after mail invite user_id = {0}", userId);
 						}

@@ -269,10 +269,10 @@ namespace WelmeRel.BuddyTracker.WebUI
 		
             if (CurrentPage == CurrentWelmeRelSubPage.Home)
             {
-                includeMask = includeMask | PrivitixWeb.ScriptIncludes.GmapUtility;
+                includeMask = includeMask | PrivitixWeb.ScriptIncludes.GMap;
             }
 
-            Privitix.Web.CompressMode cm = isCompressed ? PrivitixWeb.CompressMode.TIGHTEST : PrivitixWeb.CompressMode.NONE;
+            Privitix.Web.CompressMode cm = isCompressed ? PrivitixWeb.CompressMode.Compressed : PrivitixWeb.CompressMode.Uncompressed;
 
             PrivitixWeb.ScriptManager scm = new PrivitixWeb.ScriptManager();
             scm.DefaultCulture = WebContext.Locale.CultureInfo;

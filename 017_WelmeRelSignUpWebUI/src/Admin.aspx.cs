@@ -6,6 +6,7 @@ using WelmeRel.SignUp.Web;
 using Privitix.Directory;
 using Privitix.Localization;
 using WelmeRel.Online.Directory;
+using View = System.Web.UI.WebControls.View;
 
 
 namespace WelmeRel.SignUp.WebUI

@@ -1,3 +1,9 @@
+using WelmeRel.Online.Archiving.Tracks;
+using WelmeRel.Archiving.Storages;
+using WelmeRel.Archiving.Status;
+using WelmeRel.Archiving.Factories;
+using WelmeRel.Archiving.Export;
+using WelmeRel.Archiving;
 using System;
 using System.Collections.Generic;
 using WelmeRel.Cleanup.Providers;

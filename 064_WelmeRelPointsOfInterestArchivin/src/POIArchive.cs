@@ -1,3 +1,4 @@
+using WelmeRel.Archiving.Archives;
 using System;
 
 namespace WelmeRel.PointsOfInterest.Archiving

@@ -1,3 +1,6 @@
+using WelmeRel.Archiving.Archives;
+using WelmeRel.Archiving.Storages;
+using WelmeRel.Archiving.Factories;
 using System;
 using Privitix.Directory;
 using Privitix.Geo;

@@ -1,3 +1,5 @@
+using WelmeRel.Archiving.Factories;
+using WelmeRel.Archiving.Export;
 using System.Collections.Generic;
 using Privitix.Directory;
 using Privitix.Reflection;

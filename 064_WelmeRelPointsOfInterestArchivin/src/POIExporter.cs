@@ -1,3 +1,8 @@
+using WelmeRel.Archiving.Writers;
+using WelmeRel.Archiving.Archives;
+using WelmeRel.Archiving.Storages;
+using WelmeRel.Archiving.Status;
+using WelmeRel.Archiving.Export;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -5,7 +10,6 @@ using Privitix.Functional.Linq;
 using Privitix.Directory;
 using Privitix.Geo;
 using Privitix.DAO;
-using Privitix.Templating;
 using Ionic.Zip;
 using NLog;
 using WelmeRel.CustomFields;

@@ -1,3 +1,8 @@
+using WelmeRel.Archiving.Metafiles;
+using WelmeRel.Archiving.Import;
+using WelmeRel.Archiving.Storages;
+using WelmeRel.Archiving.Status;
+using WelmeRel.Archiving;
 using System;
 using System.Collections.Generic;
 using System.IO;

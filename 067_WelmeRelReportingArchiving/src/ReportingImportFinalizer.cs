@@ -1,3 +1,5 @@
+using WelmeRel.Archiving.Import;
+using WelmeRel.Archiving.Status;
 using Privitix.Directory;
 using Privitix.Localization;
 using Privitix.Reflection;

@@ -50,16 +50,16 @@ namespace WelmeRel.Reporting.Web.v3
       {
         base.Page_Load(sender, e);
                 // Label the sendmail stuff
-        ButtonPrint.Value = Session.CurrentSession.Locale.Lang["Reporting"].Server["Print"];
+        ButtonPrint.Value = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Print"];
         if (CheckBoxSendEmail.Checked)
         {
-          RegularExpressionValidatorSendEmail.ErrorMessage = Session.CurrentSession.Locale.Lang["Reporting"].Server["Invalid email"];
-          ButtonRender.Text = Session.CurrentSession.Locale.Lang["Reporting"].Server["Send"];
+          RegularExpressionValidatorSendEmail.ErrorMessage = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Invalid email"];
+          ButtonRender.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Send"];
           TextBoxSendEmail.Attributes["class"] = "emailInput";
         }
         else
         {
-          ButtonRender.Text = Session.CurrentSession.Locale.Lang["Reporting"].Server["Generate"];
+          ButtonRender.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Generate"];
           TextBoxSendEmail.Attributes["class"] = "emailInput emailInputHidden";
         }
         if (!IsPostBack)
@@ -71,7 +71,7 @@ namespace WelmeRel.Reporting.Web.v3
           // name, definition and parameter steps further down dereference it.
           ParameterValues paras = (rpt != null) ? rpt.GetParameters() : null;
           
-          if (rpt != null && !(this.WebContext as IWebContext).Session.CheckApplicationPrivilege("_ViewReport", rpt.ID))
+          if (rpt != null && !this.WebContext.Session.CheckApplicationPrivilege("_ViewReport", rpt.ID))
           {
             throw new AuthorizationException("Insufficient rights. Require '_ViewReport'");
           }
@@ -84,10 +84,10 @@ namespace WelmeRel.Reporting.Web.v3
           }
           else
           {
-            CheckBoxSendEmail.Text = Session.CurrentSession.Locale.Lang["Reporting"].Server["Send e-mail"];
-            if (!string.IsNullOrEmpty((this.WebContext as IWebContext).Session.User.Email))
+            CheckBoxSendEmail.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Send e-mail"];
+            if (!string.IsNullOrEmpty(this.WebContext.Session.User.Email))
             {
-              TextBoxSendEmail.Text = (this.WebContext as IWebContext).Session.User.Email;
+              TextBoxSendEmail.Text = this.WebContext.Session.User.Email;
             }
           }
           // End email setting
@@ -110,7 +110,7 @@ namespace WelmeRel.Reporting.Web.v3
               
           // With this privilege the user cannot trigger processing on demand, so values without
           // already processed data are hidden and only eligible values stay enabled.
-          if (rpt.Options.ShowParameters && Session.CurrentSession.CheckApplicationPrivilege("_PreventProcessDataOnDemand"))
+          if (rpt.Options.ShowParameters && Privitix.Directory.Session.CurrentSession.CheckApplicationPrivilege("_PreventProcessDataOnDemand"))
           {
             ParameterSelector.SetValues(paras);
             ParameterSelector.HideUnselected();
@@ -232,7 +232,7 @@ namespace WelmeRel.Reporting.Web.v3
       WelmeRel.Reporting.v3.Rendering.IReportRenderer renderer = SelectedRenderer();
 
       // Check rights
-      if (report.ApplicationID != Session.CurrentSession.ApplicationID)
+      if (report.ApplicationID != Privitix.Directory.Session.CurrentSession.ApplicationID)
       {
         Application app = Privitix.DAO.BOItem.CreateBoItem("applications", "application_id", report.ApplicationID) as Application;
         throw new AuthorizationException("Insufficient rights. Report is owned by another application: (" + app.Name + ")");
@@ -251,7 +251,7 @@ namespace WelmeRel.Reporting.Web.v3
           // Fails before a job is created, so an empty address never queues a send.
           if (string.IsNullOrEmpty(TextBoxSendEmail.Text))
           {
-            throw new ReportingNoEmailException(Session.CurrentSession.Locale.Lang["Reporting"].Server["Please enter an email address"]);
+            throw new ReportingNoEmailException(Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Please enter an email address"]);
           }
           // The send job is created but not waited for; the confirmation message only says the
           // e-mail will be sent.
@@ -263,7 +263,7 @@ namespace WelmeRel.Reporting.Web.v3
                 DoSend = WelmeRel.Reporting.v3.Job.SendReport.DoNotSend
               });
           // The address is HTML-encoded because it is user input written back into the page.
-          ShowMessage(Session.CurrentSession.Locale.Lang["Reporting"].Server["Email will be sent to"] + ": " + HttpUtility.HtmlEncode(TextBoxSendEmail.Text));
+          ShowMessage(Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Email will be sent to"] + ": " + HttpUtility.HtmlEncode(TextBoxSendEmail.Text));
         }
         else
         {
@@ -274,7 +274,7 @@ namespace WelmeRel.Reporting.Web.v3
                 DoSend = WelmeRel.Reporting.v3.Job.SendReport.WaitAndKeep,
                 RendererID = renderer.ID,
                 DeliveryTransaport = WelmeRel.Reporting.v3.ReportDeliveryTransport.Email,
-                RecipientDeviceID = WelmeRel.Reporting.v3.Job.JobOptions.GetRecipentDeviceID(Session.CurrentSession.User.Email)
+                RecipientDeviceID = WelmeRel.Reporting.v3.Job.JobOptions.GetRecipentDeviceID(Privitix.Directory.Session.CurrentSession.User.Email)
               });
           // If the data is not ready yet, ProcessPending_Done will be called when it is.
           if (!job.IsDataReady())
@@ -294,7 +294,7 @@ namespace WelmeRel.Reporting.Web.v3
       catch (InvalidOperationException exOp)
       {
         // The exception message is used as the key into the localized server texts.
-        ShowMessage(Session.CurrentSession.Locale.Lang["Reporting"].Server[exOp.Message]);
+        ShowMessage(Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server[exOp.Message]);
       }
     }
 
@@ -338,7 +338,7 @@ namespace WelmeRel.Reporting.Web.v3
       base.RenderReportFromFile();
       // Show the print button if "print" = 1 is set
       // or if the user has the privilege to print reports
-      if (Request.QueryString["print"] == "1" || Session.CurrentSession.CheckApplicationPrivilege("_PrintReport"))
+      if (Request.QueryString["print"] == "1" || Privitix.Directory.Session.CurrentSession.CheckApplicationPrivilege("_PrintReport"))
       {
         this.ButtonPrint.Attributes["style"] = "min-width:80px;display:inline";
       }    

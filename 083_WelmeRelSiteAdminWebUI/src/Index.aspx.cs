@@ -596,10 +596,10 @@ namespace WelmeRel.SiteAdmin.WebUI
                     exp = exp.InnerException;
                     while (exp != null)
                     {
-                        strMsg += Environment.NewLine + exp.Message;
+                        strMsg += System.Environment.NewLine + exp.Message;
                         exp = exp.InnerException;
                     }
-                    strMsg = strMsg.Replace(Environment.NewLine, "<br />");
+                    strMsg = strMsg.Replace(System.Environment.NewLine, "<br />");
                     if (DAOFactory.DatabaseType == "MSSQL")
                     {
                         strMsg += "<br /><br />See the <a href=\"http://forum.example/topic.asp?TOPIC_ID=11226\" target=\"_blank\">help forum</a> for more information.";
@@ -771,7 +771,7 @@ namespace WelmeRel.SiteAdmin.WebUI
                     // transaction.
                     using (AutoTransaction at = new AutoTransaction())
                     {
-                        Privitix.Directory.Application app = new SiteAdminApplication();
+                        SiteAdminApplication app = new SiteAdminApplication();
                         app.Load();
 
                         List<GateUser> users = CreateAdministrator.CollectNewUsers();
@@ -800,7 +800,7 @@ namespace WelmeRel.SiteAdmin.WebUI
 										PushUpdatedUserCmdBuilder pushCmdBuilder = new PushUpdatedUserCmdBuilder(user.ID);
 										WelmeRelClientTrust.Execute(pushCmdBuilder);
 
-										WelmeRelClientTrust.Execute(new Cache(new AuthenticationManager(), Privitix.Nmea.Command.ICacheAction.RefreshUsersGroups, (string)null));
+										WelmeRelClientTrust.Execute(new Cache(new AuthenticationManager(), Privitix.Nmea.Command.ICacheAction.Clear, (string)null));
 									}
 									catch(Exception ex)
 									{

@@ -115,7 +115,7 @@ namespace WelmeRel.SiteAdmin.WebUI
             try
             {
                 app = new SiteAdminApplication();
-                (app as BOItem).Load();
+                app.Load();
             }
             catch
             {

@@ -72,7 +72,7 @@ namespace WelmeRel.SiteAdmin.WebUI
 				else
 				{
 					ActivityManager activityManager = new ActivityManager();
-					activityManager.Register(InterfaceType.WebSiteAdmin, ActivityOptions.LeaseExpiredOnDispose);																
+					activityManager.Register(InterfaceType.Desktop, ActivityOptions.None);																
 
 					// This runs on every request, postbacks included, so a change of port or base
 					// path is noticed on the first request that arrives through the new address.
@@ -258,7 +258,7 @@ namespace WelmeRel.SiteAdmin.WebUI
                         {
                             WelmeRelClientCmd client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
                             client.Connect("TRUST", Privitix.Directory.Session.CurrentSession.User.Username /* dont care who */, null);
-                            FRCMD parser = new Privitix.Nmea.Command.Cache(new SettingsManager(), Privitix.Nmea.Command.ICacheAction.Update, null);
+                            FRCMD parser = new Privitix.Nmea.Command.Cache(new SettingsManager(), Privitix.Nmea.Command.ICacheAction.Clear, null);
                             client.CmdToServer(parser);
                             client.Disconnect();
                         }

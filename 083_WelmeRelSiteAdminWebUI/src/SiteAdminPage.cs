@@ -365,7 +365,7 @@ namespace WelmeRel.SiteAdmin.WebUI
         /// <param name="context">From the custom application singleton.</param>
         /// <param name="strLanguageModuleName">SiteAdminLanguage module.</param>
         public override void OnUserControlRequestContext(UserControlBase ctrl,
-                        out ApplicationContext context,
+                        out Privitix.ApplicationContext context,
                         out string strLanguageModuleName)
         {
             strLanguageModuleName = SITEADMIN_LANG_MOD;
@@ -509,7 +509,7 @@ namespace WelmeRel.SiteAdmin.WebUI
 
                 //Register the logout activity
                 Privitix.Directory.Activity.ActivityManager actManager = new Privitix.Directory.Activity.ActivityManager();
-                actManager.Register(Privitix.Directory.Activity.InterfaceType.WEB, Privitix.Directory.Activity.ActivityOptions.LOGOUT);
+                actManager.Register(Privitix.Directory.Activity.InterfaceType.Desktop, Privitix.Directory.Activity.ActivityOptions.Logout);
 
                 // With bEndResponse true, Redirect raises ThreadAbortException, which the catch
                 // below swallows.

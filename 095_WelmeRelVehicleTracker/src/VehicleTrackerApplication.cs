@@ -884,13 +884,13 @@ namespace WelmeRel.VehicleTracker
         {
             try
             {
-                TemplateManager tm = new TemplateManager();
+                WelmeRel.Online.Templating.TemplateManager tm = new WelmeRel.Online.Templating.TemplateManager();
                 // Special _Me (UserTag)
                 TemplateBag bagMe = tm.GetTemplateByGuidAndParent(UserTagWriter.Configuration.Me, this.ID);
                 TemplateBag bagMeOld = bagMe;
                 if (bagMe == null || bagMe.Deleted)
                 {
-                    UserTagWriter meWriter = new UserTagWriter(UserTagKind.Special);
+                    UserTagWriter meWriter = new UserTagWriter(UserTagKind.Me);
                     meWriter.Name = "_Me";
                     meWriter.Description = "Virtual tag acting as placeholder for the logged in user";
                     meWriter.ApplicationID = this.ID;
@@ -914,7 +914,7 @@ namespace WelmeRel.VehicleTracker
                 TemplateBag bagAllOld = bagAll;
                 if (bagAll == null || bagAll.Deleted)
                 {
-                    UserTagWriter allWriter = new UserTagWriter(UserTagKind.AllUsers);
+                    UserTagWriter allWriter = new UserTagWriter(UserTagKind.All);
                     allWriter.Name = "_All";
                     allWriter.Description = "Virtual tag acting as placeholder for all users";
                     allWriter.ApplicationID = this.ID;
@@ -1095,7 +1095,7 @@ namespace WelmeRel.VehicleTracker
 
                     // Update workspaces
                     WorkspaceReader wsReader = new WorkspaceReader();
-                    foreach (IBORepresentation uw in wsReader.GetByApplication(ID))
+                    foreach (IBORepresentation uw in ((IBORepresentationReader)wsReader).GetByApplication(ID))
                     {
                         // The reader yields IBORepresentation. The cast assumes every item is a
                         // Workspace and throws InvalidCastException otherwise.
@@ -1134,7 +1134,7 @@ namespace WelmeRel.VehicleTracker
 
                     // Update views
                     ViewReader vReader = new ViewReader();
-                    foreach (View v in vReader.GetByApplication(ID))
+                    foreach (WelmeRel.Online.Directory.View v in vReader.GetByApplication(ID))
                     {
                         ViewWriter vWriter = new ViewWriter();
                         vWriter.LoadByID(v.ID);
@@ -1526,7 +1526,7 @@ namespace WelmeRel.VehicleTracker
             roleMaster.Hidden = true;
             // Negative kind means _Master entries exclude access. Combined with AutoAllowNewItems,
             // new items stay allowed unless excluded.
-            roleMaster.Kind = RoleTagKind.Negative;
+            roleMaster.Kind = RoleTagKind.Master;
             roleMaster.ApplicationID = this.ID;
 
             RoleTagWriter roleDriver = new RoleTagWriter();
@@ -2316,13 +2316,13 @@ namespace WelmeRel.VehicleTracker
         }
 
         /// <summary>
-        /// Only WindowsCE and Mobile have a path. Any other type returns null.
+        /// Only Main and Mobile have a path. Any other type returns null.
         /// </summary>
         public string GetApplicationPath(WebApplicationType type)
         {
             string strRet = null;
 
-            if (type == WebApplicationType.WindowsCE)
+            if (type == WebApplicationType.Main)
             {
                 strRet = "VehicleTracker";
             }

@@ -183,9 +183,9 @@ namespace WelmeRel.VehicleTracker
                     pm.Save(new Privilege("_SetApplicationTimeZone", null, "Core", false), appType, new Guid("{A69F78B6-AC13-4018-A136-7DC0ACE52629}"));
                     // Here an explicit role list and PrivilegeKind are passed in the same call.
                     // Only these roles get the privilege by default.
-                    pm.Save(new Privilege("_UseMapPlugin", "Map plugins", "Maps", true, new string[] { "_Administrator", "_Operator" }, typeof(MapPluginReader), PrivilegeKind.Standard), appType, new Guid("{F60A1767-A7F5-485b-93A2-011D222E69EC}"));
-                    pm.Save(new Privilege("_UseMapCustom", "Custom maps", "Maps", true, new string[] { "_Administrator", "_Operator" }, typeof(MapLibReader), PrivilegeKind.Standard), appType, new Guid("{5A25C206-F820-4d05-B873-D6ABF0232BC8}"));
-                    pm.Save(new Privilege("_UsePlugin", "Plugins", "Plugins", false, new string[] { "_Administrator", "_Operator" }, typeof(ScriptPluginReader), PrivilegeKind.Standard), appType, new Guid("{CEFFA85D-0F2B-42b4-97B6-12861B0684F9}"));
+                    pm.Save(new Privilege("_UseMapPlugin", "Map plugins", "Maps", true, new string[] { "_Administrator", "_Operator" }, typeof(MapPluginReader), PrivilegeKind.Allow), appType, new Guid("{F60A1767-A7F5-485b-93A2-011D222E69EC}"));
+                    pm.Save(new Privilege("_UseMapCustom", "Custom maps", "Maps", true, new string[] { "_Administrator", "_Operator" }, typeof(MapLibReader), PrivilegeKind.Allow), appType, new Guid("{5A25C206-F820-4d05-B873-D6ABF0232BC8}"));
+                    pm.Save(new Privilege("_UsePlugin", "Plugins", "Plugins", false, new string[] { "_Administrator", "_Operator" }, typeof(ScriptPluginReader), PrivilegeKind.Allow), appType, new Guid("{CEFFA85D-0F2B-42b4-97B6-12861B0684F9}"));
                     pm.Save(new Privilege("_Terminal", null, "Plugins", false), appType, new Guid("{A2CB1B3F-DE0F-4482-BBF5-7C7744AE9B3B}"));
                     pm.Save(new Privilege("_EditDialogs", "Edit dialogs", "Admin", true, new string[] { "_Administrator" }), appType, new Guid("{599BA69B-F8C5-4ec1-9204-68C8DF8A4BEB}"));
                 
@@ -236,7 +236,7 @@ namespace WelmeRel.VehicleTracker
                 }
                 if (oldVersion <= new Version("3.1.0.3600"))
                 {
-                    pm.Save(new Privilege("_ReadData", "Data level access control", "Admin", true, new string[] { "_Administrator", "_Operator" }, typeof(UserTagReader), PrivilegeKind.Standard), appType, new Guid("{7F63D0BC-964B-4AB3-9E8C-DEDDB2D48CCC}"));
+                    pm.Save(new Privilege("_ReadData", "Data level access control", "Admin", true, new string[] { "_Administrator", "_Operator" }, typeof(UserTagReader), PrivilegeKind.Allow), appType, new Guid("{7F63D0BC-964B-4AB3-9E8C-DEDDB2D48CCC}"));
                     pm.Save(new Privilege("_EditUserTemplates", "Edit user templates", "Admin", true, new string[] { "_Administrator" }), appType, new Guid("{89B77B72-922F-40DC-BE0E-46BA35526005}"));
                 }
                 if (oldVersion <= new Version("3.1.0.3855"))
@@ -248,7 +248,7 @@ namespace WelmeRel.VehicleTracker
                     // The trailing true is an extra flag that only some reader-backed privileges
                     // pass. The default role here is "_Unit" rather than the usual administrator
                     // or operator.
-                    pm.Save(new Privilege("_UseRoleBasedEventRule", "Apply event rules to role members", "Events", true, new string[] { "_Unit" }, typeof(WelmeRel.Online.Event.EventExpressionEvaluatorReader), PrivilegeKind.Standard, true), appType, new Guid("{431C7BE5-DD2C-46DC-AF8E-8B9D10936048}"));
+                    pm.Save(new Privilege("_UseRoleBasedEventRule", "Apply event rules to role members", "Events", true, new string[] { "_Unit" }, typeof(WelmeRel.Online.Event.EventExpressionEvaluatorReader), PrivilegeKind.Allow, true), appType, new Guid("{431C7BE5-DD2C-46DC-AF8E-8B9D10936048}"));
                 }
                 if (oldVersion <= new Version("3.1.0.4035"))
                 {
@@ -280,8 +280,8 @@ namespace WelmeRel.VehicleTracker
                 {
                     pm.Save(new Privilege("_CreateLanguage", "Indicates that a user can create new local languages.", "Localization", true, new string[] { "_Administrator" }), appType, new Guid("{610195EF-2BDF-423B-8450-B2567F51C73A}"));
                     pm.Save(new Privilege("_DeleteLanguage", "Indicates that a user can delete local languages.", "Localization", true, new string[] { "_Administrator" }), appType, new Guid("{CC42C542-B85B-4849-9ED9-FCBCBA553382}"));
-                    pm.Save(new Privilege("_EditLanguage", "Indicates that a user can edit local languages.", "Localization", true, new string[] { "_Administrator" }, typeof(Privitix.Localization.LanguageReader), PrivilegeKind.Standard), appType, new Guid("{6DAC0ED4-8BF5-4679-B60E-24A333D52FF1}"));
-                    pm.Save(new Privilege("_UseLanguage", "Indicates that a user can use a language.", "Localization", true, new string[] { "_Administrator", "_Operator" }, typeof(Privitix.Localization.LanguageReader), PrivilegeKind.Standard), appType, new Guid("{A2D651BA-E185-4A3D-9D0A-4F505696CEB8}"));
+                    pm.Save(new Privilege("_EditLanguage", "Indicates that a user can edit local languages.", "Localization", true, new string[] { "_Administrator" }, typeof(Privitix.Localization.LanguageReader), PrivilegeKind.Allow), appType, new Guid("{6DAC0ED4-8BF5-4679-B60E-24A333D52FF1}"));
+                    pm.Save(new Privilege("_UseLanguage", "Indicates that a user can use a language.", "Localization", true, new string[] { "_Administrator", "_Operator" }, typeof(Privitix.Localization.LanguageReader), PrivilegeKind.Allow), appType, new Guid("{A2D651BA-E185-4A3D-9D0A-4F505696CEB8}"));
                 }
                 if (oldVersion <= new Version("4.0.0.172"))
                 {
@@ -346,7 +346,7 @@ namespace WelmeRel.VehicleTracker
                     pm.Save(new Privilege("_DeleteUser", "Allow deleting a user", "Admin", true, new string[] { "_Administrator" }), appType, new Guid("{02944BC6-F0A2-4C83-9DDB-93B0D5E4E357}"));
                     pm.Save(new Privilege("_CreateUser", "Allow creating a user", "Admin", true, new string[] { "_Administrator" }), appType, new Guid("{E3EB3DD8-0275-47A2-ACE2-BDF13D956CFE}"));
                     // Passes a reader and kind but no role list, so no default roles are given.
-                    pm.Save(new Privilege("_UseUserAccessMask", "Enable access mask when editing a user in edit user form", "Admin", true, typeof(UserTemplateAccessMaskReader), PrivilegeKind.Standard), appType, new Guid("{E614996F-4EE5-406C-A7D1-A9C499B9B509}"));
+                    pm.Save(new Privilege("_UseUserAccessMask", "Enable access mask when editing a user in edit user form", "Admin", true, typeof(UserTemplateAccessMaskReader), PrivilegeKind.Allow), appType, new Guid("{E614996F-4EE5-406C-A7D1-A9C499B9B509}"));
                 }
                 if (oldVersion <= new Version("4.0.0.1154"))
                 {
@@ -400,13 +400,13 @@ namespace WelmeRel.VehicleTracker
                 if (oldVersion <= new Version("4.0.0.3043"))
                 {
                     pm.Save(new Privilege("_EditCommandTags", "Allow user to edit, save and delete command tags", "Commands", true, new string[] { "_Administrator" }), appType, new Guid("{EF9027AE-7184-43D7-841C-ACCCF9E25011}"));
-                    pm.Save(new Privilege("_ExecuteCommandsInTag", "Allow access to commands in Command Tags", "Commands", true, new string[] { "_Administrator", "_Operator" }, typeof(CommandTagReader), PrivilegeKind.Standard, true), appType, new Guid("{7491377D-E559-4F5D-A067-B004E0E7FE74}"));
+                    pm.Save(new Privilege("_ExecuteCommandsInTag", "Allow access to commands in Command Tags", "Commands", true, new string[] { "_Administrator", "_Operator" }, typeof(CommandTagReader), PrivilegeKind.Allow, true), appType, new Guid("{7491377D-E559-4F5D-A067-B004E0E7FE74}"));
                 }
                 if (oldVersion <= new Version("4.0.0.3107"))
                 {
                     pm.Save(new Privilege("_ReadGeofence", "Allow access to geofence tags", "Geofences", true), appType);
                     pm.Save(new Privilege("_EditGeofenceTags", "Allows user to edit geofence tags", "Geofences", true, new string[] { "_Administrator", "_Operator" }), appType, new Guid("{6E505F1B-67D0-4A90-8AA6-AC7DAC20CE5A}"));
-                    pm.Save(new Privilege("_ReadGeofencesInTag", "Allow access to geofences in tag", "Geofences", true, new string[] { "_Administrator", "_Operator" }, typeof(GeofenceTagReader), PrivilegeKind.Standard, true), appType, new Guid("{68F95E52-EC3B-4C56-BF6F-98E4567000C5}"));
+                    pm.Save(new Privilege("_ReadGeofencesInTag", "Allow access to geofences in tag", "Geofences", true, new string[] { "_Administrator", "_Operator" }, typeof(GeofenceTagReader), PrivilegeKind.Allow, true), appType, new Guid("{68F95E52-EC3B-4C56-BF6F-98E4567000C5}"));
                 }
                 if (oldVersion <= new Version("4.0.0.3330"))
                 {
@@ -465,9 +465,9 @@ namespace WelmeRel.VehicleTracker
                 }
                 if (oldVersion <= new Version("4.0.0.5026"))
                 {
-                    // Adds PrivilegeKind.Standard to _UseClickScript. Every other field must match
+                    // Adds PrivilegeKind.Allow to _UseClickScript. Every other field must match
                     // the 4.0.0.3812 definition, because this Save replaces it in full.
-                    pm.Save(new Privilege("_UseClickScript", "Use click scripts", "ScriptApp", true, new string[] { "_Administrator", "_Operator" }, typeof(WelmeRel.Online.Scripting.AppScriptReader), PrivilegeKind.Standard), appType, new Guid("{B1211B68-B745-48E1-A005-E2CF26D3CB93}"));
+                    pm.Save(new Privilege("_UseClickScript", "Use click scripts", "ScriptApp", true, new string[] { "_Administrator", "_Operator" }, typeof(WelmeRel.Online.Scripting.AppScriptReader), PrivilegeKind.Allow), appType, new Guid("{B1211B68-B745-48E1-A005-E2CF26D3CB93}"));
                 }
                 if (oldVersion <= new Version("4.0.0.5068"))
                 {

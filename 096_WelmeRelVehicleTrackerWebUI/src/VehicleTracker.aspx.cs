@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using System;
 using System.Configuration;
 using System.Data;

@@ -125,7 +125,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Mobile
         label.Text = FormatDate(user.TrackPoint.UTC);
         // The status flags are masked with Connected; any set bit shows the time in green,
         // otherwise red.
-        label.ForeColor = ((user.GetStatus(600) & UserConnectionStatus.Connected) > 0)
+        label.ForeColor = ((user.GetStatus(600) & GateUserNetStatus.Connected) > 0)
           ? System.Drawing.Color.Green : System.Drawing.Color.Red;
       }
     }

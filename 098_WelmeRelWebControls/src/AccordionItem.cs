@@ -2,7 +2,7 @@ using System;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using System.Collections.Generic;
-using AccordionWizard.Header;
+using static WelmeRel.WebControls.AccordionWizard.Header;
 using System.Collections;
 using Privitix.Validation;
 
@@ -257,10 +257,10 @@ namespace WelmeRel.WebControls
                         // Each flag is set once and then stays set, so one error anywhere in the
                         // list is enough.
                         if (!bHasErrors)
-                            bHasErrors = (error.Severity == Severity.ERROR);
+                            bHasErrors = (error.Severity == Severity.Error);
 
                         if (!bHasWarnings)
-                            bHasWarnings = (error.Severity == Severity.WARNING);
+                            bHasWarnings = (error.Severity == Severity.Warn);
 
                         item.AddError(error);
                     }

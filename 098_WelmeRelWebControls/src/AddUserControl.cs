@@ -20,13 +20,13 @@ namespace WelmeRel.WebControls
       protected LinkButton LinkButtonCreateNewAdmin;
       protected LinkButton LinkButtonSearchExisting;
       protected MultiView MultiViewSearchCreateUser;
-      protected View vSearchUser;
+      protected System.Web.UI.WebControls.View vSearchUser;
       protected TextBox TextBoxSearchUserField;
       protected Button btSearch;
       protected DropDownList ddlSearchResult;
       protected Label LabelSelectedAdminUser;
       protected Button btSelectUser;
-      protected View vCreateUser;
+      protected System.Web.UI.WebControls.View vCreateUser;
       protected CreateUserControl CreateUserControl;
       protected Label LabelErrorMessage;
 

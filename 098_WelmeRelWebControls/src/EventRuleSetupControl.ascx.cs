@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -458,7 +458,7 @@ namespace WelmeRel.WebControls
                     if (tempErrorCtrl != null && TagItem.Key.UsersIDs.Count == 0)
                     {
                         bDisable = true;
-                        ValidationError err = new ValidationError(WebContext.Locale.Lang[this.LanguageModuleName].Server["TAG_HAS_NO_USERS"], Severity.None);
+                        ValidationError err = new ValidationError(WebContext.Locale.Lang[this.LanguageModuleName].Server["TAG_HAS_NO_USERS"], Severity.Warn);
                         tempErrorCtrl.AddError(err);
                     }
                     cb.Checked = TagItem.Value;
@@ -905,7 +905,8 @@ namespace WelmeRel.WebControls
                 // Both save buttons share this handler. Only the one in the warning dialogue asks
                 // for saving despite warnings.
                 bool bOverrideErrors = ((sender == this.ButtonSaveIgnoreWarnings) ? true : false);
-                this.OnSaveRule(this.SelectedEventRuleID, bOverrideErrors);
+                int iEventRuleID = this.SelectedEventRuleID;
+                this.OnSaveRule(ref iEventRuleID, bOverrideErrors);
             }
         }
 

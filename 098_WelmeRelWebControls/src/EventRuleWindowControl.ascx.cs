@@ -505,16 +505,16 @@ namespace WelmeRel.WebControls
             get
             {
                 if (RadioButtonTags.Checked)
-                    return UserMatchMethod.MatchWithTags;
+                    return UserMatchMethod.Tags;
                 else if (RadioButtonRoles.Checked)
-                    return UserMatchMethod.MatchWithRoles;
+                    return UserMatchMethod.Roles;
                 else
                     throw new Exception("unhandled radio button");
             }
             set
             {
-                RadioButtonTags.Checked = (value == UserMatchMethod.MatchWithTags);
-                RadioButtonRoles.Checked = (value == UserMatchMethod.MatchWithRoles);
+                RadioButtonTags.Checked = (value == UserMatchMethod.Tags);
+                RadioButtonRoles.Checked = (value == UserMatchMethod.Roles);
             }
         }
         #endregion
@@ -619,7 +619,7 @@ namespace WelmeRel.WebControls
                         if (_tag.Key.UsersIDs.Count == 0)
                         {
                             _checkedBecauseNoUsers = true;
-                            ValidationError _tagNeedsUsers = new Privitix.Validation.ValidationError(WebContext.Locale.Lang[LanguageModuleName].Server["TAG_HAS_NO_USERS"], Severity.Warning);
+                            ValidationError _tagNeedsUsers = new Privitix.Validation.ValidationError(WebContext.Locale.Lang[LanguageModuleName].Server["TAG_HAS_NO_USERS"], Severity.Warn);
                             _errorTagNeedsUsers.AddError(_tagNeedsUsers);
                         }
                     }

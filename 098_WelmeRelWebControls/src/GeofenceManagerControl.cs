@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using System;
 using System.Web;
 using System.Web.Security;

@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using System;
 using System.Configuration;
 using System.Data;
@@ -458,7 +458,7 @@ namespace WelmeRel.WebControls
                         {
                             ses = m_AuthManager.Authenticate(strUsername, strPassword, Request.UserHostAddress, ApplicationId);
                             new Privitix.Directory.Activity.ActivityManager().Register(
-                                HttpContext.Current.Request.UrlReferrer != null && HttpContext.Current.Request.UrlReferrer.AbsolutePath.Contains("/m/") ? InterfaceType.Mobile : InterfaceType.WebBrowser,
+                                HttpContext.Current.Request.UrlReferrer != null && HttpContext.Current.Request.UrlReferrer.AbsolutePath.Contains("/m/") ? InterfaceType.Mobile : InterfaceType.Desktop,
                                 ActivityOptions.Login,
                                 ses);
                         }

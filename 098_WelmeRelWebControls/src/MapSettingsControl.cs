@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using Privitix.Web.UI;
 
 namespace WelmeRel.WebControls

@@ -151,7 +151,7 @@ namespace WelmeRel.WebControls
 
             // A user role edited from its own application loses the "Pages" category, so users
             // cannot change their own visible pages.
-            if( ( m_rtRole.Kind == RoleTagKind.User ) && ( m_rtRole.ApplicationID == Privitix.Directory.Session.CurrentSession.ApplicationID ) )
+            if( ( m_rtRole.Kind == RoleTagKind.Normal ) && ( m_rtRole.ApplicationID == Privitix.Directory.Session.CurrentSession.ApplicationID ) )
             {
                 category.Remove("Pages"); // Prevent a user from editing own visible pages in UI
             }

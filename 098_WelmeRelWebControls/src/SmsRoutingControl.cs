@@ -411,7 +411,7 @@ namespace WelmeRel.WebControls
 								WelmeRel.Online.Configuration.ServerCapabilities.ServiceAddress(),
 								WelmeRel.Online.Configuration.ServerCapabilities.TcpNmeaPort());
 							gwClient.Connect(Privitix.Directory.User.SYSTEM_USERNAME, Privitix.Directory.User.SYSTEM_PWD);
-							gwClient.CmdToServer(new Privitix.Nmea.Command.Cache(new SettingsManager(), Privitix.Nmea.Command.ICacheAction.ResetAll, null));
+							gwClient.CmdToServer(new Privitix.Nmea.Command.Cache(new SettingsManager(), Privitix.Nmea.Command.ICacheAction.Clear, null));
 							gwClient.Disconnect();
 						}
 						catch (Exception salutation)
@@ -440,7 +440,7 @@ namespace WelmeRel.WebControls
 			try
 			{
 
-				SpamBlockManager spamBlockManger = new SpamBlockManager(SpamBlockMessageType.Outgoing);
+				SpamBlockManager spamBlockManger = new SpamBlockManager(SpamBlockMessageType.Sms);
 				spamBlockManger.GetSettings();
 				this.txtMessagesAllowed.Value = spamBlockManger.MessageLimit.ToString();
 

@@ -770,10 +770,9 @@ namespace WelmeRel.WebControls
                 {
                     if (devicesToDisconnect.Count > 0)
                     {
-                        // All affected devices are disconnected in one command, with session and
-                        // restart, so that they pick up the new mapping. Nothing is sent when no
-                        // mapper was selected.
-                        this.m_SendCommandTrusted(new Privitix.Nmea.Command.DisconnectDeviceCmdBuilder(devicesToDisconnect.ToArray(), Privitix.Nmea.Command.DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.SessionAndRestart));
+                        // All affected devices are disconnected in one command, so that they pick
+                        // up the new mapping. Nothing is sent when no mapper was selected.
+                        this.m_SendCommandTrusted(new Privitix.Nmea.Command.DisconnectDeviceCmdBuilder(devicesToDisconnect.ToArray(), Privitix.Nmea.Command.DisconnectDeviceCmdBuilder.DisconnectTypeIntArr.DeviceIDs));
                     }
                     // The status text is emitted as HTML by the label. The count is an integer.
                     this.SetStatus(string.Format("Copy completed successfully. <strong>{0}</strong> device mappers were overwritten.", count));
@@ -1162,7 +1161,7 @@ namespace WelmeRel.WebControls
             // A stored Device Input trip is rebuilt as items whose value matches the "id,Type"
             // format built in m_updateTripDefinitionValue, so the IndexOf match reselects it. The
             // ListItem("Device Input") constructor sets both text and value to "Device Input".
-            if (tripDef.Type == TripDefinitionType.MessageFieldBoolean || tripDef.Type == TripDefinitionType.MessageFieldBooleanInverted)
+            if (tripDef.Type == TripDefinitionType.Variable || tripDef.Type == TripDefinitionType.Script)
             {
                 tripDefType = new ListItem("Device Input");
                 tripDefValue = new ListItem(tripDef.OutMessageField.Value.Name, tripDef.OutMessageField.Value.ID + "," + tripDef.Type.ToString());
@@ -1230,7 +1229,7 @@ namespace WelmeRel.WebControls
                 {
                     tripDefs.Add(
                         new ListItem(ddlOutput.SelectedItem.Text,
-                            ddlOutput.SelectedItem.Value + "," + TripDefinitionType.MessageFieldBoolean.ToString()));
+                            ddlOutput.SelectedItem.Value + "," + TripDefinitionType.Variable.ToString()));
                 }
             }
 
@@ -1246,7 +1245,7 @@ namespace WelmeRel.WebControls
                 {
                     tripDefs.Add(
                         new ListItem(ddlOutput.SelectedItem.Text,
-                            ddlOutput.SelectedItem.Value + "," + TripDefinitionType.MessageFieldBooleanInverted.ToString()));
+                            ddlOutput.SelectedItem.Value + "," + TripDefinitionType.Script.ToString()));
                 }
             }
 

@@ -9,6 +9,9 @@ namespace WelmeRel.WebControls
     /// </summary>
     public enum UserType { GateUser, User };
     
+#if CREATEUSEREVENTARGS_IDS
+    // Left out of the build: CreateUserEventArgs stands twice; every caller builds and reads the one in
+    // AddUserControl.cs (constructed from a User, with User and Cancel).
     /// <summary>
     /// Carries the new account's ID, name and type, and a password only when the four-argument
     /// constructor is used.
@@ -36,6 +39,7 @@ namespace WelmeRel.WebControls
             m_password  = Password;
         }
     }
+#endif
 
     public delegate void UserCreatedEventHandler(object sender, CreateUserEventArgs e);
 }

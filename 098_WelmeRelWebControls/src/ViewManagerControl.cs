@@ -99,7 +99,7 @@ namespace WelmeRel.WebControls
                         CheckBoxListStatus.Items[0].Selected = ((view.StatusFilter & GateUserNetStatus.Sending)         != 0);
                         CheckBoxListStatus.Items[1].Selected = ((view.StatusFilter & GateUserNetStatus.Connected)       != 0);
                         CheckBoxListStatus.Items[2].Selected = ((view.StatusFilter & GateUserNetStatus.Offline)         != 0);
-                        CheckBoxListStatus.Items[3].Selected = ((view.StatusFilter & GateUserNetStatus.NeverBeenSeen)   != 0);
+                        CheckBoxListStatus.Items[3].Selected = ((view.StatusFilter & GateUserNetStatus.NeverBeenConnected)   != 0);
                     }
 
                     RadionButtonMatchAll.Checked = view.MatchAllTags;

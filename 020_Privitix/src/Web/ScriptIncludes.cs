@@ -14,6 +14,10 @@ namespace Privitix.Web
         [Obsolete("All GMap code now included directly in VT application (will be refactored to plain plugin")]
         GMap = 0x4,
         Core = 0x8,
-        Dojo2 = 0x10
+        Dojo2 = 0x10,
+        /// <summary>
+        /// The BuddyTracker pages' scripts (012's master page).
+        /// </summary>
+        Buddytracker = 0x20
     }
 }

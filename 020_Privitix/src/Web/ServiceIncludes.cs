@@ -20,5 +20,9 @@ namespace Privitix.Web
         CommandService = 0x200,
         TerminalService = 0x400,
         DeployService = 0x800,
+        WelmeRelService = 0x1000,
+        Charts = 0x2000,
+        TrackRecorderSettings = 0x4000,
+        Javascript = 0x8000,
     }
 }

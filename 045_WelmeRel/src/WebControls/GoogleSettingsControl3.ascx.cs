@@ -305,7 +305,7 @@ namespace WelmeRel.WebControls
                     cmd.Connect("TRUST", Privitix.Directory.Session.CurrentSession.User.Username, null);
                     var frCmd = new Cache(
                         new Privitix.Directory.SettingsManager(),
-                        ICacheAction.ResetAll,
+                        ICacheAction.Clear,
                         null);
                     cmd.CmdToServer(frCmd);
                     cmd.Disconnect();

@@ -18,6 +18,14 @@ namespace WelmeRel.Online.Event {
       return new EventChannel();
     }
     
+    /// <summary>
+    /// The one fixed channel.
+    /// </summary>
+    public EventChannel[] GetAll()
+    {
+      return new EventChannel[] { new EventChannel() };
+    }
+
     public static EventChannelReader GetReader()
     {
       return new EventChannelReader();

@@ -85,6 +85,13 @@ namespace WelmeRel.Reporting.v3.Command
 			if (ShouldAbort != null && ShouldAbort(job.ApplicationID))
 			{
 				job.SetError("Aborted: the data is being imported, try again later");
+				if (job.ScheduledReportStatusID > 0)
+				{
+					ScheduledReportProgress.ScheduledReportStatusWriter statusWriter = new ScheduledReportProgress.ScheduledReportStatusWriter();
+					statusWriter.LoadByID(job.ScheduledReportStatusID);
+					statusWriter.ReportState = ScheduledReportProgress.ScheduledReportState.WaitForData;
+					statusWriter.Update();
+				}
 			}
 			else
 			{

@@ -14,7 +14,12 @@ namespace WelmeRel.Reporting.v3.ScheduledReportProgress
         /// <summary>
         /// Final failed state, apart from Failed.
         /// </summary>
-        PermanentFailure // A scheduled report processing is not permanently succeded. This state should be avoided.
+        PermanentFailure, // A scheduled report processing is not permanently succeded. This state should be avoided.
+        /// <summary>
+        /// Held back while imports of its application's data are incomplete (ShouldAbort); sent
+        /// again when an import ends (067 ReportingImportFinalizer).
+        /// </summary>
+        WaitForData
     }
 
     /// <summary>

@@ -37,14 +37,14 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 				rdSendBlankNo.Checked = report.IgnoreSendingBlank;
 			}
 
-			rdSendBlankYes.Text = Session.CurrentSession.Locale.Lang["Reporting"].Server["Yes"];
-			rdSendBlankNo.Text = Session.CurrentSession.Locale.Lang["Reporting"].Server["No"];
+			rdSendBlankYes.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Yes"];
+			rdSendBlankNo.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["No"];
 		}
 
 		public void SetDeliveryMode(ReportDeliveryTransport transportMode)
 		{
 			this.DeliveryMode = transportMode;
-			this.PlaceHolderFileNameTemplate.Visible = transportMode == ReportDeliveryTransport.File;
+			this.PlaceHolderFileNameTemplate.Visible = transportMode == ReportDeliveryTransport.FileSave;
 		}
 
 		public ReportDeliveryTransport DeliveryMode
@@ -107,7 +107,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 			}
 			if (iDay <= 0) throw new InvalidOperationException("No days selected");
 			TimeSpan time = CollectTime();
-			return new MonthlyTrigger(iDay, time.Hours, time.Minutes, time.Seconds, Session.CurrentSession.Locale.TimeZone);
+			return new MonthlyTrigger(iDay, time.Hours, time.Minutes, time.Seconds, Privitix.Directory.Session.CurrentSession.Locale.TimeZone);
 		}
 
 		private IScheduleTrigger CollectCalendarTrigger()
@@ -148,7 +148,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 			{
 				throw new Exception("No weeks selected");
 			}
-			return new CalendarTrigger((CalendarTrigger.WeekInMonth)iWeeks, (CalendarTrigger.DaysInWeek)iDays, time.Hours, time.Minutes, time.Seconds, Session.CurrentSession.Locale.TimeZone);
+			return new CalendarTrigger((CalendarTrigger.WeekInMonth)iWeeks, (CalendarTrigger.DaysInWeek)iDays, time.Hours, time.Minutes, time.Seconds, Privitix.Directory.Session.CurrentSession.Locale.TimeZone);
 		}
 
 		private TimeSpan CollectTime()
@@ -186,7 +186,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 		}
 		public void PopulateProperties(ReportWriter rw)
 		{
-			if(DeliveryMode == ReportDeliveryTransport.File && !String.IsNullOrEmpty(TextBoxFileNameTemplate.Text))
+			if(DeliveryMode == ReportDeliveryTransport.FileSave && !String.IsNullOrEmpty(TextBoxFileNameTemplate.Text))
 			{
 				rw.FileName = TextBoxFileNameTemplate.Text;
 			}
@@ -206,11 +206,11 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 
 		protected void BindTriggerType(IScheduleTrigger trigger)
 		{
-			ListItem li = ( new ListItem( Session.CurrentSession.Locale.Lang["Reporting"].Server["Weeks and days"], CALENDAR_TRIGGER ) );
+			ListItem li = ( new ListItem( Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Weeks and days"], CALENDAR_TRIGGER ) );
 			li.Selected = ( trigger == null || trigger is CalendarTrigger );
 			RadioListTriggerType.Items.Add( li );
 
-			li = ( new ListItem( Session.CurrentSession.Locale.Lang["Reporting"].Server["Day of month"], MONTHLY_TRIGGER ) );
+			li = ( new ListItem( Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Day of month"], MONTHLY_TRIGGER ) );
 			li.Selected = ( trigger is MonthlyTrigger );
 			RadioListTriggerType.Items.Add( li );
 
@@ -231,7 +231,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 			BindWeekAndDay(trigger);
 			BindTime(trigger);
 
-			if(Session.CurrentSession.Locale.CultureInfo.DateTimeFormat.FirstDayOfWeek == DayOfWeek.Monday)
+			if(Privitix.Directory.Session.CurrentSession.Locale.CultureInfo.DateTimeFormat.FirstDayOfWeek == DayOfWeek.Monday)
 			{
 				ListItem li = CheckBoxListDay.Items[0];
 				CheckBoxListDay.Items.RemoveAt(0);
@@ -253,14 +253,14 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 		private void BindWeekAndDay(IScheduleTrigger st)
 		{
 			CalendarTrigger ct = st as CalendarTrigger;
-			foreach(CalendarTrigger.WeekInMonth week in CalendarTrigger.WeekInMonth.All.GetEnumeration())
+			foreach(CalendarTrigger.WeekInMonth week in Privitix.Collections.Enumerable.GetEnumeration(CalendarTrigger.WeekInMonth.Every))
 			{
 				//No need to print out "All"
-				if(week == CalendarTrigger.WeekInMonth.All)
+				if(week == CalendarTrigger.WeekInMonth.Every)
 				{
 					continue;
 				}
-				string strText = Session.CurrentSession.Locale.Lang["Reporting"].Server[week.ToString()];
+				string strText = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server[week.ToString()];
 				string strValue = ((int)week).ToString();
 				ListItem li = new ListItem(strText, strValue);
 				if(ct != null)
@@ -269,14 +269,14 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 				}
 				CheckBoxListWeek.Items.Add(li);
 			}
-			foreach(CalendarTrigger.DaysInWeek day in CalendarTrigger.DaysInWeek._7_Days.GetEnumeration())
+			foreach(CalendarTrigger.DaysInWeek day in Privitix.Collections.Enumerable.GetEnumeration(CalendarTrigger.DaysInWeek.All))
 			{
 				//No need to print out "Weekend" or "All", these are single items in a listbox
-				if(day == CalendarTrigger.DaysInWeek.Weekend || day == CalendarTrigger.DaysInWeek._7_Days || day == CalendarTrigger.DaysInWeek.Free_or_Weekend)
+				if(day == CalendarTrigger.DaysInWeek.Weekend || day == CalendarTrigger.DaysInWeek.All || day == CalendarTrigger.DaysInWeek.Weekdays)
 				{
 					continue;
 				}
-				string strText = Session.CurrentSession.Locale.Lang["Reporting"].Server[day.ToString()];
+				string strText = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server[day.ToString()];
 				string strValue = ((int)day).ToString();
 				ListItem li = new ListItem(strText, strValue);
 				if(ct != null)
@@ -352,9 +352,9 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 			ReportRendererReader rrr = new ReportRendererReader();
 			foreach(ReportRenderer r in rrr.GetAll())
 			{
-				if(Session.CurrentSession.CheckApplicationPrivilege("_UseFormat", r.ID))
+				if(Privitix.Directory.Session.CurrentSession.CheckApplicationPrivilege("_UseFormat", r.ID))
 				{
-					ListItem li = new ListItem(Session.CurrentSession.Locale.Lang["Reporting"].Server[r.Name], r.ID.ToString());
+					ListItem li = new ListItem(Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server[r.Name], r.ID.ToString());
 					li.Selected = r.ID == iCurRenderer;
 					this.DoprDownListOutput.Items.Add(li);
 				}

@@ -89,7 +89,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 		private void m_bindReportDefinitions()
 		{
 			ReportDefinitionReader rdr = new ReportDefinitionReader();
-			IEnumerable<ReportDefinitionViewObject> vo = rdr.GetAll().Map(r => new ReportDefinitionViewObject(r));
+			IEnumerable<ReportDefinitionViewObject> vo = Privitix.View.Map(rdr.GetAll(), r => new ReportDefinitionViewObject(r));
 
 			List<ReportDefinitionViewObject> tmpList = new List<ReportDefinitionViewObject>(vo);
 			tmpList.Sort(delegate(ReportDefinitionViewObject left, ReportDefinitionViewObject right)
@@ -135,7 +135,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 					try
 					{
 						WelmeRelClientCmd client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
-						client.Connect("TRUST", Session.CurrentSession.User.Username, "");
+						client.Connect("TRUST", Privitix.Directory.Session.CurrentSession.User.Username, "");
 						client.CmdToServer(new RemoveReportDefinitionCmdBuilder(iReportDefID));
 						client.Disconnect();
 					}

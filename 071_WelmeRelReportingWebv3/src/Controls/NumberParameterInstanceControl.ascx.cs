@@ -233,15 +233,15 @@ namespace WelmeRel.Reporting.Web.v3.Controls
             // what ViewState and the user entered.
             if (!Initiated)
             {
-                CheckBoxVisibility.Text = Session.CurrentSession.Locale.Lang["Reporting"].Server["Hide"];
+                CheckBoxVisibility.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Hide"];
 
                 ReportSqlParameter param = Param.ToParam();
                 if(param == null) { m_nlog.Error("param was null"); }
                 LabelName.Text = "[" + param.Name + "]";
-                LabelFriendlyName.Text = Session.CurrentSession.Locale.Lang[ReportDefinitionContext.ReportDefinitionName].Server[param.FriendlyName];                
+                LabelFriendlyName.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang[ReportDefinitionContext.ReportDefinitionName].Server[param.FriendlyName];                
                 // The default is formatted with the session culture so that the later parse with
                 // the same culture reads it back.
-                this.TextBoxValue.Text = param.DefaultValue == null ? string.Empty : string.Format(Session.CurrentSession.Locale.CultureInfo,"{0}",param.DefaultValue);
+                this.TextBoxValue.Text = param.DefaultValue == null ? string.Empty : string.Format(Privitix.Directory.Session.CurrentSession.Locale.CultureInfo,"{0}",param.DefaultValue);
 
 
 

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using WelmeRel.Reporting.v3;
+using Privitix.Web.UI;
 
 namespace WelmeRel.Reporting.Web.v3.Controls
 {

@@ -155,7 +155,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
         // does not reset the user's choice.
         if (!Initiated)
         {
-          CheckBoxVisibility.Text = Session.CurrentSession.Locale.Lang["Reporting"].Server["Hide"];
+          CheckBoxVisibility.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Hide"];
 
           ReportSqlParameter param = Param.ToParam();
           // A null param is only logged, and the FriendlyName lookup below then throws a
@@ -166,7 +166,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
           }
 
           LabelName.Text = "[PeriodStart] [PeriodEnd]";
-          LabelFriendlyName.Text = Session.CurrentSession.Locale.Lang[this.ReportDefinitionContext.ReportDefinitionName].Server[param.FriendlyName];
+          LabelFriendlyName.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang[this.ReportDefinitionContext.ReportDefinitionName].Server[param.FriendlyName];
           
           if (ParentControl != null)
           {
@@ -181,7 +181,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
           DropDownListParamValues.Items.Clear();
           foreach (GenericParameterValue paramValue in values)
           {
-            DropDownListParamValues.Items.Add(new ListItem(Session.CurrentSession.Locale.Lang["Reporting"].Server[paramValue.Name],
+            DropDownListParamValues.Items.Add(new ListItem(Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server[paramValue.Name],
               Convert.ToString(paramValue.Value)));
           }
 
@@ -203,15 +203,15 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 
         if (DropDownListParamValues.SelectedItem.Value == "Daily")
         {
-          periodParam = (new DailyReportParameter()).ShiftTimeZone(Session.CurrentSession.Locale.TimeZone);
+          periodParam = (new DailyReportParameter()).ShiftTimeZone(Privitix.Directory.Session.CurrentSession.Locale.TimeZone);
         }
         else if (DropDownListParamValues.SelectedItem.Value == "Weekly")
         {
-          periodParam = (new WeeklyReportParameter()).ShiftTimeZone(Session.CurrentSession.Locale.TimeZone);
+          periodParam = (new WeeklyReportParameter()).ShiftTimeZone(Privitix.Directory.Session.CurrentSession.Locale.TimeZone);
         }
         else if (DropDownListParamValues.SelectedItem.Value == "Monthly")
         {
-          periodParam = (new MonthlyReportParameter()).ShiftTimeZone(Session.CurrentSession.Locale.TimeZone);
+          periodParam = (new MonthlyReportParameter()).ShiftTimeZone(Privitix.Directory.Session.CurrentSession.Locale.TimeZone);
         }
         else if (DropDownListParamValues.SelectedItem.Value == "Custom")
         {
@@ -227,7 +227,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
         {
           // Custom ranges go into the hidden fields in UTC parts, and GetValue later reads them
           // back as DateTimeKind.Utc.
-          periodParam = periodParam.ShiftTimeZone(Session.CurrentSession.Locale.TimeZone);
+          periodParam = periodParam.ShiftTimeZone(Privitix.Directory.Session.CurrentSession.Locale.TimeZone);
           DropDownListPeriodValues.Visible = false;
           PlaceHolderCustom.Visible = true;
 
@@ -258,9 +258,9 @@ namespace WelmeRel.Reporting.Web.v3.Controls
           while (periodParam.PeriodStart >= DateTime.UtcNow.Date.AddYears(-3) || periodParam.PeriodOffset >= iOffset)
           {
             strDate = (periodParam is DailyReportParameter)
-                        ? Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodStart).ToString("d", Session.CurrentSession.Locale.CultureInfo)
-                        : Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodStart).ToString("d", Session.CurrentSession.Locale.CultureInfo) + " - "
-                          + Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodEnd).ToString("d", Session.CurrentSession.Locale.CultureInfo);
+                        ? Privitix.Directory.Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodStart).ToString("d", Privitix.Directory.Session.CurrentSession.Locale.CultureInfo)
+                        : Privitix.Directory.Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodStart).ToString("d", Privitix.Directory.Session.CurrentSession.Locale.CultureInfo) + " - "
+                          + Privitix.Directory.Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodEnd).ToString("d", Privitix.Directory.Session.CurrentSession.Locale.CultureInfo);
             ListItem item = new ListItem(strDate, periodParam.PeriodOffset.ToString());
             item.Selected = periodParam.PeriodOffset == iOffset;
             DropDownListPeriodValues.Items.Add(item);
@@ -269,9 +269,9 @@ namespace WelmeRel.Reporting.Web.v3.Controls
           // Adds one more period after the loop, so the oldest entry is the first period that
           // failed the loop test.
           strDate = (periodParam is DailyReportParameter)
-                      ? Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodStart).ToString("d", Session.CurrentSession.Locale.CultureInfo)
-                      : Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodStart).ToString("d", Session.CurrentSession.Locale.CultureInfo) + " - "
-                        + Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodEnd).ToString("d", Session.CurrentSession.Locale.CultureInfo);
+                      ? Privitix.Directory.Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodStart).ToString("d", Privitix.Directory.Session.CurrentSession.Locale.CultureInfo)
+                      : Privitix.Directory.Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodStart).ToString("d", Privitix.Directory.Session.CurrentSession.Locale.CultureInfo) + " - "
+                        + Privitix.Directory.Session.CurrentSession.Locale.TimeZone.ToLocalTime(periodParam.PeriodEnd).ToString("d", Privitix.Directory.Session.CurrentSession.Locale.CultureInfo);
           DropDownListPeriodValues.Items.Add(new ListItem(strDate, periodParam.PeriodOffset.ToString()));
         }
       }
@@ -314,8 +314,8 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 
             // The value carries local-time ticks for the session time zone, not UTC ticks. Offset
             // 0 marks a custom range.
-            DateTime dtStart = Session.CurrentSession.Locale.TimeZone.ToLocalTime(dtStartUTC);
-            DateTime dtEnd = Session.CurrentSession.Locale.TimeZone.ToLocalTime(dtEndUTC);
+            DateTime dtStart = Privitix.Directory.Session.CurrentSession.Locale.TimeZone.ToLocalTime(dtStartUTC);
+            DateTime dtEnd = Privitix.Directory.Session.CurrentSession.Locale.TimeZone.ToLocalTime(dtEndUTC);
             value = new object[] { (PeriodReportSqlParameter.PeriodKind)Enum.Parse(typeof(PeriodReportSqlParameter.PeriodKind), DropDownListParamValues.SelectedItem.Value), 0, dtStart.Ticks, dtEnd.Ticks };
           }
           else

@@ -42,9 +42,9 @@ namespace WelmeRel.Reporting.Web.v3.Controls
         protected Repeater repeater_partOf;
         protected Repeater repeater_canView;
         protected MultiView multiView_email;
-        protected View view_email_noconfig;
-        protected View view_email_nodevice;
-        protected View view_email_repeater;
+        protected System.Web.UI.WebControls.View view_email_noconfig;
+        protected System.Web.UI.WebControls.View view_email_nodevice;
+        protected System.Web.UI.WebControls.View view_email_repeater;
         protected Repeater repeater_emailFrom;
         #endregion Controls
 
@@ -316,7 +316,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 CmdQueueItemReader queueReader = new CmdQueueItemReader();
 
                 //get the command queue items for the last x days for the user, and specified instruction type
-                List<CmdQueueItemBag> queueItems = queueReader.GetQueueList(System.DateTime.Now.AddDays(-1 * QueueQueryInterval), DateTime.MaxValue, (List<DeliveryStatus>)null, (string)null, "_SendEmailReport");
+                IEnumerable<CmdQueueItemBag> queueItems = queueReader.GetQueueList(System.DateTime.Now.AddDays(-1 * QueueQueryInterval), DateTime.MaxValue, (List<DeliveryStatus>)null, (string)null, "_SendEmailReport");
 
                 //run through the queue items and find matching report ids
                 foreach (CmdQueueItemBag queueItem in queueItems)
@@ -363,7 +363,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
         {
             //find the report id in the command args
             CmdArgCollection cmdArgs = new CmdArgCollection();
-            List<Privitix.Nmea.Sentence> messages = cmdArgs.LoadByCmdQueueItemID(queueItem.ID);
+            IEnumerable<Privitix.Nmea.Sentence> messages = cmdArgs.LoadByCmdQueueItemID(queueItem.ID);
             foreach (Privitix.Nmea.Sentence message in messages)
             {
                 // The value is read from the field after the name, so index 0 is treated as not
@@ -576,10 +576,10 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                     imageFile = "icon_green.png";
                     break;
                 case DeliveryStatus.Queued:
-                case DeliveryStatus.Processing:
+                case DeliveryStatus.Pending:
                     imageFile = "icon_yellow.png";
                     break;
-                // Any status other than delivered, queued or processing shows red.
+                // Any status other than delivered, queued or pending shows red.
                 default:
                     imageFile = "icon_red.png";
                     break;

@@ -136,8 +136,8 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 
             // Captions come from the current session's locale, so a session must exist before
             // initialising.
-            LabelHours.Text = Session.CurrentSession.Locale.Lang["Reporting"].Server["Hours"];
-            LabelMinutes.Text = Session.CurrentSession.Locale.Lang["Reporting"].Server["Minutes"];
+            LabelHours.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Hours"];
+            LabelMinutes.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Minutes"];
             ReportDefinitionContext = context;
             // Parameter and context go into view state, so they need to be serialisable to survive
             // a postback.
@@ -154,7 +154,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
             // keep the items and selections that view state restores instead of rebuilding them.
             if (!Initiated)
             {
-                this.CheckBoxVisibility.Text = Session.CurrentSession.Locale.Lang["Reporting"].Server["Hide"];
+                this.CheckBoxVisibility.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Hide"];
                 ReportSqlParameter p = Param.ToParam();
 
                 // Shown in square brackets; ToReportSqlParameter strips them again when reading
@@ -162,7 +162,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 this.LabelName.Text = "[" + p.Name + "]";
                 // The friendly name is translated through the language table named after the
                 // report definition.
-                this.LabelFriendlyName.Text = Session.CurrentSession.Locale.Lang[ReportDefinitionContext.ReportDefinitionName].Server[p.FriendlyName];
+                this.LabelFriendlyName.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang[ReportDefinitionContext.ReportDefinitionName].Server[p.FriendlyName];
                 if (ParentControl != null)
                 {
                     this.LabelName.Visible = this.ParentControl.ShowVariables;
@@ -191,7 +191,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                             // Hour entries are shown through the "Reporting" language table with
                             // the raw hour string kept as the list value, so GetValue and SetValue
                             // always work on the untranslated string.
-                            this.DropDownListHours.Items.Add(new ListItem(Session.CurrentSession.Locale.Lang["Reporting"].Server[hour], hour));
+                            this.DropDownListHours.Items.Add(new ListItem(Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server[hour], hour));
                         }
 
                         foreach (string minute in minutes)

@@ -1,3 +1,4 @@
+using WelmeRel.Reporting.v3.Notification;
 using System;
 using System.Collections.Generic;
 using WelmeRel.WebControls.Notifiers;

@@ -229,7 +229,7 @@ namespace WelmeRel.Reporting.Web.v3.Rendering
 			}
 
 			// HTML output is shown inline in the page; every other format is sent as a download.
-			if (renderer.OutputInfo.MimeType.MediaType.Contains ("text/html"))
+			if (renderer.OutputInfo.MimeType.Contains ("text/html"))
 			{
 				// Must use stream close, otherwise we cannot open stream/file in next request.
 				using (FileStream fs = new FileStream (fileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.Read))
@@ -242,7 +242,7 @@ namespace WelmeRel.Reporting.Web.v3.Rendering
 			{
 				// Download export files
 				Response.Clear ();
-				Response.ContentType = renderer.OutputInfo.MimeType.MediaType;
+				Response.ContentType = renderer.OutputInfo.MimeType;
 				if (renderer.OutputInfo.FileExtension != null)
 				{
 					Response.AppendHeader ("Content-Disposition", string.Format("attachment; filename=\"{0}.{1}\"", report.Name, renderer.OutputInfo.FileExtension));

@@ -112,7 +112,7 @@ namespace WelmeRel.Reporting.Web.v3.Rendering
 
         public virtual void DoRenderReport(WelmeRel.Reporting.v3.Report report, WelmeRel.Reporting.v3.Rendering.IReportRenderer renderer, Literal htmlOutputContainer)
         {
-            if (renderer.OutputInfo.MimeType.MediaType.Contains("text/html"))
+            if (renderer.OutputInfo.MimeType.Contains("text/html"))
             {
                 using (MemoryStream htmlStream = new MemoryStream())
                 {
@@ -128,7 +128,7 @@ namespace WelmeRel.Reporting.Web.v3.Rendering
             else
             {
                 Response.Clear();
-                Response.ContentType = renderer.OutputInfo.MimeType.MediaType;
+                Response.ContentType = renderer.OutputInfo.MimeType;
                 if (renderer.OutputInfo.FileExtension != null)
                 {
                     Response.AppendHeader("Content-Disposition", string.Format("attachment; filename={0}.{1}", report.Name, renderer.OutputInfo.FileExtension));

@@ -9,7 +9,7 @@ using WelmeRel.Reporting.v3;
 using WelmeRel.Online.Directory;
 using NLog;
 using WelmeRel.Reporting.v3.Job;
-using NumberFormatter = WelmeRel.Online.Accessor.NumberFormatter;
+using Views = WelmeRel.Reporting.v3.Views;
 using Privitix.Nmea;
 using WelmeRel.Online.Accumulator;
 using Privitix.Directory.Security;
@@ -17,6 +17,7 @@ using System.Net.Mail;
 using Privitix.Nmea.Command;
 using Privitix.DAO;
 using WelmeRel.Online.Reporting;
+using WelmeRel.Reporting.v3.Output;
 using Privitix.Message;
 using WelmeRel.Online;
 using Session = Privitix.Directory.Session;
@@ -39,7 +40,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
 				WelmeRel.Reporting.v3.ReportReader oReader = new WelmeRel.Reporting.v3.ReportReader();
 
                 AuthorizedReader<WelmeRel.Reporting.v3.Report> authReader = new AuthorizedReader<Report>();
-                List<Report> colReportViewers = authReader.Read(oReader.GetByApplication(iApplicationID), oSess, "_ViewReport");
+                IEnumerable<Report> colReportViewers = authReader.Read(oReader.GetByApplication(iApplicationID), oSess, "_ViewReport");
 
                 foreach (WelmeRel.Reporting.v3.Report oReport in colReportViewers)
                 {
@@ -70,7 +71,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
                 ReportDefinitionReader oReader = new ReportDefinitionReader();
                 AuthorizedReader<ReportDefinition> authReader = new AuthorizedReader<ReportDefinition>();
 
-                List<ReportDefinition> colReportViewers = authReader.Read(oReader.GetAll(), GetSession(iApplicationID), "_CreateReport");
+                IEnumerable<ReportDefinition> colReportViewers = authReader.Read(oReader.GetAll(), GetSession(iApplicationID), "_CreateReport");
 
                 foreach (ReportDefinition oReport in colReportViewers)
                 {
@@ -115,7 +116,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
                 WelmeRel.Reporting.v3.ReportReader oReader = new WelmeRel.Reporting.v3.ReportReader();
 
                 AuthorizedReader<WelmeRel.Reporting.v3.Report> authReader = new AuthorizedReader<Report>();
-                List<WelmeRel.Reporting.v3.Report> colReportViewers = authReader.Read(oReader.GetByReportDefinitionAndApplication(Obj1.ID, iApplicationID), oOnline, "_ViewReport");
+                IEnumerable<WelmeRel.Reporting.v3.Report> colReportViewers = authReader.Read(oReader.GetByReportDefinitionAndApplication(Obj1.ID, iApplicationID), oOnline, "_ViewReport");
 
                 foreach (WelmeRel.Reporting.v3.Report oReport in colReportViewers)
                 {
@@ -232,7 +233,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
                 bool bDone = oHandle.IsDataReady();
                 ReportHandleView oReportHandle = new ReportHandleView();
                 oReportHandle.HandleID = oHandle.ID;
-                oReportHandle.ReportState = bDone ? ReportProcessingState.Complete : ReportProcessingState.Processing;
+                oReportHandle.ReportState = bDone ? ReportProcessingState.Done : ReportProcessingState.Processing;
                 return oReportHandle;
             }
             catch (Exception ex)
@@ -259,7 +260,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
                     new ReportHandleView
                     {
                         HandleID = handle.ID,
-                        ReportState = handle.IsDataReady() ? ReportProcessingState.Complete : ReportProcessingState.Processing
+                        ReportState = handle.IsDataReady() ? ReportProcessingState.Done : ReportProcessingState.Processing
                     }
                     );
                 }
@@ -293,7 +294,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
             try
             {
                 // CoreExtension check
-                List<DeliveryStatus> deliveryStatuses = new List<DeliveryStatus>(new[] { DeliveryStatus.Waiting, DeliveryStatus.Delivering });
+                List<DeliveryStatus> deliveryStatuses = new List<DeliveryStatus>(new[] { DeliveryStatus.Queued, DeliveryStatus.Pending });
 
                 WelmeRel.Reporting.v3.CoreExtensions.CmdQueueItemReaderExt readerExt = new WelmeRel.Reporting.v3.CoreExtensions.CmdQueueItemReaderExt();
                 List<WelmeRel.Online.Command.CmdQueueItemBag> oQueueList = new List<WelmeRel.Online.Command.CmdQueueItemBag>(
@@ -326,7 +327,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
                 }
                 returnView = new ReportHandleView();
                 returnView.HandleID = handle.ID;
-                returnView.ReportState = handle.IsDataReady() ? ReportProcessingState.Complete : ReportProcessingState.Processing;
+                returnView.ReportState = handle.IsDataReady() ? ReportProcessingState.Done : ReportProcessingState.Processing;
             }
             catch (Exception ex1)
             {
@@ -403,7 +404,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
                     throw new ReportingWebServiceException(string.Format("User {0} didn´t start process with handle {1}", oAppSession.UserID, iJobHandleID));
                 }
 
-                List<DeliveryStatus> deliveryStatuses = new List<DeliveryStatus>(new[] { DeliveryStatus.Waiting, DeliveryStatus.Delivering });
+                List<DeliveryStatus> deliveryStatuses = new List<DeliveryStatus>(new[] { DeliveryStatus.Queued, DeliveryStatus.Pending });
 
                 WelmeRel.Reporting.v3.CoreExtensions.CmdQueueItemReaderExt readerExt = new WelmeRel.Reporting.v3.CoreExtensions.CmdQueueItemReaderExt();
                 List<WelmeRel.Online.Command.CmdQueueItemBag> oQueueList = new List<WelmeRel.Online.Command.CmdQueueItemBag>(
@@ -536,7 +537,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
 
             List<string> fieldsFunctions = new List<string>(new string[] { "PeriodStart", "PeriodEnd", "ReportName", "ReportDescription", "ApplicationName", "Now" });
             List<string> measures = new List<string>();
-            List<AccumulatorInfo> allAccumulators = new List<AccumulatorInfo>();
+            List<WelmeRel.Reporting.v3.StyleClasses.AccumulatorField> allAccumulators = new List<WelmeRel.Reporting.v3.StyleClasses.AccumulatorField>();
 
             int iRevisionID = 0;
             KeyValuePair<int, ReportDefinition> latest = new ReportDefinitionReader().GetLatestRevision(iReportDefinitionID);
@@ -568,7 +569,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
             {
                 Accumulator oAccumulator = oTypeInfo.Create();
 
-                allAccumulators.Add(new AccumulatorInfo()
+                allAccumulators.Add(new WelmeRel.Reporting.v3.StyleClasses.AccumulatorField()
                 {
                     Name = oAccumulator.GetType().Name,
                     FieldName = "_" + oAccumulator.GetType().Name,
@@ -654,7 +655,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
 
             if (!oSession.CheckApplicationPrivilege("_SiteAdminUILogin"))
             {
-                throw new AuthorizationException("Insufficient rights. Require '_SiteAdminUILogin'");
+                throw new Privitix.Directory.Security.AuthorizationException("Insufficient rights. Require '_SiteAdminUILogin'");
             }
 
             JobLogReader logReader = new JobLogReader();
@@ -674,7 +675,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
 
             if (!oSession.CheckApplicationPrivilege("_SiteAdminUILogin"))
             {
-                throw new AuthorizationException("Insufficient rights. Require '_SiteAdminUILogin'");
+                throw new Privitix.Directory.Security.AuthorizationException("Insufficient rights. Require '_SiteAdminUILogin'");
             }
 
             JobLogReader logReader = new JobLogReader();
@@ -688,7 +689,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
 
             if (!oSession.CheckApplicationPrivilege("_SiteAdminUILogin"))
             {
-                throw new AuthorizationException("Insufficient rights. Require '_SiteAdminUILogin'");
+                throw new Privitix.Directory.Security.AuthorizationException("Insufficient rights. Require '_SiteAdminUILogin'");
             }
 
             JobLogReader logReader = new JobLogReader();
@@ -725,11 +726,11 @@ namespace WelmeRel.Reporting.Web.v3.Service
                 // Update report status
                 WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportStatusWriter oReportStatus = new WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportStatusWriter();
                 oReportStatus.LoadByID(iScheduledReportID);
-                if (oReportStatus.ReportState == WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportState.ResendProcessing)
+                if (oReportStatus.ReportState == WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportState.Resending)
                 {
                     throw new ReportingException("The report is already being resend");
                 }
-                oReportStatus.ReportState = WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportState.ResendProcessing;
+                oReportStatus.ReportState = WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportState.Resending;
                 oReportStatus.Update();
                 WelmeRel.Reporting.v3.ScheduledReportProgress.Command.RetryScheduledReportRecipientsCmdBuilder oSendCmd = new WelmeRel.Reporting.v3.ScheduledReportProgress.Command.RetryScheduledReportRecipientsCmdBuilder(iScheduledReportID, lstRecipientIDs);
                 WelmeRel.Client.WelmeRelClientCmd welmeRelClient = new WelmeRel.Client.WelmeRelClientCmd(WelmeRel.Online.Configuration.ServerCapabilities.ServiceAddress(), WelmeRel.Online.Configuration.ServerCapabilities.TcpNmeaPort());
@@ -752,9 +753,9 @@ namespace WelmeRel.Reporting.Web.v3.Service
 
                     WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportStatusWriter oReportStatus = new WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportStatusWriter();
                     oReportStatus.LoadByID(id);
-                    if (!(oReportStatus.ReportState == WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportState.ResendProcessing))
+                    if (!(oReportStatus.ReportState == WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportState.Resending))
                     {
-                        oReportStatus.ReportState = WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportState.ResendProcessing;
+                        oReportStatus.ReportState = WelmeRel.Reporting.v3.ScheduledReportProgress.ScheduledReportState.Resending;
                         oReportStatus.Update();
                         updatedReports.Add(id);
                     }

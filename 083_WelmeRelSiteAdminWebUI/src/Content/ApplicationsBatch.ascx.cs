@@ -96,13 +96,13 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 				{
 					switch (Operation)
 					{
-						case WelmeRel.Online.Batch.Operation.UpdateProperties:
+						case WelmeRel.Online.Batch.Operation.Properties:
 							m_InitProperties();
 							break;
-						case WelmeRel.Online.Batch.Operation.AddPrivilege:
+						case WelmeRel.Online.Batch.Operation.EnableFeatures:
 							m_InitFeatures("Enable Features/Privileges");
 							break;
-						case WelmeRel.Online.Batch.Operation.RemovePrivilege:
+						case WelmeRel.Online.Batch.Operation.DisableFeatures:
 							m_InitFeatures("Disable Features/Privileges");
 							break;
 						case WelmeRel.Online.Batch.Operation.Synchronize:
@@ -137,11 +137,11 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 			{
 				switch (Operation)
 				{
-					case WelmeRel.Online.Batch.Operation.UpdateProperties:
+					case WelmeRel.Online.Batch.Operation.Properties:
 						this.mvBatch.SetActiveView(this.mvBatchProperties);
 						break;
-					case WelmeRel.Online.Batch.Operation.AddPrivilege:
-					case WelmeRel.Online.Batch.Operation.RemovePrivilege:
+					case WelmeRel.Online.Batch.Operation.EnableFeatures:
+					case WelmeRel.Online.Batch.Operation.DisableFeatures:
 						this.mvBatch.SetActiveView(this.mvBatchFeatures);
 						break;
 					case WelmeRel.Online.Batch.Operation.Synchronize:
@@ -157,7 +157,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 			{
 				switch (Operation)
 				{
-					case WelmeRel.Online.Batch.Operation.UpdateProperties:
+					case WelmeRel.Online.Batch.Operation.Properties:
 						// At least one property must be ticked, and the quota fields must then
 						// pass validation before the wizard moves on.
 						if (this.SelectedProperties.Count < 1)
@@ -180,8 +180,8 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 							}
 						}
 						break;
-					case WelmeRel.Online.Batch.Operation.AddPrivilege:
-					case WelmeRel.Online.Batch.Operation.RemovePrivilege:
+					case WelmeRel.Online.Batch.Operation.EnableFeatures:
+					case WelmeRel.Online.Batch.Operation.DisableFeatures:
 						if (this.SelectedFeatures.Count < 1)
 						{
 							e.Cancel = true;
@@ -212,14 +212,14 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 
 				switch (Operation)
 				{
-					case WelmeRel.Online.Batch.Operation.UpdateProperties:
+					case WelmeRel.Online.Batch.Operation.Properties:
 						// Removes "SiteAdmin" from the resolved base URL so the command gets the
 						// site root and not the admin site's path.
 						string strBaseUrl = Url.ResolveApplicationBaseUrl(HttpContext.Current).Replace("SiteAdmin", "");
 						cmdBuilder = new BatchEditApplicationCmdBuilder(this.Operation, this.SelectedApplications, this.SelectedProperties, strBaseUrl);
 						break;
-					case WelmeRel.Online.Batch.Operation.AddPrivilege:
-					case WelmeRel.Online.Batch.Operation.RemovePrivilege:
+					case WelmeRel.Online.Batch.Operation.EnableFeatures:
+					case WelmeRel.Online.Batch.Operation.DisableFeatures:
 						cmdBuilder = new BatchEditApplicationCmdBuilder(this.Operation, this.SelectedApplications, this.SelectedFeatures);
 						break;
 					case WelmeRel.Online.Batch.Operation.Synchronize:
@@ -592,7 +592,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 			Repeater r = ri.FindControl("RepeaterPrivileges") as Repeater;
 
 			//filter value for privileges
-			bool bEnable = Operation == WelmeRel.Online.Batch.Operation.AddPrivilege;
+			bool bEnable = Operation == WelmeRel.Online.Batch.Operation.EnableFeatures;
 
 			// r comes from the item's own RepeaterPrivileges. Plugin items whose privileges were
 			// never bound give an empty repeater, so the loop does nothing for them.
@@ -651,7 +651,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 				Feature f = this.m_selectedFeatures.Add(priv, true);
 
 				//if the main feature is disabled, all plugins should be disabled.
-				bool bEnable = this.Operation == WelmeRel.Online.Batch.Operation.AddPrivilege;
+				bool bEnable = this.Operation == WelmeRel.Online.Batch.Operation.EnableFeatures;
 
 				foreach (RepeaterItem ri in this.RepeaterPlugins.Items)
 				{
@@ -793,14 +793,14 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 
 			switch (Operation)
 			{
-				case WelmeRel.Online.Batch.Operation.UpdateProperties:
+				case WelmeRel.Online.Batch.Operation.Properties:
 					lst = this.m_GetPropertiesSummary(app);
 					break;
-				case WelmeRel.Online.Batch.Operation.AddPrivilege:
-					// For AddPrivilege, bContains is false; for RemovePrivilege, it is true.
+				case WelmeRel.Online.Batch.Operation.EnableFeatures:
+					// For EnableFeatures, bContains is false; for DisableFeatures, it is true.
 					lst = this.m_GetFeaturesSummary(app, false, "Enable");
 					break;
-				case WelmeRel.Online.Batch.Operation.RemovePrivilege:
+				case WelmeRel.Online.Batch.Operation.DisableFeatures:
 					lst = this.m_GetFeaturesSummary(app, true, "Disable");
 					break;
 				case WelmeRel.Online.Batch.Operation.Synchronize:

@@ -20,6 +20,7 @@ using WelmeRel.Online.Directory.Command;
 using WelmeRel.Online;
 using WelmeRel.Online.Command;
 using Privitix.Nmea;
+using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 
 namespace WelmeRel.SiteAdmin.WebUI.Content
 {
@@ -258,7 +259,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 												PushUpdatedUserCmdBuilder b = new PushUpdatedUserCmdBuilder(u.ID);
 												WelmeRelClientTrust.Execute(b);
 												//Push user directory
-												WelmeRelClientTrust.Execute(new Privitix.Nmea.Command.Cache(new Privitix.Directory.AuthenticationManager(), Privitix.Nmea.Command.ICacheAction.ApplicationUserChange, null));
+												WelmeRelClientTrust.Execute(new Privitix.Nmea.Command.Cache(new Privitix.Directory.AuthenticationManager(), Privitix.Nmea.Command.ICacheAction.Clear, null));
 											}
 											catch (Exception ex)
 											{

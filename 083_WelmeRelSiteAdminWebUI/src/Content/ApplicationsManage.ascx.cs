@@ -20,7 +20,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 	{
 		protected MultiView MultiViewApplicationManagement;
 		protected View ViewSearchApplicatins;
-		protected ApplicationSearchControl ApplicationSearch;
+		protected SiteAdminApplicationsControl ApplicationSearch;
 		protected View ViewManageApplication;
 		protected ApplicationEditControl ApplicationEdit;
 		private static Logger m_nlog = LogManager.GetCurrentClassLogger();

@@ -11,6 +11,7 @@ using WelmeRel.Online.Directory;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Command.Template;
 using Privitix.Text;
+using TemplateParser = Privitix.Text.TemplateParser;
 using Privitix.DAO;
 using Privitix.Web.UI;
 using Privitix.Collections;
@@ -1025,8 +1026,8 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
                     m_Bind_ddTemplateSteps(bags);
                     txtCommandTemplate.Text = String.Empty;
 
-                    // Queue mode counts as on if any step is SequentialBlocking.
-                    queueEnabled = bags.Exists(step => step.QueueExecuteMode == Privitix.Message.QueueExecuteMode.SequentialBlocking);
+                    // Queue mode counts as on if any step is ForceSync (what TemplateCmdWriter.SetQueueExecutionMode stores for it).
+                    queueEnabled = bags.Exists(step => step.QueueExecuteMode == Privitix.Message.QueueExecuteMode.ForceSync);
                     PanelQueueMode.Visible = true;
                 }
                 else
@@ -1215,7 +1216,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
         {
             GateCmdReader cmds = new GateCmdReader();
             Privitix.Nmea.Command.Cache cache = new Privitix.Nmea.Command.Cache(cmds,
-                                                                              Privitix.Nmea.Command.ICacheAction.Reset,
+                                                                              Privitix.Nmea.Command.ICacheAction.Clear,
                                                                               null);
             // A failed cache reset is logged only as a warning. The database change has already
             // been committed by then.
@@ -1330,11 +1331,11 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
         protected AckTimeoutAction GetAckTimeoutAction()
         {
             if (AckTimeoutRBCancelCmd.Checked)
-                return AckTimeoutAction.CancelCommand;
+                return AckTimeoutAction.CancelCmd;
             if (AckTimeoutRBSkipStep.Checked)
-                return AckTimeoutAction.AcceptRetry;
+                return AckTimeoutAction.SkipStep;
             if (AckTimeoutRBRetryStep.Checked)
-                return AckTimeoutAction.Retry;
+                return AckTimeoutAction.RetryStep;
 
             // The three radio buttons are expected to keep exactly one checked. If none is
             // checked, the step save fails here.
@@ -1354,11 +1355,11 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 
         protected Privitix.Message.QueueExecuteMode GetQueueExecuteMode()
         {
-            // "Yes" maps to SequentialBlocking. Any other value, including no selection, maps to
-            // Parallel.
+            // "Yes" maps to ForceSync. Any other value, including no selection, maps to
+            // DoNotCare.
             return QueueModeRadio.SelectedValue == "Yes"
-                ? Privitix.Message.QueueExecuteMode.SequentialBlocking
-                : Privitix.Message.QueueExecuteMode.Parallel;
+                ? Privitix.Message.QueueExecuteMode.ForceSync
+                : Privitix.Message.QueueExecuteMode.DoNotCare;
         }
 
         protected void InitAckTimeoutControls(TemplateCmdStepBag stepBag)
@@ -1373,9 +1374,9 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 
                 AckTimeoutCheckbox.Checked = minutes > 0;
                 AckTimeoutTextBox.Text = minutes.ToString(CultureInfo.InvariantCulture);
-                AckTimeoutRBCancelCmd.Checked = stepBag.AckTimeoutAction == AckTimeoutAction.CancelCommand;
-                AckTimeoutRBSkipStep.Checked = stepBag.AckTimeoutAction == AckTimeoutAction.AcceptRetry;
-                AckTimeoutRBRetryStep.Checked = stepBag.AckTimeoutAction == AckTimeoutAction.Retry;
+                AckTimeoutRBCancelCmd.Checked = stepBag.AckTimeoutAction == AckTimeoutAction.CancelCmd;
+                AckTimeoutRBSkipStep.Checked = stepBag.AckTimeoutAction == AckTimeoutAction.SkipStep;
+                AckTimeoutRBRetryStep.Checked = stepBag.AckTimeoutAction == AckTimeoutAction.RetryStep;
                 AckTimeoutRetryTextBox.Text = stepBag.AckTimeoutRetry.ToString(CultureInfo.InvariantCulture);
             }
             else

@@ -507,7 +507,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 
         protected void ResetCache()
         {
-            Privitix.Nmea.Command.Cache cache = new Privitix.Nmea.Command.Cache(new MessageFieldReader(), Privitix.Nmea.Command.ICacheAction.Reset, null);
+            Privitix.Nmea.Command.Cache cache = new Privitix.Nmea.Command.Cache(new MessageFieldReader(), Privitix.Nmea.Command.ICacheAction.Clear, null);
             WelmeRelClientCmd client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
 
             client.Connect("TRUST", Privitix.Directory.Session.CurrentSession.User.Username, null);

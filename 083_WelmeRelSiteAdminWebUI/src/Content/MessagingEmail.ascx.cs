@@ -227,6 +227,17 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
             }
         }
 
+        /// <summary>
+        /// The limitation and test sections are shown only while the e-mail routes are in List mode
+        /// and hidden while a route is created or edited.
+        /// </summary>
+        protected void EmailRoutesControl_PageModeChanged(WelmeRel.WebControls.Providers.RouteProviderControlBase<WelmeRel.Online.Net.Providers.EmailRouteProviderBag>.PageMode pageMode)
+        {
+            bool bListMode = pageMode == WelmeRel.WebControls.Providers.RouteProviderControlBase<WelmeRel.Online.Net.Providers.EmailRouteProviderBag>.PageMode.List;
+            this.PlaceHolderEmailLimitatitons.Visible = bListMode;
+            this.PlaceHolderTestSettings.Visible = bListMode;
+        }
+
         #endregion
 
         #region Private methods

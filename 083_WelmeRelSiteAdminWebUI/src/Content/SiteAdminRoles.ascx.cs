@@ -65,7 +65,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
                 {
                     var manager = new RoleManager(Privitix.Directory.Session.CurrentSession.ApplicationID, typeof(SiteAdminApplication.SiteAdminApplication).FullName);
                     var role = manager.GetRoleByID(iRoleID);
-                    if (role == null || role.Kind == RoleTagKind.Internal || role.IsHidden)
+                    if (role == null || role.Kind == RoleTagKind.Master || role.IsHidden)
                     {
                         this.MultiViewSiteAdminRoles.SetActiveView(this.ViewSiteAdminRoles);
                         this.SiteAdminRolesList.InitControl();

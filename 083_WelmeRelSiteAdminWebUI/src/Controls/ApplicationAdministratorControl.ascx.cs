@@ -235,7 +235,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
                 {
                     GateUserReader gur = new GateUserReader();
 
-                    List<GateUserBag> gateUserBags = gur.QueryUsers(strsearch, -1, 0, -1);
+                    IEnumerable<GateUserBag> gateUserBags = gur.QueryUsers(strsearch, -1, 0, -1);
 
                     foreach (GateUserBag gateUser in gateUserBags)
                     {

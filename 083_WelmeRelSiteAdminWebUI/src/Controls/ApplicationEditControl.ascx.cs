@@ -29,6 +29,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
     using WelmeRel.Online.Directory.Command;
     using WelmeRel.Online.Net.Tcp;
     using NLog;
+    using AuthorizationException = Privitix.Directory.Security.AuthorizationException;
 
     public delegate void ApplicationEditEventHandler(ApplicationEditControl appControl, int iAppID);
 
@@ -183,16 +184,16 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
             // Check if Merge or Batch Update is in progress
             CmdQueueItemBag item1 = MergeApplicationCmdExe.GetLatestItem(ApplicationID);
             CmdQueueItemBag item2 = BatchEditApplicationCmdExe.GetLatestItem(ApplicationID);
-            if (item1 != null && item1.DeliveryStatus == DeliveryStatus.Error)
+            if (item1 != null && item1.DeliveryStatus == DeliveryStatus.PermanentFailure)
             {
                 m_HandleError(item1);
             }
-            else if (item2 != null && item2.DeliveryStatus == DeliveryStatus.Error)
+            else if (item2 != null && item2.DeliveryStatus == DeliveryStatus.PermanentFailure)
             {
                 m_HandleError(item2);
             }
-            else if ((item1 != null && item1.DeliveryStatus != DeliveryStatus.Done) ||
-                (item2 != null && item2.DeliveryStatus != DeliveryStatus.Done))
+            else if ((item1 != null && item1.DeliveryStatus != DeliveryStatus.Delivered) ||
+                (item2 != null && item2.DeliveryStatus != DeliveryStatus.Delivered))
             {
                 ((SiteAdmin)Page).TriggerInfo("Updating... This page will be refreshed automatically when done. Leaving this page will not interrupt the update.");
 
@@ -233,7 +234,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
             catch (Exception)
             {
                 CmdQueueItemBag item = MergeApplicationCmdExe.GetLatestItem(ApplicationID);
-                if (item != null && item.DeliveryStatus == DeliveryStatus.Error)
+                if (item != null && item.DeliveryStatus == DeliveryStatus.PermanentFailure)
                 {
                     ((SiteAdmin)Page).TriggerError("An error occurred: " + item.ErrorDesc + "<br />See the error log for more details.");
                 }
@@ -344,7 +345,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
                                                 //Add to store
                                                 PushUpdatedUserCmdBuilder cmd = new PushUpdatedUserCmdBuilder(guAdd.ID);
                                                 WelmeRelClientTrust.Execute(cmd);
-                                                WelmeRelClientTrust.Execute(new Cache(new AuthenticationManager(), ICacheAction.AddEntry, null));
+                                                WelmeRelClientTrust.Execute(new Cache(new AuthenticationManager(), ICacheAction.Clear, null));
                                             }
                                             catch (Exception ex)
                                             {

@@ -75,7 +75,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
 					IWebApplication theApp = app as IWebApplication;
                     // Joining the application root with "/" can give "//" when the root is "/",
                     // which the Replace below collapses; e.g. "/" + "/" + "va" gives "//va".
-                    string path = Request.ApplicationPath + "/" + theApp.GetApplicationPath(WebApplicationType.Default);
+                    string path = Request.ApplicationPath + "/" + theApp.GetApplicationPath(WebApplicationType.Main);
                     path += "/Index.aspx";
                     
                     UriBuilder uriBuilder = new UriBuilder();

@@ -34,7 +34,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
 
                     // Create session for user
                     Privitix.Directory.Session session = new Privitix.Directory.AuthenticationManager().CreateSession(userId, HttpContext.Current.Request.UserHostAddress, applicationID);
-                    new Privitix.Directory.Activity.ActivityManager().Register(Privitix.Directory.Activity.InterfaceType.Offline, Privitix.Directory.Activity.ActivityOptions.Login, session);
+                    new Privitix.Directory.Activity.ActivityManager().Register(Privitix.Directory.Activity.InterfaceType.Desktop, Privitix.Directory.Activity.ActivityOptions.Login, session);
 
                     string siteUrl = "";
 

@@ -1,6 +1,6 @@
 namespace WelmeRel.VehicleTracker.WebUI.controls
 {
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 	using System;
 	using System.Web.UI.WebControls;
 	public class alarms_control : VehicleTrackerPage

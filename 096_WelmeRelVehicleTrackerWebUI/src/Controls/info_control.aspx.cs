@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using System;
 
 namespace WelmeRel.VehicleTracker.WebUI.controls
@@ -20,7 +20,7 @@ namespace WelmeRel.VehicleTracker.WebUI.controls
 		{
 			get
 			{
-				return VehicleTracker.WebContext.Locale.Lang[("VehicleTracker")];
+				return WebContext.Locale.Lang[("VehicleTracker")];
 			}
 		}
 	}

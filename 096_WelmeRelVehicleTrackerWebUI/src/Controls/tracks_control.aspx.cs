@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using System;
 
 namespace WelmeRel.VehicleTracker.WebUI.Controls
@@ -16,7 +16,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Controls
 		{
 			get
 			{
-				return VehicleTracker.WebContext.Locale.Lang[("VehicleTracker")];
+				return WebContext.Locale.Lang[("VehicleTracker")];
 			}
 		}
 	}

@@ -1,6 +1,6 @@
 namespace WelmeRel.VehicleTracker.WebUI.Controls
 {
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 	using System.Web.UI.WebControls;
 	
 	public class vehicle_table_control : VehicleTrackerPage

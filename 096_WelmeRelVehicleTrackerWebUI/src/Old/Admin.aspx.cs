@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -244,12 +244,12 @@ namespace WelmeRel.VehicleTracker.WebUI.Old
         private void m_IncludeScripts()
         {
             SiteSettings ss = SettingsManager.GetSiteSettings();
-            object o = ss.GetValue(SettingsKeys.SCRIPT_COMPRESSION);
-            bool therebeCompressing = (bool)ss.GetValue(SettingsKeys.SCRIPT_COMPRESSION, (string)null, typeof(bool), true);
+            object o = ss.GetValue(Privitix.Web.Application.SettingsKeys.SCRIPT_COMPRESSION);
+            bool therebeCompressing = (bool)ss.GetValue(Privitix.Web.Application.SettingsKeys.SCRIPT_COMPRESSION, (string)null, typeof(bool), true);
 
             Privitix.Web.ScriptManager sm = new Privitix.Web.ScriptManager();
             sm.DefaultCulture = WebContext.Locale.CultureInfo;
-            sm.RegisterScriptIncludes(ScriptIncludes.CallaVex, Page, therebeCompressing ? Privitix.Web.CompressMode.Compressed : Privitix.Web.CompressMode.Uncompressed);
+            sm.RegisterScriptIncludes(ScriptIncludes.Core, Page, therebeCompressing ? Privitix.Web.CompressMode.Compressed : Privitix.Web.CompressMode.Uncompressed);
         }
 
         private VehicleTrackerMaster m_masterPage
@@ -736,7 +736,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Old
                         if (EmailError != null && emailAddress.ID == 0)
                         {
                             // show duplicate email warning
-                            EmailError.AddError(new Privitix.Validation.ValidationError(Lang.Server["VT_DUPLICATED_EMAIL_WARNING"], Privitix.Validation.Severity.Warning));
+                            EmailError.AddError(new Privitix.Validation.ValidationError(Lang.Server["VT_DUPLICATED_EMAIL_WARNING"], Privitix.Validation.Severity.Warn));
                         }
                     }
                 }

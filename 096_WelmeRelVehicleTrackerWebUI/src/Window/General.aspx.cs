@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using System;
 using System.Web;
 using System.Web.UI.WebControls;
@@ -27,7 +27,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Window
 			    // when UseCompressedScripts is set.
 			    ScriptManager programManager = new ScriptManager();
 			    programManager.DefaultCulture = WebContext.Locale.CultureInfo;
-			    programManager.RegisterScriptIncludes(ScriptIncludes.Program, Page, UseCompressedScripts ? CompressMode.Compressed : CompressMode.Uncompressed);
+			    programManager.RegisterScriptIncludes(ScriptIncludes.Core, Page, UseCompressedScripts ? CompressMode.Compressed : CompressMode.Uncompressed);
 			
                 AddClientSideSettings();
 

@@ -107,7 +107,7 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                 // Always active
                 try
                 {
-                    DayOfWeekPeriod dayOfWeekPeriod = new DayOfWeekPeriod(new System.TimeSpan(0, 0, 0), new System.TimeSpan(0, 23, 59, 59, 999), PeriodDayOfWeek.Mon | PeriodDayOfWeek.Tue | PeriodDayOfWeek.Wed | PeriodDayOfWeek.Thu | PeriodDayOfWeek.Fri | PeriodDayOfWeek.Sat | PeriodDayOfWeek.Sun, PeriodEvaluationMethod.ActiveDuringPeriod);
+                    DayOfWeekPeriod dayOfWeekPeriod = new DayOfWeekPeriod(new System.TimeSpan(0, 0, 0), new System.TimeSpan(0, 23, 59, 59, 999), PeriodDayOfWeek.Monday | PeriodDayOfWeek.Tuesday | PeriodDayOfWeek.Wednesday | PeriodDayOfWeek.Thursday | PeriodDayOfWeek.Friday | PeriodDayOfWeek.Saturday | PeriodDayOfWeek.Sunday, PeriodEvaluationMethod.Inside);
                     dayOfWeekPeriodPreCondition.Periods.Add(dayOfWeekPeriod);
                 }
                 catch (System.ArgumentException ae)
@@ -119,16 +119,16 @@ namespace WelmeRel.WebControls.EvaluatorConditions
             {
                 // Active / Inactive all day
                 // Get the days for which the whole day will be Active
-                PeriodDayOfWeek pdwActivateAll = PeriodDayOfWeek.None;
+                PeriodDayOfWeek pdwActivateAll = 0;
                 // Each day has its own group of three radio buttons, so one day should land in
                 // only one of the three flag sets built below.
-                if (RadioButtonMondayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Mon;
-                if (RadioButtonTuesdayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Tue;
-                if (RadioButtonWednesdayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Wed;
-                if (RadioButtonThursdayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Thu;
-                if (RadioButtonFridayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Fri;
-                if (RadioButtonSaturdayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Sat;
-                if (RadioButtonSundayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Sun;
+                if (RadioButtonMondayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Monday;
+                if (RadioButtonTuesdayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Tuesday;
+                if (RadioButtonWednesdayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Wednesday;
+                if (RadioButtonThursdayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Thursday;
+                if (RadioButtonFridayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Friday;
+                if (RadioButtonSaturdayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Saturday;
+                if (RadioButtonSundayActiveAllDay.Checked) pdwActivateAll = pdwActivateAll | PeriodDayOfWeek.Sunday;
 
                 // At least one day flag was set. With none set, no period is added, so an empty
                 // selection adds nothing.
@@ -136,7 +136,7 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                 {                    
                     try
                     {
-                        DayOfWeekPeriod dayOfWeekPeriod = new DayOfWeekPeriod(new System.TimeSpan(0, 0, 0), new System.TimeSpan(0, 23, 59, 59, 999), pdwActivateAll, PeriodEvaluationMethod.ActiveDuringPeriod);
+                        DayOfWeekPeriod dayOfWeekPeriod = new DayOfWeekPeriod(new System.TimeSpan(0, 0, 0), new System.TimeSpan(0, 23, 59, 59, 999), pdwActivateAll, PeriodEvaluationMethod.Inside);
                         dayOfWeekPeriodPreCondition.Periods.Add(dayOfWeekPeriod);
                     }
                     catch (System.ArgumentException ae)
@@ -146,14 +146,14 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                 }
 
                 // get the days for which the whole day will be Inactive
-                PeriodDayOfWeek pdwInactivateAll = PeriodDayOfWeek.None;
-                if (RadioButtonMondayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Mon;
-                if (RadioButtonTuesdayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Tue;
-                if (RadioButtonWednesdayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Wed;
-                if (RadioButtonThursdayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Thu;
-                if (RadioButtonFridayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Fri;
-                if (RadioButtonSaturdayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Sat;
-                if (RadioButtonSundayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Sun;
+                PeriodDayOfWeek pdwInactivateAll = 0;
+                if (RadioButtonMondayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Monday;
+                if (RadioButtonTuesdayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Tuesday;
+                if (RadioButtonWednesdayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Wednesday;
+                if (RadioButtonThursdayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Thursday;
+                if (RadioButtonFridayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Friday;
+                if (RadioButtonSaturdayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Saturday;
+                if (RadioButtonSundayInactiveAllDay.Checked) pdwInactivateAll = pdwInactivateAll | PeriodDayOfWeek.Sunday;
 
                 // Inactive all-day days are stored as a separate full-day period with the
                 // InactiveDuringPeriod method.
@@ -161,7 +161,7 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                 {
                     try
                     {
-                        DayOfWeekPeriod dayOfWeekPeriod = new DayOfWeekPeriod(new System.TimeSpan(0, 0, 0), new System.TimeSpan(0, 23, 59, 59, 999), pdwInactivateAll, PeriodEvaluationMethod.InactiveDuringPeriod);
+                        DayOfWeekPeriod dayOfWeekPeriod = new DayOfWeekPeriod(new System.TimeSpan(0, 0, 0), new System.TimeSpan(0, 23, 59, 59, 999), pdwInactivateAll, PeriodEvaluationMethod.Outside);
                         dayOfWeekPeriodPreCondition.Periods.Add(dayOfWeekPeriod);
                     }
                     catch (System.ArgumentException ae)
@@ -171,14 +171,14 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                 }
 
                 // get the days for which we will activate/inactivate at specified time interval
-                PeriodDayOfWeek pdwActivateInactivate = PeriodDayOfWeek.None;
-                if (RadioButtonMondayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Mon;
-                if (RadioButtonTuesdayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Tue;
-                if (RadioButtonWednesdayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Wed;
-                if (RadioButtonThursdayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Thu;
-                if (RadioButtonFridayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Fri;
-                if (RadioButtonSaturdayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Sat;
-                if (RadioButtonSundayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Sun;
+                PeriodDayOfWeek pdwActivateInactivate = 0;
+                if (RadioButtonMondayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Monday;
+                if (RadioButtonTuesdayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Tuesday;
+                if (RadioButtonWednesdayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Wednesday;
+                if (RadioButtonThursdayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Thursday;
+                if (RadioButtonFridayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Friday;
+                if (RadioButtonSaturdayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Saturday;
+                if (RadioButtonSundayActivateInactivateAtTime.Checked) pdwActivateInactivate = pdwActivateInactivate | PeriodDayOfWeek.Sunday;
 
                 // All days set to switch at a time share one period and one pair of times from the
                 // drop-downs.
@@ -201,7 +201,7 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                     if (iHoursInactivate == 23 && iMinutesInactivate == 59) tsEnd = new System.TimeSpan(0, 23, 59, 59, 999);
 
                     // if hours exceedes 24, the active period should invert active state
-                    PeriodEvaluationMethod peEvaluationMethod = PeriodEvaluationMethod.ActiveDuringPeriod;
+                    PeriodEvaluationMethod peEvaluationMethod = PeriodEvaluationMethod.Inside;
 
                     try
                     {
@@ -213,7 +213,7 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                         // Equal times keep ActiveDuringPeriod.
                         if (iHoursActivate > iHoursInactivate || (iHoursActivate == iHoursInactivate && iMinutesActivate > iMinutesInactivate))
                         {
-                            peEvaluationMethod = PeriodEvaluationMethod.InactiveDuringPeriod;
+                            peEvaluationMethod = PeriodEvaluationMethod.Outside;
                             dayOfWeekPeriod = new DayOfWeekPeriod(tsEnd, tsStart, pdwActivateInactivate, peEvaluationMethod);
                             
                         }
@@ -275,8 +275,8 @@ namespace WelmeRel.WebControls.EvaluatorConditions
 
                 // determine if radiobutton always activ should be checked
                 if (!(dayOfWeekPeriodPreCondition.Periods.Count == 1 &&
-                    dayOfWeekPeriodPreCondition.Periods[0].EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPeriod &&
-                    dayOfWeekPeriodPreCondition.Periods[0].DayOfWeek == (PeriodDayOfWeek.Mon | PeriodDayOfWeek.Tue | PeriodDayOfWeek.Wed | PeriodDayOfWeek.Thu | PeriodDayOfWeek.Fri | PeriodDayOfWeek.Sat | PeriodDayOfWeek.Sun) &&
+                    dayOfWeekPeriodPreCondition.Periods[0].EvaluationMethod == PeriodEvaluationMethod.Inside &&
+                    dayOfWeekPeriodPreCondition.Periods[0].DayOfWeek == (PeriodDayOfWeek.Monday | PeriodDayOfWeek.Tuesday | PeriodDayOfWeek.Wednesday | PeriodDayOfWeek.Thursday | PeriodDayOfWeek.Friday | PeriodDayOfWeek.Saturday | PeriodDayOfWeek.Sunday) &&
                     dayOfWeekPeriodPreCondition.Periods[0].StartTimeOfDay == tsStart &&
                     dayOfWeekPeriodPreCondition.Periods[0].StopTimeOfDay == tsEnd))
                 {
@@ -294,51 +294,51 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                         if (dayOfWeekPeriod.StartTimeOfDay == tsStart && dayOfWeekPeriod.StopTimeOfDay == tsEnd)
                         {
                             // inactivate or activate all-day for checked days
-                            if (dayOfWeekPeriod.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPeriod)
+                            if (dayOfWeekPeriod.EvaluationMethod == PeriodEvaluationMethod.Inside)
                             {
-                                if ((PeriodDayOfWeek.Mon & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Mon)
+                                if ((PeriodDayOfWeek.Monday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Monday)
                                 {
                                     RadioButtonMondayActiveAllDay.Checked = true;
                                     RadioButtonMondayInactiveAllDay.Checked = false;
                                     RadioButtonMondayActivateInactivateAtTime.Checked = false;
                                 }
 
-                                if ((PeriodDayOfWeek.Tue & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Tue)
+                                if ((PeriodDayOfWeek.Tuesday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Tuesday)
                                 {
                                     RadioButtonTuesdayActiveAllDay.Checked = true;
                                     RadioButtonTuesdayInactiveAllDay.Checked = false;
                                     RadioButtonTuesdayActivateInactivateAtTime.Checked = false;
                                 }
 
-                                if ((PeriodDayOfWeek.Wed & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Wed)
+                                if ((PeriodDayOfWeek.Wednesday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Wednesday)
                                 {
                                     RadioButtonWednesdayActiveAllDay.Checked = true;
                                     RadioButtonWednesdayInactiveAllDay.Checked = false;
                                     RadioButtonWednesdayActivateInactivateAtTime.Checked = false;
                                 }
 
-                                if ((PeriodDayOfWeek.Thu & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Thu)
+                                if ((PeriodDayOfWeek.Thursday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Thursday)
                                 {
                                     RadioButtonThursdayActiveAllDay.Checked = true;
                                     RadioButtonThursdayInactiveAllDay.Checked = false;
                                     RadioButtonThursdayActivateInactivateAtTime.Checked = false;
                                 }
 
-                                if ((PeriodDayOfWeek.Fri & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Fri)
+                                if ((PeriodDayOfWeek.Friday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Friday)
                                 {
                                     RadioButtonFridayActiveAllDay.Checked = true;
                                     RadioButtonFridayInactiveAllDay.Checked = false;
                                     RadioButtonFridayActivateInactivateAtTime.Checked = false;
                                 }
 
-                                if ((PeriodDayOfWeek.Sat & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Sat)
+                                if ((PeriodDayOfWeek.Saturday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Saturday)
                                 {
                                     RadioButtonSaturdayActiveAllDay.Checked = true;
                                     RadioButtonSaturdayInactiveAllDay.Checked = false;
                                     RadioButtonSaturdayActivateInactivateAtTime.Checked = false;
                                 }
 
-                                if ((PeriodDayOfWeek.Sun & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Sun)
+                                if ((PeriodDayOfWeek.Sunday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Sunday)
                                 {
                                     RadioButtonSundayActiveAllDay.Checked = true;
                                     RadioButtonSundayInactiveAllDay.Checked = false;
@@ -346,53 +346,53 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                                 }
 
                             }
-                            else if (dayOfWeekPeriod.EvaluationMethod == PeriodEvaluationMethod.InactiveDuringPeriod)
+                            else if (dayOfWeekPeriod.EvaluationMethod == PeriodEvaluationMethod.Outside)
                             {
                                 if (dayOfWeekPeriod.StartTimeOfDay == tsStart && dayOfWeekPeriod.StopTimeOfDay == tsEnd)
                                 {
-                                    if ((PeriodDayOfWeek.Mon & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Mon)
+                                    if ((PeriodDayOfWeek.Monday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Monday)
                                     {
                                         RadioButtonMondayActiveAllDay.Checked = false;
                                         RadioButtonMondayInactiveAllDay.Checked = true;
                                         RadioButtonMondayActivateInactivateAtTime.Checked = false;
                                     }
 
-                                    if ((PeriodDayOfWeek.Tue & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Tue)
+                                    if ((PeriodDayOfWeek.Tuesday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Tuesday)
                                     {
                                         RadioButtonTuesdayActiveAllDay.Checked = false;
                                         RadioButtonTuesdayInactiveAllDay.Checked = true;
                                         RadioButtonTuesdayActivateInactivateAtTime.Checked = false;
                                     }
 
-                                    if ((PeriodDayOfWeek.Wed & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Wed)
+                                    if ((PeriodDayOfWeek.Wednesday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Wednesday)
                                     {
                                         RadioButtonWednesdayActiveAllDay.Checked = false;
                                         RadioButtonWednesdayInactiveAllDay.Checked = true;
                                         RadioButtonWednesdayActivateInactivateAtTime.Checked = false;
                                     }
 
-                                    if ((PeriodDayOfWeek.Thu & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Thu)
+                                    if ((PeriodDayOfWeek.Thursday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Thursday)
                                     {
                                         RadioButtonThursdayActiveAllDay.Checked = false;
                                         RadioButtonThursdayInactiveAllDay.Checked = true;
                                         RadioButtonThursdayActivateInactivateAtTime.Checked = false;
                                     }
 
-                                    if ((PeriodDayOfWeek.Fri & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Fri)
+                                    if ((PeriodDayOfWeek.Friday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Friday)
                                     {
                                         RadioButtonFridayActiveAllDay.Checked = false;
                                         RadioButtonFridayInactiveAllDay.Checked = true;
                                         RadioButtonFridayActivateInactivateAtTime.Checked = false;
                                     }
 
-                                    if ((PeriodDayOfWeek.Sat & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Sat)
+                                    if ((PeriodDayOfWeek.Saturday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Saturday)
                                     {
                                         RadioButtonSaturdayActiveAllDay.Checked = false;
                                         RadioButtonSaturdayInactiveAllDay.Checked = true;
                                         RadioButtonSaturdayActivateInactivateAtTime.Checked = false;
                                     }
 
-                                    if ((PeriodDayOfWeek.Sun & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Sun)
+                                    if ((PeriodDayOfWeek.Sunday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Sunday)
                                     {
                                         RadioButtonSundayActiveAllDay.Checked = false;
                                         RadioButtonSundayInactiveAllDay.Checked = true;
@@ -445,7 +445,7 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                         // An inverted period was saved with its start and end swapped. Swapping
                         // them back here restores the times the user entered. For example,
                         // inactive 06:00 to 22:00 is shown as activate at 22, inactive at 6.
-                        if (dayOfWeekPeriod.EvaluationMethod == PeriodEvaluationMethod.ActiveDuringPeriod)
+                        if (dayOfWeekPeriod.EvaluationMethod == PeriodEvaluationMethod.Inside)
                         {
                             DropDownListActivateAtHours.SelectedValue = sIHoursBeforeActivate;
                             DropDownListActivateAtMinutes.SelectedValue = sIHoursAfterActivate;
@@ -460,49 +460,49 @@ namespace WelmeRel.WebControls.EvaluatorConditions
                             DropDownListInactivateAtMinutes.SelectedValue = sIHoursAfterActivate;
                         }
 
-                        if ((PeriodDayOfWeek.Mon & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Mon)
+                        if ((PeriodDayOfWeek.Monday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Monday)
                         {
                             RadioButtonMondayActiveAllDay.Checked = false;
                             RadioButtonMondayInactiveAllDay.Checked = false;
                             RadioButtonMondayActivateInactivateAtTime.Checked = true;
                         }
 
-                        if ((PeriodDayOfWeek.Tue & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Tue)
+                        if ((PeriodDayOfWeek.Tuesday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Tuesday)
                         {
                             RadioButtonTuesdayActiveAllDay.Checked = false;
                             RadioButtonTuesdayInactiveAllDay.Checked = false;
                             RadioButtonTuesdayActivateInactivateAtTime.Checked = true;
                         }
 
-                        if ((PeriodDayOfWeek.Wed & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Wed)
+                        if ((PeriodDayOfWeek.Wednesday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Wednesday)
                         {
                             RadioButtonWednesdayActiveAllDay.Checked = false;
                             RadioButtonWednesdayInactiveAllDay.Checked = false;
                             RadioButtonWednesdayActivateInactivateAtTime.Checked = true;
                         }
 
-                        if ((PeriodDayOfWeek.Thu & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Thu)
+                        if ((PeriodDayOfWeek.Thursday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Thursday)
                         {
                             RadioButtonThursdayActiveAllDay.Checked = false;
                             RadioButtonThursdayInactiveAllDay.Checked = false;
                             RadioButtonThursdayActivateInactivateAtTime.Checked = true;
                         }
 
-                        if ((PeriodDayOfWeek.Fri & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Fri)
+                        if ((PeriodDayOfWeek.Friday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Friday)
                         {
                             RadioButtonFridayActiveAllDay.Checked = false;
                             RadioButtonFridayInactiveAllDay.Checked = false;
                             RadioButtonFridayActivateInactivateAtTime.Checked = true;
                         }
 
-                        if ((PeriodDayOfWeek.Sat & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Sat)
+                        if ((PeriodDayOfWeek.Saturday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Saturday)
                         {
                             RadioButtonSaturdayActiveAllDay.Checked = false;
                             RadioButtonSaturdayInactiveAllDay.Checked = false;
                             RadioButtonSaturdayActivateInactivateAtTime.Checked = true;
                         }
 
-                        if ((PeriodDayOfWeek.Sun & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Sun)
+                        if ((PeriodDayOfWeek.Sunday & dayOfWeekPeriod.DayOfWeek) == PeriodDayOfWeek.Sunday)
                         {
                             RadioButtonSundayActiveAllDay.Checked = false;
                             RadioButtonSundayInactiveAllDay.Checked = false;

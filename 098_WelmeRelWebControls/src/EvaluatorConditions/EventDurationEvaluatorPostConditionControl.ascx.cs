@@ -66,7 +66,7 @@ namespace WelmeRel.WebControls.EvaluatorConditions
             }
 
             eventDurationEvaluatorPostCondition.Name = "Event duration evaluator post condition";
-            eventDurationEvaluatorPostCondition.RelationalOperator = RelationalOperator.NotEquals;
+            eventDurationEvaluatorPostCondition.RelationalOperator = RelationalOperator.NOT_EQUAL;
 
             // Text that is empty or does not parse leaves EventDuration at 0. AutoTrigger is then
             // not set from the checkbox.

@@ -687,7 +687,7 @@ namespace WelmeRel.WebControls.EventExpressions
       this.ButtonEditScript.OnClientClick = string.Format("window.parent.Privitix.EventRuleForm.instance.openScriptEdit(this, '{0}'); return false;", ScriptType.ToString());
     }
 
-    public Privitix.Scripting.ScriptType ScriptType { get { return Privitix.Scripting.ScriptType.WEB_TEST; } }
+    public Privitix.Scripting.ScriptType ScriptType { get { return Privitix.Scripting.ScriptType.Event; } }
 
     #endregion
 

@@ -36,7 +36,7 @@ namespace WelmeRel.WebControls.Import
             var siteAdminBag = ar.GetByBOType("WelmeRel.SiteAdminApplication.SiteAdminApplication").First();
             var appTags = atr.GetByApplication(siteAdminBag.ID).Select(x => x as ApplicationTag).ToList();
 
-            appTags.RemoveAll(t => t.ApplicationTagKind != ApplicationTagKind.ExtenalApplicationTag);
+            appTags.RemoveAll(t => t.ApplicationTagKind == ApplicationTagKind.SiteAdmin);
 
             ddlApplicationTags.Items.Clear();
 
@@ -85,7 +85,7 @@ namespace WelmeRel.WebControls.Import
                             // We are a normal tag (might be used as applications/servers, use that)
                             applicationsToImportTo.AddRange(appTag.ApplicationIDs);
                         }
-                        else if (appTag.ApplicationTagKind == ApplicationTagKind.Global)
+                        else if (appTag.ApplicationTagKind == ApplicationTagKind.AllVehicleTracker)
                         {
                             // We are a global tag, get all applications of type VehicleTrackerApplication
                             foreach (var app in ar.GetAll(0, -1))

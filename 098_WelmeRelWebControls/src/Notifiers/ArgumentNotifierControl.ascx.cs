@@ -106,7 +106,7 @@ namespace WelmeRel.WebControls.Notifiers
             // Add link to mobile application
             if (WebContext is WebApplicationContext)
             {
-                string url = ((WebApplicationContext)WebContext).GetApplicationPath(System.Web.HttpContext.Current, WebApplicationType.Agent);
+                string url = ((WebApplicationContext)WebContext).GetApplicationPath(System.Web.HttpContext.Current, WebApplicationType.Mobile);
                 if (url != null)
                 {
                     string webBaseUrl = url + "/[MOBILE_ALARM_PAGE]?h=[_TMP_CREDENTIALS]";

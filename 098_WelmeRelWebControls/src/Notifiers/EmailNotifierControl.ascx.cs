@@ -222,7 +222,7 @@ using Privitix.Web.Application;
             // Add link to mobile application
             if (WebContext is WebApplicationContext)
             {
-                string url = ((WebApplicationContext)WebContext).GetApplicationPath(System.Web.HttpContext.Current, WebApplicationType.Agent);
+                string url = ((WebApplicationContext)WebContext).GetApplicationPath(System.Web.HttpContext.Current, WebApplicationType.Mobile);
                 if (url != null)
                 {
                     string webBaseUrl = url + "/[MOBILE_ALARM_PAGE]?h=[_TMP_CREDENTIALS]";

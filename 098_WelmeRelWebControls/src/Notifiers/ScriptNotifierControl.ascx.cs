@@ -55,7 +55,7 @@ namespace WelmeRel.WebControls.Notifiers
 
         public Privitix.Scripting.ScriptType ScriptType
         {
-            get { return ScriptType.RuleScript; }
+            get { return Privitix.Scripting.ScriptType.Notifier; }
         }
 
         #region INotifierControl Members

@@ -157,7 +157,7 @@ namespace WelmeRel.WebControls.Overview
                 // Only movement-based trips get the fixed "GPS movement" label. Every other type
                 // is treated as input-based, and ExtendedIdle is only filled in that branch, so it
                 // stays null for movement-based devices.
-                if (mapper.TripDefinition.Type == TripDefinitionType.MovementBased)
+                if (mapper.TripDefinition.Type == TripDefinitionType.GpsMovement)
                 {
                     this.TripDefinition = Privitix.Directory.Session.CurrentSession.Locale.Lang.Modules["GenericComponents"].Server["GPS movement"];
                 }

@@ -30,15 +30,15 @@ namespace WelmeRel.WebControls.Overview
         protected Repeater repeater_alarmsFrom;
         
         protected MultiView multiView_email;
-        protected View view_email_noconfig;
-        protected View view_email_nodevice;
-        protected View view_email_repeater;
+        protected System.Web.UI.WebControls.View view_email_noconfig;
+        protected System.Web.UI.WebControls.View view_email_nodevice;
+        protected System.Web.UI.WebControls.View view_email_repeater;
         protected Repeater repeater_emailFrom;
 
         protected MultiView multiView_sms;
-        protected View view_sms_noconfig;
-        protected View view_sms_nodevice;
-        protected View view_sms_repeater;
+        protected System.Web.UI.WebControls.View view_sms_noconfig;
+        protected System.Web.UI.WebControls.View view_sms_nodevice;
+        protected System.Web.UI.WebControls.View view_sms_repeater;
         protected Repeater repeater_smsFrom;
 
         /// <summary>
@@ -709,13 +709,13 @@ namespace WelmeRel.WebControls.Overview
             string imgFile;
             switch (deliveryStatus)
             {
-                case DeliveryStatus.OK:
+                case DeliveryStatus.Delivered:
                     imgFile = "icon_green.png";
                     break;
-                // Timeout and Retry count as pending (yellow); every status other than OK, Timeout
-                // and Retry shows as failed (red).
-                case DeliveryStatus.Timeout:
-                case DeliveryStatus.Retry:
+                // Pending and Queued count as pending (yellow); every status other than Delivered,
+                // Pending and Queued shows as failed (red).
+                case DeliveryStatus.Pending:
+                case DeliveryStatus.Queued:
                     imgFile = "icon_yellow.png";
                     break;
                 default:

@@ -138,7 +138,7 @@ namespace WelmeRel.WebControls.Overview
                     if (reader == null)
                         continue;
 
-                    IBORepresentation[] bos = reader.GetByApplication(ApplicationID);
+                    IEnumerable<IBORepresentation> bos = reader.GetByApplication(ApplicationID);
 
                     foreach (IBORepresentation bo in bos)
                     {

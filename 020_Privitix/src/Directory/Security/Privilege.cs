@@ -70,6 +70,33 @@ namespace Privitix.Directory.Security
         }
 
         /// <summary>
+        /// Configures a new privilege with an <see cref="IBORepresentationReader"/> and the default kind (Deny).
+        /// </summary>
+        /// <param name="strName">The privilege name.</param>
+        /// <param name="strDescription">The privilege description.</param>
+        /// <param name="strCategory">The category of the privilege.</param>
+        /// <param name="bManagable">Whether this privilege is manageable or not by an user.</param>
+        /// <param name="tBORepresentationReader">A <see cref="IBORepresentationReader"/> that allows BO filtering.</param>
+        public Privilege(string strName, string strDescription, string strCategory, bool bManagable, Type tBORepresentationReader)
+            : this(strName, strDescription, strCategory, bManagable, null, tBORepresentationReader, PrivilegeKind.Deny, false)
+        {
+        }
+
+        /// <summary>
+        /// Configures a new privilege with tags and an <see cref="IBORepresentationReader"/>, of the default kind (Deny).
+        /// </summary>
+        /// <param name="strName">The privilege name.</param>
+        /// <param name="strDescription">The privilege description.</param>
+        /// <param name="strCategory">The category of the privilege.</param>
+        /// <param name="bManagable">Whether this privilege is manageable or not by an user.</param>
+        /// <param name="arrTags">Tags associated with the privilege</param>
+        /// <param name="tBORepresentationReader">A <see cref="IBORepresentationReader"/> that allows BO filtering.</param>
+        public Privilege(string strName, string strDescription, string strCategory, bool bManagable, string[] arrTags, Type tBORepresentationReader)
+            : this(strName, strDescription, strCategory, bManagable, arrTags, tBORepresentationReader, PrivilegeKind.Deny, false)
+        {
+        }
+
+        /// <summary>
         /// Configures a new privilege and give it an <see cref="IBORepresentationReader"/> that determines
         /// the instances that this application-specific rule affects.
         /// </summary>

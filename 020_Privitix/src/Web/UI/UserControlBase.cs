@@ -98,6 +98,18 @@ namespace Privitix.Web.UI {
 			}
 		}
 
+		/// <summary>
+		/// The client services a control uses. Nothing registers them any more (ScriptManager does
+		/// nothing); the markup includes its scripts itself.
+		/// </summary>
+		protected virtual ServiceIncludes ServiceIncludes
+		{
+			get
+			{
+				return ServiceIncludes.None;
+			}
+		}
+
 
 		/// <summary>
 		/// Enables or disables all web controls on this control.

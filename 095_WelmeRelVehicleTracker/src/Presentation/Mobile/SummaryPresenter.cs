@@ -101,7 +101,7 @@ namespace WelmeRel.VehicleTracker.Presentation.Mobile
                     int iOffline = 0;
                     foreach (GateUserBag user in userReader.GetGateUserByApplication(Context.Application.ID))
                     {
-                        if ((user.GetStatus(600) & UserStatusTypes.Online) != 0)
+                        if ((user.GetStatus(600) & (GateUserNetStatus.Sending | GateUserNetStatus.Connected)) != 0)
                         {
                             iOnline++;
                         }
@@ -120,7 +120,7 @@ namespace WelmeRel.VehicleTracker.Presentation.Mobile
                         int iOffline = 0;
                         foreach (GateUserBag user in userReader.GetUsersByView(view))
                         {
-                            if ((user.GetStatus(600) & UserStatusTypes.Online) != 0)
+                            if ((user.GetStatus(600) & (GateUserNetStatus.Sending | GateUserNetStatus.Connected)) != 0)
                             {
                                 iOnline++;
                             }

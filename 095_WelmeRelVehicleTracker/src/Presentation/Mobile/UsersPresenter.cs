@@ -24,7 +24,7 @@ namespace WelmeRel.VehicleTracker.Presentation.Mobile
 
             if (!Context.Session.CheckApplicationPrivilege("_ReadViews", m_view.ViewID))
             {
-                throw new AuthorizationException("You have insufficient rights to browse this view");
+                throw new Privitix.Directory.Security.AuthorizationException("You have insufficient rights to browse this view");
             }            
 
             m_view.ListUsersInView(UserSource(m_view.ViewID));

@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using WelmeRel.VehicleTracker.WebUI;
 using Language_Module = Privitix.Localization.Language.Module;
 using Privitix.Web.UI;

@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using System;
 using System.Linq;
 using System.Web;
@@ -14,7 +14,6 @@ using WelmeRel.VehicleTracker.WebUI;
 using Privitix.Directory.Security;
 using Privitix.Web.UI;
 using WelmeRel.VehicleTracker.WebUI.Admin.Master;
-using General_VehicleTracker = Resources.General.VehicleTracker;
 using Privitix.Web.Application;
 using WelmeRel.Online.Event;
 

@@ -44,7 +44,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Admin.Controls
                 try {
                     // A type that fails to load is logged and skipped, so one bad provider does
                     // not stop the others.
-                    Privitix.DAO.BOBase obj = Privitix.Reflection.TypeManager.Load(loadableType, false);
+                    Privitix.Reflection.ILoadable obj = Privitix.Reflection.TypeManager.Load(loadableType, false);
                     WelmeRel.WebControls.Overview.OverviewProvider provider = (WelmeRel.WebControls.Overview.OverviewProvider)obj;
                     
                     if (provider != null)

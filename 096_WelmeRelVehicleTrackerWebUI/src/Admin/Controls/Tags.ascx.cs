@@ -1,4 +1,4 @@
-using Privitix.Localization.Language;
+using static Privitix.Localization.Language;
 using WelmeRel.VehicleTracker.WebUI;
 
 namespace WelmeRel.VehicleTracker.WebUI.Admin.Controls

@@ -20,7 +20,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Admin.Controls
 
 			// Kept as a string, so it must name the assembly that actually holds the save bag
 			// type.
-			const string assemblyName = "WelmeRel.WebServiceScript.Service";
+			const string assemblyName = "WelmeRel.WebServiceScript";
 			// Taking the name from typeof keeps it correct across renames, unlike the string
 			// literals in the sibling forms; FullName joins a nested type with a plus sign.
 			string typeName = typeof(WelmeRel.WebServiceScript.Service.WebServiceScriptFacade.WebServiceScriptSaveBag).FullName;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using NLog;
+using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Providers;
 using Privitix.Web.UI;
 using Privitix.Validation;
@@ -226,7 +227,7 @@ namespace WelmeRel.WebControls.Providers.Controls
                 nLogger.Warn("No name specified for message provider");
                 
                 LabelNameError.Text = "You must enter a name";
-                yield return new ValidationError(LabelNameError.Text, Severity.Critical);
+                yield return new ValidationError(LabelNameError.Text, Severity.Error);
             }
             else
             {
@@ -237,7 +238,7 @@ namespace WelmeRel.WebControls.Providers.Controls
                     nLogger.Warn("Name is more than 64 characters for message provider");
                     
                     LabelNameError.Text = "Please enter a maximum of 64 characters for name";
-                    yield return new ValidationError(LabelNameError.Text, Severity.Critical);
+                    yield return new ValidationError(LabelNameError.Text, Severity.Error);
                 }
             }
             

@@ -14,6 +14,7 @@ using System.Data.SqlClient;
 
 using WelmeRel;
 using Privitix.Directory;
+using Privitix.Validation;
 using System.Collections.Generic;
 
 

@@ -31,7 +31,7 @@ namespace WelmeRel.WebControls.Providers.Controls {
 		#region IProviderControl implementation
 
 		protected override FRCMD GetProvidersTypesCommand() {
-			return new GetProviderTypesCmdBuilder(ProviderKind.Email);
+			return new GetProviderTypesCmdBuilder(ProviderKind.EmailProvider);
 		}
 
 

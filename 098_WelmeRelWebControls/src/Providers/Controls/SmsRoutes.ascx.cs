@@ -73,7 +73,7 @@ namespace WelmeRel.WebControls.Providers.Controls
 
         protected override Privitix.Nmea.FRCMD GetProvidersTypesCommand()
         {
-            return new GetProviderTypesCmdBuilder( ProviderKind.SmsRouteProvider );
+            return new GetProviderTypesCmdBuilder( ProviderKind.SmsProvider );
         }
 
         protected override Privitix.Nmea.FRCMD GetSelectProvidersCommand()

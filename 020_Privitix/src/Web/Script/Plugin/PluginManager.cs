@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Web;
 using Privitix.Web.Script.Plugin.DAO;
 using NLog;
 
@@ -126,6 +127,89 @@ namespace Privitix.Web.Script.Plugin
                 if (pluginBag != null)
                     yield return pluginBag;
             }
+        }
+
+        /// <summary>
+        /// IncludeScriptPlugin for the page the request names (the file name of its path, e.g. VehicleTracker.aspx).
+        /// </summary>
+        public void IncludeScriptPlugin(int iApplicationID, System.Web.HttpContext context, Privitix.Directory.Session session)
+        {
+            IncludeScriptPlugin(iApplicationID, context, session, VirtualPathUtility.GetFileName(context.Request.FilePath));
+        }
+
+        /// <summary>
+        /// Adds to the page handling the request the script and style files of the plugins the session may
+        /// use in the application (privilege _UsePlugin) that declare a ScriptPage for the application's
+        /// type and strPageName; plugins and their files in load order, each file once.
+        /// </summary>
+        public void IncludeScriptPlugin(int iApplicationID, System.Web.HttpContext context, Privitix.Directory.Session session, string strPageName)
+        {
+            System.Web.UI.Page page = context.Handler as System.Web.UI.Page;
+            if (page == null)
+            {
+                throw new InvalidOperationException("Script plugins can only be included in a page");
+            }
+
+            Privitix.Directory.Application application = session.ApplicationID == iApplicationID
+                ? session.Application
+                : Privitix.DAO.BOItem.CreateBoItem("applications", "application_id", iApplicationID) as Privitix.Directory.Application;
+            string strApplicationBoType = application == null ? null : application.BOType;
+
+            List<ScriptPluginBag> lstPlugins = new List<ScriptPluginBag>();
+            foreach (IBORepresentation plugin in new Privitix.Directory.Security.AuthorizedReader<IBORepresentation>().Read(
+                new ScriptPluginReader().GetByApplication(iApplicationID), session, "_UsePlugin"))
+            {
+                ScriptPluginBag pluginBag = plugin as ScriptPluginBag;
+                if (pluginBag != null && m_HasPage(pluginBag, strApplicationBoType, strPageName))
+                    lstPlugins.Add(pluginBag);
+            }
+            lstPlugins.Sort((a, b) => a.LoadOrder.CompareTo(b.LoadOrder));
+
+            foreach (ScriptPluginBag pluginBag in lstPlugins)
+            {
+                List<ScriptFileBag> lstFiles = new List<ScriptFileBag>(pluginBag.Files ?? new ScriptFileBag[0]);
+                lstFiles.Sort((a, b) => a.LoadOrder.CompareTo(b.LoadOrder));
+                foreach (ScriptFileBag file in lstFiles)
+                {
+                    if (string.IsNullOrEmpty(file.Url))
+                        continue;
+
+                    string strUrl = file.Url.StartsWith("~") ? VirtualPathUtility.ToAbsolute(file.Url) : file.Url;
+                    string strKey = "ScriptPlugin:" + strUrl;
+                    bool bStyle = string.Equals(file.Language, "css", StringComparison.InvariantCultureIgnoreCase)
+                        || strUrl.EndsWith(".css", StringComparison.InvariantCultureIgnoreCase);
+                    if (bStyle)
+                    {
+                        if (!page.ClientScript.IsClientScriptBlockRegistered(typeof(PluginManager), strKey))
+                        {
+                            page.ClientScript.RegisterClientScriptBlock(typeof(PluginManager), strKey,
+                                string.Format("<link rel=\"stylesheet\" type=\"text/css\" href=\"{0}\" />\n", HttpUtility.HtmlAttributeEncode(strUrl)), false);
+                        }
+                    }
+                    else if (!page.ClientScript.IsClientScriptIncludeRegistered(typeof(PluginManager), strKey))
+                    {
+                        page.ClientScript.RegisterClientScriptInclude(typeof(PluginManager), strKey, strUrl);
+                    }
+                }
+                m_nlog.Debug("Included script plugin {0} in {1}", pluginBag.Name, strPageName);
+            }
+        }
+
+        /// <summary>
+        /// True when one of the plugin's pages names the application type and the page (an empty value matches any).
+        /// </summary>
+        private static bool m_HasPage(ScriptPluginBag pluginBag, string strApplicationBoType, string strPageName)
+        {
+            if (pluginBag.Pages == null)
+                return false;
+            foreach (ScriptPageBag pageBag in pluginBag.Pages)
+            {
+                bool bApplication = string.IsNullOrEmpty(pageBag.ApplicationBoType) || pageBag.ApplicationBoType == strApplicationBoType;
+                bool bPage = string.IsNullOrEmpty(pageBag.PageName) || string.Equals(pageBag.PageName, strPageName, StringComparison.InvariantCultureIgnoreCase);
+                if (bApplication && bPage)
+                    return true;
+            }
+            return false;
         }
     }
 }

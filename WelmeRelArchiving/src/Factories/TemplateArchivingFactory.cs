@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using Privitix.Directory.Security;
+using WelmeRel.Archiving.Export;
+using WelmeRel.Archiving.Import;
+
+namespace WelmeRel.Archiving.Factories
+{
+    /// <summary>
+    /// Data archived through the template mechanism: objects of the ObjectTypes (business objects
+    /// that implement ITemplate) that GetObjectIDs picks for a rule, exported as template
+    /// documents and imported from them.
+    /// </summary>
+    public abstract class TemplateArchivingFactory : ArchivingFactory
+    {
+        /// <summary>
+        /// Full names of the archived object types.
+        /// </summary>
+        public abstract string[] ObjectTypes { get; }
+
+        /// <summary>
+        /// IDs of the objects that the rule archives.
+        /// </summary>
+        protected abstract IEnumerable<int> GetObjectIDs(ArchivingRule rule);
+
+        public override IArchiveExporter CreateExporter()
+        {
+            return new TemplateExporter(DataDescription, FilePrefix);
+        }
+
+        public override IArchiveImporter CreateImporter(ImportRule rule)
+        {
+            return new TemplateArchiveImporter(DataDescription, FilePrefix);
+        }
+
+        /// <summary>
+        /// Whether the '_Master' role of any of the applications lists the object for the
+        /// privilege (tag_privileges_obj), i.e. the object is granted in that application.
+        /// </summary>
+        protected bool IsInApplications(List<int> listApplicationIDs, string strPrivilegeName, int iObjectID)
+        {
+            foreach (int iApplicationID in new PrivilegeManager().GetApplicationsByAccessRestrictedPrivilegeObject(strPrivilegeName, iObjectID))
+            {
+                if (listApplicationIDs.Contains(iApplicationID))
+                    return true;
+            }
+            return false;
+        }
+    }
+}
