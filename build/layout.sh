@@ -3,6 +3,7 @@
 #   <root>/Privitix NMEA Service/  the service exe with every DLL of 061 and its parts, WelmeRel.Service.exe.config
 #   <root>/IIS/Packages/           the database package files of every part (package XML, module XML, SQL), flat, and the
 #                                  PostDbInstallPackages folder GateApplication reads after the loadable scan
+#   <root>/IIS/IconLibrary/Icons/  the icon library's built-in category folders (050)
 # usage: build/layout.sh <root> [--no-build]
 # Then start it (MariaDB running: bash build/db-setup.sh):
 #   cd "<root>/Privitix NMEA Service" && MONO_IOMAP=all mono-service -l:<lockfile> -d:. WelmeRel.Service.exe
@@ -29,5 +30,10 @@ fi
 # Every part's Packages folder (020, 061 and the parts with tables of their own): the service installs them all.
 for pkg in */Packages; do
   cp -a "$pkg"/. "$root/IIS/Packages"/
+done
+# The icon library's built-in category folders: 050's IconLibraryActivator reads each one at its install and
+# stores the .jpg/.png/.gif files it finds there as the category's icons (no icon files came with the parts).
+for cat in Basic_Icons_Colored Basic_Icons_Transparent Basic_Vehicle_Icons Basic_Vehicle_Icons_Small Events; do
+  mkdir -p "$root/IIS/IconLibrary/Icons/$cat"
 done
 echo "laid out in $root"

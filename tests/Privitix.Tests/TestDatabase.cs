@@ -5,6 +5,9 @@ using System.IO;
 using Privitix.Install.DB;
 using Xunit;
 
+// One test at a time: Mono's assembly loader has crashed with test classes loading the framework side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Privitix.Tests
 {
 	/// <summary>

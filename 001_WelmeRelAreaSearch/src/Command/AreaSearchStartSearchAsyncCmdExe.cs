@@ -56,7 +56,6 @@ namespace WelmeRel.AreaSearch.Command
         /// <exclude/>
         public AreaSearchStartSearchAsyncCmdExe()
         {   
-            m_ffReader = new FatFreakReader();
         }
 
         /// <exclude/>
@@ -465,6 +464,10 @@ namespace WelmeRel.AreaSearch.Command
 
             try
             {
+                // The reader is made here, not in the constructor: the executor is also built by the
+                // loadable scan, before the fat point post processor the reader needs is installed.
+                m_ffReader = new FatFreakReader();
+
                 // 0. find all tracks that are inside the given query.QueryPeriod
 
                 // 0'. check that the tracks belong to users within the given view bag (which is also the owner of the query)

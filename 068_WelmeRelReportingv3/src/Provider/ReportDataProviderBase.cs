@@ -329,13 +329,14 @@ namespace WelmeRel.Reporting.v3.Provider
 		}
 
 		/// <summary>
-		/// A provider kind gets one provider with its default columns and resolution.
+		/// A provider kind gets one provider with its default columns and resolution, named after
+		/// its type (the name is also its query's name, which takes no whitespace).
 		/// </summary>
 		public virtual void Install(LoadableType loadableType)
 		{
-			if (new ReportDataProviderReader().GetIDByName(ProviderTypeDisplayName) > 0)
+			if (new ReportDataProviderReader().GetIDByName(GetType().Name) > 0)
 				return;
-			Name = ProviderTypeDisplayName;
+			Name = GetType().Name;
 			ProviderDescription = ProviderTypeDisplayName;
 			SetupDefaultColumns();
 			SetupDefaultResolution();
