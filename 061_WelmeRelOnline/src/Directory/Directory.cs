@@ -1280,6 +1280,11 @@ namespace WelmeRel.Online.Directory
             return reader;
         }
 
+        static public Online.Event.IGateEventReader GetGateEventReader( int iUserId, int iApplicationId )
+        {
+            return new Online.Event.GateEventReader();
+        }
+
         /// <summary>
         /// Resolves the reader choice from the most specific setting that exists: user settings,
         /// then application settings, then site settings, and finally true when none holds

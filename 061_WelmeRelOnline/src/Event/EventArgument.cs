@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using Privitix.Localization;
 using Privitix.Serialization;
 
 namespace WelmeRel.Online.Event
@@ -60,6 +62,16 @@ namespace WelmeRel.Online.Event
         public int ArgumentID
         {
             get { return m_iArgumentID; }
+        }
+
+        /// <summary>
+        /// "Variable: value"; a numeric SI value is localized (units converted by the variable's
+        /// measure key), any other keeps the display value.
+        /// </summary>
+        public string ToLocalizedString(Locale locale)
+        {
+            double dValue;
+            return m_variable + ": " + (double.TryParse(m_siValue, NumberStyles.Float, CultureInfo.InvariantCulture, out dValue) ? locale.LocalizeValue(m_variable, m_siValue, typeof(double)) : m_value);
         }
     }
 }

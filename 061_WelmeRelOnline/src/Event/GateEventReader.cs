@@ -8,6 +8,7 @@ using NLog;
 
 using WelmeRel.Online.Event.DAO;
 using WelmeRel.Online.DAO;
+using WelmeRel.Online.Directory;
 
 namespace WelmeRel.Online.Event
 {
@@ -17,7 +18,7 @@ namespace WelmeRel.Online.Event
     /// 
     
     [Obsolete]
-    public class GateEventReader : BOReaderBase, ICache
+    public class GateEventReader : BOReaderBase, ICache, IGateEventReader
     {
         static NLog.Logger m_nlog = NLog.LogManager.GetCurrentClassLogger();
 
@@ -68,6 +69,31 @@ namespace WelmeRel.Online.Event
         {
             // Paging is passed straight to the DAO; this layer adds no checks on lStart or iCount.
             return this.DAO.GetPendingEvents(iUserIDs, iEventExpressionEvaluator, lStart, iCount);
+        }
+
+        /// <summary>
+        /// Events of the users in the view from dtTimeStamp on.
+        /// </summary>
+        public IEnumerable<GateEvent> GetGateEvent(int iApplicationId, DateTime dtTimeStamp, int iViewID, long lngIndex, int iCount, bool bAscending)
+        {
+            foreach (View view in new ViewReader().GetByID(new int[] { iViewID }))
+            {
+                return this.DAO.GetGateEvent(iApplicationId, dtTimeStamp, new List<int>(new GateUserReader().GetUserIDInView(view)), lngIndex, iCount, bAscending);
+            }
+            return new List<GateEvent>();
+        }
+
+        public IEnumerable<GateEvent> GetGateEvent(int iApplicationId, long lStartIndex, int iCount, DateTime utcStart, DateTime utcEnd, int iEventExpressionEvaluatorID, bool bAscending)
+        {
+            return GetGateEvent(iApplicationId, lStartIndex, iCount, utcStart, utcEnd, iEventExpressionEvaluatorID, 0, bAscending);
+        }
+
+        /// <summary>
+        /// Events of the rule whose span overlaps utcStart..utcEnd; user 0 means all users.
+        /// </summary>
+        public IEnumerable<GateEvent> GetGateEvent(int iApplicationId, long lStartIndex, int iCount, DateTime utcStart, DateTime utcEnd, int iEventExpressionEvaluatorID, int iUserID, bool bAscending)
+        {
+            return this.DAO.GetGateEvent(iApplicationId, lStartIndex, iCount, utcStart, utcEnd, iEventExpressionEvaluatorID, iUserID, bAscending);
         }
 
         [Obsolete("Use EventReader")]

@@ -112,6 +112,16 @@ namespace WelmeRel.Online.Message
             return new WelmeRel.Tracks.TrackInfoReader().GetTrackInfoByUser(iUserID, utcStart, utcStop).SelectMany(ti => GetGateMessageByTrackInfo(ti.ID, utcStart, utcStop, bValid)).ToList().OrderBy(p => p.TrackPoint.UTC);
         }
 
+        /// <summary>
+        /// The messages of the gate event's user within the event's time span.
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<WelmeRel.Online.Message.GateMessage> GetGateMessagesInEvent(long lEventID, long lStartIndex, int iCount, bool bValid)
+        {
+            WelmeRel.Online.Event.GateEventWriter gateEvent = new WelmeRel.Online.Event.GateEventWriter();
+            gateEvent.LoadByLongID(lEventID);
+            return GetGateMessageByUser(gateEvent.UserId, gateEvent.BoundingBox.MinTime, gateEvent.BoundingBox.MaxTime, bValid).Skip((int)lStartIndex).Take(iCount);
+        }
+
         [Obsolete("Don't use this in production")]
         public virtual System.Collections.Generic.IEnumerable<WelmeRel.Online.Message.GateMessage> LoadByUser(int iUserID)
         {

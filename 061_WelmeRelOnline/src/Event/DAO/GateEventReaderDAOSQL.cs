@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Privitix.DAO;
 using Privitix.Geo;
@@ -42,6 +43,48 @@ namespace WelmeRel.Online.Event.DAO
             return ExecuteGateEventReader(lStart, iCount, -1);
         }
 
+        private const string SQL_SELECT_EVENTS = "SELECT u.user_id AS u_user_id, u.username AS u_username, u.name AS u_name, u.email AS u_email, "
+            + "gu.longitude AS gu_longitude, gu.latitude AS gu_latitude, gu.ground_speed AS gu_ground_speed, "
+            + "gu.altitude AS gu_altitude, gu.heading AS gu_heading, gu.time_stamp AS gu_time_stamp, gu.device_activity AS gu_device_activity "
+            + ", gu.last_transport AS gu_last_transport, e.* "
+            + "FROM gate_event e JOIN users u ON e.user_id = u.user_id JOIN gate_user gu ON u.user_id = gu.user_id ";
+
+        /// <summary>
+        /// Events of the users in iUserIDs that start at or after dtTimeStamp.
+        /// </summary>
+        public IEnumerable<GateEvent> GetGateEvent(int iApplicationId, DateTime dtTimeStamp, IEnumerable<int> iUserIDs, long lStartIndex, int iCount, bool bAscending)
+        {
+            // -1 keeps the IN list valid SQL when the view has no users.
+            List<object> lstValues = new List<object> { iApplicationId, dtTimeStamp };
+            string strInClause = "-1";
+            foreach (int iUserID in iUserIDs)
+            {
+                strInClause += ",?";
+                lstValues.Add(iUserID);
+            }
+            m_strSQL = SQL_SELECT_EVENTS
+                + "WHERE e.application_id = ? AND e.min_time_stamp >= ? AND e.user_id IN (" + strInClause + ")"
+                + " ORDER BY e.gate_event_id " + (bAscending ? "ASC" : "DESC");
+            return ExecuteGateEventReader(lStartIndex, iCount, -1, lstValues.ToArray());
+        }
+
+        /// <summary>
+        /// Events of the evaluator whose span overlaps utcStart..utcEnd; iUserID 0 means all users.
+        /// </summary>
+        public IEnumerable<GateEvent> GetGateEvent(int iApplicationId, long lStartIndex, int iCount, DateTime utcStart, DateTime utcEnd, int iEventExpressionEvaluatorID, int iUserID, bool bAscending)
+        {
+            List<object> lstValues = new List<object> { iApplicationId, iEventExpressionEvaluatorID, utcEnd, utcStart };
+            m_strSQL = SQL_SELECT_EVENTS
+                + "WHERE e.application_id = ? AND e.gate_event_expression_evaluator_id = ? AND e.min_time_stamp <= ? AND e.max_time_stamp >= ?";
+            if (iUserID != 0)
+            {
+                m_strSQL += " AND e.user_id = ?";
+                lstValues.Add(iUserID);
+            }
+            m_strSQL += " ORDER BY e.gate_event_id " + (bAscending ? "ASC" : "DESC");
+            return ExecuteGateEventReader(lStartIndex, iCount, -1, lstValues.ToArray());
+        }
+
         protected override string GetSqlCommand()
         {
             return m_strSQL;
@@ -53,7 +96,7 @@ namespace WelmeRel.Online.Event.DAO
         /// or after the loop for the last one. iIndex is never incremented, so the iCount limit
         /// checks against lStartIndex only.
         /// </summary>
-        protected virtual IEnumerable<GateEvent> ExecuteGateEventReader(long lStartIndex, int iCount, int iStateID)
+        protected virtual IEnumerable<GateEvent> ExecuteGateEventReader(long lStartIndex, int iCount, int iStateID, params object[] arrValues)
         {
             MessageFieldReader mfr = MessageFieldReader.GetReader();
 
@@ -69,7 +112,7 @@ namespace WelmeRel.Online.Event.DAO
             // The variable count is uncomfortable, but it still useful to address if the query try to read more than the requested value.
             long lCount = -1;
 
-            foreach (var reader in Execute())
+            foreach (var reader in Execute(arrValues))
             {
                 if (iCount != -1 && iIndex >= (lStartIndex + iCount))
                 {

@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data.Odbc;
+using System.Globalization;
+using System.Xml.XPath;
+using WelmeRel.Online.Reporting;
+using WelmeRel.Reports.Event;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class EventReportTests
+	{
+		public EventReportTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// The event report (073): a gate event of the rule within today's period is written as a Data element of its
+		/// user's SubReport.
+		/// </summary>
+		[Fact]
+		public void EventOfRuleInPeriodIsReported()
+		{
+			const int RULE_ID = 7301;
+			GateUser user = DeviceUser.User;
+			DateTime dtUtc = new DateTime(DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond);
+			using (OdbcConnection conn = new OdbcConnection(ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString))
+			using (OdbcCommand cmd = new OdbcCommand("INSERT INTO gate_event (gate_event_expression_evaluator_id, application_id, user_id, stage, scheduled, " +
+				"min_time_stamp, min_milliseconds, max_time_stamp, max_milliseconds) VALUES (?, ?, ?, 1, 0, ?, 0, ?, 0)", conn))
+			{
+				cmd.Parameters.AddWithValue("rule", RULE_ID);
+				cmd.Parameters.AddWithValue("app", DeviceUser.Application.ID);
+				cmd.Parameters.AddWithValue("user", user.ID);
+				cmd.Parameters.AddWithValue("min", dtUtc.AddMinutes(-1));
+				cmd.Parameters.AddWithValue("max", dtUtc);
+				conn.Open();
+				cmd.ExecuteNonQuery();
+			}
+
+			Dictionary<string, ReportParameter> parameters = new Dictionary<string, ReportParameter>();
+			parameters["EventRuleID"] = new GenericReportParameter(RULE_ID);
+			parameters["Period"] = new DailyReportParameter();
+			parameters["Users"] = new ArrayReportParameter(new object[] { user.ID });
+			XPathNavigator report = new EventReportSource(DeviceUser.Application.ID, CultureInfo.InvariantCulture, null, parameters).XPathNavigator;
+
+			Assert.NotNull(report.SelectSingleNode("/Report/Body/SubReport[User/Username='" + DeviceUser.USERNAME + "']/Data[Username='" + DeviceUser.USERNAME + "']"));
+		}
+	}
+}
