@@ -4,6 +4,8 @@
 #   <root>/IIS/Packages/           the database package files of every part (package XML, module XML, SQL), flat, and the
 #                                  PostDbInstallPackages folder GateApplication reads after the loadable scan
 #   <root>/IIS/IconLibrary/Icons/  the icon library's built-in category folders (050)
+#   <root>/IIS/                    the web site: every part's site/ folder (markup, Web.config, resources) and bin/
+#                                  with the DLLs of every part (hosted by build/site.sh)
 # usage: build/layout.sh <root> [--no-build]
 # Then start it (MariaDB running: bash build/db-setup.sh):
 #   cd "<root>/Privitix NMEA Service" && MONO_IOMAP=all mono-service -l:<lockfile> -d:. WelmeRel.Service.exe
@@ -11,7 +13,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 root=${1:?usage: build/layout.sh <root> [--no-build]}
 if [ "${2:-}" != "--no-build" ]; then
-  dotnet build 080_WelmeRelService/WelmeRel.Service.csproj -nologo -v:q
+  dotnet build WelmeRel.slnx -nologo -v:q
 fi
 bin=080_WelmeRelService/bin/Debug
 [ -f "$bin/WelmeRel.Service.exe" ] || { echo "$bin/WelmeRel.Service.exe is missing: build 080 first" >&2; exit 1; }
@@ -19,11 +21,10 @@ svc="$root/Privitix NMEA Service"
 mkdir -p "$svc" "$root/IIS/Packages/PostDbInstallPackages"
 cp -a "$bin"/. "$svc"/
 # Plug-ins (device drivers and other [Loadable] parts) are found by a scan of the service folder's DLLs:
-# the projects listed in build/service-plugins.txt (one .csproj a line) are built and their DLLs copied in
+# the projects listed in build/service-plugins.txt (one .csproj a line) have their DLLs copied in
 # (without overwriting the service's own copies of the shared assemblies).
 if [ -f build/service-plugins.txt ]; then
   { grep -v '^\s*\(#\|$\)' build/service-plugins.txt || true; } | while read -r proj; do
-    [ "${2:-}" = "--no-build" ] || dotnet build "$proj" -nologo -v:q
     cp -an "$(dirname "$proj")/bin/Debug/"*.dll "$svc"/
   done
 fi
@@ -36,4 +37,15 @@ done
 for cat in Basic_Icons_Colored Basic_Icons_Transparent Basic_Vehicle_Icons Basic_Vehicle_Icons_Small Events; do
   mkdir -p "$root/IIS/IconLibrary/Icons/$cat"
 done
+# The web site (IIS stand-in: build/site.sh): each part's site/ folder holds its files at their paths under IIS/;
+# bin/ takes the DLLs of every part (the service's first, then each project's own output).
+mkdir -p "$root/IIS/bin"
+for s in */site; do
+  cp -a "$s"/. "$root/IIS"/
+done
+cp -an "$svc"/*.dll "$root/IIS/bin"/
+for d in */bin/Debug; do
+  cp -an "$d"/*.dll "$root/IIS/bin"/ 2>/dev/null || true
+done
+sed -i "s|@ROOT@|$(cd "$root" && pwd)|g" "$root/IIS/Web.config"
 echo "laid out in $root"
