@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Privitix.Nmea;
+using WelmeRel.Online.Directory;
 using Xunit;
 
 namespace WelmeRel.Web.Tests
@@ -57,13 +58,57 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// The service and the site side by side: the service's mirrored changes reach the site's Services/System.ashx
-		/// through the front (no failed propagation in the service's start log).
+		/// G4: a SaNav tracker registered by its IMEI reports over HTTP to SaNav.aspx (076's SanavAspxConnection): its
+		/// RMC with the report type after it is stored in the track of the device's owner; an unknown IMEI is refused.
 		/// </summary>
 		[Fact]
-		public void ServiceMirrorsToTheSitesSystemHandler()
+		public void SaNavPageStoresARegisteredDevicesReportAndRefusesAnUnknownOne()
+		{
+			const string IMEI = "352024020123456";
+			Device device = new Device();
+			device.IMEI = IMEI;
+			device.DeviceName = "SaNav";
+			device.DeviceOwner = SiteUser.User;
+			device.Update();
+
+			string strRmc = "GPRMC,101500.000,A,5532.0040,N,01256.9560,E,12.0,90.0,131226,,,A";
+			byte bSum = 0;
+			foreach (char c in strRmc)
+			{
+				bSum ^= (byte)c;
+			}
+			string strQuery = "rmc=" + Uri.EscapeDataString("$" + strRmc + "*" + bSum.ToString("X2") + ",AUTO");
+			SiteClient client = new SiteClient();
+			Assert.StartsWith("ERROR", client.Get("SaNav.aspx?imei=352024020999999&" + strQuery));
+			Assert.StartsWith("OK", client.Get("SaNav.aspx?imei=" + IMEI + "&" + strQuery));
+
+			string strTrackSql = "SELECT COUNT(*) FROM track_data_v6 d JOIN track_info i ON i.track_info_id = d.track_info_id WHERE i.owner_id = ? " +
+				"AND ROUND(d.latitude / 10000000, 4) = 55.5334 AND ROUND(d.longitude / 10000000, 4) = 12.9493";
+			for (int i = 0; i < 60 && Convert.ToInt64(SiteFixture.Scalar(strTrackSql, SiteUser.User.ID)) == 0; i++)
+			{
+				Thread.Sleep(500);
+			}
+			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar(strTrackSql, SiteUser.User.ID)));
+		}
+
+		/// <summary>
+		/// The service and the site side by side on one port, as under IIS: the service's mirrored changes reach the
+		/// site's Services/System.ashx (no failed propagation in its start log), the front hands /comWelmeRel/ to the
+		/// service's RPC listener (a call without a session gets its JSON-RPC error), and 099's plain handlers answer:
+		/// the script dependencies, the core script, the RPC proxies under the site's own address, ScriptExposer's own
+		/// error without an application.
+		/// </summary>
+		[Fact]
+		public void ServiceAndSiteReachEachOtherAndThePlainHandlersAnswer()
 		{
 			Assert.DoesNotContain("Failed to propagate", m_site.ServiceLog);
+			SiteClient client = new SiteClient();
+			Assert.Contains("Session was not found", client.Post("comWelmeRel/rpc/ApplicationConsole", "application/json",
+				"{\"id\":1,\"method\":\"GetApplicationConsoleSettings\",\"params\":{\"appId\":1}}"));
+			Assert.Contains("goog.addDependency('Services/Directory.ashx", client.Get("Services/deps.ashx"));
+			Assert.Contains("PortTcp: 30175", client.Get("Services/core.ashx"));
+			Assert.Contains("RPC BASE URL: " + SiteFixture.BASE_URL + ":80/comWelmeRel/rpc", client.Get("Services/proxy.ashx?type=rpc"));
+			Assert.Contains("Missing or invalid appid", client.Get("Services/ScriptExposer.ashx"));
 		}
 
 		private static Dictionary<string, string> Login(string strUsername, string strPassword)

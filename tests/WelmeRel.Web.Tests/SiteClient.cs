@@ -29,6 +29,11 @@ namespace WelmeRel.Web.Tests
 			return m_Send(strPath, null, null);
 		}
 
+		public string Post(string strPath, string strContentType, string strBody)
+		{
+			return m_Send(strPath, strContentType, strBody);
+		}
+
 		/// <summary>Posts the last page back to its URL.</summary>
 		public string PostBack(IDictionary<string, string> dFields)
 		{

@@ -18,6 +18,12 @@ namespace WelmeRel.Web.Tests
 	{
 		public const string BASE_URL = "http://127.0.0.2";
 
+		/// <summary>
+		/// The test database, read before the program's code runs in the test process: under Mono, once that code has
+		/// run there (the device test), ConfigurationManager no longer finds the test's connection string.
+		/// </summary>
+		private static readonly string ConnectionString = ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString;
+
 		public SiteFixture()
 		{
 			RepositoryRoot = m_FindRepositoryRoot();
@@ -28,7 +34,7 @@ namespace WelmeRel.Web.Tests
 			}
 			Run("bash", "build/layout.sh \"" + Root + "\" --no-build", RepositoryRoot, 300);
 
-			OdbcConnectionStringBuilder builder = new OdbcConnectionStringBuilder(ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString);
+			OdbcConnectionStringBuilder builder = new OdbcConnectionStringBuilder(ConnectionString);
 			string strDatabase = (string)builder["Database"];
 			foreach (string strConfig in new[] { Path.Combine(Root, "IIS", "Web.config"), Path.Combine(ServiceFolder, "WelmeRel.Service.exe.config") })
 			{
@@ -85,7 +91,7 @@ namespace WelmeRel.Web.Tests
 
 		public static object Scalar(string strSql, params object[] arrParameters)
 		{
-			using (OdbcConnection conn = new OdbcConnection(ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString))
+			using (OdbcConnection conn = new OdbcConnection(ConnectionString))
 			{
 				conn.Open();
 				using (OdbcCommand cmd = new OdbcCommand(strSql, conn))
