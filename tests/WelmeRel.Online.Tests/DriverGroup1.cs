@@ -1,0 +1,87 @@
+using System;
+using System.Threading;
+using WelmeRel.Online.Directory;
+using WelmeRel.Online.Message;
+using WelmeRel.VehicleTracker;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	/// <summary>
+	/// What the driver tests of group 1 share: a device of a definition registered with its ID for the device user, as
+	/// the admin pages add one (AddOrUpdateDeviceCmdExe, with the application's mapper of that definition from
+	/// UserFacade.GetDeviceMappers), and the stored track point and message fields read back.
+	/// </summary>
+	internal static class DriverGroup1
+	{
+		public static Device Register(string strIMEI, Guid guidDeviceDefinition)
+		{
+			DeviceDefinition devDef = new DeviceDefinitionReader().GetByGuid(guidDeviceDefinition);
+			Device dev = new Device();
+			dev.DeviceOwnerID = DeviceUser.User.ID;
+			dev.DeviceName = devDef.Name + " " + strIMEI;
+			dev.IMEI = strIMEI;
+			dev.ProtocolID = devDef.ProtocolIDWrapper;
+			dev.DeviceDefinitionID = devDef.ID;
+			VehicleTrackerApplication app = new VehicleTrackerApplication();
+			app.LoadByID(DeviceUser.Application.ID);
+			foreach (DeviceDefinitionMapper mapper in app.FieldDictionaries)
+			{
+				if (mapper.DeviceDefinitionId == devDef.ID)
+				{
+					dev.DeviceMessageMapperID = mapper.ID;
+				}
+			}
+			dev.Update();
+			return dev;
+		}
+
+		/// <summary>The point of the device user's track at these coordinates (rounded to 4 decimals), as "track_info_id,sequence_num".</summary>
+		public static string WaitForTrackPoint(double dLatitude, double dLongitude)
+		{
+			string strSql = string.Format(System.Globalization.CultureInfo.InvariantCulture,
+				"SELECT CONCAT(d.track_info_id, ',', d.sequence_num) FROM track_data_v6 d JOIN track_info i ON i.track_info_id = d.track_info_id " +
+				"WHERE i.owner_id = {0} AND ROUND(d.latitude / 10000000, 4) = {1} AND ROUND(d.longitude / 10000000, 4) = {2}",
+				DeviceUser.User.ID, Math.Round(dLatitude, 4), Math.Round(dLongitude, 4));
+			return WaitFor(strSql) as string;
+		}
+
+		/// <summary>A value of the stored track point (an SQL expression over its track_data_v6 row).</summary>
+		public static string TrackPointValue(string strTrackPoint, string strExpression)
+		{
+			string[] arrKey = strTrackPoint.Split(',');
+			return Convert.ToString(GatewayFixture.Scalar(string.Format("SELECT {0} FROM track_data_v6 WHERE track_info_id = {1} AND sequence_num = {2}",
+				strExpression, arrKey[0], arrKey[1])), System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>The stored value of a message field of the namespace at that track point (data_bool, data_double or data_text).</summary>
+		public static object Field(string strTrackPoint, string strNamespace, string strField)
+		{
+			string[] arrKey = strTrackPoint.Split(',');
+			return GatewayFixture.Scalar(string.Format("SELECT COALESCE(r.data_bool, r.data_double, r.data_text) FROM gate_message_record_v6 r " +
+				"JOIN msg_field f ON f.msg_field_id = r.msg_field_id JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id " +
+				"WHERE r.track_info_id = {0} AND r.sequence_num = {1} AND n.name = '{2}' AND f.name = '{3}'", arrKey[0], arrKey[1], strNamespace, strField));
+		}
+
+		/// <summary>Polls the query with short waits until it gives a value (at most 20 s); null if it never does.</summary>
+		public static object WaitFor(string strSql)
+		{
+			object oValue = null;
+			for (int i = 0; i < 200; i++)
+			{
+				oValue = GatewayFixture.Scalar(strSql);
+				if (oValue != null && oValue != DBNull.Value)
+				{
+					return oValue;
+				}
+				Thread.Sleep(100);
+			}
+			return null;
+		}
+
+		public static void AssertFailedLogin(string strProtocol, string strID)
+		{
+			Assert.NotNull(WaitFor(string.Format("SELECT failed_login_id FROM failed_login WHERE protocol_string_id = '{0}' AND username = '{1}'", strProtocol, strID)));
+		}
+	}
+}
