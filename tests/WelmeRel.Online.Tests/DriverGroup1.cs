@@ -79,6 +79,21 @@ namespace WelmeRel.Online.Tests
 			return null;
 		}
 
+		/// <summary>
+		/// Moves a listener (by its type) to another port as SiteAdmin's listeners page does: stop, update, start.
+		/// </summary>
+		public static void MoveListener(string strTypeName, int iPort)
+		{
+			int iListenerID = Convert.ToInt32(GatewayFixture.Scalar("SELECT l.listener_id FROM listener l JOIN loadable_type t ON t.type_id = l.type_id WHERE t.type_name = '" + strTypeName + "'"));
+			GateApplication app = NmeaServiceApplication.GetNmeaServiceApplicationSingleton();
+			if (Convert.ToInt32(GatewayFixture.Scalar("SELECT server_port FROM listener WHERE listener_id = " + iListenerID)) != iPort)
+			{
+				app.UnregisterListener(iListenerID);
+				app.UpdateListener(new WelmeRel.Online.Net.NmeaListenerBag(iListenerID, false, null, iPort, 0, null));
+			}
+			app.RegisterListener(iListenerID);
+		}
+
 		public static void AssertFailedLogin(string strProtocol, string strID)
 		{
 			Assert.NotNull(WaitFor(string.Format("SELECT failed_login_id FROM failed_login WHERE protocol_string_id = '{0}' AND username = '{1}'", strProtocol, strID)));

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Sockets;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class ConcoxDriverTests
+	{
+		private static readonly Guid CONCOX_GT06 = new Guid("{A60DD3C6-F472-48a0-BFF1-0865EA719052}");
+
+		/// <summary>Robustel's listeners install the same default port (8821): this run moves Concox's.</summary>
+		private const int PORT = 18821;
+
+		public ConcoxDriverTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// 038: a GT06 logs in (0x01 with its IMEI in BCD) and sends an alarm report (0x16); each frame is answered
+		/// with its protocol number and serial, the position is stored with the ignition and SOS its definition maps.
+		/// An unknown IMEI is refused and recorded.
+		/// </summary>
+		[Fact]
+		public void LoginAndAlarmReportAreAnsweredAndStored()
+		{
+			DriverGroup1.Register("359710041234567", CONCOX_GT06);
+			DriverGroup1.MoveListener("WelmeRel.Concox.ConcoxTcpListener", PORT);
+			using (TcpClient client = new TcpClient("127.0.0.1", PORT))
+			{
+				NetworkStream stream = client.GetStream();
+				stream.ReadTimeout = 20000;
+				Send(stream, Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x67 }, 1));
+				Assert.Equal(Frame(0x01, new byte[0], 1), Receive(stream, 10));
+
+				// 2024-06-01 08:30:15, 9 satellites, 41.123456 N 2.123456 W, 36 km/h, course 200, positioned;
+				// cell 214/7/0x1234/0x00ABCD; ignition on, alarm code 4 (SOS); voltage 6, GSM 4, alarm byte SOS, language.
+				int iLat = (int)Math.Round(41.123456 * 1800000), iLon = (int)Math.Round(2.123456 * 1800000);
+				Send(stream, Frame(0x16, new byte[] {
+					24, 6, 1, 8, 30, 15,
+					0xC9, (byte)(iLat >> 24), (byte)(iLat >> 16), (byte)(iLat >> 8), (byte)iLat, (byte)(iLon >> 24), (byte)(iLon >> 16), (byte)(iLon >> 8), (byte)iLon,
+					36, 0x1C, 200,
+					0x09, 0x00, 214, 7, 0x12, 0x34, 0x00, 0xAB, 0xCD,
+					0x22, 6, 4, 0x01, 0x02 }, 2));
+				Assert.Equal(Frame(0x16, new byte[0], 2), Receive(stream, 10));
+
+				string strPoint = DriverGroup1.WaitForTrackPoint(41.123456, -2.123456);
+				Assert.NotNull(strPoint);
+				Assert.Equal("10 200 1", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading), ' ', valid)"));
+				Assert.Equal(1, Convert.ToInt32(DriverGroup1.Field(strPoint, "WelmeRel", "Ignition")));
+				Assert.Equal(1, Convert.ToInt32(DriverGroup1.Field(strPoint, "WelmeRel", "SOS")));
+			}
+
+			using (TcpClient client = new TcpClient("127.0.0.1", PORT))
+			{
+				Send(client.GetStream(), Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x99, 0x99, 0x99 }, 1));
+				DriverGroup1.AssertFailedLogin("Concox", "359710041999999");
+			}
+		}
+
+		/// <summary>
+		/// A GT frame as ConcoxGTParser reads it: 0x78 0x78, length (protocol number to CRC), protocol number, content,
+		/// serial number, CRC-ITU over length to serial, CR LF. Without content it is the server's answer.
+		/// </summary>
+		internal static byte[] Frame(byte bProtocol, byte[] arrContent, int iSerial)
+		{
+			List<byte> lst = new List<byte> { 0x78, 0x78, (byte)(arrContent.Length + 5), bProtocol };
+			lst.AddRange(arrContent);
+			lst.Add((byte)(iSerial >> 8));
+			lst.Add((byte)iSerial);
+			int iCrc = 0xFFFF;
+			for (int i = 2; i < lst.Count; i++)
+			{
+				iCrc ^= lst[i];
+				for (int j = 0; j < 8; j++)
+				{
+					iCrc = (iCrc & 1) != 0 ? (iCrc >> 1) ^ 0x8408 : iCrc >> 1;
+				}
+			}
+			iCrc ^= 0xFFFF;
+			lst.AddRange(new byte[] { (byte)(iCrc >> 8), (byte)iCrc, 0x0D, 0x0A });
+			return lst.ToArray();
+		}
+
+		internal static void Send(NetworkStream stream, byte[] arrData)
+		{
+			stream.Write(arrData, 0, arrData.Length);
+		}
+
+		internal static byte[] Receive(NetworkStream stream, int iLength)
+		{
+			byte[] arrData = new byte[iLength];
+			int iRead = 0;
+			while (iRead < iLength)
+			{
+				int i = stream.Read(arrData, iRead, iLength - iRead);
+				Assert.True(i > 0, "The server closed the connection");
+				iRead += i;
+			}
+			return arrData;
+		}
+	}
+}
