@@ -94,6 +94,26 @@ namespace WelmeRel.Online.Tests
 			app.RegisterListener(iListenerID);
 		}
 
+		/// <summary>
+		/// Sends a command to the device over the server's own protocol as the web parts do (CommandFacade.Send: a
+		/// TemplateCmdBuilder routed to the device, on the trusted local connection of WelmeRelClientTrust, as the
+		/// device user in the application); returns the server's answer.
+		/// </summary>
+		public static Privitix.Nmea.Command.GenericCmd SendCommand(Device dev, string strCommand)
+		{
+			WelmeRel.Client.WelmeRelClientCmd client = new WelmeRel.Client.WelmeRelClientCmd("127.0.0.1", 30175);
+			client.Connect("TRUST", DeviceUser.USERNAME, null, DeviceUser.Application.ID);
+			try
+			{
+				return client.CmdToServer(new Privitix.Nmea.Command.TemplateCmdBuilder(strCommand,
+					new Privitix.Nmea.ROUTE("device", dev.ID.ToString(), null, DeviceUser.Application.ID)));
+			}
+			finally
+			{
+				client.Disconnect();
+			}
+		}
+
 		public static void AssertFailedLogin(string strProtocol, string strID)
 		{
 			Assert.NotNull(WaitFor(string.Format("SELECT failed_login_id FROM failed_login WHERE protocol_string_id = '{0}' AND username = '{1}'", strProtocol, strID)));
