@@ -67,9 +67,9 @@ namespace WelmeRel.Falcom
 
                 if (fb != null)
                 {
-                    // Logs in by the IMEI from the sentence; on failure the rest of the buffered
-                    // sentences are left unprocessed.
-                    if (!PoolLogin(fs.ToByteArray(), fb.IMEI))
+                    // Logs in by the IMEI from the sentence; when the login went to another
+                    // pooled connection, the rest of the buffered sentences are left to it.
+                    if (PoolLogin(fs.ToByteArray(), fb.IMEI))
                         return; // no need to do anything else.
 
                     do
