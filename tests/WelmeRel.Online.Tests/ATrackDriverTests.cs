@@ -19,7 +19,8 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// 032: an ATrack unit on TCP 6000 sends a text report (@P, CRC-16, length, sequence, unit ID, fields); it is
 		/// logged in by its unit ID, acknowledged with FE 02, unit ID and sequence, and the position is stored with the
-		/// ignition its definition maps. An unknown unit ID is refused and recorded.
+		/// ignition its definition maps; a report with a wrong CRC is dropped. An unknown unit ID is refused and
+		/// recorded.
 		/// </summary>
 		[Fact]
 		public void TextReportIsAcknowledgedAndStored()
@@ -39,6 +40,13 @@ namespace WelmeRel.Online.Tests
 				Assert.NotNull(strPoint);
 				Assert.Equal("15 90", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading))"));
 				Assert.Equal(1, Convert.ToInt32(DriverGroup1.Field(strPoint, "WelmeRel", "Ignition")));
+
+				// A report whose CRC does not match is dropped unanswered and ends the connection.
+				arrReport = Report(8, UNIT_ID, "20240702113000,20240702113000,20240702113001,121512345,25145678,90,2,1234,9,1,54,0,2500,,2000,2000,\"\"");
+				arrReport[3] ^= 0x01;
+				stream.Write(arrReport, 0, arrReport.Length);
+				Assert.Equal(0, stream.Read(new byte[12], 0, 12));
+				Assert.Null(GatewayFixture.Scalar("SELECT 1 FROM track_data_v6 WHERE ROUND(latitude / 10000000, 4) = 25.1457"));
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", 6000))
@@ -46,6 +54,39 @@ namespace WelmeRel.Online.Tests
 				byte[] arrReport = Report(1, "352964050799999", "20240702112233,20240702112233,20240702112234,121512345,25045678,90,2,1234,9,1,54,0,2500,,2000,2000,\"\"");
 				client.GetStream().Write(arrReport, 0, arrReport.Length);
 				DriverGroup1.AssertFailedLogin("ATrack", "352964050799999");
+			}
+		}
+
+		/// <summary>
+		/// The binary report of 032 (@P, CRC, length, sequence, unit ID, then the fields in binary) is acknowledged
+		/// and stored.
+		/// </summary>
+		[Fact]
+		public void BinaryReportIsAcknowledgedAndStored()
+		{
+			const string strUnitID = "352964050784066";
+			DriverGroup1.Register(strUnitID, ATRACK_GENERIC);
+			using (TcpClient client = new TcpClient("127.0.0.1", 6000))
+			{
+				NetworkStream stream = client.GetStream();
+				stream.ReadTimeout = 20000;
+				// GPS, report and send time (seconds since 1970), 2.294481 E 48.858370 N, heading 270, report 1,
+				// odometer, HDOP, inputs 1, 36 km/h, outputs, analog, no driver ID, two temperatures, no text.
+				byte[] arrBody = new byte[] { 0x66, 0x84, 0x0A, 0x00, 0x66, 0x84, 0x0A, 0x00, 0x66, 0x84, 0x0A, 0x01,
+					0x00, 0x23, 0x02, 0xD1, 0x02, 0xE9, 0x85, 0x02, 0x01, 0x0E, 1, 0, 0, 0, 10, 0, 9, 1, 0, 36, 0, 0x09, 0xC4,
+					0, 0x07, 0xD0, 0x07, 0xD0, 0 };
+				byte[] arrReport = new byte[16 + arrBody.Length];
+				arrReport[0] = (byte)'@';
+				arrReport[1] = (byte)'P';
+				arrReport[5] = (byte)(arrReport.Length - 6);
+				arrReport[7] = 5;
+				Buffer.BlockCopy(Ack(strUnitID, 0), 2, arrReport, 8, 8);
+				Buffer.BlockCopy(arrBody, 0, arrReport, 16, arrBody.Length);
+				stream.Write(arrReport, 0, arrReport.Length);
+				Assert.Equal(Ack(strUnitID, 5), ConcoxDriverTests.Receive(stream, 12));
+				string strPoint = DriverGroup1.WaitForTrackPoint(48.858370, 2.294481);
+				Assert.NotNull(strPoint);
+				Assert.Equal("10 270", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading))"));
 			}
 		}
 
