@@ -9,6 +9,7 @@ namespace WelmeRel.Online.Tests
 	public class ConcoxDriverTests
 	{
 		private static readonly Guid CONCOX_GT06 = new Guid("{A60DD3C6-F472-48a0-BFF1-0865EA719052}");
+		private static readonly Guid CONCOX_GT02 = new Guid("{BD7FE85D-6B3A-49ec-966F-0C273DD9943F}");
 
 		/// <summary>Robustel's listeners install the same default port (8821): this run moves Concox's.</summary>
 		private const int PORT = 18821;
@@ -57,6 +58,61 @@ namespace WelmeRel.Online.Tests
 				Send(client.GetStream(), Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x99, 0x99, 0x99 }, 1));
 				DriverGroup1.AssertFailedLogin("Concox", "359710041999999");
 			}
+		}
+
+		/// <summary>
+		/// The other framings of 038: a GT02 (0x68 0x68, IMEI in every frame) heartbeat is answered and its position
+		/// report (0x10) stored; a GT frame whose CRC does not match is dropped unanswered.
+		/// </summary>
+		[Fact]
+		public void Gt02FramesAreHandledAndGtFrameWithBadCrcDropped()
+		{
+			DriverGroup1.Register("359710041234500", CONCOX_GT02);
+			DriverGroup1.MoveListener("WelmeRel.Concox.ConcoxTcpListener", PORT);
+			byte[] arrIMEI = new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x00 };
+			using (TcpClient client = new TcpClient("127.0.0.1", PORT))
+			{
+				NetworkStream stream = client.GetStream();
+				stream.ReadTimeout = 20000;
+				Send(stream, Gt02Frame(arrIMEI, 0x1A, new byte[0]));
+				Assert.Equal(new byte[] { 0x54, 0x68, 0x1A, 0x0D, 0x0A }, Receive(stream, 5));
+
+				// 2024-06-02 09:00:00, 30.5 N 120.25 E, 50 km/h, course 90, positioned, north, east.
+				int iLat = (int)(30.5 * 1800000), iLon = (int)(120.25 * 1800000);
+				Send(stream, Gt02Frame(arrIMEI, 0x10, new byte[] { 24, 6, 2, 9, 0, 0,
+					(byte)(iLat >> 24), (byte)(iLat >> 16), (byte)(iLat >> 8), (byte)iLat, (byte)(iLon >> 24), (byte)(iLon >> 16), (byte)(iLon >> 8), (byte)iLon,
+					50, 0, 90, 0, 0, 0, 0, 0, 0, 0x07 }));
+				string strPoint = DriverGroup1.WaitForTrackPoint(30.5, 120.25);
+				Assert.NotNull(strPoint);
+				Assert.Equal("14 90 1", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading), ' ', valid)"));
+			}
+
+			DriverGroup1.Register("359710041234511", CONCOX_GT06);
+			using (TcpClient client = new TcpClient("127.0.0.1", PORT))
+			{
+				NetworkStream stream = client.GetStream();
+				stream.ReadTimeout = 20000;
+				byte[] arrLogin = Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x11 }, 1);
+				arrLogin[arrLogin.Length - 3] ^= 0x01;
+				Send(stream, arrLogin);
+				Assert.False(client.Client.Poll(500000, SelectMode.SelectRead), "A frame with a bad CRC was answered");
+				Send(stream, Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x11 }, 2));
+				Assert.Equal(Frame(0x01, new byte[0], 2), Receive(stream, 10));
+			}
+		}
+
+		/// <summary>
+		/// A GT02 frame as ConcoxGT02Parser reads it: 0x68 0x68, length (from the power byte to the end of the
+		/// content), power, GSM signal, IMEI (8 BCD bytes), serial number, protocol number, content, CR LF.
+		/// </summary>
+		private static byte[] Gt02Frame(byte[] arrIMEI, byte bProtocol, byte[] arrContent)
+		{
+			List<byte> lst = new List<byte> { 0x68, 0x68, (byte)(arrContent.Length + 13), 0x06, 0x04 };
+			lst.AddRange(arrIMEI);
+			lst.AddRange(new byte[] { 0x00, 0x01, bProtocol });
+			lst.AddRange(arrContent);
+			lst.AddRange(new byte[] { 0x0D, 0x0A });
+			return lst.ToArray();
 		}
 
 		/// <summary>
