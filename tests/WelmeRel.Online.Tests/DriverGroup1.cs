@@ -63,6 +63,19 @@ namespace WelmeRel.Online.Tests
 				"WHERE r.track_info_id = {0} AND r.sequence_num = {1} AND n.name = '{2}' AND f.name = '{3}'", arrKey[0], arrKey[1], strNamespace, strField));
 		}
 
+		/// <summary>
+		/// The device fields of an installed definition (by its GUID) in the namespace, and how many of them its
+		/// default mapper maps to the server's field of the given name: "fields mapped".
+		/// </summary>
+		public static string InstalledDefinition(Guid guid, string strNamespace, string strOutField)
+		{
+			return Convert.ToString(GatewayFixture.Scalar(string.Format("SELECT CONCAT(COUNT(DISTINCT df.msg_field_id), ' ', COUNT(DISTINCT e.entry_id)) " +
+				"FROM device_def d JOIN msg_namespace n ON n.msg_ns_id = d.msg_ns_id JOIN device_def_field df ON df.dev_def_id = d.dev_def_id " +
+				"LEFT JOIN (msg_field_dictionary_entry e JOIN msg_field fo ON fo.msg_field_id = e.out_msg_field_id AND fo.name = '{2}') " +
+				"ON e.msg_field_dict_id = d.template_msg_field_dict_id AND e.in_msg_field_id = df.msg_field_id " +
+				"WHERE d.guid = '{0}' AND n.name = '{1}' AND n.protocol_id = '{1}'", guid, strNamespace, strOutField)));
+		}
+
 		/// <summary>Polls the query with short waits until it gives a value (at most 20 s); null if it never does.</summary>
 		public static object WaitFor(string strSql)
 		{
