@@ -34,7 +34,7 @@ namespace WelmeRel.Online.Tests
 				// (ignition), 54 km/h, outputs 0, analog 2500, no driver ID, temperatures 2000 (none), a text.
 				byte[] arrReport = Report(7, UNIT_ID, "20240702112233,20240702112233,20240702112234,121512345,25045678,90,2,1234,9,1,54,0,2500,,2000,2000,\"hello\"");
 				stream.Write(arrReport, 0, arrReport.Length);
-				Assert.Equal(Ack(UNIT_ID, 7), ConcoxDriverTests.Receive(stream, 12));
+				Assert.Equal(Ack(UNIT_ID, 7), DriverGroup1.Receive(stream, 12));
 
 				string strPoint = DriverGroup1.WaitForTrackPoint(25.045678, 121.512345);
 				Assert.NotNull(strPoint);
@@ -83,7 +83,7 @@ namespace WelmeRel.Online.Tests
 				Buffer.BlockCopy(Ack(strUnitID, 0), 2, arrReport, 8, 8);
 				Buffer.BlockCopy(arrBody, 0, arrReport, 16, arrBody.Length);
 				stream.Write(arrReport, 0, arrReport.Length);
-				Assert.Equal(Ack(strUnitID, 5), ConcoxDriverTests.Receive(stream, 12));
+				Assert.Equal(Ack(strUnitID, 5), DriverGroup1.Receive(stream, 12));
 				string strPoint = DriverGroup1.WaitForTrackPoint(48.858370, 2.294481);
 				Assert.NotNull(strPoint);
 				Assert.Equal("10 270", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading))"));
@@ -107,13 +107,13 @@ namespace WelmeRel.Online.Tests
 				stream.ReadTimeout = 20000;
 				byte[] arrKeepAlive = Ack(strUnitID, 1);
 				stream.Write(arrKeepAlive, 0, arrKeepAlive.Length);
-				Assert.Equal(arrKeepAlive, ConcoxDriverTests.Receive(stream, 12));
+				Assert.Equal(arrKeepAlive, DriverGroup1.Receive(stream, 12));
 
 				DriverGroup1.SendCommand(dev, "_TakePicture");
-				Assert.Equal("AT$GCAM=3\r\n", Encoding.ASCII.GetString(ConcoxDriverTests.Receive(stream, 11)));
+				Assert.Equal("AT$GCAM=3\r\n", Encoding.ASCII.GetString(DriverGroup1.Receive(stream, 11)));
 				byte[] arrReport = Report(2, strUnitID, "20240702120000,20240702120000,20240702120001,121512345,25045678,90,26,0,9,0,0,0,0,,2000,2000,\"\"");
 				stream.Write(arrReport, 0, arrReport.Length);
-				Assert.Equal(Ack(strUnitID, 2), ConcoxDriverTests.Receive(stream, 12));
+				Assert.Equal(Ack(strUnitID, 2), DriverGroup1.Receive(stream, 12));
 
 				// @R, CRC, length (what follows the first 6 bytes), sequence, unit ID, RTC (seconds since 1970), package
 				// index and count, data length, data.
@@ -127,13 +127,13 @@ namespace WelmeRel.Online.Tests
 					Buffer.BlockCopy(Ack(strUnitID, 0), 2, arrPicture, 8, 8);
 					Buffer.BlockCopy(new byte[] { 0x66, 0x84, 0x0A, 0x00, (byte)i, 2, 0, 3, (byte)i, 0xD8, 0xFF }, 0, arrPicture, 16, 11);
 					stream.Write(arrPicture, 0, arrPicture.Length);
-					Assert.Equal(Ack(strUnitID, 10 + i), ConcoxDriverTests.Receive(stream, 12));
+					Assert.Equal(Ack(strUnitID, 10 + i), DriverGroup1.Receive(stream, 12));
 				}
 				Assert.Equal("2 2", Convert.ToString(DriverGroup1.WaitFor("SELECT CONCAT(p.received_packages, ' ', COUNT(d.camera_picture_data_id)) FROM camera_picture p " +
 					"JOIN camera_picture_data d ON d.camera_picture_id = p.camera_picture_id WHERE p.device_id = " + dev.ID + " AND p.received_packages = 2 GROUP BY p.camera_picture_id")));
 
 				DriverGroup1.SendCommand(dev, "_GetCrashData");
-				Assert.Equal("AT$GDAT\r\n", Encoding.ASCII.GetString(ConcoxDriverTests.Receive(stream, 9)));
+				Assert.Equal("AT$GDAT\r\n", Encoding.ASCII.GetString(DriverGroup1.Receive(stream, 9)));
 				// Eight packets of report 14: field 22 the packet number, field 23 fifty samples of x, y, z (signed
 				// 16-bit hex, thousandths of g).
 				for (int i = 0; i < 8; i++)
@@ -141,7 +141,7 @@ namespace WelmeRel.Online.Tests
 					byte[] arrCrash = Encoding.ASCII.GetBytes("@P,0000,700," + (20 + i) + "," + strUnitID + ",20240702120500,20240702120500,20240702120501,121512345,25045678,90,14,0,9,0,0,0,0,,2000,2000,\"\"," + i + "," +
 						new StringBuilder().Insert(0, "03E8FC180000", 50) + "\r\n");
 					stream.Write(arrCrash, 0, arrCrash.Length);
-					Assert.Equal(Ack(strUnitID, 20 + i), ConcoxDriverTests.Receive(stream, 12));
+					Assert.Equal(Ack(strUnitID, 20 + i), DriverGroup1.Receive(stream, 12));
 				}
 				Assert.Equal("1 400 1 -1", Convert.ToString(DriverGroup1.WaitFor("SELECT CONCAT(c.status, ' ', COUNT(*), ' ', MAX(i.x), ' ', MIN(i.y)) FROM crash c " +
 					"JOIN crash_data_item i ON i.crash_id = c.crash_id WHERE c.user_id = " + DeviceUser.User.ID + " AND c.crash_time_stamp = '2024-07-02 12:05:00' GROUP BY c.crash_id")));
@@ -152,7 +152,7 @@ namespace WelmeRel.Online.Tests
 		/// A text report as ATrackParser checks it: the length counts from the comma before the sequence number to the
 		/// end, the CRC-16 (polynomial 0xA001, start 0) from the comma before the length to the end.
 		/// </summary>
-		internal static byte[] Report(int iSeq, string strUnitID, string strFields)
+		private static byte[] Report(int iSeq, string strUnitID, string strFields)
 		{
 			string strData = "," + iSeq + "," + strUnitID + "," + strFields + "\r\n";
 			string strTail = "," + strData.Length + strData;
@@ -168,7 +168,7 @@ namespace WelmeRel.Online.Tests
 			return Encoding.ASCII.GetBytes("@P," + iCrc.ToString("X4", CultureInfo.InvariantCulture) + strTail);
 		}
 
-		internal static byte[] Ack(string strUnitID, int iSeq)
+		private static byte[] Ack(string strUnitID, int iSeq)
 		{
 			byte[] arrAck = new byte[12];
 			arrAck[0] = 0xFE;

@@ -32,19 +32,19 @@ namespace WelmeRel.Online.Tests
 			{
 				NetworkStream stream = client.GetStream();
 				stream.ReadTimeout = 20000;
-				Send(stream, Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x67 }, 1));
-				Assert.Equal(Frame(0x01, new byte[0], 1), Receive(stream, 10));
+				DriverGroup1.Send(stream, Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x67 }, 1));
+				Assert.Equal(Frame(0x01, new byte[0], 1), DriverGroup1.Receive(stream, 10));
 
 				// 2024-06-01 08:30:15, 9 satellites, 41.123456 N 2.123456 W, 36 km/h, course 200, positioned;
 				// cell 214/7/0x1234/0x00ABCD; ignition on, alarm code 4 (SOS); voltage 6, GSM 4, alarm byte SOS, language.
 				int iLat = (int)Math.Round(41.123456 * 1800000), iLon = (int)Math.Round(2.123456 * 1800000);
-				Send(stream, Frame(0x16, new byte[] {
+				DriverGroup1.Send(stream, Frame(0x16, new byte[] {
 					24, 6, 1, 8, 30, 15,
 					0xC9, (byte)(iLat >> 24), (byte)(iLat >> 16), (byte)(iLat >> 8), (byte)iLat, (byte)(iLon >> 24), (byte)(iLon >> 16), (byte)(iLon >> 8), (byte)iLon,
 					36, 0x1C, 200,
 					0x09, 0x00, 214, 7, 0x12, 0x34, 0x00, 0xAB, 0xCD,
 					0x22, 6, 4, 0x01, 0x02 }, 2));
-				Assert.Equal(Frame(0x16, new byte[0], 2), Receive(stream, 10));
+				Assert.Equal(Frame(0x16, new byte[0], 2), DriverGroup1.Receive(stream, 10));
 
 				string strPoint = DriverGroup1.WaitForTrackPoint(41.123456, -2.123456);
 				Assert.NotNull(strPoint);
@@ -55,7 +55,7 @@ namespace WelmeRel.Online.Tests
 
 			using (TcpClient client = new TcpClient("127.0.0.1", PORT))
 			{
-				Send(client.GetStream(), Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x99, 0x99, 0x99 }, 1));
+				DriverGroup1.Send(client.GetStream(), Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x99, 0x99, 0x99 }, 1));
 				DriverGroup1.AssertFailedLogin("Concox", "359710041999999");
 			}
 		}
@@ -74,12 +74,12 @@ namespace WelmeRel.Online.Tests
 			{
 				NetworkStream stream = client.GetStream();
 				stream.ReadTimeout = 20000;
-				Send(stream, Gt02Frame(arrIMEI, 0x1A, new byte[0]));
-				Assert.Equal(new byte[] { 0x54, 0x68, 0x1A, 0x0D, 0x0A }, Receive(stream, 5));
+				DriverGroup1.Send(stream, Gt02Frame(arrIMEI, 0x1A, new byte[0]));
+				Assert.Equal(new byte[] { 0x54, 0x68, 0x1A, 0x0D, 0x0A }, DriverGroup1.Receive(stream, 5));
 
 				// 2024-06-02 09:00:00, 30.5 N 120.25 E, 50 km/h, course 90, positioned, north, east.
 				int iLat = (int)(30.5 * 1800000), iLon = (int)(120.25 * 1800000);
-				Send(stream, Gt02Frame(arrIMEI, 0x10, new byte[] { 24, 6, 2, 9, 0, 0,
+				DriverGroup1.Send(stream, Gt02Frame(arrIMEI, 0x10, new byte[] { 24, 6, 2, 9, 0, 0,
 					(byte)(iLat >> 24), (byte)(iLat >> 16), (byte)(iLat >> 8), (byte)iLat, (byte)(iLon >> 24), (byte)(iLon >> 16), (byte)(iLon >> 8), (byte)iLon,
 					50, 0, 90, 0, 0, 0, 0, 0, 0, 0x07 }));
 				string strPoint = DriverGroup1.WaitForTrackPoint(30.5, 120.25);
@@ -94,10 +94,10 @@ namespace WelmeRel.Online.Tests
 				stream.ReadTimeout = 20000;
 				byte[] arrLogin = Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x11 }, 1);
 				arrLogin[arrLogin.Length - 3] ^= 0x01;
-				Send(stream, arrLogin);
+				DriverGroup1.Send(stream, arrLogin);
 				Assert.False(client.Client.Poll(500000, SelectMode.SelectRead), "A frame with a bad CRC was answered");
-				Send(stream, Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x11 }, 2));
-				Assert.Equal(Frame(0x01, new byte[0], 2), Receive(stream, 10));
+				DriverGroup1.Send(stream, Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x11 }, 2));
+				Assert.Equal(Frame(0x01, new byte[0], 2), DriverGroup1.Receive(stream, 10));
 			}
 		}
 
@@ -119,7 +119,7 @@ namespace WelmeRel.Online.Tests
 		/// A GT frame as ConcoxGTParser reads it: 0x78 0x78, length (protocol number to CRC), protocol number, content,
 		/// serial number, CRC-ITU over length to serial, CR LF. Without content it is the server's answer.
 		/// </summary>
-		internal static byte[] Frame(byte bProtocol, byte[] arrContent, int iSerial)
+		private static byte[] Frame(byte bProtocol, byte[] arrContent, int iSerial)
 		{
 			List<byte> lst = new List<byte> { 0x78, 0x78, (byte)(arrContent.Length + 5), bProtocol };
 			lst.AddRange(arrContent);
@@ -137,24 +137,6 @@ namespace WelmeRel.Online.Tests
 			iCrc ^= 0xFFFF;
 			lst.AddRange(new byte[] { (byte)(iCrc >> 8), (byte)iCrc, 0x0D, 0x0A });
 			return lst.ToArray();
-		}
-
-		internal static void Send(NetworkStream stream, byte[] arrData)
-		{
-			stream.Write(arrData, 0, arrData.Length);
-		}
-
-		internal static byte[] Receive(NetworkStream stream, int iLength)
-		{
-			byte[] arrData = new byte[iLength];
-			int iRead = 0;
-			while (iRead < iLength)
-			{
-				int i = stream.Read(arrData, iRead, iLength - iRead);
-				Assert.True(i > 0, "The server closed the connection");
-				iRead += i;
-			}
-			return arrData;
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Net.Sockets;
 using System.Threading;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Message;
@@ -125,6 +126,24 @@ namespace WelmeRel.Online.Tests
 			{
 				client.Disconnect();
 			}
+		}
+
+		public static void Send(NetworkStream stream, byte[] arrData)
+		{
+			stream.Write(arrData, 0, arrData.Length);
+		}
+
+		public static byte[] Receive(NetworkStream stream, int iLength)
+		{
+			byte[] arrData = new byte[iLength];
+			int iRead = 0;
+			while (iRead < iLength)
+			{
+				int i = stream.Read(arrData, iRead, iLength - iRead);
+				Assert.True(i > 0, "The server closed the connection");
+				iRead += i;
+			}
+			return arrData;
 		}
 
 		public static void AssertFailedLogin(string strProtocol, string strID)

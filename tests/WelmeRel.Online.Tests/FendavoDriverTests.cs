@@ -28,14 +28,7 @@ namespace WelmeRel.Online.Tests
 				stream.ReadTimeout = 20000;
 				byte[] arrLogin = Packet(0xB1, 12, 34, 56, 78, new byte[0]);
 				stream.Write(arrLogin, 0, arrLogin.Length);
-				byte[] arrAck = new byte[10];
-				int iRead = 0;
-				while (iRead < arrAck.Length)
-				{
-					int i = stream.Read(arrAck, iRead, arrAck.Length - iRead);
-					Assert.True(i > 0, "The server closed the connection");
-					iRead += i;
-				}
+				byte[] arrAck = DriverGroup1.Receive(stream, 10);
 				Assert.Equal(new byte[] { 0x29, 0x29, 0x21, 0x00, 0x05, arrLogin[arrLogin.Length - 2], 0xB1, 0x06 }, new List<byte>(arrAck).GetRange(0, 8).ToArray());
 
 				// 2024-05-17 10:20:30, 22°30.500' S, 114°07.250' E, 60 km/h, heading 270; ACC on (bit clear), SOS on.
