@@ -1,0 +1,39 @@
+using System;
+using System.Globalization;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class SanavDriverTests
+	{
+		public SanavDriverTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// A Sanav GC-101 sends its report (IMEI, the RMC sentence, then the status fields after its checksum: event,
+		/// battery millivolts and an acknowledge request) to the Sanav TCP listener (1337): it is logged in by the IMEI,
+		/// answered "@PCack,IMEI,0012", and the position is stored with the low battery event its definition maps.
+		/// </summary>
+		[Fact]
+		public void ReportOverTcpIsStoredAndAcknowledged()
+		{
+			Group2Devices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076000");
+			DateTime dtNow = DateTime.UtcNow;
+			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5928.9600,N,01804.5600,E,0.00,90.0," +
+				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
+			using (TcpClient client = new TcpClient("127.0.0.1", 1337))
+			{
+				NetworkStream stream = client.GetStream();
+				byte[] arrData = Encoding.ASCII.GetBytes("356000000076000," + strRmc + "*" + Group2Devices.Checksum(strRmc) + ",LP,3700mV,ACK0012\r\n");
+				stream.Write(arrData, 0, arrData.Length);
+				Assert.Equal("@PCack,356000000076000,0012\r\n", Group2Devices.ReadUntil(stream, "\r\n"));
+			}
+			string strPoint = Group2Devices.WaitForPosition(59.4827, 18.0760);
+			Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
+		}
+	}
+}
