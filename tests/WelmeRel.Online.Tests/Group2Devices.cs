@@ -98,7 +98,25 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// Reads from the stream until the text holds the expected part (or the read times out).
+		/// Waits for the device's queued command to be delivered (the device answered it as the command expects).
+		/// </summary>
+		public static void WaitForCommandDelivered(int iDeviceID, string strCommand)
+		{
+			string strSql = "SELECT COUNT(*) FROM cmd_queue_item WHERE client_device_id = ? AND gate_command_name = ? AND delivery_status = 2";
+			for (int i = 0; i < 100 && Convert.ToInt64(Scalar(strSql, iDeviceID, strCommand)) == 0; i++)
+			{
+				Thread.Sleep(100);
+			}
+			Assert.Equal(1L, Convert.ToInt64(Scalar(strSql, iDeviceID, strCommand)));
+		}
+
+		/// <summary>
+		/// One character a byte, so binary frames read as text come back unchanged.
+		/// </summary>
+		public static readonly System.Text.Encoding Latin1 = System.Text.Encoding.GetEncoding(28591);
+
+		/// <summary>
+		/// Reads from the stream until the text (Latin1) holds the expected part (or the read times out).
 		/// </summary>
 		public static string ReadUntil(NetworkStream stream, string strExpected)
 		{
@@ -109,7 +127,7 @@ namespace WelmeRel.Online.Tests
 			{
 				int iRead = stream.Read(arrBuffer, 0, arrBuffer.Length);
 				Assert.True(iRead > 0, "The server closed the connection after: " + strRead);
-				strRead += System.Text.Encoding.ASCII.GetString(arrBuffer, 0, iRead);
+				strRead += Latin1.GetString(arrBuffer, 0, iRead);
 			}
 			return strRead;
 		}
@@ -139,6 +157,18 @@ namespace WelmeRel.Online.Tests
 					return oResult == DBNull.Value ? null : oResult;
 				}
 			}
+		}
+	}
+
+	/// <summary>
+	/// A command routed to a device, built as the program's own command builders build theirs.
+	/// </summary>
+	internal class Group2DeviceCmd : FRCMD
+	{
+		public Group2DeviceCmd(int iDeviceID, string strTransport, string strCommand, params string[] arrParams)
+			: base(null, strCommand, arrParams)
+		{
+			SetRoute(new ROUTE("device", iDeviceID.ToString(System.Globalization.CultureInfo.InvariantCulture), strTransport));
 		}
 	}
 }

@@ -1,0 +1,121 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using WelmeRel.Jalneria;
+using WelmeRel.Online.Directory;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class JalneriaDriverTests
+	{
+		private const string IMEI = "356000000054007";
+
+		public JalneriaDriverTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// A Meitrack MVT600 sends a generation-two AAA report with the low battery event (17) to the Jalneria TCP
+		/// listener (8500): it is logged in by its IMEI and the position is stored with the low battery flag its
+		/// definition maps. A chat text (006's _SendChatText) queued for it arrives as "@@A..,IMEI,C13,0,E,text*hh";
+		/// the device's "C13,OK" completes it.
+		/// </summary>
+		[Fact]
+		public void Mvt600ReportStoredAndChatTextSent()
+		{
+			Device device = Group2Devices.Register("WelmeRel.Jalneria.MVT600DeviceDefinition", IMEI);
+			string strTime = DateTime.UtcNow.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
+			using (TcpClient client = new TcpClient("127.0.0.1", 8500))
+			{
+				NetworkStream stream = client.GetStream();
+				Send(stream, "AAA,17,59.495000,18.095000," + strTime + ",A,8,20,36,90,1.0,50,1000,500,240|1|0A1B|00C2,0000,000|000|000|2A0|4E0");
+				string strPoint = Group2Devices.WaitForPosition(59.4950, 18.0950);
+				Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
+
+				Group2Devices.Queue(new Group2DeviceCmd(device.ID, "tcp", "_SendChatText", "Hello"));
+				string strCommand = Frame("@@", "C13,0,E,Hello");
+				Assert.EndsWith(strCommand, Group2Devices.ReadUntil(stream, strCommand));
+				Send(stream, "C13,OK");
+				Group2Devices.WaitForCommandDelivered(device.ID, "_SendChatText");
+			}
+		}
+
+		/// <summary>
+		/// A VT310 (legacy protocol: "$$" frames of length, BCD ID, command, data and CRC-CCITT, built here with the
+		/// driver's own JalneriaTcpBuilder) logs in (0x5000, answered by the 0x4000 acknowledge) and sends a position
+		/// report (0x9955, RMC text with its status fields): the position is stored. A _ReadLog queued for it arrives as
+		/// an "@@" frame of command 0x9016; its logged-data reply with no waypoints left completes it.
+		/// </summary>
+		[Fact]
+		public void LegacyLoginReportAndReadLog()
+		{
+			const string ID = "35600000005460";
+			Device device = Group2Devices.Register("WelmeRel.Jalneria.VT310DeviceDefinition", ID);
+			DateTime dtNow = DateTime.UtcNow;
+			string strRmc = dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A,5930.3000,N,01806.3000,E,0.00,90," +
+				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,*00|1.0|50|0000|0100,0200||14|000003E8";
+			using (TcpClient client = new TcpClient("127.0.0.1", 8500))
+			{
+				NetworkStream stream = client.GetStream();
+				SendLegacy(stream, ID, 0x5000, new byte[0]);
+				byte[] arrAck = Legacy("@@", ID, 0x4000, new byte[] { 1 });
+				Assert.Equal(arrAck, Group2Devices.Latin1.GetBytes(Group2Devices.ReadUntil(stream, "\r\n")));
+				SendLegacy(stream, ID, 0x9955, Encoding.ASCII.GetBytes(strRmc));
+				Group2Devices.WaitForPosition(59.5050, 18.1050);
+
+				Group2Devices.Queue(new Group2DeviceCmd(device.ID, "tcp", "_ReadLog"));
+				byte[] arrRequest = Group2Devices.Latin1.GetBytes(Group2Devices.ReadUntil(stream, "\r\n"));
+				Assert.Equal(Legacy("@@", ID, 0x9016, new byte[0]).Length + 4, arrRequest.Length);
+				Assert.Equal(new byte[] { (byte)'@', (byte)'@', 0x00, 0x15, 0x35, 0x60, 0x00, 0x00, 0x00, 0x54, 0x60, 0x90, 0x16 }, arrRequest.Take(13).ToArray());
+				byte[] arrLogged = new byte[] { 0x2A, 0x00, 0x00, 0x00, 0x00, 0x00 }.Concat(Encoding.ASCII.GetBytes(strRmc)).ToArray();
+				SendLegacy(stream, ID, 0x9016, arrLogged);
+				Group2Devices.WaitForCommandDelivered(device.ID, "_ReadLog");
+			}
+		}
+
+		private static void SendLegacy(NetworkStream stream, string strID, int iCommand, byte[] arrData)
+		{
+			byte[] arrFrame = Legacy("$$", strID, iCommand, arrData);
+			stream.Write(arrFrame, 0, arrFrame.Length);
+		}
+
+		private static byte[] Legacy(string strPrefix, string strID, int iCommand, byte[] arrData)
+		{
+			JalneriaTcpBuilder builder = new JalneriaTcpBuilder();
+			builder.SetPrefix(strPrefix);
+			builder.SetID(strID);
+			builder.SetCommand(iCommand);
+			foreach (byte b in arrData)
+			{
+				builder.AddData(b);
+			}
+			return builder.ToByteArray();
+		}
+
+		private static void Send(NetworkStream stream, string strData)
+		{
+			byte[] arrData = Encoding.ASCII.GetBytes(Frame("$$", strData));
+			stream.Write(arrData, 0, arrData.Length);
+		}
+
+		/// <summary>
+		/// "$$" (from the device) or "@@" (to it), package flag A, the length from the first comma to the final LF,
+		/// ",IMEI,", the data, '*', the low byte of the sum of all bytes up to '*' in hex, CR LF.
+		/// </summary>
+		private static string Frame(string strStart, string strData)
+		{
+			string strBody = "," + IMEI + "," + strData + "*";
+			string strFrame = strStart + "A" + (strBody.Length + 4).ToString(CultureInfo.InvariantCulture) + strBody;
+			int iSum = 0;
+			foreach (char c in strFrame)
+			{
+				iSum += c;
+			}
+			return strFrame + (iSum & 0xFF).ToString("X2") + "\r\n";
+		}
+	}
+}
