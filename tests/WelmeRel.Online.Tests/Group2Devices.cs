@@ -4,6 +4,7 @@ using System.Data.Odbc;
 using System.Net.Sockets;
 using System.Threading;
 using Privitix.DAO;
+using Privitix.Message;
 using Privitix.Directory;
 using Privitix.Nmea;
 using WelmeRel.Client;
@@ -23,12 +24,21 @@ namespace WelmeRel.Online.Tests
 	{
 		public static Device Register(string strDefinitionType, string strIMEI)
 		{
+			return Register(strDefinitionType, strIMEI, null);
+		}
+
+		/// <summary>
+		/// A device with a phone number too: commands to it and its reports go by SMS.
+		/// </summary>
+		public static Device Register(string strDefinitionType, string strIMEI, string strMSISDN)
+		{
 			int iDefID = Convert.ToInt32(Scalar("SELECT dev_def_id FROM device_def WHERE bo_type = ?", strDefinitionType));
 			DeviceDefinition devDef = (DeviceDefinition)BOItem.CreateBoItem("device_def", "dev_def_id", iDefID);
 			Device dev = new Device();
 			dev.DeviceOwnerID = DeviceUser.User.ID;
 			dev.DeviceName = strDefinitionType.Substring(strDefinitionType.LastIndexOf('.') + 1) + " " + strIMEI;
 			dev.IMEI = strIMEI;
+			dev.MSISDN = MSISDN.Parse(strMSISDN);
 			dev.ProtocolID = devDef.ProtocolIDWrapper;
 			dev.DeviceDefinitionID = iDefID;
 			using (AutoTransaction trans = new AutoTransaction())

@@ -35,5 +35,25 @@ namespace WelmeRel.Online.Tests
 			string strPoint = Group2Devices.WaitForPosition(59.4770, 18.0770);
 			Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "SOS"));
 		}
+	
+		/// <summary>
+		/// A GL200 with a phone number gets _PollPosition by SMS (the SMS route through the proxy provider) as
+		/// "AT+GTRTO=password,1,time"; its SMS reply, a GTRTL report, comes in through the same route, is stored and
+		/// completes the command.
+		/// </summary>
+		[Fact]
+		public void PollPositionBySmsAndReplyBySms()
+		{
+			Group2SmsProxy.Start();
+			WelmeRel.Online.Directory.Device device = Group2Devices.Register("WelmeRel.LanmeRa.GL200DeviceDefinition", "356000000077201", "+46700077201");
+			Group2Devices.Queue(new Group2DeviceCmd(device.ID, "sms", "_PollPosition"));
+			string strSms = Group2SmsProxy.NextSentTo("+46700077201");
+			Assert.StartsWith("AT+GTRTO=" + ((WelmeRel.LanmeRa.LanmeRaDeviceDefinition)device.DeviceDefinition).DefaultDevicePassword + ",1,", strSms);
+
+			string strTime = DateTime.UtcNow.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+			Group2SmsProxy.FromDevice("+46700077201", "+RESP:GTRTL,02010B,356000000077201,,0,0,1,1,4.3,92,70.0,18.0771,59.4771," + strTime + ",0240,0001,0A1B,00C2,00," + strTime + ",0013$");
+			Group2Devices.WaitForPosition(59.4771, 18.0771);
+			Group2Devices.WaitForCommandDelivered(device.ID, "_PollPosition");
+		}
 	}
 }
