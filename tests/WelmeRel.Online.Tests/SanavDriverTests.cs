@@ -35,5 +35,26 @@ namespace WelmeRel.Online.Tests
 			string strPoint = Group2Devices.WaitForPosition(59.4827, 18.0760);
 			Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
 		}
+	
+		/// <summary>
+		/// _PollPosition for a GC-101 goes by SMS as the control message "#username,password,POLL*" (the defaults of
+		/// the owner's Sanav settings); the device's SMS reply (the RMC sentence with the POLL event) is stored and
+		/// completes the command.
+		/// </summary>
+		[Fact]
+		public void PollPositionBySmsAndReplyBySms()
+		{
+			Group2SmsProxy.Start();
+			WelmeRel.Online.Directory.Device device = Group2Devices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076018", "+46700076001");
+			Group2Devices.Queue(new Group2DeviceCmd(device.ID, "sms", "_PollPosition"));
+			Assert.Equal("#username,0000,POLL*", Group2SmsProxy.NextSentTo("+46700076001"));
+
+			DateTime dtNow = DateTime.UtcNow;
+			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5929.0200,N,01804.6200,E,0.00,90.0," +
+				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
+			Group2SmsProxy.FromDevice("+46700076001", strRmc + "*" + Group2Devices.Checksum(strRmc) + ",POLL");
+			Group2Devices.WaitForPosition(59.4837, 18.0770);
+			Group2Devices.WaitForCommandDelivered(device.ID, "_PollPosition");
+		}
 	}
 }
