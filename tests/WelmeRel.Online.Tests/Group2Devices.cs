@@ -67,6 +67,20 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
+		/// Waits for the device's stored last position to be the position (4 decimals); a point without fields to save
+		/// may be left out of the owner's track by its recorder's filter, the device keeps it.
+		/// </summary>
+		public static void WaitForDevicePosition(Device device, double dLat, double dLon)
+		{
+			string strSql = "SELECT COUNT(*) FROM device WHERE device_id = ? AND ROUND(latitude, 4) = ? AND ROUND(longitude, 4) = ?";
+			for (int i = 0; i < 100 && Convert.ToInt64(Scalar(strSql, device.ID, dLat, dLon)) == 0; i++)
+			{
+				Thread.Sleep(100);
+			}
+			Assert.Equal(1L, Convert.ToInt64(Scalar(strSql, device.ID, dLat, dLon)));
+		}
+
+		/// <summary>
 		/// The value stored with the track point for the field of the namespace (data_double, data_bool or data_text).
 		/// </summary>
 		public static object Field(string strPointKey, string strNamespace, string strField)

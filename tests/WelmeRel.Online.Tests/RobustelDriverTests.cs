@@ -21,8 +21,8 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// The Robustel TCP listener, installed on Concox's default port 8821, is moved to a port of its own as the
 		/// SiteAdmin listeners page does it (stop, update the listener row, start). A Robustel device names itself
-		/// ($PRBID) and forwards an RMC sentence: the position is stored. An unknown ID is refused and recorded as a
-		/// failed login.
+		/// ($PRBID) and forwards an RMC sentence: the position is stored as the device's position. An unknown ID is
+		/// refused and recorded as a failed login.
 		/// </summary>
 		[Fact]
 		public void DeviceNamedByPrbidForwardsRmc()
@@ -32,7 +32,7 @@ namespace WelmeRel.Online.Tests
 			Group2Devices.Queue(new FRCMD(null, "_StopListener", iListenerID.ToString(CultureInfo.InvariantCulture)));
 			Group2Devices.Queue(new UpdateListenerCmdBuilder(new NmeaListenerBag(iListenerID, false, "0.0.0.0", ROBUSTEL_TCP_PORT, 0, null)));
 			Group2Devices.Queue(new StartListenerCmdBuilder(iListenerID));
-			Group2Devices.Register("WelmeRel.Robustel.RobustelDeviceDefinition", "RB075001");
+			WelmeRel.Online.Directory.Device device = Group2Devices.Register("WelmeRel.Robustel.RobustelDeviceDefinition", "RB075001");
 
 			DateTime dtNow = DateTime.UtcNow;
 			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5928.9000,N,01804.5000,E,10.0,90.0," +
@@ -42,7 +42,7 @@ namespace WelmeRel.Online.Tests
 				byte[] arrData = Encoding.ASCII.GetBytes("$PRBID,RB075001*" + Group2Devices.Checksum("$PRBID,RB075001") + "\r\n" +
 					strRmc + "*" + Group2Devices.Checksum(strRmc) + "\r\n");
 				client.GetStream().Write(arrData, 0, arrData.Length);
-				Group2Devices.WaitForPosition(59.4817, 18.0750);
+				Group2Devices.WaitForDevicePosition(device, 59.4817, 18.0750);
 			}
 			using (TcpClient client = new TcpClient("127.0.0.1", ROBUSTEL_TCP_PORT))
 			{
