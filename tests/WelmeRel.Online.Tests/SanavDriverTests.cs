@@ -16,10 +16,11 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// A Sanav GC-101 sends its report (IMEI, the RMC sentence, then the status fields after its checksum: event,
 		/// battery millivolts and an acknowledge request) to the Sanav TCP listener (1337): it is logged in by the IMEI,
-		/// answered "@PCack,IMEI,0012", and the position is stored with the low battery event its definition maps.
+		/// answered "@PCack,IMEI,0012", and the position is stored with the low battery event its definition maps; the
+		/// same over UDP.
 		/// </summary>
 		[Fact]
-		public void ReportOverTcpIsStoredAndAcknowledged()
+		public void ReportOverTcpAndUdpIsStoredAndAcknowledged()
 		{
 			Group2Devices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076000");
 			DateTime dtNow = DateTime.UtcNow;
@@ -34,6 +35,21 @@ namespace WelmeRel.Online.Tests
 			}
 			string strPoint = Group2Devices.WaitForPosition(59.4827, 18.0760);
 			Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
+
+			// The same report as one datagram to the Sanav UDP listener (pooled by the IMEI it carries): the
+			// acknowledge goes back as a datagram.
+			dtNow = dtNow.AddSeconds(1);
+			strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5929.5600,N,01804.5600,E,0.00,90.0," +
+				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
+			using (UdpClient client = new UdpClient())
+			{
+				client.Client.ReceiveTimeout = 10000;
+				byte[] arrData = Encoding.ASCII.GetBytes("356000000076000," + strRmc + "*" + Group2Devices.Checksum(strRmc) + ",LP,3700mV,ACK0013\r\n");
+				client.Send(arrData, arrData.Length, "127.0.0.1", 1337);
+				System.Net.IPEndPoint ep = null;
+				Assert.Equal("@PCack,356000000076000,0013\r\n", Encoding.ASCII.GetString(client.Receive(ref ep)));
+			}
+			Group2Devices.WaitForPosition(59.4927, 18.0760);
 		}
 	
 		/// <summary>
