@@ -60,6 +60,24 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
+		/// A Holux Tracker007 reports over HTTP: the Holux HTTP listener (8008, path /Holux/) reads the report from the
+		/// query parameter DATA; the position is stored with the low battery event its definition maps.
+		/// </summary>
+		[Fact]
+		public void EventReportOverHttpIsStored()
+		{
+			Group2Devices.Register("WelmeRel.Holux.Track007DeviceDefinition", "356000000048003");
+			string strTime = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
+			string strReport = "$356000000048003,LB," + strTime + ",59.4831,18.0483,0,0,A,6,10,60,Tracker007";
+			using (System.Net.WebClient client = new System.Net.WebClient())
+			{
+				client.DownloadString("http://127.0.0.1:8008/Holux/?DATA=" + Uri.EscapeDataString(strReport + "*" + Group2Devices.Checksum(strReport)));
+			}
+			string strPoint = Group2Devices.WaitForPosition(59.4831, 18.0483);
+			Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
+		}
+
+		/// <summary>
 		/// One low battery record (event 1, valid fix with 7 satellites, now, latitude in millionths of a degree,
 		/// longitude 18.0481, 36 km/h, heading 90, battery 80, GSM 60) of device 356000000048002.
 		/// </summary>
