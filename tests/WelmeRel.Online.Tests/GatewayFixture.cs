@@ -1,12 +1,17 @@
 using System;
 using System.Configuration;
 using System.Data.Odbc;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using Privitix.Configuration;
 using Privitix.Directory;
 using Privitix.Install.DB;
+using Privitix.Nmea;
+using WelmeRel.Client;
 using WelmeRel.Online;
+using WelmeRel.Online.Net;
+using WelmeRel.Online.Net.Command;
 using Xunit;
 
 namespace WelmeRel.Online.Tests
@@ -44,6 +49,46 @@ namespace WelmeRel.Online.Tests
 			for (int i = 0; i < 240 && !Application.IsStarted; i++)
 			{
 				Thread.Sleep(500);
+			}
+			m_MoveListeners(ROBUSTEL_PORT, "WelmeRel.Robustel.RobustelTcpListener", "WelmeRel.Robustel.RobustelUdpListener");
+		}
+
+		/// <summary>
+		/// Robustel's TCP and UDP listeners install on Concox's default port 8821; the run gives them a port of their own
+		/// through their listener rows, as SiteAdmin's listeners page does it (stop, update the row, start).
+		/// </summary>
+		public const int ROBUSTEL_PORT = 8831;
+
+		private static void m_MoveListeners(int iPort, params string[] arrTypeNames)
+		{
+			WelmeRelClientCmd client = new WelmeRelClientCmd("127.0.0.1", 30175);
+			client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+			try
+			{
+				foreach (string strTypeName in arrTypeNames)
+				{
+					int iListenerID = m_ListenerID(strTypeName);
+					client.CmdToServer(new FRCMD(null, "_StopListener", iListenerID.ToString(CultureInfo.InvariantCulture)));
+					client.CmdToServer(new UpdateListenerCmdBuilder(new NmeaListenerBag(iListenerID, false, "0.0.0.0", iPort, 0, null)));
+					client.CmdToServer(new StartListenerCmdBuilder(iListenerID));
+				}
+			}
+			finally
+			{
+				client.Disconnect();
+			}
+		}
+
+		private static int m_ListenerID(string strTypeName)
+		{
+			using (OdbcConnection conn = new OdbcConnection(ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString))
+			{
+				conn.Open();
+				using (OdbcCommand cmd = new OdbcCommand("SELECT l.listener_id FROM listener l JOIN loadable_type t ON t.type_id = l.type_id WHERE t.type_name = ?", conn))
+				{
+					cmd.Parameters.AddWithValue("p0", strTypeName);
+					return Convert.ToInt32(cmd.ExecuteScalar());
+				}
 			}
 		}
 
