@@ -22,7 +22,7 @@ namespace WelmeRel.Online.Tests
 		/// A Meitrack MVT600 sends a generation-two AAA report with the low battery event (17) to the Jalneria TCP
 		/// listener (8500): it is logged in by its IMEI and the position is stored with the low battery flag its
 		/// definition maps. A chat text (006's _SendChatText) queued for it arrives as "@@A..,IMEI,C13,0,E,text*hh";
-		/// the device's "C13,OK" completes it.
+		/// the device's "C13,OK" completes it. A report over UDP is stored too.
 		/// </summary>
 		[Fact]
 		public void Mvt600ReportStoredAndChatTextSent()
@@ -41,6 +41,14 @@ namespace WelmeRel.Online.Tests
 				Assert.EndsWith(strCommand, Group2Devices.ReadUntil(stream, strCommand));
 				Send(stream, "C13,OK");
 				Group2Devices.WaitForCommandDelivered(device.ID, "_SendChatText");
+			}
+			// A report as a datagram to the Jalneria UDP listener, which finds the device's connection by the IMEI.
+			using (UdpClient client = new UdpClient())
+			{
+				strTime = DateTime.UtcNow.AddSeconds(1).ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
+				byte[] arrData = Encoding.ASCII.GetBytes(Frame("$$", "AAA,35,59.515000,18.095000," + strTime + ",A,8,20,36,90,1.0,50,1000,500,240|1|0A1B|00C2,0000,000|000|000|2A0|4E0"));
+				client.Send(arrData, arrData.Length, "127.0.0.1", 8500);
+				Group2Devices.WaitForDevicePosition(device, 59.5150, 18.0950);
 			}
 		}
 

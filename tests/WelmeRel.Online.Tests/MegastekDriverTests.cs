@@ -16,22 +16,33 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// A Megastek tracker sends its text report (STX, the GPRMC fields, then after the '*' field: fix, alarm, imei,
 		/// satellites, altitude, tags and cell data) to the Megastek TCP listener (8000): it is logged in by the imei tag
-		/// and the position is stored with the Help alarm as the SOS its definition maps.
+		/// and the position is stored with the Help alarm as the SOS its definition maps; the same over UDP.
 		/// </summary>
 		[Fact]
-		public void ReportOverTcpIsStored()
+		public void ReportOverTcpAndUdpIsStored()
 		{
-			Group2Devices.Register("WelmeRel.Megastek.MegastekDeviceDefinition", "356000000053001");
+			WelmeRel.Online.Directory.Device device = Group2Devices.Register("WelmeRel.Megastek.MegastekDeviceDefinition", "356000000053001");
 			DateTime dtNow = DateTime.UtcNow;
-			string strReport = "STX,$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A,5928.3060,N,01803.1800,E,20.0,90.0," +
-				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A*00,F,Help,imei:356000000053001,08,45.0,Battery=80%,,1,240,01,0A1B,00C2\r\n";
 			using (TcpClient client = new TcpClient("127.0.0.1", 8000))
 			{
-				byte[] arrData = Encoding.ASCII.GetBytes(strReport);
+				byte[] arrData = Encoding.ASCII.GetBytes(Report(dtNow, "5928.3060"));
 				client.GetStream().Write(arrData, 0, arrData.Length);
 				string strPoint = Group2Devices.WaitForPosition(59.4718, 18.0530);
 				Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "SOS"));
 			}
+			// The next report as a datagram to the Megastek UDP listener, which finds the device's connection by the imei.
+			using (UdpClient client = new UdpClient())
+			{
+				byte[] arrData = Encoding.ASCII.GetBytes(Report(dtNow.AddSeconds(1), "5928.9060"));
+				client.Send(arrData, arrData.Length, "127.0.0.1", 8000);
+				Group2Devices.WaitForDevicePosition(device, 59.4818, 18.0530);
+			}
+		}
+
+		private static string Report(DateTime dtUtc, string strLatitude)
+		{
+			return "STX,$GPRMC," + dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A," + strLatitude + ",N,01803.1800,E,20.0,90.0," +
+				dtUtc.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A*00,F,Help,imei:356000000053001,08,45.0,Battery=80%,,1,240,01,0A1B,00C2\r\n";
 		}
 	}
 }
