@@ -28,7 +28,8 @@ namespace WelmeRel.Online.Tests
 		public void Mvt600ReportStoredAndChatTextSent()
 		{
 			Device device = Group2Devices.Register("WelmeRel.Jalneria.MVT600DeviceDefinition", IMEI);
-			string strTime = DateTime.UtcNow.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
+			// The TCP report a second before the UDP one, neither in the future of the owner's later positions.
+			string strTime = DateTime.UtcNow.AddSeconds(-1).ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
 			using (TcpClient client = new TcpClient("127.0.0.1", 8500))
 			{
 				NetworkStream stream = client.GetStream();
@@ -45,7 +46,7 @@ namespace WelmeRel.Online.Tests
 			// A report as a datagram to the Jalneria UDP listener, which finds the device's connection by the IMEI.
 			using (UdpClient client = new UdpClient())
 			{
-				strTime = DateTime.UtcNow.AddSeconds(1).ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
+				strTime = DateTime.UtcNow.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
 				byte[] arrData = Encoding.ASCII.GetBytes(Frame("$$", "AAA,35,59.515000,18.095000," + strTime + ",A,8,20,36,90,1.0,50,1000,500,240|1|0A1B|00C2,0000,000|000|000|2A0|4E0"));
 				client.Send(arrData, arrData.Length, "127.0.0.1", 8500);
 				Group2Devices.WaitForDevicePosition(device, 59.5150, 18.0950);

@@ -22,7 +22,8 @@ namespace WelmeRel.Online.Tests
 		public void ReportOverTcpAndUdpIsStored()
 		{
 			WelmeRel.Online.Directory.Device device = Group2Devices.Register("WelmeRel.Megastek.MegastekDeviceDefinition", "356000000053001");
-			DateTime dtNow = DateTime.UtcNow;
+			// The TCP report a second before the UDP one, neither in the future of the owner's later positions.
+			DateTime dtNow = DateTime.UtcNow.AddSeconds(-1);
 			using (TcpClient client = new TcpClient("127.0.0.1", 8000))
 			{
 				byte[] arrData = Encoding.ASCII.GetBytes(Report(dtNow, "5928.3060"));

@@ -23,7 +23,8 @@ namespace WelmeRel.Online.Tests
 		public void ReportOverTcpAndUdpIsStoredAndAcknowledged()
 		{
 			Group2Devices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076000");
-			DateTime dtNow = DateTime.UtcNow;
+			// The TCP report a second before the UDP one, neither in the future of the owner's later positions.
+			DateTime dtNow = DateTime.UtcNow.AddSeconds(-1);
 			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5928.9600,N,01804.5600,E,0.00,90.0," +
 				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
 			using (TcpClient client = new TcpClient("127.0.0.1", 1337))
