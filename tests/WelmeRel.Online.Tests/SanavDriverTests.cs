@@ -1,0 +1,77 @@
+using System;
+using System.Globalization;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class SanavDriverTests
+	{
+		public SanavDriverTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// A Sanav GC-101 sends its report (IMEI, the RMC sentence, then the status fields after its checksum: event,
+		/// battery millivolts and an acknowledge request) to the Sanav TCP listener (1337): it is logged in by the IMEI,
+		/// answered "@PCack,IMEI,0012", and the position is stored with the low battery event its definition maps; the
+		/// same over UDP.
+		/// </summary>
+		[Fact]
+		public void ReportOverTcpAndUdpIsStoredAndAcknowledged()
+		{
+			Group2Devices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076000");
+			// The TCP report a second before the UDP one, neither in the future of the owner's later positions.
+			DateTime dtNow = DateTime.UtcNow.AddSeconds(-1);
+			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5928.9600,N,01804.5600,E,0.00,90.0," +
+				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
+			using (TcpClient client = new TcpClient("127.0.0.1", 1337))
+			{
+				NetworkStream stream = client.GetStream();
+				byte[] arrData = Encoding.ASCII.GetBytes("356000000076000," + strRmc + "*" + Group2Devices.Checksum(strRmc) + ",LP,3700mV,ACK0012\r\n");
+				stream.Write(arrData, 0, arrData.Length);
+				Assert.Equal("@PCack,356000000076000,0012\r\n", Group2Devices.ReadUntil(stream, "\r\n"));
+			}
+			string strPoint = Group2Devices.WaitForPosition(59.4827, 18.0760);
+			Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
+
+			// The same report as one datagram to the Sanav UDP listener (pooled by the IMEI it carries): the
+			// acknowledge goes back as a datagram.
+			dtNow = dtNow.AddSeconds(1);
+			strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5929.5600,N,01804.5600,E,0.00,90.0," +
+				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
+			using (UdpClient client = new UdpClient())
+			{
+				client.Client.ReceiveTimeout = 10000;
+				byte[] arrData = Encoding.ASCII.GetBytes("356000000076000," + strRmc + "*" + Group2Devices.Checksum(strRmc) + ",LP,3700mV,ACK0013\r\n");
+				client.Send(arrData, arrData.Length, "127.0.0.1", 1337);
+				System.Net.IPEndPoint ep = null;
+				Assert.Equal("@PCack,356000000076000,0013\r\n", Encoding.ASCII.GetString(client.Receive(ref ep)));
+			}
+			Group2Devices.WaitForPosition(59.4927, 18.0760);
+		}
+	
+		/// <summary>
+		/// _PollPosition for a GC-101 goes by SMS as the control message "#username,password,POLL*" (the defaults of
+		/// the owner's Sanav settings); the device's SMS reply (the RMC sentence with the POLL event) is stored and
+		/// completes the command.
+		/// </summary>
+		[Fact]
+		public void PollPositionBySmsAndReplyBySms()
+		{
+			Group2SmsProxy.Start();
+			WelmeRel.Online.Directory.Device device = Group2Devices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076018", "+46700076001");
+			Group2Devices.Queue(new Group2DeviceCmd(device.ID, "sms", "_PollPosition"));
+			Assert.Equal("#username,0000,POLL*", Group2SmsProxy.NextSentTo("+46700076001"));
+
+			DateTime dtNow = DateTime.UtcNow;
+			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5929.0200,N,01804.6200,E,0.00,90.0," +
+				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
+			Group2SmsProxy.FromDevice("+46700076001", strRmc + "*" + Group2Devices.Checksum(strRmc) + ",POLL");
+			Group2Devices.WaitForPosition(59.4837, 18.0770);
+			Group2Devices.WaitForCommandDelivered(device.ID, "_PollPosition");
+		}
+	}
+}
