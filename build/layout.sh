@@ -4,6 +4,8 @@
 #   <root>/IIS/Packages/           the database package files of every part (package XML, module XML, SQL), flat, and the
 #                                  PostDbInstallPackages folder GateApplication reads after the loadable scan
 #   <root>/IIS/IconLibrary/Icons/  the icon library's built-in category folders (050)
+#   <root>/IIS/...                 every part's site/ folder, which mirrors the paths under <root>/IIS/ (e.g. 020's
+#                                  Resources/Languages: the default language, measurement table)
 # usage: build/layout.sh <root> [--no-build]
 # Then start it (MariaDB running: bash build/db-setup.sh):
 #   cd "<root>/Privitix NMEA Service" && MONO_IOMAP=all mono-service -l:<lockfile> -d:. WelmeRel.Service.exe
@@ -31,6 +33,8 @@ fi
 for pkg in */Packages; do
   cp -a "$pkg"/. "$root/IIS/Packages"/
 done
+# Every part's site folder, laid over <root>/IIS/ at the same paths.
+for s in */site; do cp -a "$s"/. "$root/IIS"/; done
 # The icon library's built-in category folders: 050's IconLibraryActivator reads each one at its install and
 # stores the .jpg/.png/.gif files it finds there as the category's icons (no icon files came with the parts).
 for cat in Basic_Icons_Colored Basic_Icons_Transparent Basic_Vehicle_Icons Basic_Vehicle_Icons_Small Events; do
