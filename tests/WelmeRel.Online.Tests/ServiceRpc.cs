@@ -1,0 +1,89 @@
+using System.IO;
+using System.Net;
+using System.Text;
+using Jayrock.Json;
+using Jayrock.Json.Conversion;
+using Privitix.DAO;
+using Privitix.Directory;
+using Privitix.Directory.Security;
+
+namespace WelmeRel.Online.Tests
+{
+	/// <summary>
+	/// JSON-RPC calls to the gateway's RPC listener (/comWelmeRel/rpc/&lt;namespace&gt;) as the generated proxies make
+	/// them: named arguments, the session in the PrivitixSessionID cookie (that of the device user, logged in once).
+	/// </summary>
+	internal static class ServiceRpc
+	{
+		private static string m_strCookie;
+
+		public static string Url(string strPath)
+		{
+			return "http://127.0.0.1:" + GatewayFixture.HTTP_PUSH_PORT + "/comWelmeRel/" + strPath;
+		}
+
+		public static string Cookie
+		{
+			get
+			{
+				if (m_strCookie == null)
+				{
+					// The privileges that the application type gives its administrators, enabled in the existing
+					// application as an upgrade of the type enables a new one (PrivilegeManager).
+					PrivilegeManager privileges = new PrivilegeManager();
+					foreach (Privilege privilege in privileges.GetPrivileges())
+					{
+						if (privilege.Tags != null && System.Array.IndexOf(privilege.Tags, "_Administrator") >= 0)
+						{
+							privileges.EnablePrivilegeForAllApplications(privilege, typeof(VehicleTracker.VehicleTrackerApplication).FullName);
+						}
+					}
+					Session session = new Privitix.Directory.AuthenticationManager().Authenticate(DeviceUser.USERNAME, DeviceUser.PASSWORD, "127.0.0.1", DeviceUser.Application.ID);
+					m_strCookie = new DAOCrypto().EncryptSessionID(session.ID);
+				}
+				return m_strCookie;
+			}
+		}
+
+		/// <summary>Calls a method; strParams is the JSON object of its arguments without appId, which is added.</summary>
+		public static JsonObject Call(string strNamespace, string strMethod, string strParams)
+		{
+			return Call(strNamespace, strMethod, strParams, Cookie);
+		}
+
+		public static JsonObject Call(string strNamespace, string strMethod, string strParams, string strCookie)
+		{
+			string strArgs = "{\"appId\":" + DeviceUser.Application.ID + (strParams.Trim() == "{}" ? "}" : "," + strParams.Trim().Substring(1));
+			return (JsonObject)JsonConvert.Import(Post(strNamespace, "application/json", "{\"id\":1,\"method\":\"" + strMethod + "\",\"params\":" + strArgs + "}", strCookie));
+		}
+
+		/// <summary>The result of a call that must succeed, as JSON text.</summary>
+		public static string Result(string strNamespace, string strMethod, string strParams)
+		{
+			JsonObject response = Call(strNamespace, strMethod, strParams);
+			Xunit.Assert.True(response["error"] == null, strNamespace + "." + strMethod + ": " + JsonConvert.ExportToString(response["error"]));
+			return JsonConvert.ExportToString(response["result"]);
+		}
+
+		public static string Post(string strNamespace, string strContentType, string strBody, string strCookie)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url("rpc/" + strNamespace));
+			request.Method = "POST";
+			request.ContentType = strContentType;
+			if (strCookie != null)
+			{
+				request.Headers.Add("Cookie", "PrivitixSessionID=" + strCookie);
+			}
+			byte[] arrBody = Encoding.UTF8.GetBytes(strBody);
+			using (Stream body = request.GetRequestStream())
+			{
+				body.Write(arrBody, 0, arrBody.Length);
+			}
+			using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+			{
+				return reader.ReadToEnd();
+			}
+		}
+	}
+}
