@@ -39,7 +39,7 @@ namespace WelmeRel.Online.Tests
 
 		internal static string Report(string strPassword, Position position, DateTime dtUtc)
 		{
-			string strCmd = Encoding.ASCII.GetString(new FRLIN(null, DeviceUser.USERNAME, strPassword).ToByteArray()) +
+			string strCmd = Encoding.ASCII.GetString(new FRLIN(null, DeviceUser.User.Username, strPassword).ToByteArray()) +
 				Encoding.ASCII.GetString(new FRPOS(position, new Velocity(5, 180), dtUtc, DeviceUser.USERNAME).ToByteArray());
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8008/WelmeRel/?cmd=" + Uri.EscapeDataString(strCmd));
 			using (WebResponse response = request.GetResponse())

@@ -65,6 +65,27 @@ namespace WelmeRel.Online.Tests
 			return JsonConvert.ExportToString(response["result"]);
 		}
 
+		/// <summary>A file export: the file that a FileExportRpcHandler's method writes.</summary>
+		public static string Export(string strNamespace, string strMethod, string strParams)
+		{
+			string strArgs = "{\"appId\":" + DeviceUser.Application.ID + "," + strParams.Trim().Substring(1);
+			return Post(strNamespace, "application/json", "{\"id\":1,\"method\":\"" + strMethod + "\",\"params\":" + strArgs + "}", Cookie);
+		}
+
+		/// <summary>A file upload to a FileImportRpcHandler: a multipart form with its fields and one file.</summary>
+		public static string Upload(string strNamespace, string strFields, string strFileName, string strContent)
+		{
+			string strBoundary = "----g17" + System.Guid.NewGuid().ToString("N");
+			StringBuilder body = new StringBuilder();
+			foreach (string strField in (strFields + "&appId=" + DeviceUser.Application.ID).Split('&'))
+			{
+				string[] arrPair = strField.Split('=');
+				body.Append("--" + strBoundary + "\r\nContent-Disposition: form-data; name=\"" + arrPair[0] + "\"\r\n\r\n" + arrPair[1] + "\r\n");
+			}
+			body.Append("--" + strBoundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + strFileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n" + strContent + "\r\n--" + strBoundary + "--\r\n");
+			return Post(strNamespace, "multipart/form-data; boundary=" + strBoundary, body.ToString(), Cookie);
+		}
+
 		public static string Post(string strNamespace, string strContentType, string strBody, string strCookie)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url("rpc/" + strNamespace));

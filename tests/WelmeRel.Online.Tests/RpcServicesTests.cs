@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Jayrock.Json;
+using Privitix.Geo;
+using WelmeRel.Online.Net.Http.Rpc;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	/// <summary>
+	/// G10: the gateway RPC namespaces of the online services (062), called as the web client calls them, each doing
+	/// its job on data the test made.
+	/// </summary>
+	[Collection("Gateway")]
+	public class RpcServicesTests
+	{
+		public RpcServicesTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>Tag, View, Directory, User, Session and Role: a tag of the user, a view of the tag that lists him.</summary>
+		[Fact]
+		public void DirectoryNamespacesKeepWhatTheAdministratorSaves()
+		{
+			int iUserID = DeviceUser.User.ID;
+			ServiceRpc.Result("Tag", "SaveTag", "{\"tagBag\":{\"id\":0,\"Name\":\"Fleet A\",\"Description\":\"\",\"userIds\":[" + iUserID + "]}}");
+			string strTagID = Id(ServiceRpc.Result("Tag", "GetTags", "{}"), "Fleet A");
+			ServiceRpc.Result("View", "SaveView", "{\"viewBag\":{\"id\":0,\"Name\":\"Fleet view\",\"Description\":\"\",\"MatchAllTags\":false,\"TagIDs\":[" + strTagID + "]}}");
+			string strViewID = Id(ServiceRpc.Result("View", "GetViews", "{}"), "Fleet view");
+
+			Assert.Contains(DeviceUser.USERNAME, ServiceRpc.Result("Directory", "GetLatestUserDataByView", "{\"iViewID\":" + strViewID + "}"));
+			Assert.Contains("\"Tags\":[\"" + strTagID + "\"]", ServiceRpc.Result("User", "LoadUser", "{\"id\":" + iUserID + "}"));
+			Assert.Contains(DeviceUser.USERNAME, ServiceRpc.Result("Session", "GetSessions", "{}"));
+			Assert.Contains("_Administrator", ServiceRpc.Result("Role", "GetRoles", "{}"));
+		}
+
+		/// <summary>Settings, Localization and Workspace: what the user sets is read back.</summary>
+		[Fact]
+		public void SettingsLocalizationAndWorkspacesAreKeptForTheUser()
+		{
+			ServiceRpc.Result("Settings", "SetUserSetting", "{\"valueName\":\"mapColor\",\"value\":\"teal\"}");
+			Assert.Equal("\"teal\"", ServiceRpc.Result("Settings", "GetUserSetting", "{\"valueName\":\"mapColor\"}"));
+			ServiceRpc.Result("Localization", "SetApplicationTimeZone", "{\"strFullName\":\"Europe/Stockholm\"}");
+			Assert.Contains("Europe/Stockholm", ServiceRpc.Result("Localization", "GetApplicationTimeZone", "{}"));
+			ServiceRpc.Result("Workspace", "SaveWorkspace", "{\"iUserID\":" + DeviceUser.User.ID + ",\"iWorkspaceid\":0,\"strName\":\"Night shift\",\"strState\":\"{}\",\"bShared\":false}");
+			Assert.Contains("Night shift", ServiceRpc.Result("Workspace", "GetWorkspaces", "{\"iUserID\":" + DeviceUser.User.ID + "}"));
+		}
+
+		/// <summary>AccumulatorType and Accumulator: an accumulator of a new type keeps the value it is given.</summary>
+		[Fact]
+		public void AccumulatorOfANewTypeKeepsItsValue()
+		{
+			ServiceRpc.Result("AccumulatorType", "AddOrModifyAccumulatorType", "{\"accType\":{\"id\":0,\"Name\":\"Engine\",\"Description\":\"\",\"TypeName\":\"WelmeRel.Online.Accumulator.ActiveTimeAccumulator\"}}");
+			ServiceRpc.Result("Accumulator", "CreateAccumulator", "{\"iUserID\":" + DeviceUser.User.ID + ",\"strName\":\"Engine\",\"dblInitialValue\":12.5,\"dtTime\":\"2024-01-01T00:00:00Z\"}");
+			Assert.Contains("12.5", ServiceRpc.Result("Accumulator", "GetAccumulatorValueByName", "{\"iUserID\":" + DeviceUser.User.ID + ",\"strAccName\":\"Engine\",\"dtTime\":\"2024-06-01T00:00:00Z\"}"));
+		}
+
+		/// <summary>Tracks and TrackExporter: the track of a reported position is listed and exported as CSV and KML.</summary>
+		[Fact]
+		public void TrackOfAReportedPositionIsListedAndExportedAsCsvAndKml()
+		{
+			DateTime dtUtc = DateTime.UtcNow;
+			HttpDeviceInputTests.Report(DeviceUser.PASSWORD, new Position(20.2630, 63.8258, 8), dtUtc);
+			string strRange = "\"dtStart\":\"" + dtUtc.AddHours(-1).ToString("s") + "Z\",\"dtEnd\":\"" + dtUtc.AddHours(1).ToString("s") + "Z\"";
+			string strTracks = null;
+			Assert.True(HttpDeviceInputTests.Wait(() => (strTracks = ServiceRpc.Result("Tracks", "GetTracksByUsers", "{\"arrUserIDs\":[" + DeviceUser.User.ID + "]," + strRange + ",\"bIsTripMode\":false}")).Contains("\"id\"")), strTracks);
+			string strTrackID = Regex.Match(strTracks, "\"id\":(\\d+)").Groups[1].Value;
+			string strArgs = "{\"trackInfoId\":[" + strTrackID + "]," + strRange.Replace("dtStart", "from").Replace("dtEnd", "to") + ",\"cutTrack\":false,\"signalFields\":[]}";
+
+			Assert.Contains("63.8258", ServiceRpc.Export("TrackExporter", "ExportTrackToCsv", strArgs));
+			Assert.Contains("<LineString ID=\"" + strTrackID + "\">", ServiceRpc.Export("TrackExporter", "ExportTrackToKml", strArgs));
+		}
+
+		/// <summary>GeofenceImport, Geofence, GeofenceExporter and Geocoder: a KML polygon uploaded as geofences is
+		/// listed and its tag exported as a template; a position inside it is reverse geocoded.</summary>
+		[Fact]
+		public void KmlGeofenceIsImportedListedAndExported()
+		{
+			string strKml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><name>Ports</name>" +
+				"<Placemark><name>Harbour</name><description>quay</description><Polygon><outerBoundaryIs><LinearRing><coordinates>" +
+				"14.0,56.0,0 14.2,56.0,0 14.2,56.2,0 14.0,56.2,0 14.0,56.0,0</coordinates></LinearRing></outerBoundaryIs></Polygon></Placemark></Document></kml>";
+			string strImport = ServiceRpc.Upload("GeofenceImport", "tagName=Ports&createGlobalDocumentNameTag=true&createTagPerPolygon=false&useInGeocoding=true", "ports.kml", strKml);
+			Assert.DoesNotContain("\"error\"", strImport);
+
+			Assert.Contains("Harbour", ServiceRpc.Result("Geofence", "GetAllGeofences", "{}"));
+			string strTagID = Id(ServiceRpc.Result("Geofence", "GetAllTags", "{}"), "Ports");
+			string strTemplate = ServiceRpc.Export("GeofenceExporter", "ExportGeofenceTag", "{\"tagId\":" + strTagID + "}");
+			Assert.Contains("<Name>Ports</Name>", strTemplate);
+			Assert.Contains("<GeofenceIDRef>", strTemplate);
+			Assert.Contains("\"numRequested\":1,\"status\":\"OK\"", ServiceRpc.Result("Geocoder", "ReverseGeocode", "{\"arrPositions\":[{\"lat\":56.1,\"lng\":14.1}]}"));
+		}
+
+		/// <summary>Monitor and DirectoryFileExporter: the push statistics count an open connection; rows are exported as CSV.</summary>
+		[Fact]
+		public void MonitorCountsPushConnectionsAndRowsAreExportedAsCsv()
+		{
+			Assert.Contains("\"lpCount\"", ServiceRpc.Result("Monitor", "GetPushStats", "{}"));
+			Assert.Contains("Alpha,1", ServiceRpc.Export("DirectoryFileExporter", "ExportApplicationConsole", "{\"csvArr\":[[\"Name\",\"No\"],[\"Alpha\",\"1\"]]}"));
+		}
+
+		/// <summary>The JavaScript proxies of the RPC namespaces (JsRpcProxyGenerator) list every namespace registered.</summary>
+		[Fact]
+		public void JsProxiesListEveryNamespace()
+		{
+			string strProxies;
+			using (MemoryStream stream = new MemoryStream())
+			{
+				JsRpcProxyGenerator.GenerateProxy(stream, new Uri(ServiceRpc.Url("rpc/")));
+				strProxies = System.Text.Encoding.UTF8.GetString(stream.ToArray());
+			}
+			foreach (string strNamespace in new string[] { "User", "Tag", "View", "Directory", "Session", "Role", "Workspace", "Settings", "Localization",
+				"LocalizationExporter", "AccumulatorType", "Accumulator", "Geofence", "GeofenceImport", "GeofenceExporter", "Geocoder", "Tracks",
+				"TrackExporter", "Event", "News", "Monitor", "DirectoryFileExporter", "UserImport", "BatchUpdateUsers", "AppScript",
+				"AppScriptExporter", "WebServiceScript", "Terminal" })
+			{
+				Assert.Contains("WelmeRel.Server.Rpc." + strNamespace + " = ", strProxies);
+			}
+			Assert.Contains("WelmeRel.Server.callFileExport(self.url, 'ExportTrackToCsv'", strProxies);
+		}
+
+		/// <summary>Refusals: a call without a session, to an unknown method, or on another application's data.</summary>
+		[Fact]
+		public void CallsWithoutSessionOrWithBadArgumentsAreRefused()
+		{
+			foreach (string strNamespace in new string[] { "Tag", "Tracks", "Event", "Monitor", "Geocoder" })
+			{
+				JsonObject error = (JsonObject)ServiceRpc.Call(strNamespace, "GetNothing", "{}", null)["error"];
+				Assert.NotNull(error);
+			}
+			Assert.Contains("Session", Error(ServiceRpc.Call("Tag", "GetTags", "{}", null)));
+			Assert.Contains("MissingMethod", Error(ServiceRpc.Call("Tag", "GetNothing", "{}")));
+			Assert.Contains("Authorization", Error(ServiceRpc.Call("Tracks", "GetTracksByUsers", "{\"arrUserIDs\":[1],\"dtStart\":\"2020-01-01T00:00:00Z\",\"dtEnd\":\"2030-01-01T00:00:00Z\",\"bIsTripMode\":false}")));
+		}
+
+		private static string Error(JsonObject response)
+		{
+			return Jayrock.Json.Conversion.JsonConvert.ExportToString(response["error"]);
+		}
+
+		/// <summary>The id of the first object whose name follows it in a JSON list.</summary>
+		internal static string Id(string strJson, string strName)
+		{
+			Match match = Regex.Match(strJson, "\"id\":(\\d+)[^{}]*\"[Nn]ame\":\"" + Regex.Escape(strName) + "\"");
+			Assert.True(match.Success, strName + " not in " + strJson);
+			return match.Groups[1].Value;
+		}
+	}
+}
