@@ -28,6 +28,7 @@ namespace WelmeRel.Online.Tests
 			{
 				if (m_strCookie == null)
 				{
+					int iApplicationID = DeviceUser.Application.ID;
 					// The privileges that the application type gives its administrators, enabled in the existing
 					// application as an upgrade of the type enables a new one (PrivilegeManager).
 					PrivilegeManager privileges = new PrivilegeManager();
@@ -38,7 +39,7 @@ namespace WelmeRel.Online.Tests
 							privileges.EnablePrivilegeForAllApplications(privilege, typeof(VehicleTracker.VehicleTrackerApplication).FullName);
 						}
 					}
-					Session session = new Privitix.Directory.AuthenticationManager().Authenticate(DeviceUser.USERNAME, DeviceUser.PASSWORD, "127.0.0.1", DeviceUser.Application.ID);
+					Session session = new Privitix.Directory.AuthenticationManager().Authenticate(DeviceUser.USERNAME, DeviceUser.PASSWORD, "127.0.0.1", iApplicationID);
 					m_strCookie = new DAOCrypto().EncryptSessionID(session.ID);
 				}
 				return m_strCookie;
