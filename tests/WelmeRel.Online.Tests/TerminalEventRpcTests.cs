@@ -1,0 +1,58 @@
+using System;
+using System.Configuration;
+using System.Data.Odbc;
+using System.Text.RegularExpressions;
+using Privitix.Geo;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	/// <summary>G10: the Terminal (087) and Event (062) RPC namespaces on a device's data.</summary>
+	[Collection("Gateway")]
+	public class TerminalEventRpcTests
+	{
+		public TerminalEventRpcTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>Terminal: the session of a device that reported is listed with the sentences it sent.</summary>
+		[Fact]
+		public void TerminalListsTheDevicesSessionAndItsMessages()
+		{
+			DateTime dtUtc = DateTime.UtcNow;
+			HttpDeviceInputTests.Report(DeviceUser.PASSWORD, new Position(25.2797, 54.6872, 110), dtUtc);
+			string strSessions = ServiceRpc.Result("Terminal", "GetSessionList", "{\"dtLastUsed\":\"" + dtUtc.AddMinutes(-5).ToString("s") + "Z\",\"bIncludeAuthenticated\":true}");
+			Assert.Contains(DeviceUser.USERNAME, strSessions);
+			string strSessionID = Regex.Match(strSessions, "\"id\":(\\d+)").Groups[1].Value;
+			Assert.Contains("5441.23200,N", ServiceRpc.Result("Terminal", "GetMessageList", "{\"lngID\":" + strSessionID + ",\"strType\":\"TerminalSessionID\",\"dtLastUpdate\":\"" + dtUtc.AddMinutes(-5).ToString("s") + "Z\"}"));
+		}
+
+		/// <summary>Event: the application's rule is listed and an event it raised for the user is closed.</summary>
+		[Fact]
+		public void RuleIsListedAndItsEventClosed()
+		{
+			// The rule and its open event as the rule engine stores them (tables gate_event_expression_evaluator, event).
+			Execute("INSERT INTO gate_event_expression_evaluator (application_id, name, support_ui, disabled) VALUES (?, 'Speeding', 1, 0)", DeviceUser.Application.ID);
+			Execute("INSERT INTO event (application_id, expression_evaluator_id, user_id, min_time_stamp, max_time_stamp, ongoing, closed, server_time_stamp) " +
+				"SELECT ?, MAX(gate_event_expression_evaluator_id), ?, UTC_TIMESTAMP(), UTC_TIMESTAMP(), 1, 0, UTC_TIMESTAMP() FROM gate_event_expression_evaluator", DeviceUser.Application.ID, DeviceUser.User.ID);
+			Assert.Contains("Speeding", ServiceRpc.Result("Event", "GetRules", "{\"iCount\":10}"));
+			object lEventID = GatewayFixture.Scalar("SELECT MAX(event_id) FROM event WHERE user_id = " + DeviceUser.User.ID);
+			ServiceRpc.Result("Event", "CloseEvents", "{\"arrEventIDs\":[" + lEventID + "]}");
+			Assert.Equal(1, Convert.ToInt32(GatewayFixture.Scalar("SELECT closed FROM event WHERE event_id = " + lEventID)));
+		}
+
+		private static void Execute(string strSql, params object[] arrValues)
+		{
+			using (OdbcConnection conn = new OdbcConnection(ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString))
+			using (OdbcCommand cmd = new OdbcCommand(strSql, conn))
+			{
+				foreach (object value in arrValues)
+				{
+					cmd.Parameters.AddWithValue("p" + cmd.Parameters.Count, value);
+				}
+				conn.Open();
+				cmd.ExecuteNonQuery();
+			}
+		}
+	}
+}
