@@ -41,7 +41,8 @@ namespace WelmeRel.Online.Tests
 
 			Application = NmeaServiceApplication.GetNmeaServiceApplicationSingleton();
 			Application.Start();
-			for (int i = 0; i < 240 && !Application.IsStarted; i++)
+			// Started, and the database block of the start lifted (the gateway answers 503 until then).
+			for (int i = 0; i < 240 && (!Application.IsStarted || Privitix.DAO.DAOFactory.BlockEnabled); i++)
 			{
 				Thread.Sleep(500);
 			}
