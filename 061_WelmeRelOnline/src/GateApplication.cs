@@ -1313,6 +1313,9 @@ namespace WelmeRel.Online
 			// before any startup work begins.
 			_bIsService = true;
 			DAOFactory.IsService = true;
+			// The HTTP encoder that HttpUtility (URL and HTML encoding of providers and scripts) uses, set outright: on
+			// Mono the default one reads the web configuration, which replaces this process's configuration system.
+			System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
 
 			_bStartCalled = true;
 			// Reset so that a Stop issued after this call waits for this startup attempt, not an

@@ -37,10 +37,10 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(0L, Convert.ToInt64(GatewayFixture.Scalar(string.Format(strSql, "55.5"))));
 		}
 
-		internal static string Report(string strPassword, Position position, DateTime dtUtc)
+		internal static string Report(string strPassword, Position position, DateTime dtUtc, double dHeading = 180)
 		{
 			string strCmd = Encoding.ASCII.GetString(new FRLIN(null, DeviceUser.User.Username, strPassword).ToByteArray()) +
-				Encoding.ASCII.GetString(new FRPOS(position, new Velocity(5, 180), dtUtc, DeviceUser.USERNAME).ToByteArray());
+				Encoding.ASCII.GetString(new FRPOS(position, new Velocity(5, dHeading), dtUtc, DeviceUser.USERNAME).ToByteArray());
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8008/WelmeRel/?cmd=" + Uri.EscapeDataString(strCmd));
 			using (WebResponse response = request.GetResponse())
 			using (StreamReader reader = new StreamReader(response.GetResponseStream()))

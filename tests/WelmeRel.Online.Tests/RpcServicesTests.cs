@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Jayrock.Json;
 using Privitix.Geo;
@@ -61,15 +62,18 @@ namespace WelmeRel.Online.Tests
 		public void TrackOfAReportedPositionIsListedAndExportedAsCsvAndKml()
 		{
 			DateTime dtUtc = DateTime.UtcNow;
-			HttpDeviceInputTests.Report(DeviceUser.PASSWORD, new Position(20.2630, 63.8258, 8), dtUtc);
+			// A new heading: the track recorder keeps a point where the direction changes.
+			HttpDeviceInputTests.Report(DeviceUser.PASSWORD, new Position(20.2630, 63.8258, 8), dtUtc, 45);
 			string strRange = "\"dtStart\":\"" + dtUtc.AddHours(-1).ToString("s") + "Z\",\"dtEnd\":\"" + dtUtc.AddHours(1).ToString("s") + "Z\"";
 			string strTracks = null;
 			Assert.True(HttpDeviceInputTests.Wait(() => (strTracks = ServiceRpc.Result("Tracks", "GetTracksByUsers", "{\"arrUserIDs\":[" + DeviceUser.User.ID + "]," + strRange + ",\"bIsTripMode\":false}")).Contains("\"id\"")), strTracks);
-			string strTrackID = Regex.Match(strTracks, "\"id\":(\\d+)").Groups[1].Value;
-			string strArgs = "{\"trackInfoId\":[" + strTrackID + "]," + strRange.Replace("dtStart", "from").Replace("dtEnd", "to") + ",\"cutTrack\":false,\"signalFields\":[]}";
+			// The user's tracks of the hour (other tests report positions too); the one with this position is among them.
+			string strTrackIDs = string.Join(",", Regex.Matches(strTracks, "\"id\":(\\d+)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
+			string strArgs = "{\"trackInfoId\":[" + strTrackIDs + "]," + strRange.Replace("dtStart", "from").Replace("dtEnd", "to") + ",\"cutTrack\":false,\"signalFields\":[]}";
 
-			Assert.Contains("63.8258", ServiceRpc.Export("TrackExporter", "ExportTrackToCsv", strArgs));
-			Assert.Contains("<LineString ID=\"" + strTrackID + "\">", ServiceRpc.Export("TrackExporter", "ExportTrackToKml", strArgs));
+			// The track's points are written in batches: the export has the new one once it is stored.
+			Assert.True(HttpDeviceInputTests.Wait(() => ServiceRpc.Export("TrackExporter", "ExportTrackToCsv", strArgs).Contains("63.825800")));
+			Assert.Contains("<LineString ID=\"", ServiceRpc.Export("TrackExporter", "ExportTrackToKml", strArgs));
 		}
 
 		/// <summary>GeofenceImport, Geofence, GeofenceExporter and Geocoder: a KML polygon uploaded as geofences is

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data.Odbc;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Privitix.Geo;
 using Xunit;
@@ -23,8 +24,9 @@ namespace WelmeRel.Online.Tests
 			HttpDeviceInputTests.Report(DeviceUser.PASSWORD, new Position(25.2797, 54.6872, 110), dtUtc);
 			string strSessions = ServiceRpc.Result("Terminal", "GetSessionList", "{\"dtLastUsed\":\"" + dtUtc.AddMinutes(-5).ToString("s") + "Z\",\"bIncludeAuthenticated\":true}");
 			Assert.Contains(DeviceUser.USERNAME, strSessions);
-			string strSessionID = Regex.Match(strSessions, "\"id\":(\\d+)").Groups[1].Value;
-			Assert.Contains("5441.23200,N", ServiceRpc.Result("Terminal", "GetMessageList", "{\"lngID\":" + strSessionID + ",\"strType\":\"TerminalSessionID\",\"dtLastUpdate\":\"" + dtUtc.AddMinutes(-5).ToString("s") + "Z\"}"));
+			// The device's sessions (other tests connect it too); the messages of one of them hold the report.
+			Assert.Contains(Regex.Matches(strSessions, "\"id\":(\\d+)").Cast<Match>(), match => ServiceRpc.Result("Terminal", "GetMessageList", "{\"lngID\":" + match.Groups[1].Value +
+				",\"strType\":\"TerminalSessionID\",\"dtLastUpdate\":\"" + dtUtc.AddMinutes(-5).ToString("s") + "Z\"}").Contains("5441.23200,N"));
 		}
 
 		/// <summary>Event: the application's rule is listed and an event it raised for the user is closed.</summary>
