@@ -57,6 +57,16 @@ namespace WelmeRel.Online.Tests
 			return (string)oKey;
 		}
 
+		/// <summary>
+		/// Waits for the device's latest position (its device row) at the position (4 decimals). A point that carries no
+		/// mapped field is filtered by the track recorder, the device's position is kept all the same.
+		/// </summary>
+		public static void WaitForDevicePosition(string strIMEI, double dLat, double dLon)
+		{
+			Assert.NotNull(WaitFor("SELECT device_id FROM device WHERE imei = ? AND ROUND(latitude, 4) = ? AND ROUND(longitude, 4) = ?",
+				strIMEI, Math.Round(dLat, 4), Math.Round(dLon, 4)));
+		}
+
 		/// <summary>A value of the stored track point: an SQL expression over its track_data_v6 row.</summary>
 		public static string PointValue(string strPoint, string strExpression)
 		{
@@ -65,7 +75,11 @@ namespace WelmeRel.Online.Tests
 				int.Parse(arrKey[0]), int.Parse(arrKey[1])), CultureInfo.InvariantCulture);
 		}
 
-		/// <summary>The value stored with the track point for the field of the namespace, as text (booleans 0/1).</summary>
+		/// <summary>
+		/// The value stored with the track point for the field of the namespace, as text (booleans 0/1). The test devices
+		/// share one user, whose mapped fields are stored when they change: a test sends a report with its flags off
+		/// before the one it checks.
+		/// </summary>
 		public static string Field(string strPoint, string strNamespace, string strField)
 		{
 			string[] arrKey = strPoint.Split(':');

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -15,8 +16,8 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// 081: an MP700 sends an MTP status report (MT_SUM_REG_IND) over UDP 8002 with its serial number, an I/O status
-		/// with alarm loop 1, low battery and ignition on, and an RMC; the device whose IMEI holds the serial logs in, the
+		/// 081: an MP700 sends MTP status reports (MT_SUM_REG_IND) over UDP 8002 with its serial number, an I/O status
+		/// (all off, then alarm loop 1, low battery and ignition on) and an RMC; the device whose IMEI holds the serial logs in, the
 		/// position is stored with the SOS, Low Battery and Ignition its definition maps, and the server resets the alarm
 		/// latch (MT_ALM_RST_IND). An unknown $DEVID report is refused and recorded.
 		/// </summary>
@@ -24,16 +25,22 @@ namespace WelmeRel.Online.Tests
 		public void MtpReportIsStoredAndAlarmLatchReset()
 		{
 			Group3Devices.Register("WelmeRel.Sierra.MP700DeviceDefinition", "356000070012345");
-			string strRmc = Group3Devices.Nmea("$GPRMC," + DateTime.UtcNow.ToString("HHmmss") + ".000,A,5919.7580,N,01804.1160,E,12.5,90.0," +
-				DateTime.UtcNow.ToString("ddMMyy") + ",,,A");
+			DateTime dtUtc = DateTime.UtcNow;
 			using (UdpClient client = new UdpClient())
 			{
 				client.Client.ReceiveTimeout = 10000;
 				client.Connect("127.0.0.1", 8002);
+				// First all off (inputs high, no alarm, ignition off), then alarm loop 1, low battery and ignition on.
 				byte[] arrReport = Packet(70012345, 0x00,
 					Field(0, new byte[] { 2 }),
+					Field(5, new byte[] { 0x0F, 0x00, 0x00, 0x01 }),
+					Field(3, Encoding.ASCII.GetBytes(Rmc(dtUtc.AddSeconds(-1), "5742.0000"))));
+				client.Send(arrReport, arrReport.Length);
+				Group3Devices.WaitForDevicePosition("356000070012345", 57.7, 11.9746);
+				arrReport = Packet(70012345, 0x00,
+					Field(0, new byte[] { 2 }),
 					Field(5, new byte[] { 0x0E, 0x10, 0x01, 0x00 }),
-					Field(3, Encoding.ASCII.GetBytes(strRmc)));
+					Field(3, Encoding.ASCII.GetBytes(Rmc(dtUtc, "5742.5340"))));
 				client.Send(arrReport, arrReport.Length);
 
 				// The reply as MtpBuilder lays it out: length, reserved 0, version 1, device ID, sequence 0, message ID,
@@ -42,7 +49,7 @@ namespace WelmeRel.Online.Tests
 				byte[] arrExpected = { 0x00, 0x15, 0x00, 0x01, 0x04, 0x2C, 0x4D, 0xB9, 0, 0, 0, 0, 0x82, 0x00, 0x08, 0x00, 0x00, 0x01, 0x02, 0x01, 0x00, 0x01, 0x11 };
 				Assert.Equal(arrExpected, client.Receive(ref ep));
 
-				string strPoint = Group3Devices.WaitForPosition(59.3293, 18.0686);
+				string strPoint = Group3Devices.WaitForPosition(57.7089, 11.9746);
 				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "SOS"));
 				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Low Battery"));
 				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Ignition"));
@@ -50,10 +57,16 @@ namespace WelmeRel.Online.Tests
 
 			using (UdpClient client = new UdpClient())
 			{
-				byte[] arrReport = Encoding.ASCII.GetBytes(Group3Devices.Nmea("$DEVID,356000079999999") + strRmc);
+				byte[] arrReport = Encoding.ASCII.GetBytes(Group3Devices.Nmea("$DEVID,356000079999999") + Rmc(dtUtc, "5742.5340"));
 				client.Send(arrReport, arrReport.Length, "127.0.0.1", 8002);
 				Group3Devices.WaitForFailedLogin("Sierra", "udp", "356000079999999");
 			}
+		}
+
+		private static string Rmc(DateTime dtUtc, string strLatitude)
+		{
+			return Group3Devices.Nmea("$GPRMC," + dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A," + strLatitude + ",N,01158.4760,E,12.5,90.0," +
+				dtUtc.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A");
 		}
 
 		/// <summary>

@@ -23,10 +23,13 @@ namespace WelmeRel.Jalterex
             return new TelTcpConnection(socket);
         }
 
+        /// <summary>
+        /// Installed off: the service turns it on at its first start with the port of its App.config
+        /// setting JalterexTcpPort.
+        /// </summary>
         public override void Install(Privitix.Reflection.LoadableType typeInfo)
         {
             ServerPort = 12050;
-            Enabled = true;
             // Call the base Installer to actually install it.
             base.Install(typeInfo);
         }

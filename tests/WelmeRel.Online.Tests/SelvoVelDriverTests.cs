@@ -1,0 +1,76 @@
+using System;
+using System.Net.Sockets;
+using System.Text;
+using Privitix.Nmea;
+using Privitix.Nmea.Command;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class SelvoVelDriverTests
+	{
+		public SelvoVelDriverTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// 084: an EvleTec RX-8 sends reports on TCP 6082 (header "IMEI,HB", message 1 with its position and event bits,
+		/// message 2 with satellites and voltages), first with no event; it logs in and the position is stored with its
+		/// low battery mapped. A
+		/// queued _PollPosition arrives in the SelvoVel form ("05*" prefix, fields 0x33B and 0x0B, CR). An R9 Pro sends a
+		/// Rover9 history record over UDP (the listener its App.config port turned on). An unknown IMEI is recorded.
+		/// </summary>
+		[Fact]
+		public void Rx8ReportIsStoredAndPollArrives()
+		{
+			DateTime dtUtc = DateTime.UtcNow;
+			string strTimeBefore = dtUtc.AddSeconds(-1).ToString("yyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
+			string strTime = dtUtc.ToString("yyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
+			WelmeRel.Online.Directory.Device dev = Group3Devices.Register("WelmeRel.SelvoVel.RX8DeviceDefinition", "353463123456789");
+			using (TcpClient client = new TcpClient("127.0.0.1", 6082))
+			{
+				NetworkStream stream = client.GetStream();
+				// First without events, then with low battery (event bit 0x00010000).
+				Group3Devices.Send(stream, "353463123456789,HB\r\n" +
+					"1," + strTimeBefore + ",A,5536.0000N,01300.2280E,12.5,90,1.2,0000000021\r\n");
+				Group3Devices.WaitForDevicePosition("353463123456789", 55.6, 13.0038);
+				Group3Devices.Send(stream, "353463123456789,HB\r\n" +
+					"1," + strTime + ",A,5536.3000N,01300.2280E,12.5,90,1.2,0001000021\r\n" +
+					"2," + strTime + ",9,25,12.6,4.1,3600\r\n");
+				string strPoint = Group3Devices.WaitForPosition(55.605, 13.0038);
+				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Low Battery"));
+				Assert.Equal("6.43 90 25", Group3Devices.PointValue(strPoint, "CONCAT(ROUND(ground_speed, 2), ' ', ROUND(heading), ' ', ROUND(altitude))"));
+
+				Group3Devices.Queue(new PollPosition(new ROUTE("device", dev.ID.ToString(), "tcp"), "tcp", null));
+				Assert.Equal("05*827,11,0\r", Group3Devices.ReadUntil(stream, "\r"));
+			}
+
+			Group3Devices.Register("WelmeRel.SelvoVel.R9ProDeviceDefinition", "353463123450002");
+			using (UdpClient client = new UdpClient())
+			{
+				// Time (hour, minute, second), 5536.6000 N 01300.6000 E, 12.5 kn, heading 90, date (day, month, year).
+				DateTime dt = dtUtc.AddSeconds(1);
+				byte[] arrData = Encoding.ASCII.GetBytes("353463123450002," + Rover9(dt.Hour) + Rover9(dt.Minute) + Rover9(dt.Second) +
+					"5536600001300600000125090" + Rover9(dt.Day) + Rover9(dt.Month) + Rover9(dt.Year - 2000) + ",\r");
+				client.Send(arrData, arrData.Length, "127.0.0.1", 6082);
+				Group3Devices.WaitForDevicePosition("353463123450002", 55.61, 13.01);
+			}
+
+			using (TcpClient client = new TcpClient("127.0.0.1", 6082))
+			{
+				Group3Devices.Send(client.GetStream(), "353463199999999,HB\r\n1," + strTime + ",A,5536.3000N,01300.2280E,12.5,90,1.2,0000000021\r\n");
+				Group3Devices.WaitForFailedLogin("SelvoVel", "tcp", "353463199999999");
+			}
+		}
+
+		/// <summary>
+		/// A number of a Rover9 time or date as SelvoVelTrackPointHistory reads it: '0' + n, and from 42 on
+		/// (past 'Y') 7 more.
+		/// </summary>
+		private static char Rover9(int n)
+		{
+			return (char)(n < 42 ? '0' + n : '0' + 7 + n);
+		}
+	}
+}
