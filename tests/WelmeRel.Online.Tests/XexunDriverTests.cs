@@ -1,0 +1,46 @@
+using System;
+using System.Globalization;
+using System.Net.Sockets;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class XexunDriverTests
+	{
+		public XexunDriverTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// 103: a TK103 on TCP 5110 speaks the "imei:" form: its greeting "##,imei:...,A;" is answered "LOAD", its "help me"
+		/// report ("imei:IMEI,keyword,local time,,F,GPS time,A,lat,N,lon,E,speed,heading;") is answered "ON" and stored
+		/// with the SOS its definition maps. An unknown IMEI is recorded as a failed login.
+		/// </summary>
+		[Fact]
+		public void HashReportIsAnsweredAndStored()
+		{
+			Group3Devices.Register("WelmeRel.Xexun.TK103DeviceDefinition", "359586015829802");
+			DateTime dtUtc = DateTime.UtcNow;
+			using (TcpClient client = new TcpClient("127.0.0.1", 5110))
+			{
+				NetworkStream stream = client.GetStream();
+				Group3Devices.Send(stream, "##,imei:359586015829802,A;");
+				Assert.Equal("LOAD", Group3Devices.ReadUntil(stream, "LOAD"));
+				Group3Devices.Send(stream, "imei:359586015829802,help me," + dtUtc.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + ",,F," +
+					dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A,5741.0076,N,01159.2879,E,1.89,45.5;");
+				Assert.Equal("ON", Group3Devices.ReadUntil(stream, "ON"));
+
+				string strPoint = Group3Devices.WaitForPosition(57.6835, 11.9881);
+				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "SOS"));
+				Assert.Equal("46", Group3Devices.PointValue(strPoint, "ROUND(heading)"));
+			}
+
+			using (TcpClient client = new TcpClient("127.0.0.1", 5110))
+			{
+				Group3Devices.Send(client.GetStream(), "##,imei:359586015999999,A;");
+				Group3Devices.WaitForFailedLogin("Xexun", "tcp", "359586015999999");
+			}
+		}
+	}
+}
