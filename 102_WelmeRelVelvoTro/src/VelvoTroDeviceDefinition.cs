@@ -41,10 +41,12 @@ namespace WelmeRel.VelvoTro
 
 		protected override void InstallMessageFields(MessageNamespace deviceNamespace, List<DeviceFieldProperty> listFields)
 		{
-			listFields.Add(new DeviceFieldProperty(new MessageField("SOS", "", deviceNamespace, typeof(bool), Unit.BOOLEAN), true));
-			listFields.Add(new DeviceFieldProperty(new MessageField("Vibration", "", deviceNamespace, typeof(bool), Unit.BOOLEAN), true));
-			listFields.Add(new DeviceFieldProperty(new MessageField("AlarmLink", "", deviceNamespace, typeof(bool), Unit.BOOLEAN), true));
-			listFields.Add(new DeviceFieldProperty(new MessageField("LowBattery", "", deviceNamespace, typeof(bool), Unit.BOOLEAN), true));
+			// The unit sends its alerts only when they are raised, never cleared: every value is saved, and a
+			// message without one clears it (as the Xexun alarms).
+			listFields.Add(new DeviceFieldProperty(new MessageField("SOS", "", deviceNamespace, typeof(bool), Unit.BOOLEAN), false));
+			listFields.Add(new DeviceFieldProperty(new MessageField("Vibration", "", deviceNamespace, typeof(bool), Unit.BOOLEAN), false));
+			listFields.Add(new DeviceFieldProperty(new MessageField("AlarmLink", "", deviceNamespace, typeof(bool), Unit.BOOLEAN), false));
+			listFields.Add(new DeviceFieldProperty(new MessageField("LowBattery", "", deviceNamespace, typeof(bool), Unit.BOOLEAN), false));
 			for (int i = 1; i <= 6; i++)
 			{
 				listFields.Add(new DeviceFieldProperty(new MessageField("Input" + i, "", deviceNamespace, typeof(bool), Unit.BOOLEAN), true));
