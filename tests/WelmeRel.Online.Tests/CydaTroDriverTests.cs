@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Text;
 using System.Globalization;
 using System.Net.Sockets;
 using Privitix.Nmea;
@@ -40,6 +42,63 @@ namespace WelmeRel.Online.Tests
 				Group3Devices.Send(client.GetStream(), "1099999999," + strTime + ",14.155900,57.782600,36,180,120,7,1,3,0\r\n");
 				Group3Devices.WaitForFailedLogin("CydaTro", "tcp", "1099999999");
 			}
+		}
+
+		/// <summary>
+		/// 085, CAREU family: a U1 sends binary position reports on TCP 20085 (ignition off, then on); each is
+		/// acknowledged with its transaction ID and the last position is stored with the ignition the definition maps. A
+		/// queued _PollPosition arrives as an AT command frame (AT$GETPDS).
+		/// </summary>
+		[Fact]
+		public void BinaryReportIsAcknowledgedAndPollArrivesAsAtFrame()
+		{
+			WelmeRel.Online.Directory.Device dev = Group3Devices.Register("WelmeRel.CydaTro.U1DeviceDefinition", "356173061234564");
+			DateTime dtUtc = DateTime.UtcNow;
+			using (TcpClient client = new TcpClient("127.0.0.1", 20085))
+			{
+				NetworkStream stream = client.GetStream();
+				Send(stream, Report(1, 356173061234564, dtUtc.AddSeconds(-1), 5840000, 0));
+				Assert.Equal(new byte[] { 0, 1, 0x07, 0x00, 0x00, 0x01, 0x01 }, Group3Devices.Read(stream, 7));
+				Send(stream, Report(2, 356173061234564, dtUtc, 5841234, 1));
+				Assert.Equal(new byte[] { 0, 2, 0x07, 0x00, 0x00, 0x01, 0x01 }, Group3Devices.Read(stream, 7));
+
+				string strPoint = Group3Devices.WaitForPosition(58.41234, 15.62346);
+				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Ignition"));
+
+				Group3Devices.Queue(new PollPosition(new ROUTE("device", dev.ID.ToString(CultureInfo.InvariantCulture), "tcp"), "tcp", null));
+				byte[] arrFrame = Group3Devices.Read(stream, 15);
+				Assert.Equal(new byte[] { 0x01, 0x00, 0x00, 9 }, new byte[] { arrFrame[2], arrFrame[3], arrFrame[4], arrFrame[5] });
+				Assert.Equal("AT$GETPDS", Encoding.ASCII.GetString(arrFrame, 6, 9));
+			}
+		}
+
+		/// <summary>
+		/// A binary position report as CydaTroBinaryReport reads it: transaction ID, type 0x00, direction 0x02 (from the
+		/// unit), IMEI (8), message ID 1, length of the 45 bytes that follow; time, latitude and longitude (1e-5 degrees),
+		/// altitude (3), speed and heading (0.1), odometer, HDOP, satellites, the status (ignition bit 0), engine and
+		/// motion, two analog inputs (mV), GPS time, 5 more bytes.
+		/// </summary>
+		private static byte[] Report(int iTransactionID, long lIMEI, DateTime dtUtc, int iLatitude, byte bIgnition)
+		{
+			List<byte> lst = new List<byte> { (byte)(iTransactionID >> 8), (byte)iTransactionID, 0x00, 0x02 };
+			for (int i = 7; i >= 0; i--)
+			{
+				lst.Add((byte)(lIMEI >> (8 * i)));
+			}
+			lst.AddRange(new byte[] { 0, 1, 0, 45 });
+			byte[] arrTime = { (byte)(dtUtc.Year - 2000), (byte)dtUtc.Month, (byte)dtUtc.Day, (byte)dtUtc.Hour, (byte)dtUtc.Minute, (byte)dtUtc.Second };
+			lst.AddRange(arrTime);
+			lst.AddRange(new byte[] { (byte)(iLatitude >> 24), (byte)(iLatitude >> 16), (byte)(iLatitude >> 8), (byte)iLatitude });
+			lst.AddRange(new byte[] { 0x00, 0x17, 0xD6, 0xEA }); // 1562346: 15.62346
+			lst.AddRange(new byte[] { 0, 0, 95, 0, 120, 0x03, 0x84, 0, 0, 0, 0, 12, 8, 0, bIgnition, 0x01, 0x30, 0xD4, 0x0F, 0xA0 });
+			lst.AddRange(arrTime);
+			lst.AddRange(new byte[5]);
+			return lst.ToArray();
+		}
+
+		private static void Send(NetworkStream stream, byte[] arrData)
+		{
+			stream.Write(arrData, 0, arrData.Length);
 		}
 	}
 }
