@@ -94,8 +94,10 @@ namespace WelmeRel.Client
 			m_arrClientBuffer = arrBuffer;
 			if (!m_bBeginReadCalled)
 			{
-				m_stream.BeginRead(m_arrReadBuffer, 0, m_arrReadBuffer.Length, new System.AsyncCallback(m_Read), null);
+				// Marked before the read starts: a read that completes at once clears the mark in
+				// m_Read, and its callback's next BeginRead must then start a new read.
 				m_bBeginReadCalled = true;
+				m_stream.BeginRead(m_arrReadBuffer, 0, m_arrReadBuffer.Length, new System.AsyncCallback(m_Read), null);
 			}
 		}
 		public int EndRead(System.IAsyncResult result)
