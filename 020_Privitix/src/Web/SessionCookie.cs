@@ -43,9 +43,9 @@ namespace Privitix.Web
 
 				if (m_Context != null)
 				{
-					if (m_Context.Request.Cookies["PrivitixSessionID"] != null) // Entry exist
+					if (m_GetCookie("PrivitixSessionID") != null) // Entry exist
 					{
-						strEncryptedSessionID = m_Context.Request.Cookies["PrivitixSessionID"].Value;
+						strEncryptedSessionID = m_GetCookie("PrivitixSessionID").Value;
 					}
 				}
 				else if (m_CookieCollection != null)
@@ -67,8 +67,8 @@ namespace Privitix.Web
 				//ID setter
 				string strEncryptedSessionID = DAOBase.EncryptID(value);
 
-				// Writes to the response cookies, so the request's getter will not see the new
-				// value during this same request.
+				// Writes to the response cookies; the getter reads it back during this same request
+				// while the request itself brought no such cookie.
 				if (m_Context != null)
 				{
 					// Write to page cookie
@@ -102,9 +102,9 @@ namespace Privitix.Web
 				//ID getter
 				if (m_Context != null)
 				{
-					if (m_Context.Request.Cookies["PrivitixApplicationID"] != null) //Entry exist
+					if (m_GetCookie("PrivitixApplicationID") != null) //Entry exist
 					{
-						string strEncrptedApplicationID = m_Context.Request.Cookies["PrivitixApplicationID"].Value;
+						string strEncrptedApplicationID = m_GetCookie("PrivitixApplicationID").Value;
 						if (!string.IsNullOrEmpty(strEncrptedApplicationID))
 						{
 							iApplicationID = (new DAOCrypto()).DecryptApplicationID(strEncrptedApplicationID);
@@ -151,6 +151,20 @@ namespace Privitix.Web
 				m_Context.Response.Cookies["PrivitixApplicationID"].Expires = value;
 			}
         }
+
+		/// <summary>
+		/// The request's cookie, or else the one this response sets: as on ASP.NET, a cookie added to
+		/// the response is read from the request that has none of that name.
+		/// </summary>
+		private HttpCookie m_GetCookie(string strName)
+		{
+			HttpCookie cookie = m_Context.Request.Cookies[strName];
+			if (cookie == null && Array.IndexOf(m_Context.Response.Cookies.AllKeys, strName) >= 0)
+			{
+				cookie = m_Context.Response.Cookies[strName];
+			}
+			return cookie;
+		}
 
 		public static SessionCookie Get(HttpContext httpContext)
 		{

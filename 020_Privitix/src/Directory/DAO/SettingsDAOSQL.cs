@@ -159,7 +159,8 @@ namespace Privitix.Directory.DAO {
 				m_RebuildValueList();
 
 			SettingsItem itm;
-			if (m_TryFindItem(strValueName, Namespace, strBOType, typeCast, out itm)) {
+			// A stored null (a cleared value) reads as not set.
+			if (m_TryFindItem(strValueName, Namespace, strBOType, typeCast, out itm) && itm.value != null) {
 				// A stored value of another type is converted through its string form, for example
 				// a stored "5" read as Int32.
 				if (typeCast != null && typeCast != itm.value.GetType())
@@ -198,7 +199,7 @@ namespace Privitix.Directory.DAO {
 				if (String.Compare(itm.key, strValueName, true) == 0 &&
 					String.Compare(itm.Namespace, strNamespace, true) == 0 &&
 					(strBOType==null || String.Compare(itm.BOType, strBOType, true) == 0)) {
-						if (typeCast != null && typeCast != itm.value.GetType()) {
+						if (typeCast != null && itm.value != null && typeCast != itm.value.GetType()) {
 							itemFound = itm;
 							return true;
 						}
