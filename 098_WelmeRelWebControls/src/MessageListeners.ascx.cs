@@ -171,8 +171,9 @@ namespace WelmeRel.WebControls
                         tb = (LinkButton)e.Row.FindControl("StartListener");
                         tb.CommandArgument = rowfromGridView.GetField("ListenerID");
                         tb.Enabled = true;
+                        // No CommandArgument on the grid's own Edit command: a set one is taken as
+                        // the index of the row to edit (the listener ID would pick another row).
                         tb = (LinkButton)e.Row.FindControl("EditListener");
-                        tb.CommandArgument = rowfromGridView.GetField("ListenerID");
                         tb.Enabled = true;
                     }
                 }

@@ -234,8 +234,9 @@ namespace WelmeRel.WebControls.Providers
                     // Bind to the dropdown list.
                     BindProviderTypes();
 
-                    // Load previosly saved SMS routes.
-                    BindRoutesToGrid();                    
+                    // Load previosly saved SMS routes into the list view, which the markup no longer
+                    // selects (a view index set in markup overrides the one kept across postbacks).
+                    SetPageMode(PageMode.List);
                 }
             }
             catch (Exception ex)
