@@ -18,7 +18,7 @@
 <asp:RadioButton ID="RadioButtonAdminNew" runat="server" GroupName="AdminCreate" Text="New user" OnCheckedChanged="RadionButtonAdminCreate_CheckedChanged" />
 <asp:RadioButton ID="RadioButtonAdminExisting" runat="server" GroupName="AdminCreate" Text="Existing user" OnCheckedChanged="RadionButtonAdminCreate_CheckedChanged" />
 </asp:PlaceHolder>
-<asp:MultiView ID="MultiViewAdminCreate" runat="server" ActiveViewIndex="0">
+<asp:MultiView ID="MultiViewAdminCreate" runat="server">
 <asp:View ID="ViewAdminNew" runat="server">
 Username <asp:TextBox ID="TextBoxAdminCreateUsername" runat="server" />
 <asp:Label ID="LabelAdminCreateUsernameError" runat="server" />

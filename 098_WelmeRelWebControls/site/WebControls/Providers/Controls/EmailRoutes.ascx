@@ -4,7 +4,7 @@
 <asp:Panel ID="PanelSelectProvider" runat="server">
 <asp:DropDownList ID="DropDownListProvider" runat="server" AutoPostBack="true" OnSelectedIndexChanged="DropDownListProvider_SelectedIndexChanged" />
 </asp:Panel>
-<asp:MultiView ID="MultiViewProviders" runat="server" ActiveViewIndex="0">
+<asp:MultiView ID="MultiViewProviders" runat="server">
 <asp:View ID="ViewListProviders" runat="server">
 <asp:GridView ID="GridViewProviders" runat="server" AutoGenerateColumns="false" OnRowCommand="GridViewProviders_RowCommand" OnRowDataBound="GridViewProviders_RowDataBound">
 <Columns>
