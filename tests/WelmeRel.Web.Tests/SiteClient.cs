@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
 
 namespace WelmeRel.Web.Tests
 {
@@ -29,31 +28,74 @@ namespace WelmeRel.Web.Tests
 			return m_Send(strPath, null, null);
 		}
 
-		/// <summary>Posts the last page back to its URL.</summary>
+		/// <summary>
+		/// Posts the last page back to its URL with the form's values as a browser sends them (hidden and text
+		/// fields, checked boxes, selected options); the given fields replace them, a null value removes one.
+		/// </summary>
 		public string PostBack(IDictionary<string, string> dFields)
 		{
-			Dictionary<string, string> dForm = new Dictionary<string, string>();
-			foreach (Match m in Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-			{
-				dForm[m.Groups[1].Value] = HttpUtility.HtmlDecode(m.Groups[2].Value);
-			}
+			Dictionary<string, string> dForm = FormValues();
 			foreach (KeyValuePair<string, string> field in dFields)
 			{
-				dForm[field.Key] = field.Value;
+				if (field.Value == null)
+				{
+					dForm.Remove(field.Key);
+				}
+				else
+				{
+					dForm[field.Key] = field.Value;
+				}
 			}
 			StringBuilder sbBody = new StringBuilder();
 			foreach (KeyValuePair<string, string> field in dForm)
 			{
-				sbBody.Append(sbBody.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(field.Key)).Append('=').Append(HttpUtility.UrlEncode(field.Value));
+				sbBody.Append(sbBody.Length == 0 ? "" : "&").Append(WebUtility.UrlEncode(field.Key)).Append('=').Append(WebUtility.UrlEncode(field.Value));
 			}
 			return m_Send(Url, "application/x-www-form-urlencoded", sbBody.ToString());
+		}
+
+		/// <summary>The values that the last page's form would post, by field name.</summary>
+		public Dictionary<string, string> FormValues()
+		{
+			Dictionary<string, string> dForm = new Dictionary<string, string>();
+			foreach (Match m in Regex.Matches(Html, "<input ([^>]*)>"))
+			{
+				string strType = m_Attribute(m.Groups[1].Value, "type");
+				string strName = m_Attribute(m.Groups[1].Value, "name");
+				bool bChecked = m.Groups[1].Value.Contains("checked=\"checked\"");
+				if (strName != null && !m.Groups[1].Value.Contains("disabled=\"disabled\"")
+					&& (strType == "hidden" || strType == "text" || strType == "password" || ((strType == "checkbox" || strType == "radio") && bChecked)))
+				{
+					dForm[strName] = m_Attribute(m.Groups[1].Value, "value") ?? (strType == "checkbox" ? "on" : string.Empty);
+				}
+			}
+			foreach (Match m in Regex.Matches(Html, "<select ([^>]*)>(.*?)</select>", RegexOptions.Singleline))
+			{
+				Match option = Regex.Match(m.Groups[2].Value, "<option ([^>]*selected=\"selected\"[^>]*)>");
+				option = option.Success ? option : Regex.Match(m.Groups[2].Value, "<option ([^>]*)>");
+				if (m_Attribute(m.Groups[1].Value, "name") != null && option.Success)
+				{
+					dForm[m_Attribute(m.Groups[1].Value, "name")] = m_Attribute(option.Groups[1].Value, "value");
+				}
+			}
+			foreach (Match m in Regex.Matches(Html, "<textarea [^>]*name=\"([^\"]+)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+			{
+				dForm[WebUtility.HtmlDecode(m.Groups[1].Value)] = WebUtility.HtmlDecode(m.Groups[2].Value.TrimStart('\r', '\n'));
+			}
+			return dForm;
+		}
+
+		private static string m_Attribute(string strAttributes, string strName)
+		{
+			Match m = Regex.Match(strAttributes, "\\b" + strName + "=\"([^\"]*)\"");
+			return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
 		}
 
 		/// <summary>The text of the element with the given client ID (a Label's span).</summary>
 		public string Text(string strClientID)
 		{
 			Match m = Regex.Match(Html, "id=\"" + Regex.Escape(strClientID) + "\"[^>]*>([^<]*)<");
-			return m.Success ? HttpUtility.HtmlDecode(m.Groups[1].Value) : null;
+			return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
 		}
 
 		private string m_Send(string strUrl, string strContentType, string strBody)

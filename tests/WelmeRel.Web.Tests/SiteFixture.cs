@@ -68,18 +68,31 @@ namespace WelmeRel.Web.Tests
 
 		public string ServiceLog
 		{
-			get
+			get { return m_ReadLog(Path.Combine(ServiceFolder, "logs", "WelmeRel.Service.log")); }
+		}
+
+		/// <summary>The site's log (IIS/logs/WelmeRel.Web.log).</summary>
+		public string SiteLog
+		{
+			get { return m_ReadLog(Path.Combine(Root, "IIS", "logs", "WelmeRel.Web.log")); }
+		}
+
+		/// <summary>True while the service runs (its lock file exists).</summary>
+		public bool ServiceRunning
+		{
+			get { return File.Exists(LockFile); }
+		}
+
+		private static string m_ReadLog(string strLog)
+		{
+			if (!File.Exists(strLog))
 			{
-				string strLog = Path.Combine(ServiceFolder, "logs", "WelmeRel.Service.log");
-				if (!File.Exists(strLog))
-				{
-					return string.Empty;
-				}
-				using (FileStream stream = new FileStream(strLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-				using (StreamReader reader = new StreamReader(stream))
-				{
-					return reader.ReadToEnd();
-				}
+				return string.Empty;
+			}
+			using (FileStream stream = new FileStream(strLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			using (StreamReader reader = new StreamReader(stream))
+			{
+				return reader.ReadToEnd();
 			}
 		}
 

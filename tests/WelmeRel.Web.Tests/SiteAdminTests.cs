@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace WelmeRel.Web.Tests
+{
+	/// <summary>
+	/// SiteAdmin (083) in the hosted site: the first-run wizard, the shell's tabs from Layout.xml and the contents that
+	/// a new administrator uses, each driven as a browser does.
+	/// </summary>
+	[Collection("Site")]
+	public class SiteAdminTests
+	{
+		private readonly SiteFixture m_site;
+
+		public SiteAdminTests(SiteFixture site)
+		{
+			m_site = site;
+		}
+
+		/// <summary>
+		/// W2: the wizard on a fresh database goes from welcome to a logged-in administrator: without a restarter the
+		/// start step shows its error and stays; with one it checks the gate application and the packages; the empty
+		/// administrator form shows its validators' messages; the new administrator logs in and SiteAdmin.aspx opens.
+		/// </summary>
+		[Fact]
+		public void SetupWizardRunsFromWelcomeToALoggedInAdministrator()
+		{
+			SiteAdminUser.RunWizard(m_site);
+			Dictionary<string, string> dPages = SiteAdminUser.WizardPages;
+			Assert.Contains("WelcomeNext", dPages["Welcome"]);
+			Assert.Contains("Privitix NMEA Service was not started", dPages["NoRestarter"]);
+			Assert.Contains("ButtonStartServiceNext", dPages["NoRestarter"]);
+			Assert.Contains("CreateAdministrator$TextBoxAdminCreateUsername", dPages["CreateAdmin"]);
+			Assert.Contains("Username is required", dPages["EmptyAdmin"]);
+			Assert.Contains("LoginControlSetupWizard$TextBoxUsername", dPages["Login"]);
+			Assert.Contains("ButtonInstallDeployPackagesNext", dPages["Plugins"]);
+			Assert.EndsWith("/SiteAdmin/SiteAdmin.aspx?page=0:1&q=new", dPages["SiteAdmin"]);
+			Assert.Contains("$TextBoxApplicationName", dPages["SiteAdmin"]);
+			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", SiteAdminUser.USERNAME)));
+		}
+
+		/// <summary>
+		/// Every tab of Layout.xml and every content under it opens in SiteAdmin.aspx without an error.
+		/// </summary>
+		[Fact]
+		public void EveryTabOpensItsContentWithoutAnError()
+		{
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			int iTabs = Regex.Matches(client.Html, "id=\"DataListTabs_[^\"]*LinkButtonTab").Count;
+			Assert.True(iTabs >= 6, client.Html);
+			for (int iTab = 0; iTab < iTabs; iTab++)
+			{
+				client.Get("SiteAdmin/SiteAdmin.aspx?page=" + iTab + ":0");
+				int iContents = Regex.Matches(client.Html, "id=\"DataListSubMenu_[^\"]*LinkButtonSubMenu").Count;
+				Assert.True(iContents > 0, "tab " + iTab);
+				for (int iContent = 0; iContent < iContents; iContent++)
+				{
+					int iLogLength = m_site.SiteLog.Length;
+					client.Get("SiteAdmin/SiteAdmin.aspx?page=" + iTab + ":" + iContent);
+					string strPage = iTab + ":" + iContent + " " + Regex.Match(client.Html, "<title>\\s*([^<]*)").Groups[1].Value;
+					Assert.True(client.Html.Contains("id=\"DataListSubMenu\"") && !client.Html.Contains("<title>Error"), strPage);
+					string[] arrErrors = m_site.SiteLog.Substring(iLogLength).Split('\n')
+						.Where(strLine => strLine.Contains(" ERROR ") && !strLine.Contains("Privitix.Localization.LocaleManager")).ToArray();
+					Assert.True(arrErrors.Length == 0, strPage + ": " + string.Join("\n", arrErrors));
+				}
+			}
+		}
+
+		/// <summary>
+		/// An application is created with the Create wizard (a new VehicleTracker application whose administrator is
+		/// the licensed user), found by its name in Search and Manage, and edited there.
+		/// </summary>
+		[Fact]
+		public void ApplicationIsCreatedThenFoundAndEdited()
+		{
+			string strName = "Fleet" + DateTime.UtcNow.Ticks % 100000;
+			string strAdministrator = SiteUser.User.Username;
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			client.Get("SiteAdmin/SiteAdmin.aspx?page=0:1");
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ SiteAdminUser.Field(client, "$TextBoxApplicationName"), strName },
+				{ SiteAdminUser.Field(client, "$StartNextButton"), "Next" },
+			});
+			string strExisting = SiteAdminUser.Field(client, "$ApplicationAdministrator$AdminCreate");
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ strExisting, "RadioButtonAdminExisting" },
+				{ "__EVENTTARGET", strExisting.Replace("$AdminCreate", "$RadioButtonAdminExisting") },
+			});
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ SiteAdminUser.Field(client, "$TextBoxAdminSearch"), strAdministrator },
+				{ SiteAdminUser.Field(client, "$ButtonAdminSearch"), "Search" },
+			});
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$StepNextButton"), "Next" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$FinishButton"), "Finish" } });
+			Assert.True(client.Html.Contains("The application was created successfully"), client.Html);
+
+			client.Get("SiteAdmin/SiteAdmin.aspx?page=0:0");
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ SiteAdminUser.Field(client, "$TextBoxSearch"), strName },
+				{ SiteAdminUser.Field(client, "$ButtonSearch"), "Search" },
+			});
+			SiteAdminUser.Click(client, strName);
+			Assert.Equal(strName, client.FormValues()[SiteAdminUser.Field(client, "$ApplicationEdit$TextBoxApplicatinName")]);
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ SiteAdminUser.Field(client, "$ApplicationEdit$TextBoxDescription"), "Edited in SiteAdmin" },
+				{ SiteAdminUser.Field(client, "$ApplicationEdit$ButtonSave"), "Save" },
+			});
+			Assert.Equal("Edited in SiteAdmin", SiteFixture.Scalar("SELECT description FROM applications WHERE name = ?", strName));
+		}
+
+		/// <summary>
+		/// An SMTP e-mail route (SmtpPopEmailMessageProvider with 098's EmailSmtpProviderControl) is saved in
+		/// Messaging/E-mail, listed, and read back into its form.
+		/// </summary>
+		[Fact]
+		public void SmtpRouteIsSavedAndReadBack()
+		{
+			SiteClient client = m_OpenSmtpRouteForm();
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ SiteAdminUser.Field(client, "$TextBoxProviderName"), "Local SMTP" },
+				{ SiteAdminUser.Field(client, "$TextBoxSenderAddress"), "tracker@example.com" },
+				{ SiteAdminUser.Field(client, "$TextBoxSMTPHostname"), "localhost" },
+				{ SiteAdminUser.Field(client, "$TextBoxSMTPPort"), "25" },
+				{ SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" },
+			});
+			Assert.Contains(">Local SMTP<", client.Html);
+
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonEdit"), "Edit" } });
+			Dictionary<string, string> dForm = client.FormValues();
+			Assert.Equal("Local SMTP", dForm[SiteAdminUser.Field(client, "$TextBoxProviderName")]);
+			Assert.Equal("localhost", dForm[SiteAdminUser.Field(client, "$TextBoxSMTPHostname")]);
+			Assert.Equal("25", dForm[SiteAdminUser.Field(client, "$TextBoxSMTPPort")]);
+		}
+
+		/// <summary>
+		/// The SMTP route form saved empty stays open with its controls' own messages and saves nothing.
+		/// </summary>
+		[Fact]
+		public void EmptySmtpRouteFormShowsItsValidationMessages()
+		{
+			SiteClient client = m_OpenSmtpRouteForm();
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" } });
+			Assert.Contains("You must enter a name", client.Html);
+			Assert.Contains("You must specify a hostname", client.Html);
+			Assert.Contains("$TextBoxSMTPHostname", client.Html);
+		}
+
+		/// <summary>
+		/// A stopped listener's port is edited and saved in Service/Listeners (098's MessageListeners through the
+		/// gateway's listener commands) and read back from the gateway's list.
+		/// </summary>
+		[Fact]
+		public void ListenerIsSavedAndReadBack()
+		{
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			client.Get("SiteAdmin/SiteAdmin.aspx?page=3:1");
+			SiteAdminUser.Click(client, "EditListener");
+			string strPort = SiteAdminUser.Field(client, "$TextBoxServerPort");
+			SiteAdminUser.Click(client, "SaveListener", new Dictionary<string, string> { { strPort, "30191" } });
+
+			client.Get("SiteAdmin/SiteAdmin.aspx?page=3:1");
+			Assert.Matches(">\\s*30191\\s*<", client.Html);
+		}
+
+		private SiteClient m_OpenSmtpRouteForm()
+		{
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			client.Get("SiteAdmin/SiteAdmin.aspx?page=2:0");
+			string strProviders = SiteAdminUser.Field(client, "$EmailRoutesControl$DropDownListProvider");
+			Match smtp = Regex.Match(client.Html, "<option value=\"(\\d+)\">SmtpPopEmailMessageProvider<");
+			Assert.True(smtp.Success, client.Html);
+			client.PostBack(new Dictionary<string, string> { { strProviders, smtp.Groups[1].Value }, { "__EVENTTARGET", strProviders } });
+			return client;
+		}
+	}
+}
