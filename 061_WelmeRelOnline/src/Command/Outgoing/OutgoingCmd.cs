@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using NLog;
 using Privitix.Directory;
 using Privitix.Message;
@@ -302,24 +303,30 @@ namespace WelmeRel.Online.Command.Outgoing
 					m_connOutgoing = null;
 					Device dev = OutgoingDevice;
 
+					// The route's transport (a route made without one says "sms"), the device's outgoing transport, then
+					// each transport of the device's protocol. One that cannot reach this device (an SMS listener and a
+					// device without a phone number) is passed over for the next.
+					List<string> listTransports = new List<string>();
 					if (m_route != null && !string.IsNullOrEmpty(m_route.Transport))
-						m_connOutgoing = m_FindConnection(m_route.Transport);
+						listTransports.Add(m_route.Transport);
+					if (!string.IsNullOrEmpty(dev.OutgoingTransport))
+						listTransports.Add(dev.OutgoingTransport);
+					string[] arrTransports = Protocol.SupportedTransports(dev.ProtocolID);
+					if (arrTransports != null)
+						listTransports.AddRange(arrTransports);
 
-					if (m_connOutgoing == null && !string.IsNullOrEmpty(dev.OutgoingTransport))
-						m_connOutgoing = m_FindConnection(dev.OutgoingTransport);
-
-					if (m_connOutgoing == null)
+					foreach (string strTransport in listTransports)
 					{
-						string[] arrTransports = Protocol.SupportedTransports(dev.ProtocolID);
-						if (arrTransports != null)
+						try
 						{
-							foreach (string strTransport in arrTransports)
-							{
-								m_connOutgoing = m_FindConnection(strTransport);
-								if (m_connOutgoing != null)
-									break;
-							}
+							m_connOutgoing = m_FindConnection(strTransport);
 						}
+						catch (Exception ex)
+						{
+							m_nlog.Info("{0}: no {1} connection to {2}: {3}", this, strTransport, dev, ex.Message);
+						}
+						if (m_connOutgoing != null)
+							break;
 					}
 
 					if (m_connOutgoing == null)
