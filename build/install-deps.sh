@@ -11,6 +11,8 @@ command -v nginx >/dev/null 2>&1 || need+=(nginx-light)
 command -v fastcgi-mono-server4 >/dev/null 2>&1 || need+=(mono-fastcgi-server4)
 command -v Xvfb >/dev/null 2>&1 || need+=(xvfb)
 [ -f /usr/share/zoneinfo/zone.tab ] || need+=(tzdata)
+# The local SMTP server that receives the notification mails (README: "Mail")
+/usr/bin/python3 -c "import aiosmtpd" >/dev/null 2>&1 || need+=(python3-aiosmtpd)
 if [ ${#need[@]} -gt 0 ]; then
   SUDO=; [ "$(id -u)" = 0 ] || SUDO=sudo
   export DEBIAN_FRONTEND=noninteractive

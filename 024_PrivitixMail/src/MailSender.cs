@@ -118,9 +118,13 @@ namespace Privitix.Mail
         MailClient.EnableSsl = bSSL;
         MailClient.Timeout = SendTimeout;
         // A null password means the process's default credentials are used; an empty password
-        // still sets explicit credentials.
+        // still sets explicit credentials. Mono has no default credentials (its setter throws
+        // NotImplementedException): there the mail goes without a login.
         if (strSMTPPassword == null)
-          MailClient.UseDefaultCredentials = true;
+        {
+          try { MailClient.UseDefaultCredentials = true; }
+          catch (NotImplementedException) { }
+        }
         else
         {
           // With no user name, the sender address is used as the login.

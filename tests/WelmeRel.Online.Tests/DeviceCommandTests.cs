@@ -60,7 +60,7 @@ namespace WelmeRel.Online.Tests
 			return new ROUTE("device", iDeviceID.ToString(), null, DeviceUser.Application.ID);
 		}
 
-		private static GenericCmd Trusted(GateUser user, FRCMD cmd)
+		internal static GenericCmd Trusted(GateUser user, FRCMD cmd)
 		{
 			GenericCmd response;
 			using (AuthenticationManager.SwitchUser(user))
@@ -70,13 +70,13 @@ namespace WelmeRel.Online.Tests
 			return response;
 		}
 
-		private static void Send(NetworkStream stream, Sentence sentence)
+		internal static void Send(NetworkStream stream, Sentence sentence)
 		{
 			byte[] arrData = sentence.ToByteArray();
 			stream.Write(arrData, 0, arrData.Length);
 		}
 
-		private static Sentence Receive(NetworkStream stream)
+		internal static Sentence Receive(NetworkStream stream)
 		{
 			Parser parser = new Parser();
 			byte[] arrBuffer = new byte[1];

@@ -115,12 +115,15 @@ namespace WelmeRel.Online.Command.Outgoing
 		}
 
 		/// <summary>
-		/// Called instead of Commit when the command was queued and not sent at once. Tells the
-		/// sender so by throwing MessageQueuedException (answered with FRERR Pending).
+		/// Called instead of Commit when the command was queued and not sent at once: the sender gets
+		/// the FRRET with the queue item ID. The protocol starts the queue manager for a DoNotCare
+		/// command; a ForceAsync one starts it here, to run when the queuing transaction is done.
 		/// </summary>
 		public virtual void CommitAsync()
 		{
-			throw new MessageQueuedException(string.Format("{0} queued as item {1}", this, m_lngCmdQueueItemID));
+			SendReply(m_lngCmdQueueItemID.ToString());
+			if (QueueExecuteMode == QueueExecuteMode.ForceAsync)
+				CmdQueueManager.Manager.ExecuteNewItems();
 		}
 
 		/// <summary>

@@ -1,0 +1,114 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using Privitix.Geo;
+using Privitix.Message;
+using Privitix.Nmea;
+using Privitix.Nmea.Command;
+using Privitix.Time;
+using Privitix.Validation;
+using WelmeRel.Online.Directory;
+using WelmeRel.Online.Event;
+using WelmeRel.Online.Net;
+using WelmeRel.Online.Net.Providers;
+using WelmeRel.Online.Net.Providers.Command;
+using WelmeRel.Online.Net.Tcp;
+using WelmeRel.Online.Notification;
+using WelmeRel.Online.Notification.Email;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class EventRuleTests
+	{
+		public const int SMTP_PORT = 31025;
+
+		public EventRuleTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// G6: a rule with an analog expression (speed above 20 m/s), a day-of-week pre-condition and a duration
+		/// post-condition fires on a position that a device sends over TCP 30175: its gate event is written and its
+		/// e-mail notifier's mail reaches the local SMTP server through the e-mail route provider (set up as SiteAdmin
+		/// sets it up, with _UpdateEmailRouteProvider). The rule editor's validation refuses a rule without expressions.
+		/// </summary>
+		[Fact]
+		public void RuleFiresOnPositionWritesEventAndMailsTheUser()
+		{
+			GateUser user = DeviceUser.User;
+			string strSpool = Path.Combine(Path.GetTempPath(), "welmerel-mail-" + Guid.NewGuid().ToString("N"));
+			using (Process smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + SMTP_PORT + " -c aiosmtpd.handlers.Mailbox " + strSpool) { UseShellExecute = false }))
+			{
+				try
+				{
+					int iTypeID = Convert.ToInt32(GatewayFixture.Scalar("SELECT type_id FROM loadable_type WHERE type_name = 'WelmeRel.Online.Net.Email.SmtpPopEmailMessageProvider'"));
+					EmailRouteProviderBag provider = new EmailRouteProviderBag(new ProviderBag(0, null, "Local SMTP", true, iTypeID, DateTime.MinValue, null, null, null, 0, 0, null, 0, null, true, false),
+						1, new int[0], new string[0], "gateway@example.org", "127.0.0.1", SMTP_PORT, "", "", false);
+					DeviceCommandTests.Trusted(new SystemUser(), new UpdateEmailRouteProviderCmdBuilder(provider));
+					user.ConfigureEntities(new GateUser.UserConfiguration(null, null, "g3device@example.org", null, DeviceUser.Application.ID));
+
+					EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
+					rule.Name = "Speeding";
+					rule.ApplicationID = DeviceUser.Application.ID;
+					AnalogMessageExpression speed = new AnalogMessageExpression();
+					speed.MessageFieldID = Convert.ToInt32(GatewayFixture.Scalar("SELECT msg_field_id FROM msg_field WHERE name = 'Speed' AND msg_ns_id = (SELECT msg_ns_id FROM msg_namespace WHERE name = 'WelmeRelDevice')"));
+					speed.RelationalOperator = RelationalOperator.GREATER;
+					speed.CompareValue = 20;
+					rule.Expressions.Add(speed);
+					EmailSelfNotifier mail = new EmailSelfNotifier();
+					mail.ApplicationID = DeviceUser.Application.ID;
+					mail.Mode = Notifier.NotificationMode.Start;
+					mail.Subject = "Speeding";
+					mail.MessageTemplateText = "Too fast";
+					rule.Notifiers.Add(mail);
+					DayOfWeekPeriodEvaluatorPreCondition always = new DayOfWeekPeriodEvaluatorPreCondition();
+					always.Periods.Add(DayOfWeekPeriod.Always);
+					rule.PreConditions.Add(always);
+					EventDurationEvaluatorPostCondition duration = new EventDurationEvaluatorPostCondition();
+					duration.RelationalOperator = RelationalOperator.GREATER_OR_EQUAL;
+					rule.PostConditions.Add(duration);
+					rule.SupportUI = true;
+
+					// The rule editor refuses to save a rule with errors: one without expressions has one.
+					Assert.Empty(new Validator().Validate(rule).Where(e => e.Severity == Severity.Error));
+					EventExpressionEvaluatorWriter empty = new EventExpressionEvaluatorWriter();
+					empty.ApplicationID = DeviceUser.Application.ID;
+					Assert.Contains(new Validator().Validate(empty), e => e.Severity == Severity.Error && e.Message == "EXPRESSION_EVALUATOR_NO_EXPRESSIONS");
+					rule.Update();
+					// As the rule editor does after a save: the application's devices reconnect to load the rule.
+					DeviceCommandTests.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(rule.ApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
+
+					using (TcpClient device = new TcpClient("127.0.0.1", 30175))
+					{
+						NetworkStream stream = device.GetStream();
+						stream.ReadTimeout = 20000;
+						DeviceCommandTests.Send(stream, new FRLIN(null, DeviceUser.USERNAME, DeviceUser.PASSWORD).ToSentence());
+						Assert.True(FRSES.IsFRSES(DeviceCommandTests.Receive(stream)));
+						DeviceCommandTests.Send(stream, new FRPOS(new Position(18.07, 59.33), new Velocity(30, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
+
+						string strEventSql = "SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = " + rule.ID + " AND user_id = " + user.ID;
+						string strNew = Path.Combine(strSpool, "new");
+						for (int i = 0; i < 80 && (!System.IO.Directory.Exists(strNew) || System.IO.Directory.GetFiles(strNew).Length == 0); i++)
+						{
+							Thread.Sleep(250);
+						}
+						Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar(strEventSql)));
+						string strMail = File.ReadAllText(System.IO.Directory.GetFiles(strNew)[0]);
+						Assert.Contains("g3device@example.org", strMail);
+						Assert.Contains("Too fast", strMail);
+					}
+				}
+				finally
+				{
+					smtp.Kill();
+					System.IO.Directory.Delete(strSpool, true);
+				}
+			}
+		}
+	}
+}
