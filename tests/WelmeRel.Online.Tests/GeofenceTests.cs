@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Ionic.Zip;
+using Privitix.DAO;
+using Privitix.Directory.Security;
+using Privitix.Geo;
+using Privitix.Nmea;
+using Privitix.Nmea.Command;
+using WelmeRel.Online.Directory;
+using WelmeRel.Online.Event;
+using WelmeRel.Online.Geofence;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class GeofenceTests
+	{
+		private const string KML = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><name>Sites</name>{0}</Document></kml>";
+		private const string DEPOT = "<Placemark><name>Depot</name><description>North gate</description><Polygon><outerBoundaryIs><LinearRing><coordinates>" +
+			"18.00,59.30,0 18.10,59.30,0 18.10,59.36,0 18.00,59.36,0 18.00,59.30,0</coordinates></LinearRing></outerBoundaryIs></Polygon></Placemark>";
+
+		public GeofenceTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// G8: a KMZ file uploaded to the gateway's geofence import (RPC GeofenceImport, 062) is stored as a polygon
+		/// geofence in the tag named in the form; a rule with a geofence expression on that tag fires when a device
+		/// drives into it. A KML without placemarks imports nothing.
+		/// </summary>
+		[Fact]
+		public void ImportedGeofenceIsStoredAndItsExpressionFiresOnEntry()
+		{
+			int iAppID = DeviceUser.Application.ID;
+			GateUser user = DeviceUser.User;
+			PrivilegeManager privileges = new PrivilegeManager();
+			privileges.EnablePrivilegeForAllApplications(privileges.GetPrivilege("_ImportGeofence"), DeviceUser.Application.BOType);
+			string strCookie = new DAOCrypto().EncryptSessionID(new Privitix.Directory.AuthenticationManager().Authenticate(DeviceUser.USERNAME, DeviceUser.PASSWORD, "127.0.0.1", iAppID).ID);
+
+			Assert.Contains("0 of 0 polygons imported", Upload(Encoding.UTF8.GetBytes(string.Format(KML, "")), "sites.kml", "Empty", strCookie));
+			using (MemoryStream kmz = new MemoryStream())
+			{
+				using (ZipFile zip = new ZipFile())
+				{
+					zip.AddEntry("doc.kml", string.Format(KML, DEPOT));
+					zip.Save(kmz);
+				}
+				Assert.Contains("1 of 1 polygons imported", Upload(kmz.ToArray(), "sites.kmz", "Depots", strCookie));
+			}
+			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM geofence WHERE geofence_name = 'Depot' AND application_id = " + iAppID)));
+			Assert.Empty(new GeofenceTagReader().GetByApplicationAndName(iAppID, "Empty"));
+
+			EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
+			rule.Name = "At depot";
+			rule.ApplicationID = iAppID;
+			rule.SupportUI = true;
+			GeofenceEventExpression inside = new GeofenceEventExpression();
+			inside.GeofenceTagID = new GeofenceTagReader().GetByApplicationAndName(iAppID, "Depots").First().ID;
+			inside.Action = GeofenceAction.Inside;
+			rule.Expressions.Add(inside);
+			rule.Update();
+			DeviceCommandTests.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(iAppID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
+
+			using (TcpClient device = new TcpClient("127.0.0.1", 30175))
+			{
+				NetworkStream stream = device.GetStream();
+				stream.ReadTimeout = 20000;
+				DeviceCommandTests.Send(stream, new FRLIN(null, DeviceUser.USERNAME, DeviceUser.PASSWORD).ToSentence());
+				Assert.True(FRSES.IsFRSES(DeviceCommandTests.Receive(stream)));
+				DeviceCommandTests.Send(stream, new FRPOS(new Position(17.90, 59.33), new Velocity(10, 90), DateTime.UtcNow.AddSeconds(-30), DeviceUser.USERNAME).ToSentence());
+				DeviceCommandTests.Send(stream, new FRPOS(new Position(18.05, 59.33), new Velocity(10, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
+
+				string strEventSql = "SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = " + rule.ID + " AND user_id = " + user.ID;
+				for (int i = 0; i < 60 && Convert.ToInt64(GatewayFixture.Scalar(strEventSql)) == 0; i++)
+				{
+					Thread.Sleep(250);
+				}
+				Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar(strEventSql)));
+			}
+		}
+
+		private static string Upload(byte[] arrFile, string strFilename, string strTag, string strCookie)
+		{
+			string strBoundary = "----g8" + Guid.NewGuid().ToString("N");
+			StringBuilder form = new StringBuilder();
+			foreach (string[] field in new[] { new[] { "appId", DeviceUser.Application.ID.ToString() }, new[] { "tagName", strTag },
+				new[] { "createGlobalDocumentNameTag", "false" }, new[] { "createTagPerPolygon", "false" } })
+			{
+				form.Append("--" + strBoundary + "\r\nContent-Disposition: form-data; name=\"" + field[0] + "\"\r\n\r\n" + field[1] + "\r\n");
+			}
+			form.Append("--" + strBoundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + strFilename + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + GatewayFixture.HTTP_PUSH_PORT + "/comWelmeRel/rpc/GeofenceImport");
+			request.Method = "POST";
+			request.ContentType = "multipart/form-data; boundary=" + strBoundary;
+			request.Headers.Add("Cookie", "PrivitixSessionID=" + strCookie);
+			byte[] arrHead = Encoding.UTF8.GetBytes(form.ToString());
+			byte[] arrTail = Encoding.UTF8.GetBytes("\r\n--" + strBoundary + "--\r\n");
+			using (Stream body = request.GetRequestStream())
+			{
+				body.Write(arrHead, 0, arrHead.Length);
+				body.Write(arrFile, 0, arrFile.Length);
+				body.Write(arrTail, 0, arrTail.Length);
+			}
+			using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+			{
+				return reader.ReadToEnd();
+			}
+		}
+	}
+}
