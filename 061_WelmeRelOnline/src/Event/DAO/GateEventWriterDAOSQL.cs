@@ -13,8 +13,16 @@ namespace WelmeRel.Online.Event.DAO
         /// Create a new GeofenceEventWriterDAO
         /// </summary>
         public GateEventWriterDAOSQL()
-            : base(GATE_EVENT, PoolingMode.None)
+            : base(GATE_EVENT, PoolingMode.SingleRow)
         {
+        }
+
+        /// <summary>
+        /// Pooled, as an open event is loaded from its row (LoadByDict), until its DataSet is read.
+        /// </summary>
+        protected override bool DisablePoolingOnDataSetAccess
+        {
+            get { return true; }
         }
 
         /// <summary>

@@ -484,9 +484,8 @@ namespace WelmeRel.Tracks
 
         /// <summary>
         /// Limits come from the owner's MinX and MaxX user settings, where 0 or missing means no
-        /// bound. With no bounds at all, the value becomes 0, which turns the filter off. A value
-        /// of 0 is kept as is. Otherwise it is clamped: with Min 5 and Max 300, 2 gives 5 and 900
-        /// gives 300. A result below 0 throws. Nothing is checked when DoNotCheckLimits is set.
+        /// bound. With no bounds at all, and for a value of 0, the value is kept as it is. Otherwise
+        /// it is clamped: with Min 5 and Max 300, 2 gives 5 and 900 gives 300. A result below 0 throws. Nothing is checked when DoNotCheckLimits is set.
         /// </summary>
         private double _CheckLimits(string strSettingKey, double dblValue)
         {
@@ -503,7 +502,6 @@ namespace WelmeRel.Tracks
                 if (max == 0 && min == 0)
                 {
                     //No limits set
-                    dblChecked = 0;
                 }
                 else if (dblChecked == 0)
                 {
