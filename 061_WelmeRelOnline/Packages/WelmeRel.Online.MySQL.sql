@@ -625,7 +625,7 @@ CREATE TABLE `post_processor` (
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 CREATE TABLE `track_post_processor_log` (
-  `track_post_processor_log_id` INT NOT NULL AUTO_INCREMENT,
+  `track_post_processor_log_id` BIGINT NOT NULL AUTO_INCREMENT,
   `post_processor_id` INT NULL,
   `track_info_id` INT NULL,
   `dirty_count` INT NULL,

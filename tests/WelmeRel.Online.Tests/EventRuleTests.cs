@@ -46,6 +46,10 @@ namespace WelmeRel.Online.Tests
 			{
 				try
 				{
+					for (int i = 0; i < 40 && !Listens(SMTP_PORT); i++)
+					{
+						Thread.Sleep(250);
+					}
 					int iTypeID = Convert.ToInt32(GatewayFixture.Scalar("SELECT type_id FROM loadable_type WHERE type_name = 'WelmeRel.Online.Net.Email.SmtpPopEmailMessageProvider'"));
 					EmailRouteProviderBag provider = new EmailRouteProviderBag(new ProviderBag(0, null, "Local SMTP", true, iTypeID, DateTime.MinValue, null, null, null, 0, 0, null, 0, null, true, false),
 						1, new int[0], new string[0], "gateway@example.org", "127.0.0.1", SMTP_PORT, "", "", false);
@@ -108,6 +112,19 @@ namespace WelmeRel.Online.Tests
 					smtp.Kill();
 					System.IO.Directory.Delete(strSpool, true);
 				}
+			}
+		}
+
+		private static bool Listens(int iPort)
+		{
+			try
+			{
+				new TcpClient("127.0.0.1", iPort).Close();
+				return true;
+			}
+			catch (SocketException)
+			{
+				return false;
 			}
 		}
 	}

@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using Privitix.Directory.Security;
+using Privitix.Geo;
+using Privitix.Nmea;
+using WelmeRel.Online.Accumulator;
+using WelmeRel.Online.Directory.ViewBags;
+using WelmeRel.Online.Services.Directory;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class ServicePluginTests
+	{
+		public ServicePluginTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// G9: an odometer, set up as the accumulator pages set it up (062's facades: a type of the application, one
+		/// accumulator of the vehicle initiated by _InitiateAccumulator from a time before the vehicle's last trip), adds
+		/// the stored trip (its track post-processed) and then the distance driven live (the AccumulatorService plug-in
+		/// on the vehicle's connection). A device logging in with an IMEI that no device has is refused, and the
+		/// FailedLoginService plug-in stores the attempt.
+		/// </summary>
+		[Fact]
+		public void OdometerCountsStoredAndLiveDistanceAndAnUnknownDeviceLoginIsStored()
+		{
+			int iAppID = DeviceUser.Application.ID;
+			PrivilegeManager privileges = new PrivilegeManager();
+			privileges.EnablePrivilegeForAllApplications(privileges.GetPrivilege("_EditAccumulatorType"), DeviceUser.Application.BOType);
+			int iSessionID = new Privitix.Directory.AuthenticationManager().Authenticate(DeviceUser.USERNAME, DeviceUser.PASSWORD, "127.0.0.1", iAppID).ID;
+			DateTime dtStart = DateTime.UtcNow;
+
+			// A trip 0.02 degrees of latitude (2224 m) north, stored in the vehicle's track.
+			Drive(58.00, 58.02);
+			AccumulatorTypeBag type = new AccumulatorTypeBag();
+			type.Name = "Trip meter";
+			type.Description = "";
+			type.TypeName = typeof(Odometer).FullName;
+			new AccumulatorTypeFacade(iSessionID).AddOrModifyAccumulatorType(iAppID, type);
+			AccumulatorFacade accumulators = new AccumulatorFacade(iSessionID);
+			accumulators.CreateAccumulator(iAppID, DeviceUser.User.ID, "Trip meter", 1000, dtStart);
+			int iAccumulatorID = accumulators.GetAccumulator(iAppID, DeviceUser.User.ID, "Trip meter").ID;
+			Assert.InRange(accumulators.GetLatestAccumulatorValue(iAppID, iAccumulatorID).Value, 3200, 3250);
+
+			// 2224 m more, driven live.
+			Drive(58.04);
+			double dblValue = 0;
+			for (int i = 0; i < 60 && dblValue < 5400; i++)
+			{
+				Thread.Sleep(250);
+				dblValue = accumulators.GetLatestAccumulatorValue(iAppID, iAccumulatorID).Value;
+			}
+			Assert.InRange(dblValue, 5400, 5500);
+
+			using (TcpClient unknown = new TcpClient("127.0.0.1", 30175))
+			{
+				NetworkStream stream = unknown.GetStream();
+				stream.ReadTimeout = 20000;
+				DeviceCommandTests.Send(stream, new FRLIN("IMEI", "356938035643809", null).ToSentence());
+				// No session: the server closes the connection.
+				Assert.DoesNotContain("$FRSES", new StreamReader(stream).ReadToEnd());
+			}
+			string strFailedSql = "SELECT COUNT(*) FROM failed_login WHERE username = '356938035643809' AND domain = 'IMEI'";
+			for (int i = 0; i < 40 && Convert.ToInt64(GatewayFixture.Scalar(strFailedSql)) == 0; i++)
+			{
+				Thread.Sleep(250);
+			}
+			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar(strFailedSql)));
+		}
+
+		private static void Drive(params double[] arrLatitudes)
+		{
+			using (TcpClient device = new TcpClient("127.0.0.1", 30175))
+			{
+				NetworkStream stream = device.GetStream();
+				stream.ReadTimeout = 20000;
+				DeviceCommandTests.Send(stream, new FRLIN(null, DeviceUser.USERNAME, DeviceUser.PASSWORD).ToSentence());
+				Assert.True(FRSES.IsFRSES(DeviceCommandTests.Receive(stream)));
+				foreach (double dblLatitude in arrLatitudes)
+				{
+					DeviceCommandTests.Send(stream, new FRPOS(new Position(16.00, dblLatitude), new Velocity(10, 0), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
+					string strSql = "SELECT COUNT(*) FROM gate_user WHERE ROUND(latitude, 2) = " + dblLatitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + " AND user_id = " + DeviceUser.User.ID;
+					for (int i = 0; i < 40 && Convert.ToInt64(GatewayFixture.Scalar(strSql)) == 0; i++)
+					{
+						Thread.Sleep(250);
+					}
+				}
+			}
+		}
+	}
+}
