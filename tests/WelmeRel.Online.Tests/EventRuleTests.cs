@@ -18,6 +18,7 @@ using WelmeRel.Online.Net.Providers.Command;
 using WelmeRel.Online.Net.Tcp;
 using WelmeRel.Online.Notification;
 using WelmeRel.Online.Notification.Email;
+using WelmeRel.Online.Notification.Sms;
 using Xunit;
 
 namespace WelmeRel.Online.Tests
@@ -35,7 +36,9 @@ namespace WelmeRel.Online.Tests
 		/// G6: a rule with an analog expression (speed above 20 m/s), a day-of-week pre-condition and a duration
 		/// post-condition fires on a position that a device sends over TCP 30175: its gate event is written and its
 		/// e-mail notifier's mail reaches the local SMTP server through the e-mail route provider (set up as SiteAdmin
-		/// sets it up, with _UpdateEmailRouteProvider). The rule editor's validation refuses a rule without expressions.
+		/// sets it up, with _UpdateEmailRouteProvider); its SMS notifier's message goes through the SMS route provider
+		/// to an SMS proxy logged in over TCP 30175, which acknowledges it. The rule editor's validation refuses a rule
+		/// without expressions.
 		/// </summary>
 		[Fact]
 		public void RuleFiresOnPositionWritesEventAndMailsTheUser()
@@ -54,7 +57,12 @@ namespace WelmeRel.Online.Tests
 					EmailRouteProviderBag provider = new EmailRouteProviderBag(new ProviderBag(0, null, "Local SMTP", true, iTypeID, DateTime.MinValue, null, null, null, 0, 0, null, 0, null, true, false),
 						1, new int[0], new string[0], "gateway@example.org", "127.0.0.1", SMTP_PORT, "", "", false);
 					DeviceCommandTests.Trusted(new SystemUser(), new UpdateEmailRouteProviderCmdBuilder(provider));
-					user.ConfigureEntities(new GateUser.UserConfiguration(null, null, "g3device@example.org", null, DeviceUser.Application.ID));
+					// The SMS route: a proxy (a phone with the WelmeRel SMS proxy) that logs in over TCP 30175 as its user.
+					int iProxyTypeID = Convert.ToInt32(GatewayFixture.Scalar("SELECT type_id FROM loadable_type WHERE type_name = 'WelmeRel.Online.Net.ProxyMessageProvider'"));
+					SmsRouteProviderBag proxy = new SmsRouteProviderBag(new ProviderBag(0, null, "SMS proxy", true, iProxyTypeID, DateTime.MinValue, null, "smsproxy", "Proxy2Sms", 0, 0, null, 0, null, true, false),
+						1, new int[0], new string[0], MSISDN.Parse("+46700000001"));
+					DeviceCommandTests.Trusted(new SystemUser(), new UpdateSmsRouteProviderCmdBuilder(proxy));
+					user.ConfigureEntities(new GateUser.UserConfiguration(null, MSISDN.Parse("+46701234567"), "g3device@example.org", null, DeviceUser.Application.ID));
 
 					EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
 					rule.Name = "Speeding";
@@ -70,6 +78,11 @@ namespace WelmeRel.Online.Tests
 					mail.Subject = "Speeding";
 					mail.MessageTemplateText = "Too fast";
 					rule.Notifiers.Add(mail);
+					SmsSelfNotifier sms = new SmsSelfNotifier();
+					sms.ApplicationID = DeviceUser.Application.ID;
+					sms.Mode = Notifier.NotificationMode.Start;
+					sms.MessageTemplateText = "Too fast by SMS";
+					rule.Notifiers.Add(sms);
 					DayOfWeekPeriodEvaluatorPreCondition always = new DayOfWeekPeriodEvaluatorPreCondition();
 					always.Periods.Add(DayOfWeekPeriod.Always);
 					rule.PreConditions.Add(always);
@@ -78,22 +91,39 @@ namespace WelmeRel.Online.Tests
 					rule.PostConditions.Add(duration);
 					rule.SupportUI = true;
 
-					// The rule editor refuses to save a rule with errors: one without expressions has one.
-					Assert.Empty(new Validator().Validate(rule).Where(e => e.Severity == Severity.Error));
-					EventExpressionEvaluatorWriter empty = new EventExpressionEvaluatorWriter();
-					empty.ApplicationID = DeviceUser.Application.ID;
-					Assert.Contains(new Validator().Validate(empty), e => e.Severity == Severity.Error && e.Message == "EXPRESSION_EVALUATOR_NO_EXPRESSIONS");
+					// The rule editor (in the user's session) refuses to save a rule with errors: one without expressions has one.
+					using (Privitix.Directory.AuthenticationManager.SwitchUser(user))
+					{
+						Assert.Empty(new Validator().Validate(rule).Where(e => e.Severity == Severity.Error));
+						EventExpressionEvaluatorWriter empty = new EventExpressionEvaluatorWriter();
+						empty.ApplicationID = DeviceUser.Application.ID;
+						Assert.Contains(new Validator().Validate(empty), e => e.Severity == Severity.Error && e.Message == "EXPRESSION_EVALUATOR_NO_EXPRESSIONS");
+					}
 					rule.Update();
 					// As the rule editor does after a save: the application's devices reconnect to load the rule.
 					DeviceCommandTests.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(rule.ApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
 
+					using (TcpClient proxyPhone = new TcpClient("127.0.0.1", 30175))
 					using (TcpClient device = new TcpClient("127.0.0.1", 30175))
 					{
+						NetworkStream proxyStream = proxyPhone.GetStream();
+						proxyStream.ReadTimeout = 20000;
+						DeviceCommandTests.Send(proxyStream, new FRLIN(null, "smsproxy", "Proxy2Sms").ToSentence());
+						Assert.True(FRSES.IsFRSES(DeviceCommandTests.Receive(proxyStream)));
+						DeviceCommandTests.Send(proxyStream, new FRCMD(null, "_SupportsProxyMessage").ToSentence());
+						Assert.True(FRRET.IsFRRET(DeviceCommandTests.Receive(proxyStream)));
+
 						NetworkStream stream = device.GetStream();
 						stream.ReadTimeout = 20000;
 						DeviceCommandTests.Send(stream, new FRLIN(null, DeviceUser.USERNAME, DeviceUser.PASSWORD).ToSentence());
 						Assert.True(FRSES.IsFRSES(DeviceCommandTests.Receive(stream)));
 						DeviceCommandTests.Send(stream, new FRPOS(new Position(18.07, 59.33), new Velocity(30, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
+
+						// The SMS to the user's phone number, handed to the proxy and acknowledged by it.
+						Assert.Equal("_ProxyMessage", new FRCMD(DeviceCommandTests.Receive(proxyStream)).Command);
+						Assert.Equal("+46701234567", new FRVAL(DeviceCommandTests.Receive(proxyStream)).Value);
+						Assert.Equal("Too fast by SMS", new FRVAL(DeviceCommandTests.Receive(proxyStream)).Value);
+						DeviceCommandTests.Send(proxyStream, new FRRET(null, "_ProxyMessage").ToSentence());
 
 						string strEventSql = "SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = " + rule.ID + " AND user_id = " + user.ID;
 						string strNew = Path.Combine(strSpool, "new");
@@ -105,6 +135,12 @@ namespace WelmeRel.Online.Tests
 						string strMail = File.ReadAllText(System.IO.Directory.GetFiles(strNew)[0]);
 						Assert.Contains("g3device@example.org", strMail);
 						Assert.Contains("Too fast", strMail);
+						string strSmsSql = "SELECT COUNT(*) FROM provider_message WHERE message = 'Too fast by SMS' AND delivery_status = " + (int)DeliveryStatus.Delivered;
+						for (int i = 0; i < 40 && Convert.ToInt64(GatewayFixture.Scalar(strSmsSql)) == 0; i++)
+						{
+							Thread.Sleep(250);
+						}
+						Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar(strSmsSql)));
 					}
 				}
 				finally
