@@ -1,10 +1,13 @@
 using System;
 using System.Net.Sockets;
+using System.Text;
 using Privitix.Directory;
 using Privitix.Geo;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
 using WelmeRel.Client;
+using WelmeRel.Online.Command;
+using WelmeRel.Online.Command.Template;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net.Tcp;
 using Xunit;
@@ -21,8 +24,9 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// G5: a command queued for a connected device as the web parts queue it (a routed $FRCMD over a trusted
 		/// connection to TCP 30175) is sent over the device's connection; the device's $FRRET acknowledges it, and the
-		/// queue status that the web parts ask for with the system command _CmdQueueStatus is Delivered. A command for
-		/// a device that does not exist is refused.
+		/// queue status that the web parts ask for with the system command _CmdQueueStatus is Delivered. So is a template
+		/// command once the device's answer matches its acknowledge pattern. A command for a device that does not exist
+		/// is refused.
 		/// </summary>
 		[Fact]
 		public void QueuedCommandIsSentToTheDeviceAndAcknowledged()
@@ -49,6 +53,34 @@ namespace WelmeRel.Online.Tests
 					status = Trusted(new SystemUser(), new CmdQueueStatusCmdBuilder("device", iDeviceID, true));
 				}
 				Assert.Equal("_PollPosition", status.GetValue("Command"));
+				Assert.Equal("Delivered", status.GetValue("Status"));
+
+				// A template command (text steps of a device definition's command editor) with an acknowledge pattern.
+				// Saved as SiteAdmin's command editor saves it: the step, the command in the device's definition, and the
+				// gateway's command cache cleared.
+				TemplateCmdStepBag horn = TemplateCmdStepBag.Create("WelmeRel").CommandName("Horn").Template("HORN ON").Transport(new[] { "tcp" }).AckRegex("HORN,OK");
+				new TemplateCmdWriter().UpdateTemplate(horn);
+				Device dev = new Device();
+				dev.LoadByID(iDeviceID);
+				dev.DeviceDefinition.RegisterCustomCommand(new GateCmdReader().GetByCommandID(horn.CommandID), horn.Transport);
+				Trusted(new SystemUser(), new Cache(new GateCmdReader(), ICacheAction.Clear, null));
+				Trusted(user, new TemplateCmdBuilder("Horn", Route(iDeviceID)));
+				StringBuilder horned = new StringBuilder();
+				while (!horned.ToString().Contains("HORN ON"))
+				{
+					int iByte = stream.ReadByte();
+					Assert.True(iByte >= 0, "The server closed the connection");
+					horned.Append((char)iByte);
+				}
+				SentenceBuilder ack = new SentenceBuilder();
+				ack.SetCommand("$HORN");
+				ack.SetField(1, "OK");
+				Send(stream, ack.ToSentence());
+				for (int i = 0; i < 40 && (status.GetValue("Command") != "Horn" || status.GetValue("Status") != "Delivered"); i++)
+				{
+					System.Threading.Thread.Sleep(250);
+					status = Trusted(new SystemUser(), new CmdQueueStatusCmdBuilder("device", iDeviceID, true));
+				}
 				Assert.Equal("Delivered", status.GetValue("Status"));
 
 				Assert.Throws<GateCommandException>(() => Trusted(user, new TemplateCmdBuilder("_PollPosition", Route(987654))));
