@@ -33,12 +33,12 @@ namespace WelmeRel.Online.Tests
 			PrivilegeManager privileges = new PrivilegeManager();
 			privileges.EnablePrivilegeForAllApplications(privileges.GetPrivilege("_EditScriptApp"), DeviceUser.Application.BOType);
 			privileges.EnablePrivilegeForAllApplications(privileges.GetPrivilege("_EditClickScript"), DeviceUser.Application.BOType);
-			int iRoleID = Convert.ToInt32(GatewayFixture.Scalar("SELECT tag_id FROM tag WHERE tag_name = '_Administrator' AND application_id = " + iAppID));
-			int iFieldID = Convert.ToInt32(GatewayFixture.Scalar("SELECT msg_field_id FROM msg_field WHERE name = 'Odometer' AND msg_ns_id = (SELECT msg_ns_id FROM msg_namespace WHERE name = 'WelmeRel')"));
+			int iRoleID = Convert.ToInt32(GatewayClient.Scalar("SELECT tag_id FROM tag WHERE tag_name = ? AND application_id = ?", "_Administrator", iAppID));
+			int iFieldID = Convert.ToInt32(GatewayClient.Scalar("SELECT msg_field_id FROM msg_field f JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE f.name = ? AND n.name = ?", "Odometer", "WelmeRel"));
 
 			JsonObject app = Call("SaveScriptApp", "{\"appId\":" + iAppID + ",\"scriptAppId\":0,\"strName\":\"Fleet\",\"strDescription\":\"\",\"arrRoles\":[" + iRoleID + "]}", strCookie);
 			Assert.True(app["error"] == null, JsonConvert.ExportToString(app["error"]));
-			int iScriptAppID = Convert.ToInt32(GatewayFixture.Scalar("SELECT script_app_id FROM script_app WHERE name = 'Fleet'"));
+			int iScriptAppID = Convert.ToInt32(GatewayClient.Scalar("SELECT script_app_id FROM script_app WHERE name = ?", "Fleet"));
 
 			string strRun = "{\"appId\":" + iAppID + ",\"groupName\":\"\",\"strScript\":\"{0}\",\"strPublisherKind\":\"RouteMessage\",\"strPublisherName\":\"" + DeviceUser.USERNAME +
 				"\",\"strOperation\":\"\",\"arrArgs\":[\"" + iFieldID + "\",\"12.5\"],\"scriptAppId\":" + iScriptAppID + ",\"strState\":\"\"}";

@@ -1,7 +1,7 @@
 using System;
 using System.Net.Sockets;
 using System.Text;
-using Privitix.Directory;
+using System.Threading;
 using Privitix.Geo;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
@@ -9,7 +9,6 @@ using WelmeRel.Client;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Command.Template;
 using WelmeRel.Online.Directory;
-using WelmeRel.Online.Net.Tcp;
 using Xunit;
 
 namespace WelmeRel.Online.Tests
@@ -32,39 +31,26 @@ namespace WelmeRel.Online.Tests
 		public void QueuedCommandIsSentToTheDeviceAndAcknowledged()
 		{
 			GateUser user = DeviceUser.User;
-			using (TcpClient device = new TcpClient("127.0.0.1", 30175))
+			NetworkStream stream;
+			using (GatewayClient.Login(DeviceUser.USERNAME, DeviceUser.PASSWORD, out stream))
 			{
-				NetworkStream stream = device.GetStream();
-				stream.ReadTimeout = 20000;
-				Send(stream, new FRLIN(null, DeviceUser.USERNAME, DeviceUser.PASSWORD).ToSentence());
-				Assert.True(FRSES.IsFRSES(Receive(stream)));
-				int iDeviceID = Convert.ToInt32(GatewayFixture.Scalar("SELECT device_id FROM device WHERE owner_id = " + user.ID));
+				int iDeviceID = Convert.ToInt32(GatewayClient.Scalar("SELECT device_id FROM device WHERE owner_id = ? AND protocol_id = 'WelmeRel'", user.ID));
 
-				Trusted(user, new TemplateCmdBuilder("_PollPosition", Route(iDeviceID)));
-				FRCMD cmd = new FRCMD(Receive(stream));
-				Assert.Equal("_PollPosition", cmd.Command);
+				GatewayClient.Trusted(user, new TemplateCmdBuilder("_PollPosition", Route(iDeviceID)));
+				Assert.Equal("_PollPosition", new FRCMD(GatewayClient.Receive(stream)).Command);
 				Sentence pos = new FRPOS(new Position(18.07, 59.33), new Velocity(0, 0), DateTime.UtcNow, null).ToSentence();
-				Send(stream, new FRRET(null, "_PollPosition", pos[1], pos[2], pos[3], pos[4], pos[5], pos[6], pos[7], pos[8], pos[9], "1").ToSentence());
+				GatewayClient.Send(stream, new FRRET(null, "_PollPosition", pos[1], pos[2], pos[3], pos[4], pos[5], pos[6], pos[7], pos[8], pos[9], "1").ToSentence());
+				Assert.Equal("Delivered", Status(iDeviceID, "_PollPosition"));
 
-				GenericCmd status = null;
-				for (int i = 0; i < 40 && (status == null || status.GetValue("Status") != "Delivered"); i++)
-				{
-					System.Threading.Thread.Sleep(250);
-					status = Trusted(new SystemUser(), new CmdQueueStatusCmdBuilder("device", iDeviceID, true));
-				}
-				Assert.Equal("_PollPosition", status.GetValue("Command"));
-				Assert.Equal("Delivered", status.GetValue("Status"));
-
-				// A template command (text steps of a device definition's command editor) with an acknowledge pattern.
-				// Saved as SiteAdmin's command editor saves it: the step, the command in the device's definition, and the
-				// gateway's command cache cleared.
+				// A template command saved as SiteAdmin's command editor saves it: the step, the command in the device's
+				// definition, and the gateway's command cache cleared.
 				TemplateCmdStepBag horn = TemplateCmdStepBag.Create("WelmeRel").CommandName("Horn").Template("HORN ON").Transport(new[] { "tcp" }).AckRegex("HORN,OK");
 				new TemplateCmdWriter().UpdateTemplate(horn);
 				Device dev = new Device();
 				dev.LoadByID(iDeviceID);
 				dev.DeviceDefinition.RegisterCustomCommand(new GateCmdReader().GetByCommandID(horn.CommandID), horn.Transport);
-				Trusted(new SystemUser(), new Cache(new GateCmdReader(), ICacheAction.Clear, null));
-				Trusted(user, new TemplateCmdBuilder("Horn", Route(iDeviceID)));
+				GatewayClient.Trusted(new SystemUser(), new Cache(new GateCmdReader(), ICacheAction.Clear, null));
+				GatewayClient.Trusted(user, new TemplateCmdBuilder("Horn", Route(iDeviceID)));
 				StringBuilder horned = new StringBuilder();
 				while (!horned.ToString().Contains("HORN ON"))
 				{
@@ -75,15 +61,10 @@ namespace WelmeRel.Online.Tests
 				SentenceBuilder ack = new SentenceBuilder();
 				ack.SetCommand("$HORN");
 				ack.SetField(1, "OK");
-				Send(stream, ack.ToSentence());
-				for (int i = 0; i < 40 && (status.GetValue("Command") != "Horn" || status.GetValue("Status") != "Delivered"); i++)
-				{
-					System.Threading.Thread.Sleep(250);
-					status = Trusted(new SystemUser(), new CmdQueueStatusCmdBuilder("device", iDeviceID, true));
-				}
-				Assert.Equal("Delivered", status.GetValue("Status"));
+				GatewayClient.Send(stream, ack.ToSentence());
+				Assert.Equal("Delivered", Status(iDeviceID, "Horn"));
 
-				Assert.Throws<GateCommandException>(() => Trusted(user, new TemplateCmdBuilder("_PollPosition", Route(987654))));
+				Assert.Throws<GateCommandException>(() => GatewayClient.Trusted(user, new TemplateCmdBuilder("_PollPosition", Route(987654))));
 			}
 		}
 
@@ -92,33 +73,19 @@ namespace WelmeRel.Online.Tests
 			return new ROUTE("device", iDeviceID.ToString(), null, DeviceUser.Application.ID);
 		}
 
-		internal static GenericCmd Trusted(GateUser user, FRCMD cmd)
+		/// <summary>
+		/// The status of the device's latest command, as the web parts ask for it (_CmdQueueStatus as SYSTEM), once it
+		/// is the given command's and delivered, or after 10 s.
+		/// </summary>
+		private static string Status(int iDeviceID, string strCommand)
 		{
-			GenericCmd response;
-			using (AuthenticationManager.SwitchUser(user))
+			GenericCmd status = null;
+			for (int i = 0; i < 40 && (status == null || status.GetValue("Command") != strCommand || status.GetValue("Status") != "Delivered"); i++)
 			{
-				WelmeRelClientTrust.Execute(cmd, out response);
+				Thread.Sleep(250);
+				status = GatewayClient.Trusted(new SystemUser(), new CmdQueueStatusCmdBuilder("device", iDeviceID, true));
 			}
-			return response;
-		}
-
-		internal static void Send(NetworkStream stream, Sentence sentence)
-		{
-			byte[] arrData = sentence.ToByteArray();
-			stream.Write(arrData, 0, arrData.Length);
-		}
-
-		internal static Sentence Receive(NetworkStream stream)
-		{
-			Parser parser = new Parser();
-			byte[] arrBuffer = new byte[1];
-			Sentence sentence;
-			while ((sentence = parser.NextSentence()) == null)
-			{
-				Assert.True(stream.Read(arrBuffer, 0, 1) > 0, "The server closed the connection");
-				parser.Write(arrBuffer, 0, 1);
-			}
-			return sentence;
+			return status.GetValue("Status");
 		}
 	}
 }

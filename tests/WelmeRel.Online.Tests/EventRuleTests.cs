@@ -15,7 +15,7 @@ using WelmeRel.Online.Event;
 using WelmeRel.Online.Net;
 using WelmeRel.Online.Net.Providers;
 using WelmeRel.Online.Net.Providers.Command;
-using WelmeRel.Online.Net.Tcp;
+using WelmeRel.Online.Net.Email;
 using WelmeRel.Online.Notification;
 using WelmeRel.Online.Notification.Email;
 using WelmeRel.Online.Notification.Sms;
@@ -53,22 +53,22 @@ namespace WelmeRel.Online.Tests
 					{
 						Thread.Sleep(250);
 					}
-					int iTypeID = Convert.ToInt32(GatewayFixture.Scalar("SELECT type_id FROM loadable_type WHERE type_name = 'WelmeRel.Online.Net.Email.SmtpPopEmailMessageProvider'"));
+					int iTypeID = Convert.ToInt32(GatewayClient.Scalar("SELECT type_id FROM loadable_type WHERE type_name = ?", typeof(SmtpPopEmailMessageProvider).FullName));
 					EmailRouteProviderBag provider = new EmailRouteProviderBag(new ProviderBag(0, null, "Local SMTP", true, iTypeID, DateTime.MinValue, null, null, null, 0, 0, null, 0, null, true, false),
 						1, new int[0], new string[0], "gateway@example.org", "127.0.0.1", SMTP_PORT, "", "", false);
-					DeviceCommandTests.Trusted(new SystemUser(), new UpdateEmailRouteProviderCmdBuilder(provider));
+					GatewayClient.Trusted(new SystemUser(), new UpdateEmailRouteProviderCmdBuilder(provider));
 					// The SMS route: a proxy (a phone with the WelmeRel SMS proxy) that logs in over TCP 30175 as its user.
-					int iProxyTypeID = Convert.ToInt32(GatewayFixture.Scalar("SELECT type_id FROM loadable_type WHERE type_name = 'WelmeRel.Online.Net.ProxyMessageProvider'"));
+					int iProxyTypeID = Convert.ToInt32(GatewayClient.Scalar("SELECT type_id FROM loadable_type WHERE type_name = ?", typeof(ProxyMessageProvider).FullName));
 					SmsRouteProviderBag proxy = new SmsRouteProviderBag(new ProviderBag(0, null, "SMS proxy", true, iProxyTypeID, DateTime.MinValue, null, "smsproxy", "Proxy2Sms", 0, 0, null, 0, null, true, false),
 						1, new int[0], new string[0], MSISDN.Parse("+46700000001"));
-					DeviceCommandTests.Trusted(new SystemUser(), new UpdateSmsRouteProviderCmdBuilder(proxy));
+					GatewayClient.Trusted(new SystemUser(), new UpdateSmsRouteProviderCmdBuilder(proxy));
 					user.ConfigureEntities(new GateUser.UserConfiguration(null, MSISDN.Parse("+46701234567"), "g3device@example.org", null, DeviceUser.Application.ID));
 
 					EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
 					rule.Name = "Speeding";
 					rule.ApplicationID = DeviceUser.Application.ID;
 					AnalogMessageExpression speed = new AnalogMessageExpression();
-					speed.MessageFieldID = Convert.ToInt32(GatewayFixture.Scalar("SELECT msg_field_id FROM msg_field WHERE name = 'Speed' AND msg_ns_id = (SELECT msg_ns_id FROM msg_namespace WHERE name = 'WelmeRelDevice')"));
+					speed.MessageFieldID = Convert.ToInt32(GatewayClient.Scalar("SELECT msg_field_id FROM msg_field f JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE f.name = ? AND n.name = ?", "Speed", "WelmeRelDevice"));
 					speed.RelationalOperator = RelationalOperator.GREATER;
 					speed.CompareValue = 20;
 					rule.Expressions.Add(speed);
@@ -101,46 +101,32 @@ namespace WelmeRel.Online.Tests
 					}
 					rule.Update();
 					// As the rule editor does after a save: the application's devices reconnect to load the rule.
-					DeviceCommandTests.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(rule.ApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
+					GatewayClient.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(rule.ApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
 
-					using (TcpClient proxyPhone = new TcpClient("127.0.0.1", 30175))
-					using (TcpClient device = new TcpClient("127.0.0.1", 30175))
+					NetworkStream proxyStream, stream;
+					using (GatewayClient.Login("smsproxy", "Proxy2Sms", out proxyStream))
+					using (GatewayClient.Login(DeviceUser.USERNAME, DeviceUser.PASSWORD, out stream))
 					{
-						NetworkStream proxyStream = proxyPhone.GetStream();
-						proxyStream.ReadTimeout = 20000;
-						DeviceCommandTests.Send(proxyStream, new FRLIN(null, "smsproxy", "Proxy2Sms").ToSentence());
-						Assert.True(FRSES.IsFRSES(DeviceCommandTests.Receive(proxyStream)));
-						DeviceCommandTests.Send(proxyStream, new FRCMD(null, "_SupportsProxyMessage").ToSentence());
-						Assert.True(FRRET.IsFRRET(DeviceCommandTests.Receive(proxyStream)));
-
-						NetworkStream stream = device.GetStream();
-						stream.ReadTimeout = 20000;
-						DeviceCommandTests.Send(stream, new FRLIN(null, DeviceUser.USERNAME, DeviceUser.PASSWORD).ToSentence());
-						Assert.True(FRSES.IsFRSES(DeviceCommandTests.Receive(stream)));
-						DeviceCommandTests.Send(stream, new FRPOS(new Position(18.07, 59.33), new Velocity(30, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
+						GatewayClient.Send(proxyStream, new FRCMD(null, "_SupportsProxyMessage").ToSentence());
+						Assert.True(FRRET.IsFRRET(GatewayClient.Receive(proxyStream)));
+						GatewayClient.Send(stream, new FRPOS(new Position(18.07, 59.33), new Velocity(30, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
 
 						// The SMS to the user's phone number, handed to the proxy and acknowledged by it.
-						Assert.Equal("_ProxyMessage", new FRCMD(DeviceCommandTests.Receive(proxyStream)).Command);
-						Assert.Equal("+46701234567", new FRVAL(DeviceCommandTests.Receive(proxyStream)).Value);
-						Assert.Equal("Too fast by SMS", new FRVAL(DeviceCommandTests.Receive(proxyStream)).Value);
-						DeviceCommandTests.Send(proxyStream, new FRRET(null, "_ProxyMessage").ToSentence());
+						Assert.Equal("_ProxyMessage", new FRCMD(GatewayClient.Receive(proxyStream)).Command);
+						Assert.Equal("+46701234567", new FRVAL(GatewayClient.Receive(proxyStream)).Value);
+						Assert.Equal("Too fast by SMS", new FRVAL(GatewayClient.Receive(proxyStream)).Value);
+						GatewayClient.Send(proxyStream, new FRRET(null, "_ProxyMessage").ToSentence());
 
-						string strEventSql = "SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = " + rule.ID + " AND user_id = " + user.ID;
+						Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ? AND user_id = ?", rule.ID, user.ID));
 						string strNew = Path.Combine(strSpool, "new");
 						for (int i = 0; i < 80 && (!System.IO.Directory.Exists(strNew) || System.IO.Directory.GetFiles(strNew).Length == 0); i++)
 						{
 							Thread.Sleep(250);
 						}
-						Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar(strEventSql)));
 						string strMail = File.ReadAllText(System.IO.Directory.GetFiles(strNew)[0]);
 						Assert.Contains("g3device@example.org", strMail);
 						Assert.Contains("Too fast", strMail);
-						string strSmsSql = "SELECT COUNT(*) FROM provider_message WHERE message = 'Too fast by SMS' AND delivery_status = " + (int)DeliveryStatus.Delivered;
-						for (int i = 0; i < 40 && Convert.ToInt64(GatewayFixture.Scalar(strSmsSql)) == 0; i++)
-						{
-							Thread.Sleep(250);
-						}
-						Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar(strSmsSql)));
+						Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM provider_message WHERE message = ? AND delivery_status = ?", "Too fast by SMS", (int)DeliveryStatus.Delivered));
 					}
 				}
 				finally

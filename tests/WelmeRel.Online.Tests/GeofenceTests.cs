@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Ionic.Zip;
 using Privitix.DAO;
 using Privitix.Directory.Security;
@@ -53,7 +52,7 @@ namespace WelmeRel.Online.Tests
 				}
 				Assert.Contains("1 of 1 polygons imported", Upload(kmz.ToArray(), "sites.kmz", "Depots", strCookie));
 			}
-			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM geofence WHERE geofence_name = 'Depot' AND application_id = " + iAppID)));
+			Assert.Equal(1L, Convert.ToInt64(GatewayClient.Scalar("SELECT COUNT(*) FROM geofence WHERE geofence_name = ? AND application_id = ?", "Depot", iAppID)));
 			Assert.Empty(new GeofenceTagReader().GetByApplicationAndName(iAppID, "Empty"));
 
 			EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
@@ -65,23 +64,14 @@ namespace WelmeRel.Online.Tests
 			inside.Action = GeofenceAction.Inside;
 			rule.Expressions.Add(inside);
 			rule.Update();
-			DeviceCommandTests.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(iAppID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
+			GatewayClient.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(iAppID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
 
-			using (TcpClient device = new TcpClient("127.0.0.1", 30175))
+			NetworkStream stream;
+			using (GatewayClient.Login(DeviceUser.USERNAME, DeviceUser.PASSWORD, out stream))
 			{
-				NetworkStream stream = device.GetStream();
-				stream.ReadTimeout = 20000;
-				DeviceCommandTests.Send(stream, new FRLIN(null, DeviceUser.USERNAME, DeviceUser.PASSWORD).ToSentence());
-				Assert.True(FRSES.IsFRSES(DeviceCommandTests.Receive(stream)));
-				DeviceCommandTests.Send(stream, new FRPOS(new Position(17.90, 59.33), new Velocity(10, 90), DateTime.UtcNow.AddSeconds(-30), DeviceUser.USERNAME).ToSentence());
-				DeviceCommandTests.Send(stream, new FRPOS(new Position(18.05, 59.33), new Velocity(10, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
-
-				string strEventSql = "SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = " + rule.ID + " AND user_id = " + user.ID;
-				for (int i = 0; i < 60 && Convert.ToInt64(GatewayFixture.Scalar(strEventSql)) == 0; i++)
-				{
-					Thread.Sleep(250);
-				}
-				Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar(strEventSql)));
+				GatewayClient.Send(stream, new FRPOS(new Position(17.90, 59.33), new Velocity(10, 90), DateTime.UtcNow.AddSeconds(-30), DeviceUser.USERNAME).ToSentence());
+				GatewayClient.Send(stream, new FRPOS(new Position(18.05, 59.33), new Velocity(10, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
+				Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ? AND user_id = ?", rule.ID, user.ID));
 			}
 		}
 

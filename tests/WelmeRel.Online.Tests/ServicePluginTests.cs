@@ -5,7 +5,9 @@ using System.Threading;
 using Privitix.Directory.Security;
 using Privitix.Geo;
 using Privitix.Nmea;
+using Privitix.Message;
 using WelmeRel.Online.Accumulator;
+using WelmeRel.Online.PostProcessing;
 using WelmeRel.Online.Directory.ViewBags;
 using WelmeRel.Online.Services.Directory;
 using Xunit;
@@ -23,7 +25,7 @@ namespace WelmeRel.Online.Tests
 		/// G9: an odometer, set up as the accumulator pages set it up (062's facades: a type of the application, one
 		/// accumulator of the vehicle initiated by _InitiateAccumulator from a time before the vehicle's last trip), adds
 		/// the stored trip (its track post-processed) and then the distance driven live (the AccumulatorService plug-in
-		/// on the vehicle's connection). A device logging in with an IMEI that no device has is refused, and the
+		/// on the vehicle's connection). The nightly maintenance removes old queued commands. A device logging in with an IMEI that no device has is refused, and the
 		/// FailedLoginService plug-in stores the attempt.
 		/// </summary>
 		[Fact]
@@ -57,38 +59,38 @@ namespace WelmeRel.Online.Tests
 			}
 			Assert.InRange(dblValue, 5400, 5500);
 
+			// The nightly maintenance (the task that MaintenanceService schedules) removes commands queued over three
+			// months ago.
+			GatewayClient.Scalar("INSERT INTO cmd_queue_item (queue_id, delivery_status, outgoing, gate_command_name, guaranteed, timestamp_queued) VALUES (?, ?, 1, ?, 0, ?)",
+				1, (int)DeliveryStatus.Delivered, "_Old", DateTime.UtcNow.AddMonths(-4));
+			new NightlyMaintenance().Execute(null);
+			string strOldSql = "SELECT COUNT(*) FROM cmd_queue_item WHERE gate_command_name = ?";
+			for (int i = 0; i < 60 && Convert.ToInt64(GatewayClient.Scalar(strOldSql, "_Old")) > 0; i++)
+			{
+				Thread.Sleep(250);
+			}
+			Assert.Equal(0L, Convert.ToInt64(GatewayClient.Scalar(strOldSql, "_Old")));
+
 			using (TcpClient unknown = new TcpClient("127.0.0.1", 30175))
 			{
 				NetworkStream stream = unknown.GetStream();
 				stream.ReadTimeout = 20000;
-				DeviceCommandTests.Send(stream, new FRLIN("IMEI", "356938035643809", null).ToSentence());
+				GatewayClient.Send(stream, new FRLIN("IMEI", "356938035643809", null).ToSentence());
 				// No session: the server closes the connection.
 				Assert.DoesNotContain("$FRSES", new StreamReader(stream).ReadToEnd());
 			}
-			string strFailedSql = "SELECT COUNT(*) FROM failed_login WHERE username = '356938035643809' AND domain = 'IMEI'";
-			for (int i = 0; i < 40 && Convert.ToInt64(GatewayFixture.Scalar(strFailedSql)) == 0; i++)
-			{
-				Thread.Sleep(250);
-			}
-			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar(strFailedSql)));
+			Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM failed_login WHERE username = ? AND domain = ?", "356938035643809", "IMEI"));
 		}
 
 		private static void Drive(params double[] arrLatitudes)
 		{
-			using (TcpClient device = new TcpClient("127.0.0.1", 30175))
+			NetworkStream stream;
+			using (GatewayClient.Login(DeviceUser.USERNAME, DeviceUser.PASSWORD, out stream))
 			{
-				NetworkStream stream = device.GetStream();
-				stream.ReadTimeout = 20000;
-				DeviceCommandTests.Send(stream, new FRLIN(null, DeviceUser.USERNAME, DeviceUser.PASSWORD).ToSentence());
-				Assert.True(FRSES.IsFRSES(DeviceCommandTests.Receive(stream)));
 				foreach (double dblLatitude in arrLatitudes)
 				{
-					DeviceCommandTests.Send(stream, new FRPOS(new Position(16.00, dblLatitude), new Velocity(10, 0), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
-					string strSql = "SELECT COUNT(*) FROM gate_user WHERE ROUND(latitude, 2) = " + dblLatitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + " AND user_id = " + DeviceUser.User.ID;
-					for (int i = 0; i < 40 && Convert.ToInt64(GatewayFixture.Scalar(strSql)) == 0; i++)
-					{
-						Thread.Sleep(250);
-					}
+					GatewayClient.Send(stream, new FRPOS(new Position(16.00, dblLatitude), new Velocity(10, 0), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
+					Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM gate_user WHERE ROUND(latitude, 2) = ? AND user_id = ?", dblLatitude, DeviceUser.User.ID));
 				}
 			}
 		}
