@@ -13,6 +13,7 @@ using Privitix.Nmea.Command;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Event;
 using WelmeRel.Online.Geofence;
+using WelmeRel.Online.Notification.UserAttribute;
 using Xunit;
 
 namespace WelmeRel.Online.Tests
@@ -31,7 +32,8 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// G8: a KMZ file uploaded to the gateway's geofence import (RPC GeofenceImport, 062) is stored as a polygon
 		/// geofence in the tag named in the form; a rule with a geofence expression on that tag fires when a device
-		/// drives into it. A KML without placemarks imports nothing.
+		/// drives into it, and its user attribute notifier sets the vehicle's attribute. A KML without placemarks
+		/// imports nothing.
 		/// </summary>
 		[Fact]
 		public void ImportedGeofenceIsStoredAndItsExpressionFiresOnEntry()
@@ -63,6 +65,12 @@ namespace WelmeRel.Online.Tests
 			inside.GeofenceTagID = new GeofenceTagReader().GetByApplicationAndName(iAppID, "Depots").First().ID;
 			inside.Action = GeofenceAction.Inside;
 			rule.Expressions.Add(inside);
+			UserAttributeColumnTextNotifier place = new UserAttributeColumnTextNotifier();
+			place.ApplicationID = iAppID;
+			place.Key = "Place";
+			place.StartValue = "Depot";
+			place.EndValue = "";
+			rule.Notifiers.Add(place);
 			rule.Update();
 			GatewayClient.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(iAppID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
 
@@ -72,6 +80,7 @@ namespace WelmeRel.Online.Tests
 				GatewayClient.Send(stream, new FRPOS(new Position(17.90, 59.33), new Velocity(10, 90), DateTime.UtcNow.AddSeconds(-30), DeviceUser.USERNAME).ToSentence());
 				GatewayClient.Send(stream, new FRPOS(new Position(18.05, 59.33), new Velocity(10, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
 				Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ? AND user_id = ?", rule.ID, user.ID));
+				Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM user_attribute u JOIN attribute a ON a.attribute_id = u.attribute_id WHERE u.user_id = ? AND a.attribute_name = ? AND a.string_value = ?", user.ID, "Place", "Depot"));
 			}
 		}
 
