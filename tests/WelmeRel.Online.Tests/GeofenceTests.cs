@@ -13,6 +13,8 @@ using Privitix.Nmea.Command;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Event;
 using WelmeRel.Online.Geofence;
+using WelmeRel.Online.Notification;
+using WelmeRel.Online.Notification.Command.Outgoing;
 using WelmeRel.Online.Notification.UserAttribute;
 using Xunit;
 
@@ -32,8 +34,8 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// G8: a KMZ file uploaded to the gateway's geofence import (RPC GeofenceImport, 062) is stored as a polygon
 		/// geofence in the tag named in the form; a rule with a geofence expression on that tag fires when a device
-		/// drives into it, and its user attribute notifier sets the vehicle's attribute. A KML without placemarks
-		/// imports nothing.
+		/// drives into it: its user attribute notifier sets the vehicle's attribute and its outgoing command notifier polls
+		/// the vehicle's position. A KML without placemarks imports nothing.
 		/// </summary>
 		[Fact]
 		public void ImportedGeofenceIsStoredAndItsExpressionFiresOnEntry()
@@ -71,6 +73,14 @@ namespace WelmeRel.Online.Tests
 			place.StartValue = "Depot";
 			place.EndValue = "";
 			rule.Notifiers.Add(place);
+			OutgoingCmdNotifier poll = new OutgoingCmdNotifier();
+			poll.ApplicationID = iAppID;
+			poll.Mode = Notifier.NotificationMode.Start;
+			poll.RecipiantType = "DEVICE";
+			poll.DeviceID = Convert.ToInt32(GatewayClient.Scalar("SELECT device_id FROM device WHERE owner_id = ? AND protocol_id = ?", user.ID, "WelmeRel"));
+			poll.CommandName = "_PollPosition";
+			poll.Transport = "tcp";
+			rule.Notifiers.Add(poll);
 			rule.Update();
 			GatewayClient.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(iAppID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
 
@@ -80,6 +90,9 @@ namespace WelmeRel.Online.Tests
 				GatewayClient.Send(stream, new FRPOS(new Position(17.90, 59.33), new Velocity(10, 90), DateTime.UtcNow.AddSeconds(-30), DeviceUser.USERNAME).ToSentence());
 				GatewayClient.Send(stream, new FRPOS(new Position(18.05, 59.33), new Velocity(10, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
 				Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ? AND user_id = ?", rule.ID, user.ID));
+				Assert.Equal("_PollPosition", new FRCMD(GatewayClient.Receive(stream)).Command);
+				Sentence pos = new FRPOS(new Position(18.05, 59.33), new Velocity(0, 0), DateTime.UtcNow, null).ToSentence();
+				GatewayClient.Send(stream, new FRRET(null, "_PollPosition", pos[1], pos[2], pos[3], pos[4], pos[5], pos[6], pos[7], pos[8], pos[9], "1").ToSentence());
 				Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM user_attribute u JOIN attribute a ON a.attribute_id = u.attribute_id WHERE u.user_id = ? AND a.attribute_name = ? AND a.string_value = ?", user.ID, "Place", "Depot"));
 			}
 		}
