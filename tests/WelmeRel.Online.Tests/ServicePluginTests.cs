@@ -25,7 +25,8 @@ namespace WelmeRel.Online.Tests
 		/// G9: an odometer, set up as the accumulator pages set it up (062's facades: a type of the application, one
 		/// accumulator of the vehicle initiated by _InitiateAccumulator from a time before the vehicle's last trip), adds
 		/// the stored trip (its track post-processed) and then the distance driven live (the AccumulatorService plug-in
-		/// on the vehicle's connection). The nightly maintenance removes old queued commands. A device logging in with an IMEI that no device has is refused, and the
+		/// on the vehicle's connection). The nightly maintenance removes old queued commands. The pairing plug-in gives the
+		/// vehicle's phone the IMEI of its tracker, and refuses an unknown phone number. A device logging in with an IMEI that no device has is refused, and the
 		/// FailedLoginService plug-in stores the attempt.
 		/// </summary>
 		[Fact]
@@ -71,6 +72,13 @@ namespace WelmeRel.Online.Tests
 			}
 			Assert.Equal(0L, Convert.ToInt64(GatewayClient.Scalar(strOldSql, "_Old")));
 
+			// Pairing: a new connection gives the phone number of the vehicle's phone and the IMEI of the tracker in it
+			// ($FRPAIR); the phone's device takes the IMEI ($FRPRS). A number that no device has is refused ($FRERR).
+			DeviceUser.User.ConfigureEntities(new GateUser.UserConfiguration(null, MSISDN.Parse("+46701234567"), "g3device@example.org", null, iAppID));
+			Assert.StartsWith("$FRPRS,356938035643810", Pair("+46 70 123 45 67", "356938035643810"));
+			Assert.Equal("+46701234567", GatewayClient.Scalar("SELECT phone_number FROM device WHERE imei = ?", "356938035643810"));
+			Assert.StartsWith("$FRERR", Pair("+46 70 999 99 99", "356938035643811"));
+
 			using (TcpClient unknown = new TcpClient("127.0.0.1", 30175))
 			{
 				NetworkStream stream = unknown.GetStream();
@@ -80,6 +88,21 @@ namespace WelmeRel.Online.Tests
 				Assert.DoesNotContain("$FRSES", new StreamReader(stream).ReadToEnd());
 			}
 			Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM failed_login WHERE username = ? AND domain = ?", "356938035643809", "IMEI"));
+		}
+
+		private static string Pair(string strPhoneNumber, string strIMEI)
+		{
+			using (TcpClient client = new TcpClient("127.0.0.1", 30175))
+			{
+				NetworkStream stream = client.GetStream();
+				stream.ReadTimeout = 20000;
+				SentenceBuilder pair = new SentenceBuilder();
+				pair.SetCommand("$FRPAIR");
+				pair.SetField(1, strPhoneNumber);
+				pair.SetField(2, strIMEI);
+				GatewayClient.Send(stream, pair.ToSentence());
+				return GatewayClient.Receive(stream).ToString();
+			}
 		}
 
 		private static void Drive(params double[] arrLatitudes)
