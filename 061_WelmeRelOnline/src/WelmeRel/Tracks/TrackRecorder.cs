@@ -485,7 +485,8 @@ namespace WelmeRel.Tracks
         /// <summary>
         /// Limits come from the owner's MinX and MaxX user settings, where 0 or missing means no
         /// bound. With no bounds at all, and for a value of 0, the value is kept as it is. Otherwise
-        /// it is clamped: with Min 5 and Max 300, 2 gives 5 and 900 gives 300. A result below 0 throws. Nothing is checked when DoNotCheckLimits is set.
+        /// it is clamped: with Min 5 and Max 300, 2 gives 5 and 900 gives 300. A result below 0
+        /// throws. Nothing is checked when DoNotCheckLimits is set.
         /// </summary>
         private double _CheckLimits(string strSettingKey, double dblValue)
         {
