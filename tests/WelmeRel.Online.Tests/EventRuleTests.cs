@@ -1,0 +1,153 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using Privitix.Geo;
+using Privitix.Message;
+using Privitix.Nmea;
+using Privitix.Nmea.Command;
+using Privitix.Time;
+using Privitix.Validation;
+using WelmeRel.Online.Directory;
+using WelmeRel.Online.Event;
+using WelmeRel.Online.Net;
+using WelmeRel.Online.Net.Providers;
+using WelmeRel.Online.Net.Providers.Command;
+using WelmeRel.Online.Net.Email;
+using WelmeRel.Online.Notification;
+using WelmeRel.Online.Notification.Email;
+using WelmeRel.Online.Notification.Sms;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class EventRuleTests
+	{
+		public const int SMTP_PORT = 31025;
+
+		public EventRuleTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// G6: a rule with an analog expression (speed above 20 m/s), a day-of-week pre-condition and a duration
+		/// post-condition fires on a position that a device sends over TCP 30175: its gate event is written and its
+		/// e-mail notifier's mail reaches the local SMTP server through the e-mail route provider (set up as SiteAdmin
+		/// sets it up, with _UpdateEmailRouteProvider); its SMS notifier's message goes through the SMS route provider
+		/// to an SMS proxy logged in over TCP 30175, which acknowledges it. The rule editor's validation refuses a rule
+		/// without expressions.
+		/// </summary>
+		[Fact]
+		public void RuleFiresOnPositionWritesEventAndMailsTheUser()
+		{
+			GateUser user = DeviceUser.User;
+			string strSpool = Path.Combine(Path.GetTempPath(), "welmerel-mail-" + Guid.NewGuid().ToString("N"));
+			using (Process smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + SMTP_PORT + " -c aiosmtpd.handlers.Mailbox " + strSpool) { UseShellExecute = false }))
+			{
+				try
+				{
+					for (int i = 0; i < 40 && !Listens(SMTP_PORT); i++)
+					{
+						Thread.Sleep(250);
+					}
+					int iTypeID = Convert.ToInt32(GatewayClient.Scalar("SELECT type_id FROM loadable_type WHERE type_name = ?", typeof(SmtpPopEmailMessageProvider).FullName));
+					EmailRouteProviderBag provider = new EmailRouteProviderBag(new ProviderBag(0, null, "Local SMTP", true, iTypeID, DateTime.MinValue, null, null, null, 0, 0, null, 0, null, true, false),
+						1, new int[0], new string[0], "gateway@example.org", "127.0.0.1", SMTP_PORT, "", "", false);
+					GatewayClient.Trusted(new SystemUser(), new UpdateEmailRouteProviderCmdBuilder(provider));
+					// The SMS route: a proxy (a phone with the WelmeRel SMS proxy) that logs in over TCP 30175 as its user.
+					int iProxyTypeID = Convert.ToInt32(GatewayClient.Scalar("SELECT type_id FROM loadable_type WHERE type_name = ?", typeof(ProxyMessageProvider).FullName));
+					SmsRouteProviderBag proxy = new SmsRouteProviderBag(new ProviderBag(0, null, "SMS proxy", true, iProxyTypeID, DateTime.MinValue, null, "smsproxy", "Proxy2Sms", 0, 0, null, 0, null, true, false),
+						1, new int[0], new string[0], MSISDN.Parse("+46700000001"));
+					GatewayClient.Trusted(new SystemUser(), new UpdateSmsRouteProviderCmdBuilder(proxy));
+					user.ConfigureEntities(new GateUser.UserConfiguration(null, MSISDN.Parse("+46701234567"), "g3device@example.org", null, DeviceUser.Application.ID));
+
+					EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
+					rule.Name = "Speeding";
+					rule.ApplicationID = DeviceUser.Application.ID;
+					AnalogMessageExpression speed = new AnalogMessageExpression();
+					speed.MessageFieldID = Convert.ToInt32(GatewayClient.Scalar("SELECT msg_field_id FROM msg_field f JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE f.name = ? AND n.name = ?", "Speed", "WelmeRelDevice"));
+					speed.RelationalOperator = RelationalOperator.GREATER;
+					speed.CompareValue = 20;
+					rule.Expressions.Add(speed);
+					EmailSelfNotifier mail = new EmailSelfNotifier();
+					mail.ApplicationID = DeviceUser.Application.ID;
+					mail.Mode = Notifier.NotificationMode.Start;
+					mail.Subject = "Speeding";
+					mail.MessageTemplateText = "Too fast";
+					rule.Notifiers.Add(mail);
+					SmsSelfNotifier sms = new SmsSelfNotifier();
+					sms.ApplicationID = DeviceUser.Application.ID;
+					sms.Mode = Notifier.NotificationMode.Start;
+					sms.MessageTemplateText = "Too fast by SMS";
+					rule.Notifiers.Add(sms);
+					DayOfWeekPeriodEvaluatorPreCondition always = new DayOfWeekPeriodEvaluatorPreCondition();
+					always.Periods.Add(DayOfWeekPeriod.Always);
+					rule.PreConditions.Add(always);
+					EventDurationEvaluatorPostCondition duration = new EventDurationEvaluatorPostCondition();
+					duration.RelationalOperator = RelationalOperator.GREATER_OR_EQUAL;
+					rule.PostConditions.Add(duration);
+					rule.SupportUI = true;
+
+					// The rule editor (in the user's session) refuses to save a rule with errors: one without expressions has one.
+					using (Privitix.Directory.AuthenticationManager.SwitchUser(user))
+					{
+						Assert.Empty(new Validator().Validate(rule).Where(e => e.Severity == Severity.Error));
+						EventExpressionEvaluatorWriter empty = new EventExpressionEvaluatorWriter();
+						empty.ApplicationID = DeviceUser.Application.ID;
+						Assert.Contains(new Validator().Validate(empty), e => e.Severity == Severity.Error && e.Message == "EXPRESSION_EVALUATOR_NO_EXPRESSIONS");
+					}
+					rule.Update();
+					// As the rule editor does after a save: the application's devices reconnect to load the rule.
+					GatewayClient.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(rule.ApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
+
+					NetworkStream proxyStream, stream;
+					using (GatewayClient.Login("smsproxy", "Proxy2Sms", out proxyStream))
+					using (GatewayClient.Login(DeviceUser.USERNAME, DeviceUser.PASSWORD, out stream))
+					{
+						GatewayClient.Send(proxyStream, new FRCMD(null, "_SupportsProxyMessage").ToSentence());
+						Assert.True(FRRET.IsFRRET(GatewayClient.Receive(proxyStream)));
+						GatewayClient.Send(stream, new FRPOS(new Position(18.07, 59.33), new Velocity(30, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
+
+						// The SMS to the user's phone number, handed to the proxy and acknowledged by it.
+						Assert.Equal("_ProxyMessage", new FRCMD(GatewayClient.Receive(proxyStream)).Command);
+						Assert.Equal("+46701234567", new FRVAL(GatewayClient.Receive(proxyStream)).Value);
+						Assert.Equal("Too fast by SMS", new FRVAL(GatewayClient.Receive(proxyStream)).Value);
+						GatewayClient.Send(proxyStream, new FRRET(null, "_ProxyMessage").ToSentence());
+
+						Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ? AND user_id = ?", rule.ID, user.ID));
+						string strNew = Path.Combine(strSpool, "new");
+						for (int i = 0; i < 80 && (!System.IO.Directory.Exists(strNew) || System.IO.Directory.GetFiles(strNew).Length == 0); i++)
+						{
+							Thread.Sleep(250);
+						}
+						string strMail = File.ReadAllText(System.IO.Directory.GetFiles(strNew)[0]);
+						Assert.Contains("g3device@example.org", strMail);
+						Assert.Contains("Too fast", strMail);
+						Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM provider_message WHERE message = ? AND delivery_status = ?", "Too fast by SMS", (int)DeliveryStatus.Delivered));
+					}
+				}
+				finally
+				{
+					smtp.Kill();
+					System.IO.Directory.Delete(strSpool, true);
+				}
+			}
+		}
+
+		private static bool Listens(int iPort)
+		{
+			try
+			{
+				new TcpClient("127.0.0.1", iPort).Close();
+				return true;
+			}
+			catch (SocketException)
+			{
+				return false;
+			}
+		}
+	}
+}
