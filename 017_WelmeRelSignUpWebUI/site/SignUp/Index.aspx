@@ -1,0 +1,10 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="WelmeRel.SignUp.WebUI.Index" %>
+<%@ Register TagPrefix="uc" TagName="LoginControl" Src="~/WebControls/LoginControl.ascx" %>
+<html>
+<head runat="server"><title></title></head>
+<body>
+<form id="form1" runat="server">
+<uc:LoginControl ID="LoginControl" runat="server" PostLoginURL="Admin.aspx" />
+</form>
+</body>
+</html>
