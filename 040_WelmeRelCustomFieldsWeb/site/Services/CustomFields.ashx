@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="WelmeRel.CustomFields.Web.Service.json.CustomFields" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="WelmeRel.Dispatch.Web.Service.json.Dispatch" %>

@@ -1,0 +1,8 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="WelmeRel.IconLibrary.Controls.IconCategoryForm" %>
+<html>
+<head runat="server"><title></title></head>
+<body>
+<form id="form1" runat="server">
+</form>
+</body>
+</html>
