@@ -45,8 +45,8 @@ namespace WelmeRel.Web.Tests
 			client.Get("BuddyTracker/Preferences.aspx");
 			client.PostBack(new Dictionary<string, string>
 			{
-				{ "ctl00$ContentPlaceHolderMain$tbNewLat", "57.7089" },
-				{ "ctl00$ContentPlaceHolderMain$tbNewLon", "11.9746" },
+				{ "ctl00$ContentPlaceHolderMain$tbNewLat", "59.3293" },
+				{ "ctl00$ContentPlaceHolderMain$tbNewLon", "18.0686" },
 				{ "ctl00$ContentPlaceHolderMain$ButtonChangeClickPosition", "Change" },
 			});
 			Assert.Equal("BT_PREFS_CLICKPOS_UPDATEDMESSAGE", client.Text("ctl00_ContentPlaceHolderMain_LabelClickPositionMessage"));
@@ -55,7 +55,7 @@ namespace WelmeRel.Web.Tests
 			Assert.Equal("Hikers", client.Text("lblGroupName"));
 			string strUsers = client.Post("Services/GpsTracking.ashx", "application/json",
 				"{\"id\":1,\"method\":\"getUsersInGroup\",\"params\":{\"appId\":" + app.ID + ",\"groupName\":\"Hikers\"}}", strPublicGroup);
-			Assert.Matches("\"Username\":\"" + SiteUser.USERNAME + "\".*\"Position\":\\{\"Longitude\":11.9746,\"Latitude\":57.7089", strUsers);
+			Assert.Matches("\"Username\":\"" + SiteUser.USERNAME + "\".*\"Position\":\\{\"Longitude\":18.0686,\"Latitude\":59.3293", strUsers);
 		}
 	}
 }

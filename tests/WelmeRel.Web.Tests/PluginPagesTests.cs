@@ -131,7 +131,7 @@ namespace WelmeRel.Web.Tests
 			device.DeviceName = "Terminal";
 			device.DeviceOwner = SiteUser.User;
 			device.Update();
-			string strRmc = "GPRMC,101500.000,A,5742.5340,N,01158.4760,E,3.0,90.0,131226,,,A";
+			string strRmc = "GPRMC,101500.000,A,5920.0000,N,01805.0000,E,3.0,90.0,131226,,,A";
 			byte bSum = 0;
 			foreach (char c in strRmc)
 			{
