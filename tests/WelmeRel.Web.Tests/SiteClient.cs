@@ -33,11 +33,44 @@ namespace WelmeRel.Web.Tests
 			return m_Send(strPath, strContentType, strBody);
 		}
 
+		/// <summary>Posts as a script of the page at strReferer does (its URL sent as the Referer).</summary>
+		public string Post(string strPath, string strContentType, string strBody, string strReferer)
+		{
+			return m_Send(strPath, strContentType, Encoding.UTF8.GetBytes(strBody), strReferer);
+		}
+
 		/// <summary>
 		/// Posts the last page back to its URL with the form's values as a browser sends them (hidden and text
 		/// fields, checked boxes, selected options); the given fields replace them, a null value removes one.
 		/// </summary>
 		public string PostBack(IDictionary<string, string> dFields)
+		{
+			StringBuilder sbBody = new StringBuilder();
+			foreach (KeyValuePair<string, string> field in m_Form(dFields))
+			{
+				sbBody.Append(sbBody.Length == 0 ? "" : "&").Append(WebUtility.UrlEncode(field.Key)).Append('=').Append(WebUtility.UrlEncode(field.Value));
+			}
+			return m_Send(Url, "application/x-www-form-urlencoded", sbBody.ToString());
+		}
+
+		/// <summary>Posts the last page back as multipart/form-data, with a file in the file input strFileField.</summary>
+		public string PostBack(IDictionary<string, string> dFields, string strFileField, string strFileName, byte[] arrFile)
+		{
+			const string BOUNDARY = "----SiteClientBoundary";
+			MemoryStream body = new MemoryStream();
+			foreach (KeyValuePair<string, string> field in m_Form(dFields))
+			{
+				m_Write(body, "--" + BOUNDARY + "\r\nContent-Disposition: form-data; name=\"" + field.Key + "\"\r\n\r\n" + field.Value + "\r\n");
+			}
+			m_Write(body, "--" + BOUNDARY + "\r\nContent-Disposition: form-data; name=\"" + strFileField + "\"; filename=\"" + strFileName +
+				"\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+			body.Write(arrFile, 0, arrFile.Length);
+			m_Write(body, "\r\n--" + BOUNDARY + "--\r\n");
+			return m_Send(Url, "multipart/form-data; boundary=" + BOUNDARY, body.ToArray(), null);
+		}
+
+		/// <summary>The last page's form values with the given fields in their place (a null value removes one).</summary>
+		private Dictionary<string, string> m_Form(IDictionary<string, string> dFields)
 		{
 			Dictionary<string, string> dForm = FormValues();
 			foreach (KeyValuePair<string, string> field in dFields)
@@ -51,12 +84,13 @@ namespace WelmeRel.Web.Tests
 					dForm[field.Key] = field.Value;
 				}
 			}
-			StringBuilder sbBody = new StringBuilder();
-			foreach (KeyValuePair<string, string> field in dForm)
-			{
-				sbBody.Append(sbBody.Length == 0 ? "" : "&").Append(WebUtility.UrlEncode(field.Key)).Append('=').Append(WebUtility.UrlEncode(field.Value));
-			}
-			return m_Send(Url, "application/x-www-form-urlencoded", sbBody.ToString());
+			return dForm;
+		}
+
+		private static void m_Write(Stream stream, string strText)
+		{
+			byte[] arrText = Encoding.UTF8.GetBytes(strText);
+			stream.Write(arrText, 0, arrText.Length);
 		}
 
 		/// <summary>The values that the last page's form would post, by field name.</summary>
@@ -105,6 +139,11 @@ namespace WelmeRel.Web.Tests
 
 		private string m_Send(string strUrl, string strContentType, string strBody)
 		{
+			return m_Send(strUrl, strContentType, strBody == null ? null : Encoding.UTF8.GetBytes(strBody), null);
+		}
+
+		private string m_Send(string strUrl, string strContentType, byte[] arrBody, string strReferer)
+		{
 			Visited = new List<string>();
 			Uri uri = new Uri(new Uri(SiteFixture.BASE_URL + "/"), strUrl);
 			for (int i = 0; i < 10; i++)
@@ -114,11 +153,14 @@ namespace WelmeRel.Web.Tests
 				request.CookieContainer = m_cookies;
 				request.AllowAutoRedirect = false;
 				request.Timeout = 120000;
-				if (strBody != null)
+				if (strReferer != null)
+				{
+					request.Referer = new Uri(new Uri(SiteFixture.BASE_URL + "/"), strReferer).ToString();
+				}
+				if (arrBody != null)
 				{
 					request.Method = "POST";
 					request.ContentType = strContentType;
-					byte[] arrBody = Encoding.UTF8.GetBytes(strBody);
 					using (Stream body = request.GetRequestStream())
 					{
 						body.Write(arrBody, 0, arrBody.Length);
@@ -144,7 +186,7 @@ namespace WelmeRel.Web.Tests
 						break;
 					}
 					uri = new Uri(uri, response.Headers["Location"]);
-					strBody = null;
+					arrBody = null;
 				}
 			}
 			return Html;
