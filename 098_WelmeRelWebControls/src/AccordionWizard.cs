@@ -122,16 +122,17 @@ namespace WelmeRel.WebControls
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public Header WizardHeaders 
         {
-            get { return m_WizardHeader; }
-            set { m_WizardHeader = value; }
+            // Read-only and created on first use, as Style properties are: Mono's page compiler
+            // fills the templates of a read-only inner property on the existing instance (a
+            // writable one of a Control type gets uncompilable code).
+            get { return m_WizardHeader ?? (m_WizardHeader = new Header()); }
         }
 
         [PersistenceMode(PersistenceMode.InnerProperty)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public Header AccordionHeaders 
         {
-            get { return m_AccordionHeader; }
-            set { m_AccordionHeader = value; }
+            get { return m_AccordionHeader ?? (m_AccordionHeader = new Header()); }
         }
 
         /// <summary>
