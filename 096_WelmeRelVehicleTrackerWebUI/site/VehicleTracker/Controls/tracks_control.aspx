@@ -1,0 +1,7 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="WelmeRel.VehicleTracker.WebUI.Controls.tracks_control" %>
+<html>
+<body>
+<form id="form1" runat="server">
+</form>
+</body>
+</html>

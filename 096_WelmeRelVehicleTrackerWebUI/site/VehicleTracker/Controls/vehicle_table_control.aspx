@@ -1,0 +1,7 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="WelmeRel.VehicleTracker.WebUI.Controls.vehicle_table_control" %>
+<html>
+<body>
+<form id="form1" runat="server">
+</form>
+</body>
+</html>

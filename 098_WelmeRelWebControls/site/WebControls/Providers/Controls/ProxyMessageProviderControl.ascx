@@ -1,0 +1,8 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="WelmeRel.WebControls.Providers.Controls.ProxyMessageProviderControl" %>
+<asp:HiddenField ID="HiddenFieldID" runat="server" />
+<asp:TextBox ID="TextBoxUsername" runat="server" />
+<asp:Label ID="LabelUsernameError" runat="server" />
+<asp:TextBox ID="TextBoxPwd1" runat="server" TextMode="Password" />
+<asp:Label ID="LabelPasswordError" runat="server" />
+<asp:TextBox ID="TextBoxPwd2" runat="server" TextMode="Password" />
+<asp:Label ID="LabelConfirmPasswordError" runat="server" />
