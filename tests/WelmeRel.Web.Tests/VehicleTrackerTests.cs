@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web;
+using System.Web.Script.Serialization;
+using Privitix.Geo;
+using Privitix.Nmea;
+using Xunit;
+
+namespace WelmeRel.Web.Tests
+{
+	/// <summary>
+	/// W1: the VehicleTracker application (096 pages, 098 controls, 066 presenters, 099 services, 097 mobile pages) as
+	/// its administrator uses it in a browser: forms are posted back with every field the browser would send.
+	/// </summary>
+	[Collection("Site")]
+	public class VehicleTrackerTests
+	{
+		private const string IMEI = "356000000000011";
+
+		public VehicleTrackerTests(SiteFixture site)
+		{
+			// Made before this process calls System.Web (Mono's web configuration then hides the test's App.config).
+			Assert.True(SiteUser.User.ID > 0);
+		}
+
+		/// <summary>The login page shows the login control's message for a wrong password, then opens the main page.</summary>
+		[Fact]
+		public void LoginShowsTheWrongPasswordMessageThenOpensTheMainPage()
+		{
+			SiteClient client = new SiteClient();
+			client.Get("VehicleTracker/Index.aspx?appid=" + SiteUser.Application.ID);
+			Submit(client, new Dictionary<string, string> { { "TextBoxUsername", SiteUser.USERNAME }, { "TextBoxPassword", "wrong" } }, "btnLogin");
+			Assert.EndsWith("/Index.aspx?appid=" + SiteUser.Application.ID, client.Url);
+			Assert.False(string.IsNullOrEmpty(client.Text("LoginControl_LabelError")));
+
+			Login(client);
+			Assert.Contains("/VehicleTracker/VehicleTracker.aspx", client.Url);
+			Assert.Equal(SiteUser.USERNAME, client.Text("LabelLogedinUser"));
+		}
+
+		/// <summary>
+		/// Old/Admin.aspx's add-user wizard shows its message for an empty username, and at its end the licence, which
+		/// allows the administrator alone, refuses a second device user (role _Unit) with the page's own error.
+		/// </summary>
+		[Fact]
+		public void AddUserWizardShowsTheUsernameMessageAndTheLicenceRefusesASecondDeviceUser()
+		{
+			SiteClient client = Login(new SiteClient());
+			client.Get("VehicleTracker/Old/Admin.aspx?viewId=1");
+			Dictionary<string, string> dStep1 = new Dictionary<string, string> { { "TextBoxWizUsername", "" }, { "TextBoxWizName", "Unit" }, { "TextBoxWizPassword", "Unit2Track" } };
+			Submit(client, dStep1, "StartNextButton");
+			Assert.Matches("id=\"[^\"]*RegularExpressionWizUsername\" style=\"color:Red;\">[^<]+<", client.Html);
+
+			dStep1["TextBoxWizUsername"] = "unit1";
+			Submit(client, dStep1, "StartNextButton");
+			Match unit = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListRoleTags\\$\\d+)\" value=\"(\\d+)\" /><label[^>]*>_Unit<");
+			Dictionary<string, string> dForm = BrowserFields(client.Html);
+			foreach (string strName in dForm.Keys.Where(k => k.Contains("CheckBoxListRoleTags")).ToList())
+			{
+				dForm.Remove(strName);
+			}
+			dForm[unit.Groups[1].Value] = unit.Groups[2].Value;
+			dForm[Field(client.Html, "StepNextButton")] = "Next";
+			client.PostBack(dForm);
+			Submit(client, null, "StepNextButton");
+			Submit(client, null, "FinishButton");
+			Assert.Contains("Maximum number of licenses reached", client.Text("ctl00_ContentPlaceHolderMain_LabelWizAddUserError"));
+			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "unit1")));
+		}
+
+		/// <summary>
+		/// EventRuleForm.aspx (EventRuleWindowControl with 066's presenter) shows its message for an empty rule name, then
+		/// saves a rule with an analog speed expression and an e-mail notifier through its steps.
+		/// </summary>
+		[Fact]
+		public void EventRuleWithAnExpressionAndAnEmailNotifierIsSavedThroughItsWindow()
+		{
+			SiteClient client = Login(new SiteClient());
+			client.Get("VehicleTracker/Admin/Controls/EventRuleForm.aspx?appid=" + SiteUser.Application.ID);
+			Submit(client, new Dictionary<string, string> { { "TextBoxRuleName", "" } }, "ButtonStep1Next");
+			Assert.Contains("INVALID_EXPRESSION_EVALUATOR_NAME", client.Html);
+
+			Submit(client, new Dictionary<string, string> { { "TextBoxRuleName", "Speeding" } }, "ButtonStep1Next");
+			Submit(client, null, "ButtonStep2Next");
+			Submit(client, null, "Button2");
+			Submit(client, new Dictionary<string, string> { { "DropDownListExpressionTypes", Option(client.Html, "DropDownListExpressionTypes", "Analog") } }, null, "DropDownListExpressionTypes");
+			Submit(client, new Dictionary<string, string> { { "DropDownListMessageFields", Option(client.Html, "DropDownListMessageFields", "Speed") },
+				{ "DropDownListRelOp", "GREATER" }, { "TextBoxCompareValue", "50" } }, "ButtonStep3Next");
+			Submit(client, new Dictionary<string, string> { { "DropDownListNotifierTypes", Option(client.Html, "DropDownListNotifierTypes", "^(?!.*self).*email") } }, null, "DropDownListNotifierTypes");
+			Submit(client, new Dictionary<string, string> { { "TextBoxSubject", "Speeding [USER_NAME]" } }, "ButtonStep4Next");
+			Submit(client, null, "ButtonStep6Next");
+			Submit(client, null, "ButtonSave");
+			Submit(client, null, "ButtonSaveIgnoreWarnings");
+
+			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event_expression_evaluator r " +
+				"JOIN gate_event_expression x ON x.gate_event_expression_evaluator_id = r.gate_event_expression_evaluator_id AND x.relational_operator = 'GREATER' AND x.value_double = 50 " +
+				"JOIN gate_event_expression_evaluator_notifier rn ON rn.gate_event_expression_evaluator_id = r.gate_event_expression_evaluator_id " +
+				"JOIN notifier n ON n.notifier_id = rn.notifier_id AND n.bo_type LIKE '%.EmailNotifier' WHERE r.name = ? AND r.application_id = ?", "Speeding", SiteUser.Application.ID)));
+		}
+
+		/// <summary>
+		/// The administrator gives his user a device with an IMEI in the user window (its form posts to Services/User.ashx)
+		/// and makes a view in Old/Admin.aspx; the device logs in by IMEI on TCP 30175 and sends a position, which the
+		/// main page's view (Services/Directory.ashx, as its script asks) shows as the user's latest.
+		/// </summary>
+		[Fact]
+		public void PositionOfAnImeiDeviceSentOver30175ShowsInTheNewView()
+		{
+			SiteClient client = Login(new SiteClient());
+			int iAppID = SiteUser.Application.ID;
+			client.Get("VehicleTracker/Admin/Controls/UserForm.aspx?appid=" + iAppID);
+			JavaScriptSerializer json = new JavaScriptSerializer();
+			IEnumerable<object> definitions = (IEnumerable<object>)Rpc(client, "User", "GetDeviceDefinitions", new { appId = iAppID });
+			object oDefinitionID = definitions.Cast<Dictionary<string, object>>().First(d => (string)d["ProtocolID"] == "WelmeRel")["id"];
+			Dictionary<string, object> user = (Dictionary<string, object>)Rpc(client, "User", "LoadUser", new { appId = iAppID, id = SiteUser.User.ID });
+			Dictionary<string, object> device = new[] { "Device1", "Device2", "Device3" }.Select(s => (Dictionary<string, object>)user[s]).First(d => Convert.ToInt32(d["deviceID"]) == 0);
+			device["deviceDefinitionID"] = oDefinitionID;
+			device["deviceName"] = "Van";
+			device["deviceIMEI"] = IMEI;
+			Rpc(client, "User", "SaveUser", new { appId = iAppID, user = user });
+
+			client.Get("VehicleTracker/Old/Admin.aspx?viewId=6");
+			Submit(client, null, "ButtonAddNew");
+			Submit(client, new Dictionary<string, string> { { "TextBoxViewName", "Fleet" } }, "ViewManagerControl$ButtonSave");
+			int iViewID = Convert.ToInt32(SiteFixture.Scalar("SELECT gate_view_id FROM gate_view WHERE view_name = ? AND application_id = ?", "Fleet", iAppID));
+
+			using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
+			{
+				NetworkStream stream = tcp.GetStream();
+				stream.ReadTimeout = 20000;
+				Send(stream, new FRLIN("imei", IMEI, null));
+				Assert.StartsWith("$FRSES", new System.IO.StreamReader(stream).ReadLine());
+				Send(stream, new FRPOS(new Position(11.92, 57.65, 25), new Velocity(10, 90), DateTime.UtcNow, SiteUser.USERNAME));
+				string strUsers = null;
+				for (int i = 0; i < 60 && (strUsers == null || !strUsers.Contains("\"lat\":57.65")); i++)
+				{
+					Thread.Sleep(500);
+					client.Get("VehicleTracker/VehicleTracker.aspx?appid=" + iAppID);
+					strUsers = json.Serialize(Rpc(client, "Directory", "GetUsersInGroup", new { appId = iAppID, groupName = "Vehicles", viewId = iViewID }, "users"));
+				}
+				Assert.Contains("\"lat\":57.65", strUsers);
+				Assert.Contains("\"imei\":\"" + IMEI + "\"", strUsers);
+			}
+		}
+
+		/// <summary>
+		/// The mobile pages (097 over 095's presenters): a wrong password shows the login view's message, the right one
+		/// opens the summary with the application's views; 056's plugins.asmx answers with the plug-in loader script.
+		/// </summary>
+		[Fact]
+		public void MobileLoginOpensTheSummaryOfViews()
+		{
+			SiteClient client = new SiteClient();
+			client.Get("vt/index.aspx");
+			Submit(client, new Dictionary<string, string> { { "TextBoxUsername", SiteUser.USERNAME }, { "TextBoxPassword", "wrong" } }, "ButtonLogin");
+			Assert.False(string.IsNullOrEmpty(client.Text("LabelError")));
+			Submit(client, new Dictionary<string, string> { { "TextBoxUsername", SiteUser.USERNAME }, { "TextBoxPassword", SiteUser.PASSWORD } }, "ButtonLogin");
+			Assert.Contains("/vt/summary.aspx", client.Url);
+			Assert.Contains("users.aspx?", client.Html);
+			Assert.StartsWith("/**", client.Get("m/app/plugins/plugins.asmx").Trim());
+		}
+
+		private static SiteClient Login(SiteClient client)
+		{
+			client.Get("VehicleTracker/Index.aspx?appid=" + SiteUser.Application.ID);
+			Submit(client, new Dictionary<string, string> { { "TextBoxUsername", SiteUser.USERNAME }, { "TextBoxPassword", SiteUser.PASSWORD } }, "btnLogin");
+			return client;
+		}
+
+		/// <summary>Posts the page back as a browser does: all its fields, the given ones (by name suffix) changed, and the
+		/// button pressed or the auto-postback control that changed.</summary>
+		private static void Submit(SiteClient client, Dictionary<string, string> dValues, string strButton, string strEventTarget = null)
+		{
+			Dictionary<string, string> dForm = BrowserFields(client.Html);
+			foreach (KeyValuePair<string, string> value in dValues ?? new Dictionary<string, string>())
+			{
+				dForm[Field(client.Html, value.Key)] = value.Value;
+			}
+			if (strButton != null)
+			{
+				dForm[Field(client.Html, strButton)] = "x";
+			}
+			if (strEventTarget != null)
+			{
+				dForm["__EVENTTARGET"] = Field(client.Html, strEventTarget);
+			}
+			client.PostBack(dForm);
+		}
+
+		private static Dictionary<string, string> BrowserFields(string strHtml)
+		{
+			Dictionary<string, string> dForm = new Dictionary<string, string>();
+			foreach (Match input in Regex.Matches(strHtml, "<input\\b([^>]*)>"))
+			{
+				string strType = Attribute(input.Value, "type") ?? "text";
+				string strName = Attribute(input.Value, "name");
+				bool bChecked = input.Value.Contains("checked=");
+				if (strName != null && !input.Value.Contains("disabled=") && (strType == "text" || strType == "password" || strType == "hidden" || bChecked))
+				{
+					dForm[strName] = Attribute(input.Value, "value") ?? (bChecked ? "on" : "");
+				}
+			}
+			foreach (Match select in Regex.Matches(strHtml, "<select\\b[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+			{
+				MatchCollection options = Regex.Matches(select.Groups[2].Value, "<option\\b[^>]*>");
+				Match selected = options.Cast<Match>().FirstOrDefault(o => o.Value.Contains("selected=")) ?? options.Cast<Match>().FirstOrDefault();
+				if (selected != null)
+				{
+					dForm[select.Groups[1].Value] = Attribute(selected.Value, "value");
+				}
+			}
+			foreach (Match textArea in Regex.Matches(strHtml, "<textarea\\b[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+			{
+				dForm[textArea.Groups[1].Value] = HttpUtility.HtmlDecode(textArea.Groups[2].Value).TrimStart('\r', '\n');
+			}
+			return dForm;
+		}
+
+		private static string Attribute(string strTag, string strName)
+		{
+			Match m = Regex.Match(strTag, "\\b" + strName + "=\"([^\"]*)\"");
+			return m.Success ? HttpUtility.HtmlDecode(m.Groups[1].Value) : null;
+		}
+
+		/// <summary>The full name of the form field whose name ends with the given one.</summary>
+		private static string Field(string strHtml, string strSuffix)
+		{
+			return Regex.Matches(strHtml, "name=\"([^\"]+)\"").Cast<Match>().Select(m => m.Groups[1].Value).First(n => n.EndsWith(strSuffix));
+		}
+
+		/// <summary>The value of the drop-down's option whose text matches the pattern (case-insensitive).</summary>
+		private static string Option(string strHtml, string strSelect, string strTextPattern)
+		{
+			Match select = Regex.Match(strHtml, "name=\"" + Regex.Escape(Field(strHtml, strSelect)) + "\"[^>]*>(.*?)</select>", RegexOptions.Singleline);
+			return Regex.Matches(select.Groups[1].Value, "<option\\b[^>]*value=\"([^\"]*)\"[^>]*>([^<]*)<").Cast<Match>()
+				.First(o => Regex.IsMatch(o.Groups[2].Value, strTextPattern, RegexOptions.IgnoreCase)).Groups[1].Value;
+		}
+
+		private static object Rpc(SiteClient client, string strService, string strMethod, object oParams, string strResult = "result")
+		{
+			JavaScriptSerializer json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
+			string strReply = client.Post("Services/" + strService + ".ashx", "application/json", json.Serialize(new { id = 1, method = strMethod, @params = oParams }));
+			Dictionary<string, object> reply = (Dictionary<string, object>)json.DeserializeObject(strReply);
+			Assert.True(reply.ContainsKey("result"), strReply);
+			return ((Dictionary<string, object>)reply["result"])[strResult];
+		}
+
+		private static void Send(NetworkStream stream, NmeaBase sentence)
+		{
+			byte[] arrData = sentence.ToByteArray();
+			stream.Write(arrData, 0, arrData.Length);
+		}
+	}
+}
