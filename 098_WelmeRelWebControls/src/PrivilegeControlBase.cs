@@ -147,11 +147,16 @@ namespace WelmeRel.WebControls
         }
         protected void Core_DataBind( Repeater repeaterCore )
         {
+            // As in Save: a control whose page does not call InitControl (096's Old/Admin) gets its role
+            // manager from ApplicationID and ApplicationBOType.
+            if( m_roleMgr == null )
+                m_roleMgr = new RoleManager( ApplicationID, ApplicationBOType );
             List<string> category = m_roleMgr.GetCategories();
 
             // A user role edited from its own application loses the "Pages" category, so users
             // cannot change their own visible pages.
-            if( ( m_rtRole.Kind == RoleTagKind.Normal ) && ( m_rtRole.ApplicationID == Privitix.Directory.Session.CurrentSession.ApplicationID ) )
+            RoleTag rtRole = GetCurrentRoleTag(); // the edited role (the field is set only by the base's own lookup)
+            if( ( rtRole.Kind == RoleTagKind.Normal ) && ( rtRole.ApplicationID == Privitix.Directory.Session.CurrentSession.ApplicationID ) )
             {
                 category.Remove("Pages"); // Prevent a user from editing own visible pages in UI
             }
