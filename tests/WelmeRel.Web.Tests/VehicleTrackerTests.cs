@@ -43,14 +43,14 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// Old/Admin.aspx's add-user wizard shows its message for an empty username, and at its end the licence, which
+		/// Admin.aspx's add-user wizard shows its message for an empty username, and at its end the licence, which
 		/// allows the administrator alone, refuses a second device user (role _Unit) with the page's own error.
 		/// </summary>
 		[Fact]
 		public void AddUserWizardShowsTheUsernameMessageAndTheLicenceRefusesASecondDeviceUser()
 		{
 			SiteClient client = Login(new SiteClient());
-			client.Get("VehicleTracker/Old/Admin.aspx?viewId=1");
+			client.Get("VehicleTracker/Admin.aspx?viewId=1");
 			Dictionary<string, string> dStep1 = new Dictionary<string, string> { { "TextBoxWizUsername", "" }, { "TextBoxWizName", "Unit" }, { "TextBoxWizPassword", "Unit2Track" } };
 			Submit(client, dStep1, "StartNextButton");
 			Assert.Matches("id=\"[^\"]*RegularExpressionWizUsername\" style=\"color:Red;\">[^<]+<", client.Html);
@@ -104,7 +104,7 @@ namespace WelmeRel.Web.Tests
 
 		/// <summary>
 		/// The administrator gives his user a device with an IMEI in the user window (its form posts to Services/User.ashx)
-		/// and makes a view in Old/Admin.aspx; the device logs in by IMEI on TCP 30175 and sends a position, which the
+		/// and makes a view in Admin.aspx; the device logs in by IMEI on TCP 30175 and sends a position, which the
 		/// main page's view (Services/Directory.ashx, as its script asks) shows as the user's latest.
 		/// </summary>
 		[Fact]
@@ -123,7 +123,7 @@ namespace WelmeRel.Web.Tests
 			device["deviceIMEI"] = IMEI;
 			Rpc(client, "User", "SaveUser", new { appId = iAppID, user = user });
 
-			client.Get("VehicleTracker/Old/Admin.aspx?viewId=6");
+			client.Get("VehicleTracker/Admin.aspx?viewId=6");
 			Submit(client, null, "ButtonAddNew");
 			Submit(client, new Dictionary<string, string> { { "TextBoxViewName", "Fleet" } }, "ViewManagerControl$ButtonSave");
 			int iViewID = Convert.ToInt32(SiteFixture.Scalar("SELECT gate_view_id FROM gate_view WHERE view_name = ? AND application_id = ?", "Fleet", iAppID));

@@ -9,7 +9,7 @@
 <asp:Label ID="LabelLogedinUser" runat="server" />
 <asp:Label ID="LabelLogedinApp" runat="server" />
 <asp:PlaceHolder ID="PlaceHolderMenu" runat="server" Visible="false">
-<a href="Old/Admin.aspx">Administration</a>
+<a href="Admin.aspx?viewId=2">Administration</a>
 <asp:PlaceHolder ID="PlaceHolderLegacyReports" runat="server" Visible="false" />
 </asp:PlaceHolder>
 </form>
