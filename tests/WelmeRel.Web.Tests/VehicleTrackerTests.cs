@@ -159,6 +159,11 @@ namespace WelmeRel.Web.Tests
 			Submit(client, new Dictionary<string, string> { { "TextBoxUsername", SiteUser.USERNAME }, { "TextBoxPassword", "wrong" } }, "ButtonLogin");
 			Assert.False(string.IsNullOrEmpty(client.Text("LabelError")));
 			Submit(client, new Dictionary<string, string> { { "TextBoxUsername", SiteUser.USERNAME }, { "TextBoxPassword", SiteUser.PASSWORD } }, "ButtonLogin");
+			if (client.Html.Contains("RadioButtonListApplicationa"))
+			{
+				// A user of several VehicleTracker applications picks one first.
+				Submit(client, new Dictionary<string, string> { { "RadioButtonListApplicationa", SiteUser.Application.ID.ToString() } }, "ButtonSelectApplication");
+			}
 			Assert.Contains("/vt/summary.aspx", client.Url);
 			Assert.Contains("users.aspx?", client.Html);
 			Assert.StartsWith("/**", client.Get("m/app/plugins/plugins.asmx").Trim());
