@@ -554,6 +554,13 @@ CREATE TABLE `track_data_v6` (
   KEY `ix_track_data_v6_time` (`track_info_id`, `time_stamp`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
+-- The post-processing reader's track normalization (TrackNormalizationSettings: the device definition's
+-- track filter, else the user's settings down to the site's) marks a point faster than MaxGpsSpeed (m/s)
+-- as a speed spike, invalid; no part sets it, and unset it is 0: every moving point. The site's value.
+INSERT INTO `settings` (`bo_type`, `namespace`, `value_name`, `value_type`, `value_data`, `visible`)
+VALUES ('Privitix.Directory.SiteSettings', 'welmerelserver', 'MaxGpsSpeed', 'System.Double', '100', 1);
+INSERT INTO `site_settings` (`setting_id`) SELECT `setting_id` FROM `settings` WHERE `namespace` = 'welmerelserver' AND `value_name` = 'MaxGpsSpeed';
+
 CREATE TABLE `track_recorder` (
   `track_recorder_id` INT NOT NULL AUTO_INCREMENT,
   `bo_type` VARCHAR(255) NULL,

@@ -73,7 +73,8 @@ namespace WelmeRel.Online.Tests
 
 			// The track's points are written in batches: the export has the new one once it is stored.
 			Assert.True(HttpDeviceInputTests.Wait(() => ServiceRpc.Export("TrackExporter", "ExportTrackToCsv", strArgs).Contains("63.825800")));
-			Assert.Contains("<LineString ID=\"", ServiceRpc.Export("TrackExporter", "ExportTrackToKml", strArgs));
+			// The line of the KML runs through the reported point (longitude, latitude, altitude).
+			Assert.Contains("20.263000,63.825800,8.000000", ServiceRpc.Export("TrackExporter", "ExportTrackToKml", strArgs));
 		}
 
 		/// <summary>GeofenceImport, Geofence, GeofenceExporter and Geocoder: a KML polygon uploaded as geofences is
