@@ -28,6 +28,8 @@ if [ -f build/service-plugins.txt ]; then
     cp -an "$(dirname "$proj")/bin/Debug/"*.dll "$svc"/
   done
 fi
+# 020's ProfilerManager reads Profiler.config from the service's folder (089's: the terminal profiling target).
+cp -a 089_WelmeRelTerminalProfiler/Profiler.config "$svc"/
 # Every part's Packages folder (020, 061 and the parts with tables of their own): the service installs them all.
 for pkg in */Packages; do
   cp -a "$pkg"/. "$root/IIS/Packages"/

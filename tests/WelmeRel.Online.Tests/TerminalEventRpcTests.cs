@@ -29,6 +29,16 @@ namespace WelmeRel.Online.Tests
 				",\"strType\":\"TerminalSessionID\",\"dtLastUpdate\":\"" + dtUtc.AddMinutes(-5).ToString("s") + "Z\"}").Contains("5441.23200,N"));
 		}
 
+		/// <summary>Terminal profiling (Profiler.config, 089's target): the gateway's RPC calls are counted by hour.</summary>
+		[Fact]
+		public void ProfilingCountersCountTheGatewaysRpcCalls()
+		{
+			ServiceRpc.Result("Terminal", "GetProfilingItemsGroupedByDay", "{}");
+			string strHours = ServiceRpc.Result("Terminal", "GetProfilingItemsGroupedByHour", "{}");
+			Assert.Contains("\"Name\":\"Rpc\"", strHours);
+			Assert.Contains("\"Label\":\"Terminal.GetProfilingItemsGroupedByDay\"", strHours);
+		}
+
 		/// <summary>Event: the application's rule is listed and an event it raised for the user is closed.</summary>
 		[Fact]
 		public void RuleIsListedAndItsEventClosed()
