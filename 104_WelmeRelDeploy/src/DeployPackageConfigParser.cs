@@ -239,7 +239,7 @@ namespace WelmeRel.Deploy
             // Gives a path relative to the installation root, e.g. "C:\Root\A\B\DeployPackage.xml"
             // becomes "A\B\DeployPackage.xml" when the root is "C:\Root"; Replace removes every
             // occurrence, not only a leading one.
-            string strConfigFileDirectoryPath = strXmlFilePath.Replace(ServerConfiguration.InstallationRootAbsolutePath, "").Trim(new char[] { '\\' });
+            string strConfigFileDirectoryPath = strXmlFilePath.Replace(ServerConfiguration.InstallationRootAbsolutePath, "").Trim(new char[] { '\\', '/' });
 
             // ID 0 and Uninstalled describe a package read from disk that has not been recorded
             // yet.
@@ -922,10 +922,10 @@ namespace WelmeRel.Deploy
                 string strFileName = System.IO.Path.GetFileName(strFilePath);
                 // e.g. a file at Dir\bin\x\a.dll gives "bin\x" relative to the package directory
                 // Dir.
-                string strLocalPackageFileDirectoryPath = strFileDirectory.Replace(strConfigFileDirectoryPath, "").Trim(new char[] { '\\' });
+                string strLocalPackageFileDirectoryPath = strFileDirectory.Replace(strConfigFileDirectoryPath, "").Trim(new char[] { '\\', '/' });
                 // Like the config path, the file path is made relative to the installation root by
                 // text replacement.
-                string str = strFilePath.Replace(ServerConfiguration.InstallationRootAbsolutePath, "").Trim(new char[] { '\\' });
+                string str = strFilePath.Replace(ServerConfiguration.InstallationRootAbsolutePath, "").Trim(new char[] { '\\', '/' });
 
                 DeployPackageFileBag deployFileBag = new DeployPackageFileBag(0,
                     str,

@@ -130,7 +130,7 @@ namespace WelmeRel.Deploy
                         DeployPackageBag deployPackageBag = DeployPackageConfigParser.ParseDeployPackage(fileInfo.FullName);
                         // Unlike ScanFolder, this check uses the file's own directory rather than
                         // the argument path, so a trailing slash on the argument does not matter.
-                        if (deployPackageBag != null && fileInfo.DirectoryName.EndsWith(deployPackageBag.Namespace + "\\" + deployPackageBag.Name))
+                        if (deployPackageBag != null && fileInfo.DirectoryName.EndsWith(Path.Combine(deployPackageBag.Namespace, deployPackageBag.Name)))
                         {
                             discoveredDeployPackageBag = deployPackageBag;
                         }
@@ -605,7 +605,7 @@ namespace WelmeRel.Deploy
                     {
                         // Only config files inside a "Namespace\Name" directory are returned,
                         // matching the rule used when registering.
-                        if (fileInfo.DirectoryName.EndsWith(deployPackageBag.Namespace + "\\" + deployPackageBag.Name))
+                        if (fileInfo.DirectoryName.EndsWith(Path.Combine(deployPackageBag.Namespace, deployPackageBag.Name)))
                         {
                             lstDeployPackageBag.Add(deployPackageBag);
                         }

@@ -110,7 +110,7 @@ namespace WelmeRel.Deploy.Operation
 							// outside the NMEA service folder are skipped without error and
 							// without any database change. Because it is a plain prefix test, a
 							// sibling folder whose name starts with the same text also matches.
-							if (destinationDirectoryPath.ToLower().StartsWith(ServerConfiguration.NMEAServiceAbsolutePath.ToLower()))
+							if (destinationDirectoryPath.ToLower().StartsWith(Path.GetFullPath(ServerConfiguration.NMEAServiceAbsolutePath).ToLower()))
 							{
 								string destinationFileFullName = Path.Combine(destinationDirectoryPath, deployPackageFile.DestinationRootRelativeFilePath);
 

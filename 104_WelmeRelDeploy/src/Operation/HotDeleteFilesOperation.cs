@@ -71,7 +71,7 @@ namespace WelmeRel.Deploy.Operation
                         }
                         else
                         {
-                            if (!strDestinationRootDirectoryPath.ToLower().StartsWith(ServerConfiguration.NMEAServiceAbsolutePath.ToLower()))
+                            if (!strDestinationRootDirectoryPath.ToLower().StartsWith(Path.GetFullPath(ServerConfiguration.NMEAServiceAbsolutePath).ToLower()))
                             {
                                 if (bag.DestinationRefCount == 1 && !bag.DestinationExistedInitially)
                                 {
