@@ -28,7 +28,7 @@ namespace WelmeRel.Cleanup.Command
 
         public override QueueExecuteMode QueueExecuteMode
         {
-            get { return QueueExecuteMode.ForceAsync; }
+            get { return QueueExecuteMode.DoNotCare; } // "Wait": run now when the queue is free, as the cleanup task waits for it
         }
 
         int m_iApplicationID = 0;

@@ -114,12 +114,13 @@ namespace WelmeRel.Online.Command.Outgoing
 		}
 
 		/// <summary>
-		/// Called instead of Commit when the command was queued and not sent at once. Tells the
-		/// sender so by throwing MessageQueuedException (answered with FRERR Pending).
+		/// Called instead of Commit when the command was queued and not sent at once. Answers the
+		/// sender with an FRRET carrying the queue item ID (a direct client, e.g. the cleanup task
+		/// queuing one command per provider, needs an answer to go on).
 		/// </summary>
 		public virtual void CommitAsync()
 		{
-			throw new MessageQueuedException(string.Format("{0} queued as item {1}", this, m_lngCmdQueueItemID));
+			SendReply(m_lngCmdQueueItemID.ToString());
 		}
 
 		/// <summary>
