@@ -41,7 +41,8 @@ namespace WelmeRel.Online.Tests
 
 			Application = NmeaServiceApplication.GetNmeaServiceApplicationSingleton();
 			Application.Start();
-			for (int i = 0; i < 240 && !Application.IsStarted; i++)
+			// Started, and the start's database block lifted (it is lifted just after IsStarted turns true).
+			for (int i = 0; i < 240 && (!Application.IsStarted || Privitix.DAO.DAOFactory.BlockEnabled); i++)
 			{
 				Thread.Sleep(500);
 			}

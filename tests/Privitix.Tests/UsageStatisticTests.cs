@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using Privitix.Statistic;
+using Xunit;
+
+namespace Privitix.Tests
+{
+	[Collection("Database")]
+	public class UsageStatisticTests
+	{
+		/// <summary>
+		/// O5 (002): a session's usage statistics are stored as key rows and value rows; pushing a number again under
+		/// the key adds it to the stored total, a text replaces it.
+		/// </summary>
+		[Fact]
+		public void SessionStatisticIsStoredAndSummed()
+		{
+			UsageStatistic statistic = new UsageStatistic();
+			statistic.LoadBySession(4711);
+			statistic.PushValue("PageViews", 2);
+			statistic.PushValue("LastPage", "Index.aspx");
+			statistic.Update();
+
+			statistic = new UsageStatistic();
+			statistic.LoadBySession(4711);
+			statistic.PushValue("PageViews", 3);
+			statistic.PushValue("LastPage", "Map.aspx");
+			statistic.Update();
+
+			UsageStatistic reread = new UsageStatistic();
+			reread.LoadBySession(4711);
+			Dictionary<string, object> values = new Dictionary<string, object>();
+			for (int i = 0; i < reread.Count; i++)
+			{
+				KeyValuePair<string, StatisticValue> kv = (KeyValuePair<string, StatisticValue>)reread[i];
+				values[kv.Key] = kv.Value.Value;
+			}
+			Assert.Equal(5, values["PageViews"]);
+			Assert.Equal("Map.aspx", values["LastPage"]);
+		}
+	}
+}
