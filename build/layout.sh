@@ -4,6 +4,7 @@
 #   <root>/IIS/Packages/           the database package files of every part (package XML, module XML, SQL), flat, and the
 #                                  PostDbInstallPackages folder GateApplication reads after the loadable scan
 #   <root>/IIS/IconLibrary/Icons/  the icon library's built-in category folders (050)
+#   <root>/Deploy/DeployPackages/   where deploy packages (104) are put to be installed
 # usage: build/layout.sh <root> [--no-build]
 # Then start it (MariaDB running: bash build/db-setup.sh):
 #   cd "<root>/Privitix NMEA Service" && MONO_IOMAP=all mono-service -l:<lockfile> -d:. WelmeRel.Service.exe
@@ -16,7 +17,7 @@ fi
 bin=080_WelmeRelService/bin/Debug
 [ -f "$bin/WelmeRel.Service.exe" ] || { echo "$bin/WelmeRel.Service.exe is missing: build 080 first" >&2; exit 1; }
 svc="$root/Privitix NMEA Service"
-mkdir -p "$svc" "$root/IIS/Packages/PostDbInstallPackages"
+mkdir -p "$svc" "$root/IIS/Packages/PostDbInstallPackages" "$root/Deploy/DeployPackages"
 cp -a "$bin"/. "$svc"/
 # Plug-ins (device drivers and other [Loadable] parts) are found by a scan of the service folder's DLLs:
 # the projects listed in build/service-plugins.txt (one .csproj a line) are built and their DLLs copied in

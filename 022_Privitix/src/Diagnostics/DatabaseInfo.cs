@@ -260,14 +260,14 @@ namespace Privitix.Diagnostics
                                             m_nlog.Error("Invalid ODBC Driver: '{0}' found at: '{1}'", driver, driverPath);
                                             continue;
                                         }
-                                        var dbase = (string) hkeyDsnInfo.GetValue("DATABASE");
-                                        var server = (string) hkeyDsnInfo.GetValue("SERVER");
-                                        var userId = (string) hkeyDsnInfo.GetValue("UID");
-                                        var password = (string) hkeyDsnInfo.GetValue("PWD");
+                                        var dbase = (string) hkeyDsnInfo.GetValue("Database");
+                                        var server = (string) hkeyDsnInfo.GetValue("Server");
+                                        var userId = (string) hkeyDsnInfo.GetValue("Uid");
+                                        var password = (string) hkeyDsnInfo.GetValue("Pwd");
                                         var port = -1;
-                                        // When PORT is absent this falls back to "3306". A PORT
+                                        // When Port is absent this falls back to "3306". A Port
                                         // value that is not numeric gives 0.
-                                        Int32.TryParse((string)hkeyDsnInfo.GetValue("PORT", "3306"), out port);
+                                        Int32.TryParse((string)hkeyDsnInfo.GetValue("Port", "3306"), out port);
                                         var trusted = (string)hkeyDsnInfo.GetValue("Trusted_Connection");
                                         // Only DSNs with a server and a driver name are kept.
                                         // Database, user and password may be null.

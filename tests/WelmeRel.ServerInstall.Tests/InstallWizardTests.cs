@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Odbc;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace WelmeRel.ServerInstall.Tests
+{
+	public class InstallWizardTests
+	{
+		/// <summary>
+		/// O2: the installer (Install.exe) on Xvfb, on the Windows host stand-in of stubs/WindowsHost, worked as a user
+		/// works it: welcome page, MySQL on the database selection, the MySQL page (a wrong password gets the page's
+		/// own message, the right one an empty database on the local MariaDB), path setup, install (the payload copied,
+		/// Web.Config and the service config written from their templates with the database settings), complete page.
+		/// </summary>
+		[Fact]
+		public void WizardInstallsTheServer()
+		{
+			// The installer refuses a folder path longer than 50 characters: it runs from a copy in a short one.
+			string strID = Guid.NewGuid().ToString("N").Substring(0, 8);
+			string strDir = Path.Combine(Path.GetTempPath(), "wrinst-" + strID);
+			string strHost = Path.Combine(Path.GetTempPath(), "wrhost-" + strID);
+			string strTarget = Path.Combine(Path.GetTempPath(), "wrsrv-" + strID);
+			string strBin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
+			foreach (string strFile in Directory.GetFiles(strBin, "*", SearchOption.AllDirectories))
+			{
+				string strCopy = Path.Combine(strDir, strFile.Substring(strBin.Length));
+				Directory.CreateDirectory(Path.GetDirectoryName(strCopy));
+				File.Copy(strFile, strCopy);
+			}
+			// The payload beside the config templates: a page of the site, a file of the service, the deploy folder.
+			Directory.CreateDirectory(Path.Combine(strDir, "WelmeRelServer", "Deploy", "DeployPackages"));
+			Directory.CreateDirectory(Path.Combine(strDir, "WelmeRelServer", "IIS"));
+			Directory.CreateDirectory(Path.Combine(strDir, "WelmeRelServer", "Privitix NMEA Service"));
+			File.WriteAllText(Path.Combine(strDir, "WelmeRelServer", "IIS", "Default.htm"), "<html></html>");
+			File.WriteAllText(Path.Combine(strDir, "WelmeRelServer", "Privitix NMEA Service", "readme.txt"), "service");
+			Execute(null, "DROP DATABASE IF EXISTS welmerel_inst");
+			Process.Start(new ProcessStartInfo("bash", "prepare.sh " + strHost + " 127.0.0.1 3306 welmerel_inst welmerel welmerel")
+				{ UseShellExecute = false, WorkingDirectory = strDir }).WaitForExit();
+			string strDisplay = ":" + (100 + Process.GetCurrentProcess().Id % 800);
+			Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", strDisplay + " -screen 0 1024x768x24") { UseShellExecute = false });
+			Thread.Sleep(1000);
+			List<string> listSeen = new List<string>();
+			Process installer = null;
+			try
+			{
+				ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(strDir, "WelmeRel.ServerInstall.Tests.exe"))
+					{ UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = strDir };
+				start.EnvironmentVariables["DISPLAY"] = strDisplay;
+				start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(strHost, "registry");
+				start.EnvironmentVariables["ODBCSYSINI"] = Path.Combine(strHost, "odbc");
+				start.EnvironmentVariables["windir"] = Path.Combine(strHost, "Windows");
+				installer = Process.Start(start);
+				Func<string, string> cmd = (string strCmd) =>
+				{
+					installer.StandardInput.WriteLine(strCmd);
+					Task<string> answer = installer.StandardOutput.ReadLineAsync();
+					Assert.True(answer.Wait(30000), "No answer to " + strCmd);
+					return answer.Result;
+				};
+				string strPass = "wrong";
+				for (int i = 0; i < 240 && !listSeen.Contains("CompletePage"); i++)
+				{
+					Thread.Sleep(500);
+					string strNow = cmd("current");
+					if (listSeen.Count == 0 || listSeen[listSeen.Count - 1] != strNow)
+						listSeen.Add(strNow);
+					if (strNow.StartsWith("MessageBox"))
+					{
+						if (strNow.Contains("Invalid username or password"))
+							strPass = "welmerel";
+						// MariaDB is no MySQL that the registry knows: no download of MySQL.
+						cmd(strNow.Contains("start download") ? "answer Cancel" : "answer OK");
+					}
+					else if (strNow == "WelcomePage" || strNow == "InstallPage")
+					{
+						cmd("press m_buttonNext");
+					}
+					else if (strNow == "DatabaseSelectionPage")
+					{
+						cmd("set radioButtonMySQL true");
+						cmd("press m_buttonNext");
+					}
+					else if (strNow == "MySQLDatabaseSetupPage")
+					{
+						cmd("set textBoxServername 127.0.0.1");
+						cmd("set textBoxPort 3306");
+						cmd("set textBoxDbUser welmerel");
+						cmd("set textBoxDbPass " + strPass);
+						cmd("set comboBoxDatabases welmerel_inst");
+						cmd("press m_buttonNext");
+					}
+					else if (strNow == "PathSetupPage")
+					{
+						cmd("set textBoxPath " + strTarget);
+						cmd("set textBoxVirtualDirectory WelmeRelServer");
+						cmd("press m_buttonNext");
+					}
+				}
+
+				Assert.Contains("MessageBox: Invalid username or password", listSeen);
+				Assert.Contains("CompletePage", listSeen);
+				Assert.Equal("welmerel_inst", Execute("welmerel_inst", "SELECT DATABASE()"));
+				Assert.True(File.Exists(Path.Combine(strTarget, "IIS", "Default.htm")));
+				Assert.True(File.Exists(Path.Combine(strTarget, "Privitix NMEA Service", "readme.txt")));
+				foreach (string strConfig in new string[] { Path.Combine(strTarget, "IIS", "Web.Config"), Path.Combine(strTarget, "Privitix NMEA Service", "WelmeRel.Service.exe.Config") })
+				{
+					string strText = File.ReadAllText(strConfig);
+					Assert.Contains("<add key=\"DatabaseType\" value=\"MySQL\" />", strText);
+					Assert.Contains("connectionString=\"Dsn=WelmeRelServer\"", strText);
+				}
+			}
+			finally
+			{
+				if (installer != null && !installer.HasExited)
+					installer.Kill();
+				xvfb.Kill();
+				foreach (string strTemp in new string[] { strDir, strHost, strTarget })
+				{
+					if (Directory.Exists(strTemp))
+						Directory.Delete(strTemp, true);
+				}
+			}
+		}
+
+		/// <summary>Runs the SQL on the local MariaDB as the database user welmerel.</summary>
+		private static object Execute(string strDatabase, string strSql)
+		{
+			using (OdbcConnection conn = new OdbcConnection("Driver={MariaDB Unicode};Server=127.0.0.1;Port=3306;Uid=welmerel;Pwd=welmerel;" +
+				(strDatabase != null ? "Database=" + strDatabase + ";" : "")))
+			using (OdbcCommand command = new OdbcCommand(strSql, conn))
+			{
+				conn.Open();
+				return command.ExecuteScalar();
+			}
+		}
+	}
+}
