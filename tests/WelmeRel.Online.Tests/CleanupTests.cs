@@ -80,21 +80,18 @@ namespace WelmeRel.Online.Tests
 			client.CmdToServer(new SchedulerCmdBuilder(SchedulerManager.DEFAULT_SCHEDULER_NAME));
 			client.Disconnect();
 
-			for (int i = 0; i < 120 && Convert.ToInt64(GatewayFixture.Scalar(strTrackSql)) > 0; i++)
+			// Each provider (035's, 069's report data, 088's user actions) runs as its own command, delivered when done.
+			string strDoneSql = "SELECT COUNT(*) FROM cmd_queue_item WHERE gate_command_name = '_Cleanup' AND delivery_status = 2";
+			for (int i = 0; i < 120 && Convert.ToInt64(GatewayFixture.Scalar(strDoneSql)) < iProviders; i++)
 			{
 				Thread.Sleep(500);
 			}
+			Assert.Equal((long)iProviders, Convert.ToInt64(GatewayFixture.Scalar(strDoneSql)));
 			Assert.Equal(0L, Convert.ToInt64(GatewayFixture.Scalar(strTrackSql)));
 			string[] arrFiles = System.IO.Directory.GetFiles(strArchive, "*.csv", SearchOption.AllDirectories);
 			Assert.Single(arrFiles);
 			Assert.Contains("59.3293", File.ReadAllText(arrFiles[0]));
-			for (int i = 0; i < 60 && Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM user_action WHERE category = 'm21'")) > 0; i++)
-			{
-				Thread.Sleep(500);
-			}
 			Assert.Equal(0L, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM user_action WHERE category = 'm21'")));
-			// Each provider (035's, 069's report data, 088's user actions) ran as its own delivered command.
-			Assert.Equal((long)iProviders, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM cmd_queue_item WHERE gate_command_name = '_Cleanup' AND delivery_status = 2")));
 			System.IO.Directory.Delete(strArchive, true);
 		}
 
