@@ -14,6 +14,9 @@ namespace WelmeRel.Online.Tests
 	[Collection("Gateway")]
 	public class DeployPackageTests
 	{
+		// Not the SysMonitor service's 11300, which the SysMonitor test's service takes.
+		private const int RESTARTER_PORT = 11310;
+
 		private readonly GatewayFixture m_gateway;
 
 		public DeployPackageTests(GatewayFixture gateway)
@@ -48,8 +51,9 @@ namespace WelmeRel.Online.Tests
 			WritePackage(Path.Combine(strRoot, "Deploy", "DeployPackages", "M21", "Sample"), "1.0.0.0", "<Name>Sample</Name>");
 			WritePackage(Path.Combine(strRoot, "Deploy", "DeployPackages", "M21", "NoName"), "1.0.0.0", "");
 			Facade facade = new Facade();
-			// The restarter (026) the cold copy asks to restart the service; on Mono it answers FAIL (see README).
-			RestarterListener restarter = new RestarterListener(IPAddress.Loopback, 11300);
+			// The restarter (026) the cold copy asks to restart the service (the package names its port); on Mono it
+			// answers FAIL (see README).
+			RestarterListener restarter = new RestarterListener(IPAddress.Loopback, RESTARTER_PORT);
 			restarter.Start();
 			try
 			{
@@ -91,10 +95,10 @@ namespace WelmeRel.Online.Tests
 				"<Category>Plugin</Category><Description>Sample</Description><PackageVersion>" + strVersion + "</PackageVersion>" +
 				"<ServerVersion>3.0.0.0</ServerVersion><RequiresValidSupport>0</RequiresValidSupport><Deploy>" +
 				"<Install><Execute op=\"HotCopyFiles\"/><Execute op=\"ColdCopyNMEAServiceFiles\"><Parameter key=\"SysMonitorServerName\" value=\"127.0.0.1\"/>" +
-				"<Parameter key=\"RestarterListenerPort\" value=\"11300\"/></Execute><Execute op=\"InstallDbPackages\"><Parameter key=\"DbPackagesPath\" value=\"DbPackages\"/>" +
+				"<Parameter key=\"RestarterListenerPort\" value=\"" + RESTARTER_PORT + "\"/></Execute><Execute op=\"InstallDbPackages\"><Parameter key=\"DbPackagesPath\" value=\"DbPackages\"/>" +
 				"<Parameter key=\"RelativeDirectoryPath\" value=\"DbPackages\"/></Execute></Install>" +
 				"<Uninstall><Execute op=\"HotDeleteFiles\"/><Execute op=\"ColdDeleteFiles\"><Parameter key=\"SysMonitorServerName\" value=\"127.0.0.1\"/>" +
-				"<Parameter key=\"RestarterListenerPort\" value=\"11300\"/></Execute></Uninstall></Deploy></DeployPackage>");
+				"<Parameter key=\"RestarterListenerPort\" value=\"" + RESTARTER_PORT + "\"/></Execute></Uninstall></Deploy></DeployPackage>");
 			File.WriteAllText(Path.Combine(strDir, "DbPackages", "M21.Package.xml"), "<Privitix.Install.Package><Package Name=\"M21.Sample\">" +
 				"<Description>Sample</Description><Module><FilePath>M21.Module.xml</FilePath></Module></Package></Privitix.Install.Package>");
 			File.WriteAllText(Path.Combine(strDir, "DbPackages", "M21.Module.xml"), "<Privitix.Install.Module><Install><Module Name=\"M21.Sample\">" +
