@@ -492,6 +492,9 @@ namespace WelmeRel.Online.Net.Tcp
 
 					if (bDispose)
 					{
+						// An answer still being written (such as the refusal of a failed login) goes out before the
+						// socket closes, for at most a second: closing the socket under the write drops it.
+						if (_evWriteAsync.WaitOne(1000, false)) _evWriteAsync.Set();
 						Dispose();
 					}
 					if (_streamClient != null)
