@@ -1,5 +1,9 @@
+using System;
 using Privitix.DAO;
+using Privitix.Geo;
 using Privitix.License;
+using Privitix.Nmea.Command;
+using WelmeRel.Client;
 using WelmeRel.VehicleTracker;
 
 namespace WelmeRel.Online.Tests
@@ -26,6 +30,31 @@ namespace WelmeRel.Online.Tests
 		public static VehicleTrackerApplication Application
 		{
 			get { m_Create(); return m_application; }
+		}
+
+		/// <summary>
+		/// The flags that the driver tests check (SOS, Ignition, Low Battery) set off for the user, now: its devices share
+		/// the user's current values, and a flag is stored with a point only when it changes. Sent as a client of the
+		/// server's own protocol sends a message ($FRCMD _SendMessage with the values in the server's namespace), on the
+		/// trusted local connection (a device user's own connections are pooled, one replacing the other).
+		/// </summary>
+		public static void ClearFlags()
+		{
+			m_Create();
+			WelmeRelClientCmd client = new WelmeRelClientCmd("127.0.0.1", 30175);
+			client.Connect("TRUST", USERNAME, null, m_application.ID);
+			try
+			{
+				SendMessage message = new SendMessage(new TrackPoint(new Position(1.5, 1.5, 0), new Velocity(0, 0), DateTime.UtcNow), "WelmeRel");
+				message.AddMessageRecord("SOS", false);
+				message.AddMessageRecord("Ignition", false);
+				message.AddMessageRecord("Low Battery", false);
+				client.CmdToServer(message);
+			}
+			finally
+			{
+				client.Disconnect();
+			}
 		}
 
 		private static void m_Create()

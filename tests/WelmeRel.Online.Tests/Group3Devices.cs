@@ -18,13 +18,15 @@ namespace WelmeRel.Online.Tests
 	/// <summary>
 	/// What the driver tests of group 3 share: a device of a definition registered with its ID for the device user, as
 	/// the directory's _AddOrUpdateDevice stores one (its definition's protocol, the application's mapper of that
-	/// definition); the stored track point and its message fields read back; commands queued through the server's own
-	/// protocol as the web parts send them (system user, routed to the device); failed logins.
+	/// definition), the user's flags set off first (DeviceUser.ClearFlags); the stored track point and its message
+	/// fields read back; commands queued through the server's own protocol as the web parts send them (system user,
+	/// routed to the device); failed logins.
 	/// </summary>
 	internal static class Group3Devices
 	{
 		public static Device Register(string strDefinitionType, string strIMEI, string strMSISDN = null)
 		{
+			DeviceUser.ClearFlags();
 			int iDefID = Convert.ToInt32(Scalar("SELECT dev_def_id FROM device_def WHERE bo_type = ?", strDefinitionType));
 			DeviceDefinition devDef = (DeviceDefinition)Privitix.DAO.BOItem.CreateBoItem("device_def", "dev_def_id", iDefID);
 			Device dev = new Device();
@@ -47,7 +49,10 @@ namespace WelmeRel.Online.Tests
 			return dev;
 		}
 
-		/// <summary>Waits for the device user's track point at the position (4 decimals); "track_info_id:sequence_num".</summary>
+		/// <summary>
+		/// Waits for the device user's track point at the position (4 decimals); "track_info_id:sequence_num". All tests
+		/// report for that one user: each test uses positions that no other test reports.
+		/// </summary>
 		public static string WaitForPosition(double dLat, double dLon)
 		{
 			object oKey = WaitFor("SELECT CONCAT(d.track_info_id, ':', d.sequence_num) FROM track_data_v6 d JOIN track_info i ON i.track_info_id = d.track_info_id " +
@@ -77,8 +82,7 @@ namespace WelmeRel.Online.Tests
 
 		/// <summary>
 		/// The value stored with the track point for the field of the namespace, as text (booleans 0/1). The test devices
-		/// share one user, whose mapped fields are stored when they change: a test sends a report with its flags off
-		/// before the one it checks.
+		/// share one user, whose mapped fields are stored when they change: Register sets the flags off first.
 		/// </summary>
 		public static string Field(string strPoint, string strNamespace, string strField)
 		{

@@ -32,12 +32,12 @@ namespace WelmeRel.Online.Tests
 
 				List<byte> lstData = new List<byte> { 0x08, 2 };
 				lstData.AddRange(Record(lNow - 1000, 54.68, 0));
-				lstData.AddRange(Record(lNow, 54.6872, 1));
+				lstData.AddRange(Record(lNow, 54.6895, 1));
 				lstData.Add(2);
 				Send(stream, Packet(lstData.ToArray()));
 				Assert.Equal(new byte[] { 0, 0, 0, 2 }, Group3Devices.Read(stream, 4));
 
-				string strPoint = Group3Devices.WaitForPosition(54.6872, 25.2797);
+				string strPoint = Group3Devices.WaitForPosition(54.6895, 25.2797);
 				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Ignition"));
 				Assert.Equal("50 270 7", Group3Devices.PointValue(strPoint, "CONCAT(ROUND(ground_speed * 3.6), ' ', ROUND(heading), ' ', ROUND(altitude))"));
 			}

@@ -30,6 +30,8 @@ namespace WelmeRel.Online.Tests
 		/// SMS route through the HTTP message provider (049): an SMS that the provider's URL receives (:8008/HttpMessage/)
 		/// from the phone of a WelmeRel device becomes the device's input and its position is stored; a message queued
 		/// for the device leaves as an HTTP GET to the provider's URL; a wrong provider password is refused (403).
+		/// The route serves only this number and is tried first (execution order 0), ahead of the driver tests' SMS
+		/// proxy route, which takes every SMS.
 		/// </summary>
 		[Fact]
 		public void HttpSmsRouteTurnsAnSmsIntoInputAndSendsOne()
@@ -40,7 +42,7 @@ namespace WelmeRel.Online.Tests
 				gateway.Prefixes.Add("http://127.0.0.1:31095/sms/");
 				gateway.Start();
 				SmsRouteProviderBag bag = new SmsRouteProviderBag(new ProviderBag(0, null, "HTTP SMS", true, TypeID("WelmeRel.HttpMessage.HttpMessageProvider"),
-					DateTime.MinValue, "http://127.0.0.1:31095/sms/", "smsuser", "smspw", 0, 0, null, 0, null, false, false), 1, new int[0], new string[0], MSISDN.Empty);
+					DateTime.MinValue, "http://127.0.0.1:31095/sms/", "smsuser", "smspw", 0, 0, null, 0, null, false, false), 0, new int[0], new string[] { PHONE }, MSISDN.Empty);
 				InSession(() => WelmeRel.Online.Net.Tcp.WelmeRelClientTrust.Execute(new UpdateSmsRouteProviderCmdBuilder(bag)));
 
 				string strSms = Encoding.ASCII.GetString(new FRPOS(new Position(18.6435, 60.1282, 4), new Velocity(2, 10), DateTime.UtcNow, DeviceUser.USERNAME).ToByteArray());

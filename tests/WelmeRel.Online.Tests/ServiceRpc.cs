@@ -11,11 +11,13 @@ namespace WelmeRel.Online.Tests
 {
 	/// <summary>
 	/// JSON-RPC calls to the gateway's RPC listener (/comWelmeRel/rpc/&lt;namespace&gt;) as the generated proxies make
-	/// them: named arguments, the session in the PrivitixSessionID cookie (that of the device user, logged in once).
+	/// them: named arguments, the session in the PrivitixSessionID cookie (that of the device user, logged in once, and
+	/// again once another login has closed it: the administrators' privileges include the single login).
 	/// </summary>
 	internal static class ServiceRpc
 	{
 		private static string m_strCookie;
+		private static Session m_session;
 
 		public static string Url(string strPath)
 		{
@@ -26,7 +28,7 @@ namespace WelmeRel.Online.Tests
 		{
 			get
 			{
-				if (m_strCookie == null)
+				if (m_strCookie == null || m_session.Expires < System.DateTime.UtcNow)
 				{
 					int iApplicationID = DeviceUser.Application.ID;
 					// The privileges that the application type gives its administrators, enabled in the existing
@@ -39,8 +41,8 @@ namespace WelmeRel.Online.Tests
 							privileges.EnablePrivilegeForAllApplications(privilege, typeof(VehicleTracker.VehicleTrackerApplication).FullName);
 						}
 					}
-					Session session = new Privitix.Directory.AuthenticationManager().Authenticate(DeviceUser.USERNAME, DeviceUser.PASSWORD, "127.0.0.1", iApplicationID);
-					m_strCookie = new DAOCrypto().EncryptSessionID(session.ID);
+					m_session = new Privitix.Directory.AuthenticationManager().Authenticate(DeviceUser.USERNAME, DeviceUser.PASSWORD, "127.0.0.1", iApplicationID);
+					m_strCookie = new DAOCrypto().EncryptSessionID(m_session.ID);
 				}
 				return m_strCookie;
 			}

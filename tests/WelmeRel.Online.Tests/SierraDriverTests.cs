@@ -40,7 +40,7 @@ namespace WelmeRel.Online.Tests
 				arrReport = Packet(70012345, 0x00,
 					Field(0, new byte[] { 2 }),
 					Field(5, new byte[] { 0x0E, 0x10, 0x01, 0x00 }),
-					Field(3, Encoding.ASCII.GetBytes(Rmc(dtUtc, "5742.5340"))));
+					Field(3, Encoding.ASCII.GetBytes(Rmc(dtUtc, "5742.9000"))));
 				client.Send(arrReport, arrReport.Length);
 
 				// The reply as MtpBuilder lays it out: length, reserved 0, version 1, device ID, sequence 0, message ID,
@@ -49,7 +49,7 @@ namespace WelmeRel.Online.Tests
 				byte[] arrExpected = { 0x00, 0x15, 0x00, 0x01, 0x04, 0x2C, 0x4D, 0xB9, 0, 0, 0, 0, 0x82, 0x00, 0x08, 0x00, 0x00, 0x01, 0x02, 0x01, 0x00, 0x01, 0x11 };
 				Assert.Equal(arrExpected, client.Receive(ref ep));
 
-				string strPoint = Group3Devices.WaitForPosition(57.7089, 11.9746);
+				string strPoint = Group3Devices.WaitForPosition(57.715, 11.9746);
 				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "SOS"));
 				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Low Battery"));
 				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Ignition"));
