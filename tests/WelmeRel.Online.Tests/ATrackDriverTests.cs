@@ -111,7 +111,7 @@ namespace WelmeRel.Online.Tests
 
 				DriverGroup1.SendCommand(dev, "_TakePicture");
 				Assert.Equal("AT$GCAM=3\r\n", Encoding.ASCII.GetString(DriverGroup1.Receive(stream, 11)));
-				byte[] arrReport = Report(2, strUnitID, "20240702120000,20240702120000,20240702120001,121512345,25045678,90,26,0,9,0,0,0,0,,2000,2000,\"\"");
+				byte[] arrReport = Report(2, strUnitID, "20240702120000,20240702120000,20240702120001,121512345,25245678,90,26,0,9,0,0,0,0,,2000,2000,\"\"");
 				stream.Write(arrReport, 0, arrReport.Length);
 				Assert.Equal(Ack(strUnitID, 2), DriverGroup1.Receive(stream, 12));
 
@@ -138,7 +138,7 @@ namespace WelmeRel.Online.Tests
 				// 16-bit hex, thousandths of g).
 				for (int i = 0; i < 8; i++)
 				{
-					byte[] arrCrash = Encoding.ASCII.GetBytes("@P,0000,700," + (20 + i) + "," + strUnitID + ",20240702120500,20240702120500,20240702120501,121512345,25045678,90,14,0,9,0,0,0,0,,2000,2000,\"\"," + i + "," +
+					byte[] arrCrash = Encoding.ASCII.GetBytes("@P,0000,700," + (20 + i) + "," + strUnitID + ",20240702120500,20240702120500,20240702120501,121512345,25245678,90,14,0,9,0,0,0,0,,2000,2000,\"\"," + i + "," +
 						new StringBuilder().Insert(0, "03E8FC180000", 50) + "\r\n");
 					stream.Write(arrCrash, 0, arrCrash.Length);
 					Assert.Equal(Ack(strUnitID, 20 + i), DriverGroup1.Receive(stream, 12));

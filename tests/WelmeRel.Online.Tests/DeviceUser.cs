@@ -33,19 +33,21 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// The flags that the driver tests check (SOS, Ignition, Low Battery) set off for the user, now: its devices share
-		/// the user's current values, and a flag is stored with a point only when it changes. Sent as a client of the
-		/// server's own protocol sends a message ($FRCMD _SendMessage with the values in the server's namespace), on the
-		/// trusted local connection (a device user's own connections are pooled, one replacing the other).
+		/// A report for the user, now, at rest heading west, with the flags that the driver tests check (SOS, Ignition, Low
+		/// Battery) off. The tests' devices share the user's current values and his track: a flag is stored with a point
+		/// only when it changes (and not by an older report), a point without a changed flag only when its heading or
+		/// speed differs enough from the track's last point (the recorder's filters, 30 degrees and 2.8 m/s). Sent as a
+		/// client of the server's own protocol sends a message ($FRCMD _SendMessage with the values in the server's
+		/// namespace), on the trusted local connection (a device user's own connections are pooled, one replacing the other).
 		/// </summary>
-		public static void ClearFlags()
+		public static void Reset()
 		{
 			m_Create();
 			WelmeRelClientCmd client = new WelmeRelClientCmd("127.0.0.1", 30175);
 			client.Connect("TRUST", USERNAME, null, m_application.ID);
 			try
 			{
-				SendMessage message = new SendMessage(new TrackPoint(new Position(1.5, 1.5, 0), new Velocity(0, 0), DateTime.UtcNow), "WelmeRel");
+				SendMessage message = new SendMessage(new TrackPoint(new Position(1.5, 1.5, 0), new Velocity(0, 270), DateTime.UtcNow), "WelmeRel");
 				message.AddMessageRecord("SOS", false);
 				message.AddMessageRecord("Ignition", false);
 				message.AddMessageRecord("Low Battery", false);

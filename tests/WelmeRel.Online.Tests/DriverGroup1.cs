@@ -11,14 +11,14 @@ namespace WelmeRel.Online.Tests
 	/// <summary>
 	/// What the driver tests of group 1 share: a device of a definition registered with its ID for the device user, as
 	/// the admin pages add one (AddOrUpdateDeviceCmdExe, with the application's mapper of that definition from
-	/// UserFacade.GetDeviceMappers), the user's flags set off first (DeviceUser.ClearFlags), and the stored track point
-	/// and message fields read back.
+	/// UserFacade.GetDeviceMappers) after the user's flags are set off and his last point at rest (DeviceUser.Reset), and
+	/// the stored track point and message fields read back.
 	/// </summary>
 	internal static class DriverGroup1
 	{
 		public static Device Register(string strIMEI, Guid guidDeviceDefinition)
 		{
-			DeviceUser.ClearFlags();
+			DeviceUser.Reset();
 			DeviceDefinition devDef = new DeviceDefinitionReader().GetByGuid(guidDeviceDefinition);
 			Device dev = new Device();
 			dev.DeviceOwnerID = DeviceUser.User.ID;

@@ -16,9 +16,9 @@ namespace WelmeRel.Online.Tests
 	/// <summary>
 	/// Devices of the driver tests (drivers group 2): registered as the directory's _AddOrUpdateDevice registers one
 	/// (definition from device_def, its protocol ID), owned by the test user, with the definition's mapper made for the
-	/// application from its template as SignUp makes it, the user's flags set off first (DeviceUser.ClearFlags); their
-	/// stored positions and (mapped) fields read back from the track and message record tables; commands queued through
-	/// the server's own protocol as the web parts queue them (system user, routed to the device).
+	/// application from its template as SignUp makes it, after the user's flags are set off and his last point at rest
+	/// (DeviceUser.Reset); their stored positions and (mapped) fields read back from the track and message record tables;
+	/// commands queued through the server's own protocol as the web parts queue them (system user, routed to the device).
 	/// </summary>
 	internal static class Group2Devices
 	{
@@ -32,7 +32,7 @@ namespace WelmeRel.Online.Tests
 		/// </summary>
 		public static Device Register(string strDefinitionType, string strIMEI, string strMSISDN)
 		{
-			DeviceUser.ClearFlags();
+			DeviceUser.Reset();
 			int iDefID = Convert.ToInt32(Scalar("SELECT dev_def_id FROM device_def WHERE bo_type = ?", strDefinitionType));
 			DeviceDefinition devDef = (DeviceDefinition)BOItem.CreateBoItem("device_def", "dev_def_id", iDefID);
 			Device dev = new Device();

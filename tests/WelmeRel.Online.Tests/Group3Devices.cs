@@ -18,15 +18,15 @@ namespace WelmeRel.Online.Tests
 	/// <summary>
 	/// What the driver tests of group 3 share: a device of a definition registered with its ID for the device user, as
 	/// the directory's _AddOrUpdateDevice stores one (its definition's protocol, the application's mapper of that
-	/// definition), the user's flags set off first (DeviceUser.ClearFlags); the stored track point and its message
-	/// fields read back; commands queued through the server's own protocol as the web parts send them (system user,
-	/// routed to the device); failed logins.
+	/// definition) after the user's flags are set off and his last point at rest (DeviceUser.Reset); the stored track
+	/// point and its message fields read back; commands queued through the server's own protocol as the web parts send
+	/// them (system user, routed to the device); failed logins.
 	/// </summary>
 	internal static class Group3Devices
 	{
 		public static Device Register(string strDefinitionType, string strIMEI, string strMSISDN = null)
 		{
-			DeviceUser.ClearFlags();
+			DeviceUser.Reset();
 			int iDefID = Convert.ToInt32(Scalar("SELECT dev_def_id FROM device_def WHERE bo_type = ?", strDefinitionType));
 			DeviceDefinition devDef = (DeviceDefinition)Privitix.DAO.BOItem.CreateBoItem("device_def", "dev_def_id", iDefID);
 			Device dev = new Device();

@@ -25,6 +25,7 @@ namespace WelmeRel.Online.Tests
 		public void HttpReportIsStoredAndAWrongPasswordIsNot()
 		{
 			GateUser user = DeviceUser.User;
+			DeviceUser.Reset();
 			DateTime dtUtc = DateTime.UtcNow;
 			string strAnswer = Report(DeviceUser.PASSWORD, new Position(11.9746, 57.7089, 12), dtUtc);
 			Assert.Contains("$FRSES", strAnswer);

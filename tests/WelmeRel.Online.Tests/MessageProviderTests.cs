@@ -36,6 +36,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void HttpSmsRouteTurnsAnSmsIntoInputAndSendsOne()
 		{
+			DeviceUser.Reset();
 			Device device = SmsDevice();
 			using (HttpListener gateway = new HttpListener())
 			{

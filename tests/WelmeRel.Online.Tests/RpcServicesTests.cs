@@ -61,6 +61,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void TrackOfAReportedPositionIsListedAndExportedAsCsvAndKml()
 		{
+			DeviceUser.Reset();
 			DateTime dtUtc = DateTime.UtcNow;
 			// A new heading: the track recorder keeps a point where the direction changes.
 			HttpDeviceInputTests.Report(DeviceUser.PASSWORD, new Position(20.2630, 63.8258, 8), dtUtc, 45);

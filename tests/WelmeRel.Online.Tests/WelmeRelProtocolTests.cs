@@ -22,6 +22,7 @@ namespace WelmeRel.Online.Tests
 		public void LoggedInClientsPositionIsStored()
 		{
 			GateUser user = DeviceUser.User;
+			DeviceUser.Reset();
 			DateTime dtUtc = DateTime.UtcNow;
 			using (TcpClient client = new TcpClient("127.0.0.1", 30175))
 			{
