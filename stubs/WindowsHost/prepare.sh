@@ -9,8 +9,11 @@
 #              DSN is given here with the server, port, database, user and password to be entered on that page
 #   Windows/   %windir%: system32\inetsrv\config\applicationHost.config with the Default Web Site, which the IIS
 #              configuration stand-in (stubs/Microsoft.Web.Administration) reads and writes
-# and prints the environment to run the installer with.
-# usage: stubs/WindowsHost/prepare.sh <dir> [server port database user password]   (default 127.0.0.1 3306
+# and, given an installation root, registers the gateway service "Privitix NMEA Service" in that registry as the
+# service installer would (HKLM\SYSTEM\CurrentControlSet\Services\<name>, ImagePath = its program), for the service
+# control manager stand-in (stubs/WindowsHost/ServiceProcess) that the SysMonitor's restarter controls it through;
+# it prints the environment to run the installer, or the SysMonitor, with.
+# usage: stubs/WindowsHost/prepare.sh <dir> [server port database user password [root]]   (default 127.0.0.1 3306
 #        WelmeRelServer welmerel welmerel)
 set -euo pipefail
 dir=$(mkdir -p "${1:?usage: prepare.sh <dir>}" && cd "$1" && pwd)
@@ -32,6 +35,9 @@ XML
 values "$reg/odbc/odbcinst.ini/mysql odbc 5.3 unicode driver" <<XML
 <value name="Driver" type="string">$driver</value>
 <value name="DriverODBCVer" type="string">05.03.00</value>
+XML
+[ -z "${7:-}" ] || values "$dir/registry/LocalMachine/system/currentcontrolset/services/privitix nmea service" <<XML
+<value name="ImagePath" type="string">$(cd "$7" && pwd)/Privitix NMEA Service/WelmeRel.Service.exe</value>
 XML
 mkdir -p "$dir/odbc" "$dir/inetpub/wwwroot" "$dir/Windows/system32/inetsrv/config"
 printf '[MySQL ODBC 5.3 Unicode Driver]\nDriver=%s\nDescription=MariaDB Connector/ODBC as the MySQL ODBC driver\n' "$driver" > "$dir/odbc/odbcinst.ini"
