@@ -51,8 +51,8 @@ namespace WelmeRel.Online.Tests
 			WritePackage(Path.Combine(strRoot, "Deploy", "DeployPackages", "M21", "Sample"), "1.0.0.0", "<Name>Sample</Name>");
 			WritePackage(Path.Combine(strRoot, "Deploy", "DeployPackages", "M21", "NoName"), "1.0.0.0", "");
 			Facade facade = new Facade();
-			// The restarter (026) the cold copy asks to restart the service (the package names its port); on Mono it
-			// answers FAIL (see README).
+			// The restarter (026) the cold copy asks to restart the service (the package names its port); it answers
+			// FAIL here, where the in-process gateway is no service registered on this host (see README).
 			RestarterListener restarter = new RestarterListener(IPAddress.Loopback, RESTARTER_PORT);
 			restarter.Start();
 			try

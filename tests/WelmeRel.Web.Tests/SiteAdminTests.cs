@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace WelmeRel.Web.Tests
@@ -169,6 +171,50 @@ namespace WelmeRel.Web.Tests
 
 			client.Get("SiteAdmin/SiteAdmin.aspx?page=3:1");
 			Assert.Matches(">\\s*30191\\s*<", client.Html);
+		}
+
+		/// <summary>
+		/// O4: Service Management stops the gateway service and starts it again through the SysMonitor service (026's
+		/// restarter, started as the README starts it, with the gateway registered in the Windows host stand-in's
+		/// registry): the page shows it running, stopped, then running, and the service goes through a new start.
+		/// </summary>
+		[Fact]
+		public void ServiceIsStoppedAndStartedThroughTheSysMonitor()
+		{
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			string strWinHost = Path.Combine(m_site.Root, "winhost");
+			string strLock = Path.Combine(m_site.Root, "sysmon.lock");
+			SiteFixture.Run("bash", "stubs/WindowsHost/prepare.sh \"" + strWinHost + "\" 127.0.0.1 3306 WelmeRelServer welmerel welmerel \"" +
+				m_site.Root + "\"", m_site.RepositoryRoot, 30);
+			SiteFixture.Run("env", "MONO_REGISTRY_PATH=" + strWinHost + "/registry mono-service -l:" + strLock + " -d:. Privitix.SysMonitor.Service.exe",
+				Path.Combine(m_site.RepositoryRoot, "PrivitixSysMonitorService", "bin", "Debug"), 30);
+			try
+			{
+				for (int i = 0; i < 40 && !client.Get("SiteAdmin/SiteAdmin.aspx?page=3:0").Contains("Running..."); i++)
+				{
+					Thread.Sleep(500);
+				}
+				Assert.Contains("Running...", client.Html);
+				int iStarts = Regex.Matches(m_site.ServiceLog, "NMEA Service started!").Count;
+				string strButton = SiteAdminUser.Field(client, "btnStartStopButton");
+
+				Assert.Contains("Stopped", client.PostBack(new Dictionary<string, string> { { strButton, "Stop" } }));
+				Assert.False(m_site.ServiceRunning);
+				Assert.Contains("Running...", client.PostBack(new Dictionary<string, string> { { strButton, "Start" } }));
+				for (int i = 0; i < 480 && Regex.Matches(m_site.ServiceLog, "NMEA Service started!").Count == iStarts; i++)
+				{
+					Thread.Sleep(500);
+				}
+				Assert.Equal(iStarts + 1, Regex.Matches(m_site.ServiceLog, "NMEA Service started!").Count);
+			}
+			finally
+			{
+				SiteFixture.Run("kill", File.ReadAllText(strLock).Trim(), m_site.Root, 10);
+				for (int i = 0; i < 60 && File.Exists(strLock); i++)
+				{
+					Thread.Sleep(500);
+				}
+			}
 		}
 
 		private SiteClient m_OpenSmtpRouteForm()

@@ -49,7 +49,7 @@ namespace WelmeRel.Web.Tests
 			}
 
 			Run("bash", "build/site.sh start \"" + Root + "\"", RepositoryRoot, 120);
-			Run("mono-service", "-l:\"" + LockFile + "\" -d:. WelmeRel.Service.exe", ServiceFolder, 60);
+			Run("mono-service", "-l:WelmeRel.Service.exe.lock -d:. WelmeRel.Service.exe", ServiceFolder, 60);
 			for (int i = 0; i < 480 && !ServiceLog.Contains("NMEA Service started!"); i++)
 			{
 				Thread.Sleep(500);
@@ -67,9 +67,10 @@ namespace WelmeRel.Web.Tests
 			get { return Path.Combine(Root, "Privitix NMEA Service"); }
 		}
 
+		/// <summary>The service's lock file, beside its program (where the service control manager stand-in looks).</summary>
 		private string LockFile
 		{
-			get { return Path.Combine(Root, "service.lock"); }
+			get { return Path.Combine(ServiceFolder, "WelmeRel.Service.exe.lock"); }
 		}
 
 		public string ServiceLog
@@ -132,7 +133,7 @@ namespace WelmeRel.Web.Tests
 			Run("bash", "build/site.sh stop \"" + Root + "\"", RepositoryRoot, 30);
 		}
 
-		private static void Run(string strFile, string strArguments, string strDirectory, int iTimeoutSeconds)
+		internal static void Run(string strFile, string strArguments, string strDirectory, int iTimeoutSeconds)
 		{
 			ProcessStartInfo info = new ProcessStartInfo(strFile, strArguments);
 			info.WorkingDirectory = strDirectory;
