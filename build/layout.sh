@@ -9,7 +9,7 @@
 #   <root>/Deploy/DeployPackages/   where deploy packages (104) are put to be installed
 # usage: build/layout.sh <root> [--no-build]
 # Then start it (MariaDB running: bash build/db-setup.sh):
-#   cd "<root>/Privitix NMEA Service" && MONO_IOMAP=all mono-service -l:<lockfile> -d:. WelmeRel.Service.exe
+#   cd "<root>/Privitix NMEA Service" && MONO_IOMAP=all mono-service -l:WelmeRel.Service.exe.lock -d:. WelmeRel.Service.exe
 set -euo pipefail
 cd "$(dirname "$0")/.."
 root=${1:?usage: build/layout.sh <root> [--no-build]}

@@ -14,7 +14,8 @@ namespace WelmeRel.Web.Tests
 	/// goes through it; the pages it passed are kept for the wizard's test. The wizard's start step asks the restarter
 	/// (TCP 11300, 020's Restarter client) whether the service runs: first with none listening, then with a listener
 	/// that answers from the fixture's service as the restarter would (OK while the service's lock file exists),
-	/// since 026's restarter has no host here and Mono's ServiceController does not control a mono-service process.
+	/// since the SysMonitor service (026's restarter host) does not run during the wizard (Service Management's test
+	/// starts it).
 	/// </summary>
 	internal static class SiteAdminUser
 	{
