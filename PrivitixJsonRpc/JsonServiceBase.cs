@@ -13,14 +13,16 @@ using Jayrock.JsonRpc.Web;
 using Jayrock.Services;
 using NLog;
 using Privitix.Directory.Security;
+using Privitix.Validation;
 using Privitix.Web.Services.Security;
+using Privitix.Web.Services.Validation;
 
 namespace Privitix.Json.Rpc
 {
 	/// <summary>
 	/// Base of the JSON-RPC services of the web applications (Services/&lt;Name&gt;.ashx). Each request
 	/// runs in a DAO round trip, like a page, and the [ServiceSecurity] validators of the called
-	/// method must accept the request before the method runs.
+	/// method must accept the request, and its [Validate] arguments pass their rules, before the method runs.
 	/// </summary>
 	public abstract class JsonServiceBase : JsonRpcHandler
 	{
@@ -109,12 +111,8 @@ namespace Privitix.Json.Rpc
 			if (method == null)
 				return;
 
-			object[] arrSecurity = method.GetCustomAttributes(typeof(ServiceSecurityAttribute), true);
-			if (arrSecurity.Length == 0)
-				return;
-
 			ParameterInfo[] parameters = method.GetParameters();
-			foreach (ServiceSecurityAttribute security in arrSecurity)
+			foreach (ServiceSecurityAttribute security in method.GetCustomAttributes(typeof(ServiceSecurityAttribute), true))
 			{
 				IList<object> validatingParams = security.ValidatorParameters;
 				Dictionary<string, string> dRequestParameters = new Dictionary<string, string>();
@@ -123,23 +121,7 @@ namespace Privitix.Json.Rpc
 					if (!validatingParams.Contains(parameter.Name))
 						continue;
 
-					object value = null;
-					if (positional != null)
-					{
-						if (parameter.Position < positional.Count)
-							value = positional[parameter.Position];
-					}
-					else if (named != null)
-					{
-						foreach (string strName in named.Names)
-						{
-							if (string.Equals(strName, parameter.Name, StringComparison.OrdinalIgnoreCase))
-							{
-								value = named[strName];
-								break;
-							}
-						}
-					}
+					object value = m_GetArgument(parameter, positional, named);
 					if (value != null)
 						dRequestParameters.Add(parameter.Name, Convert.ToString(value, CultureInfo.InvariantCulture));
 				}
@@ -149,6 +131,37 @@ namespace Privitix.Json.Rpc
 					throw new AuthorizationException(string.Format("Access to {0} was refused by {1}", strMethod, security.ValidatorType.Name));
 				}
 			}
+
+			// [Validate]: the validatable arguments (view bags) must pass their validation rules.
+			foreach (ValidateAttribute validate in method.GetCustomAttributes(typeof(ValidateAttribute), true))
+			{
+				Dictionary<string, object> dArguments = new Dictionary<string, object>();
+				foreach (ParameterInfo parameter in parameters)
+				{
+					object value = m_GetArgument(parameter, positional, named);
+					if (value != null)
+						dArguments.Add(parameter.Name, JsonConvert.Import(parameter.ParameterType, JsonConvert.ExportToString(value)));
+				}
+				List<ValidationError> errors = new List<ValidationError>(validate.Validate(dArguments));
+				if (errors.Count > 0)
+					throw new ValidationException(errors);
+			}
+		}
+
+		/// <summary>The raw JSON value of a parameter, from positional or named params; null when absent.</summary>
+		private static object m_GetArgument(ParameterInfo parameter, JsonArray positional, JsonObject named)
+		{
+			if (positional != null)
+				return parameter.Position < positional.Count ? positional[parameter.Position] : null;
+			if (named != null)
+			{
+				foreach (string strName in named.Names)
+				{
+					if (string.Equals(strName, parameter.Name, StringComparison.OrdinalIgnoreCase))
+						return named[strName];
+				}
+			}
+			return null;
 		}
 
 		private void m_WriteError(object id, Exception e)

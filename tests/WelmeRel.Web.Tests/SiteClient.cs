@@ -15,6 +15,13 @@ namespace WelmeRel.Web.Tests
 	{
 		private readonly CookieContainer m_cookies = new CookieContainer();
 
+		/// <summary>The value of a cookie the site set (as a page's script reads it), null when there is none.</summary>
+		public string Cookie(string strName)
+		{
+			Cookie cookie = m_cookies.GetCookies(new Uri(SiteFixture.BASE_URL + "/"))[strName];
+			return cookie == null ? null : cookie.Value;
+		}
+
 		/// <summary>The URL of the last response, after redirects.</summary>
 		public string Url { get; private set; }
 

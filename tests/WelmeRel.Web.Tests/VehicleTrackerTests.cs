@@ -245,13 +245,14 @@ namespace WelmeRel.Web.Tests
 				.First(o => Regex.IsMatch(o.Groups[2].Value, strTextPattern, RegexOptions.IgnoreCase)).Groups[1].Value;
 		}
 
-		private static object Rpc(SiteClient client, string strService, string strMethod, object oParams, string strResult = "result")
+		/// <summary>Calls a JSON-RPC service of the site; its result, or the member strResult of it (null: the whole result).</summary>
+		internal static object Rpc(SiteClient client, string strService, string strMethod, object oParams, string strResult = "result")
 		{
 			JavaScriptSerializer json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
 			string strReply = client.Post("Services/" + strService + ".ashx", "application/json", json.Serialize(new { id = 1, method = strMethod, @params = oParams }));
 			Dictionary<string, object> reply = (Dictionary<string, object>)json.DeserializeObject(strReply);
 			Assert.True(reply.ContainsKey("result"), strReply);
-			return ((Dictionary<string, object>)reply["result"])[strResult];
+			return strResult == null ? reply["result"] : ((Dictionary<string, object>)reply["result"])[strResult];
 		}
 
 		private static void Send(NetworkStream stream, NmeaBase sentence)

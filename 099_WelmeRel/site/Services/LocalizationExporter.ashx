@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="WelmeRel.Admin.Service.json.LocalizationExporter" %>

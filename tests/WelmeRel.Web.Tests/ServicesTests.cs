@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web.Script.Serialization;
+using Privitix.DAO;
+using Privitix.Directory.Security;
+using Privitix.Geo;
+using Privitix.Nmea;
+using WelmeRel.BuddyTracker;
+using WelmeRel.VehicleTracker;
+using Xunit;
+
+namespace WelmeRel.Web.Tests
+{
+	/// <summary>
+	/// W8: 099's JSON-RPC services (Services/*.ashx), its file handlers and its SOAP services (Services/*.asmx) as a
+	/// page's script or a SOAP client calls them, after a login through Directory's JSON-RPC Login (or SOAP Login).
+	/// </summary>
+	[Collection("Site")]
+	public class ServicesTests
+	{
+		private const string KML = "<?xml version=\"1.0\"?><kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><name>Depots</name>" +
+			"<Placemark><name>North depot</name><Polygon><outerBoundaryIs><LinearRing><coordinates>11.0,57.0 11.1,57.0 11.1,57.1 11.0,57.1 11.0,57.0" +
+			"</coordinates></LinearRing></outerBoundaryIs></Polygon></Placemark></Document></kml>";
+
+		private static readonly object m_oSync = new object();
+		private static int m_iAppID;
+
+		public ServicesTests(SiteFixture site)
+		{
+			Assert.True(SiteUser.User.ID > 0);
+		}
+
+		/// <summary>
+		/// A VehicleTracker application of the site user whose administrator roles hold every privilege that the
+		/// application type gives administrators (as the type's upgrade enables them in an existing application).
+		/// </summary>
+		internal static int AppID
+		{
+			get
+			{
+				lock (m_oSync)
+				{
+					if (m_iAppID == 0)
+					{
+						VehicleTrackerApplication app = new VehicleTrackerApplication();
+						app.Name = "Services";
+						using (AutoTransaction trans = new AutoTransaction())
+						{
+							app.AddAdministrator(SiteUser.User);
+							app.Update();
+							trans.Commit();
+						}
+						PrivilegeManager privileges = new PrivilegeManager();
+						foreach (string strRole in new[] { "_Master", "_Administrator" })
+						{
+							RoleTagWriter role = new RoleTagWriter();
+							role.LoadByName(strRole, app.ID);
+							foreach (Privilege privilege in privileges.GetPrivileges().Where(p => p.Tags != null && p.Tags.Contains("_Administrator")))
+							{
+								role.AddPrivilege(privilege);
+							}
+							role.Update();
+						}
+						m_iAppID = app.ID;
+					}
+					return m_iAppID;
+				}
+			}
+		}
+
+		/// <summary>Logs in through Directory's JSON-RPC Login, which sets the session cookie.</summary>
+		private static SiteClient Login()
+		{
+			SiteClient client = new SiteClient();
+			Dictionary<string, object> login = (Dictionary<string, object>)Rpc(client, "Directory", "Login",
+				new { appId = AppID, strUserName = SiteUser.USERNAME, strPassword = SiteUser.PASSWORD, bStaySignedIn = false }, "result");
+			Assert.Equal(SiteUser.USERNAME, ((Dictionary<string, object>)login["Session"])["UserName"]);
+			return client;
+		}
+
+		private static object Rpc(SiteClient client, string strService, string strMethod, object oParams, string strResult = null)
+		{
+			return VehicleTrackerTests.Rpc(client, strService, strMethod, oParams, strResult);
+		}
+
+		private static string Json(object o)
+		{
+			return new JavaScriptSerializer().Serialize(o);
+		}
+
+		/// <summary>The raw reply of a call (a file handler's file, or a JSON-RPC error).</summary>
+		private static string Call(SiteClient client, string strService, string strMethod, object oParams)
+		{
+			return client.Post("Services/" + strService + ".ashx", "application/json", Json(new { id = 1, method = strMethod, @params = oParams }));
+		}
+
+		[Fact]
+		public void AdministrationServicesAnswerAfterTheDirectoryLogin()
+		{
+			SiteClient client = Login();
+			int iAppID = AppID;
+			Assert.Contains("\"Name\":\"Services\"", Json(Rpc(client, "Directory", "GetCurrentApplications", new { appId = iAppID })));
+			Assert.Equal(SiteUser.USERNAME, ((Dictionary<string, object>)((Dictionary<string, object>)Rpc(client, "User", "LoadUser", new { appId = iAppID, id = SiteUser.User.ID }, "result"))["Details"])["Username"]);
+
+			Rpc(client, "Settings", "SetUserSetting", new { appId = iAppID, valueName = "ServicesTest", value = "on" });
+			Assert.Equal("on", Rpc(client, "Settings", "GetUserSetting", new { appId = iAppID, valueName = "ServicesTest" }));
+
+			Assert.Contains("\"Name\":\"_Administrator\"", Json(Rpc(client, "Role", "GetRoles", new { appId = iAppID })));
+			Rpc(client, "Tag", "SaveTag", new { appId = iAppID, tagBag = new { id = 0, Name = "Trucks", UserIDs = new[] { SiteUser.User.ID } } });
+			Assert.Contains("\"name\":\"Trucks\"", Json(Rpc(client, "Tag", "GetTags", new { appId = iAppID })));
+			// A bag whose required name is empty is refused by its validation rules before the facade saves it.
+			Assert.Contains("Privitix.Validation.ValidationException", Call(client, "Tag", "SaveTag", new { appId = iAppID, tagBag = new { id = 0, Name = "", UserIDs = new int[0] } }));
+
+			Rpc(client, "View", "SaveView", new { appId = iAppID, viewBag = new { id = 0, Name = "Yard", TagIDs = new int[0] } });
+			Assert.Contains("Yard", Json(Rpc(client, "View", "GetViews", new { appId = iAppID })));
+			Assert.Contains(SiteUser.USERNAME, Json(Rpc(client, "Session", "GetSessions", new { appId = iAppID })));
+			Assert.Contains("result", Json(Rpc(client, "EventRule", "GetRules", new { appId = iAppID })));
+			Assert.Contains("result", Json(Rpc(client, "Event", "GetRules", new { appId = iAppID, iCount = 10 })));
+			Assert.Contains("ActiveTimeAccumulator", Json(Rpc(client, "AccumulatorType", "GetAccumulatorClasses", new { appId = iAppID })));
+			Assert.Equal("English", ((Dictionary<string, object>)Rpc(client, "Localization", "GetUserLanguage", new { appId = iAppID }))["DisplayName"]);
+		}
+
+		/// <summary>
+		/// A KML file uploaded to GeofenceImport.ashx (first without a file: its own message) gives a geofence that the
+		/// Geofence service lists, the Geocoder names at a point inside it and GeofenceExporter exports with its tag.
+		/// </summary>
+		[Fact]
+		public void GeofenceImportedFromKmlIsListedGeocodedAndExported()
+		{
+			SiteClient client = Login();
+			int iAppID = AppID;
+			Assert.Contains("ERROR: No file found.", client.Get("Services/GeofenceImport.ashx?appId=" + iAppID + "&sessionId=" + client.Cookie("PrivitixSessionID")));
+			Assert.Contains("1 of 1 polygons imported", client.PostBack(new Dictionary<string, string> { { "tagName", "Depots" }, { "useInGeocoding", "true" } }, "file", "depots.kml", Encoding.UTF8.GetBytes(KML)));
+
+			Assert.Contains("North depot", Json(Rpc(client, "Geofence", "GetAllGeofences", new { appId = iAppID })));
+			Assert.Contains("North depot", Json(Rpc(client, "Geocoder", "ReverseGeocode", new { appId = iAppID, arrPositions = new[] { new { lat = 57.05, lng = 11.05 } } })));
+			object oTagID = ((IEnumerable<object>)((Dictionary<string, object>)Rpc(client, "Geofence", "GetAllTags", new { appId = iAppID }))["tags"])
+				.Cast<Dictionary<string, object>>().First(t => (string)t["name"] == "Depots")["id"];
+			Assert.Contains("North depot", Call(client, "GeofenceExporter", "ExportGeofenceTag", new { appId = iAppID, tagId = oTagID }));
+		}
+
+		/// <summary>
+		/// LocalizationExporter exports a language made through the Localization service; DirectoryExporter exports a
+		/// link script saved through Directory.
+		/// </summary>
+		[Fact]
+		public void ExportersReturnTheLanguageAndTheLinkScript()
+		{
+			SiteClient client = Login();
+			int iAppID = AppID;
+			string strEnglish = (string)((Dictionary<string, object>)Rpc(client, "Localization", "GetSiteLanguage", new { }))["Name"];
+			object oGuid = Rpc(client, "Localization", "CreateNewLanguage", new { appId = iAppID, entry = new { name = "Fleet English", basedOn = strEnglish } });
+			Rpc(client, "Localization", "UpdateKeyTranslationPair", new { appId = iAppID, strGuid = oGuid, strKey = "Trucks", strTranslation = "Lorries", strModule = "VehicleTracker", bClient = true, bServer = true });
+			Assert.Contains("Lorries", Call(client, "LocalizationExporter", "ExportLanguage", new { appId = iAppID, strGuid = oGuid }));
+
+			Rpc(client, "Directory", "SaveLinkScript", new { appId = iAppID, groupName = "", iScriptID = 0, strName = "Shift", strScript = "var shift = 1;", strEditorContext = "", bDisabled = false, arrTagIDs = new int[0] });
+			object oScriptID = ((IEnumerable<object>)((Dictionary<string, object>)Rpc(client, "Directory", "GetLinkScripts", new { appId = iAppID, groupName = "" }))["linkScripts"])
+				.Cast<Dictionary<string, object>>().First(l => (string)l["Name"] == "Shift")["id"];
+			Assert.Contains("var shift = 1;", Call(client, "DirectoryExporter", "ExportLinkScript", new { appId = iAppID, iScriptID = oScriptID }));
+		}
+
+		/// <summary>
+		/// UserImport.ashx imports a CSV file of drivers with a user type (template) saved through the User service; a
+		/// file without a user type gets the handler's own message.
+		/// </summary>
+		[Fact]
+		public void UsersAreImportedFromACsvFile()
+		{
+			SiteClient client = Login();
+			int iAppID = AppID;
+			object oDriverRole = ((IEnumerable<object>)Rpc(client, "Role", "GetRoles", new { appId = iAppID }, "result")).Cast<Dictionary<string, object>>().First(r => (string)r["Name"] == "_Driver")["id"];
+			Rpc(client, "User", "SaveUserTemplate", new { appId = iAppID, userTemplate = new { id = 0, userTemplateName = "Drivers", Items = new Dictionary<string, object> { { "roles", new { Visible = true, Required = false, DefaultValue = new[] { oDriverRole } } } } } });
+			object oTemplateID = ((IEnumerable<object>)Rpc(client, "User", "GetImportUserTemplates", new { appId = iAppID }, "result")).Cast<Dictionary<string, object>>().First()["id"];
+
+			byte[] arrCsv = Encoding.UTF8.GetBytes("Username,Name,Surname\r\ndriver1,Dana,Driver\r\n");
+			client.Get("Services/UserImport.ashx?appId=" + iAppID);
+			Assert.Contains("User Type cannot be null", client.PostBack(new Dictionary<string, string>(), "file", "drivers.csv", arrCsv));
+			client.Get("Services/UserImport.ashx?appId=" + iAppID + "&userType=" + oTemplateID);
+			client.PostBack(new Dictionary<string, string>(), "file", "drivers.csv", arrCsv);
+			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ? AND name = ?", "driver1", "Dana")));
+		}
+
+		/// <summary>
+		/// A device given to the user (User service) and reporting a position over TCP 30175 is listed by the SOAP
+		/// Directory after its SOAP login, its commands by the Command services and its track by the Tracks services;
+		/// the SOAP Geocoder answers, and WSBuddyManager's search (AuthExtension, session headers) finds the user in a
+		/// BuddyTracker application, but refuses a call without a session header.
+		/// </summary>
+		[Fact]
+		public void SoapDirectoryLoginListsTheDevicesOfTheUser()
+		{
+			const string IMEI = "356000000000022";
+			SiteClient client = Login();
+			int iAppID = AppID;
+			object oDefinitionID = ((IEnumerable<object>)Rpc(client, "User", "GetDeviceDefinitions", new { appId = iAppID }, "result")).Cast<Dictionary<string, object>>().First(d => (string)d["ProtocolID"] == "WelmeRel")["id"];
+			Dictionary<string, object> user = (Dictionary<string, object>)Rpc(client, "User", "LoadUser", new { appId = iAppID, id = SiteUser.User.ID }, "result");
+			Dictionary<string, object> device = new[] { "Device1", "Device2", "Device3" }.Select(s => (Dictionary<string, object>)user[s]).First(d => Convert.ToInt32(d["deviceID"]) == 0);
+			device["deviceDefinitionID"] = oDefinitionID;
+			device["deviceName"] = "Crane";
+			device["deviceIMEI"] = IMEI;
+			Rpc(client, "User", "SaveUser", new { appId = iAppID, user = user });
+
+			string strSession = Regex.Match(Soap(client, "Directory", "<Login xmlns=\"http://welmerel.com/services/\"><strUsername>" + SiteUser.USERNAME + "</strUsername><strPassword>" + SiteUser.PASSWORD +
+				"</strPassword><iApplicationID>" + iAppID + "</iApplicationID></Login>"), "<sessionId[^>]*>([^<]+)<").Groups[1].Value;
+			string strArgs = "<strSessionID>" + strSession + "</strSessionID><iApplicationID>" + iAppID + "</iApplicationID>";
+			string strDevices = Soap(client, "Directory", "<GetDevicesByUser xmlns=\"http://welmerel.com/services/\">" + strArgs + "<iUserID>" + SiteUser.User.ID + "</iUserID></GetDevicesByUser>");
+			Assert.Contains(IMEI, strDevices);
+			user = (Dictionary<string, object>)Rpc(client, "User", "LoadUser", new { appId = iAppID, id = SiteUser.User.ID }, "result");
+			string strDeviceID = Convert.ToString(new[] { "Device1", "Device2", "Device3" }.Select(s => (Dictionary<string, object>)user[s]).First(d => (string)d["deviceIMEI"] == IMEI)["deviceID"]);
+			Assert.Contains("<", Soap(client, "Command", "<GetCommandsByDevice xmlns=\"http://welmerel.com/services/\">" + strArgs + "<iDeviceID>" + strDeviceID + "</iDeviceID></GetCommandsByDevice>"));
+			Assert.Contains("result", Json(Rpc(client, "Command", "GetCommandsByDevice", new { appId = iAppID, deviceId = strDeviceID })));
+
+			using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
+			{
+				NetworkStream stream = tcp.GetStream();
+				stream.ReadTimeout = 20000;
+				Send(stream, new FRLIN("imei", IMEI, null));
+				Assert.StartsWith("$FRSES", new System.IO.StreamReader(stream).ReadLine());
+				Send(stream, new FRPOS(new Position(12.5, 56.2, 25), new Velocity(10, 90), DateTime.UtcNow, SiteUser.USERNAME));
+				string strTracks = null;
+				for (int i = 0; i < 40 && (strTracks == null || !strTracks.Contains("\"id\"")); i++)
+				{
+					System.Threading.Thread.Sleep(500);
+					strTracks = Json(Rpc(client, "Tracks", "GetTracksByUsers", new { appId = iAppID, arrUserIDs = new[] { SiteUser.User.ID }, dtStart = DateTime.UtcNow.AddDays(-1), dtEnd = DateTime.UtcNow.AddDays(1), bIsTripMode = false }, "tracks"));
+				}
+				Assert.Contains("\"id\"", strTracks);
+			}
+			Assert.Contains("<track", Soap(client, "Tracks", "<GetTracksByUsers xmlns=\"http://welmerel.com/services/\">" + strArgs + "<arrUserIDs><int>" + SiteUser.User.ID + "</int></arrUserIDs><dtStart>" +
+				DateTime.UtcNow.AddDays(-1).ToString("s") + "Z</dtStart><dtEnd>" + DateTime.UtcNow.AddDays(1).ToString("s") + "Z</dtEnd></GetTracksByUsers>"));
+			Assert.Contains("geocode", Soap(client, "Geocoder", "<Geocode xmlns=\"http://tempuri.org/\">" + strArgs + "<addresses><string>North</string></addresses></Geocode>"));
+
+			BuddyTrackerApplication buddies = new BuddyTrackerApplication();
+			buddies.Name = "SOAP buddies";
+			buddies.AddAdministrator(SiteUser.User);
+			buddies.Update();
+			string strHeaders = "<soap:Header><SessionIDHeader xmlns=\"http://welmerel.com/\"><SessionID>" + strSession + "</SessionID></SessionIDHeader>" +
+				"<ApplicationIDHeader xmlns=\"http://welmerel.com/\"><ApplicationID>" + buddies.ID + "</ApplicationID></ApplicationIDHeader></soap:Header>";
+			Assert.Contains(SiteUser.USERNAME, Soap(client, "WSBuddyManager", "<SearchUsersByUsername xmlns=\"http://welmerel.com/\"><strSearchString>webadm</strSearchString></SearchUsersByUsername>", strHeaders));
+			Assert.Contains("No session id was provided in the SOAP request", Soap(client, "WSBuddyManager", "<FetchGroups xmlns=\"http://welmerel.com/\" />"));
+		}
+
+		/// <summary>Calls without a session get the services' own errors: the JSON-RPC and the SOAP session checks.</summary>
+		[Fact]
+		public void CallsWithoutASessionGetTheServicesOwnErrors()
+		{
+			SiteClient client = new SiteClient();
+			Assert.Contains("Session was not found", Call(client, "Settings", "GetUserSetting", new { appId = AppID, valueName = "ServicesTest" }));
+			Assert.Contains("Empty username  or password", Call(client, "Directory", "Login", new { appId = AppID, strUserName = "", strPassword = "", bStaySignedIn = false }));
+			Assert.Contains("<error", Soap(client, "Directory", "<GetDevicesByUser xmlns=\"http://welmerel.com/services/\"><strSessionID>0</strSessionID><iApplicationID>" + AppID + "</iApplicationID><iUserID>1</iUserID></GetDevicesByUser>"));
+		}
+
+		private static string Soap(SiteClient client, string strService, string strBody, string strHeader = "")
+		{
+			return client.Post("Services/" + strService + ".asmx", "text/xml; charset=utf-8", "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
+				"<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">" + strHeader + "<soap:Body>" + strBody + "</soap:Body></soap:Envelope>");
+		}
+
+		private static void Send(NetworkStream stream, NmeaBase sentence)
+		{
+			byte[] arrData = sentence.ToByteArray();
+			stream.Write(arrData, 0, arrData.Length);
+		}
+	}
+}
