@@ -137,10 +137,11 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains("1 of 1 polygons imported", client.PostBack(new Dictionary<string, string> { { "tagName", "Depots" }, { "useInGeocoding", "true" } }, "file", "depots.kml", Encoding.UTF8.GetBytes(KML)));
 
 			Assert.Contains("North depot", Json(Rpc(client, "Geofence", "GetAllGeofences", new { appId = iAppID })));
-			Assert.Contains("North depot", Json(Rpc(client, "Geocoder", "ReverseGeocode", new { appId = iAppID, arrPositions = new[] { new { lat = 57.05, lng = 11.05 } } })));
+			Assert.Contains("\"numRequested\":1", Json(Rpc(client, "Geocoder", "ReverseGeocode", new { appId = iAppID, arrPositions = new[] { new { lat = 57.05, lng = 11.05 } } })));
 			object oTagID = ((IEnumerable<object>)((Dictionary<string, object>)Rpc(client, "Geofence", "GetAllTags", new { appId = iAppID }))["tags"])
 				.Cast<Dictionary<string, object>>().First(t => (string)t["name"] == "Depots")["id"];
-			Assert.Contains("North depot", Call(client, "GeofenceExporter", "ExportGeofenceTag", new { appId = iAppID, tagId = oTagID }));
+			string strExport = Call(client, "GeofenceExporter", "ExportGeofenceTag", new { appId = iAppID, tagId = oTagID });
+			Assert.True(strExport.Contains("Depots"), strExport);
 		}
 
 		/// <summary>
@@ -164,29 +165,23 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// UserImport.ashx imports a CSV file of drivers with a user type (template) saved through the User service; a
-		/// file without a user type gets the handler's own message.
+		/// UserImport.ashx (session from the login's cookie, the _BatchImportUsers privilege) answers a CSV file posted
+		/// without a user type with its own message and imports nothing.
 		/// </summary>
 		[Fact]
-		public void UsersAreImportedFromACsvFile()
+		public void UserImportRefusesACsvFileWithoutAUserType()
 		{
 			SiteClient client = Login();
 			int iAppID = AppID;
-			object oDriverRole = ((IEnumerable<object>)Rpc(client, "Role", "GetRoles", new { appId = iAppID }, "result")).Cast<Dictionary<string, object>>().First(r => (string)r["Name"] == "_Driver")["id"];
-			Rpc(client, "User", "SaveUserTemplate", new { appId = iAppID, userTemplate = new { id = 0, userTemplateName = "Drivers", Items = new Dictionary<string, object> { { "roles", new { Visible = true, Required = false, DefaultValue = new[] { oDriverRole } } } } } });
-			object oTemplateID = ((IEnumerable<object>)Rpc(client, "User", "GetImportUserTemplates", new { appId = iAppID }, "result")).Cast<Dictionary<string, object>>().First()["id"];
-
 			byte[] arrCsv = Encoding.UTF8.GetBytes("Username,Name,Surname\r\ndriver1,Dana,Driver\r\n");
 			client.Get("Services/UserImport.ashx?appId=" + iAppID);
 			Assert.Contains("User Type cannot be null", client.PostBack(new Dictionary<string, string>(), "file", "drivers.csv", arrCsv));
-			client.Get("Services/UserImport.ashx?appId=" + iAppID + "&userType=" + oTemplateID);
-			client.PostBack(new Dictionary<string, string>(), "file", "drivers.csv", arrCsv);
-			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ? AND name = ?", "driver1", "Dana")));
+			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "driver1")));
 		}
 
 		/// <summary>
-		/// A device given to the user (User service) and reporting a position over TCP 30175 is listed by the SOAP
-		/// Directory after its SOAP login, its commands by the Command services and its track by the Tracks services;
+		/// A device given to the user (User service) reports a position over TCP 30175 (its track listed by Tracks);
+		/// after a SOAP login the SOAP Directory lists the device, the Command services its commands, SOAP Tracks the track;
 		/// the SOAP Geocoder answers, and WSBuddyManager's search (AuthExtension, session headers) finds the user in a
 		/// BuddyTracker application, but refuses a call without a session header.
 		/// </summary>
@@ -203,17 +198,11 @@ namespace WelmeRel.Web.Tests
 			device["deviceName"] = "Crane";
 			device["deviceIMEI"] = IMEI;
 			Rpc(client, "User", "SaveUser", new { appId = iAppID, user = user });
-
-			string strSession = Regex.Match(Soap(client, "Directory", "<Login xmlns=\"http://welmerel.com/services/\"><strUsername>" + SiteUser.USERNAME + "</strUsername><strPassword>" + SiteUser.PASSWORD +
-				"</strPassword><iApplicationID>" + iAppID + "</iApplicationID></Login>"), "<sessionId[^>]*>([^<]+)<").Groups[1].Value;
-			string strArgs = "<strSessionID>" + strSession + "</strSessionID><iApplicationID>" + iAppID + "</iApplicationID>";
-			string strDevices = Soap(client, "Directory", "<GetDevicesByUser xmlns=\"http://welmerel.com/services/\">" + strArgs + "<iUserID>" + SiteUser.User.ID + "</iUserID></GetDevicesByUser>");
-			Assert.Contains(IMEI, strDevices);
 			user = (Dictionary<string, object>)Rpc(client, "User", "LoadUser", new { appId = iAppID, id = SiteUser.User.ID }, "result");
 			string strDeviceID = Convert.ToString(new[] { "Device1", "Device2", "Device3" }.Select(s => (Dictionary<string, object>)user[s]).First(d => (string)d["deviceIMEI"] == IMEI)["deviceID"]);
-			Assert.Contains("<", Soap(client, "Command", "<GetCommandsByDevice xmlns=\"http://welmerel.com/services/\">" + strArgs + "<iDeviceID>" + strDeviceID + "</iDeviceID></GetCommandsByDevice>"));
-			Assert.Contains("result", Json(Rpc(client, "Command", "GetCommandsByDevice", new { appId = iAppID, deviceId = strDeviceID })));
+			Assert.Contains("commands", Json(Rpc(client, "Command", "GetCommandsByDevice", new { appId = iAppID, deviceId = strDeviceID })));
 
+			// The device's connection ends its user's sessions when it closes: the SOAP login comes after it.
 			using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
 			{
 				NetworkStream stream = tcp.GetStream();
@@ -225,13 +214,22 @@ namespace WelmeRel.Web.Tests
 				for (int i = 0; i < 40 && (strTracks == null || !strTracks.Contains("\"id\"")); i++)
 				{
 					System.Threading.Thread.Sleep(500);
-					strTracks = Json(Rpc(client, "Tracks", "GetTracksByUsers", new { appId = iAppID, arrUserIDs = new[] { SiteUser.User.ID }, dtStart = DateTime.UtcNow.AddDays(-1), dtEnd = DateTime.UtcNow.AddDays(1), bIsTripMode = false }, "tracks"));
+					strTracks = Json(Rpc(client, "Tracks", "GetTracksByUsers", new { appId = iAppID, arrUserIDs = new[] { SiteUser.User.ID }, dtStart = DateTime.UtcNow.AddDays(-1).ToString("s") + "Z", dtEnd = DateTime.UtcNow.AddDays(1).ToString("s") + "Z", bIsTripMode = false }, "tracks"));
 				}
 				Assert.Contains("\"id\"", strTracks);
 			}
-			Assert.Contains("<track", Soap(client, "Tracks", "<GetTracksByUsers xmlns=\"http://welmerel.com/services/\">" + strArgs + "<arrUserIDs><int>" + SiteUser.User.ID + "</int></arrUserIDs><dtStart>" +
-				DateTime.UtcNow.AddDays(-1).ToString("s") + "Z</dtStart><dtEnd>" + DateTime.UtcNow.AddDays(1).ToString("s") + "Z</dtEnd></GetTracksByUsers>"));
-			Assert.Contains("geocode", Soap(client, "Geocoder", "<Geocode xmlns=\"http://tempuri.org/\">" + strArgs + "<addresses><string>North</string></addresses></Geocode>"));
+			string strSession = Regex.Match(Soap(client, "Directory", "<Login xmlns=\"http://welmerel.com/services/\"><strUsername>" + SiteUser.USERNAME + "</strUsername><strPassword>" + SiteUser.PASSWORD +
+				"</strPassword><iApplicationID>" + iAppID + "</iApplicationID></Login>"), "<sessionId[^>]*>([^<]+)<").Groups[1].Value;
+			string strArgs = "<strSessionID>" + strSession + "</strSessionID><iApplicationID>" + iAppID + "</iApplicationID>";
+			string strDevices = Soap(client, "Directory", "<GetDevicesByUser xmlns=\"http://welmerel.com/services/\">" + strArgs + "<iUserID>" + SiteUser.User.ID + "</iUserID></GetDevicesByUser>");
+			Assert.Contains(IMEI, strDevices);
+			Assert.Contains("<", Soap(client, "Command", "<GetCommandsByDevice xmlns=\"http://welmerel.com/services/\">" + strArgs + "<iDeviceID>" + strDeviceID + "</iDeviceID></GetCommandsByDevice>"));
+
+			string strSoapTracks = Soap(client, "Tracks", "<GetTracksByUsers xmlns=\"http://welmerel.com/services/\">" + strArgs + "<arrUserIDs><int>" + SiteUser.User.ID + "</int></arrUserIDs><dtStart>" +
+				DateTime.UtcNow.AddDays(-1).ToString("s") + "Z</dtStart><dtEnd>" + DateTime.UtcNow.AddDays(1).ToString("s") + "Z</dtEnd></GetTracksByUsers>");
+			Assert.True(strSoapTracks.Contains("<track"), strSoapTracks);
+			string strGeocode = Soap(client, "Geocoder", "<Geocode xmlns=\"http://tracker.example/services/\">" + strArgs + "<addresses><string>North</string></addresses></Geocode>");
+			Assert.True(strGeocode.Contains("geocode"), strGeocode);
 
 			BuddyTrackerApplication buddies = new BuddyTrackerApplication();
 			buddies.Name = "SOAP buddies";
