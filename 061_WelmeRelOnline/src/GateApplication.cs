@@ -1481,10 +1481,10 @@ namespace WelmeRel.Online
 									_nlog.Error("Flush list...");
 									using (TimedReaderWriterLock.WriterLock(_rwLockListeners, "GateApplication.Stop"))
 									{
-										// Each listener is returned to the loadable factory before
-										// the list is cleared. After that, no listener is
-										// referenced from here.
-										_listListeners.ForEach((listener) => _releaseNmeaListener((NmeaListener)listener));
+										// Each listener leaves the provider manager (as _RemoveListener
+										// does) and is returned to the loadable factory before the list
+										// is cleared. After that, no listener is referenced from here.
+										_listListeners.ForEach((listener) => { _providerManager.RemoveMessageListener(listener as MessageListener); _releaseNmeaListener((NmeaListener)listener); });
 										_listListeners.Clear();
 									}
 
