@@ -657,8 +657,8 @@ namespace WelmeRel.Terminal.Profiler
         }
 
         /// <summary>
-        /// m_Current is reset only when nothing remains, so it may still point to a peek flush that
-        /// was just removed.
+        /// Peeks are always the last flushes, so m_Current goes back to the last flush that remains,
+        /// the one that was current before the peeks.
         /// </summary>
         public void ClearPeeks()
         {
@@ -667,6 +667,10 @@ namespace WelmeRel.Terminal.Profiler
             {
                 m_Current = null;
                 m_dtMinDate = DateTime.MinValue;
+            }
+            else
+            {
+                m_Current = m_lstFlush[m_lstFlush.Count - 1];
             }
         }
 
