@@ -26,6 +26,10 @@ namespace WelmeRel.Online.Net.Providers
     public SmsRouteProviderDAOSQL () : base ()
     {
       AddTable (CONFIGURATION_TABLE);
+      // Negative seed and step give new rows temporary IDs -1, -2, ... that cannot clash with the stored keys
+      // given to the rows inserted before them (as the e-mail route's DAO does).
+      DataSet.Tables[CONFIGURATION_TABLE].Columns["msg_prov_sms_route_id"].AutoIncrementSeed = -1;
+      DataSet.Tables[CONFIGURATION_TABLE].Columns["msg_prov_sms_route_id"].AutoIncrementStep = -1;
     }
 
     /// <summary>
