@@ -57,10 +57,11 @@ namespace WelmeRel.Online.Tests
 					EmailRouteProviderBag provider = new EmailRouteProviderBag(new ProviderBag(0, null, "Local SMTP", true, iTypeID, DateTime.MinValue, null, null, null, 0, 0, null, 0, null, true, false),
 						1, new int[0], new string[0], "gateway@example.org", "127.0.0.1", SMTP_PORT, "", "", false);
 					GatewayClient.Trusted(new SystemUser(), new UpdateEmailRouteProviderCmdBuilder(provider));
-					// The SMS route: a proxy (a phone with the WelmeRel SMS proxy) that logs in over TCP 30175 as its user.
+					// The SMS route: a proxy (a phone with the WelmeRel SMS proxy) that logs in over TCP 30175 as its user. It
+					// serves the user's number and is tried first (execution order 0), ahead of the driver tests' route for every SMS.
 					int iProxyTypeID = Convert.ToInt32(GatewayClient.Scalar("SELECT type_id FROM loadable_type WHERE type_name = ?", typeof(ProxyMessageProvider).FullName));
 					SmsRouteProviderBag proxy = new SmsRouteProviderBag(new ProviderBag(0, null, "SMS proxy", true, iProxyTypeID, DateTime.MinValue, null, "smsproxy", "Proxy2Sms", 0, 0, null, 0, null, true, false),
-						1, new int[0], new string[0], MSISDN.Parse("+46700000001"));
+						0, new int[0], new string[] { "+46701234567" }, MSISDN.Parse("+46700000001"));
 					GatewayClient.Trusted(new SystemUser(), new UpdateSmsRouteProviderCmdBuilder(proxy));
 					user.ConfigureEntities(new GateUser.UserConfiguration(null, MSISDN.Parse("+46701234567"), "g3device@example.org", null, DeviceUser.Application.ID));
 

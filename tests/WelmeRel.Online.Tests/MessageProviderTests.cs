@@ -18,7 +18,7 @@ namespace WelmeRel.Online.Tests
 	[Collection("Gateway")]
 	public class MessageProviderTests
 	{
-		private const string PHONE = "+46701234567";
+		private const string PHONE = "+46701095000";
 		private readonly GatewayFixture m_gateway;
 
 		public MessageProviderTests(GatewayFixture gateway)
