@@ -88,7 +88,9 @@ namespace WelmeRel.Online.Tests
 			}
 			Assert.Equal((long)iProviders, Convert.ToInt64(GatewayFixture.Scalar(strDoneSql)));
 			Assert.Equal(0L, Convert.ToInt64(GatewayFixture.Scalar(strTrackSql)));
-			string[] arrFiles = System.IO.Directory.GetFiles(strArchive, "*.csv", SearchOption.AllDirectories);
+			// Other old tracks of the shared user (reports with fixed dates) are archived too: one file holds this track.
+			string[] arrFiles = Array.FindAll(System.IO.Directory.GetFiles(strArchive, "*.csv", SearchOption.AllDirectories),
+				strFile => File.ReadAllText(strFile).Contains(dtOld.ToString("yyyy-MM-ddTHH:mm:ss")));
 			Assert.Single(arrFiles);
 			Assert.Contains("59.3293", File.ReadAllText(arrFiles[0]));
 			Assert.Equal(0L, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM user_action WHERE category = 'm21'")));
