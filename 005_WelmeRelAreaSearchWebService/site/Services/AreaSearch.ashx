@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="WelmeRel.AreaSearch.Web.Service.json.AreaSearch" %>

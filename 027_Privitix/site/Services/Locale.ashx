@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="Privitix.Localization.Service.json.Locale" %>

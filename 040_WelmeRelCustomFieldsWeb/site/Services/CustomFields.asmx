@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="WelmeRel.CustomFields.Web.Service.soap.CustomFields" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="WelmeRel.Deploy.Web.Service.json.Deploy" %>
