@@ -10,8 +10,9 @@ namespace WelmeRel.Web.Tests
 	/// The VehicleTracker application of the plug-in pages' tests, SiteUser its administrator (still the one licensed
 	/// user), made before anyone logs in to it: then the script plug-ins under the site's Resources/ScriptPlugins are
 	/// registered as SiteAdmin's scan (or a deploy package's ScanScriptPlugins step) registers them, which gives the
-	/// administrators of the applications the plug-ins' privileges (points of interest, dispatch), and the
-	/// administrator grants the icon library's privileges to the roles, as the roles editor does.
+	/// administrators of the applications the plug-ins' privileges (points of interest, dispatch, area search), and the
+	/// administrator grants the icon library's, notes' and web-service scripts' privileges to the roles, as the roles
+	/// editor does.
 	/// </summary>
 	internal static class PluginApplication
 	{
@@ -39,8 +40,10 @@ namespace WelmeRel.Web.Tests
 					{
 						RoleTagWriter role = new RoleTagWriter();
 						role.LoadByName(strRole, app.ID);
-						role.AddPrivilege(privileges.GetPrivilege("_EditIconCategory"));
-						role.AddPrivilege(privileges.GetPrivilege("_UseIconCategory"));
+						foreach (string strPrivilege in new[] { "_EditIconCategory", "_UseIconCategory", "_ReadNotes", "_WriteNotes", "_EditWebServiceScript", "_EditScriptApp" })
+						{
+							role.AddPrivilege(privileges.GetPrivilege(strPrivilege));
+						}
 						role.Update();
 					}
 					m_application = app;

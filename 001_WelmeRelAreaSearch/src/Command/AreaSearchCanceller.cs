@@ -1,7 +1,9 @@
 using Privitix.Directory;
 using Privitix.Nmea.Command;
 using WelmeRel.Client;
+using WelmeRel.Online;
 using WelmeRel.Online.Configuration;
+using WelmeRel.Online.Net.Direct;
 
 namespace WelmeRel.AreaSearch.Command
 {
@@ -13,9 +15,22 @@ namespace WelmeRel.AreaSearch.Command
 		/// </summary>
 		public static void CancelUserAppSearches()
 		{
-            WelmeRelClientCmd client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(),
-                ServerCapabilities.TcpNmeaPort());
-            client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+            // Inside the gateway (the start command's executor) the system user connects in-process: a TCP login
+            // to the gateway itself can be queued behind the very connection worker that waits for it.
+            WelmeRelClientCmd client = null;
+            WelmeRelClientDirect direct = null;
+            if (GateApplication.IsService)
+            {
+                GateUser system = new GateUser();
+                system.LoadByUsername(User.SYSTEM_USERNAME);
+                direct = new WelmeRelClientDirect();
+                direct.Connect(system);
+            }
+            else
+            {
+                client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
+                client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+            }
 
             AreaSearchReader reader = new AreaSearchReader();
             foreach (AreaSearchQuery query in reader.GetUserQueries(Session.CurrentSession.ApplicationID,
@@ -31,11 +46,11 @@ namespace WelmeRel.AreaSearch.Command
                     {
                         CmdQueueCmdAbortCmdBuilder cmdAbort =
                             new CmdQueueCmdAbortCmdBuilder(iDeviceId, iCmdQueueOutId);
-                        client.CmdToServer(cmdAbort);
+                        if (direct != null) direct.CmdToServer(cmdAbort); else client.CmdToServer(cmdAbort);
                     }
                 }
             }
-            client.Disconnect();
+            if (direct != null) direct.Disconnect(); else client.Disconnect();
 		}
 	}
 }
