@@ -128,7 +128,7 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains("A note needs to have a NoteText", Call(client, "Notes", "CreateNote", strNote + "[]}}"));
 			Call(client, "Notes", "CreateNote", strNote + "[{\"Text\":\"Gate 4\"}]}}");
 			Assert.Matches("\"Subject\":\"Ferry leaves 9:15\".*\"Text\":\"Gate 4\"", Call(client, "Notes", "GetNotesForUser",
-				"{\"appId\":" + iAppID + ",\"bIncludeClosed\":true,\"iStartIndex\":0,\"iCount\":0}"));
+				"{\"appId\":" + iAppID + ",\"bIncludeClosed\":true,\"iStartIndex\":0,\"iCount\":10}"));
 		}
 
 		/// <summary>101/100: WebServiceScript.ashx saves a web-service script and lists it.</summary>

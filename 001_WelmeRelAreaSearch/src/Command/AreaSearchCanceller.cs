@@ -1,9 +1,7 @@
 using Privitix.Directory;
 using Privitix.Nmea.Command;
 using WelmeRel.Client;
-using WelmeRel.Online;
 using WelmeRel.Online.Configuration;
-using WelmeRel.Online.Net.Direct;
 
 namespace WelmeRel.AreaSearch.Command
 {
@@ -15,22 +13,9 @@ namespace WelmeRel.AreaSearch.Command
 		/// </summary>
 		public static void CancelUserAppSearches()
 		{
-            // Inside the gateway (the start command's executor) the system user connects in-process: a TCP login
-            // to the gateway itself can be queued behind the very connection worker that waits for it.
+            // Connected only for an abort to send: inside the gateway (the start command's executor) a TCP login to
+            // the gateway itself can be queued behind the very connection worker that waits for it.
             WelmeRelClientCmd client = null;
-            WelmeRelClientDirect direct = null;
-            if (GateApplication.IsService)
-            {
-                GateUser system = new GateUser();
-                system.LoadByUsername(User.SYSTEM_USERNAME);
-                direct = new WelmeRelClientDirect();
-                direct.Connect(system);
-            }
-            else
-            {
-                client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
-                client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
-            }
 
             AreaSearchReader reader = new AreaSearchReader();
             foreach (AreaSearchQuery query in reader.GetUserQueries(Session.CurrentSession.ApplicationID,
@@ -46,11 +31,17 @@ namespace WelmeRel.AreaSearch.Command
                     {
                         CmdQueueCmdAbortCmdBuilder cmdAbort =
                             new CmdQueueCmdAbortCmdBuilder(iDeviceId, iCmdQueueOutId);
-                        if (direct != null) direct.CmdToServer(cmdAbort); else client.CmdToServer(cmdAbort);
+                        if (client == null)
+                        {
+                            client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
+                            client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+                        }
+                        client.CmdToServer(cmdAbort);
                     }
                 }
             }
-            if (direct != null) direct.Disconnect(); else client.Disconnect();
+            if (client != null)
+                client.Disconnect();
 		}
 	}
 }
