@@ -15,6 +15,7 @@ namespace WelmeRel.Web.Tests
 	[Collection("Site")]
 	public class PluginServicesTests
 	{
+		private const string NO_SESSION = "SessionDoesNotExistException";
 		private readonly SiteFixture m_site;
 
 		public PluginServicesTests(SiteFixture site)
@@ -33,7 +34,7 @@ namespace WelmeRel.Web.Tests
 			int iAppID = PluginApplication.ID(m_site);
 			string strQuery = "{\"appId\":" + iAppID + ",\"query\":{\"ViewId\":0,\"EventRuleId\":-1,\"StartTime\":\"" + Utc(-60) + "\",\"EndTime\":\"" +
 				Utc(60) + "\",\"South\":63.82,\"North\":63.83,\"West\":20.25,\"East\":20.27}}";
-			Assert.Contains("\"error\"", PluginApplication.Call(new SiteClient(), "AreaSearch", "StartSearch", strQuery));
+			Assert.Contains(NO_SESSION, Call(new SiteClient(), "AreaSearch", "StartSearch", strQuery));
 
 			SiteClient device = new SiteClient();
 			foreach (string strPosition in new[] { "lat=63.8251&lon=20.2630&speed=10&course=90", "lat=63.8255&lon=20.2640&speed=20&course=45" })
@@ -77,7 +78,7 @@ namespace WelmeRel.Web.Tests
 		{
 			int iAppID = PluginApplication.ID(m_site);
 			string strParams = "{\"appId\":" + iAppID + "}";
-			Assert.Contains("\"error\"", Call(new SiteClient(), "TerminalProfiler", "GetProfilingItemsGroupedByHour", strParams));
+			Assert.Contains(NO_SESSION, Call(new SiteClient(), "TerminalProfiler", "GetProfilingItemsGroupedByHour", strParams));
 			SiteClient client = LogIn(iAppID, SiteUser.USERNAME, SiteUser.PASSWORD);
 			Assert.Contains("\"groupedChannels\"", Call(client, "TerminalProfiler", "GetProfilingItemsGroupedByHour", strParams));
 		}
@@ -131,15 +132,17 @@ namespace WelmeRel.Web.Tests
 				"{\"appId\":" + iAppID + ",\"bIncludeClosed\":true,\"iStartIndex\":0,\"iCount\":10}"));
 		}
 
-		/// <summary>101/100: WebServiceScript.ashx saves a web-service script and lists it.</summary>
+		/// <summary>101/100: WebServiceScript.ashx saves a web-service script and lists it; without a session it refuses.</summary>
 		[Fact]
 		public void WebServiceScriptIsSavedAndListed()
 		{
 			int iAppID = PluginApplication.ID(m_site);
+			string strList = "{\"appId\":" + iAppID + ",\"iScriptAppID\":0}";
+			Assert.Contains(NO_SESSION, Call(new SiteClient(), "WebServiceScript", "GetServiceScripts", strList));
 			SiteClient client = LogIn(iAppID, SiteUser.USERNAME, SiteUser.PASSWORD);
 			Call(client, "WebServiceScript", "SaveServiceScript", "{\"appId\":" + iAppID +
 				",\"bag\":{\"id\":0,\"Name\":\"ferries\",\"Script\":\"response.write('ok');\",\"Enabled\":true,\"ScriptAppID\":0}}");
-			Assert.Contains("\"ferries\"", Call(client, "WebServiceScript", "GetServiceScripts", "{\"appId\":" + iAppID + ",\"iScriptAppID\":0}"));
+			Assert.Contains("\"ferries\"", Call(client, "WebServiceScript", "GetServiceScripts", strList));
 		}
 
 		/// <summary>
@@ -158,7 +161,7 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains("\"result\":{\"result\":0}", Call(client, "Deploy", "GetSupportDaysLeft", "{\"appId\":" + iAppID + "}"));
 		}
 
-		/// <summary>040: CustomFields.asmx reads a user's custom field value, set through CustomFields.ashx.</summary>
+		/// <summary>040: CustomFields.asmx reads a user's custom field value, set through CustomFields.ashx; without a session it refuses.</summary>
 		[Fact]
 		public void CustomFieldsSoapReadsAUsersValue()
 		{
@@ -178,8 +181,9 @@ namespace WelmeRel.Web.Tests
 			Call(client, "CustomFields", "SaveCustomFieldValues", strApp + "\"iObjectID\":" + SiteUser.User.ID + ",\"customFieldDesignerItems\":[{\"templateItemID\":" +
 				strTemplateItemID + ",\"DefaultValue\":\"Steel\"}],\"strNamespace\":\"user\"}");
 
-			string strValues = Soap(client, "CustomFields", "http://customfields.example/services/", "GetUserCustomFieldValues",
-				"<iApplicationID>" + iAppID + "</iApplicationID><iObjectID>" + SiteUser.User.ID + "</iObjectID>");
+			string strObject = "<iApplicationID>" + iAppID + "</iApplicationID><iObjectID>" + SiteUser.User.ID + "</iObjectID>";
+			Assert.Contains(NO_SESSION, Soap(new SiteClient(), "CustomFields", "http://customfields.example/services/", "GetUserCustomFieldValues", strObject));
+			string strValues = Soap(client, "CustomFields", "http://customfields.example/services/", "GetUserCustomFieldValues", strObject);
 			Assert.Matches("Hull.*Steel", strValues);
 		}
 
@@ -195,7 +199,9 @@ namespace WelmeRel.Web.Tests
 			string strCategoryID = Match(strCategory, "(\\d+)");
 			Soap(client, "PointsOfInterest", NS, "SaveLocation", strApp + "<iLocationID>0</iLocationID><dblLatitude>57.6942</dblLatitude><dblLongitude>11.7067</dblLongitude>" +
 				"<strName>Vinga</strName><strDescription>Light</strDescription><iCategoryID>" + strCategoryID + "</iCategoryID>");
-			Assert.Contains("Vinga", Soap(client, "PointsOfInterest", NS, "GetLocations", strApp + "<iCategoryID>" + strCategoryID + "</iCategoryID>"));
+			string strCategoryArgument = strApp + "<iCategoryID>" + strCategoryID + "</iCategoryID>";
+			Assert.Contains("Vinga", Soap(client, "PointsOfInterest", NS, "GetLocations", strCategoryArgument));
+			Assert.Contains(NO_SESSION, Soap(new SiteClient(), "PointsOfInterest", NS, "GetLocations", strCategoryArgument));
 		}
 
 		/// <summary>A browser logged in through Directory.ashx's Login (the session cookie set), on the given application.</summary>
