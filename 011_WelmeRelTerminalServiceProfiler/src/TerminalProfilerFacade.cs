@@ -131,6 +131,8 @@ namespace WelmeRel.Terminal.Service.Profiler
                     null, 
                     Privitix.Directory.Session.CurrentSession.ApplicationID);
                 response = client.CmdToServer(cmd);
+                // Left open, the trusted connection stays logged in as the user beside his devices' connections.
+                client.Disconnect();
             }
             catch (System.Exception ex)
             {
