@@ -13,9 +13,9 @@ namespace WelmeRel.AreaSearch.Command
 		/// </summary>
 		public static void CancelUserAppSearches()
 		{
-            WelmeRelClientCmd client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(),
-                ServerCapabilities.TcpNmeaPort());
-            client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+            // Connected only for an abort to send: inside the gateway (the start command's executor) a TCP login to
+            // the gateway itself can be queued behind the very connection worker that waits for it.
+            WelmeRelClientCmd client = null;
 
             AreaSearchReader reader = new AreaSearchReader();
             foreach (AreaSearchQuery query in reader.GetUserQueries(Session.CurrentSession.ApplicationID,
@@ -31,11 +31,17 @@ namespace WelmeRel.AreaSearch.Command
                     {
                         CmdQueueCmdAbortCmdBuilder cmdAbort =
                             new CmdQueueCmdAbortCmdBuilder(iDeviceId, iCmdQueueOutId);
+                        if (client == null)
+                        {
+                            client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
+                            client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+                        }
                         client.CmdToServer(cmdAbort);
                     }
                 }
             }
-            client.Disconnect();
+            if (client != null)
+                client.Disconnect();
 		}
 	}
 }
