@@ -13,6 +13,8 @@ command -v Xvfb >/dev/null 2>&1 || need+=(xvfb)
 [ -f /usr/share/zoneinfo/zone.tab ] || need+=(tzdata)
 # The local SMTP server that receives the notification mails (README: "Mail")
 /usr/bin/python3 -c "import aiosmtpd" >/dev/null 2>&1 || need+=(python3-aiosmtpd)
+# The local POP3 server that the POP message provider polls (README: "Mail")
+[ -x /usr/lib/dovecot/pop3 ] || need+=(dovecot-pop3d)
 if [ ${#need[@]} -gt 0 ]; then
   SUDO=; [ "$(id -u)" = 0 ] || SUDO=sudo
   export DEBIAN_FRONTEND=noninteractive
