@@ -1481,10 +1481,11 @@ namespace WelmeRel.Online
 									_nlog.Error("Flush list...");
 									using (TimedReaderWriterLock.WriterLock(_rwLockListeners, "GateApplication.Stop"))
 									{
-										// Each listener is returned to the loadable factory before
+										// Each listener is returned to the loadable factory (and a
+										// message listener taken off the provider manager) before
 										// the list is cleared. After that, no listener is
 										// referenced from here.
-										_listListeners.ForEach((listener) => _releaseNmeaListener((NmeaListener)listener));
+										_listListeners.ForEach((listener) => { _providerManager.RemoveMessageListener(listener as MessageListener); _releaseNmeaListener((NmeaListener)listener); });
 										_listListeners.Clear();
 									}
 

@@ -75,7 +75,7 @@ namespace WelmeRel.Online.Tests
 		private static int StartProvider(ProviderBag bag)
 		{
 			Command(new UpdateProviderCmdBuilder(bag));
-			int iProviderID = Convert.ToInt32(GatewayFixture.Scalar("SELECT MAX(msg_prov_id) FROM message_provider WHERE msg_prov_name = '" + bag.Name + "'"));
+			int iProviderID = Convert.ToInt32(GatewayClient.Scalar("SELECT MAX(msg_prov_id) FROM message_provider WHERE msg_prov_name = ?", bag.Name));
 			Command(new StartProviderCmdBuilder(iProviderID));
 			return iProviderID;
 		}
