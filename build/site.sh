@@ -39,4 +39,7 @@ MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$root/IIS/" /socket=t
 echo $! > "$site/fastcgi.pid"
 nginx -p "$site" -c "$site/nginx.conf"
 for i in $(seq 1 30); do (exec 3<>/dev/tcp/127.0.0.1/$FCGIPORT) 2>/dev/null && break; sleep 1; done
+# The first request compiles and loads the site (long under load): done here, so that the service started next finds it
+# answering (its first mirrored change to Services/System.ashx waits only ten seconds).
+curl -s -o /dev/null -m 180 "http://$FRONT:$PORT/Index.aspx" || true
 echo "site on http://$FRONT:$PORT/ (root $root/IIS)"
