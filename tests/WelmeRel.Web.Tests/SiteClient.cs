@@ -30,13 +30,6 @@ namespace WelmeRel.Web.Tests
 
 		public string Html { get; private set; }
 
-		/// <summary>The value of the site's cookie with the given name, or null.</summary>
-		public string Cookie(string strName)
-		{
-			Cookie cookie = m_cookies.GetCookies(new Uri(SiteFixture.BASE_URL + "/"))[strName];
-			return cookie == null ? null : cookie.Value;
-		}
-
 		public string Get(string strPath)
 		{
 			return m_Send(strPath, null, null);
