@@ -165,18 +165,25 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// UserImport.ashx (session from the login's cookie, the _BatchImportUsers privilege) answers a CSV file posted
-		/// without a user type with its own message and imports nothing.
+		/// A user type saved through the User service, then a CSV file posted to UserImport.ashx with it (first without a
+		/// user type: its own message) gives a user that the User service finds.
 		/// </summary>
 		[Fact]
-		public void UserImportRefusesACsvFileWithoutAUserType()
+		public void UserImportImportsACsvFileOfTheUserType()
 		{
 			SiteClient client = Login();
 			int iAppID = AppID;
 			byte[] arrCsv = Encoding.UTF8.GetBytes("Username,Name,Surname\r\ndriver1,Dana,Driver\r\n");
+			// A user type with a username field and no default roles, and the application's empty custom field template that the
+			// user type editor starts from.
+			object oFields = ((IEnumerable<object>)Rpc(client, "User", "GetUserTemplates", new { appId = iAppID }, "result")).Cast<Dictionary<string, object>>().Last()["CustomFieldTemplate"];
+			var type = new { id = 0, userTemplateName = "Drivers", Items = new Dictionary<string, object> { { "username", new { Visible = true, Required = true, DefaultValue = "" } }, { "roles", new { Visible = true, Required = false, DefaultValue = new int[0] } } }, CustomFieldTemplate = oFields };
+			Rpc(client, "User", "SaveUserTemplate", new { appId = iAppID, userTemplate = type });
+			object oTypeID = ((IEnumerable<object>)Rpc(client, "User", "GetUserTemplates", new { appId = iAppID }, "result")).Cast<Dictionary<string, object>>().First(t => (string)t["userTemplateName"] == "Drivers")["id"];
 			client.Get("Services/UserImport.ashx?appId=" + iAppID);
 			Assert.Contains("User Type cannot be null", client.PostBack(new Dictionary<string, string>(), "file", "drivers.csv", arrCsv));
-			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "driver1")));
+			string strReply = client.PostBack(new Dictionary<string, string> { { "userType", Convert.ToString(oTypeID) } }, "file", "drivers.csv", arrCsv);
+			Assert.True(Json(Rpc(client, "User", "QueryUsers", new { appId = iAppID, query = "driver1" })).Contains("driver1"), strReply);
 		}
 
 		/// <summary>

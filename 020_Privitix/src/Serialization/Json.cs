@@ -286,7 +286,9 @@ namespace Privitix.Serialization
 			}
 			if (type == typeof(object))
 			{
-				return new ImportContext().Import(reader);
+				// An array read as object comes as object[], the form its readers test for (a user type's default roles).
+				object value = new ImportContext().Import(reader);
+				return value is JsonArray ? ((JsonArray)value).ToArray() : value;
 			}
 
 			Type underlying = Nullable.GetUnderlyingType(type);
