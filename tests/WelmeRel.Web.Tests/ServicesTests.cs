@@ -35,8 +35,8 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// A VehicleTracker application of the site user whose administrator roles hold every privilege that the
-		/// application type gives administrators (as the type's upgrade enables them in an existing application).
+		/// A VehicleTracker application of the site user with every feature that the application type gives
+		/// administrators enabled by the site administrator.
 		/// </summary>
 		internal static int AppID
 		{
@@ -54,17 +54,15 @@ namespace WelmeRel.Web.Tests
 							app.Update();
 							trans.Commit();
 						}
-						PrivilegeManager privileges = new PrivilegeManager();
-						foreach (string strRole in new[] { "_Master", "_Administrator" })
+						// The site administrator enables the application's features on its master role (SiteAdmin's
+						// application privileges page); the master hands each on to the roles that the privilege names.
+						RoleManager roles = new RoleManager(app.ID, app.BOType);
+						FeatureCollection features = new FeatureCollection();
+						foreach (Privilege privilege in roles.GetPrivileges().Where(p => p.Tags != null && p.Tags.Contains("_Administrator")))
 						{
-							RoleTagWriter role = new RoleTagWriter();
-							role.LoadByName(strRole, app.ID);
-							foreach (Privilege privilege in privileges.GetPrivileges().Where(p => p.Tags != null && p.Tags.Contains("_Administrator")))
-							{
-								role.AddPrivilege(privilege);
-							}
-							role.Update();
+							features.Add(privilege, true);
 						}
+						roles.Save(features);
 						m_iAppID = app.ID;
 					}
 					return m_iAppID;
