@@ -9,7 +9,9 @@ using Privitix.DAO;
 using Privitix.Directory.Security;
 using Privitix.Geo;
 using Privitix.Nmea;
+using Privitix.Time;
 using WelmeRel.BuddyTracker;
+using WelmeRel.Online.Event;
 using WelmeRel.VehicleTracker;
 using Xunit;
 
@@ -116,8 +118,6 @@ namespace WelmeRel.Web.Tests
 			Rpc(client, "View", "SaveView", new { appId = iAppID, viewBag = new { id = 0, Name = "Yard", TagIDs = new int[0] } });
 			Assert.Contains("Yard", Json(Rpc(client, "View", "GetViews", new { appId = iAppID })));
 			Assert.Contains(SiteUser.USERNAME, Json(Rpc(client, "Session", "GetSessions", new { appId = iAppID })));
-			Assert.Contains("result", Json(Rpc(client, "EventRule", "GetRules", new { appId = iAppID })));
-			Assert.Contains("result", Json(Rpc(client, "Event", "GetRules", new { appId = iAppID, iCount = 10 })));
 			Assert.Contains("ActiveTimeAccumulator", Json(Rpc(client, "AccumulatorType", "GetAccumulatorClasses", new { appId = iAppID })));
 			Assert.Equal("English", ((Dictionary<string, object>)Rpc(client, "Localization", "GetUserLanguage", new { appId = iAppID }))["DisplayName"]);
 		}
@@ -185,7 +185,9 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// A device given to the user (User service) reports a position over TCP 30175 (its track listed by Tracks);
+		/// A device given to the user (User service) reports a position over TCP 30175 (its track listed by Tracks, the
+		/// event that it sets off of the application's rule listed by Event, the rule by EventRule and Event, a command
+		/// queued for it by Command);
 		/// after a SOAP login the SOAP Directory lists the device, the Command services its commands, SOAP Tracks the track;
 		/// the SOAP Geocoder answers, and WSBuddyManager's search (AuthExtension, session headers) finds the user in a
 		/// BuddyTracker application, but refuses a call without a session header.
@@ -205,7 +207,23 @@ namespace WelmeRel.Web.Tests
 			Rpc(client, "User", "SaveUser", new { appId = iAppID, user = user });
 			user = (Dictionary<string, object>)Rpc(client, "User", "LoadUser", new { appId = iAppID, id = SiteUser.User.ID }, "result");
 			string strDeviceID = Convert.ToString(new[] { "Device1", "Device2", "Device3" }.Select(s => (Dictionary<string, object>)user[s]).First(d => (string)d["deviceIMEI"] == IMEI)["deviceID"]);
-			Assert.Contains("commands", Json(Rpc(client, "Command", "GetCommandsByDevice", new { appId = iAppID, deviceId = strDeviceID })));
+
+			// An event rule of the application (as the rule editor saves it) that the moving device sets off.
+			EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
+			rule.Name = "Moving";
+			rule.ApplicationID = iAppID;
+			AnalogMessageExpression speed = new AnalogMessageExpression();
+			speed.MessageFieldID = Convert.ToInt32(SiteFixture.Scalar("SELECT msg_field_id FROM msg_field f JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE f.name = ? AND n.name = ?", "Speed", "WelmeRelDevice"));
+			speed.RelationalOperator = RelationalOperator.GREATER;
+			speed.CompareValue = 5;
+			rule.Expressions.Add(speed);
+			DayOfWeekPeriodEvaluatorPreCondition always = new DayOfWeekPeriodEvaluatorPreCondition();
+			always.Periods.Add(DayOfWeekPeriod.Always);
+			rule.PreConditions.Add(always);
+			rule.SupportUI = true;
+			rule.Update();
+			Assert.Contains("Moving", Json(Rpc(client, "EventRule", "GetRules", new { appId = iAppID })));
+			Assert.Contains("Moving", Json(Rpc(client, "Event", "GetRules", new { appId = iAppID, iCount = 10 })));
 
 			// The device's connection ends its user's sessions when it closes: the SOAP login comes after it.
 			using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
@@ -222,6 +240,12 @@ namespace WelmeRel.Web.Tests
 					strTracks = Json(Rpc(client, "Tracks", "GetTracksByUsers", new { appId = iAppID, arrUserIDs = new[] { SiteUser.User.ID }, dtStart = DateTime.UtcNow.AddDays(-1).ToString("s") + "Z", dtEnd = DateTime.UtcNow.AddDays(1).ToString("s") + "Z", bIsTripMode = false }, "tracks"));
 				}
 				Assert.Contains("\"id\"", strTracks);
+				string strEvents = Json(Rpc(client, "Event", "GetOpenEvents", new { appId = iAppID, users = new int[0], since = DateTime.UtcNow.AddDays(-1).ToString("s") + "Z", iIndex = 0, iCount = 10 }, null));
+				Assert.True(strEvents.Contains("\"RuleName\":\"Moving\""), strEvents);
+
+				// A command queued for the device is listed in the application's queue.
+				Assert.Equal("OK", Rpc(client, "Command", "SendWithArgs", new { appId = iAppID, deviceId = strDeviceID, strCmd = "_SendNotification(Url=about:blank, Message=Shift starts)" }, null));
+				Assert.Contains("_SendNotification", Json(Rpc(client, "Command", "GetQueueList", new { appId = iAppID, from = DateTime.UtcNow.AddDays(-1).ToString("s") + "Z", to = DateTime.UtcNow.AddDays(1).ToString("s") + "Z", filterSystemCommands = false, statuses = new string[0] })));
 			}
 			string strSession = Regex.Match(Soap(client, "Directory", "<Login xmlns=\"http://welmerel.com/services/\"><strUsername>" + SiteUser.USERNAME + "</strUsername><strPassword>" + SiteUser.PASSWORD +
 				"</strPassword><iApplicationID>" + iAppID + "</iApplicationID></Login>"), "<sessionId[^>]*>([^<]+)<").Groups[1].Value;
