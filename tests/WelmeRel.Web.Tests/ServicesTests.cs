@@ -8,6 +8,7 @@ using System.Web.Script.Serialization;
 using Privitix.DAO;
 using Privitix.Directory.Security;
 using Privitix.Geo;
+using Privitix.Geo.Geocoding;
 using Privitix.Nmea;
 using Privitix.Time;
 using WelmeRel.BuddyTracker;
@@ -65,6 +66,16 @@ namespace WelmeRel.Web.Tests
 							features.Add(privilege, true);
 						}
 						roles.Save(features);
+						// The site administrator gives the application the geocoder that names geofences (SiteAdmin's
+						// localization tab; a new application gets the default, Google, which the test machine can't reach).
+						GeocoderWriter google = new GeocoderWriter();
+						google.LoadByName("Google");
+						google.ApplicationIds.Remove(app.ID);
+						google.Update();
+						GeocoderWriter geofences = new GeocoderWriter();
+						geofences.LoadByName("Geofence");
+						geofences.ApplicationIds.Add(app.ID);
+						geofences.Update();
 						m_iAppID = app.ID;
 					}
 					return m_iAppID;
@@ -135,7 +146,7 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains("1 of 1 polygons imported", client.PostBack(new Dictionary<string, string> { { "tagName", "Depots" }, { "useInGeocoding", "true" } }, "file", "depots.kml", Encoding.UTF8.GetBytes(KML)));
 
 			Assert.Contains("North depot", Json(Rpc(client, "Geofence", "GetAllGeofences", new { appId = iAppID })));
-			Assert.Contains("\"numRequested\":1", Json(Rpc(client, "Geocoder", "ReverseGeocode", new { appId = iAppID, arrPositions = new[] { new { lat = 57.05, lng = 11.05 } } })));
+			Assert.Contains("North depot", Json(Rpc(client, "Geocoder", "ReverseGeocode", new { appId = iAppID, arrPositions = new[] { new { lat = 57.05, lng = 11.05 } } })));
 			object oTagID = ((IEnumerable<object>)((Dictionary<string, object>)Rpc(client, "Geofence", "GetAllTags", new { appId = iAppID }))["tags"])
 				.Cast<Dictionary<string, object>>().First(t => (string)t["name"] == "Depots")["id"];
 			string strExport = Call(client, "GeofenceExporter", "ExportGeofenceTag", new { appId = iAppID, tagId = oTagID });
