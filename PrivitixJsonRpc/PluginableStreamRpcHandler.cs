@@ -6,8 +6,9 @@ namespace Privitix.Json.Rpc
 {
 	/// <summary>
 	/// Stream service of a plug-in: a loadable type (found by TypeCollection.LoadByBaseType) whose
-	/// client proxy the dependency handler lists under Namespace and Url.
+	/// client proxy the dependency handler lists under Namespace and Url (its loadable_type row names this class as base type).
 	/// </summary>
+	[BaseType(Description = "Stream service of a plug-in")]
 	public abstract class PluginableStreamRpcHandler : StreamRpcHandler, IPluginableService, ILoadable
 	{
 		#region IPluginableService Members

@@ -166,6 +166,8 @@ namespace WelmeRel.Web.Tests
 			object oGuid = Rpc(client, "Localization", "CreateNewLanguage", new { appId = iAppID, entry = new { name = "Fleet English", basedOn = strEnglish } });
 			Rpc(client, "Localization", "UpdateKeyTranslationPair", new { appId = iAppID, strGuid = oGuid, strKey = "Trucks", strTranslation = "Lorries", strModule = "VehicleTracker", bClient = true, bServer = true });
 			Assert.Contains("Lorries", Call(client, "LocalizationExporter", "ExportLanguage", new { appId = iAppID, strGuid = oGuid }));
+			// deps.ashx lists the plug-in services at the URLs that serve them.
+			Assert.Contains("goog.addDependency('Services/Localization.ashx?proxy&namespace=Localization", client.Get("Services/deps.ashx"));
 
 			Rpc(client, "Directory", "SaveLinkScript", new { appId = iAppID, groupName = "", iScriptID = 0, strName = "Shift", strScript = "var shift = 1;", strEditorContext = "", bDisabled = false, arrTagIDs = new int[0] });
 			object oScriptID = ((IEnumerable<object>)((Dictionary<string, object>)Rpc(client, "Directory", "GetLinkScripts", new { appId = iAppID, groupName = "" }))["linkScripts"])
