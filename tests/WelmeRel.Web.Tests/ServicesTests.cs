@@ -8,8 +8,11 @@ using System.Web.Script.Serialization;
 using Privitix.DAO;
 using Privitix.Directory.Security;
 using Privitix.Geo;
+using Privitix.Geo.Geocoding;
 using Privitix.Nmea;
+using Privitix.Time;
 using WelmeRel.BuddyTracker;
+using WelmeRel.Online.Event;
 using WelmeRel.VehicleTracker;
 using Xunit;
 
@@ -35,8 +38,8 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// A VehicleTracker application of the site user whose administrator roles hold every privilege that the
-		/// application type gives administrators (as the type's upgrade enables them in an existing application).
+		/// A VehicleTracker application of the site user with every feature that the application type gives
+		/// administrators enabled by the site administrator.
 		/// </summary>
 		internal static int AppID
 		{
@@ -54,17 +57,25 @@ namespace WelmeRel.Web.Tests
 							app.Update();
 							trans.Commit();
 						}
-						PrivilegeManager privileges = new PrivilegeManager();
-						foreach (string strRole in new[] { "_Master", "_Administrator" })
+						// The site administrator enables the application's features on its master role (SiteAdmin's
+						// application privileges page); the master hands each on to the roles that the privilege names.
+						RoleManager roles = new RoleManager(app.ID, app.BOType);
+						FeatureCollection features = new FeatureCollection();
+						foreach (Privilege privilege in roles.GetPrivileges().Where(p => p.Tags != null && p.Tags.Contains("_Administrator")))
 						{
-							RoleTagWriter role = new RoleTagWriter();
-							role.LoadByName(strRole, app.ID);
-							foreach (Privilege privilege in privileges.GetPrivileges().Where(p => p.Tags != null && p.Tags.Contains("_Administrator")))
-							{
-								role.AddPrivilege(privilege);
-							}
-							role.Update();
+							features.Add(privilege, true);
 						}
+						roles.Save(features);
+						// The site administrator gives the application the geocoder that names geofences (SiteAdmin's
+						// localization tab; a new application gets the default, Google, which the test machine can't reach).
+						GeocoderWriter google = new GeocoderWriter();
+						google.LoadByName("Google");
+						google.ApplicationIds.Remove(app.ID);
+						google.Update();
+						GeocoderWriter geofences = new GeocoderWriter();
+						geofences.LoadByName("Geofence");
+						geofences.ApplicationIds.Add(app.ID);
+						geofences.Update();
 						m_iAppID = app.ID;
 					}
 					return m_iAppID;
@@ -118,8 +129,6 @@ namespace WelmeRel.Web.Tests
 			Rpc(client, "View", "SaveView", new { appId = iAppID, viewBag = new { id = 0, Name = "Yard", TagIDs = new int[0] } });
 			Assert.Contains("Yard", Json(Rpc(client, "View", "GetViews", new { appId = iAppID })));
 			Assert.Contains(SiteUser.USERNAME, Json(Rpc(client, "Session", "GetSessions", new { appId = iAppID })));
-			Assert.Contains("result", Json(Rpc(client, "EventRule", "GetRules", new { appId = iAppID })));
-			Assert.Contains("result", Json(Rpc(client, "Event", "GetRules", new { appId = iAppID, iCount = 10 })));
 			Assert.Contains("ActiveTimeAccumulator", Json(Rpc(client, "AccumulatorType", "GetAccumulatorClasses", new { appId = iAppID })));
 			Assert.Equal("English", ((Dictionary<string, object>)Rpc(client, "Localization", "GetUserLanguage", new { appId = iAppID }))["DisplayName"]);
 		}
@@ -137,7 +146,7 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains("1 of 1 polygons imported", client.PostBack(new Dictionary<string, string> { { "tagName", "Depots" }, { "useInGeocoding", "true" } }, "file", "depots.kml", Encoding.UTF8.GetBytes(KML)));
 
 			Assert.Contains("North depot", Json(Rpc(client, "Geofence", "GetAllGeofences", new { appId = iAppID })));
-			Assert.Contains("\"numRequested\":1", Json(Rpc(client, "Geocoder", "ReverseGeocode", new { appId = iAppID, arrPositions = new[] { new { lat = 57.05, lng = 11.05 } } })));
+			Assert.Contains("North depot", Json(Rpc(client, "Geocoder", "ReverseGeocode", new { appId = iAppID, arrPositions = new[] { new { lat = 57.05, lng = 11.05 } } })));
 			object oTagID = ((IEnumerable<object>)((Dictionary<string, object>)Rpc(client, "Geofence", "GetAllTags", new { appId = iAppID }))["tags"])
 				.Cast<Dictionary<string, object>>().First(t => (string)t["name"] == "Depots")["id"];
 			string strExport = Call(client, "GeofenceExporter", "ExportGeofenceTag", new { appId = iAppID, tagId = oTagID });
@@ -157,6 +166,8 @@ namespace WelmeRel.Web.Tests
 			object oGuid = Rpc(client, "Localization", "CreateNewLanguage", new { appId = iAppID, entry = new { name = "Fleet English", basedOn = strEnglish } });
 			Rpc(client, "Localization", "UpdateKeyTranslationPair", new { appId = iAppID, strGuid = oGuid, strKey = "Trucks", strTranslation = "Lorries", strModule = "VehicleTracker", bClient = true, bServer = true });
 			Assert.Contains("Lorries", Call(client, "LocalizationExporter", "ExportLanguage", new { appId = iAppID, strGuid = oGuid }));
+			// deps.ashx lists the plug-in services at the URLs that serve them.
+			Assert.Contains("goog.addDependency('Services/Localization.ashx?proxy&namespace=Localization", client.Get("Services/deps.ashx"));
 
 			Rpc(client, "Directory", "SaveLinkScript", new { appId = iAppID, groupName = "", iScriptID = 0, strName = "Shift", strScript = "var shift = 1;", strEditorContext = "", bDisabled = false, arrTagIDs = new int[0] });
 			object oScriptID = ((IEnumerable<object>)((Dictionary<string, object>)Rpc(client, "Directory", "GetLinkScripts", new { appId = iAppID, groupName = "" }))["linkScripts"])
@@ -165,22 +176,31 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// UserImport.ashx (session from the login's cookie, the _BatchImportUsers privilege) answers a CSV file posted
-		/// without a user type with its own message and imports nothing.
+		/// A user type saved through the User service, then a CSV file posted to UserImport.ashx with it (first without a
+		/// user type: its own message) gives a user that the User service finds.
 		/// </summary>
 		[Fact]
-		public void UserImportRefusesACsvFileWithoutAUserType()
+		public void UserImportImportsACsvFileOfTheUserType()
 		{
 			SiteClient client = Login();
 			int iAppID = AppID;
 			byte[] arrCsv = Encoding.UTF8.GetBytes("Username,Name,Surname\r\ndriver1,Dana,Driver\r\n");
+			// A user type with a username field and no default roles, and the application's empty custom field template that the
+			// user type editor starts from.
+			object oFields = ((IEnumerable<object>)Rpc(client, "User", "GetUserTemplates", new { appId = iAppID }, "result")).Cast<Dictionary<string, object>>().Last()["CustomFieldTemplate"];
+			var type = new { id = 0, userTemplateName = "Drivers", Items = new Dictionary<string, object> { { "username", new { Visible = true, Required = true, DefaultValue = "" } }, { "roles", new { Visible = true, Required = false, DefaultValue = new int[0] } } }, CustomFieldTemplate = oFields };
+			Rpc(client, "User", "SaveUserTemplate", new { appId = iAppID, userTemplate = type });
+			object oTypeID = ((IEnumerable<object>)Rpc(client, "User", "GetUserTemplates", new { appId = iAppID }, "result")).Cast<Dictionary<string, object>>().First(t => (string)t["userTemplateName"] == "Drivers")["id"];
 			client.Get("Services/UserImport.ashx?appId=" + iAppID);
 			Assert.Contains("User Type cannot be null", client.PostBack(new Dictionary<string, string>(), "file", "drivers.csv", arrCsv));
-			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "driver1")));
+			string strReply = client.PostBack(new Dictionary<string, string> { { "userType", Convert.ToString(oTypeID) } }, "file", "drivers.csv", arrCsv);
+			Assert.True(Json(Rpc(client, "User", "QueryUsers", new { appId = iAppID, query = "driver1" })).Contains("driver1"), strReply);
 		}
 
 		/// <summary>
-		/// A device given to the user (User service) reports a position over TCP 30175 (its track listed by Tracks);
+		/// A device given to the user (User service) reports a position over TCP 30175 (its track listed by Tracks, the
+		/// event that it sets off of the application's rule listed by Event, the rule by EventRule and Event, a command
+		/// queued for it by Command);
 		/// after a SOAP login the SOAP Directory lists the device, the Command services its commands, SOAP Tracks the track;
 		/// the SOAP Geocoder answers, and WSBuddyManager's search (AuthExtension, session headers) finds the user in a
 		/// BuddyTracker application, but refuses a call without a session header.
@@ -200,7 +220,23 @@ namespace WelmeRel.Web.Tests
 			Rpc(client, "User", "SaveUser", new { appId = iAppID, user = user });
 			user = (Dictionary<string, object>)Rpc(client, "User", "LoadUser", new { appId = iAppID, id = SiteUser.User.ID }, "result");
 			string strDeviceID = Convert.ToString(new[] { "Device1", "Device2", "Device3" }.Select(s => (Dictionary<string, object>)user[s]).First(d => (string)d["deviceIMEI"] == IMEI)["deviceID"]);
-			Assert.Contains("commands", Json(Rpc(client, "Command", "GetCommandsByDevice", new { appId = iAppID, deviceId = strDeviceID })));
+
+			// An event rule of the application (as the rule editor saves it) that the moving device sets off.
+			EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
+			rule.Name = "Moving";
+			rule.ApplicationID = iAppID;
+			AnalogMessageExpression speed = new AnalogMessageExpression();
+			speed.MessageFieldID = Convert.ToInt32(SiteFixture.Scalar("SELECT msg_field_id FROM msg_field f JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE f.name = ? AND n.name = ?", "Speed", "WelmeRelDevice"));
+			speed.RelationalOperator = RelationalOperator.GREATER;
+			speed.CompareValue = 5;
+			rule.Expressions.Add(speed);
+			DayOfWeekPeriodEvaluatorPreCondition always = new DayOfWeekPeriodEvaluatorPreCondition();
+			always.Periods.Add(DayOfWeekPeriod.Always);
+			rule.PreConditions.Add(always);
+			rule.SupportUI = true;
+			rule.Update();
+			Assert.Contains("Moving", Json(Rpc(client, "EventRule", "GetRules", new { appId = iAppID })));
+			Assert.Contains("Moving", Json(Rpc(client, "Event", "GetRules", new { appId = iAppID, iCount = 10 })));
 
 			// The device's connection ends its user's sessions when it closes: the SOAP login comes after it.
 			using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
@@ -217,6 +253,12 @@ namespace WelmeRel.Web.Tests
 					strTracks = Json(Rpc(client, "Tracks", "GetTracksByUsers", new { appId = iAppID, arrUserIDs = new[] { SiteUser.User.ID }, dtStart = DateTime.UtcNow.AddDays(-1).ToString("s") + "Z", dtEnd = DateTime.UtcNow.AddDays(1).ToString("s") + "Z", bIsTripMode = false }, "tracks"));
 				}
 				Assert.Contains("\"id\"", strTracks);
+				string strEvents = Json(Rpc(client, "Event", "GetOpenEvents", new { appId = iAppID, users = new int[0], since = DateTime.UtcNow.AddDays(-1).ToString("s") + "Z", iIndex = 0, iCount = 10 }, null));
+				Assert.True(strEvents.Contains("\"RuleName\":\"Moving\""), strEvents);
+
+				// A command queued for the device is listed in the application's queue.
+				Assert.Equal("OK", Rpc(client, "Command", "SendWithArgs", new { appId = iAppID, deviceId = strDeviceID, strCmd = "_SendNotification(Url=about:blank, Message=Shift starts)" }, null));
+				Assert.Contains("_SendNotification", Json(Rpc(client, "Command", "GetQueueList", new { appId = iAppID, from = DateTime.UtcNow.AddDays(-1).ToString("s") + "Z", to = DateTime.UtcNow.AddDays(1).ToString("s") + "Z", filterSystemCommands = false, statuses = new string[0] })));
 			}
 			string strSession = Regex.Match(Soap(client, "Directory", "<Login xmlns=\"http://welmerel.com/services/\"><strUsername>" + SiteUser.USERNAME + "</strUsername><strPassword>" + SiteUser.PASSWORD +
 				"</strPassword><iApplicationID>" + iAppID + "</iApplicationID></Login>"), "<sessionId[^>]*>([^<]+)<").Groups[1].Value;
