@@ -169,7 +169,7 @@ namespace WelmeRel.Web.Tests
 			Assert.StartsWith("/**", client.Get("m/app/plugins/plugins.asmx").Trim());
 		}
 
-		private static SiteClient Login(SiteClient client)
+		internal static SiteClient Login(SiteClient client)
 		{
 			client.Get("VehicleTracker/Index.aspx?appid=" + SiteUser.Application.ID);
 			Submit(client, new Dictionary<string, string> { { "TextBoxUsername", SiteUser.USERNAME }, { "TextBoxPassword", SiteUser.PASSWORD } }, "btnLogin");
@@ -178,7 +178,7 @@ namespace WelmeRel.Web.Tests
 
 		/// <summary>Posts the page back as a browser does: all its fields, the given ones (by name suffix) changed, and the
 		/// button pressed or the auto-postback control that changed.</summary>
-		private static void Submit(SiteClient client, Dictionary<string, string> dValues, string strButton, string strEventTarget = null)
+		internal static void Submit(SiteClient client, Dictionary<string, string> dValues, string strButton, string strEventTarget = null)
 		{
 			Dictionary<string, string> dForm = BrowserFields(client.Html);
 			foreach (KeyValuePair<string, string> value in dValues ?? new Dictionary<string, string>())
@@ -196,7 +196,7 @@ namespace WelmeRel.Web.Tests
 			client.PostBack(dForm);
 		}
 
-		private static Dictionary<string, string> BrowserFields(string strHtml)
+		internal static Dictionary<string, string> BrowserFields(string strHtml)
 		{
 			Dictionary<string, string> dForm = new Dictionary<string, string>();
 			foreach (Match input in Regex.Matches(strHtml, "<input\\b([^>]*)>"))
@@ -232,20 +232,20 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>The full name of the form field whose name ends with the given one.</summary>
-		private static string Field(string strHtml, string strSuffix)
+		internal static string Field(string strHtml, string strSuffix)
 		{
 			return Regex.Matches(strHtml, "name=\"([^\"]+)\"").Cast<Match>().Select(m => m.Groups[1].Value).First(n => n.EndsWith(strSuffix));
 		}
 
 		/// <summary>The value of the drop-down's option whose text matches the pattern (case-insensitive).</summary>
-		private static string Option(string strHtml, string strSelect, string strTextPattern)
+		internal static string Option(string strHtml, string strSelect, string strTextPattern)
 		{
 			Match select = Regex.Match(strHtml, "name=\"" + Regex.Escape(Field(strHtml, strSelect)) + "\"[^>]*>(.*?)</select>", RegexOptions.Singleline);
 			return Regex.Matches(select.Groups[1].Value, "<option\\b[^>]*value=\"([^\"]*)\"[^>]*>([^<]*)<").Cast<Match>()
 				.First(o => Regex.IsMatch(o.Groups[2].Value, strTextPattern, RegexOptions.IgnoreCase)).Groups[1].Value;
 		}
 
-		private static object Rpc(SiteClient client, string strService, string strMethod, object oParams, string strResult = "result")
+		internal static object Rpc(SiteClient client, string strService, string strMethod, object oParams, string strResult = "result")
 		{
 			JavaScriptSerializer json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
 			string strReply = client.Post("Services/" + strService + ".ashx", "application/json", json.Serialize(new { id = 1, method = strMethod, @params = oParams }));
@@ -254,7 +254,7 @@ namespace WelmeRel.Web.Tests
 			return ((Dictionary<string, object>)reply["result"])[strResult];
 		}
 
-		private static void Send(NetworkStream stream, NmeaBase sentence)
+		internal static void Send(NetworkStream stream, NmeaBase sentence)
 		{
 			byte[] arrData = sentence.ToByteArray();
 			stream.Write(arrData, 0, arrData.Length);

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Privitix.Geo;
+using Privitix.Nmea;
+using Xunit;
+
+namespace WelmeRel.Web.Tests
+{
+	/// <summary>
+	/// W6/W7: reporting as the VehicleTracker administrator uses it: positions sent over TCP 30175 reported by the legacy
+	/// distance report (072 on 074's StoredReportControl) and by a v3 report (068's data providers, 071's pages).
+	/// </summary>
+	[Collection("Site")]
+	public class ReportingTests
+	{
+		/// <summary>The trip's day: ten days back, so that no other test's positions fall in it.</summary>
+		private static readonly DateTime TripDay = DateTime.UtcNow.Date.AddDays(-10);
+
+		private static readonly object m_oTripSync = new object();
+		private static bool m_bTripSent;
+
+		public ReportingTests(SiteFixture site)
+		{
+			Assert.True(SiteUser.User.ID > 0);
+		}
+
+		/// <summary>
+		/// The distance report page (weekly, custom period of the trip's day) shows the distance that the trip's
+		/// positions make: three points 0.01 degrees of latitude apart, about 2.2 km.
+		/// </summary>
+		[Fact]
+		public void DistanceReportShowsTheTripsDistance()
+		{
+			SendTrip();
+			SiteClient client = VehicleTrackerTests.Login(new SiteClient());
+			client.Get("Reports/DistanceReport/DistanceReport.aspx?type=weekly&appid=" + SiteUser.Application.ID);
+			int iDay = (int)(TripDay - new DateTime(2000, 1, 1)).TotalDays;
+			SelectDay(client, "CalendarFrom", iDay);
+			SelectDay(client, "CalendarTo", iDay);
+			Match user = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListUsers\\$\\d+)\" value=\"(\\d+)\" /><label[^>]*>Web<");
+			Assert.True(user.Success, client.Html);
+			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "TextBoxName", "Trips" }, { user.Groups[1].Value, user.Groups[2].Value },
+				{ "CheckBoxFullDay", "on" }, { "$Period", "RadioButtonCustom" } }, "ButtonRender");
+
+			Match total = Regex.Match(client.Html, "<tr class=\"total\">.*?<td class=\"distance\">([0-9.]+) km<", RegexOptions.Singleline);
+			Assert.True(total.Success, client.Html);
+			Assert.Equal(2.2, double.Parse(total.Groups[1].Value, CultureInfo.InvariantCulture), 1);
+		}
+
+		/// <summary>Clicks the day (days since 2000-01-01) in the calendar whose ID ends with strCalendar.</summary>
+		private static void SelectDay(SiteClient client, string strCalendar, int iDay)
+		{
+			Dictionary<string, string> dForm = VehicleTrackerTests.BrowserFields(client.Html);
+			dForm["__EVENTTARGET"] = Regex.Match(client.Html, "__doPostBack\\((?:'|&#39;)([^'&]*" + strCalendar + ")").Groups[1].Value;
+			dForm["__EVENTARGUMENT"] = iDay.ToString();
+			client.PostBack(dForm);
+		}
+
+		/// <summary>
+		/// The trip of the site user on TripDay at noon: three positions a minute apart, driving north at 67 km/h, sent
+		/// over TCP 30175 once for the tests of this class, and stored.
+		/// </summary>
+		private static void SendTrip()
+		{
+			lock (m_oTripSync)
+			{
+				if (m_bTripSent)
+				{
+					return;
+				}
+				using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
+				{
+					NetworkStream stream = tcp.GetStream();
+					stream.ReadTimeout = 20000;
+					VehicleTrackerTests.Send(stream, new FRLIN(null, SiteUser.USERNAME, SiteUser.PASSWORD));
+					Assert.StartsWith("$FRSES", new System.IO.StreamReader(stream).ReadLine());
+					for (int i = 0; i < 3; i++)
+					{
+						VehicleTrackerTests.Send(stream, new FRPOS(new Position(11.97, 57.70 + 0.01 * i, 20), new Velocity(18.5, 0), TripDay.AddHours(12).AddMinutes(i), SiteUser.USERNAME));
+					}
+					string strSql = "SELECT COUNT(*) FROM track_data_v6 d JOIN track_info i ON i.track_info_id = d.track_info_id WHERE i.owner_id = ? AND d.latitude >= 577000000 AND d.latitude <= 577200000";
+					for (int i = 0; i < 60 && Convert.ToInt64(SiteFixture.Scalar(strSql, SiteUser.User.ID)) < 3; i++)
+					{
+						Thread.Sleep(500);
+					}
+					Assert.Equal(3L, Convert.ToInt64(SiteFixture.Scalar(strSql, SiteUser.User.ID)));
+				}
+				m_bTripSent = true;
+			}
+		}
+	}
+}
