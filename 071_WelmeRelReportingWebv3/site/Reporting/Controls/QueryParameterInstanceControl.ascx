@@ -1,0 +1,24 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="WelmeRel.Reporting.Web.v3.Controls.QueryParameterInstanceControl" %>
+<asp:MultiView ID="MultiViewParameterDisplayMode" runat="server">
+<asp:View ID="ViewSelect" runat="server">
+<asp:Label ID="LabelName" runat="server" />
+<asp:Label ID="LabelFriendlyName" runat="server" />
+<asp:PlaceHolder ID="PlaceHolderMulti" runat="server"></asp:PlaceHolder>
+<asp:CheckBoxList ID="CheckBoxListParamValues" runat="server" />
+<input type="hidden" id="Hidden1" runat="server" />
+<asp:PlaceHolder ID="PlaceHolderSingle" runat="server"></asp:PlaceHolder>
+<asp:DropDownList ID="DropDownListParamValues" runat="server" />
+<asp:CheckBox ID="CheckBoxVisibility" runat="server" OnCheckedChanged="CheckBoxVisibility_CheckedChanged" AutoPostBack="true" />
+<asp:PlaceHolder ID="PlaceHolderEdit" runat="server">
+<asp:Button ID="ButtonEdit" runat="server" OnClick="ButtonEdit_Click" />
+<asp:Button ID="ButtonDelete" runat="server" OnClick="ButtonDelete_Click" />
+</asp:PlaceHolder>
+</asp:View>
+<asp:View ID="ViewEdit" runat="server">
+<asp:TextBox ID="TextBoxParamName" runat="server" />
+<asp:CheckBox ID="CheckBoxMultiValue" runat="server" />
+<asp:DropDownList ID="DropDownListQueries" runat="server" OnSelectedIndexChanged="DropDownListQueries_IndexChanged" AutoPostBack="true" />
+<asp:DropDownList ID="DropDownListQueryLabelField" runat="server" />
+<asp:DropDownList ID="DropDownListQueryValueField" runat="server" />
+</asp:View>
+</asp:MultiView>

@@ -1,0 +1,32 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="WelmeRel.Reporting.Web.v3.Controls.ReportDataProviderControl" %>
+<asp:Panel ID="ErrorMessagePanel" runat="server"></asp:Panel>
+<asp:Label ID="ErrorLabel" runat="server" />
+<asp:Panel ID="StatusMessagePanel" runat="server"></asp:Panel>
+<asp:Label ID="SuccessLabel" runat="server" />
+<asp:Panel ID="NoticeMessagePanel" runat="server"></asp:Panel>
+<asp:Label ID="LabelNotice" runat="server" />
+<asp:PlaceHolder ID="PlaceHolderListProviders" runat="server"></asp:PlaceHolder>
+<asp:Literal ID="LiteralNoProviders" runat="server" />
+<asp:GridView ID="GridViewReportProviders" runat="server" OnRowCommand="GridViewReportProviders_Command" />
+<asp:Panel ID="ButtonBoxPanel" runat="server"></asp:Panel>
+<asp:Button ID="ButtonNew" runat="server" OnClick="ButtonNew_Clicked" />
+<asp:PlaceHolder ID="PlaceHolderManageProvider" runat="server"></asp:PlaceHolder>
+<asp:PlaceHolder ID="PlaceHolderConfigType" runat="server"></asp:PlaceHolder>
+<asp:DropDownList ID="DropDownListProviderType" runat="server" />
+<asp:Button ID="ButtonNext" runat="server" OnClick="ButtonNext_Clicked" />
+<asp:PlaceHolder ID="PlaceHolderConfigColumns" runat="server"></asp:PlaceHolder>
+<asp:TextBox ID="TextBoxDataProviderName" runat="server" />
+<asp:TextBox ID="TextBoxDataProviderDescription" runat="server" />
+<asp:GridView ID="GridViewColumns" runat="server" OnRowEditing="GridViewColumns_RowEditing" OnRowDeleting="GridViewColumns_RowDeleting" OnRowCancelingEdit="GridViewColumns_RowCancel" OnRowUpdating="GridViewColumns_RowUpdating" OnRowDataBound="GridViewColumns_RowDataBound" />
+<asp:DropDownList ID="DropDownListColumnType" runat="server" />
+<asp:Button ID="ButtonAddColumn" runat="server" OnClick="ButtonAddColumn_Clicked" />
+<asp:GridView ID="GridViewResolutions" runat="server" OnRowDeleting="GridViewResolutions_RowDeleting" OnRowDataBound="GridViewResolutions_RowDataBound" />
+<asp:DropDownList ID="DropDownListResolution" runat="server" />
+<asp:Button ID="ButtonAddResolution" runat="server" OnClick="ButtonAddResolution_Clicked" />
+<asp:Panel ID="SaveCancelButtonBox" runat="server"></asp:Panel>
+<asp:Button ID="ButtonSaveProvider" runat="server" OnClick="ButtonSaveProvider_Clicked" />
+<asp:Button ID="ButtonCancelProvider" runat="server" OnClick="ButtonCancelProvider_Clicked" />
+<asp:Panel ID="BackButtonBox" runat="server"></asp:Panel>
+<asp:Button ID="BackButton" runat="server" />
+<input type="button" id="btnDelete" runat="server" />
+<asp:Button ID="ButtonConfirmDelete" runat="server" OnClick="ButtonConfirmDelete_Click" />

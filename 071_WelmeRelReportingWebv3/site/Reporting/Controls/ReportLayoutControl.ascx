@@ -1,0 +1,2 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="WelmeRel.Reporting.Web.v3.Controls.ReportLayoutControl" %>
+<select id="selCFNamespace" runat="server"></select>

@@ -1,0 +1,36 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="WelmeRel.Reporting.Web.v3.Controls.ReportQueryControl" %>
+<%@ Register TagPrefix="uc" TagName="ReportParameterEditControl" Src="~/Reporting/Controls/ReportParameterEditControl.ascx" %>
+<%@ Register TagPrefix="uc" TagName="ReportParameterSelectorControl" Src="~/Reporting/Controls/ReportParameterSelectorControl.ascx" %>
+<asp:Panel ID="ProcessDialogue" runat="server"></asp:Panel>
+<asp:Label ID="LabelProcessMessage" runat="server" />
+<asp:Button ID="ButtonProcessNo" runat="server" OnClick="ButtonProcessNo_Clicked" />
+<asp:Button ID="ButtonProcessYes" runat="server" OnClick="ButtonProcessYes_Clicked" />
+<asp:DropDownList ID="DropDownListProcessApplications" runat="server" />
+<asp:DropDownList ID="DropDownListProcessDate" runat="server" />
+<asp:Repeater ID="RepeaterUserQueries" runat="server" />
+<asp:Repeater ID="RepeaterProviderQueries" runat="server" />
+<asp:Repeater ID="RepeaterSpeedQueries" runat="server" />
+<asp:Repeater ID="RepeaterQueries" runat="server" />
+<asp:TextBox ID="TextBoxName" runat="server" />
+<asp:RadioButtonList ID="RadioButtonListSqlDialects" runat="server" OnSelectedIndexChanged="RadioButtonListSqlDialects_SelectedIndexChanged" />
+<asp:TextBox ID="TextBoxMySQL" runat="server" />
+<asp:TextBox ID="TextBoxTSQL" runat="server" />
+<asp:Button ID="ButtonExecute" runat="server" OnClick="ButtonExecute_Clicked" />
+<asp:Button ID="ButtonSave" runat="server" OnClick="ButtonSave_Clicked" />
+<asp:Button ID="ButtonDeleteQuery" runat="server" OnClick="ButtonDeleteQuery_Clicked" />
+<uc:ReportParameterSelectorControl ID="ReportParameterSelector" runat="server" />
+<uc:ReportParameterEditControl ID="ReportParameterEdit" runat="server" />
+<asp:Button ID="ButtonAddParameter" runat="server" OnClick="ButtonAddParameter_Clicked" />
+<asp:PlaceHolder ID="PlaceHolderQuery" runat="server"></asp:PlaceHolder>
+<asp:GridView ID="GridViewQueryResult" runat="server" />
+<asp:Panel ID="ButtonPanel" runat="server"></asp:Panel>
+<asp:Button ID="ButtonBack" runat="server" OnClick="ButtonBack_Clicked" />
+<div id="DivSaveWithErrorsDialogue" runat="server"></div>
+<asp:Label ID="LabelSaveWithWarningTitle" runat="server" />
+<asp:Button ID="ButtonForceSave" runat="server" OnClick="ButtonForceSave_Clicked" />
+<asp:Button ID="ButtonCancelSave" runat="server" OnClick="ButtonCancelSave_Clicked" />
+<div id="DivDeleteWithErrorsDialouge" runat="server"></div>
+<asp:Label ID="LabelDeleteWithWarningsTitle" runat="server" />
+<asp:Button ID="ButtonForceDelete" runat="server" OnClick="ButtonForceDelete_Clicked" />
+<asp:Button ID="ButtonCancelDelete" runat="server" OnClick="ButtonCancelDelete_Clicked" />
+<input type="hidden" id="cbOpen" runat="server" />
