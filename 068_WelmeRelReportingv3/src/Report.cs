@@ -380,6 +380,10 @@ namespace WelmeRel.Reporting.v3
 			{
 				Deliver(job);
 			}
+			else if (options.DoSend == SendReport.WaitAndKeep)
+			{
+				ReportingCommandSender.Send(new RenderReportCmdBuilder(job.ID));
+			}
 			return job;
 		}
 
@@ -392,6 +396,26 @@ namespace WelmeRel.Reporting.v3
 			Report report = new ReportReader().GetById(job.ReportID);
 			job.Parameters.ForEach(delegate(string strName, ReportParameter parameter) { report.AddParameter(strName, parameter); });
 			report.m_Deliver(job);
+		}
+
+		/// <summary>
+		/// Renders the report of a ready job into the site's Reporting/tmp folder (in the service) and
+		/// records the file's name as the job's result, which the rendering page shows.
+		/// </summary>
+		internal static void RenderKept(JobHandle job)
+		{
+			Report report = new ReportReader().GetById(job.ReportID);
+			job.Parameters.ForEach(delegate(string strName, ReportParameter parameter) { report.AddParameter(strName, parameter); });
+			ReportRenderer renderer = new ReportRendererReader().GetById(job.RendererID > 0 ? job.RendererID : report.Options.RendererID);
+			string strFolder = Path.Combine(Privitix.Configuration.ServerConfiguration.InstallationRootAbsolutePath, "IIS", "Reporting", "tmp");
+			System.IO.Directory.CreateDirectory(strFolder);
+			string strFile = job.ID + "." + renderer.OutputInfo.FileExtension;
+			DateTime dtRenderStart = DateTime.UtcNow;
+			using (FileStream fs = new FileStream(Path.Combine(strFolder, strFile), FileMode.Create, FileAccess.Write))
+			{
+				renderer.Render(new ReportGenerationContext(), fs, report);
+			}
+			job.SetRendered(dtRenderStart, (int)(DateTime.UtcNow - dtRenderStart).TotalSeconds, strFile);
 		}
 
 		private void m_Deliver(JobHandle job)

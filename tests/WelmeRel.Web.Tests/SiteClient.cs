@@ -23,6 +23,9 @@ namespace WelmeRel.Web.Tests
 
 		public string Html { get; private set; }
 
+		/// <summary>The body of the last response as it came (a file's bytes).</summary>
+		public byte[] Body { get; private set; }
+
 		public string Get(string strPath)
 		{
 			return m_Send(strPath, null, null);
@@ -176,10 +179,12 @@ namespace WelmeRel.Web.Tests
 					response = (HttpWebResponse)ex.Response;
 				}
 				using (response)
-				using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+				using (MemoryStream body = new MemoryStream())
 				{
+					response.GetResponseStream().CopyTo(body);
 					Url = uri.ToString();
-					Html = reader.ReadToEnd();
+					Body = body.ToArray();
+					Html = new StreamReader(new MemoryStream(Body)).ReadToEnd();
 					int iStatus = (int)response.StatusCode;
 					if (iStatus < 300 || iStatus >= 400 || response.Headers["Location"] == null)
 					{

@@ -1,4 +1,5 @@
 using Privitix.DAO;
+using Privitix.Directory.Security;
 using Privitix.License;
 using WelmeRel.Online;
 using WelmeRel.VehicleTracker;
@@ -46,12 +47,26 @@ namespace WelmeRel.Web.Tests
 				user.Username = USERNAME;
 				user.Password = PASSWORD;
 				user.IsActivated = true;
+				// Where Render.aspx sends the reports he views.
+				user.Email = "webadmin@example.test";
 				using (AutoTransaction trans = new AutoTransaction())
 				{
 					user.Update();
 					app.AddAdministrator(user);
 					app.Update();
 					app.CheckMaxUsers();
+					// The reporting privileges of the application's roles, as the privileges view of Admin.aspx gives them.
+					foreach (RoleTag role in new RoleTagReader().GetByApplicationExcludingUsers(app.ID))
+					{
+						if (role.Name == "_Administrator" || role.Name == "_Master")
+						{
+							RoleTagWriter writer = new RoleTagWriter();
+							writer.LoadByID(role.ID);
+							writer.AddPrivilege(new PrivilegeManager().GetPrivilege("_ViewReport"));
+							writer.AddPrivilege(new PrivilegeManager().GetPrivilege("_UseFormat"));
+							writer.Update();
+						}
+					}
 					new LicenseManager().CheckValid();
 					trans.Commit();
 				}

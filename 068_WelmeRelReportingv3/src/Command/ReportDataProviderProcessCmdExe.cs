@@ -94,6 +94,8 @@ namespace WelmeRel.Reporting.v3.Command
 			SendReport send = job.SendReport;
 			if (send == SendReport.Yes || send == SendReport.SendAndSave || send == SendReport.Waiting)
 				Report.Deliver(job);
+			else if (send == SendReport.WaitAndKeep)
+				Report.RenderKept(job);
 		}
 
 		private static int m_Threads()

@@ -68,7 +68,9 @@ namespace WelmeRel.Reporting.v3.DAO
                 if (type == null || valueElement == null)
                     continue;
 
-                using (XmlReader reader = new XmlNodeReader(valueElement))
+                // Read from the element's text: under Mono an XmlNodeReader gives an object member's typed
+                // value (xsi:type) back as XML nodes.
+                using (XmlReader reader = XmlReader.Create(new StringReader(valueElement.OuterXml)))
                 {
                     ReportParameter parameter = (ReportParameter)new XmlSerializer(type).Deserialize(reader);
                     parameter.Visible = element.GetAttribute("visible") != "0";

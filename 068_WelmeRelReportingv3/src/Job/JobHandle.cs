@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Privitix.DAO;
 using WelmeRel.Reporting.v3.DAO;
+using WelmeRel.Online.Reporting;
 
 namespace WelmeRel.Reporting.v3.Job
 {
@@ -66,7 +67,9 @@ namespace WelmeRel.Reporting.v3.Job
 			dao.DeliveryTransport = (int)options.DeliveryTransaport;
 			dao.RecipientDeviceID = options.RecipientDeviceID;
 			dao.ScheduledReportStatusID = options.ScheduledReportStatusID;
-			dao.PeriodOffset = options.PeriodOffset;
+			// A period's offset is not part of its stored XML: the job keeps it.
+			PeroidicalParameter period = report.GetParameter("Period") as PeroidicalParameter;
+			dao.PeriodOffset = options.PeriodOffset + (period != null ? period.PeriodOffset : 0);
 			dao.TimeAdded = DateTime.UtcNow;
 			dao.Update();
 			return new JobHandle(dao);
@@ -108,7 +111,12 @@ namespace WelmeRel.Reporting.v3.Job
 			get
 			{
 				if (m_parameters == null)
+				{
 					m_parameters = ParameterValuesXml.FromXml(m_dao.Parameters);
+					PeroidicalParameter period = m_parameters.ContainsParameter("Period") ? m_parameters["Period"] as PeroidicalParameter : null;
+					if (period != null && PeriodOffset != 0)
+						m_parameters.AddParameter("Period", period.AddPeriod(PeriodOffset));
+				}
 				return m_parameters;
 			}
 		}

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Web;
+using Privitix.Reflection;
 using WelmeRel.Reporting.v3;
 using WelmeRel.Reporting.v3.Output;
 using WelmeRel.Reporting.v3.Rendering;
@@ -12,8 +13,10 @@ namespace WelmeRel.Reporting.Web.v3.Rendering
     /// <summary>
     /// Renders a report as an HTML fragment for the rendering page: one table per output table,
     /// header rows in th cells, each cell styled by its template column (alternate item rows by the
-    /// column's alternate layout). The pages fall back to it when no installed renderer is chosen.
+    /// column's alternate layout). Installed as a renderer by the service's scan (the service renders the
+    /// rendering page's reports); the pages fall back to it when no installed renderer is chosen.
     /// </summary>
+    [Loadable(Installable = true, Description = "Process a report to HTML")]
     public class BasicHtmlRenderer : ReportRenderer
     {
         public override string Name
