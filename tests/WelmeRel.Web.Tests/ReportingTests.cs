@@ -8,7 +8,10 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Privitix.Geo;
 using Privitix.Nmea;
+using Privitix.Directory;
+using Privitix.Scheduling.Triggers;
 using WelmeRel.Online.Message;
+using WelmeRel.Online.Reporting;
 using WelmeRel.Reporting.v3;
 using WelmeRel.Reporting.v3.Provider;
 using WelmeRel.Reporting.v3.Rendering;
@@ -25,6 +28,9 @@ namespace WelmeRel.Web.Tests
 	{
 		/// <summary>The trip's day: ten days back, so that no other test's positions fall in it.</summary>
 		private static readonly DateTime TripDay = DateTime.UtcNow.Date.AddDays(-10);
+
+		/// <summary>The local SMTP server's port (aiosmtpd, a Maildir spool).</summary>
+		private const int SMTP_PORT = 31026;
 
 		private static readonly object m_oTripSync = new object();
 		private static bool m_bTripSent;
@@ -85,6 +91,59 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains(distance.Groups[1].Value, strText);
 		}
 
+		/// <summary>
+		/// The v3 report scheduled for e-mail (as the e-mail scheduling control schedules it: to a user tag, as PDF) a few
+		/// seconds ahead: the service's scheduler runs SendReportScheduledTask, the job's data is processed and rendered,
+		/// and SendEmailReportCmdExe mails it through the SMTP route that SiteAdmin saves to the local SMTP server.
+		/// </summary>
+		[Fact]
+		public void ScheduledReportArrivesByMail()
+		{
+			SendTrip();
+			SiteAdminUser.RunWizard(m_site);
+			string strSpool = Path.Combine(m_site.Root, "mail");
+			using (Process smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + SMTP_PORT + " -c aiosmtpd.handlers.Mailbox " + strSpool) { UseShellExecute = false }))
+			{
+				try
+				{
+					SiteClient client = SiteAdminTests.OpenSmtpRouteForm(m_site);
+					client.PostBack(new Dictionary<string, string>
+					{
+						{ SiteAdminUser.Field(client, "$TextBoxProviderName"), "Report SMTP" },
+						{ SiteAdminUser.Field(client, "$TextBoxSenderAddress"), "reports@example.test" },
+						{ SiteAdminUser.Field(client, "$TextBoxSMTPHostname"), "127.0.0.1" },
+						{ SiteAdminUser.Field(client, "$TextBoxSMTPPort"), SMTP_PORT.ToString() },
+						// Cleared: Mono renders the empty text area with a tab, which would be a pattern no address matches.
+						{ SiteAdminUser.Field(client, "$TextBoxEmailAddressPatterns"), "" },
+						{ SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" },
+					});
+					Assert.Contains(">Report SMTP<", client.Html);
+					int iReportID = int.Parse(Regex.Match(DefineReport(), "\\d+").Value);
+					DateTime dtAt = DateTime.UtcNow.AddSeconds(10);
+					ReportWriter.Schedule(iReportID, new List<ReportRenderer>(new ReportRendererReader().GetAll()).Find(r => r.Name == "PDF").ID,
+						new CalendarTrigger(CalendarTrigger.WeekInMonth.Every, CalendarTrigger.DaysInWeek.All, dtAt.Hour, dtAt.Minute, dtAt.Second,
+							new Privitix.Localization.TimeZoneManager().GetApplicationResource(SiteUser.Application.ID)), ReportDeliveryTransport.Email);
+
+					string strMail = null;
+					for (int i = 0; i < 180 && strMail == null; i++)
+					{
+						Thread.Sleep(500);
+						foreach (string strFile in Directory.Exists(Path.Combine(strSpool, "new")) ? Directory.GetFiles(Path.Combine(strSpool, "new")) : new string[0])
+						{
+							strMail = File.ReadAllText(strFile);
+						}
+					}
+					Assert.NotNull(strMail);
+					Assert.Contains("To: webadmin@example.test", strMail);
+					Assert.Contains("application/pdf", strMail);
+				}
+				finally
+				{
+					smtp.Kill();
+				}
+			}
+		}
+
 		/// <summary>The administrator (with an e-mail address, where the page sends the viewed report) on Render.aspx
 		/// with the v3 report defined.</summary>
 		private SiteClient OpenReport()
@@ -143,6 +202,14 @@ namespace WelmeRel.Web.Tests
 			definition.Update();
 			ReportWriter report = new ReportWriter { Name = "Trips v3", ReportDefinitionID = definition.ID, ApplicationID = SiteUser.Application.ID, ShowParameters = true,
 				RendererID = new List<ReportRenderer>(new ReportRendererReader().GetAll()).Find(r => r.Name == "PDF").ID };
+			ParameterValues parameters = new ParameterValues();
+			parameters.AddParameter("Period", new DailyReportParameter(TimeSpan.Zero, new TimeSpan(0, 23, 59, 59, 999)));
+			report.Parameters = parameters;
+			// Its recipients, as the e-mail scheduling control lists them: a user tag of the application.
+			UserTagWriter tag = new UserTagWriter { Name = "Report readers", ApplicationID = SiteUser.Application.ID };
+			tag.UserIDs.Add(SiteUser.User.ID);
+			tag.Update();
+			report.Recipients = new[] { tag.ID };
 			report.Update();
 			m_strReport = "{\"ID\":" + report.ID + ",\"DefID\":" + definition.ID + "}";
 			return m_strReport;

@@ -173,7 +173,13 @@ namespace WelmeRel.Web.Tests
 
 		private SiteClient m_OpenSmtpRouteForm()
 		{
-			SiteClient client = SiteAdminUser.LogIn(m_site);
+			return OpenSmtpRouteForm(m_site);
+		}
+
+		/// <summary>SiteAdmin's Messaging/E-mail tab with the form of a new SMTP route open.</summary>
+		internal static SiteClient OpenSmtpRouteForm(SiteFixture site)
+		{
+			SiteClient client = SiteAdminUser.LogIn(site);
 			client.Get("SiteAdmin/SiteAdmin.aspx?page=2:0");
 			string strProviders = SiteAdminUser.Field(client, "$EmailRoutesControl$DropDownListProvider");
 			Match smtp = Regex.Match(client.Html, "<option value=\"(\\d+)\">SmtpPopEmailMessageProvider<");
