@@ -68,6 +68,23 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
+		/// A report run with a parameter missing shows the page's own message: the distance report previewed without a
+		/// period, Render.aspx opened without its report specification.
+		/// </summary>
+		[Fact]
+		public void ReportRunWithAMissingParameterShowsTheCodesMessage()
+		{
+			SiteClient client = VehicleTrackerTests.Login(new SiteClient());
+			client.Get("Reports/DistanceReport/DistanceReport.aspx?type=weekly&appid=" + SiteUser.Application.ID);
+			Match user = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListUsers\\$\\d+)\" value=\"(\\d+)\"");
+			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "TextBoxName", "Trips" }, { user.Groups[1].Value, user.Groups[2].Value } }, "ButtonRender");
+			Assert.Equal("REPORT_ERROR_NO_PERIOD", client.Text("LabelError"));
+
+			client.Get("Reporting/Render.aspx?rpt=");
+			Assert.Equal("Could not find report specification in QueryString", client.Text("LabelErrorMessage"));
+		}
+
+		/// <summary>
 		/// A v3 report over the position data provider with a distance column: Render.aspx runs it for the trip's day in
 		/// HTML (the page shows the table) and as PDF (the PDF's text holds the same figure).
 		/// </summary>
