@@ -263,7 +263,7 @@ namespace WelmeRel.Web.Tests
 					{
 						VehicleTrackerTests.Send(stream, new FRPOS(new Position(11.97, 57.70 + 0.01 * i, 20), new Velocity(18.5, 0), TripDay.AddHours(12).AddMinutes(i), SiteUser.USERNAME));
 					}
-					string strSql = "SELECT COUNT(*) FROM track_data_v6 d JOIN track_info i ON i.track_info_id = d.track_info_id WHERE i.owner_id = ? AND d.latitude >= 577000000 AND d.latitude <= 577200000";
+					string strSql = "SELECT COUNT(*) FROM track_data_v6 d JOIN track_info i ON i.track_info_id = d.track_info_id WHERE i.owner_id = ? AND d.longitude = 119700000 AND d.latitude >= 577000000 AND d.latitude <= 577200000";
 					for (int i = 0; i < 60 && Convert.ToInt64(SiteFixture.Scalar(strSql, SiteUser.User.ID)) < 3; i++)
 					{
 						Thread.Sleep(500);

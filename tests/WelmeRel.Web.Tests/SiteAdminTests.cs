@@ -134,7 +134,7 @@ namespace WelmeRel.Web.Tests
 			});
 			Assert.Contains(">Local SMTP<", client.Html);
 
-			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonEdit"), "Edit" } });
+			client.PostBack(new Dictionary<string, string> { { Regex.Match(client.Html, ">Local SMTP<.*?name=\"([^\"]*\\$ButtonEdit)\"", RegexOptions.Singleline).Groups[1].Value, "Edit" } });
 			Dictionary<string, string> dForm = client.FormValues();
 			Assert.Equal("Local SMTP", dForm[SiteAdminUser.Field(client, "$TextBoxProviderName")]);
 			Assert.Equal("localhost", dForm[SiteAdminUser.Field(client, "$TextBoxSMTPHostname")]);
