@@ -136,7 +136,7 @@ namespace WelmeRel.Web.Tests
 			});
 			Assert.Contains(">Local SMTP<", client.Html);
 
-			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonEdit"), "Edit" } });
+			client.PostBack(new Dictionary<string, string> { { Regex.Match(client.Html, ">Local SMTP<.*?name=\"([^\"]*\\$ButtonEdit)\"", RegexOptions.Singleline).Groups[1].Value, "Edit" } });
 			Dictionary<string, string> dForm = client.FormValues();
 			Assert.Equal("Local SMTP", dForm[SiteAdminUser.Field(client, "$TextBoxProviderName")]);
 			Assert.Equal("localhost", dForm[SiteAdminUser.Field(client, "$TextBoxSMTPHostname")]);
@@ -219,7 +219,13 @@ namespace WelmeRel.Web.Tests
 
 		private SiteClient m_OpenSmtpRouteForm()
 		{
-			SiteClient client = SiteAdminUser.LogIn(m_site);
+			return OpenSmtpRouteForm(m_site);
+		}
+
+		/// <summary>SiteAdmin's Messaging/E-mail tab with the form of a new SMTP route open.</summary>
+		internal static SiteClient OpenSmtpRouteForm(SiteFixture site)
+		{
+			SiteClient client = SiteAdminUser.LogIn(site);
 			client.Get("SiteAdmin/SiteAdmin.aspx?page=2:0");
 			string strProviders = SiteAdminUser.Field(client, "$EmailRoutesControl$DropDownListProvider");
 			Match smtp = Regex.Match(client.Html, "<option value=\"(\\d+)\">SmtpPopEmailMessageProvider<");

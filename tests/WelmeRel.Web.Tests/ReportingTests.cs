@@ -1,0 +1,277 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Privitix.Geo;
+using Privitix.Nmea;
+using Privitix.Directory;
+using Privitix.Scheduling.Triggers;
+using WelmeRel.Online.Message;
+using WelmeRel.Online.Reporting;
+using WelmeRel.Reporting.v3;
+using WelmeRel.Reporting.v3.Provider;
+using WelmeRel.Reporting.v3.Rendering;
+using Xunit;
+
+namespace WelmeRel.Web.Tests
+{
+	/// <summary>
+	/// W6/W7: reporting as the VehicleTracker administrator uses it: positions sent over TCP 30175 reported by the legacy
+	/// distance report (072 on 074's StoredReportControl) and by a v3 report (068's data providers, 071's pages).
+	/// </summary>
+	[Collection("Site")]
+	public class ReportingTests
+	{
+		/// <summary>The trip's day: ten days back, so that no other test's positions fall in it.</summary>
+		private static readonly DateTime TripDay = DateTime.UtcNow.Date.AddDays(-10);
+
+		/// <summary>The local SMTP server's port (aiosmtpd, a Maildir spool).</summary>
+		private const int SMTP_PORT = 31026;
+
+		private static readonly object m_oTripSync = new object();
+		private static bool m_bTripSent;
+		private static string m_strReport;
+
+		private readonly SiteFixture m_site;
+
+		public ReportingTests(SiteFixture site)
+		{
+			m_site = site;
+			Assert.True(SiteUser.User.ID > 0);
+		}
+
+		/// <summary>
+		/// The distance report page (weekly, custom period of the trip's day) shows the distance that the trip's
+		/// positions make: three points 0.01 degrees of latitude apart, about 2.2 km.
+		/// </summary>
+		[Fact]
+		public void DistanceReportShowsTheTripsDistance()
+		{
+			SendTrip();
+			SiteClient client = VehicleTrackerTests.Login(new SiteClient());
+			client.Get("Reports/DistanceReport/DistanceReport.aspx?type=weekly&appid=" + SiteUser.Application.ID);
+			int iDay = (int)(TripDay - new DateTime(2000, 1, 1)).TotalDays;
+			SelectDay(client, "CalendarFrom", iDay);
+			SelectDay(client, "CalendarTo", iDay);
+			Match user = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListUsers\\$\\d+)\" value=\"(\\d+)\" /><label[^>]*>Web<");
+			Assert.True(user.Success, client.Html);
+			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "TextBoxName", "Trips" }, { user.Groups[1].Value, user.Groups[2].Value },
+				{ "CheckBoxFullDay", "on" }, { "$Period", "RadioButtonCustom" } }, "ButtonRender");
+
+			Match total = Regex.Match(client.Html, "<tr class=\"total\">.*?<td class=\"distance\">([0-9.]+) km<", RegexOptions.Singleline);
+			Assert.True(total.Success, client.Html);
+			Assert.Equal(2.2, double.Parse(total.Groups[1].Value, CultureInfo.InvariantCulture), 1);
+		}
+
+		/// <summary>
+		/// A report run with a parameter missing shows the page's own message: the distance report previewed without a
+		/// period, Render.aspx opened without its report specification.
+		/// </summary>
+		[Fact]
+		public void ReportRunWithAMissingParameterShowsTheCodesMessage()
+		{
+			SiteClient client = VehicleTrackerTests.Login(new SiteClient());
+			client.Get("Reports/DistanceReport/DistanceReport.aspx?type=weekly&appid=" + SiteUser.Application.ID);
+			Match user = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListUsers\\$\\d+)\" value=\"(\\d+)\"");
+			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "TextBoxName", "Trips" }, { user.Groups[1].Value, user.Groups[2].Value } }, "ButtonRender");
+			Assert.Equal("REPORT_ERROR_NO_PERIOD", client.Text("LabelError"));
+
+			client.Get("Reporting/Render.aspx?rpt=");
+			Assert.Equal("Could not find report specification in QueryString", client.Text("LabelErrorMessage"));
+		}
+
+		/// <summary>
+		/// A v3 report over the position data provider with a distance column: Render.aspx runs it for the trip's day in
+		/// HTML (the page shows the table) and as PDF (the PDF's text holds the same figure).
+		/// </summary>
+		[Fact]
+		public void V3ReportShowsTheTripsDistanceInHtmlAndPdf()
+		{
+			SendTrip();
+			SiteClient client = OpenReport();
+			Match distance = Regex.Match(RenderV3(client, "HTML").Html, "<th[^>]*>Distance</th></tr><tr class=\"i\"><td>([0-9.]+)</td>");
+			Assert.True(distance.Success, client.Html);
+			Assert.Equal(2.2, double.Parse(distance.Groups[1].Value, CultureInfo.InvariantCulture) / 1000, 1);
+
+			client = OpenReport();
+			byte[] arrPdf = RenderV3(client, "PDF").Body;
+			Assert.StartsWith("%PDF", client.Html);
+			string strPdf = Path.Combine(m_site.Root, "Trips.pdf");
+			File.WriteAllBytes(strPdf, arrPdf);
+			Process pdftotext = Process.Start(new ProcessStartInfo("pdftotext", "\"" + strPdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
+			string strText = pdftotext.StandardOutput.ReadToEnd();
+			pdftotext.WaitForExit();
+			Assert.Contains(distance.Groups[1].Value, strText);
+		}
+
+		/// <summary>
+		/// The v3 report scheduled for e-mail (as the e-mail scheduling control schedules it: to a user tag, as PDF) a few
+		/// seconds ahead: the service's scheduler runs SendReportScheduledTask, the job's data is processed and rendered,
+		/// and SendEmailReportCmdExe mails it through the SMTP route that SiteAdmin saves to the local SMTP server.
+		/// </summary>
+		[Fact]
+		public void ScheduledReportArrivesByMail()
+		{
+			SendTrip();
+			SiteAdminUser.RunWizard(m_site);
+			string strSpool = Path.Combine(m_site.Root, "mail");
+			using (Process smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + SMTP_PORT + " -c aiosmtpd.handlers.Mailbox " + strSpool) { UseShellExecute = false }))
+			{
+				try
+				{
+					SiteClient client = SiteAdminTests.OpenSmtpRouteForm(m_site);
+					client.PostBack(new Dictionary<string, string>
+					{
+						{ SiteAdminUser.Field(client, "$TextBoxProviderName"), "Report SMTP" },
+						{ SiteAdminUser.Field(client, "$TextBoxSenderAddress"), "reports@example.test" },
+						{ SiteAdminUser.Field(client, "$TextBoxSMTPHostname"), "127.0.0.1" },
+						{ SiteAdminUser.Field(client, "$TextBoxSMTPPort"), SMTP_PORT.ToString() },
+						// Cleared: Mono renders the empty text area with a tab, which would be a pattern no address matches.
+						{ SiteAdminUser.Field(client, "$TextBoxEmailAddressPatterns"), "" },
+						{ SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" },
+					});
+					Assert.Contains(">Report SMTP<", client.Html);
+					int iReportID = int.Parse(Regex.Match(DefineReport(), "\\d+").Value);
+					DateTime dtAt = DateTime.UtcNow.AddSeconds(10);
+					ReportWriter.Schedule(iReportID, new List<ReportRenderer>(new ReportRendererReader().GetAll()).Find(r => r.Name == "PDF").ID,
+						new CalendarTrigger(CalendarTrigger.WeekInMonth.Every, CalendarTrigger.DaysInWeek.All, dtAt.Hour, dtAt.Minute, dtAt.Second,
+							new Privitix.Localization.TimeZoneManager().GetApplicationResource(SiteUser.Application.ID)), ReportDeliveryTransport.Email);
+
+					string strMail = null;
+					for (int i = 0; i < 180 && strMail == null; i++)
+					{
+						Thread.Sleep(500);
+						foreach (string strFile in Directory.Exists(Path.Combine(strSpool, "new")) ? Directory.GetFiles(Path.Combine(strSpool, "new")) : new string[0])
+						{
+							strMail = File.ReadAllText(strFile);
+						}
+					}
+					Assert.NotNull(strMail);
+					Assert.Contains("To: webadmin@example.test", strMail);
+					Assert.Contains("application/pdf", strMail);
+				}
+				finally
+				{
+					smtp.Kill();
+				}
+			}
+		}
+
+		/// <summary>The administrator (with an e-mail address, where the page sends the viewed report) on Render.aspx
+		/// with the v3 report defined.</summary>
+		private SiteClient OpenReport()
+		{
+			SiteAdminUser.RunWizard(m_site);
+			string strReport = DefineReport();
+			SiteClient client = VehicleTrackerTests.Login(new SiteClient());
+			client.Get("Reporting/Render.aspx?rpt=" + Uri.EscapeDataString(strReport));
+			return client;
+		}
+
+		/// <summary>Runs the report on the open Render.aspx for the trip's day with the renderer (name), as the page's
+		/// scripts do: generate, wait for the job's data and result, then complete.</summary>
+		private static SiteClient RenderV3(SiteClient client, string strRenderer)
+		{
+			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "DropDownListRenderers", VehicleTrackerTests.Option(client.Html, "DropDownListRenderers", "^" + strRenderer + "$") },
+				{ "DropDownListPeriodValues", "-10" } }, "ButtonRender");
+			bool bPending = client.Html.Contains("processPendingCtrl.init(");
+			int iJob = Convert.ToInt32(SiteFixture.Scalar("SELECT MAX(job_log_id) FROM reportv3_job_log"));
+			string strFile = null;
+			for (int i = 0; i < 120 && strFile == null; i++)
+			{
+				Thread.Sleep(500);
+				strFile = SiteFixture.Scalar("SELECT result_path FROM reportv3_job_log WHERE job_log_id = ?", iJob) as string;
+			}
+			Assert.NotNull(strFile);
+			if (bPending)
+			{
+				Dictionary<string, string> dForm = VehicleTrackerTests.BrowserFields(client.Html);
+				dForm["__EVENTARGUMENT"] = "render_" + iJob;
+				client.PostBack(dForm);
+			}
+			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "HiddenTmpFilePath", strFile } }, "ButtonComplete");
+			return client;
+		}
+
+		/// <summary>
+		/// The report as Create.aspx and the layout editor (absent) would define it, through 068's writers: a distance
+		/// column in the position data provider, a definition over its query, the application's report.
+		/// </summary>
+		private static string DefineReport()
+		{
+			if (m_strReport != null)
+			{
+				return m_strReport;
+			}
+			ReportDataProvider provider = new List<ReportDataProvider>(new ReportDataProviderReader().GetAll()).Find(p => p is GateMessageReportDataProvider);
+			if (!new List<Column>(provider.Columns).Exists(c => c.Name == "Distance"))
+			{
+				provider.Columns.Add(new GpsDistanceColumn("Distance", "", new DataField("GateMessage", typeof(GateMessage))));
+				provider.ColumnsChanged();
+				provider.Update();
+			}
+			ReportDefinitionWriter definition = new ReportDefinitionWriter { Name = "Trips v3", QueryID = provider.QueryID, State = "saved", ScopeID = Guid.NewGuid().ToString() };
+			definition.TableDefinition = TableDefinition.CreateFromQuery(definition.Query);
+			definition.Update();
+			ReportWriter report = new ReportWriter { Name = "Trips v3", ReportDefinitionID = definition.ID, ApplicationID = SiteUser.Application.ID, ShowParameters = true,
+				RendererID = new List<ReportRenderer>(new ReportRendererReader().GetAll()).Find(r => r.Name == "PDF").ID };
+			ParameterValues parameters = new ParameterValues();
+			parameters.AddParameter("Period", new DailyReportParameter(TimeSpan.Zero, new TimeSpan(0, 23, 59, 59, 999)));
+			report.Parameters = parameters;
+			// Its recipients, as the e-mail scheduling control lists them: a user tag of the application.
+			UserTagWriter tag = new UserTagWriter { Name = "Report readers", ApplicationID = SiteUser.Application.ID };
+			tag.UserIDs.Add(SiteUser.User.ID);
+			tag.Update();
+			report.Recipients = new[] { tag.ID };
+			report.Update();
+			m_strReport = "{\"ID\":" + report.ID + ",\"DefID\":" + definition.ID + "}";
+			return m_strReport;
+		}
+
+		/// <summary>Clicks the day (days since 2000-01-01) in the calendar whose ID ends with strCalendar.</summary>
+		private static void SelectDay(SiteClient client, string strCalendar, int iDay)
+		{
+			Dictionary<string, string> dForm = VehicleTrackerTests.BrowserFields(client.Html);
+			dForm["__EVENTTARGET"] = Regex.Match(client.Html, "__doPostBack\\((?:'|&#39;)([^'&]*" + strCalendar + ")").Groups[1].Value;
+			dForm["__EVENTARGUMENT"] = iDay.ToString();
+			client.PostBack(dForm);
+		}
+
+		/// <summary>
+		/// The trip of the site user on TripDay at noon: three positions a minute apart, driving north at 67 km/h, sent
+		/// over TCP 30175 once for the tests of this class, and stored.
+		/// </summary>
+		private static void SendTrip()
+		{
+			lock (m_oTripSync)
+			{
+				if (m_bTripSent)
+				{
+					return;
+				}
+				using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
+				{
+					NetworkStream stream = tcp.GetStream();
+					stream.ReadTimeout = 20000;
+					VehicleTrackerTests.Send(stream, new FRLIN(null, SiteUser.USERNAME, SiteUser.PASSWORD));
+					Assert.StartsWith("$FRSES", new System.IO.StreamReader(stream).ReadLine());
+					for (int i = 0; i < 3; i++)
+					{
+						VehicleTrackerTests.Send(stream, new FRPOS(new Position(11.97, 57.70 + 0.01 * i, 20), new Velocity(18.5, 0), TripDay.AddHours(12).AddMinutes(i), SiteUser.USERNAME));
+					}
+					string strSql = "SELECT COUNT(*) FROM track_data_v6 d JOIN track_info i ON i.track_info_id = d.track_info_id WHERE i.owner_id = ? AND d.longitude = 119700000 AND d.latitude >= 577000000 AND d.latitude <= 577200000";
+					for (int i = 0; i < 60 && Convert.ToInt64(SiteFixture.Scalar(strSql, SiteUser.User.ID)) < 3; i++)
+					{
+						Thread.Sleep(500);
+					}
+					Assert.Equal(3L, Convert.ToInt64(SiteFixture.Scalar(strSql, SiteUser.User.ID)));
+				}
+				m_bTripSent = true;
+			}
+		}
+	}
+}
