@@ -16,6 +16,8 @@ command -v curl >/dev/null 2>&1 || need+=(curl)
 /usr/bin/python3 -c "import aiosmtpd" >/dev/null 2>&1 || need+=(python3-aiosmtpd)
 # The local POP3 server that the POP message provider polls (README: "Mail")
 [ -x /usr/lib/dovecot/pop3 ] || need+=(dovecot-pop3d)
+# pdftotext: the reporting test reads a rendered PDF report's text
+command -v pdftotext >/dev/null 2>&1 || need+=(poppler-utils)
 if [ ${#need[@]} -gt 0 ]; then
   SUDO=; [ "$(id -u)" = 0 ] || SUDO=sudo
   export DEBIAN_FRONTEND=noninteractive

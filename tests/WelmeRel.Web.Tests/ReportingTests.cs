@@ -21,7 +21,7 @@ namespace WelmeRel.Web.Tests
 {
 	/// <summary>
 	/// W6/W7: reporting as the VehicleTracker administrator uses it: positions sent over TCP 30175 reported by the legacy
-	/// distance report (072 on 074's StoredReportControl) and by a v3 report (068's data providers) sent by e-mail.
+	/// distance report (072 on 074's StoredReportControl) and by a v3 report (068's data providers, 071's pages).
 	/// </summary>
 	[Collection("Site")]
 	public class ReportingTests
@@ -34,6 +34,7 @@ namespace WelmeRel.Web.Tests
 
 		private static readonly object m_oTripSync = new object();
 		private static bool m_bTripSent;
+		private static string m_strReport;
 
 		private readonly SiteFixture m_site;
 
@@ -81,6 +82,30 @@ namespace WelmeRel.Web.Tests
 
 			client.Get("Reporting/Render.aspx?rpt=");
 			Assert.Equal("Could not find report specification in QueryString", client.Text("LabelErrorMessage"));
+		}
+
+		/// <summary>
+		/// A v3 report over the position data provider with a distance column: Render.aspx runs it for the trip's day in
+		/// HTML (the page shows the table) and as PDF (the PDF's text holds the same figure).
+		/// </summary>
+		[Fact]
+		public void V3ReportShowsTheTripsDistanceInHtmlAndPdf()
+		{
+			SendTrip();
+			SiteClient client = OpenReport();
+			Match distance = Regex.Match(RenderV3(client, "HTML").Html, "<th[^>]*>Distance</th></tr><tr class=\"i\"><td>([0-9.]+)</td>");
+			Assert.True(distance.Success, client.Html);
+			Assert.Equal(2.2, double.Parse(distance.Groups[1].Value, CultureInfo.InvariantCulture) / 1000, 1);
+
+			client = OpenReport();
+			byte[] arrPdf = RenderV3(client, "PDF").Body;
+			Assert.StartsWith("%PDF", client.Html);
+			string strPdf = Path.Combine(m_site.Root, "Trips.pdf");
+			File.WriteAllBytes(strPdf, arrPdf);
+			Process pdftotext = Process.Start(new ProcessStartInfo("pdftotext", "\"" + strPdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
+			string strText = pdftotext.StandardOutput.ReadToEnd();
+			pdftotext.WaitForExit();
+			Assert.Contains(distance.Groups[1].Value, strText);
 		}
 
 		/// <summary>
@@ -136,13 +161,52 @@ namespace WelmeRel.Web.Tests
 			}
 		}
 
+		/// <summary>The administrator (with an e-mail address, where the page sends the viewed report) on Render.aspx
+		/// with the v3 report defined.</summary>
+		private SiteClient OpenReport()
+		{
+			SiteAdminUser.RunWizard(m_site);
+			string strReport = DefineReport();
+			SiteClient client = VehicleTrackerTests.Login(new SiteClient());
+			client.Get("Reporting/Render.aspx?rpt=" + Uri.EscapeDataString(strReport));
+			return client;
+		}
+
+		/// <summary>Runs the report on the open Render.aspx for the trip's day with the renderer (name), as the page's
+		/// scripts do: generate, wait for the job's data and result, then complete.</summary>
+		private static SiteClient RenderV3(SiteClient client, string strRenderer)
+		{
+			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "DropDownListRenderers", VehicleTrackerTests.Option(client.Html, "DropDownListRenderers", "^" + strRenderer + "$") },
+				{ "DropDownListPeriodValues", "-10" } }, "ButtonRender");
+			bool bPending = client.Html.Contains("processPendingCtrl.init(");
+			int iJob = Convert.ToInt32(SiteFixture.Scalar("SELECT MAX(job_log_id) FROM reportv3_job_log"));
+			string strFile = null;
+			for (int i = 0; i < 120 && strFile == null; i++)
+			{
+				Thread.Sleep(500);
+				strFile = SiteFixture.Scalar("SELECT result_path FROM reportv3_job_log WHERE job_log_id = ?", iJob) as string;
+			}
+			Assert.NotNull(strFile);
+			if (bPending)
+			{
+				Dictionary<string, string> dForm = VehicleTrackerTests.BrowserFields(client.Html);
+				dForm["__EVENTARGUMENT"] = "render_" + iJob;
+				client.PostBack(dForm);
+			}
+			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "HiddenTmpFilePath", strFile } }, "ButtonComplete");
+			return client;
+		}
+
 		/// <summary>
 		/// The report as Create.aspx and the layout editor (absent) would define it, through 068's writers: a distance
-		/// column in the position data provider, a definition over its query, the application's report; a new one for each
-		/// test (the scheduled test's report is left to its schedule).
+		/// column in the position data provider, a definition over its query, the application's report.
 		/// </summary>
 		private static string DefineReport()
 		{
+			if (m_strReport != null)
+			{
+				return m_strReport;
+			}
 			ReportDataProvider provider = new List<ReportDataProvider>(new ReportDataProviderReader().GetAll()).Find(p => p is GateMessageReportDataProvider);
 			if (!new List<Column>(provider.Columns).Exists(c => c.Name == "Distance"))
 			{
@@ -164,7 +228,8 @@ namespace WelmeRel.Web.Tests
 			tag.Update();
 			report.Recipients = new[] { tag.ID };
 			report.Update();
-			return "{\"ID\":" + report.ID + ",\"DefID\":" + definition.ID + "}";
+			m_strReport = "{\"ID\":" + report.ID + ",\"DefID\":" + definition.ID + "}";
+			return m_strReport;
 		}
 
 		/// <summary>Clicks the day (days since 2000-01-01) in the calendar whose ID ends with strCalendar.</summary>
