@@ -220,7 +220,8 @@ namespace WelmeRel.Web.Tests
 			ReportWriter report = new ReportWriter { Name = "Trips v3", ReportDefinitionID = definition.ID, ApplicationID = SiteUser.Application.ID, ShowParameters = true,
 				RendererID = new List<ReportRenderer>(new ReportRendererReader().GetAll()).Find(r => r.Name == "PDF").ID };
 			ParameterValues parameters = new ParameterValues();
-			parameters.AddParameter("Period", new DailyReportParameter(TimeSpan.Zero, new TimeSpan(0, 23, 59, 59, 999)));
+			// Shown on the report's page, as the report editor stores a parameter whose hide box is left unticked.
+			parameters.AddParameter("Period", new DailyReportParameter(TimeSpan.Zero, new TimeSpan(0, 23, 59, 59, 999)) { Visible = true });
 			report.Parameters = parameters;
 			// Its recipients, as the e-mail scheduling control lists them: a user tag of the application.
 			UserTagWriter tag = new UserTagWriter { Name = "Report readers", ApplicationID = SiteUser.Application.ID };
