@@ -68,6 +68,52 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
+		/// The event report page: a rule of the application (speed above 15 m/s, as the rule editor saves it) fires on a live
+		/// position that the site user sends over TCP 30175 (history positions pass no live rule); the report of that day
+		/// (custom period) shows the rule's name and its event.
+		/// </summary>
+		[Fact]
+		public void EventReportShowsTheRulesEvent()
+		{
+			DateTime dtAt = new DateTime(DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond);
+			WelmeRel.Online.Event.EventExpressionEvaluatorWriter rule = new WelmeRel.Online.Event.EventExpressionEvaluatorWriter { Name = "Fast trip", ApplicationID = SiteUser.Application.ID, SupportUI = true };
+			WelmeRel.Online.Event.AnalogMessageExpression speed = new WelmeRel.Online.Event.AnalogMessageExpression { CompareValue = 15, RelationalOperator = WelmeRel.Online.Event.RelationalOperator.GREATER,
+				MessageFieldID = Convert.ToInt32(SiteFixture.Scalar("SELECT msg_field_id FROM msg_field f JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE f.name = ? AND n.name = ?", "Speed", "WelmeRelDevice")) };
+			rule.Expressions.Add(speed);
+			rule.Update();
+			// As the rule editor does after a save: the application's devices reconnect to load the rule.
+			WelmeRel.Client.WelmeRelClientCmd system = new WelmeRel.Client.WelmeRelClientCmd("127.0.0.1", 30175);
+			system.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+			system.CmdToServer(new Privitix.Nmea.Command.DisconnectDeviceCmdBuilder(rule.ApplicationID, Privitix.Nmea.Command.DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
+			system.Disconnect();
+			using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
+			{
+				NetworkStream stream = tcp.GetStream();
+				stream.ReadTimeout = 20000;
+				VehicleTrackerTests.Send(stream, new FRLIN(null, SiteUser.USERNAME, SiteUser.PASSWORD));
+				Assert.StartsWith("$FRSES", new StreamReader(stream).ReadLine());
+				VehicleTrackerTests.Send(stream, new FRPOS(new Position(11.90, 57.70, 20), new Velocity(18.5, 0), dtAt, SiteUser.USERNAME));
+				for (int i = 0; i < 40 && Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", rule.ID)) == 0; i++)
+				{
+					Thread.Sleep(500);
+				}
+			}
+
+			SiteClient client = VehicleTrackerTests.Login(new SiteClient());
+			client.Get("Reports/EventReport/EventReport.aspx?appid=" + SiteUser.Application.ID);
+			int iDay = (int)(dtAt.Date - new DateTime(2000, 1, 1)).TotalDays;
+			SelectDay(client, "CalendarFrom", iDay);
+			SelectDay(client, "CalendarTo", iDay);
+			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "TextBoxReportName", "Fast trips" }, { "DropDownListEventRules", rule.ID.ToString() },
+				{ "CheckBoxFullDay", "on" }, { "$Period", "RadioButtonCustom" } }, "ButtonRender");
+
+			Assert.True(client.Html.Contains("<h1>Fast trip Fast trips</h1>"), client.Html);
+			Match start = Regex.Match(client.Html, "<tr class=\"event\">\\s*<td>[^<]*</td>\\s*<td>[^<]*</td>\\s*<td>([^<]+)</td>");
+			Assert.True(start.Success, client.Html);
+			Assert.Equal(dtAt, DateTime.Parse(start.Groups[1].Value, CultureInfo.InvariantCulture));
+		}
+
+		/// <summary>
 		/// A report run with a parameter missing shows the page's own message: the distance report previewed without a
 		/// period, Render.aspx opened without its report specification.
 		/// </summary>
