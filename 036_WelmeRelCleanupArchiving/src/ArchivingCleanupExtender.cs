@@ -95,6 +95,7 @@ namespace WelmeRel.Cleanup.Archiving
                 {
                     Progress p = new Progress(new TrackArchivingFactory().GetSectionCount(_storages[rule.ID]));
                     exporter.OnEndExport(_storages[rule.ID], p);
+                    new ArchivingManager().ExportTemplates(_storages[rule.ID], rule);
                     new ArchivingReportManager().UpdateLog(_dicReportIDs[rule.ID], exporter.Counters.ToString(), true);
                 }
                 catch(Exception exp)

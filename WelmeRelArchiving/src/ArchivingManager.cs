@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Privitix.Archiving;
 using Privitix.Directory;
+using Privitix.Reflection;
+using WelmeRel.Archiving.Factories;
 using WelmeRel.Archiving.Export;
 using WelmeRel.Archiving.Export.DAO;
 using WelmeRel.Archiving.Metafiles;
@@ -25,6 +27,26 @@ namespace WelmeRel.Archiving
         public static bool IsAppliedToApplication(ArchivingRule rule, int iApplicationID)
         {
             return new List<int>(ApplicationTagReader.GetApplicationIDs(rule.ApplicationTags.Keys)).Contains(iApplicationID);
+        }
+
+        /// <summary>
+        /// Exports the data of the template archiving factories ([Loadable] plug-ins) under the
+        /// rule into its storage, in their execution order.
+        /// </summary>
+        public void ExportTemplates(IStorage storage, ArchivingRule rule)
+        {
+            TypeCollection types = new TypeCollection();
+            types.LoadByBaseType(typeof(ArchivingFactory));
+            List<TemplateArchivingFactory> listFactories = new List<TemplateArchivingFactory>();
+            foreach (LoadableType type in types)
+            {
+                TemplateArchivingFactory factory = TypeManager.Load(type, false) as TemplateArchivingFactory;
+                if (factory != null)
+                    listFactories.Add(factory);
+            }
+            listFactories.Sort(delegate(TemplateArchivingFactory x, TemplateArchivingFactory y) { return x.ExecutionOrder.CompareTo(y.ExecutionOrder); });
+            foreach (TemplateArchivingFactory factory in listFactories)
+                factory.Export(rule, storage, new Progress(2));
         }
 
         /// <summary>

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using Privitix.Directory;
+using Privitix.Directory.Security;
 using Privitix.Geo;
 using Privitix.Nmea;
 using Privitix.Reflection;
@@ -10,8 +12,14 @@ using Privitix.Scheduling;
 using Privitix.Scheduling.Command;
 using Privitix.Scheduling.Triggers;
 using WelmeRel.Cleanup;
+using WelmeRel.Cleanup.Command;
 using WelmeRel.Cleanup.Providers;
+using WelmeRel.Cleanup.Providers.TrackData;
 using WelmeRel.Client;
+using WelmeRel.Online.Directory;
+using WelmeRel.Reporting.v3;
+using WelmeRel.Reporting.v3.Cleanup;
+using WelmeRel.Reporting.v3.Provider;
 using Xunit;
 
 namespace WelmeRel.Online.Tests
@@ -70,6 +78,7 @@ namespace WelmeRel.Online.Tests
 
 			// Scheduled as CleanupSite.m_SaveTask schedules it (a daily trigger, here a few seconds ahead), then the
 			// gateway's scheduler reloads it.
+			object oLastItem = GatewayFixture.Scalar("SELECT COALESCE(MAX(cmd_queue_item_id), 0) FROM cmd_queue_item");
 			DateTime dtRun = DateTime.UtcNow.AddSeconds(5);
 			using (IScheduler scheduler = new SchedulerManager().GetDefaultScheduler())
 			{
@@ -81,7 +90,7 @@ namespace WelmeRel.Online.Tests
 			client.Disconnect();
 
 			// Each provider (035's, 069's report data, 088's user actions) runs as its own command, delivered when done.
-			string strDoneSql = "SELECT COUNT(*) FROM cmd_queue_item WHERE gate_command_name = '_Cleanup' AND delivery_status = 2";
+			string strDoneSql = "SELECT COUNT(*) FROM cmd_queue_item WHERE gate_command_name = '_Cleanup' AND delivery_status = 2 AND cmd_queue_item_id > " + oLastItem;
 			for (int i = 0; i < 120 && Convert.ToInt64(GatewayFixture.Scalar(strDoneSql)) < iProviders; i++)
 			{
 				Thread.Sleep(500);
@@ -95,6 +104,101 @@ namespace WelmeRel.Online.Tests
 			Assert.Contains("59.3293", File.ReadAllText(arrFiles[0]));
 			Assert.Equal(0L, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM user_action WHERE category = 'm21'")));
 			System.IO.Directory.Delete(strArchive, true);
+		}
+
+		/// <summary>
+		/// 069: the report data cleanup removes the stored report data of a data provider that ended before the period,
+		/// and keeps the recent data.
+		/// </summary>
+		[Fact]
+		public void ReportDataCleanupRemovesOldReportData()
+		{
+			int iAppID = DeviceUser.Application.ID;
+			ReportDataProvider provider = new List<ReportDataProvider>(new ReportDataProviderReader().GetAll())[0];
+			string strInsert = "INSERT INTO reportv3_data_store (report_data_provider_id, application_id, data_time_stamp_start, data_time_stamp_end) VALUES (?, ?, ?, ?)";
+			DateTime dtOld = DateTime.UtcNow.AddYears(-2);
+			GatewayFixture.Scalar(strInsert, provider.ID, iAppID, dtOld, dtOld.AddHours(1));
+			GatewayFixture.Scalar(strInsert, provider.ID, iAppID, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(-1).AddHours(1));
+
+			RunCleanup(typeof(ReportDataCleanupProvider), iAppID);
+			string strCountSql = "SELECT COUNT(*) FROM reportv3_data_store WHERE report_data_provider_id = ? AND application_id = ? AND data_time_stamp_end ";
+			Assert.Equal(0L, Convert.ToInt64(GatewayFixture.Scalar(strCountSql + "< ?", provider.ID, iAppID, DateTime.UtcNow.AddYears(-1))));
+			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar(strCountSql + "> ?", provider.ID, iAppID, DateTime.UtcNow.AddDays(-2))));
+		}
+
+		/// <summary>
+		/// 067: the archiving rule's run at the track data cleanup exports the report definitions that its applications'
+		/// master roles grant (_CreateReport on the definition) through the report definition archiving factory: a
+		/// template document in the rule's ReportDefinitions folder and the definition's export state.
+		/// </summary>
+		[Fact]
+		public void TrackCleanupArchivesReportDefinitionsOfTheRule()
+		{
+			int iAppID = DeviceUser.Application.ID;
+			string strName = "m13 definition " + Guid.NewGuid().ToString("N");
+			ReportDefinitionWriter definition = new ReportDefinitionWriter { Name = strName, State = "saved", ScopeID = Guid.NewGuid().ToString() };
+			definition.TableDefinition = TableDefinition.CreateEmpty();
+			definition.Update();
+			// _CreateReport comes with the reporting plug-in's privileges (absent): saved as 068's upgrade saves its own, then
+			// granted on the definition in the application's master role, as the role editor grants an object.
+			PrivilegeManager privileges = new PrivilegeManager();
+			Privilege create = privileges.GetPrivilege("_CreateReport");
+			if (create.ID == 0)
+			{
+				create = privileges.Save(new Privilege("_CreateReport", "Create a report", "Reporting", true, new string[] { "_Administrator" },
+					typeof(ReportDefinitionReader), PrivilegeKind.Allow), "WelmeRel.VehicleTracker.VehicleTrackerApplication");
+			}
+			RoleTag master = new List<RoleTag>(new RoleTagReader().GetByApplicationExcludingUsers(iAppID)).Find(r => r.Name == "_Master");
+			RoleTagWriter writer = new RoleTagWriter();
+			writer.LoadByID(master.ID);
+			writer.AddPrivilege(create);
+			writer.AddAccessRestriction(create, new ReportDefinitionReader().GetById(definition.ID));
+			writer.Update();
+
+			// The rule covers all VehicleTracker applications (the SiteAdmin application's special application tag).
+			Assert.True(SiteAdminUser.ApplicationID > 0);
+			string strArchive = Path.Combine(Path.GetTempPath(), "m13-archive-" + Guid.NewGuid().ToString("N"));
+			GatewayFixture.Scalar("INSERT INTO archiving_rule (kind, start_date, target_path, target_format, compressed) VALUES ('TrackData', '2000-01-01', ?, 'Csv', 0)", strArchive);
+			object oRule = GatewayFixture.Scalar("SELECT MAX(archiving_rule_id) FROM archiving_rule");
+			GatewayFixture.Scalar("INSERT INTO archiving_rule_application_tag (archiving_rule_id, tag_id) SELECT ?, MIN(tag_id) FROM tag WHERE bo_type = ? AND role_tag_kind = ?",
+				oRule, typeof(ApplicationTagWriter).FullName, (int)ApplicationTagKind.AllVehicleTracker);
+
+			RunCleanup(typeof(TrackDataCleanupProvider), iAppID);
+			string[] arrFiles = System.IO.Directory.GetFiles(Path.Combine(strArchive, "ReportDefinitions"), "ReportDefinition *.xml");
+			Assert.Single(arrFiles);
+			Assert.Contains(strName, File.ReadAllText(arrFiles[0]));
+			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM archiving_rule_export_state WHERE archiving_rule_id = ? AND item_id = ?", oRule, definition.ID)));
+			System.IO.Directory.Delete(strArchive, true);
+		}
+
+		/// <summary>
+		/// The provider's _Cleanup command for the application with a one-year period, as CleanupTask sends it (to the
+		/// command user's _BACKGROUND device), until it is delivered.
+		/// </summary>
+		private static void RunCleanup(Type providerType, int iApplicationID)
+		{
+			TypeCollection types = new TypeCollection();
+			types.LoadByBaseType(typeof(CleanupProvider));
+			LoadableType type = default(LoadableType);
+			foreach (LoadableType t in types)
+			{
+				type = t.TypeName == providerType.FullName ? t : type;
+			}
+			GateUser cmdUser = new GateUser();
+			cmdUser.LoadByUsername(User.CMD_USERNAME);
+			Device background = new Device();
+			background.LoadByNameAndOwner("_BACKGROUND", cmdUser);
+			object oLastItem = GatewayFixture.Scalar("SELECT COALESCE(MAX(cmd_queue_item_id), 0) FROM cmd_queue_item");
+			WelmeRelClientCmd client = new WelmeRelClientCmd("127.0.0.1", 30175);
+			client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+			client.CmdToServer(new CleanupCmdBuilder(new ROUTE("device", background.ID.ToString(), "tcp"), iApplicationID, type.ID, "m13", new PeriodHelper(1, 0, 0)));
+			client.Disconnect();
+			string strDoneSql = "SELECT COUNT(*) FROM cmd_queue_item WHERE gate_command_name = '_Cleanup' AND delivery_status = 2 AND cmd_queue_item_id > " + oLastItem;
+			for (int i = 0; i < 120 && Convert.ToInt64(GatewayFixture.Scalar(strDoneSql)) == 0; i++)
+			{
+				Thread.Sleep(500);
+			}
+			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar(strDoneSql)));
 		}
 
 		/// <summary>The device user's position at dtUtc, sent over the server's protocol.</summary>

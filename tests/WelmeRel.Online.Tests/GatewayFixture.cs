@@ -95,13 +95,17 @@ namespace WelmeRel.Online.Tests
 
 		public GateApplication Application { get; private set; }
 
-		public static object Scalar(string strSql)
+		public static object Scalar(string strSql, params object[] arrValues)
 		{
 			using (OdbcConnection conn = new OdbcConnection(ConfigurationManager.ConnectionStrings["ConnStr"].ConnectionString))
 			{
 				conn.Open();
 				using (OdbcCommand cmd = new OdbcCommand(strSql, conn))
 				{
+					foreach (object oValue in arrValues)
+					{
+						cmd.Parameters.AddWithValue("?", oValue);
+					}
 					return cmd.ExecuteScalar();
 				}
 			}

@@ -1,7 +1,11 @@
 using System.Collections.Generic;
+using Privitix.DAO;
 using Privitix.Directory.Security;
+using WelmeRel.Archiving.Archives;
 using WelmeRel.Archiving.Export;
 using WelmeRel.Archiving.Import;
+using WelmeRel.Archiving.Status;
+using WelmeRel.Archiving.Storages;
 
 namespace WelmeRel.Archiving.Factories
 {
@@ -21,6 +25,29 @@ namespace WelmeRel.Archiving.Factories
         /// IDs of the objects that the rule archives.
         /// </summary>
         protected abstract IEnumerable<int> GetObjectIDs(ArchivingRule rule);
+
+        /// <summary>
+        /// Exports the objects that the rule archives (of the first object type) into the
+        /// storage, each as the template archive of its template record (made where it has none).
+        /// </summary>
+        public void Export(ArchivingRule rule, IStorage storage, Progress progress)
+        {
+            List<IArchive> listArchives = new List<IArchive>();
+            using (Privitix.Templating.TemplateManager manager = new Privitix.Templating.TemplateManager())
+            {
+                foreach (int iID in GetObjectIDs(rule))
+                {
+                    if (manager.GetTemplateByObject(iID, ObjectTypes[0]) == null)
+                    {
+                        BOItem item = (BOItem)BOBase.CreateObject(ObjectTypes[0]);
+                        item.LoadByID(iID);
+                        item.UpdateTemplate();
+                    }
+                    listArchives.Add(new TemplateArchive(manager.GetTemplateByObject(iID, ObjectTypes[0])));
+                }
+            }
+            CreateExporter().Export(listArchives, null, storage, rule, progress);
+        }
 
         public override IArchiveExporter CreateExporter()
         {
