@@ -347,9 +347,23 @@ namespace WelmeRel.Reporting.v3.Provider
 		{
 		}
 
+		/// <summary>
+		/// The column and resolution types a new provider starts with: installed first, so that
+		/// Install stores them with their type IDs.
+		/// </summary>
 		public virtual List<Type> Dependencies
 		{
-			get { return new List<Type>(); }
+			get
+			{
+				List<Type> lst = new List<Type>();
+				foreach (Column column in DefaultColumns)
+				{
+					if (!lst.Contains(column.GetType()))
+						lst.Add(column.GetType());
+				}
+				lst.Add(DefaultResolution.GetType());
+				return lst;
+			}
 		}
 
 		/// <summary>

@@ -15,7 +15,7 @@ namespace WelmeRel.Reporting.v3.Provider
 		private readonly object m_lock = new object();
 		private readonly List<GateUserBag> m_lstUsers;
 		private readonly Dictionary<DateTime, int> m_diNextUser = new Dictionary<DateTime, int>();
-		private readonly Dictionary<DateTime, HashSet<string>> m_diCheckpoints = new Dictionary<DateTime, HashSet<string>>();
+		private readonly Dictionary<DateTime, Dictionary<string, int>> m_diCheckpoints = new Dictionary<DateTime, Dictionary<string, int>>();
 		private readonly Dictionary<DateTime, Dictionary<int, GateMessageReportDataProvider.TrackDataDirtyStatus>> m_diTrackStatus = new Dictionary<DateTime, Dictionary<int, GateMessageReportDataProvider.TrackDataDirtyStatus>>();
 		private readonly ThreadLocal<ExecutionPlan> m_plan = new ThreadLocal<ExecutionPlan>();
 		private readonly List<Exception> m_lstExceptions = new List<Exception>();
@@ -101,7 +101,7 @@ namespace WelmeRel.Reporting.v3.Provider
 
 		/// <summary>
 		/// Claims a checkpoint (state key) of the worker's current day; false when another worker
-		/// already has it.
+		/// already has it (the worker that claimed it may ask again).
 		/// </summary>
 		public bool RunCheckpoint(string strKey)
 		{
@@ -110,13 +110,17 @@ namespace WelmeRel.Reporting.v3.Provider
 				return true;
 			lock (m_lock)
 			{
-				HashSet<string> keys;
+				Dictionary<string, int> keys;
 				if (!m_diCheckpoints.TryGetValue(plan.Start, out keys))
 				{
-					keys = new HashSet<string>();
+					keys = new Dictionary<string, int>();
 					m_diCheckpoints[plan.Start] = keys;
 				}
-				return keys.Add(strKey);
+				int iWorker;
+				if (keys.TryGetValue(strKey, out iWorker))
+					return iWorker == Thread.CurrentThread.ManagedThreadId;
+				keys[strKey] = Thread.CurrentThread.ManagedThreadId;
+				return true;
 			}
 		}
 

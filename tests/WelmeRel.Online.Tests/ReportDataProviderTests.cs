@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Privitix.Geo;
+using Privitix.Nmea.Command;
+using WelmeRel.Client;
+using WelmeRel.Online.Directory;
+using WelmeRel.Online.Event;
+using WelmeRel.Online.Reporting;
+using WelmeRel.Reporting.v3;
+using WelmeRel.Reporting.v3.Job;
+using WelmeRel.Reporting.v3.Provider;
+using WelmeRel.Reporting.v3.Provider.Event;
+using Xunit;
+
+namespace WelmeRel.Online.Tests
+{
+	[Collection("Gateway")]
+	public class ReportDataProviderTests
+	{
+		public ReportDataProviderTests(GatewayFixture gateway)
+		{
+		}
+
+		/// <summary>
+		/// The event rule data provider (installed by the gateway's scan) collects a rule's events: a rule (ignition on) fires on
+		/// a message sent over TCP 30175; a report over the provider's query, viewed for today, has the
+		/// gateway process its data (_ReportDataProviderProcess); its resolution breaks at the event, so one stored row of the
+		/// rule and user ends there (a true break) and the next starts there.
+		/// </summary>
+		[Fact]
+		public void EventOfRuleIsCollectedIntoTheDataStore()
+		{
+			GateUser user = DeviceUser.User;
+			EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
+			rule.Name = "Ignition on";
+			rule.ApplicationID = DeviceUser.Application.ID;
+			DigitalMessageExpression ignition = new DigitalMessageExpression();
+			ignition.MessageFieldID = Convert.ToInt32(GatewayClient.Scalar("SELECT msg_field_id FROM msg_field f JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE f.name = ? AND n.name = ?", "Ignition", "WelmeRel"));
+			ignition.RelationalOperator = RelationalOperator.EQUAL;
+			ignition.CompareValue = true;
+			rule.Expressions.Add(ignition);
+			rule.Update();
+			GatewayClient.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(rule.ApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
+
+			// The ignition goes on a second after the user's reset point (ignition off).
+			DeviceUser.Reset();
+			WelmeRelClientCmd client = new WelmeRelClientCmd("127.0.0.1", 30175);
+			client.Connect("TRUST", DeviceUser.USERNAME, null, DeviceUser.Application.ID);
+			try
+			{
+				SendMessage message = new SendMessage(new TrackPoint(new Position(1.5, 1.5, 0), new Velocity(0, 270), new DateTime(DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond + TimeSpan.TicksPerSecond, DateTimeKind.Utc)), "WelmeRel");
+				message.AddMessageRecord("Ignition", true);
+				client.CmdToServer(message);
+			}
+			finally
+			{
+				client.Disconnect();
+			}
+			Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ? AND user_id = ?", rule.ID, user.ID));
+			DateTime dtEvent = Convert.ToDateTime(GatewayClient.Scalar("SELECT min_time_stamp FROM gate_event WHERE gate_event_expression_evaluator_id = ? AND user_id = ?", rule.ID, user.ID));
+
+			ReportDataProvider provider = new List<ReportDataProvider>(new ReportDataProviderReader().GetAll()).Find(p => p is EventRuleReportDataProvider);
+			ReportDefinitionWriter definition = new ReportDefinitionWriter { Name = "Rule events", QueryID = provider.QueryID, State = "saved", ScopeID = Guid.NewGuid().ToString() };
+			definition.TableDefinition = TableDefinition.CreateFromQuery(definition.Query);
+			definition.Update();
+			ReportWriter report = new ReportWriter { Name = "Rule events", ReportDefinitionID = definition.ID, ApplicationID = DeviceUser.Application.ID };
+			ParameterValues parameters = new ParameterValues();
+			parameters.AddParameter("Period", new DailyReportParameter(TimeSpan.Zero, new TimeSpan(0, 23, 59, 59, 999)));
+			report.Parameters = parameters;
+			report.Update();
+			JobHandle job = new ReportReader().GetById(report.ID).View(Report.ClientContext.UI, new JobOptions { DoSend = SendReport.DoNotSend });
+
+			string strSql = "SELECT COUNT(*) FROM reportv3_data_store WHERE report_data_provider_id = ? AND " + provider.Columns.GetColumn("EventRuleID").ReportDataStoreSlot.ColumnName + " = ? AND " +
+				provider.Columns.GetColumn("UserID").ReportDataStoreSlot.ColumnName + " = ? AND " + provider.Columns.GetColumn("RuleName").ReportDataStoreSlot.ColumnName + " = ? AND (data_time_stamp_end = ? AND true_break = 1 OR data_time_stamp_start = ?)";
+			for (int i = 0; i < 120 && !JobHandle.Get(job.ID).IsDataReady(); i++)
+			{
+				Thread.Sleep(250);
+			}
+			Assert.True(JobHandle.Get(job.ID).IsDataReady());
+			Assert.Equal(2L, GatewayClient.Count(strSql, provider.ID, rule.ID, user.ID, "Ignition on", dtEvent, dtEvent));
+		}
+	}
+}
