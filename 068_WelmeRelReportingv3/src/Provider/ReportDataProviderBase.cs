@@ -518,7 +518,8 @@ namespace WelmeRel.Reporting.v3.Provider
 		}
 
 		/// <summary>
-		/// True when a resolution breaks on the current message; current is the first that did.
+		/// True when a resolution breaks on the current message; current is the first that did. A
+		/// resolution that includes values when breaking has the columns take the message first.
 		/// </summary>
 		protected bool EvaluateResolutions(ReportDataProviderContext context, out Resolution current)
 		{
@@ -528,6 +529,8 @@ namespace WelmeRel.Reporting.v3.Provider
 				if (resolution.Break(context, ResolveDataField))
 				{
 					current = resolution;
+					if (resolution.IncludeValuesWhenBreaking)
+						EvaluateColumns(context);
 					return true;
 				}
 			}
