@@ -347,9 +347,23 @@ namespace WelmeRel.Reporting.v3.Provider
 		{
 		}
 
+		/// <summary>
+		/// The column and resolution types a new provider starts with: installed first, so that
+		/// Install stores them with their type IDs.
+		/// </summary>
 		public virtual List<Type> Dependencies
 		{
-			get { return new List<Type>(); }
+			get
+			{
+				List<Type> lst = new List<Type>();
+				foreach (Column column in DefaultColumns)
+				{
+					if (!lst.Contains(column.GetType()))
+						lst.Add(column.GetType());
+				}
+				lst.Add(DefaultResolution.GetType());
+				return lst;
+			}
 		}
 
 		/// <summary>
@@ -504,7 +518,8 @@ namespace WelmeRel.Reporting.v3.Provider
 		}
 
 		/// <summary>
-		/// True when a resolution breaks on the current message; current is the first that did.
+		/// True when a resolution breaks on the current message; current is the first that did. A
+		/// resolution that includes values when breaking has the columns take the message first.
 		/// </summary>
 		protected bool EvaluateResolutions(ReportDataProviderContext context, out Resolution current)
 		{
@@ -514,6 +529,8 @@ namespace WelmeRel.Reporting.v3.Provider
 				if (resolution.Break(context, ResolveDataField))
 				{
 					current = resolution;
+					if (resolution.IncludeValuesWhenBreaking)
+						EvaluateColumns(context);
 					return true;
 				}
 			}
