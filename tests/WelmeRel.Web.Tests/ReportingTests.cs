@@ -139,7 +139,7 @@ namespace WelmeRel.Web.Tests
 		{
 			SendTrip();
 			SiteClient client = OpenReport();
-			Match distance = Regex.Match(RenderV3(client, "HTML").Html, "<th[^>]*>Distance</th></tr><tr class=\"i\"><td>([0-9.]+)</td>");
+			Match distance = Regex.Match(RenderV3(client, "HTML").Html, "<th[^>]*>Distance</th></tr><tr class=\"i\">(?:<td>[^<]*</td>)*<td>([0-9.]+)</td></tr>");
 			Assert.True(distance.Success, client.Html);
 			Assert.Equal(2.2, double.Parse(distance.Groups[1].Value, CultureInfo.InvariantCulture) / 1000, 1);
 

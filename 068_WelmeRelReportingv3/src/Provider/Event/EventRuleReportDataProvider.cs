@@ -573,7 +573,7 @@ namespace WelmeRel.Reporting.v3.Provider.Event
 			{
 				// Marks every rule of the application dirty for the changed time range of this
 				// user's track.
-				SetState(iApplicationID, new string[] { trackDirtyArgument.UserID + "_" + evaluator.ID }, trackDirtyArgument.From, trackDirtyArgument.To);
+				SetState(iApplicationID, new string[] { evaluator.ID + "_" + trackDirtyArgument.UserID }, trackDirtyArgument.From, trackDirtyArgument.To);
 			}
 		}
 
