@@ -161,6 +161,74 @@ namespace WelmeRel.Web.Tests
 			}
 		}
 
+		/// <summary>
+		/// A SiteAdmin administrator defines a report in Reporting/Manage Reports (071's ReportDefinitionControl): the
+		/// list's New, the empty template, a query written in the query editor, the definition's name, saved; the list
+		/// shows it, stored as saved over that query.
+		/// </summary>
+		[Fact]
+		public void AdministratorDefinesAReportInManageReports()
+		{
+			SiteClient client = OpenManageReports();
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$QueryEditorButton"), "Query" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$TextBoxName"), "OneRow" },
+				{ SiteAdminUser.Field(client, "$TextBoxMySQL"), "SELECT * FROM Users" }, { SiteAdminUser.Field(client, "$ReportQuery$ButtonSave"), "Save" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$ButtonBack"), "Back" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$SetupReportDefinition$TextBoxName"), "Defined on the page" },
+				{ SiteAdminUser.Field(client, "$ButtonSaveReportDefinition"), "Save" } });
+
+			Assert.Contains(">Defined on the page<", client.Html);
+			Assert.Equal("saved", SiteFixture.Scalar("SELECT d.state FROM reportv3_report_definition d JOIN reportv3_query q ON q.report_query_id = d.query_id " +
+				"WHERE d.name = 'Defined on the page' AND q.name = 'OneRow' ORDER BY d.report_definition_id DESC LIMIT 1"));
+		}
+
+		/// <summary>
+		/// A definition with a report removed through the list's Remove: the service's RemoveReportDefinitionCmdExe
+		/// removes the report, and 070's ReportWriterHandler logs it as the administrator's user action.
+		/// </summary>
+		[Fact]
+		public void RemovedDefinitionsReportIsLoggedAsAUserAction()
+		{
+			// Over the position data provider's query (that DefineReport makes): the service reads only the reports of a definition with a query.
+			int iQueryID = new ReportDefinitionReader().GetById(int.Parse(Regex.Match(DefineReport(), "DefID\":(\\d+)").Groups[1].Value)).Query.ID;
+			ReportDefinitionWriter definition = new ReportDefinitionWriter { Name = "To be removed", QueryID = iQueryID, State = "saved", ScopeID = Guid.NewGuid().ToString(), TableDefinition = TableDefinition.CreateEmpty() };
+			definition.Update();
+			ReportWriter report = new ReportWriter { Name = "Removed with its definition", ReportDefinitionID = definition.ID, ApplicationID = SiteUser.Application.ID,
+				RendererID = new List<ReportRenderer>(new ReportRendererReader().GetAll()).Find(r => r.Name == "PDF").ID };
+			report.Update();
+
+			SiteClient client = OpenManageReports();
+			Match remove = Regex.Match(client.Html, ">To be removed<.*?__doPostBack\\(&#39;([^&]*LinkButtonRemoveReportDefinition)&#39;", RegexOptions.Singleline);
+			Assert.True(remove.Success, client.Html);
+			client.PostBack(new Dictionary<string, string> { { "__EVENTTARGET", remove.Groups[1].Value }, { "__EVENTARGUMENT", "" } });
+			Assert.DoesNotContain(">To be removed<", client.Html);
+
+			string strSql = "SELECT COUNT(*) FROM user_action a JOIN users u ON u.user_id = a.user_id WHERE u.username = ? AND a.category = 'Reports' AND a.message = ?";
+			string strMessage = "Removed report 'Removed with its definition' (" + report.ID + ").";
+			for (int i = 0; i < 40 && Convert.ToInt64(SiteFixture.Scalar(strSql, SiteAdminUser.USERNAME, strMessage)) == 0; i++)
+			{
+				Thread.Sleep(250);
+			}
+			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar(strSql, SiteAdminUser.USERNAME, strMessage)));
+			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM reportv3_report WHERE report_id = ?", report.ID)));
+		}
+
+		/// <summary>The SiteAdmin administrator on Reporting/Manage Reports, its list of report definitions.</summary>
+		private SiteClient OpenManageReports()
+		{
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			List<string> lstTabs = new List<string>();
+			foreach (Match tab in Regex.Matches(client.Html, "id=\"DataListTabs_[^\"]*LinkButtonTab[^>]*>([^<]*)<"))
+			{
+				lstTabs.Add(tab.Groups[1].Value);
+			}
+			client.Get("SiteAdmin/SiteAdmin.aspx?page=" + lstTabs.IndexOf("Reporting") + ":0");
+			Assert.Contains("$ButtonNewReportDefinition", client.Html);
+			return client;
+		}
+
 		/// <summary>The administrator (with an e-mail address, where the page sends the viewed report) on Render.aspx
 		/// with the v3 report defined.</summary>
 		private SiteClient OpenReport()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Privitix.DAO;
 using Privitix.Message;
 using Privitix.Nmea;
 using Privitix.Reflection;
@@ -34,17 +35,28 @@ namespace WelmeRel.Reporting.v3.Command
 
 		public override void Commit()
 		{
-			foreach (Report report in new List<Report>(new ReportReader().GetByReportDefinition(m_iReportDefinitionID)))
-			{
-				ReportWriter.CancelScheduling(report.ID);
-				ReportWriter writer = new ReportWriter();
-				writer.LoadByID(report.ID);
-				writer.Remove();
-				writer.Update();
-			}
-
 			ReportDefinitionWriter definition = new ReportDefinitionWriter();
 			definition.LoadByID(m_iReportDefinitionID);
+			using (AutoTransaction transaction = new AutoTransaction())
+			{
+				// The list has marked the definition deleted, and the readers skip deleted definitions: it reads as
+				// live again while its reports are removed, since a report's removal (the user action's copy of the
+				// report, ReportWriter.ExportObjectDataXML) looks its definition up.
+				definition.Deleted = false;
+				definition.Update();
+				foreach (Report report in new List<Report>(new ReportReader().GetByReportDefinition(m_iReportDefinitionID)))
+				{
+					ReportWriter.CancelScheduling(report.ID);
+					ReportWriter writer = new ReportWriter();
+					writer.LoadByID(report.ID);
+					writer.Remove();
+					writer.Update();
+				}
+				definition.Deleted = true;
+				definition.Update();
+				transaction.Commit();
+			}
+
 			definition.ClearRevisions(m_iReportDefinitionID);
 			if (!string.IsNullOrEmpty(definition.ScopeID))
 				new QueryWriter().DeleteScope(definition.ScopeID);

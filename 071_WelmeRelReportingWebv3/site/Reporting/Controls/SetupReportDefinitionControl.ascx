@@ -4,7 +4,7 @@
 <asp:Label ID="ErrorLabel" runat="server" />
 <asp:Panel ID="PanelTypedParameterHelp" runat="server"></asp:Panel>
 <asp:TextBox ID="TextBoxName" runat="server" />
-<asp:RequiredFieldValidator ID="NameRequiredValidator" runat="server" />
+<asp:RequiredFieldValidator ID="NameRequiredValidator" runat="server" ControlToValidate="TextBoxName" />
 <asp:TextBox ID="TextBoxDescription" runat="server" />
 <asp:PlaceHolder ID="PlaceHolderTableEditor" runat="server"></asp:PlaceHolder>
 <uc:ReportLayoutControl ID="ReportLayout" runat="server" />
