@@ -548,7 +548,14 @@ namespace WelmeRel.SiteAdmin.WebUI
 			if (m_SelectContentControl != null)
 			{
 				// The placeholder holds only one content control at a time, which SaveViewState
-				// relies on when it records the IDs.
+				// relies on when it records the IDs. Mono keeps control state by registration order:
+				// the content it drops keeps none, and the new content takes none of the posted
+				// state, else either's entries would be handed to the other's controls.
+				foreach (Control oldContent in PlaceHolderContent.Controls)
+				{
+					m_UnregisterControlState(oldContent);
+				}
+				ClearChildControlState();
 				PlaceHolderContent.Controls.Clear();
 				PlaceHolderContent.Controls.Add(m_SelectContentControl);
 
@@ -583,6 +590,15 @@ namespace WelmeRel.SiteAdmin.WebUI
 					m_nlog.ErrorException(ex.GetType().ToString(), ex);
 					m_nlog.Error("Could not load script plugins. Message: {0}", ex.Message);
 				}
+			}
+		}
+
+		private void m_UnregisterControlState(Control control)
+		{
+			Page.UnregisterRequiresControlState(control);
+			foreach (Control child in control.Controls)
+			{
+				m_UnregisterControlState(child);
 			}
 		}
 

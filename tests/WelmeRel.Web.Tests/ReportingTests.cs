@@ -219,12 +219,7 @@ namespace WelmeRel.Web.Tests
 		private SiteClient OpenManageReports()
 		{
 			SiteClient client = SiteAdminUser.LogIn(m_site);
-			List<string> lstTabs = new List<string>();
-			foreach (Match tab in Regex.Matches(client.Html, "id=\"DataListTabs_[^\"]*LinkButtonTab[^>]*>([^<]*)<"))
-			{
-				lstTabs.Add(tab.Groups[1].Value);
-			}
-			client.Get("SiteAdmin/SiteAdmin.aspx?page=" + lstTabs.IndexOf("Reporting") + ":0");
+			SiteAdminUser.Click(client, "Reporting");
 			Assert.Contains("$ButtonNewReportDefinition", client.Html);
 			return client;
 		}
