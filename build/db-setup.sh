@@ -7,7 +7,7 @@ db=${1:-welmerel}
 if ! mysqladmin -uroot ping >/dev/null 2>&1; then
   SUDO=; [ "$(id -u)" = 0 ] || SUDO=sudo
   $SUDO mkdir -p /run/mysqld && $SUDO chown mysql:mysql /run/mysqld 2>/dev/null || true
-  ($SUDO mysqld_safe --bind-address=127.0.0.1 >/dev/null 2>&1 &)
+  ($SUDO mysqld_safe --bind-address=127.0.0.1 --lower-case-table-names=1 >/dev/null 2>&1 &)
   for i in $(seq 1 60); do mysqladmin -uroot ping >/dev/null 2>&1 && break; sleep 1; done
 fi
 mysql -uroot <<SQL

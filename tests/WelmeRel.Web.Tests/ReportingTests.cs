@@ -219,6 +219,9 @@ namespace WelmeRel.Web.Tests
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$QueryEditorButton"), "Query" } });
+			// The editor lists the stored queries with their columns, the data providers' among them.
+			Assert.Matches("LinkButtonQuery[^>]*>GateMessageReportDataProvider<", client.Html);
+			Assert.DoesNotContain("SCHEMA failed", client.Html);
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$TextBoxName"), "OneRow" },
 				{ SiteAdminUser.Field(client, "$TextBoxMySQL"), "SELECT * FROM Users" }, { SiteAdminUser.Field(client, "$ReportQuery$ButtonSave"), "Save" } });
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$ButtonBack"), "Back" } });

@@ -7,14 +7,26 @@
 <asp:Button ID="ButtonProcessYes" runat="server" OnClick="ButtonProcessYes_Clicked" />
 <asp:DropDownList ID="DropDownListProcessApplications" runat="server" />
 <asp:DropDownList ID="DropDownListProcessDate" runat="server" />
-<asp:Repeater ID="RepeaterUserQueries" runat="server" />
-<asp:Repeater ID="RepeaterProviderQueries" runat="server" />
-<asp:Repeater ID="RepeaterSpeedQueries" runat="server" />
-<asp:Repeater ID="RepeaterQueries" runat="server" />
+<asp:Repeater ID="RepeaterUserQueries" runat="server" OnItemDataBound="RepeaterQuery_DataItemBound"><ItemTemplate>
+<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# Eval("Name") %>' />
+<div id="cols" runat="server"><asp:Repeater ID="RepeaterQueryColumns" runat="server"><ItemTemplate><%# Eval("ColumnName") %> </ItemTemplate></asp:Repeater></div>
+</ItemTemplate></asp:Repeater>
+<asp:Repeater ID="RepeaterProviderQueries" runat="server" OnItemDataBound="RepeaterQuery_DataItemBound"><ItemTemplate>
+<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# Eval("Name") %>' />
+<div id="cols" runat="server"><asp:Repeater ID="RepeaterQueryColumns" runat="server"><ItemTemplate><%# Eval("ColumnName") %> </ItemTemplate></asp:Repeater></div>
+</ItemTemplate></asp:Repeater>
+<asp:Repeater ID="RepeaterSpeedQueries" runat="server" OnItemDataBound="RepeaterQuery_DataItemBound"><ItemTemplate>
+<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# Eval("Name") %>' />
+<div id="cols" runat="server"><asp:Repeater ID="RepeaterQueryColumns" runat="server"><ItemTemplate><%# Eval("ColumnName") %> </ItemTemplate></asp:Repeater></div>
+</ItemTemplate></asp:Repeater>
+<asp:Repeater ID="RepeaterQueries" runat="server" OnItemDataBound="RepeaterQuery_DataItemBound"><ItemTemplate>
+<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# Eval("Name") %>' />
+<div id="cols" runat="server"><asp:Repeater ID="RepeaterQueryColumns" runat="server"><ItemTemplate><%# Eval("ColumnName") %> </ItemTemplate></asp:Repeater></div>
+</ItemTemplate></asp:Repeater>
 <asp:TextBox ID="TextBoxName" runat="server" />
 <asp:RadioButtonList ID="RadioButtonListSqlDialects" runat="server" OnSelectedIndexChanged="RadioButtonListSqlDialects_SelectedIndexChanged" />
-<asp:TextBox ID="TextBoxMySQL" runat="server" />
-<asp:TextBox ID="TextBoxTSQL" runat="server" />
+<asp:TextBox ID="TextBoxMySQL" runat="server" TextMode="MultiLine" />
+<asp:TextBox ID="TextBoxTSQL" runat="server" TextMode="MultiLine" />
 <asp:Button ID="ButtonExecute" runat="server" OnClick="ButtonExecute_Clicked" />
 <asp:Button ID="ButtonSave" runat="server" OnClick="ButtonSave_Clicked" />
 <asp:Button ID="ButtonDeleteQuery" runat="server" OnClick="ButtonDeleteQuery_Clicked" />
