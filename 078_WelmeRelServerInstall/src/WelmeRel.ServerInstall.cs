@@ -1095,10 +1095,10 @@ namespace WelmeRel.ServerInstall
                             {
                                 if (e.Status == FileOperationStatus.Error)
                                 {
-                                    switch (MessageBox.Show(
+                                    switch ((DialogResult)installPage.Invoke(new Func<DialogResult>(() => MessageBox.Show(
                                         e.Message,
                                         "Error",
-                                        MessageBoxButtons.AbortRetryIgnore))
+                                        MessageBoxButtons.AbortRetryIgnore))))
                                     {
                                         case DialogResult.Abort:
                                             e.Cancel = true;
@@ -1118,8 +1118,7 @@ namespace WelmeRel.ServerInstall
                                     // Copied files are unblocked so files that carry a download
                                     // block can still be loaded after they are copied.
                                     Privitix.IO.FS.UnblockFile(e.Dst);
-                                    installPage.LabelFileName = e.Dst;
-                                    installPage.ProgressbarCopyPerformStep();
+                                    installPage.Invoke((MethodInvoker)delegate { installPage.LabelFileName = e.Dst; installPage.ProgressbarCopyPerformStep(); });
                                 }
                             });
 
@@ -1128,11 +1127,11 @@ namespace WelmeRel.ServerInstall
                         {
                             if (e.Service == PrivitixServices.PrivitixMonitor)
                             {
-                                installPage.CurrentInstallingMonitorService = true;
+                                installPage.Invoke((MethodInvoker)delegate { installPage.CurrentInstallingMonitorService = true; });
                             }
                             else
                             {
-                                installPage.CurrentInstallingNMEAService = true;
+                                installPage.Invoke((MethodInvoker)delegate { installPage.CurrentInstallingNMEAService = true; });
                             }
                         });
                         m_ISInstaller.ServiceInstalled += new ServiceInstallerEventHandler(
@@ -1140,27 +1139,24 @@ namespace WelmeRel.ServerInstall
                             {
                                 if (e.Service == PrivitixServices.PrivitixMonitor)
                                 {
-                                    installPage.CheckInstallingMonitorService = e.ExitStatus;
-                                    installPage.CurrentInstallingMonitorService = false;
+                                    installPage.Invoke((MethodInvoker)delegate { installPage.CheckInstallingMonitorService = e.ExitStatus; installPage.CurrentInstallingMonitorService = false; });
                                 }
                                 else
                                 {
-                                    installPage.CheckInstallingNMEAService = e.ExitStatus;
-                                    installPage.CurrentInstallingNMEAService = false;
+                                    installPage.Invoke((MethodInvoker)delegate { installPage.CheckInstallingNMEAService = e.ExitStatus; installPage.CurrentInstallingNMEAService = false; });
                                 }
                             });
 
                         m_ISInstaller.ServiceStarting += new ServiceInstallerEventHandler(
                         delegate(object sender2, ServiceInstalingEventArgs e)
                         {
-                            installPage.CurrentStartingServices = true;
+                            installPage.Invoke((MethodInvoker)delegate { installPage.CurrentStartingServices = true; });
                         });
 
                         m_ISInstaller.ServiceStarted += new ServiceInstallerEventHandler(
                             delegate(object sender2, ServiceInstalingEventArgs e)
                             {
-                                installPage.CheckStartingServices = e.ExitStatus;
-                                installPage.CurrentStartingServices = false;
+                                installPage.Invoke((MethodInvoker)delegate { installPage.CheckStartingServices = e.ExitStatus; installPage.CurrentStartingServices = false; });
                             });
                         
                         string strIISDir = System.IO.Path.Combine(m_strInstallTarget, "IIS");
@@ -1216,7 +1212,7 @@ namespace WelmeRel.ServerInstall
 
                             if (this.WizardMode == WizardMode.Upgrade && InstalledPrivitixAppInfo != null)
                             {
-                                installPage.LabelFileName = "Preparing upgrade...";
+                                installPage.Invoke((MethodInvoker)delegate { installPage.LabelFileName = "Preparing upgrade..."; });
 
                                 if (InstalledPrivitixAppInfo.Value.Version >= new Version("1.1.0.079"))
                                 {
@@ -1290,7 +1286,7 @@ namespace WelmeRel.ServerInstall
                                     string strTempDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString());
                                     try
                                     {
-                                        installPage.CurrentCopyResources = true;
+                                        installPage.Invoke((MethodInvoker)delegate { installPage.CurrentCopyResources = true; });
                                         System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(
                                             System.IO.Path.Combine(InstalledPrivitixAppInfo.Value.InstallPath, @"IIS\Resources"));
                                         if (di.Exists)
@@ -1301,8 +1297,7 @@ namespace WelmeRel.ServerInstall
                                     catch (Exception e5)
                                     {
                                         m_logger.ErrorException("Error copying languages to temp", e5);
-                                        installPage.CheckCopyResources = false;
-                                        installPage.CurrentCopyResources = false;
+                                        installPage.Invoke((MethodInvoker)delegate { installPage.CheckCopyResources = false; installPage.CurrentCopyResources = false; });
                                     }
                                     try
                                     {
@@ -1333,13 +1328,12 @@ namespace WelmeRel.ServerInstall
                                         // The delete is inside the try block, so a missing temp
                                         // folder (no old Resources) is logged as a copy error.
                                         di.Delete(true);
-                                        installPage.CheckCopyResources = true;
+                                        installPage.Invoke((MethodInvoker)delegate { installPage.CheckCopyResources = true; });
                                     }
                                     catch (Exception e5)
                                     {
                                         m_logger.ErrorException("Error copying languages", e5);
-                                        installPage.CheckCopyResources = false;
-                                        installPage.CurrentCopyResources = false;
+                                        installPage.Invoke((MethodInvoker)delegate { installPage.CheckCopyResources = false; installPage.CurrentCopyResources = false; });
                                     }
                                 }
                                 //Old Installation. Before v1.1.0.079 installer is not full compatible. It cann't remove VDirs and can't automaticaly call appwiz.cpl from ISInstaller.
@@ -1369,8 +1363,7 @@ namespace WelmeRel.ServerInstall
                             {
                                 if (!bRollbackCopy)
                                 {
-                                    installPage.CheckCopyResources = true;
-                                    installPage.CurrentCopyResources = false;
+                                    installPage.Invoke((MethodInvoker)delegate { installPage.CheckCopyResources = true; installPage.CurrentCopyResources = false; });
                                     m_ISInstaller.CopyDirectory(System.IO.Path.Combine(strProductDirectory, "IIS"), strIISDir);
                                 }
 
@@ -1392,7 +1385,7 @@ namespace WelmeRel.ServerInstall
                             catch (Exception e1)
                             {
                                 m_logger.ErrorException("InstallPage: Copying Files", e1);
-                                MessageBox.Show("Aborting installation due to following error:\n" + e1.Message, "Error");
+                                installPage.Invoke((MethodInvoker)delegate { MessageBox.Show("Aborting installation due to following error:\n" + e1.Message, "Error"); });
                                 bRollbackCopy = true;
                             }
                             // Copy uninstaller
@@ -1420,7 +1413,7 @@ namespace WelmeRel.ServerInstall
                             catch (Exception e1)
                             {
                                 m_logger.ErrorException("InstallPage: Copying Files", e1);
-                                MessageBox.Show("Aborting installation due to following error:\n" + e1.Message, "Error");
+                                installPage.Invoke((MethodInvoker)delegate { MessageBox.Show("Aborting installation due to following error:\n" + e1.Message, "Error"); });
                                 bRollbackCopy = true;
                             }
 
@@ -1429,7 +1422,7 @@ namespace WelmeRel.ServerInstall
                             {
                                 m_logger.Info("Rollback in file copy");
 
-                                installPage.ProgressbarCopyReverse = true;
+                                installPage.Invoke((MethodInvoker)delegate { installPage.ProgressbarCopyReverse = true; });
                                 try
                                 {
                                     m_logger.Info("Cleaning up copied files");
@@ -1441,20 +1434,19 @@ namespace WelmeRel.ServerInstall
 
                                 m_logger.Info("Exiting");
 
-                                // The wizard is closed from the worker thread with a Cancel result
+                                // The wizard is closed, on its own thread, with a Cancel result
                                 // once the copy has been rolled back.
-                                installPage.GetWizard().DialogResult = System.Windows.Forms.DialogResult.Cancel;
-                                installPage.GetWizard().Close();
+                                installPage.Invoke((MethodInvoker)delegate { installPage.GetWizard().DialogResult = System.Windows.Forms.DialogResult.Cancel; installPage.GetWizard().Close(); });
                             }
                             else
                             {
                                 // create VirtualDir
                                 try
                                 {
-                                    installPage.CurrentConfigIIS = true;
+                                    installPage.Invoke((MethodInvoker)delegate { installPage.CurrentConfigIIS = true; });
                                     m_logger.Info("Creating virtual directories");
 
-                                    Privitix.Diagnostics.IISInfo.WebSite? ws = pathSetupPage.GetSelectedWebSite();
+                                    Privitix.Diagnostics.IISInfo.WebSite? ws = (Privitix.Diagnostics.IISInfo.WebSite?)installPage.Invoke(new Func<Privitix.Diagnostics.IISInfo.WebSite?>(pathSetupPage.GetSelectedWebSite));
 
                                     if (ws != null)
                                     {
@@ -1524,7 +1516,7 @@ namespace WelmeRel.ServerInstall
                                         // Port 80 is the default. Only IIS Express asks for
                                         // another port, and only when 80 is not open.
                                         int applicationPort = 80;
-                                        if (m_bUseIISExpress)
+                                        if (m_bUseIISExpress) installPage.Invoke((MethodInvoker)delegate
                                         {
                                                 // check if port is free for IIS Express binding
                                             if (!Privitix.Diagnostics.Net.IsPortOpen(applicationPort))
@@ -1550,7 +1542,7 @@ namespace WelmeRel.ServerInstall
                                                     }
                                                 }
                                             }
-                                        }
+                                        });
 
                                         // The IIS Express host config is written on every install,
                                         // native IIS or not, with the same split path, port and
@@ -1578,11 +1570,10 @@ namespace WelmeRel.ServerInstall
                                 catch (Exception e1)
                                 {
                                     m_logger.ErrorException("InstallStep: Creating VDirs", e1);
-                                    installPage.ShowErrorDialog(e1.Message);
+                                    installPage.Invoke((MethodInvoker)delegate { installPage.ShowErrorDialog(e1.Message); });
                                 }
 
-                                installPage.CurrentConfigIIS = false;
-                                installPage.CheckConfigIIS = true;
+                                installPage.Invoke((MethodInvoker)delegate { installPage.CurrentConfigIIS = false; installPage.CheckConfigIIS = true; });
 
                                 
 
@@ -1606,7 +1597,7 @@ namespace WelmeRel.ServerInstall
                                 catch (Exception e1)
                                 {
                                     m_logger.ErrorException("InstallStep: Installing Services", e1); 
-                                    installPage.ShowErrorDialog(e1.Message);
+                                    installPage.Invoke((MethodInvoker)delegate { installPage.ShowErrorDialog(e1.Message); });
                                 }
 
                                 try
@@ -1624,7 +1615,7 @@ namespace WelmeRel.ServerInstall
                                     if (!(e1.InnerException != null &&
                                         !string.IsNullOrEmpty(e1.InnerException.Message)) ||
                                         e1.InnerException.Message.Contains("."))
-                                        installPage.ShowErrorDialog(e1.Message);
+                                        installPage.Invoke((MethodInvoker)delegate { installPage.ShowErrorDialog(e1.Message); });
                                 }
 
                                 if (m_bUseIISExpress)
@@ -1637,16 +1628,19 @@ namespace WelmeRel.ServerInstall
                                     catch (Exception e1)
                                     {
                                         m_logger.ErrorException("InstallStep: Starting IIS Express Service", e1);
-                                        installPage.ShowErrorDialog(e1.Message);
+                                        installPage.Invoke((MethodInvoker)delegate { installPage.ShowErrorDialog(e1.Message); });
                                     }
                                 }
 
                                 // Back and Next are re-enabled only at the end of the worker, so
                                 // the page cannot be left while work is in progress.
-                                installPage.GetWizard().EnableButton(WizardButtons.Next, true);
-                                installPage.GetWizard().EnableButton(WizardButtons.Back, true);
-                                installPage.StepDone = true;
-                                installPage.LabelDoneVisibility = true;
+                                installPage.Invoke((MethodInvoker)delegate
+                                {
+                                    installPage.GetWizard().EnableButton(WizardButtons.Next, true);
+                                    installPage.GetWizard().EnableButton(WizardButtons.Back, true);
+                                    installPage.StepDone = true;
+                                    installPage.LabelDoneVisibility = true;
+                                });
                             }
                         })).Start();
 
@@ -1672,7 +1666,7 @@ namespace WelmeRel.ServerInstall
                     m_ISInstaller.FileDeleted += new FileOperationEventHandler(
                         delegate(object sender2, FileOperationEventArgs e)
                         {
-                            installPage.ProgressbarCopyPerformStep();
+                            installPage.Invoke((MethodInvoker)delegate { installPage.ProgressbarCopyPerformStep(); });
                         });
 
                     m_ISInstaller.ServiceUninstalled += new ServiceInstallerEventHandler(
@@ -1680,11 +1674,11 @@ namespace WelmeRel.ServerInstall
                         {
                             if (e.Service == PrivitixServices.PrivitixMonitor)
                             {
-                                installPage.CheckInstallingMonitorService = false;
+                                installPage.Invoke((MethodInvoker)delegate { installPage.CheckInstallingMonitorService = false; });
                             }
                             else
                             {
-                                installPage.CheckInstallingNMEAService = false;
+                                installPage.Invoke((MethodInvoker)delegate { installPage.CheckInstallingNMEAService = false; });
                             }
                         });
 
@@ -1695,7 +1689,7 @@ namespace WelmeRel.ServerInstall
                     new System.Threading.Thread(new System.Threading.ThreadStart(
                         () =>
                         {
-                            installPage.CheckStartingServices = false;
+                            installPage.Invoke((MethodInvoker)delegate { installPage.CheckStartingServices = false; });
 
                             try
                             {
@@ -1744,7 +1738,7 @@ namespace WelmeRel.ServerInstall
                                 m_logger.ErrorException("InstallStep: Back Click; Removing VDirs", ex);
                             }
 
-                            installPage.CheckConfigIIS = false;
+                            installPage.Invoke((MethodInvoker)delegate { installPage.CheckConfigIIS = false; });
 
                             try
                             {
@@ -1757,7 +1751,7 @@ namespace WelmeRel.ServerInstall
                             
                             // The move to the previous page happens only after the undo has
                             // finished.
-                            installPage.GetWizard().m_SetActivePage(installPage.GetWizard().ActivePageIndex - 1);
+                            installPage.Invoke((MethodInvoker)delegate { installPage.GetWizard().m_SetActivePage(installPage.GetWizard().ActivePageIndex - 1); });
 
                             System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = true;
                         })
