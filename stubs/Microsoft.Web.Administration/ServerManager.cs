@@ -2,7 +2,8 @@
 // it). Written for this project from its callers (023 Privitix.Sys.IIS7, 104 FrameworkActivatorCmd): only the
 // members they use. Like the real ServerManager it reads and writes the IIS configuration file
 // %windir%\system32\inetsrv\config\applicationHost.config (sites, applications, virtual directories, bindings,
-// application pools) and a site's web.config (GetWebConfiguration); CommitChanges saves them. It has no IIS
+// application pools) and a site's web.config (GetWebConfiguration); CommitChanges saves them, applicationHost.config
+// as IIS does only when this ServerManager changed it (so it keeps what another committed meanwhile). It has no IIS
 // runtime to talk to: Site.Start/Stop set the site's serverAutoStart flag in the file. Where the file does not
 // exist (no IIS, e.g. under Mono on Linux) the first access throws FileNotFoundException.
 using System;
@@ -31,6 +32,7 @@ namespace Microsoft.Web.Administration
 	{
 		private readonly string m_strApplicationHostConfigPath;
 		private XmlDocument m_docApplicationHost;
+		private bool m_bApplicationHostChanged;
 		private readonly Dictionary<string, XmlDocument> m_dicWebConfigs = new Dictionary<string, XmlDocument>(StringComparer.InvariantCultureIgnoreCase);
 
 		public ServerManager()
@@ -70,6 +72,10 @@ namespace Microsoft.Web.Administration
 					XmlDocument doc = new XmlDocument();
 					doc.PreserveWhitespace = true;
 					doc.Load(m_strApplicationHostConfigPath);
+					XmlNodeChangedEventHandler changed = delegate { m_bApplicationHostChanged = true; };
+					doc.NodeInserted += changed;
+					doc.NodeRemoved += changed;
+					doc.NodeChanged += changed;
 					m_docApplicationHost = doc;
 				}
 				return m_docApplicationHost;
@@ -117,12 +123,13 @@ namespace Microsoft.Web.Administration
 		}
 
 		/// <summary>
-		/// Saves applicationHost.config and every web.config opened through GetWebConfiguration.
+		/// Saves applicationHost.config when it was changed and every web.config opened through GetWebConfiguration.
 		/// </summary>
 		public void CommitChanges()
 		{
-			if (m_docApplicationHost != null)
+			if (m_docApplicationHost != null && m_bApplicationHostChanged)
 				m_docApplicationHost.Save(m_strApplicationHostConfigPath);
+			m_bApplicationHostChanged = false;
 			foreach (KeyValuePair<string, XmlDocument> kv in m_dicWebConfigs)
 				kv.Value.Save(kv.Key);
 		}
