@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml;
 using Xunit;
 
 namespace WelmeRel.ServerInstall.Tests
@@ -14,8 +16,10 @@ namespace WelmeRel.ServerInstall.Tests
 		/// <summary>
 		/// O2: the installer (Install.exe) on Xvfb, on the Windows host stand-in of stubs/WindowsHost, worked as a user
 		/// works it: welcome page, MySQL on the database selection, the MySQL page (a wrong password gets the page's
-		/// own message, the right one an empty database on the local MariaDB), path setup, install (the payload copied,
-		/// Web.Config and the service config written from their templates with the database settings), complete page.
+		/// own message, the right one an empty database on the local MariaDB), path setup, install (the payload that
+		/// build/layout.sh lays out copied, the site's application with its Maps folder in IIS's configuration, Web.Config
+		/// and the service config written from their templates with the database settings), complete page. An exception
+		/// in the installer ends it and fails the test.
 		/// </summary>
 		[Fact]
 		public void WizardInstallsTheServer()
@@ -32,12 +36,13 @@ namespace WelmeRel.ServerInstall.Tests
 				Directory.CreateDirectory(Path.GetDirectoryName(strCopy));
 				File.Copy(strFile, strCopy);
 			}
-			// The payload beside the config templates: a page of the site, a file of the service, the deploy folder.
-			Directory.CreateDirectory(Path.Combine(strDir, "WelmeRelServer", "Deploy", "DeployPackages"));
-			Directory.CreateDirectory(Path.Combine(strDir, "WelmeRelServer", "IIS"));
-			Directory.CreateDirectory(Path.Combine(strDir, "WelmeRelServer", "Privitix NMEA Service"));
-			File.WriteAllText(Path.Combine(strDir, "WelmeRelServer", "IIS", "Default.htm"), "<html></html>");
-			File.WriteAllText(Path.Combine(strDir, "WelmeRelServer", "Privitix NMEA Service", "readme.txt"), "service");
+			// The payload beside the config templates, as README lays it out.
+			string strPayload = Path.Combine(strDir, "WelmeRelServer");
+			string strRepository = strBin;
+			while (!File.Exists(Path.Combine(strRepository, "WelmeRel.slnx")))
+				strRepository = Path.GetDirectoryName(strRepository.TrimEnd('/'));
+			Process.Start(new ProcessStartInfo("bash", "build/layout.sh \"" + strPayload + "\" --no-build")
+				{ UseShellExecute = false, WorkingDirectory = strRepository }).WaitForExit();
 			Execute(null, "DROP DATABASE IF EXISTS welmerel_inst");
 			Process.Start(new ProcessStartInfo("bash", "prepare.sh " + strHost + " 127.0.0.1 3306 welmerel_inst welmerel welmerel")
 				{ UseShellExecute = false, WorkingDirectory = strDir }).WaitForExit();
@@ -49,17 +54,22 @@ namespace WelmeRel.ServerInstall.Tests
 			try
 			{
 				ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(strDir, "WelmeRel.ServerInstall.Tests.exe"))
-					{ UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = strDir };
+					{ UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = strDir };
 				start.EnvironmentVariables["DISPLAY"] = strDisplay;
 				start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(strHost, "registry");
 				start.EnvironmentVariables["ODBCSYSINI"] = Path.Combine(strHost, "odbc");
 				start.EnvironmentVariables["windir"] = Path.Combine(strHost, "Windows");
 				installer = Process.Start(start);
+				StringBuilder sbError = new StringBuilder();
+				installer.ErrorDataReceived += (sender, e) => { lock (sbError) sbError.AppendLine(e.Data); };
+				installer.BeginErrorReadLine();
 				Func<string, string> cmd = (string strCmd) =>
 				{
+					Assert.False(installer.HasExited, "The installer ended: " + sbError);
 					installer.StandardInput.WriteLine(strCmd);
 					Task<string> answer = installer.StandardOutput.ReadLineAsync();
 					Assert.True(answer.Wait(30000), "No answer to " + strCmd);
+					Assert.True(answer.Result != null, "The installer ended: " + sbError);
 					return answer.Result;
 				};
 				string strPass = "wrong";
@@ -105,8 +115,15 @@ namespace WelmeRel.ServerInstall.Tests
 				Assert.Contains("MessageBox: Invalid username or password", listSeen);
 				Assert.Contains("CompletePage", listSeen);
 				Assert.Equal("welmerel_inst", Execute("welmerel_inst", "SELECT DATABASE()"));
-				Assert.True(File.Exists(Path.Combine(strTarget, "IIS", "Default.htm")));
-				Assert.True(File.Exists(Path.Combine(strTarget, "Privitix NMEA Service", "readme.txt")));
+				foreach (string strFile in Directory.GetFiles(strPayload, "*", SearchOption.AllDirectories))
+				{
+					string strName = strFile.Substring(strPayload.Length + 1);
+					Assert.True(strName.EndsWith("Template.Config") || File.Exists(Path.Combine(strTarget, strName)), strName + " not copied");
+				}
+				XmlDocument docHost = new XmlDocument();
+				docHost.Load(Path.Combine(strHost, "Windows", "system32", "inetsrv", "config", "applicationHost.config"));
+				Assert.NotNull(docHost.SelectSingleNode("//site/application[@path='/WelmeRelServer' and @applicationPool='WelmeRelServer'" +
+					" and virtualDirectory/@path='/' and virtualDirectory/@path='/Maps']"));
 				foreach (string strConfig in new string[] { Path.Combine(strTarget, "IIS", "Web.Config"), Path.Combine(strTarget, "Privitix NMEA Service", "WelmeRel.Service.exe.Config") })
 				{
 					string strText = File.ReadAllText(strConfig);

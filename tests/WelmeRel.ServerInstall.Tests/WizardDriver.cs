@@ -19,7 +19,9 @@ namespace WelmeRel.ServerInstall.Tests
 		{
 			Thread installer = new Thread(() =>
 			{
-				Application.ThreadException += (sender, e) => Console.Error.WriteLine(e.Exception);
+				// An exception in the installer's windows ends it (Mono's WinForms would log it and run on), so that
+				// the test sees it.
+				Application.ThreadException += (sender, e) => { Console.Error.WriteLine(e.Exception); Environment.Exit(1); };
 				Assembly.LoadFrom("Install.exe").EntryPoint.Invoke(null, null);
 			});
 			installer.SetApartmentState(ApartmentState.STA);
