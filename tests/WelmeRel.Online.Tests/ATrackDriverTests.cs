@@ -149,6 +149,28 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
+		/// A crash data request (_GetCrashData) sent to a registered unit that is not connected waits for it: once the
+		/// unit logs in with a keep-alive, the request arrives as AT$GDAT and the command is delivered.
+		/// </summary>
+		[Fact]
+		public void CrashDataRequestWaitsForTheUnitToConnect()
+		{
+			const string strUnitID = "352964050784074";
+			WelmeRel.Online.Directory.Device dev = DriverGroup1.Register(strUnitID, ATRACK_GENERIC);
+			DriverGroup1.SendCommand(dev, "_GetCrashData");
+			using (TcpClient client = new TcpClient("127.0.0.1", 6000))
+			{
+				NetworkStream stream = client.GetStream();
+				stream.ReadTimeout = 20000;
+				byte[] arrKeepAlive = Ack(strUnitID, 1);
+				stream.Write(arrKeepAlive, 0, arrKeepAlive.Length);
+				Assert.Equal(arrKeepAlive, DriverGroup1.Receive(stream, 12));
+				Assert.Equal("AT$GDAT\r\n", Encoding.ASCII.GetString(DriverGroup1.Receive(stream, 9)));
+				Group2Devices.WaitForCommandDelivered(dev.ID, "_GetCrashData");
+			}
+		}
+
+		/// <summary>
 		/// A text report as ATrackParser checks it: the length counts from the comma before the sequence number to the
 		/// end, the CRC-16 (polynomial 0xA001, start 0) from the comma before the length to the end.
 		/// </summary>

@@ -3,6 +3,8 @@ using System.Globalization;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using Privitix.Directory;
+using WelmeRel.Directory.Service;
 using WelmeRel.Jalneria;
 using WelmeRel.Online.Directory;
 using Xunit;
@@ -21,8 +23,9 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// A Meitrack MVT600 sends a generation-two AAA report with the low battery event (17) to the Jalneria TCP
 		/// listener (8500): it is logged in by its IMEI and the position is stored with the low battery flag its
-		/// definition maps. A chat text (006's _SendChatText) queued for it arrives as "@@A..,IMEI,C13,0,E,text*hh";
-		/// the device's "C13,OK" completes it. A report over UDP is stored too.
+		/// definition maps. A chat text (006's _SendChatText) sent as the site's Command service sends it
+		/// (CommandFacade.ExecuteOutgoingCommandWithArgs: the arguments as $FRVAL lines) arrives as
+		/// "@@A..,IMEI,C13,popup,E,text*hh"; the device's "C13,OK" completes it. A report over UDP is stored too.
 		/// </summary>
 		[Fact]
 		public void Mvt600ReportStoredAndChatTextSent()
@@ -37,8 +40,8 @@ namespace WelmeRel.Online.Tests
 				string strPoint = Group2Devices.WaitForPosition(59.4950, 18.0950);
 				Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
 
-				Group2Devices.Queue(new Group2DeviceCmd(device.ID, "tcp", "_SendChatText", "Hello"));
-				string strCommand = Frame("@@", "C13,0,E,Hello");
+				Assert.Equal("OK", new Facade().ExecuteOutgoingCommandWithArgs(DeviceUser.Application.ID, device.ID, "_SendChatText(Text=Hello there,Popup=1)"));
+				string strCommand = Frame("@@", "C13,1,E,Hello there");
 				Assert.EndsWith(strCommand, Group2Devices.ReadUntil(stream, strCommand));
 				Send(stream, "C13,OK");
 				Group2Devices.WaitForCommandDelivered(device.ID, "_SendChatText");
@@ -83,6 +86,17 @@ namespace WelmeRel.Online.Tests
 				byte[] arrLogged = new byte[] { 0x2A, 0x00, 0x00, 0x00, 0x00, 0x00 }.Concat(Encoding.ASCII.GetBytes(strRmc)).ToArray();
 				SendLegacy(stream, ID, 0x9016, arrLogged);
 				Group2Devices.WaitForCommandDelivered(device.ID, "_ReadLog");
+			}
+		}
+
+		/// <summary>The site's command facade in a session of the device user in his application.</summary>
+		private class Facade : CommandFacade
+		{
+			private readonly Session m_session = new AuthenticationManager().Authenticate(DeviceUser.USERNAME, DeviceUser.PASSWORD, "127.0.0.1", DeviceUser.Application.ID);
+
+			protected override int GetSessionID
+			{
+				get { return m_session.ID; }
 			}
 		}
 

@@ -262,8 +262,9 @@ namespace WelmeRel.Online.Command.Outgoing
 
 		/// <summary>
 		/// Sends raw data to the device over the given transport. When the device has no connection
-		/// on it, bTransportConfirmed makes this throw GateCmdException; otherwise OutgoingConnection
-		/// is used.
+		/// on it, bTransportConfirmed makes this throw GateCmdException ("Could not find transport ...",
+		/// the message by which the callers wait for the device to connect); otherwise
+		/// OutgoingConnection is used.
 		/// </summary>
 		protected void SendToDevice(byte[] arrData, string strTransport, bool bTransportConfirmed)
 		{
@@ -280,7 +281,7 @@ namespace WelmeRel.Online.Command.Outgoing
 			if (conn == null)
 			{
 				if (bTransportConfirmed)
-					throw new GateCmdException(string.Format("{0}: device {1} has no {2} connection", this, OutgoingDevice, strTransport));
+					throw new GateCmdException(string.Format("Could not find transport {2} to device {1} ({0})", this, OutgoingDevice, strTransport));
 
 				conn = OutgoingConnection;
 			}
