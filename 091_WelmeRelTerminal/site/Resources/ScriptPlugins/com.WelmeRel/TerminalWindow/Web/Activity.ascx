@@ -37,14 +37,14 @@
 <asp:Label ID="lblResultsCount" runat="server" />
 <asp:GridView ID="gvResults" runat="server" AutoGenerateColumns="false" AllowPaging="true" OnRowDataBound="gvResults_RowDataBound" OnPageIndexChanging="gvResults_PageIndexChanging">
 <Columns>
-<asp:TemplateField HeaderText="User" />
-<asp:TemplateField HeaderText="Application" />
-<asp:TemplateField HeaderText="IP" />
-<asp:TemplateField HeaderText="Interface" />
-<asp:TemplateField HeaderText="Start" />
-<asp:TemplateField HeaderText="Login" />
-<asp:TemplateField HeaderText="Logout" />
-<asp:TemplateField HeaderText="Duration" />
+<asp:TemplateField><HeaderTemplate><asp:LinkButton runat="server" Text="User" OnClick="gvResults_Sort" /></HeaderTemplate></asp:TemplateField>
+<asp:TemplateField><HeaderTemplate><asp:LinkButton runat="server" Text="Application" OnClick="gvResults_Sort" /></HeaderTemplate></asp:TemplateField>
+<asp:TemplateField><HeaderTemplate><asp:LinkButton runat="server" Text="IP" OnClick="gvResults_Sort" /></HeaderTemplate></asp:TemplateField>
+<asp:TemplateField><HeaderTemplate><asp:LinkButton runat="server" Text="Interface" OnClick="gvResults_Sort" /></HeaderTemplate></asp:TemplateField>
+<asp:TemplateField><HeaderTemplate><asp:LinkButton runat="server" Text="Start" OnClick="gvResults_Sort" /></HeaderTemplate></asp:TemplateField>
+<asp:TemplateField><HeaderTemplate><asp:LinkButton runat="server" Text="Login" OnClick="gvResults_Sort" /></HeaderTemplate></asp:TemplateField>
+<asp:TemplateField><HeaderTemplate><asp:LinkButton runat="server" Text="Logout" OnClick="gvResults_Sort" /></HeaderTemplate></asp:TemplateField>
+<asp:TemplateField><HeaderTemplate><asp:LinkButton runat="server" Text="Duration" OnClick="gvResults_Sort" /></HeaderTemplate></asp:TemplateField>
 </Columns>
 </asp:GridView>
 </asp:PlaceHolder>
