@@ -6,7 +6,8 @@
 #   <root>/IIS/IconLibrary/Icons/  the icon library's built-in category folders (050)
 #   <root>/IIS/                    the web site: every part's site/ folder (markup, Web.config, resources) and bin/
 #                                  with the DLLs of every part (hosted by build/site.sh)
-#   <root>/Deploy/DeployPackages/   where deploy packages (104) are put to be installed
+#   <root>/Deploy/DeployPackages/   where deploy packages (104) are put to be installed: the plug-in parts' own, from
+#                                  <part>/Deploy/<Namespace>/<Name>/
 # usage: build/layout.sh <root> [--no-build]
 # Then start it (MariaDB running: bash build/db-setup.sh):
 #   cd "<root>/Privitix NMEA Service" && MONO_IOMAP=all mono-service -l:WelmeRel.Service.exe.lock -d:. WelmeRel.Service.exe
@@ -34,6 +35,11 @@ cp -a 089_WelmeRelTerminalProfiler/Profiler.config "$svc"/
 # Every part's Packages folder (020, 061 and the parts with tables of their own): the service installs them all.
 for pkg in */Packages; do
   cp -a "$pkg"/. "$root/IIS/Packages"/
+done
+# The plug-in parts' deploy packages (<part>/Deploy/<Namespace>/<Name>/DeployPackage.xml), which SiteAdmin's first-run
+# wizard (Install Plugins) or its Deploy Packages content registers and installs through the Deploy service (105).
+for d in */Deploy; do
+  cp -a "$d"/. "$root/Deploy/DeployPackages"/
 done
 # The icon library's built-in category folders: 050's IconLibraryActivator reads each one at its install and
 # stores the .jpg/.png/.gif files it finds there as the category's icons (no icon files came with the parts).

@@ -148,6 +148,42 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains("\"IMEI\":\"" + IMEI + "\"", strSessions);
 		}
 
+		/// <summary>
+		/// 091: after the wizard's Install Plugins step (the TerminalWindow deploy package registering the page plug-ins)
+		/// SiteAdmin shows the terminal tools' Tools tab, and each of its contents opens without an error.
+		/// </summary>
+		[Fact]
+		public void ToolsTabContentsOpenWithoutAnError()
+		{
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			foreach (string strContent in new[] { "Terminal", "Queue Viewer", "Queue Errors", "Activity", "User Actions", "Scheduler", "Profiler" })
+			{
+				SiteAdminUser.Open(client, "Tools", strContent);
+				Assert.True(client.Html.Contains("id=\"DataListSubMenu\"") && !Regex.IsMatch(client.Html, "<title>Error|error occurred|Error\\. \\("), strContent + ": " + client.Html);
+			}
+		}
+
+		/// <summary>
+		/// 056: with the "Mobile" deploy package installed by the wizard's Install Plugins step, a mobile browser's login
+		/// (098's LoginControl on the portal) goes to the mobile pages (~/m/); SiteAdmin's Settings/Mobile saves the mobile
+		/// app repository's URL (IIS/m-chcp/chcp.json, written by the package's install) and reads it back.
+		/// </summary>
+		[Fact]
+		public void MobileLoginGoesToTheMobilePagesAndTheRepositoryIsSaved()
+		{
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			SiteClient mobile = new SiteClient { UserAgent = "Mozilla/5.0 (Linux; Android 13; Pixel 7) Mobile Safari/537.36" };
+			mobile.Get("Index.aspx?appid=" + PluginApplication.ID(m_site));
+			Assert.Contains(SiteFixture.BASE_URL + "/m/", mobile.Visited);
+
+			SiteAdminUser.Open(client, "Settings", "Mobile");
+			string strRepository = SiteAdminUser.Field(client, "$TextBoxRepository");
+			client.PostBack(new Dictionary<string, string> { { strRepository, "http://127.0.0.2/m-chcp/" }, { SiteAdminUser.Field(client, "$ButtonSave"), "Save" } });
+			Assert.True(client.Html.Contains("Settings saved successfully!"), client.Html);
+			SiteAdminUser.Open(client, "Settings", "Mobile");
+			Assert.Equal("http://127.0.0.2/m-chcp/", client.FormValues()[strRepository]);
+		}
+
 		private static string Match(string strJson, string strPattern)
 		{
 			Match m = Regex.Match(strJson, strPattern);

@@ -174,6 +174,51 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
+		/// 035: Settings/Cleanup saved with the task on schedules the daily task "Cleanup" (the gateway's scheduler told
+		/// so) and shows it on, at its time; a period chosen for an application in Settings/Application Cleanup is read
+		/// back there.
+		/// </summary>
+		[Fact]
+		public void CleanupIsScheduledAndAnApplicationsPeriodIsReadBack()
+		{
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			SiteAdminUser.Open(client, "Settings", "Cleanup");
+			string strHour = SiteAdminUser.Field(client, "$DropDownListTriggerHour");
+			string strMinute = SiteAdminUser.Field(client, "$DropDownListTriggerMinute");
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ SiteAdminUser.Field(client, "$CheckBoxEnabled"), "on" },
+				{ strHour, "03" },
+				{ strMinute, "30" },
+				{ SiteAdminUser.Field(client, "$ButtonSave"), "Save" },
+			});
+			Assert.True(client.Html.Contains("Settings saved successfully!"), client.Html);
+			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM scheduler_task WHERE task_name = 'Cleanup'")));
+			SiteAdminUser.Open(client, "Settings", "Cleanup");
+			Dictionary<string, string> dForm = client.FormValues();
+			Assert.True(dForm.ContainsKey(SiteAdminUser.Field(client, "$CheckBoxEnabled")), client.Html);
+			Assert.Equal("03:30", dForm[strHour] + ":" + dForm[strMinute]);
+
+			string strApplication = PluginApplication.ID(m_site).ToString();
+			m_OpenApplicationCleanup(client, strApplication);
+			string strPeriod = SiteAdminUser.Field(client, "$DropDownListPeriod");
+			string strFirst = Regex.Match(client.Html, "name=\"" + Regex.Escape(strPeriod) + "\"[^>]*>\\s*<option[^>]*value=\"([^\"]*)\"").Groups[1].Value;
+			Assert.NotEqual(strFirst, client.FormValues()[strPeriod]);
+			client.PostBack(new Dictionary<string, string> { { strPeriod, strFirst }, { SiteAdminUser.Field(client, "$ButtonSave"), "Save" } });
+			Assert.True(client.Html.Contains("Settings saved successfully!"), client.Html);
+			m_OpenApplicationCleanup(client, strApplication);
+			Assert.Equal(strFirst, client.FormValues()[strPeriod]);
+		}
+
+		/// <summary>Settings/Application Cleanup with the application chosen (its periods shown).</summary>
+		private static void m_OpenApplicationCleanup(SiteClient client, string strApplication)
+		{
+			SiteAdminUser.Open(client, "Settings", "Application Cleanup");
+			string strList = SiteAdminUser.Field(client, "$DropDownListApplication");
+			client.PostBack(new Dictionary<string, string> { { strList, strApplication }, { "__EVENTTARGET", strList } });
+		}
+
+		/// <summary>
 		/// O4: Service Management stops the gateway service and starts it again through the SysMonitor service (026's
 		/// restarter, started as the README starts it, with the gateway registered in the Windows host stand-in's
 		/// registry): the page shows it running, stopped, then running, and the service goes through a new start.

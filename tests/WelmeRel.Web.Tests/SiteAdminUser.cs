@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -69,6 +70,7 @@ namespace WelmeRel.Web.Tests
 					{ "LoginControlSetupWizard$TextBoxPassword", PASSWORD },
 					{ "LoginControlSetupWizard$btnLogin", "Login" },
 				});
+				m_InstallPlugins(client);
 				dPages["SiteAdmin"] = client.PostBack(new Dictionary<string, string> { { "ButtonInstallDeployPackagesNext", "Next" } }) + client.Url;
 				WizardPages = dPages;
 			}
@@ -88,6 +90,25 @@ namespace WelmeRel.Web.Tests
 			});
 			Assert.EndsWith("/SiteAdmin/SiteAdmin.aspx", client.Url);
 			return client;
+		}
+
+		/// <summary>SiteAdmin.aspx on the content of the given tab, both named as their links show them.</summary>
+		public static string Open(SiteClient client, string strTab, string strContent)
+		{
+			int iTab = m_Index(client.Get("SiteAdmin/SiteAdmin.aspx"), "DataListTabs", strTab);
+			int iContent = m_Index(client.Get("SiteAdmin/SiteAdmin.aspx?page=" + iTab + ":0"), "DataListSubMenu", strContent);
+			return client.Get("SiteAdmin/SiteAdmin.aspx?page=" + iTab + ":" + iContent);
+		}
+
+		private static int m_Index(string strHtml, string strList, string strTitle)
+		{
+			List<string> lstTitles = new List<string>();
+			foreach (Match m in Regex.Matches(strHtml, "<a id=\"" + strList + "_[^\"]*\"[^>]*>([^<]*)</a>"))
+			{
+				lstTitles.Add(WebUtility.HtmlDecode(m.Groups[1].Value));
+			}
+			Assert.True(lstTitles.Contains(strTitle), strTitle + " is not among " + string.Join(", ", lstTitles));
+			return lstTitles.IndexOf(strTitle);
 		}
 
 		/// <summary>The full name of the form field whose name ends with the given part, e.g. "$TextBoxSearch".</summary>
@@ -112,6 +133,36 @@ namespace WelmeRel.Web.Tests
 			dPost["__EVENTTARGET"] = WebUtility.HtmlDecode(m.Groups[1].Value);
 			dPost["__EVENTARGUMENT"] = WebUtility.HtmlDecode(m.Groups[2].Value);
 			return client.PostBack(dPost);
+		}
+
+		/// <summary>
+		/// The Install Plugins step's work as its script (not in the parts) does it through Deploy.ashx: the deploy
+		/// packages under Deploy/DeployPackages (the plug-in parts', laid out by build/layout.sh) registered, then each
+		/// installable one installed by the gateway's installer device, one command at a time.
+		/// </summary>
+		private static void m_InstallPlugins(SiteClient browser)
+		{
+			SiteClient client = new SiteClient(browser);
+			string strApp = "{\"appId\":" + SiteFixture.Scalar("SELECT MIN(application_id) FROM applications WHERE bo_type = ?", "WelmeRel.SiteAdminApplication.SiteAdminApplication");
+			Assert.Contains("\"result\":true", PluginApplication.Call(client, "Deploy", "ScanDeployPackagesSetDefaultRepositoryUrl", strApp + "}"));
+			m_WaitForInstaller();
+			string strPackages = PluginApplication.Call(client, "Deploy", "GetInstallableDeployPackagesInInstallOrder", strApp + "}");
+			foreach (Match m in Regex.Matches(strPackages, "\\{\"id\":(\\d+),"))
+			{
+				PluginApplication.Call(client, "Deploy", "InstallDeployPackage", strApp + ",\"iDeployPackageID\":" + m.Groups[1].Value + "}");
+				m_WaitForInstaller();
+			}
+		}
+
+		/// <summary>Waits until the installer device's commands have run.</summary>
+		private static void m_WaitForInstaller()
+		{
+			const string PENDING = "SELECT COUNT(*) FROM cmd_queue_item q JOIN device d ON d.device_id = q.client_device_id " +
+				"WHERE d.device_name = '_DEPLOYPACKAGEINSTALLERDEVICE' AND q.delivery_status IN (1, 5, 6)";
+			for (int i = 0; i < 240 && Convert.ToInt64(SiteFixture.Scalar(PENDING)) > 0; i++)
+			{
+				Thread.Sleep(500);
+			}
 		}
 
 		private static void m_AnswerRestarter(TcpListener restarter, SiteFixture site)

@@ -15,6 +15,16 @@ namespace WelmeRel.Web.Tests
 	{
 		private readonly CookieContainer m_cookies = new CookieContainer();
 
+		public SiteClient()
+		{
+		}
+
+		/// <summary>Another window of the same browser (its cookies shared), as a page's script requests beside the page.</summary>
+		public SiteClient(SiteClient browser)
+		{
+			m_cookies = browser.m_cookies;
+		}
+
 		/// <summary>The value of a cookie the site set (as a page's script reads it), null when there is none.</summary>
 		public string Cookie(string strName)
 		{
@@ -29,6 +39,9 @@ namespace WelmeRel.Web.Tests
 		public List<string> Visited { get; private set; }
 
 		public string Html { get; private set; }
+
+		/// <summary>The browser's User-Agent header (none when null).</summary>
+		public string UserAgent { get; set; }
 
 		/// <summary>The body of the last response as it came (a file's bytes).</summary>
 		public byte[] Body { get; private set; }
@@ -163,6 +176,7 @@ namespace WelmeRel.Web.Tests
 				request.CookieContainer = m_cookies;
 				request.AllowAutoRedirect = false;
 				request.Timeout = 120000;
+				request.UserAgent = UserAgent;
 				if (strReferer != null)
 				{
 					request.Referer = new Uri(new Uri(SiteFixture.BASE_URL + "/"), strReferer).ToString();
