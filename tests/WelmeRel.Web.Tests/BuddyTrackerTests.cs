@@ -49,7 +49,7 @@ namespace WelmeRel.Web.Tests
 				{ "ctl00$ContentPlaceHolderMain$tbNewLon", "18.0686" },
 				{ "ctl00$ContentPlaceHolderMain$ButtonChangeClickPosition", "Change" },
 			});
-			Assert.Equal("BT_PREFS_CLICKPOS_UPDATEDMESSAGE", client.Text("ctl00_ContentPlaceHolderMain_LabelClickPositionMessage"));
+			Assert.Equal("The position was updated.", client.Text("ctl00_ContentPlaceHolderMain_LabelClickPositionMessage"));
 
 			client.Get(strPublicGroup);
 			Assert.Equal("Hikers", client.Text("lblGroupName"));

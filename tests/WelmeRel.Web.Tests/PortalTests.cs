@@ -36,6 +36,23 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
+		/// The default language (020's English.lang) gives the portal's login control its words in the module the page
+		/// looks them up in: the username box and the button show them, and a wrong password answers with the
+		/// authentication exception's message, not its key.
+		/// </summary>
+		[Fact]
+		public void PortalLoginShowsTheDefaultLanguagesWords()
+		{
+			SiteClient client = new SiteClient();
+			client.Get("Index.aspx");
+			Assert.Equal("Username", client.FormValues()["LoginControl$TextBoxUsername"]);
+			Assert.Contains("name=\"LoginControl$btnLogin\" value=\"Login\"", client.Html);
+
+			client.PostBack(Login(SiteUser.USERNAME, "wrong"));
+			Assert.Equal("Wrong username or password.", client.Text("LoginControl_LabelError"));
+		}
+
+		/// <summary>
 		/// G4: a device reports over HTTP to AspxListener.aspx (061's WelmeRelAspxConnection): the page logs in to the
 		/// gateway with the device user's credentials and the position is stored in the user's track.
 		/// </summary>

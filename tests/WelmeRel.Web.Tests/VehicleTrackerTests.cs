@@ -82,7 +82,7 @@ namespace WelmeRel.Web.Tests
 			SiteClient client = Login(new SiteClient());
 			client.Get("VehicleTracker/Admin/Controls/EventRuleForm.aspx?appid=" + SiteUser.Application.ID);
 			Submit(client, new Dictionary<string, string> { { "TextBoxRuleName", "" } }, "ButtonStep1Next");
-			Assert.Contains("INVALID_EXPRESSION_EVALUATOR_NAME", client.Html);
+			Assert.Contains("The rule needs a name of at most 64 characters.", client.Html);
 
 			Submit(client, new Dictionary<string, string> { { "TextBoxRuleName", "Speeding" } }, "ButtonStep1Next");
 			Submit(client, null, "ButtonStep2Next");
