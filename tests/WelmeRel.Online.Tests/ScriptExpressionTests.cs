@@ -1,6 +1,10 @@
 using System;
+using System.Net.Sockets;
 using Privitix.Directory;
 using Privitix.Geo;
+using Privitix.Nmea;
+using Privitix.Nmea.Command;
+using WelmeRel.Online.Directory;
 using WelmeRel.Online.Event;
 using WelmeRel.Online.Message;
 using WelmeRel.Online.Scripting;
@@ -32,6 +36,31 @@ namespace WelmeRel.Online.Tests
 			{
 				Assert.True(new EventScriptEvaluator().TestRun(Message(18.06, 59.33, user), expression, "", 0, user));
 				Assert.False(new EventScriptEvaluator().TestRun(Message(11.97, 57.70, user), expression, "", 0, user));
+			}
+		}
+
+		/// <summary>
+		/// A rule with a script expression, saved as the rule editor saves it, fires on a live position that the device
+		/// sends over TCP 30175 and its event is stored (the expression logs to the device's terminal through the
+		/// rule's evaluation context).
+		/// </summary>
+		[Fact]
+		public void ScriptExpressionRuleFiresOnALivePosition()
+		{
+			EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
+			rule.Name = "North";
+			rule.ApplicationID = DeviceUser.Application.ID;
+			ScriptExpression expression = new ScriptExpression();
+			expression.Script = "return trackPoint.position.latitude > 61.5 && trackPoint.position.longitude < -20;";
+			rule.Expressions.Add(expression);
+			rule.Update();
+			GatewayClient.Trusted(new SystemUser(), new DisconnectDeviceCmdBuilder(rule.ApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
+
+			NetworkStream stream;
+			using (GatewayClient.Login(DeviceUser.USERNAME, DeviceUser.PASSWORD, out stream))
+			{
+				GatewayClient.Send(stream, new FRPOS(new Position(-20.5, 61.6), new Velocity(10, 90), DateTime.UtcNow, DeviceUser.USERNAME).ToSentence());
+				Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ? AND user_id = ?", rule.ID, DeviceUser.User.ID));
 			}
 		}
 

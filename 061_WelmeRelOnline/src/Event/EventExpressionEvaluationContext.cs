@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace WelmeRel.Online.Event
 {
-	public class EventExpressionEvaluationContext : IEventExpressionEvaluationContext
+	public class EventExpressionEvaluationContext : IEventExpressionEvaluationContext, ITerminalWriter
 	{
 		private EventExpressionEvaluator _evaluator;
         private System.Collections.Generic.Dictionary<string, GateEventWriter> _diEvent;
