@@ -30,7 +30,7 @@ namespace WelmeRel.Web.Tests
 		private static readonly DateTime TripDay = DateTime.UtcNow.Date.AddDays(-10);
 
 		/// <summary>The local SMTP server's port (aiosmtpd, a Maildir spool).</summary>
-		private const int SMTP_PORT = 31026;
+		internal const int SMTP_PORT = 31026;
 
 		private static readonly object m_oTripSync = new object();
 		private static bool m_bTripSent;
@@ -176,8 +176,6 @@ namespace WelmeRel.Web.Tests
 						{ SiteAdminUser.Field(client, "$TextBoxSenderAddress"), "reports@example.test" },
 						{ SiteAdminUser.Field(client, "$TextBoxSMTPHostname"), "127.0.0.1" },
 						{ SiteAdminUser.Field(client, "$TextBoxSMTPPort"), SMTP_PORT.ToString() },
-						// Cleared: Mono renders the empty text area with a tab, which would be a pattern no address matches.
-						{ SiteAdminUser.Field(client, "$TextBoxEmailAddressPatterns"), "" },
 						{ SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" },
 					});
 					Assert.Contains(">Report SMTP<", client.Html);

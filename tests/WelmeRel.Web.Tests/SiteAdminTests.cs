@@ -1,9 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Privitix.Directory;
+using Privitix.Geo;
+using Privitix.Nmea;
+using Privitix.Nmea.Command;
+using WelmeRel.Client;
+using WelmeRel.Online.Event;
+using WelmeRel.Online.Notification;
+using WelmeRel.Online.Notification.Email;
 using Xunit;
 
 namespace WelmeRel.Web.Tests
@@ -132,6 +142,8 @@ namespace WelmeRel.Web.Tests
 				{ SiteAdminUser.Field(client, "$TextBoxSenderAddress"), "tracker@example.com" },
 				{ SiteAdminUser.Field(client, "$TextBoxSMTPHostname"), "localhost" },
 				{ SiteAdminUser.Field(client, "$TextBoxSMTPPort"), "25" },
+				// An address pattern that the tests' mails (to example.test) do not match: they go through the routes of their own.
+				{ SiteAdminUser.Field(client, "$TextBoxEmailAddressPatterns"), "@example.com" },
 				{ SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" },
 			});
 			Assert.Contains(">Local SMTP<", client.Html);
@@ -141,6 +153,66 @@ namespace WelmeRel.Web.Tests
 			Assert.Equal("Local SMTP", dForm[SiteAdminUser.Field(client, "$TextBoxProviderName")]);
 			Assert.Equal("localhost", dForm[SiteAdminUser.Field(client, "$TextBoxSMTPHostname")]);
 			Assert.Equal("25", dForm[SiteAdminUser.Field(client, "$TextBoxSMTPPort")]);
+		}
+
+		/// <summary>
+		/// An SMTP route saved in Messaging/E-mail as a browser posts the form, its address patterns left untouched (Mono
+		/// renders the empty box with the writer's indentation, which the browser posts back), takes every address: the
+		/// e-mail notifier of a rule that fires on a live position sent over TCP 30175 reaches the local SMTP server.
+		/// </summary>
+		[Fact]
+		public void SmtpRouteWithUntouchedPatternsRoutesARulesMail()
+		{
+			string strSpool = Path.Combine(m_site.Root, "rule-mail");
+			// The reporting test's port: the routes that these tests leave behind all take every address to example.test,
+			// so whichever the gateway tries first reaches the server that runs.
+			using (Process smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + ReportingTests.SMTP_PORT + " -c aiosmtpd.handlers.Mailbox " + strSpool) { UseShellExecute = false }))
+			{
+				try
+				{
+					SiteClient client = m_OpenSmtpRouteForm();
+					client.PostBack(new Dictionary<string, string>
+					{
+						{ SiteAdminUser.Field(client, "$TextBoxProviderName"), "Rule SMTP" },
+						{ SiteAdminUser.Field(client, "$TextBoxSenderAddress"), "rules@example.test" },
+						{ SiteAdminUser.Field(client, "$TextBoxSMTPHostname"), "127.0.0.1" },
+						{ SiteAdminUser.Field(client, "$TextBoxSMTPPort"), ReportingTests.SMTP_PORT.ToString() },
+						{ SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" },
+					});
+					Assert.Contains(">Rule SMTP<", client.Html);
+
+					// A rule of the application (speed above 40 m/s) that mails its user, as the rule editor saves it; the
+					// devices reconnect to load it.
+					EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter { Name = "Mailed speeding", ApplicationID = SiteUser.Application.ID };
+					rule.Expressions.Add(new AnalogMessageExpression { CompareValue = 40, RelationalOperator = RelationalOperator.GREATER,
+						MessageFieldID = Convert.ToInt32(SiteFixture.Scalar("SELECT msg_field_id FROM msg_field f JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE f.name = ? AND n.name = ?", "Speed", "WelmeRelDevice")) });
+					rule.Notifiers.Add(new EmailSelfNotifier { ApplicationID = SiteUser.Application.ID, Mode = Notifier.NotificationMode.Start, Subject = "Mailed speeding", MessageTemplateText = "Too fast" });
+					rule.Update();
+					WelmeRelClientCmd system = new WelmeRelClientCmd("127.0.0.1", 30175);
+					system.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+					system.CmdToServer(new DisconnectDeviceCmdBuilder(rule.ApplicationID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
+					system.Disconnect();
+					using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
+					{
+						NetworkStream stream = tcp.GetStream();
+						stream.ReadTimeout = 20000;
+						VehicleTrackerTests.Send(stream, new FRLIN(null, SiteUser.USERNAME, SiteUser.PASSWORD));
+						Assert.StartsWith("$FRSES", new StreamReader(stream).ReadLine());
+						VehicleTrackerTests.Send(stream, new FRPOS(new Position(11.93, 57.69, 20), new Velocity(45, 0), DateTime.UtcNow, SiteUser.USERNAME));
+						string strNew = Path.Combine(strSpool, "new");
+						for (int i = 0; i < 80 && (!Directory.Exists(strNew) || Directory.GetFiles(strNew).Length == 0); i++)
+						{
+							Thread.Sleep(250);
+						}
+						Assert.True(Directory.Exists(strNew) && Directory.GetFiles(strNew).Length > 0);
+						Assert.Contains("Too fast", File.ReadAllText(Directory.GetFiles(strNew)[0]));
+					}
+				}
+				finally
+				{
+					smtp.Kill();
+				}
+			}
 		}
 
 		/// <summary>

@@ -170,7 +170,9 @@ namespace WelmeRel.WebControls.Providers.Controls
 
         protected string[] GetEmailAddressPatterns()
         {
-            string value = TextBoxEmailAddressPatterns.Text;
+            // Mono renders the box's text after a line break and the writer's indentation (tabs), and
+            // a browser posts the indentation back; it is no part of a pattern.
+            string value = TextBoxEmailAddressPatterns.Text.TrimStart('\t');
             List<string> patterns = new List<string>();
             if (!(string.IsNullOrEmpty(value)))
             {

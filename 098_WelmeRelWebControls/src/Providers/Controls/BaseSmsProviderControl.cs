@@ -242,7 +242,9 @@ namespace WelmeRel.WebControls.Providers.Controls {
 		/// </summary>
 		protected string[] GetPhoneNumbers() {
 			
-			string strPhoneNumbers = this.TextBoxPhoneNumbers.Text;
+			// Mono renders the box's text after a line break and the writer's indentation (tabs), and
+			// a browser posts the indentation back; it is no part of a number.
+			string strPhoneNumbers = this.TextBoxPhoneNumbers.Text.TrimStart('\t');
 			List<string> lstPhoneNumber = new List<string>();
 
 			if (!string.IsNullOrEmpty(strPhoneNumbers))
