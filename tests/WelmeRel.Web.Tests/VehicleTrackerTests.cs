@@ -6,8 +6,11 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Web.Script.Serialization;
+using Privitix.DAO;
+using Privitix.Directory.Security;
 using Privitix.Geo;
 using Privitix.Nmea;
+using WelmeRel.VehicleTracker;
 using Xunit;
 
 namespace WelmeRel.Web.Tests
@@ -103,6 +106,58 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
+		/// Two rules (a script expression: speed above 50 m/s) limited to a role each in EventRuleForm.aspx, the role ticked
+		/// in the Users step and the rule saved from the last step: the rule of the role that the user is in fires on his
+		/// position sent over TCP 30175, the other does not. Their application, made as SiteAdmin makes one, has the
+		/// features _UseRoleBasedEventRule and _EditScriptExpression, as SiteAdmin's application privileges give them (the
+		/// master role's veto in the access check keeps a role-limited rule from firing in an application without the first).
+		/// </summary>
+		[Fact]
+		public void RuleLimitedToARoleFiresForThatRolesUserOnly()
+		{
+			VehicleTrackerApplication app = new VehicleTrackerApplication { Name = "Role rules", Description = "Rules by role" };
+			using (AutoTransaction trans = new AutoTransaction())
+			{
+				app.AddAdministrator(SiteUser.User);
+				app.Update();
+				trans.Commit();
+			}
+			FeatureCollection features = new FeatureCollection();
+			features.Add(new PrivilegeManager().GetPrivilege("_UseRoleBasedEventRule"), true);
+			features.Add(new PrivilegeManager().GetPrivilege("_EditScriptExpression"), true);
+			new RoleManager(app.ID, app.BOType).Save(features);
+			foreach (string strRole in new[] { "Day shift", "Night shift" })
+			{
+				RoleTagWriter role = new RoleTagWriter { Name = strRole, ApplicationID = app.ID };
+				if (strRole == "Day shift")
+				{
+					role.UserIDs.Add(SiteUser.User.ID);
+				}
+				role.Update();
+			}
+			SiteClient client = new SiteClient();
+			client.Get("VehicleTracker/Index.aspx?appid=" + app.ID);
+			Submit(client, new Dictionary<string, string> { { "TextBoxUsername", SiteUser.USERNAME }, { "TextBoxPassword", SiteUser.PASSWORD } }, "btnLogin");
+			int iDayRule = SaveRuleForRole(client, app.ID, "Day shift");
+			int iNightRule = SaveRuleForRole(client, app.ID, "Night shift");
+
+			using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
+			{
+				NetworkStream stream = tcp.GetStream();
+				stream.ReadTimeout = 20000;
+				Send(stream, new FRLIN(null, SiteUser.USERNAME, SiteUser.PASSWORD));
+				Assert.StartsWith("$FRSES", new System.IO.StreamReader(stream).ReadLine());
+				Send(stream, new FRPOS(new Position(11.95, 57.68, 20), new Velocity(60, 0), DateTime.UtcNow, SiteUser.USERNAME));
+				for (int i = 0; i < 40 && Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iDayRule)) == 0; i++)
+				{
+					Thread.Sleep(500);
+				}
+			}
+			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iDayRule)));
+			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iNightRule)));
+		}
+
+		/// <summary>
 		/// The administrator gives his user a device with an IMEI in the user window (its form posts to Services/User.ashx)
 		/// and makes a view in Admin.aspx; the device logs in by IMEI on TCP 30175 and sends a position, which the
 		/// main page's view (Services/Directory.ashx, as its script asks) shows as the user's latest.
@@ -167,6 +222,24 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains("/vt/summary.aspx", client.Url);
 			Assert.Contains("users.aspx?", client.Html);
 			Assert.StartsWith("/**", client.Get("m/app/plugins/plugins.asmx").Trim());
+		}
+
+		/// <summary>A rule named after the role, a script expression (speed above 50 m/s), limited to the role in its Users step
+		/// and saved from its last step; its ID.</summary>
+		private static int SaveRuleForRole(SiteClient client, int iAppID, string strRole)
+		{
+			client.Get("VehicleTracker/Admin/Controls/EventRuleForm.aspx?appid=" + iAppID);
+			Submit(client, new Dictionary<string, string> { { "TextBoxRuleName", strRole } }, "ButtonStep1Next");
+			Match role = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxRole)\" value=\"(\\d+)\" /><label[^>]*>" + strRole + "<");
+			Assert.True(role.Success, client.Html);
+			Submit(client, new Dictionary<string, string> { { "$UserMatch", "RadioButtonRoles" }, { role.Groups[1].Value, role.Groups[2].Value } }, "ButtonStep2Next");
+			Submit(client, null, "Button2");
+			Submit(client, new Dictionary<string, string> { { "DropDownListExpressionTypes", Option(client.Html, "DropDownListExpressionTypes", "Script") } }, null, "DropDownListExpressionTypes");
+			Submit(client, new Dictionary<string, string> { { "TextBoxScript", "return trackPoint.velocity.groundSpeed > 50;" } }, "ButtonStep3Next");
+			Submit(client, null, "ButtonStep4Next");
+			Submit(client, null, "ButtonStep6Next");
+			Submit(client, null, "ButtonSave");
+			return Convert.ToInt32(SiteFixture.Scalar("SELECT gate_event_expression_evaluator_id FROM gate_event_expression_evaluator WHERE name = ? AND application_id = ?", strRole, iAppID));
 		}
 
 		internal static SiteClient Login(SiteClient client)
