@@ -234,6 +234,48 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
+		/// A report over the position data provider defined on Manage Reports alone: the data provider editor (the view
+		/// list's "Data providers") adds a GPS distance column to the provider; the query editor takes the provider's
+		/// query with its Period parameter and a Users parameter added through "add parameter" (a definition over the
+		/// provider must name its users); the definition is saved over that query.
+		/// </summary>
+		[Fact]
+		public void PositionReportDefinedInManageReports()
+		{
+			SiteClient client = OpenManageReports();
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
+			string strView = SiteAdminUser.Field(client, "$RadioButtonListView");
+			client.PostBack(new Dictionary<string, string> { { strView, "Data providers" }, { "__EVENTTARGET", strView + "$2" } });
+			SiteAdminUser.Click(client, "GateMessageReportDataProvider");
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListColumnType"), "Distance (GPS)" }, { SiteAdminUser.Field(client, "$ButtonAddColumn"), "Add" } });
+			// The GPS distance reads the positions; its field is any number the provider gives.
+			SiteAdminUser.Click(client, "LinkButtonUpdateColumn", new Dictionary<string, string> { { SiteAdminUser.Field(client, "$TextBoxColName"), "TripDistance" },
+				{ SiteAdminUser.Field(client, "$DropDownListColField"), "Odometer" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonSaveProvider"), "Save" } });
+
+			// Saved, the query editor lists the provider's query with the new column.
+			SiteAdminUser.Click(client, "GateMessageReportDataProvider");
+			Assert.Contains("GateMessageReportDataProvider.TripDistance", client.Html);
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonAddParameter"), "Add" } });
+			string strType = SiteAdminUser.Field(client, "$DropDownListParamType");
+			client.PostBack(new Dictionary<string, string> { { strType, "WelmeRel.Reporting.v3.QueryReportSqlParameter" }, { "__EVENTTARGET", strType } });
+			string strQueries = SiteAdminUser.Field(client, "$DropDownListQueries");
+			client.PostBack(new Dictionary<string, string> { { strQueries, "Users" }, { "__EVENTTARGET", strQueries } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$TextBoxParamName"), "UserID" }, { SiteAdminUser.Field(client, "$CheckBoxMultiValue"), "on" },
+				{ SiteAdminUser.Field(client, "$ReportParameterEdit$ButtonAdd"), "Add" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$TextBoxName"), "TripsOnThePage" }, { SiteAdminUser.Field(client, "$ReportQuery$ButtonSave"), "Save" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$ButtonBack"), "Back" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$SetupReportDefinition$TextBoxName"), "Trips on the page" },
+				{ SiteAdminUser.Field(client, "$ButtonSaveReportDefinition"), "Save" } });
+
+			Assert.Contains(">Trips on the page<", client.Html);
+			Assert.Equal(2L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM reportv3_report_definition d JOIN reportv3_query q ON q.report_query_id = d.query_id " +
+				"JOIN reportv3_query_parameter p ON p.report_query_id = q.report_query_id WHERE d.name = 'Trips on the page' AND d.state = 'saved' AND q.query LIKE '%.TripDistance%' " +
+				"AND p.param_name IN ('Period', 'UserID')")));
+		}
+
+		/// <summary>
 		/// A definition with a report removed through the list's Remove: the service's RemoveReportDefinitionCmdExe
 		/// removes the report, and 070's ReportWriterHandler logs it as the administrator's user action.
 		/// </summary>

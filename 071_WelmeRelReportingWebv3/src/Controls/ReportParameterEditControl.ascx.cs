@@ -54,7 +54,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
         {
             DropDownListParamType.Enabled = true;
             DropDownListParamType.Items.Clear();
-            PlaceHolderParameterInstance.Controls.Clear();
+            m_ClearParameterInstance();
         }
         #endregion
 
@@ -146,7 +146,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
         private void m_AddParameterControl(string strTypeName)
         {
             // Any previous editor is removed first so Collect finds the new one at index 0.
-            PlaceHolderParameterInstance.Controls.Clear();
+            m_ClearParameterInstance();
 
             ReportSqlParameter rp = m_CreateParameterInstanceForEdit(strTypeName);
 
@@ -159,6 +159,30 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 
                 paramInstCtrl.InitControl(rp, ReportDefinitionContext);
                 paramInstCtrl.SetDisplayMode(ParameterDisplayMode.Edit);
+            }
+        }
+
+        /// <summary>
+        /// Mono keeps control state by registration order: the editor removed keeps none, and the
+        /// one added after it takes none of the posted state (else the posted entries of one
+        /// editor's controls would be handed to the other's).
+        /// </summary>
+        private void m_ClearParameterInstance()
+        {
+            foreach (Control ctrl in PlaceHolderParameterInstance.Controls)
+            {
+                m_UnregisterControlState(ctrl);
+            }
+            ClearChildControlState();
+            PlaceHolderParameterInstance.Controls.Clear();
+        }
+
+        private void m_UnregisterControlState(Control control)
+        {
+            Page.UnregisterRequiresControlState(control);
+            foreach (Control child in control.Controls)
+            {
+                m_UnregisterControlState(child);
             }
         }
 
@@ -232,7 +256,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
             if (param != null)
             {
                 m_BindParameterTypes();
-                PlaceHolderParameterInstance.Controls.Clear();
+                m_ClearParameterInstance();
 
                 IReportSqlParameterInstanceControl paramInstCtrl = (IReportSqlParameterInstanceControl)LoadControl(param.VirtualASCXFilePath);
                 m_AppendControl(paramInstCtrl, param.GetType().FullName);

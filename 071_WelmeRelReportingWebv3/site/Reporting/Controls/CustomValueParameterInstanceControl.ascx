@@ -19,9 +19,9 @@
 <asp:CheckBox ID="CheckBoxMultiValue" runat="server" />
 <asp:GridView ID="GridViewSelectableValues" runat="server" OnRowCommand="GridViewSelectableValues_RowCommand" />
 <asp:TextBox ID="TextBoxNewLabel" runat="server" />
-<asp:RequiredFieldValidator ID="CustomLabelRequiredValidator" runat="server" />
+<asp:RequiredFieldValidator ID="CustomLabelRequiredValidator" runat="server" ControlToValidate="TextBoxNewLabel" />
 <asp:TextBox ID="TextBoxNewValue" runat="server" />
-<asp:RequiredFieldValidator ID="CustomValueRequiredValidator" runat="server" />
+<asp:RequiredFieldValidator ID="CustomValueRequiredValidator" runat="server" ControlToValidate="TextBoxNewValue" />
 <asp:Button ID="ButtonAddNewValue" runat="server" OnClick="ButtonAddNewValue_Click" />
 </asp:View>
 </asp:MultiView>

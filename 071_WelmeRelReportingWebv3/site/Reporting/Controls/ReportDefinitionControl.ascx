@@ -7,6 +7,9 @@
 <asp:Panel ID="ErrorMessagePanel" runat="server" Visible="false"><asp:Label ID="ErrorLabel" runat="server" /></asp:Panel>
 <asp:Panel ID="StatusMessagePanel" runat="server" Visible="false"><asp:Label ID="SuccessLabel" runat="server" /></asp:Panel>
 <asp:Panel ID="NoticeMessagePanel" runat="server" Visible="false"><asp:Label ID="LabelNotice" runat="server" /></asp:Panel>
+<asp:RadioButtonList ID="RadioButtonListView" runat="server" AutoPostBack="true" OnSelectedIndexChanged="RadioButtonListView_SelectedIndexChanged">
+<asp:ListItem Text="Report definition" /><asp:ListItem Text="Query editor" /><asp:ListItem Text="Data providers" />
+</asp:RadioButtonList>
 <asp:MultiView ID="ReportDefinitionMultiView" runat="server">
 <asp:View ID="ListReportDefinitionsView" runat="server" OnActivate="ListReportDefinitions_Activate">
 <uc:ListReportDefinitionsControl ID="ListReportDefinitions" runat="server" OnView="ListReportDefinitions_View" OnNew="ListReportDefinitions_New" OnControlError="ControlError" />

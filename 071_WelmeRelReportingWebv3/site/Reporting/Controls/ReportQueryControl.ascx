@@ -30,8 +30,8 @@
 <asp:Button ID="ButtonExecute" runat="server" OnClick="ButtonExecute_Clicked" />
 <asp:Button ID="ButtonSave" runat="server" OnClick="ButtonSave_Clicked" />
 <asp:Button ID="ButtonDeleteQuery" runat="server" OnClick="ButtonDeleteQuery_Clicked" />
-<uc:ReportParameterSelectorControl ID="ReportParameterSelector" runat="server" />
-<uc:ReportParameterEditControl ID="ReportParameterEdit" runat="server" />
+<uc:ReportParameterSelectorControl ID="ReportParameterSelector" runat="server" OnParameterEditing="ReportParameterSelector_ParamEdit" OnControlError="ParameterSelector_Error" />
+<uc:ReportParameterEditControl ID="ReportParameterEdit" runat="server" OnAddParameter="ReportParameterEditControl_Add" OnCancelParameter="ReportParameterEditControl_Cancel" OnControlError="ParameterEdit_Error" />
 <asp:Button ID="ButtonAddParameter" runat="server" OnClick="ButtonAddParameter_Clicked" />
 <asp:PlaceHolder ID="PlaceHolderQuery" runat="server"></asp:PlaceHolder>
 <asp:GridView ID="GridViewQueryResult" runat="server" />
