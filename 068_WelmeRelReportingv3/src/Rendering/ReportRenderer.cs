@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using NLog;
 using Privitix;
+using Privitix.ObjectEvent;
 using Privitix.Reflection;
 using WelmeRel.Reporting.v3.DAO;
 
@@ -12,7 +13,7 @@ namespace WelmeRel.Reporting.v3.Rendering
 	/// (written when the type is installed); reports refer to it by that row's ID.
 	/// </summary>
 	[BaseType(Description = "Report renderer")]
-	public abstract class ReportRenderer : TypeInstance, IReportRenderer, IBORepresentation
+	public abstract class ReportRenderer : TypeInstance, IReportRenderer, IBORepresentation, IPublisher
 	{
 		private static Logger m_nlog = LogManager.GetCurrentClassLogger();
 
@@ -68,6 +69,17 @@ namespace WelmeRel.Reporting.v3.Rendering
 		}
 
 		protected abstract void DoRender(ReportGenerationContext ctx, Stream outStream, Report report);
+
+		/// <summary>
+		/// Signals "Remove" (the roles granting the renderer subscribe to it) before the row goes.
+		/// </summary>
+		public override void Remove()
+		{
+			ObjectEventManager oem = new ObjectEventManager();
+			oem.Signal(this, OBJECT_EVENT_OPERATION_REMOVE, ID);
+			oem.UnsubscribeAll(this);
+			base.Remove();
+		}
 
 		/// <summary>
 		/// Writes the renderer's row for its loadable type, once.
