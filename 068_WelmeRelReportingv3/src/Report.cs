@@ -541,6 +541,7 @@ namespace WelmeRel.Reporting.v3
 					device = new Device();
 					device.DeviceName = Device.CreateUniqueDevicename(user.Email);
 					device.Email = user.Email;
+					device.ProtocolID = "Plain";
 					device.DeviceOwner = user;
 					device.Update();
 				}

@@ -34,6 +34,7 @@ namespace WelmeRel.Web.Tests
 
 		private static readonly object m_oTripSync = new object();
 		private static bool m_bTripSent;
+		private static bool m_bRouteSaved;
 		private static string m_strReport;
 
 		private readonly SiteFixture m_site;
@@ -163,41 +164,46 @@ namespace WelmeRel.Web.Tests
 		public void ScheduledReportArrivesByMail()
 		{
 			SendTrip();
-			SiteAdminUser.RunWizard(m_site);
-			string strSpool = Path.Combine(m_site.Root, "mail");
-			using (Process smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + SMTP_PORT + " -c aiosmtpd.handlers.Mailbox " + strSpool) { UseShellExecute = false }))
+			using (Process smtp = StartMailServer())
 			{
 				try
 				{
-					SiteClient client = SiteAdminTests.OpenSmtpRouteForm(m_site);
-					client.PostBack(new Dictionary<string, string>
-					{
-						{ SiteAdminUser.Field(client, "$TextBoxProviderName"), "Report SMTP" },
-						{ SiteAdminUser.Field(client, "$TextBoxSenderAddress"), "reports@example.test" },
-						{ SiteAdminUser.Field(client, "$TextBoxSMTPHostname"), "127.0.0.1" },
-						{ SiteAdminUser.Field(client, "$TextBoxSMTPPort"), SMTP_PORT.ToString() },
-						// Cleared: Mono renders the empty text area with a tab, which would be a pattern no address matches.
-						{ SiteAdminUser.Field(client, "$TextBoxEmailAddressPatterns"), "" },
-						{ SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" },
-					});
-					Assert.Contains(">Report SMTP<", client.Html);
 					int iReportID = int.Parse(Regex.Match(DefineReport(), "\\d+").Value);
 					DateTime dtAt = DateTime.UtcNow.AddSeconds(10);
 					ReportWriter.Schedule(iReportID, new List<ReportRenderer>(new ReportRendererReader().GetAll()).Find(r => r.Name == "PDF").ID,
 						new CalendarTrigger(CalendarTrigger.WeekInMonth.Every, CalendarTrigger.DaysInWeek.All, dtAt.Hour, dtAt.Minute, dtAt.Second,
 							new Privitix.Localization.TimeZoneManager().GetApplicationResource(SiteUser.Application.ID)), ReportDeliveryTransport.Email);
 
-					string strMail = null;
-					for (int i = 0; i < 180 && strMail == null; i++)
-					{
-						Thread.Sleep(500);
-						foreach (string strFile in Directory.Exists(Path.Combine(strSpool, "new")) ? Directory.GetFiles(Path.Combine(strSpool, "new")) : new string[0])
-						{
-							strMail = File.ReadAllText(strFile);
-						}
-					}
+					string strMail = WaitForMail("webadmin@example.test");
 					Assert.NotNull(strMail);
-					Assert.Contains("To: webadmin@example.test", strMail);
+					Assert.Contains("application/pdf", strMail);
+				}
+				finally
+				{
+					smtp.Kill();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Render.aspx's "Send e-mail" to an address other than the viewer's: the page makes the address's e-mail device,
+		/// and the service processes and renders the report and mails it there through the SMTP route.
+		/// </summary>
+		[Fact]
+		public void ReportIsEmailedToAnotherAddress()
+		{
+			SendTrip();
+			using (Process smtp = StartMailServer())
+			{
+				try
+				{
+					SiteClient client = OpenReport();
+					VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "DropDownListRenderers", VehicleTrackerTests.Option(client.Html, "DropDownListRenderers", "^PDF$") },
+						{ "DropDownListPeriodValues", "-10" }, { "CheckBoxSendEmail", "on" }, { "TextBoxSendEmail", "fleet@example.test" } }, "ButtonRender");
+					Assert.Contains("fleet@example.test", client.Text("LabelMessage"));
+
+					string strMail = WaitForMail("fleet@example.test");
+					Assert.NotNull(strMail);
 					Assert.Contains("application/pdf", strMail);
 				}
 				finally
@@ -304,6 +310,55 @@ namespace WelmeRel.Web.Tests
 			}
 			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar(strSql, SiteAdminUser.USERNAME, strMessage)));
 			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM reportv3_report WHERE report_id = ?", report.ID)));
+		}
+
+		/// <summary>The local SMTP server (aiosmtpd, a Maildir spool), and the SMTP route to it saved in SiteAdmin once.</summary>
+		private Process StartMailServer()
+		{
+			lock (m_oTripSync)
+			{
+				if (!m_bRouteSaved)
+				{
+					SiteAdminUser.RunWizard(m_site);
+					SiteClient client = SiteAdminTests.OpenSmtpRouteForm(m_site);
+					client.PostBack(new Dictionary<string, string>
+					{
+						{ SiteAdminUser.Field(client, "$TextBoxProviderName"), "Report SMTP" },
+						{ SiteAdminUser.Field(client, "$TextBoxSenderAddress"), "reports@example.test" },
+						{ SiteAdminUser.Field(client, "$TextBoxSMTPHostname"), "127.0.0.1" },
+						{ SiteAdminUser.Field(client, "$TextBoxSMTPPort"), SMTP_PORT.ToString() },
+						// Cleared: Mono renders the empty text area with a tab, which would be a pattern no address matches.
+						{ SiteAdminUser.Field(client, "$TextBoxEmailAddressPatterns"), "" },
+						{ SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" },
+					});
+					Assert.Contains(">Report SMTP<", client.Html);
+					m_bRouteSaved = true;
+				}
+			}
+			return Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + SMTP_PORT + " -c aiosmtpd.handlers.Mailbox " + MailSpool) { UseShellExecute = false });
+		}
+
+		private string MailSpool
+		{
+			get { return Path.Combine(m_site.Root, "mail"); }
+		}
+
+		/// <summary>The mail that the local SMTP server took for the address (null when none came within 90 s).</summary>
+		private string WaitForMail(string strTo)
+		{
+			for (int i = 0; i < 180; i++)
+			{
+				Thread.Sleep(500);
+				foreach (string strFile in Directory.Exists(Path.Combine(MailSpool, "new")) ? Directory.GetFiles(Path.Combine(MailSpool, "new")) : new string[0])
+				{
+					string strMail = File.ReadAllText(strFile);
+					if (strMail.Contains("To: " + strTo))
+					{
+						return strMail;
+					}
+				}
+			}
+			return null;
 		}
 
 		/// <summary>The SiteAdmin administrator on Reporting/Manage Reports, its list of report definitions.</summary>

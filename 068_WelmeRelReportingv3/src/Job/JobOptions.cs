@@ -52,8 +52,9 @@ namespace WelmeRel.Reporting.v3.Job
 		}
 
 		/// <summary>
-		/// The e-mail device of an address in the current session's application; it is created
-		/// (owned by the session's user) when it does not exist yet.
+		/// The e-mail device of an address; one is created for an address no device has, owned by
+		/// the external user as 061 makes the devices of outside addresses (a connection is kept
+		/// per owner, so a user's own e-mail device takes no second address).
 		/// </summary>
 		public static int GetRecipentDeviceID(string strEmail)
 		{
@@ -72,12 +73,7 @@ namespace WelmeRel.Reporting.v3.Job
 
 			if (device.IsNew)
 			{
-				GateUser user = new GateUser();
-				user.LoadByID(Session.CurrentSession.UserID);
-				device.DeviceName = Device.CreateUniqueDevicename(strEmail);
-				device.Email = strEmail;
-				device.DeviceOwner = user;
-				device.Update();
+				device = GateUser.AddExternalUserEmailDevice(strEmail);
 			}
 			return device.ID;
 		}
