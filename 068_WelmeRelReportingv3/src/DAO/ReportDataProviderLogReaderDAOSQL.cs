@@ -23,14 +23,15 @@ namespace WelmeRel.Reporting.v3.DAO
         }
 
         /// <summary>
-        /// True when a run that finished without error covered the whole period.
+        /// Start of the newest run that finished without error and covered the whole period, or
+        /// MinValue when no run processed it.
         /// </summary>
-        public bool IsPeriodProcessed(int iProviderID, int iApplicationID, DateTime dtFrom, DateTime dtTo)
+        public DateTime GetPeriodRunTimeStamp(int iProviderID, int iApplicationID, DateTime dtFrom, DateTime dtTo)
         {
             object o = new ParameterizedReaderDAO().Scalar(
-                "SELECT COUNT(*) FROM reportv3_data_provider_log WHERE report_data_provider_id = ? AND application_id = ? AND exec_end IS NOT NULL AND message = 'ok' AND period_start <= ? AND period_end >= ?",
+                "SELECT MAX(exec_start) FROM reportv3_data_provider_log WHERE report_data_provider_id = ? AND application_id = ? AND exec_end IS NOT NULL AND message = 'ok' AND period_start <= ? AND period_end >= ?",
                 iProviderID, iApplicationID, dtFrom, dtTo);
-            return o != null && Convert.ToInt32(o, CultureInfo.InvariantCulture) > 0;
+            return o is DateTime ? DateTime.SpecifyKind((DateTime)o, DateTimeKind.Utc) : DateTime.MinValue;
         }
 
         /// <summary>

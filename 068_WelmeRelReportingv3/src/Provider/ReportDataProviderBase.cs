@@ -800,8 +800,10 @@ namespace WelmeRel.Reporting.v3.Provider
 		public DirtyInfo IsPeriodDirty(int iApplicationID, DateTime dtFrom, DateTime dtTo, ParameterValues parameters)
 		{
 			ReportDataProviderLogReaderDAOSQL logReader = ReportingDAOFactory.GetDAOFactory().GetReportDataProviderLogReaderDAO();
-			DateTime dtLastRun = logReader.GetLastRunTimeStamp(ID, iApplicationID);
-			bool bProcessed = logReader.IsPeriodProcessed(ID, iApplicationID, dtFrom, dtTo);
+			// The data is out of date when it changed after the run that processed this period: a
+			// later run of another period did not process positions stored for this one as history.
+			DateTime dtLastRun = logReader.GetPeriodRunTimeStamp(ID, iApplicationID, dtFrom, dtTo);
+			bool bProcessed = dtLastRun != DateTime.MinValue;
 			List<int> lstUsers = parameters == null ? new List<int>() : parameters.GetUsersInParameters();
 			DateTime dtDirtyFrom = GetDirtyFrom(iApplicationID, lstUsers, dtFrom, dtTo, dtLastRun == DateTime.MinValue ? SqlDateTime.MinValue.Value : dtLastRun, 1);
 			return new DirtyInfo(dtDirtyFrom, bProcessed);
