@@ -34,6 +34,7 @@ namespace WelmeRel.Web.Tests
 
 		private static readonly object m_oTripSync = new object();
 		private static bool m_bTripSent;
+		private static bool m_bRouteSaved;
 		private static string m_strReport;
 
 		private readonly SiteFixture m_site;
@@ -124,7 +125,7 @@ namespace WelmeRel.Web.Tests
 			client.Get("Reports/DistanceReport/DistanceReport.aspx?type=weekly&appid=" + SiteUser.Application.ID);
 			Match user = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListUsers\\$\\d+)\" value=\"(\\d+)\"");
 			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "TextBoxName", "Trips" }, { user.Groups[1].Value, user.Groups[2].Value } }, "ButtonRender");
-			Assert.Equal("Select a period.", client.Text("LabelError"));
+			Assert.Equal("REPORT_ERROR_NO_PERIOD", client.Text("LabelError"));
 
 			client.Get("Reporting/Render.aspx?rpt=");
 			Assert.Equal("Could not find report specification in QueryString", client.Text("LabelErrorMessage"));
@@ -163,39 +164,46 @@ namespace WelmeRel.Web.Tests
 		public void ScheduledReportArrivesByMail()
 		{
 			SendTrip();
-			SiteAdminUser.RunWizard(m_site);
-			string strSpool = Path.Combine(m_site.Root, "mail");
-			using (Process smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + SMTP_PORT + " -c aiosmtpd.handlers.Mailbox " + strSpool) { UseShellExecute = false }))
+			using (Process smtp = StartMailServer())
 			{
 				try
 				{
-					SiteClient client = SiteAdminTests.OpenSmtpRouteForm(m_site);
-					client.PostBack(new Dictionary<string, string>
-					{
-						{ SiteAdminUser.Field(client, "$TextBoxProviderName"), "Report SMTP" },
-						{ SiteAdminUser.Field(client, "$TextBoxSenderAddress"), "reports@example.test" },
-						{ SiteAdminUser.Field(client, "$TextBoxSMTPHostname"), "127.0.0.1" },
-						{ SiteAdminUser.Field(client, "$TextBoxSMTPPort"), SMTP_PORT.ToString() },
-						{ SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" },
-					});
-					Assert.Contains(">Report SMTP<", client.Html);
 					int iReportID = int.Parse(Regex.Match(DefineReport(), "\\d+").Value);
 					DateTime dtAt = DateTime.UtcNow.AddSeconds(10);
 					ReportWriter.Schedule(iReportID, new List<ReportRenderer>(new ReportRendererReader().GetAll()).Find(r => r.Name == "PDF").ID,
 						new CalendarTrigger(CalendarTrigger.WeekInMonth.Every, CalendarTrigger.DaysInWeek.All, dtAt.Hour, dtAt.Minute, dtAt.Second,
 							new Privitix.Localization.TimeZoneManager().GetApplicationResource(SiteUser.Application.ID)), ReportDeliveryTransport.Email);
 
-					string strMail = null;
-					for (int i = 0; i < 180 && strMail == null; i++)
-					{
-						Thread.Sleep(500);
-						foreach (string strFile in Directory.Exists(Path.Combine(strSpool, "new")) ? Directory.GetFiles(Path.Combine(strSpool, "new")) : new string[0])
-						{
-							strMail = File.ReadAllText(strFile);
-						}
-					}
+					string strMail = WaitForMail("webadmin@example.test");
 					Assert.NotNull(strMail);
-					Assert.Contains("To: webadmin@example.test", strMail);
+					Assert.Contains("application/pdf", strMail);
+				}
+				finally
+				{
+					smtp.Kill();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Render.aspx's "Send e-mail" to an address other than the viewer's: the page makes the address's e-mail device,
+		/// and the service processes and renders the report and mails it there through the SMTP route.
+		/// </summary>
+		[Fact]
+		public void ReportIsEmailedToAnotherAddress()
+		{
+			SendTrip();
+			using (Process smtp = StartMailServer())
+			{
+				try
+				{
+					SiteClient client = OpenReport();
+					VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "DropDownListRenderers", VehicleTrackerTests.Option(client.Html, "DropDownListRenderers", "^PDF$") },
+						{ "DropDownListPeriodValues", "-10" }, { "CheckBoxSendEmail", "on" }, { "TextBoxSendEmail", "fleet@example.test" } }, "ButtonRender");
+					Assert.Contains("fleet@example.test", client.Text("LabelMessage"));
+
+					string strMail = WaitForMail("fleet@example.test");
+					Assert.NotNull(strMail);
 					Assert.Contains("application/pdf", strMail);
 				}
 				finally
@@ -232,6 +240,48 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
+		/// A report over the position data provider defined on Manage Reports alone: the data provider editor (the view
+		/// list's "Data providers") adds a GPS distance column to the provider; the query editor takes the provider's
+		/// query with its Period parameter and a Users parameter added through "add parameter" (a definition over the
+		/// provider must name its users); the definition is saved over that query.
+		/// </summary>
+		[Fact]
+		public void PositionReportDefinedInManageReports()
+		{
+			SiteClient client = OpenManageReports();
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
+			string strView = SiteAdminUser.Field(client, "$RadioButtonListView");
+			client.PostBack(new Dictionary<string, string> { { strView, "Data providers" }, { "__EVENTTARGET", strView + "$2" } });
+			SiteAdminUser.Click(client, "GateMessageReportDataProvider");
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListColumnType"), "Distance (GPS)" }, { SiteAdminUser.Field(client, "$ButtonAddColumn"), "Add" } });
+			// The GPS distance reads the positions; its field is any number the provider gives.
+			SiteAdminUser.Click(client, "LinkButtonUpdateColumn", new Dictionary<string, string> { { SiteAdminUser.Field(client, "$TextBoxColName"), "TripDistance" },
+				{ SiteAdminUser.Field(client, "$DropDownListColField"), "Odometer" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonSaveProvider"), "Save" } });
+
+			// Saved, the query editor lists the provider's query with the new column.
+			SiteAdminUser.Click(client, "GateMessageReportDataProvider");
+			Assert.Contains("GateMessageReportDataProvider.TripDistance", client.Html);
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonAddParameter"), "Add" } });
+			string strType = SiteAdminUser.Field(client, "$DropDownListParamType");
+			client.PostBack(new Dictionary<string, string> { { strType, "WelmeRel.Reporting.v3.QueryReportSqlParameter" }, { "__EVENTTARGET", strType } });
+			string strQueries = SiteAdminUser.Field(client, "$DropDownListQueries");
+			client.PostBack(new Dictionary<string, string> { { strQueries, "Users" }, { "__EVENTTARGET", strQueries } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$TextBoxParamName"), "UserID" }, { SiteAdminUser.Field(client, "$CheckBoxMultiValue"), "on" },
+				{ SiteAdminUser.Field(client, "$ReportParameterEdit$ButtonAdd"), "Add" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$TextBoxName"), "TripsOnThePage" }, { SiteAdminUser.Field(client, "$ReportQuery$ButtonSave"), "Save" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$ButtonBack"), "Back" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$SetupReportDefinition$TextBoxName"), "Trips on the page" },
+				{ SiteAdminUser.Field(client, "$ButtonSaveReportDefinition"), "Save" } });
+
+			Assert.Contains(">Trips on the page<", client.Html);
+			Assert.Equal(2L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM reportv3_report_definition d JOIN reportv3_query q ON q.report_query_id = d.query_id " +
+				"JOIN reportv3_query_parameter p ON p.report_query_id = q.report_query_id WHERE d.name = 'Trips on the page' AND d.state = 'saved' AND q.query LIKE '%.TripDistance%' " +
+				"AND p.param_name IN ('Period', 'UserID')")));
+		}
+
+		/// <summary>
 		/// A definition with a report removed through the list's Remove: the service's RemoveReportDefinitionCmdExe
 		/// removes the report, and 070's ReportWriterHandler logs it as the administrator's user action.
 		/// </summary>
@@ -260,6 +310,53 @@ namespace WelmeRel.Web.Tests
 			}
 			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar(strSql, SiteAdminUser.USERNAME, strMessage)));
 			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM reportv3_report WHERE report_id = ?", report.ID)));
+		}
+
+		/// <summary>The local SMTP server (aiosmtpd, a Maildir spool), and the SMTP route to it saved in SiteAdmin once.</summary>
+		private Process StartMailServer()
+		{
+			lock (m_oTripSync)
+			{
+				if (!m_bRouteSaved)
+				{
+					SiteAdminUser.RunWizard(m_site);
+					SiteClient client = SiteAdminTests.OpenSmtpRouteForm(m_site);
+					client.PostBack(new Dictionary<string, string>
+					{
+						{ SiteAdminUser.Field(client, "$TextBoxProviderName"), "Report SMTP" },
+						{ SiteAdminUser.Field(client, "$TextBoxSenderAddress"), "reports@example.test" },
+						{ SiteAdminUser.Field(client, "$TextBoxSMTPHostname"), "127.0.0.1" },
+						{ SiteAdminUser.Field(client, "$TextBoxSMTPPort"), SMTP_PORT.ToString() },
+						{ SiteAdminUser.Field(client, "$EmailRoutesControl$ButtonSave"), "Save" },
+					});
+					Assert.Contains(">Report SMTP<", client.Html);
+					m_bRouteSaved = true;
+				}
+			}
+			return Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + SMTP_PORT + " -c aiosmtpd.handlers.Mailbox " + MailSpool) { UseShellExecute = false });
+		}
+
+		private string MailSpool
+		{
+			get { return Path.Combine(m_site.Root, "mail"); }
+		}
+
+		/// <summary>The mail that the local SMTP server took for the address (null when none came within 90 s).</summary>
+		private string WaitForMail(string strTo)
+		{
+			for (int i = 0; i < 180; i++)
+			{
+				Thread.Sleep(500);
+				foreach (string strFile in Directory.Exists(Path.Combine(MailSpool, "new")) ? Directory.GetFiles(Path.Combine(MailSpool, "new")) : new string[0])
+				{
+					string strMail = File.ReadAllText(strFile);
+					if (strMail.Contains("To: " + strTo))
+					{
+						return strMail;
+					}
+				}
+			}
+			return null;
 		}
 
 		/// <summary>The SiteAdmin administrator on Reporting/Manage Reports, its list of report definitions.</summary>
