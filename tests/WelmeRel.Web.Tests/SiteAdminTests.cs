@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Privitix.Directory.Security;
 using Xunit;
 
 namespace WelmeRel.Web.Tests
@@ -102,20 +103,64 @@ namespace WelmeRel.Web.Tests
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$FinishButton"), "Finish" } });
 			Assert.True(client.Html.Contains("The application was created successfully"), client.Html);
 
-			client.Get("SiteAdmin/SiteAdmin.aspx?page=0:0");
-			client.PostBack(new Dictionary<string, string>
-			{
-				{ SiteAdminUser.Field(client, "$TextBoxSearch"), strName },
-				{ SiteAdminUser.Field(client, "$ButtonSearch"), "Search" },
-			});
-			SiteAdminUser.Click(client, strName);
-			Assert.Equal(strName, client.FormValues()[SiteAdminUser.Field(client, "$ApplicationEdit$TextBoxApplicatinName")]);
-			client.PostBack(new Dictionary<string, string>
-			{
-				{ SiteAdminUser.Field(client, "$ApplicationEdit$TextBoxDescription"), "Edited in SiteAdmin" },
-				{ SiteAdminUser.Field(client, "$ApplicationEdit$ButtonSave"), "Save" },
-			});
+			m_SaveApplication(client, strName, "Edited in SiteAdmin");
 			Assert.Equal("Edited in SiteAdmin", SiteFixture.Scalar("SELECT description FROM applications WHERE name = ?", strName));
+		}
+
+		/// <summary>
+		/// A script app saved with a role that logs devices in (its run-as user, inactive, joins the role) takes no
+		/// licence: the License page shows as many licensed users as before, and an application still saves.
+		/// </summary>
+		[Fact]
+		public void ScriptAppTakesNoLicenceAndApplicationsStillSave()
+		{
+			int iAppID = PluginApplication.ID(m_site);
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			string strLicensed = m_LicensedUsers(client);
+
+			SiteClient user = PluginApplication.LogIn(m_site);
+			object oRoleID = SiteFixture.Scalar("SELECT tag_id FROM tag WHERE tag_name = ? AND application_id = ?", "_Administrator", iAppID);
+			string strSaved = user.Post("comWelmeRel/rpc/AppScript", "application/json", "{\"id\":1,\"method\":\"SaveScriptApp\",\"params\":{\"appId\":" + iAppID +
+				",\"scriptAppId\":0,\"strName\":\"Dispatch\",\"strDescription\":\"\",\"arrRoles\":[" + oRoleID + "]}}");
+			Assert.True(Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM script_app WHERE name = ? AND application_id = ?", "Dispatch", iAppID)) == 1, strSaved);
+			Assert.Equal(strLicensed, m_LicensedUsers(client));
+
+			m_SaveApplication(client, "Plug-ins", "Saved after a script app");
+			Assert.Equal("Saved after a script app", SiteFixture.Scalar("SELECT description FROM applications WHERE application_id = ?", iAppID));
+		}
+
+		/// <summary>
+		/// SiteAdmin Users: a new user given a role that logs devices in (a role of the SiteAdmin application given that
+		/// privilege) would be the second user needing a licence after SiteUser, whom the licence allowed: the editor
+		/// shows the licence's message and stores nothing.
+		/// </summary>
+		[Fact]
+		public void SecondDeviceUserIsRefusedByTheLicenceInTheUserEditor()
+		{
+			Assert.True(SiteUser.User.ID > 0);
+			RoleTagWriter role = new RoleTagWriter();
+			role.Name = "Device users";
+			role.Description = "Log devices in";
+			role.ApplicationID = Convert.ToInt32(SiteFixture.Scalar("SELECT application_id FROM applications WHERE bo_type = ?", "WelmeRel.SiteAdminApplication.SiteAdminApplication"));
+			role.AddPrivilege(new PrivilegeManager().GetPrivilege("_DeviceLogin"));
+			role.Update();
+
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			client.Get("SiteAdmin/SiteAdmin.aspx?page=0:3");
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewUser"), "New user" } });
+			Match device = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListRoles\\$\\d+)\" value=\"(\\d+)\" /><label[^>]*>Device users<");
+			Assert.True(device.Success, client.Html);
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ SiteAdminUser.Field(client, "$TextBoxUsername"), "siteunit" },
+				{ SiteAdminUser.Field(client, "$TextBoxName"), "Site" },
+				{ SiteAdminUser.Field(client, "$TextBoxPassword1"), "Unit2Site" },
+				{ SiteAdminUser.Field(client, "$TextBoxPassword2"), "Unit2Site" },
+				{ device.Groups[1].Value, device.Groups[2].Value },
+				{ SiteAdminUser.Field(client, "$SiteAdminUserEdit$ButtonSave"), "Save" },
+			});
+			Assert.Contains("Maximum number of licenses reached", client.Html);
+			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "siteunit")));
 		}
 
 		/// <summary>
@@ -215,6 +260,32 @@ namespace WelmeRel.Web.Tests
 					Thread.Sleep(500);
 				}
 			}
+		}
+
+		/// <summary>Finds the application by its name in Search and Manage and saves it there with the description.</summary>
+		private static void m_SaveApplication(SiteClient client, string strName, string strDescription)
+		{
+			client.Get("SiteAdmin/SiteAdmin.aspx?page=0:0");
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ SiteAdminUser.Field(client, "$TextBoxSearch"), strName },
+				{ SiteAdminUser.Field(client, "$ButtonSearch"), "Search" },
+			});
+			SiteAdminUser.Click(client, strName);
+			Assert.Equal(strName, client.FormValues()[SiteAdminUser.Field(client, "$ApplicationEdit$TextBoxApplicatinName")]);
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ SiteAdminUser.Field(client, "$ApplicationEdit$TextBoxDescription"), strDescription },
+				{ SiteAdminUser.Field(client, "$ApplicationEdit$ButtonSave"), "Save" },
+			});
+		}
+
+		/// <summary>The number of users needing a licence, as Settings/License shows it.</summary>
+		private static string m_LicensedUsers(SiteClient client)
+		{
+			Match licensed = Regex.Match(client.Get("SiteAdmin/SiteAdmin.aspx?page=4:4"), "id=\"[^\"]*lblCurrLicenseedUsers\"[^>]*>([^<]*)<");
+			Assert.True(licensed.Success, client.Html);
+			return licensed.Groups[1].Value;
 		}
 
 		private SiteClient m_OpenSmtpRouteForm()

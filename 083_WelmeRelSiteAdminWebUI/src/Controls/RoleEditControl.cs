@@ -4,6 +4,7 @@ using System.Web.UI.WebControls;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Directory.Security;
+using Privitix.License;
 using Privitix.Web.UI;
 using WelmeRel.Online.Directory;
 using WelmeRel.SiteAdmin.WebUI;
@@ -150,6 +151,8 @@ namespace WelmeRel.WebControls
                     this.Privileges.Save();
 
                     app.CheckMaxUsers();
+                    LicenseManager licMgr = new LicenseManager();
+                    licMgr.CheckValid();
                     transaction.Commit();
                 }
 

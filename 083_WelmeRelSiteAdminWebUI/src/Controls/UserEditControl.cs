@@ -5,6 +5,7 @@ using System.Web.UI.WebControls;
 using Privitix.DAO;
 using Privitix.Directory;
 using Privitix.Directory.Security;
+using Privitix.License;
 using Privitix.Nmea.Command;
 using Privitix.Web.UI;
 using WelmeRel.Online;
@@ -140,6 +141,8 @@ namespace WelmeRel.WebControls
                     }
 
                     app.CheckMaxUsers();
+                    LicenseManager licMgr = new LicenseManager();
+                    licMgr.CheckValid();
                     transaction.Commit();
                 }
 

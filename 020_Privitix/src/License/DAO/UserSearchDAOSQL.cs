@@ -6,9 +6,9 @@ using Privitix.DAO;
 namespace Privitix.License.DAO
 {
     /// <summary>
-    /// User counts for the licence check. A user requires a licence when it holds the
-    /// _DeviceLogin privilege through a tag of an application other than _Master, the same count
-    /// Application.UserCount gives for one application.
+    /// User counts for the licence check. A user requires a licence when it is active and holds the
+    /// _DeviceLogin privilege through a tag of an application other than _Master, as the licensed
+    /// users' count of ApplicationReaderDAOSQL.
     /// </summary>
     public abstract class UserSearchDAOSQL : DAOSearch
     {
@@ -30,7 +30,7 @@ namespace Privitix.License.DAO
         /// </summary>
         public virtual int GetLicenseUsers()
         {
-            return m_Count("SELECT COUNT(DISTINCT u.user_id) " + LICENSE_USERS_FROM + "WHERE a.deleted <> 1");
+            return m_Count("SELECT COUNT(DISTINCT u.user_id) " + LICENSE_USERS_FROM + "WHERE a.deleted <> 1 AND u.active = 1");
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Privitix.License.DAO
         /// </summary>
         public virtual int GetLicenseUsers(int iApplicationID)
         {
-            return m_Count("SELECT COUNT(DISTINCT u.user_id) " + LICENSE_USERS_FROM + "WHERE t.application_id = " + iApplicationID);
+            return m_Count("SELECT COUNT(DISTINCT u.user_id) " + LICENSE_USERS_FROM + "WHERE t.application_id = " + iApplicationID + " AND u.active = 1");
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace Privitix.License.DAO
         public virtual int GetNoneExpressUserCount(int iExpressUsers)
         {
             Fill("SELECT t.application_id, COUNT(DISTINCT u.user_id) AS user_count " + LICENSE_USERS_FROM +
-                "WHERE a.deleted <> 1 GROUP BY t.application_id");
+                "WHERE a.deleted <> 1 AND u.active = 1 GROUP BY t.application_id");
 
             int iCount = 0;
             foreach (DataRow row in QueryTable.Rows)
