@@ -18,9 +18,12 @@ PORT=${PORT:-80}
 FCGIPORT=${FCGIPORT:-9000}
 site="$root/site"
 stop() {
+  pids=$(cat "$site/nginx.pid" "$site/fastcgi.pid" 2>/dev/null || true)
   [ -f "$site/nginx.pid" ] && kill "$(cat "$site/nginx.pid")" 2>/dev/null || true
   [ -f "$site/fastcgi.pid" ] && kill "$(cat "$site/fastcgi.pid")" 2>/dev/null || true
   rm -f "$site/nginx.pid" "$site/fastcgi.pid"
+  # waits until they have exited: the new ones bind the same ports
+  for i in $(seq 1 60); do kill -0 $pids 2>/dev/null || break; sleep 0.5; done
 }
 if [ "$cmd" = stop ]; then stop; exit 0; fi
 [ -f "$root/IIS/Web.config" ] || { echo "$root/IIS/Web.config is missing: run build/layout.sh $root first" >&2; exit 1; }
