@@ -52,12 +52,12 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
 		}
 
-		private static string ConnectionID(string strPacket)
+		internal static string ConnectionID(string strPacket)
 		{
 			return Regex.Match(strPacket, "\"ConnId\":\"(\\d+)\"").Groups[1].Value;
 		}
 
-		private static string Get(string strPath)
+		internal static string Get(string strPath)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ServiceRpc.Url(strPath));
 			request.Timeout = 30000;

@@ -97,11 +97,14 @@ namespace WelmeRel.Online.Tests
 			Assert.Contains("\"numRequested\":1,\"status\":\"OK\"", ServiceRpc.Result("Geocoder", "ReverseGeocode", "{\"arrPositions\":[{\"lat\":56.1,\"lng\":14.1}]}"));
 		}
 
-		/// <summary>Monitor and DirectoryFileExporter: the push statistics count an open connection; rows are exported as CSV.</summary>
+		/// <summary>Monitor and DirectoryFileExporter: the push statistics count an open longpoll connection; rows are exported as CSV.</summary>
 		[Fact]
 		public void MonitorCountsPushConnectionsAndRowsAreExportedAsCsv()
 		{
-			Assert.Contains("\"lpCount\"", ServiceRpc.Result("Monitor", "GetPushStats", "{}"));
+			string strConnID = PushChannelTests.ConnectionID(PushChannelTests.Get("longpoll/open?aid=" + DeviceUser.Application.ID + "&sid=" + Uri.EscapeDataString(ServiceRpc.Cookie)));
+			string strStats = ServiceRpc.Result("Monitor", "GetPushStats", "{}");
+			Assert.Matches("\"lpCount\":[1-9]", strStats);
+			Assert.Contains("\"id\":\"" + strConnID + "\"", Regex.Match(strStats, "\"lpConn\":\\[.*?\\]").Value);
 			Assert.Contains("Alpha,1", ServiceRpc.Export("DirectoryFileExporter", "ExportApplicationConsole", "{\"csvArr\":[[\"Name\",\"No\"],[\"Alpha\",\"1\"]]}"));
 		}
 
