@@ -55,21 +55,41 @@ namespace WelmeRel.Web.Tests
 			Submit(client, dStep1, "StartNextButton");
 			Assert.Matches("id=\"[^\"]*RegularExpressionWizUsername\" style=\"color:Red;\">[^<]+<", client.Html);
 
-			dStep1["TextBoxWizUsername"] = "unit1";
-			Submit(client, dStep1, "StartNextButton");
-			Match unit = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListRoleTags\\$\\d+)\" value=\"(\\d+)\" /><label[^>]*>_Unit<");
+			AddUser(client, "unit1", "_Unit");
+			Assert.Contains("Maximum number of licenses reached", client.Text("ctl00_ContentPlaceHolderMain_LabelWizAddUserError"));
+			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "unit1")));
+		}
+
+		/// <summary>
+		/// A user without device login (role _Driver) added through Admin.aspx's wizard is stored, and the page answers
+		/// with the users list that shows him, the wizard closed.
+		/// </summary>
+		[Fact]
+		public void UserAddedThroughTheWizardIsStoredAndListed()
+		{
+			SiteClient client = Login(new SiteClient());
+			client.Get("VehicleTracker/Admin.aspx?viewId=1");
+			AddUser(client, "wizdriver", "_Driver");
+			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "wizdriver")));
+			Assert.Matches("id=\"ctl00_ContentPlaceHolderMain_GridViewManageUsers\".*>wizdriver<", client.Html.Replace("\n", " "));
+			Assert.DoesNotContain("TextBoxWizUsername", client.Html);
+		}
+
+		/// <summary>Goes through Admin.aspx's add-user wizard with the user's details, his one role, and Finish.</summary>
+		private static void AddUser(SiteClient client, string strUsername, string strRole)
+		{
+			Submit(client, new Dictionary<string, string> { { "TextBoxWizUsername", strUsername }, { "TextBoxWizName", "Unit" }, { "TextBoxWizPassword", "Unit2Track" } }, "StartNextButton");
+			Match role = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListRoleTags\\$\\d+)\" value=\"(\\d+)\" /><label[^>]*>" + strRole + "<");
 			Dictionary<string, string> dForm = BrowserFields(client.Html);
 			foreach (string strName in dForm.Keys.Where(k => k.Contains("CheckBoxListRoleTags")).ToList())
 			{
-				dForm.Remove(strName);
+				dForm[strName] = null;
 			}
-			dForm[unit.Groups[1].Value] = unit.Groups[2].Value;
+			dForm[role.Groups[1].Value] = role.Groups[2].Value;
 			dForm[Field(client.Html, "StepNextButton")] = "Next";
 			client.PostBack(dForm);
 			Submit(client, null, "StepNextButton");
 			Submit(client, null, "FinishButton");
-			Assert.Contains("Maximum number of licenses reached", client.Text("ctl00_ContentPlaceHolderMain_LabelWizAddUserError"));
-			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "unit1")));
 		}
 
 		/// <summary>

@@ -140,6 +140,7 @@
 </asp:FormView>
 <asp:Button ID="ButtonFinishAddDevice" runat="server" OnClick="WizardAddUser_FinishButtonAddDevClick" Text="Finish and add device" />
 </asp:WizardStep>
+<asp:WizardStep runat="server" StepType="Complete" />
 </WizardSteps>
 </asp:Wizard>
 </div>

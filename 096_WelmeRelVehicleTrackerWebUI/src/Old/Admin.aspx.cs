@@ -1431,6 +1431,8 @@ namespace WelmeRel.VehicleTracker.WebUI.Old
 
                 transaction.Commit();
 
+                // Read the list again: Mono's MultiView raises ActiveViewChanged (m_bindGrid) at Init on a postback too
+                m_UserSource = null;
                 m_bindGrid();
                 m_closeWizards();
             }
