@@ -125,7 +125,7 @@ namespace WelmeRel.Web.Tests
 			client.Get("Reports/DistanceReport/DistanceReport.aspx?type=weekly&appid=" + SiteUser.Application.ID);
 			Match user = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListUsers\\$\\d+)\" value=\"(\\d+)\"");
 			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "TextBoxName", "Trips" }, { user.Groups[1].Value, user.Groups[2].Value } }, "ButtonRender");
-			Assert.Equal("REPORT_ERROR_NO_PERIOD", client.Text("LabelError"));
+			Assert.Equal("Select a period.", client.Text("LabelError"));
 
 			client.Get("Reporting/Render.aspx?rpt=");
 			Assert.Equal("Could not find report specification in QueryString", client.Text("LabelErrorMessage"));
