@@ -259,6 +259,8 @@ namespace WelmeRel.Web.Tests
 				// A command queued for the device is listed in the application's queue.
 				Assert.Equal("OK", Rpc(client, "Command", "SendWithArgs", new { appId = iAppID, deviceId = strDeviceID, strCmd = "_SendNotification(Url=about:blank, Message=Shift starts)" }, null));
 				Assert.Contains("_SendNotification", Json(Rpc(client, "Command", "GetQueueList", new { appId = iAppID, from = DateTime.UtcNow.AddDays(-1).ToString("s") + "Z", to = DateTime.UtcNow.AddDays(1).ToString("s") + "Z", filterSystemCommands = false, statuses = new string[0] })));
+				// Reset: the command waits for the device to connect, and the other tests' logins of this user take no commands.
+				Rpc(client, "Command", "ResetCommandQueue", new { appId = iAppID, deviceId = strDeviceID, isOutgoing = true }, null);
 			}
 			string strSession = Regex.Match(Soap(client, "Directory", "<Login xmlns=\"http://welmerel.com/services/\"><strUsername>" + SiteUser.USERNAME + "</strUsername><strPassword>" + SiteUser.PASSWORD +
 				"</strPassword><iApplicationID>" + iAppID + "</iApplicationID></Login>"), "<sessionId[^>]*>([^<]+)<").Groups[1].Value;
