@@ -161,19 +161,43 @@ namespace WelmeRel.Web.Tests
 			int iDayRule = SaveRuleForRole(client, app.ID, "Day shift");
 			int iNightRule = SaveRuleForRole(client, app.ID, "Night shift");
 
-			using (TcpClient tcp = new TcpClient("127.0.0.1", 30175))
+			// Each rule saved disconnects the application's devices from a thread of its own (EventRuleWindowPresenter.
+			// DisconnectDevices), which may reach the server after this login: the device then logs in again and resends
+			// its position, as a tracker does.
+			TcpClient tcp = null;
+			try
 			{
-				NetworkStream stream = tcp.GetStream();
-				stream.ReadTimeout = 20000;
-				Send(stream, new FRLIN(null, SiteUser.USERNAME, SiteUser.PASSWORD));
-				Assert.StartsWith("$FRSES", new System.IO.StreamReader(stream).ReadLine());
-				Send(stream, new FRPOS(new Position(11.95, 57.68, 20), new Velocity(60, 0), DateTime.UtcNow, SiteUser.USERNAME));
-				for (int i = 0; i < 40 && Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iDayRule)) == 0; i++)
+				for (int i = 0; i < 120 && Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iDayRule)) == 0; i++)
 				{
+					if (tcp == null || (tcp.Client.Poll(0, SelectMode.SelectRead) && tcp.Client.Available == 0))
+					{
+						if (tcp != null) tcp.Close();
+						tcp = new TcpClient("127.0.0.1", 30175);
+						NetworkStream stream = tcp.GetStream();
+						stream.ReadTimeout = 20000;
+						try
+						{
+							Send(stream, new FRLIN(null, SiteUser.USERNAME, SiteUser.PASSWORD));
+							string strSession = new System.IO.StreamReader(stream).ReadLine();
+							if (strSession != null)
+							{
+								Assert.StartsWith("$FRSES", strSession);
+								Send(stream, new FRPOS(new Position(11.95, 57.68, 20), new Velocity(60, 0), DateTime.UtcNow, SiteUser.USERNAME));
+							}
+						}
+						catch (System.IO.IOException)
+						{
+							// closed by the disconnect: the next round logs in again
+						}
+					}
 					Thread.Sleep(500);
 				}
 			}
-			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iDayRule)));
+			finally
+			{
+				if (tcp != null) tcp.Close();
+			}
+			Assert.NotEqual(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iDayRule)));
 			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iNightRule)));
 		}
 
