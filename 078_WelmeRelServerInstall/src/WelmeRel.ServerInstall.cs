@@ -305,16 +305,15 @@ namespace WelmeRel.ServerInstall
                             isUninstaller.FileDeleted += new FileOperationEventHandler(
                             delegate(object sender2, FileOperationEventArgs e)
                             {
-                                uninstallPage.LabelFileName = e.Src;
-                                uninstallPage.ProgressbarRemovePerformStep();
+                                uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.LabelFileName = e.Src; uninstallPage.ProgressbarRemovePerformStep(); });
                             });
                             isUninstaller.ServiceUninstalling += new ServiceInstallerEventHandler(
                                delegate(object sender2, ServiceInstalingEventArgs e)
                                {
                                    if (e.Service == PrivitixServices.PrivitixNMEA)
-                                       uninstallPage.CurrentNMEAService = true;
+                                       uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CurrentNMEAService = true; });
                                    else
-                                       uninstallPage.CurrentMonitorService = true;
+                                       uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CurrentMonitorService = true; });
                                });
                             
                             isUninstaller.ServiceUninstalled += new ServiceInstallerEventHandler(
@@ -322,13 +321,11 @@ namespace WelmeRel.ServerInstall
                                 {
                                     if (e.Service == PrivitixServices.PrivitixNMEA)
                                     {
-                                        uninstallPage.CheckNMEAService = e.ExitStatus;
-                                        uninstallPage.CurrentNMEAService = false;
+                                        uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CheckNMEAService = e.ExitStatus; uninstallPage.CurrentNMEAService = false; });
                                     }
                                     else
                                     {
-                                        uninstallPage.CheckMonitorService = e.ExitStatus;
-                                        uninstallPage.CurrentMonitorService = false;
+                                        uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CheckMonitorService = e.ExitStatus; uninstallPage.CurrentMonitorService = false; });
 
                                     }
                                 });
@@ -336,15 +333,15 @@ namespace WelmeRel.ServerInstall
                                 delegate(object sender2, ServiceInstalingEventArgs e)
                                 {
                                     if (e.Service == PrivitixServices.PrivitixNMEA)
-                                        uninstallPage.CheckStoppingNMEAService = e.ExitStatus;
+                                        uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CheckStoppingNMEAService = e.ExitStatus; });
                                     else
-                                        uninstallPage.CheckStoppingMonitorService = e.ExitStatus;
+                                        uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CheckStoppingMonitorService = e.ExitStatus; });
 
                                 });
 
-                            // The worker thread below updates wizard controls directly, so
-                            // cross-thread checks are switched off. The finally block switches
-                            // them back on whatever happens.
+                            // The worker thread below sets the wizard's controls through Invoke,
+                            // on the window's thread. Cross-thread checks are switched off; the
+                            // finally block switches them back on whatever happens.
                             System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
                             
                             new System.Threading.Thread(new System.Threading.ThreadStart(
@@ -373,7 +370,7 @@ namespace WelmeRel.ServerInstall
                                             try
                                             {
                                                 m_logger.Info("Stopping NMEA Service");
-                                                uninstallPage.CurrentNMEAService = true;
+                                                uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CurrentNMEAService = true; });
                                                 isUninstaller.StopService(PrivitixServices.PrivitixNMEA);
                                             }
                                             catch (Exception e)
@@ -382,13 +379,13 @@ namespace WelmeRel.ServerInstall
                                             }
                                             finally
                                             {
-                                                uninstallPage.CurrentNMEAService = false;
+                                                uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CurrentNMEAService = false; });
                                             }
 
                                             try
                                             {
                                                 m_logger.Info("Stopping Monitor Service");
-                                                uninstallPage.CurrentStoppingMonitorService = true;
+                                                uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CurrentStoppingMonitorService = true; });
                                                 isUninstaller.StopService(PrivitixServices.PrivitixMonitor);
                                             }
                                             catch (Exception e4)
@@ -397,7 +394,7 @@ namespace WelmeRel.ServerInstall
                                             }
                                             finally
                                             {
-                                                uninstallPage.CurrentStoppingMonitorService = false;
+                                                uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CurrentStoppingMonitorService = false; });
                                             }
 
                                             try
@@ -426,7 +423,7 @@ namespace WelmeRel.ServerInstall
                                             try
                                             {
                                                 m_logger.Info("Removing VirDirectories");
-                                                uninstallPage.CurrentIISDirs = true;
+                                                uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CurrentIISDirs = true; });
                                                 int siteId = 1;
                                                 if (InstalledPrivitixAppInfo.Value.MetabasePath != null)
                                                 {
@@ -484,8 +481,7 @@ namespace WelmeRel.ServerInstall
                                                 }
                                                 IISUtil.GetIISInterface().StartSite(strSiteId);
 
-                                                uninstallPage.CheckIISDirs = true;
-                                                uninstallPage.CurrentIISDirs = false;
+                                                uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CheckIISDirs = true; uninstallPage.CurrentIISDirs = false; });
                                             }
                                             catch (Exception e2)
                                             {
@@ -494,7 +490,7 @@ namespace WelmeRel.ServerInstall
 
                                             try
                                             {
-                                                uninstallPage.CurrentRemoveFiles = true;
+                                                uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CurrentRemoveFiles = true; });
 
                                                 m_logger.Info("Removing files: Path = {0}", System.IO.Path.Combine(InstalledPrivitixAppInfo.Value.InstallPath, "IIS"));
                                                 isUninstaller.RemoveFiles(System.IO.Path.Combine(InstalledPrivitixAppInfo.Value.InstallPath, "IIS"));
@@ -502,12 +498,11 @@ namespace WelmeRel.ServerInstall
                                                 m_logger.Info("Removing files: Path = {0}", System.IO.Path.Combine(InstalledPrivitixAppInfo.Value.InstallPath, "Privitix NMEA Service"));
                                                 isUninstaller.RemoveFiles(System.IO.Path.Combine(InstalledPrivitixAppInfo.Value.InstallPath, "Privitix NMEA Service"));
 
-                                                uninstallPage.CheckRemoveFiles = true;
-                                                uninstallPage.CurrentRemoveFiles = false;
+                                                uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.CheckRemoveFiles = true; uninstallPage.CurrentRemoveFiles = false; });
                                                 // The removal bar is set to zero explicitly in case
                                                 // the deleted-file events did not account for every
                                                 // counted file.
-                                                uninstallPage.ProgressbarRemoveValue = 0;
+                                                uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.ProgressbarRemoveValue = 0; });
 
                                             }
                                             catch (Exception e3)
@@ -537,13 +532,12 @@ namespace WelmeRel.ServerInstall
                                                 m_logger.ErrorException("Failed to remove Start Menu directory", ex1);
                                             }
 
-                                            uninstallPage.StepDone = true;
-                                            uninstallPage.labelDoneVisibility = true;
+                                            uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.StepDone = true; uninstallPage.labelDoneVisibility = true; });
                                         }
                                         catch (Exception ex1)
                                         {
                                             m_logger.ErrorException(ex1.Message, ex1);
-                                            uninstallPage.ShowErrorDialog(ex1.Message);
+                                            uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.ShowErrorDialog(ex1.Message); });
                                         }
                                     }
                                     finally
@@ -552,7 +546,7 @@ namespace WelmeRel.ServerInstall
                                         // Finish is enabled even after an error so the user can
                                         // always leave the wizard. Finish itself is cancelled
                                         // unless StepDone was reached.
-                                        uninstallPage.GetWizard().EnableButton(WizardButtons.Finish, true);
+                                        uninstallPage.Invoke((MethodInvoker)delegate { uninstallPage.GetWizard().EnableButton(WizardButtons.Finish, true); });
                                         System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = true;
                                     }
 

@@ -18,11 +18,12 @@ namespace WelmeRel.ServerInstall.Tests
 		/// works it: welcome page, MySQL on the database selection, the MySQL page (a wrong password gets the page's
 		/// own message, the right one an empty database on the local MariaDB), path setup, install (the payload that
 		/// build/layout.sh lays out copied, the site's application with its Maps folder in IIS's configuration, Web.Config
-		/// and the service config written from their templates with the database settings), complete page. An exception
-		/// in the installer ends it and fails the test.
+		/// and the service config written from their templates with the database settings), complete page; then a second
+		/// run, which offers the uninstall, to its page's end (the IIS and service folders, the site's application and both
+		/// registry keys removed) and its Finish. An exception in the installer ends it and fails the test.
 		/// </summary>
 		[Fact]
-		public void WizardInstallsTheServer()
+		public void WizardInstallsAndUninstallsTheServer()
 		{
 			// The installer refuses a folder path longer than 50 characters: it runs from a copy in a short one.
 			string strID = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -59,10 +60,14 @@ namespace WelmeRel.ServerInstall.Tests
 				start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(strHost, "registry");
 				start.EnvironmentVariables["ODBCSYSINI"] = Path.Combine(strHost, "odbc");
 				start.EnvironmentVariables["windir"] = Path.Combine(strHost, "Windows");
-				installer = Process.Start(start);
 				StringBuilder sbError = new StringBuilder();
-				installer.ErrorDataReceived += (sender, e) => { lock (sbError) sbError.AppendLine(e.Data); };
-				installer.BeginErrorReadLine();
+				Action run = () =>
+				{
+					installer = Process.Start(start);
+					installer.ErrorDataReceived += (sender, e) => { lock (sbError) sbError.AppendLine(e.Data); };
+					installer.BeginErrorReadLine();
+				};
+				run();
 				Func<string, string> cmd = (string strCmd) =>
 				{
 					Assert.False(installer.HasExited, "The installer ended: " + sbError);
@@ -130,6 +135,31 @@ namespace WelmeRel.ServerInstall.Tests
 					Assert.Contains("<add key=\"DatabaseType\" value=\"MySQL\" />", strText);
 					Assert.Contains("connectionString=\"Dsn=WelmeRelServer\"", strText);
 				}
+
+				// The complete page's Finish opens the site's page through the shell: the run is ended instead.
+				string[] arrKeys = { Path.Combine(strHost, "registry", "LocalMachine", "software", "privitix", "welmerelserver"),
+					Path.Combine(strHost, "registry", "LocalMachine", "software", "microsoft", "windows", "currentversion", "uninstall", "welmerelserver") };
+				Assert.All(arrKeys, strKey => Assert.True(Directory.Exists(strKey), strKey));
+				installer.StandardInput.Close();
+				Assert.True(installer.WaitForExit(30000), "The installer did not end");
+				run();
+				listSeen.Clear();
+				for (int i = 0; i < 240 && !(listSeen.Contains("UninstallPage") && listSeen[listSeen.Count - 1] == "null"); i++)
+				{
+					Thread.Sleep(500);
+					string strNow = cmd("current");
+					if (listSeen.Count == 0 || listSeen[listSeen.Count - 1] != strNow)
+						listSeen.Add(strNow);
+					if (strNow == "WelcomePage")
+						cmd("press m_buttonNext");
+					else if (strNow == "UninstallPage")
+						cmd("press m_buttonFinish");
+				}
+				Assert.True(listSeen.Contains("UninstallPage") && listSeen[listSeen.Count - 1] == "null", string.Join(", ", listSeen));
+				docHost.Load(Path.Combine(strHost, "Windows", "system32", "inetsrv", "config", "applicationHost.config"));
+				Assert.Null(docHost.SelectSingleNode("//site/application[@path='/WelmeRelServer']"));
+				Assert.False(Directory.Exists(Path.Combine(strTarget, "IIS")) || Directory.Exists(Path.Combine(strTarget, "Privitix NMEA Service")));
+				Assert.All(arrKeys, strKey => Assert.False(Directory.Exists(strKey), strKey));
 			}
 			finally
 			{

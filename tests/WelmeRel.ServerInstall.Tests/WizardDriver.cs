@@ -101,7 +101,8 @@ namespace WelmeRel.ServerInstall.Tests
 			{
 				return false;
 			}
-			wizard.BeginInvoke((Action)button.PerformClick);
+			// Mono keeps an exception of a BeginInvoke'd call for its EndInvoke: it is handed to the window's handler.
+			wizard.BeginInvoke((Action)(() => { try { button.PerformClick(); } catch (Exception ex) { Application.OnThreadException(ex); } }));
 			return true;
 		}
 

@@ -171,7 +171,7 @@ namespace Privitix.Diagnostics
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(PRIVITIX_REGISTRY_KEY, true))
             {
-                if (key == null || Array.IndexOf(key.GetSubKeyNames(), strKeyName) == -1)
+                if (key == null || Array.FindIndex(key.GetSubKeyNames(), s => string.Equals(s, strKeyName, StringComparison.OrdinalIgnoreCase)) == -1)
                     return false;
                 key.DeleteSubKeyTree(strKeyName);
                 return true;
@@ -404,7 +404,7 @@ namespace Privitix.Diagnostics
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(UNINSTALL_REGISTRY_KEY, true))
             {
-                if (key == null || Array.IndexOf(key.GetSubKeyNames(), strKey) == -1)
+                if (key == null || Array.FindIndex(key.GetSubKeyNames(), s => string.Equals(s, strKey, StringComparison.OrdinalIgnoreCase)) == -1)
                     return false;
                 key.DeleteSubKeyTree(strKey);
                 return true;
