@@ -312,6 +312,23 @@ namespace WelmeRel.Web.Tests
 			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM reportv3_report WHERE report_id = ?", report.ID)));
 		}
 
+		/// <summary>
+		/// A speed query (as Speed Queries saves one) opened by its name from the list of Reporting/Speed Queries in expert
+		/// mode, changed and saved with Force save: the changed text is stored.
+		/// </summary>
+		[Fact]
+		public void SpeedQueryIsOpenedFromItsListAndSaved()
+		{
+			const string SQL = "SELECT COUNT(*) AS Tracks FROM track_info WHERE owner_id = [UserID] AND [ApplicationID] > {0} AND min_time_stamp < [PeriodEnd] AND max_time_stamp >= [PeriodStart]";
+			new QueryWriter(new DailySpeedQuery(-1, "DailyTrips", new Query.QueryTexts(string.Format(SQL, 0), ""), null)).Update();
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			SiteAdminUser.Open(client, "Reporting", "Speed Queries");
+			client.Get(client.Url + "&expert=EXP0001");
+			SiteAdminUser.Click(client, "DailyTrips");
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$TextBoxMySQL"), string.Format(SQL, -1) }, { SiteAdminUser.Field(client, "$ButtonForceSave"), "Force save" } });
+			Assert.Equal(string.Format(SQL, -1), SiteFixture.Scalar("SELECT query FROM reportv3_query WHERE name = ?", "DailyTrips"));
+		}
+
 		/// <summary>The local SMTP server (aiosmtpd, a Maildir spool), and the SMTP route to it saved in SiteAdmin once.</summary>
 		private Process StartMailServer()
 		{

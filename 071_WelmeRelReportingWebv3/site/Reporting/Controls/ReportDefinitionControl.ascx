@@ -4,7 +4,7 @@
 <%@ Register TagPrefix="uc" TagName="ReportDataProviderControl" Src="~/Reporting/Controls/ReportDataProviderControl.ascx" %>
 <%@ Register TagPrefix="uc" TagName="ReportQueryControl" Src="~/Reporting/Controls/ReportQueryControl.ascx" %>
 <%@ Register TagPrefix="uc" TagName="SetupReportDefinitionControl" Src="~/Reporting/Controls/SetupReportDefinitionControl.ascx" %>
-<asp:Panel ID="ErrorMessagePanel" runat="server" Visible="false"><asp:Label ID="ErrorLabel" runat="server" /></asp:Panel>
+<asp:Panel ID="ErrorMessagePanel" runat="server" Visible="false"><asp:Label ID="ErrorLabel" runat="server" EnableViewState="false" /></asp:Panel>
 <asp:Panel ID="StatusMessagePanel" runat="server" Visible="false"><asp:Label ID="SuccessLabel" runat="server" /></asp:Panel>
 <asp:Panel ID="NoticeMessagePanel" runat="server" Visible="false"><asp:Label ID="LabelNotice" runat="server" /></asp:Panel>
 <asp:RadioButtonList ID="RadioButtonListView" runat="server" AutoPostBack="true" OnSelectedIndexChanged="RadioButtonListView_SelectedIndexChanged">
