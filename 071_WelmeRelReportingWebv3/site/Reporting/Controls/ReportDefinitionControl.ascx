@@ -6,7 +6,7 @@
 <%@ Register TagPrefix="uc" TagName="SetupReportDefinitionControl" Src="~/Reporting/Controls/SetupReportDefinitionControl.ascx" %>
 <asp:Panel ID="ErrorMessagePanel" runat="server" Visible="false"><asp:Label ID="ErrorLabel" runat="server" EnableViewState="false" /></asp:Panel>
 <asp:Panel ID="StatusMessagePanel" runat="server" Visible="false"><asp:Label ID="SuccessLabel" runat="server" /></asp:Panel>
-<asp:Panel ID="NoticeMessagePanel" runat="server" Visible="false"><asp:Label ID="LabelNotice" runat="server" /></asp:Panel>
+<asp:Panel ID="NoticeMessagePanel" runat="server" Visible="false"><asp:Label ID="LabelNotice" runat="server" EnableViewState="false" /></asp:Panel>
 <asp:RadioButtonList ID="RadioButtonListView" runat="server" AutoPostBack="true" OnSelectedIndexChanged="RadioButtonListView_SelectedIndexChanged">
 <asp:ListItem Text="Report definition" /><asp:ListItem Text="Query editor" /><asp:ListItem Text="Data providers" />
 </asp:RadioButtonList>
