@@ -332,6 +332,7 @@ namespace WelmeRel.WebControls
             try
             {
                 WelmeRelClientTrust cmdSocket = new WelmeRelClientTrust(); // Best attempt, no error message sent to client
+                cmdSocket.ConnectTrusted();
                 cmdSocket.CmdToServer(
                     new Cache( new AuthenticationManager(), ICacheAction.Clear, null ) );
                 cmdSocket.Disconnect();

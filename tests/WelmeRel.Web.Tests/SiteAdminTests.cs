@@ -113,7 +113,7 @@ namespace WelmeRel.Web.Tests
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$FinishButton"), "Finish" } });
 			Assert.True(client.Html.Contains("The application was created successfully"), client.Html);
 
-			m_SaveApplication(client, strName, "Edited in SiteAdmin");
+			SaveApplication(client, strName, "Edited in SiteAdmin");
 			Assert.Equal("Edited in SiteAdmin", SiteFixture.Scalar("SELECT description FROM applications WHERE name = ?", strName));
 		}
 
@@ -135,7 +135,7 @@ namespace WelmeRel.Web.Tests
 			Assert.True(Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM script_app WHERE name = ? AND application_id = ?", "Dispatch", iAppID)) == 1, strSaved);
 			Assert.Equal(strLicensed, m_LicensedUsers(client));
 
-			m_SaveApplication(client, "Plug-ins", "Saved after a script app");
+			SaveApplication(client, "Plug-ins", "Saved after a script app");
 			Assert.Equal("Saved after a script app", SiteFixture.Scalar("SELECT description FROM applications WHERE application_id = ?", iAppID));
 		}
 
@@ -171,6 +171,25 @@ namespace WelmeRel.Web.Tests
 			});
 			Assert.Contains("Maximum number of licenses reached", client.Html);
 			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "siteunit")));
+		}
+
+		/// <summary>SiteAdmin Users: a new user saved there, opened and deleted in the user editor, is gone.</summary>
+		[Fact]
+		public void UserIsDeletedInTheUserEditor()
+		{
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			client.Get("SiteAdmin/SiteAdmin.aspx?page=0:3");
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewUser"), "New user" } });
+			client.PostBack(new Dictionary<string, string>
+			{
+				{ SiteAdminUser.Field(client, "$TextBoxUsername"), "sitegone" },
+				{ SiteAdminUser.Field(client, "$TextBoxPassword1"), "Gone2Site" },
+				{ SiteAdminUser.Field(client, "$TextBoxPassword2"), "Gone2Site" },
+				{ SiteAdminUser.Field(client, "$SiteAdminUserEdit$ButtonSave"), "Save" },
+			});
+			client.Get("SiteAdmin/SiteAdmin.aspx?page=0:3&roleid=" + SiteFixture.Scalar("SELECT user_id FROM users WHERE username = ?", "sitegone"));
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$SiteAdminUserEdit$ButtonDelete"), "Delete" } });
+			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "sitegone")));
 		}
 
 		/// <summary>
@@ -379,8 +398,9 @@ namespace WelmeRel.Web.Tests
 			}
 		}
 
-		/// <summary>Finds the application by its name in Search and Manage and saves it there with the description.</summary>
-		private static void m_SaveApplication(SiteClient client, string strName, string strDescription)
+		/// <summary>Finds the application by its name in Search and Manage and saves it there with the description (and
+		/// the application privilege named strUntick unticked).</summary>
+		internal static void SaveApplication(SiteClient client, string strName, string strDescription, string strUntick = null)
 		{
 			client.Get("SiteAdmin/SiteAdmin.aspx?page=0:0");
 			client.PostBack(new Dictionary<string, string>
@@ -390,11 +410,16 @@ namespace WelmeRel.Web.Tests
 			});
 			SiteAdminUser.Click(client, strName);
 			Assert.Equal(strName, client.FormValues()[SiteAdminUser.Field(client, "$ApplicationEdit$TextBoxApplicatinName")]);
-			client.PostBack(new Dictionary<string, string>
+			Dictionary<string, string> dFields = new Dictionary<string, string>
 			{
 				{ SiteAdminUser.Field(client, "$ApplicationEdit$TextBoxDescription"), strDescription },
 				{ SiteAdminUser.Field(client, "$ApplicationEdit$ButtonSave"), "Save" },
-			});
+			};
+			if (strUntick != null)
+			{
+				dFields[Regex.Match(client.Html, "name=\"([^\"]*CheckBoxPrivilege)\"[^>]*/><label[^>]*>" + strUntick + "<").Groups[1].Value] = null;
+			}
+			client.PostBack(dFields);
 		}
 
 		/// <summary>The number of users needing a licence, as Settings/License shows it.</summary>

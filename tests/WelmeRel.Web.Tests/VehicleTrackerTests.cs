@@ -7,9 +7,12 @@ using System.Threading;
 using System.Web;
 using System.Web.Script.Serialization;
 using Privitix.DAO;
+using Privitix.Directory;
 using Privitix.Directory.Security;
 using Privitix.Geo;
 using Privitix.Nmea;
+using Privitix.Nmea.Command;
+using WelmeRel.Client;
 using WelmeRel.VehicleTracker;
 using Xunit;
 
@@ -24,8 +27,11 @@ namespace WelmeRel.Web.Tests
 	{
 		private const string IMEI = "356000000000011";
 
+		private readonly SiteFixture m_site;
+
 		public VehicleTrackerTests(SiteFixture site)
 		{
+			m_site = site;
 			// Made before this process calls System.Web (Mono's web configuration then hides the test's App.config).
 			Assert.True(SiteUser.User.ID > 0);
 		}
@@ -65,7 +71,7 @@ namespace WelmeRel.Web.Tests
 
 		/// <summary>
 		/// A user without device login (role _Driver) added through Admin.aspx's wizard is stored, and the page answers
-		/// with the users list that shows him, the wizard closed.
+		/// with the users list that shows him, the wizard closed, his e-mail address not taken for another user's.
 		/// </summary>
 		[Fact]
 		public void UserAddedThroughTheWizardIsStoredAndListed()
@@ -76,12 +82,14 @@ namespace WelmeRel.Web.Tests
 			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "wizdriver")));
 			Assert.Matches("id=\"ctl00_ContentPlaceHolderMain_GridViewManageUsers\".*>wizdriver<", client.Html.Replace("\n", " "));
 			Assert.DoesNotContain("TextBoxWizUsername", client.Html);
+			Assert.DoesNotMatch(">wizdriver<((?!</tr>).)*Another user has this e-mail address", client.Html.Replace("\n", " "));
 		}
 
 		/// <summary>Goes through Admin.aspx's add-user wizard with the user's details, his one role, and Finish.</summary>
 		private static void AddUser(SiteClient client, string strUsername, string strRole)
 		{
-			Submit(client, new Dictionary<string, string> { { "TextBoxWizUsername", strUsername }, { "TextBoxWizName", "Unit" }, { "TextBoxWizPassword", "Unit2Track" } }, "StartNextButton");
+			Submit(client, new Dictionary<string, string> { { "TextBoxWizUsername", strUsername }, { "TextBoxWizName", "Unit" }, { "TextBoxWizPassword", "Unit2Track" },
+				{ "TextBoxWizEmail", strUsername + "@example.test" } }, "StartNextButton");
 			Match role = Regex.Match(client.Html, "name=\"([^\"]*CheckBoxListRoleTags\\$\\d+)\" value=\"(\\d+)\" /><label[^>]*>" + strRole + "<");
 			Dictionary<string, string> dForm = BrowserFields(client.Html);
 			foreach (string strName in dForm.Keys.Where(k => k.Contains("CheckBoxListRoleTags")).ToList())
@@ -131,6 +139,7 @@ namespace WelmeRel.Web.Tests
 		/// position sent over TCP 30175, the other does not. Their application, made as SiteAdmin makes one, has the
 		/// features _UseRoleBasedEventRule and _EditScriptExpression, as SiteAdmin's application privileges give them (the
 		/// master role's veto in the access check keeps a role-limited rule from firing in an application without the first).
+		/// The first unticked in SiteAdmin then keeps the rule from firing, the gateway not restarted.
 		/// </summary>
 		[Fact]
 		public void RuleLimitedToARoleFiresForThatRolesUserOnly()
@@ -161,13 +170,41 @@ namespace WelmeRel.Web.Tests
 			int iDayRule = SaveRuleForRole(client, app.ID, "Day shift");
 			int iNightRule = SaveRuleForRole(client, app.ID, "Night shift");
 
-			// Each rule saved disconnects the application's devices from a thread of its own (EventRuleWindowPresenter.
-			// DisconnectDevices), which may reach the server after this login: the device then logs in again and resends
-			// its position, as a tracker does.
+			SendPositionsUntil(() => Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iDayRule)) > 0, 60);
+			Assert.NotEqual(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iDayRule)));
+			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iNightRule)));
+
+			// _UseRoleBasedEventRule unticked in SiteAdmin reaches the running gateway, whose session cache the save clears;
+			// the device, disconnected to load its rules again (a reconnect takes the pooled connection with the rules it
+			// has), slows down and speeds up, and the rule starts no second event (written with the position waited for).
+			SiteClient admin = SiteAdminUser.LogIn(m_site);
+			int iLogLength = m_site.ServiceLog.Length;
+			SiteAdminTests.SaveApplication(admin, "Role rules", "Rules by role", "_UseRoleBasedEventRule");
+			for (int i = 0; i < 40 && !m_site.ServiceLog.Substring(iLogLength).Contains("Clear ICache = Privitix.Directory.AuthenticationManager"); i++)
+			{
+				Thread.Sleep(500);
+			}
+			Assert.Contains("Clear ICache = Privitix.Directory.AuthenticationManager", m_site.ServiceLog.Substring(iLogLength));
+			WelmeRelClientCmd system = new WelmeRelClientCmd("127.0.0.1", 30175);
+			system.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+			system.CmdToServer(new DisconnectDeviceCmdBuilder(app.ID, DisconnectDeviceCmdBuilder.DisconnectType.ApplicationID));
+			system.Disconnect();
+			SendPositionsUntil(() => Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM device WHERE ground_speed > 65")) > 0, 10, 70);
+			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM event WHERE expression_evaluator_id = ?", iDayRule)));
+		}
+
+		/// <summary>
+		/// The user's device logs in over TCP 30175 and sends a position at each speed given (m/s, a second apart, the last
+		/// now) until the condition holds. Each rule saved disconnects the application's devices from a thread of its own
+		/// (EventRuleWindowPresenter.DisconnectDevices), which may reach the server after this login: the device then logs
+		/// in again and resends its positions, as a tracker does.
+		/// </summary>
+		private static void SendPositionsUntil(Func<bool> done, params double[] arrSpeeds)
+		{
 			TcpClient tcp = null;
 			try
 			{
-				for (int i = 0; i < 120 && Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iDayRule)) == 0; i++)
+				for (int i = 0; i < 120 && !done(); i++)
 				{
 					if (tcp == null || (tcp.Client.Poll(0, SelectMode.SelectRead) && tcp.Client.Available == 0))
 					{
@@ -182,7 +219,10 @@ namespace WelmeRel.Web.Tests
 							if (strSession != null)
 							{
 								Assert.StartsWith("$FRSES", strSession);
-								Send(stream, new FRPOS(new Position(11.95, 57.68, 20), new Velocity(60, 0), DateTime.UtcNow, SiteUser.USERNAME));
+								for (int j = 0; j < arrSpeeds.Length; j++)
+								{
+									Send(stream, new FRPOS(new Position(11.95, 57.68, 20), new Velocity(arrSpeeds[j], 0), DateTime.UtcNow.AddSeconds(j + 1 - arrSpeeds.Length), SiteUser.USERNAME));
+								}
 							}
 						}
 						catch (System.IO.IOException)
@@ -197,8 +237,6 @@ namespace WelmeRel.Web.Tests
 			{
 				if (tcp != null) tcp.Close();
 			}
-			Assert.NotEqual(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iDayRule)));
-			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM gate_event WHERE gate_event_expression_evaluator_id = ?", iNightRule)));
 		}
 
 		/// <summary>

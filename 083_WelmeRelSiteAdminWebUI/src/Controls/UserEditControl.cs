@@ -170,7 +170,7 @@ namespace WelmeRel.WebControls
         }
 
         /// <summary>
-        /// Takes the user out of the application (roles, tags, groups) and removes the account.
+        /// Takes the user out of the application (roles, tags, groups), which removes the account left in no group.
         /// </summary>
         protected void ButtonDelete_Click(object sender, EventArgs e)
         {
@@ -185,8 +185,6 @@ namespace WelmeRel.WebControls
                         GateUser user = new GateUser();
                         user.LoadByID(iUserID);
                         Privitix.Directory.Session.CurrentSession.Application.RemoveUserFromApplication(user, Privitix.Directory.Session.CurrentSession.User, true);
-                        user.Remove();
-                        user.Update();
                         transaction.Commit();
                     }
                     m_NotifyServer(iUserID);

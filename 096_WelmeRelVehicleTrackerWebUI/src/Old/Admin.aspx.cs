@@ -1431,8 +1431,10 @@ namespace WelmeRel.VehicleTracker.WebUI.Old
 
                 transaction.Commit();
 
-                // Read the list again: Mono's MultiView raises ActiveViewChanged (m_bindGrid) at Init on a postback too
+                // Read the lists again (the users, and the e-mail devices that a row's warning reads): Mono's MultiView raises
+                // ActiveViewChanged (m_bindGrid) at Init on a postback too
                 m_UserSource = null;
+                m_EmailDeviceSource = null;
                 m_bindGrid();
                 m_closeWizards();
             }
