@@ -186,8 +186,9 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// Render.aspx's "Send e-mail" to an address other than the viewer's: the page makes the address's e-mail device,
-		/// and the service processes and renders the report and mails it there through the SMTP route.
+		/// Render.aspx's "Send e-mail" to addresses other than the viewer's, two in a row: the page makes each address's
+		/// e-mail device (the external user's), and the service processes and renders the report and mails it to each
+		/// through the SMTP route.
 		/// </summary>
 		[Fact]
 		public void ReportIsEmailedToAnotherAddress()
@@ -197,14 +198,17 @@ namespace WelmeRel.Web.Tests
 			{
 				try
 				{
-					SiteClient client = OpenReport();
-					VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "DropDownListRenderers", VehicleTrackerTests.Option(client.Html, "DropDownListRenderers", "^PDF$") },
-						{ "DropDownListPeriodValues", "-10" }, { "CheckBoxSendEmail", "on" }, { "TextBoxSendEmail", "fleet@example.test" } }, "ButtonRender");
-					Assert.Contains("fleet@example.test", client.Text("LabelMessage"));
+					foreach (string strTo in new[] { "fleet@example.test", "crew@example.test" })
+					{
+						SiteClient client = OpenReport();
+						VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "DropDownListRenderers", VehicleTrackerTests.Option(client.Html, "DropDownListRenderers", "^PDF$") },
+							{ "DropDownListPeriodValues", "-10" }, { "CheckBoxSendEmail", "on" }, { "TextBoxSendEmail", strTo } }, "ButtonRender");
+						Assert.Contains(strTo, client.Text("LabelMessage"));
 
-					string strMail = WaitForMail("fleet@example.test");
-					Assert.NotNull(strMail);
-					Assert.Contains("application/pdf", strMail);
+						string strMail = WaitForMail(strTo);
+						Assert.NotNull(strMail);
+						Assert.Contains("application/pdf", strMail);
+					}
 				}
 				finally
 				{

@@ -53,8 +53,7 @@ namespace WelmeRel.Reporting.v3.Job
 
 		/// <summary>
 		/// The e-mail device of an address; one is created for an address no device has, owned by
-		/// the external user as 061 makes the devices of outside addresses (a connection is kept
-		/// per owner, so a user's own e-mail device takes no second address).
+		/// the external user as 061 makes the devices of outside addresses.
 		/// </summary>
 		public static int GetRecipentDeviceID(string strEmail)
 		{

@@ -6,6 +6,7 @@ using Privitix.Message;
 using Privitix.Nmea;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Net;
+using WelmeRel.Online.Net.Email;
 
 namespace WelmeRel.Online.Command.Outgoing
 {
@@ -348,7 +349,16 @@ namespace WelmeRel.Online.Command.Outgoing
 			if (Session.TryGetCurrentSession(out session))
 				userSender = session.User;
 
-			return NmeaServiceApplication.GetNmeaServiceApplicationSingleton().GetOutgoingConnection(OutgoingDevice, strTransport, userSender);
+			NmeaConnection conn = NmeaServiceApplication.GetNmeaServiceApplicationSingleton().GetOutgoingConnection(OutgoingDevice, strTransport, userSender);
+			// An e-mail connection takes only the address it was made for, and the listener finds a device without IMEI (the
+			// external user's, one for each address) by its owner's: one made for another address is closed, as the cleanup
+			// closes it later, and the listener makes one for this device.
+			if (conn is EmailConnection && conn.ClientAddress != OutgoingDevice.Email)
+			{
+				conn.Dispose();
+				return m_FindConnection(strTransport);
+			}
+			return conn;
 		}
 
 		#endregion
