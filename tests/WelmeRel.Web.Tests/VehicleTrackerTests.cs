@@ -123,6 +123,9 @@ namespace WelmeRel.Web.Tests
 				"JOIN gate_event_expression x ON x.gate_event_expression_evaluator_id = r.gate_event_expression_evaluator_id AND x.relational_operator = 'GREATER' AND x.value_double = 50 " +
 				"JOIN gate_event_expression_evaluator_notifier rn ON rn.gate_event_expression_evaluator_id = r.gate_event_expression_evaluator_id " +
 				"JOIN notifier n ON n.notifier_id = rn.notifier_id AND n.bo_type LIKE '%.EmailNotifier' WHERE r.name = ? AND r.application_id = ?", "Speeding", SiteUser.Application.ID)));
+			// The message box left as shown, Mono's indentation posted back with it, is the default message: stored as none.
+			Assert.Equal("", SiteFixture.Scalar("SELECT t.template_text FROM message_template t JOIN gate_event_expression_evaluator_notifier rn ON rn.notifier_id = t.notifier_id " +
+				"JOIN gate_event_expression_evaluator r ON r.gate_event_expression_evaluator_id = rn.gate_event_expression_evaluator_id WHERE r.name = ? AND r.application_id = ?", "Speeding", SiteUser.Application.ID));
 		}
 
 		/// <summary>

@@ -145,6 +145,8 @@ namespace WelmeRel.WebControls.Notifiers
 
 
             channelNoifier.Name = "Channel Notifier";
+            // Mono's indentation before the text (tabs after a line break), which a browser posts back, is no part of it.
+            this.TextBoxMessage.Text = this.TextBoxMessage.Text.TrimStart('\t');
             // The default text is stored as empty, which keeps the template in the same state
             // FromNotifier treats as "use the default".
             channelNoifier.MessageTemplateText = this.TextBoxMessage.Text == Lang.Server["NOTIFIER_CHANNEL_DEFAULT_MESSAGE"] ? string.Empty : this.TextBoxMessage.Text;

@@ -104,6 +104,8 @@ using Privitix.Web.Application;
             {
                 notifier.LoadByID(iNotifierID);
             }
+            // Mono's indentation before the text (tabs after a line break), which a browser posts back, is no part of it.
+            TextBoxMessage.Text = TextBoxMessage.Text.TrimStart('\t');
             notifier.MessageTemplateText = (TextBoxMessage.Text == Lang.Server["NOTIFIER_EMAIL_DEFAULT_MESSAGE"]) ? String.Empty : TextBoxMessage.Text;
             notifier.Name = "Email Notifier";
             notifier.Subject = TextBoxSubject.Text;

@@ -77,6 +77,8 @@ namespace WelmeRel.WebControls.Notifiers
 			{
 				notifier.LoadByID(iNotifierID);
 			}
+			// Mono's indentation before the text (tabs after a line break), which a browser posts back, is no part of it.
+			TextBoxMessage.Text = TextBoxMessage.Text.TrimStart('\t');
 			notifier.MessageTemplateText = (TextBoxMessage.Text == Lang.Server["NOTIFIER_EMAIL_DEFAULT_MESSAGE"]) ? String.Empty : TextBoxMessage.Text;
 			notifier.Name = "Email Self Notifier";
 			notifier.Subject = TextBoxSubject.Text;

@@ -266,6 +266,8 @@ namespace WelmeRel.WebControls.Notifiers
             // from the stored notifier.
             t_Notifier.RecipiantTags.Clear();
             t_Notifier.RecipiantTags.AddRange(GetSelectedTagIDs());
+            // Mono's indentation before the text (tabs after a line break), which a browser posts back, is no part of it.
+            TextBoxMessage.Text = TextBoxMessage.Text.TrimStart('\t');
             // Text equal to the default message is saved as empty, so the notifier keeps following
             // the default text for its language.
             t_Notifier.MessageTemplateText = (TextBoxMessage.Text == Lang.Server["NOTIFIER_SMS_DEFAULT_MESSAGE"]) ? string.Empty : TextBoxMessage.Text;

@@ -168,6 +168,8 @@ namespace WelmeRel.WebControls.Notifiers
                 t_Notifier.LoadByID(iNotifierID);
 
             t_Notifier.Name = "Sms Self";
+            // Mono's indentation before the text (tabs after a line break), which a browser posts back, is no part of it.
+            TextBoxMessage.Text = TextBoxMessage.Text.TrimStart('\t');
             // Text equal to the default message is saved as empty, so the per-language default
             // keeps applying.
             t_Notifier.MessageTemplateText = (TextBoxMessage.Text == Lang.Server["NOTIFIER_SMS_DEFAULT_MESSAGE"]) ? string.Empty : TextBoxMessage.Text;
