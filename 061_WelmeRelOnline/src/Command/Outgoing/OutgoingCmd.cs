@@ -356,7 +356,7 @@ namespace WelmeRel.Online.Command.Outgoing
 			if (conn is EmailConnection && conn.ClientAddress != OutgoingDevice.Email)
 			{
 				conn.Dispose();
-				return m_FindConnection(strTransport);
+				conn = NmeaServiceApplication.GetNmeaServiceApplicationSingleton().GetOutgoingConnection(OutgoingDevice, strTransport, userSender);
 			}
 			return conn;
 		}
