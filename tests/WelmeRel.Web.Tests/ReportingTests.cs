@@ -224,7 +224,10 @@ namespace WelmeRel.Web.Tests
 			SiteClient client = OpenManageReports();
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
+			// Each button of the definition's setup and of the query editor shows its words.
+			Assert.DoesNotMatch("type=\"submit\"[^>]*value=\"\"", client.Html);
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$QueryEditorButton"), "Query" } });
+			Assert.DoesNotMatch("type=\"submit\"[^>]*value=\"\"", client.Html);
 			// The editor lists the stored queries with their columns, the data providers' among them.
 			Assert.Matches("LinkButtonQuery[^>]*>GateMessageReportDataProvider<", client.Html);
 			Assert.DoesNotContain("SCHEMA failed", client.Html);

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" AutoEventWireup="true" MasterPageFile="~/BuddyTracker/WelmeRelComMaster.Master" Inherits="WelmeRel.BuddyTracker.WebUI.Admin" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolderMain" runat="server">
-<asp:LinkButton ID="LinkButtonAdminUsers" runat="server" />
+<asp:LinkButton ID="LinkButtonAdminUsers" runat="server" Text="Users" />
 <asp:MultiView ID="MultiViewAdminMain" runat="server" ActiveViewIndex="0">
 <asp:View ID="ViewAdminUsers" runat="server">
 <asp:TextBox ID="TextBoxSearchUsername" runat="server" />

@@ -40,7 +40,7 @@
 <EditItemTemplate>
 <%# Eval("group_name") %>
 <asp:TextBox ID="TextBoxEditGroupDescription" runat="server" Text='<%# Eval("group_description") %>' />
-<asp:CheckBox ID="CheckBoxSetPublic" runat="server" />
+<asp:CheckBox ID="CheckBoxSetPublic" runat="server" Text="Public group" />
 <asp:Button ID="ButtonEditGroupUpdate" runat="server" CommandName="Update" CausesValidation="false" />
 <asp:Button ID="ButtonEditGroupCancel" runat="server" CommandName="Cancel" CausesValidation="false" />
 <asp:Literal ID="LiteralGroupFormViewMessage" runat="server" />
@@ -94,7 +94,7 @@
 <asp:MultiView ID="MultiViewGroupSearchTab" runat="server" ActiveViewIndex="0" OnActiveViewChanged="MultiViewGroupSearchTab_ActiveViewChanged">
 <asp:View ID="ViewSearchGroups" runat="server" OnActivate="ViewSearchGroups_Activate">
 <asp:TextBox ID="TextBoxSearchString" runat="server" />
-<asp:CheckBox ID="CheckBoxSearchPubli" runat="server" />
+<asp:CheckBox ID="CheckBoxSearchPubli" runat="server" Text="Public groups only" />
 <asp:Button ID="ButtonSearch" runat="server" CausesValidation="false" OnClick="ButtonSearch_Click" />
 <asp:Label ID="LabelSearchResult" runat="server" />
 <asp:GridView ID="GridViewSearchResult" runat="server" AutoGenerateColumns="false" AllowPaging="true" DataKeyNames="group_id,group_name" OnSelectedIndexChanging="GridViewUniversal_SelectedIndexChanging" OnSelectedIndexChanged="GridViewSelectGroup_SelectedIndexChanged" OnPageIndexChanging="GridViewSelectView_PageIndexChanging">
@@ -113,8 +113,8 @@
 <asp:RegularExpressionValidator ID="RegularExpressionValidatorGroupName" runat="server" ValidationExpression=".{1,255}" ControlToValidate="TextBoxGroupName" ValidationGroup="CreateGroup" />
 <asp:TextBox ID="TextBoxDescription" runat="server" />
 <asp:RegularExpressionValidator ID="RegularExpressionValidatorGroupDescription" runat="server" ValidationExpression="[\s\S]*" ControlToValidate="TextBoxDescription" ValidationGroup="CreateGroup" />
-<asp:RadioButton ID="RadioButtonPublic" runat="server" GroupName="GroupVisibility" Checked="true" />
-<asp:RadioButton ID="RadioButtonPrivate" runat="server" GroupName="GroupVisibility" />
+<asp:RadioButton ID="RadioButtonPublic" runat="server" Text="Public group" GroupName="GroupVisibility" Checked="true" />
+<asp:RadioButton ID="RadioButtonPrivate" runat="server" Text="Private group" GroupName="GroupVisibility" />
 <asp:Button ID="ButtonCreateGroup" runat="server" ValidationGroup="CreateGroup" OnClick="ButtonCreateGroup_Click" />
 <asp:Label ID="LabelErrorMessage" runat="server" />
 </asp:Content>

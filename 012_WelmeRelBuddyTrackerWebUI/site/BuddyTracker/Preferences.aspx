@@ -2,10 +2,10 @@
 <asp:Content ContentPlaceHolderID="ContentPlaceHolderMain" runat="server">
 <input type="hidden" id="hiddZoom" runat="server" />
 <input type="hidden" id="hiddMapType" runat="server" />
-<asp:LinkButton ID="LinkButtonClickPosition" runat="server" CausesValidation="false" OnClick="LinkButtonClickPosition_Click" />
-<asp:LinkButton ID="LinkButtonChangePassword" runat="server" CausesValidation="false" OnClick="LinkButtonChangePassword_Click" />
-<asp:LinkButton ID="LinkButtonAddDevices" runat="server" CausesValidation="false" OnClick="LinkButtonAddDevice_Click" />
-<asp:LinkButton ID="LinkButtonTrackSettings" runat="server" CausesValidation="false" OnClick="LinkButtonTrackSettings_Click" />
+<asp:LinkButton ID="LinkButtonClickPosition" runat="server" Text="Click position" CausesValidation="false" OnClick="LinkButtonClickPosition_Click" />
+<asp:LinkButton ID="LinkButtonChangePassword" runat="server" Text="Change password" CausesValidation="false" OnClick="LinkButtonChangePassword_Click" />
+<asp:LinkButton ID="LinkButtonAddDevices" runat="server" Text="Add devices" CausesValidation="false" OnClick="LinkButtonAddDevice_Click" />
+<asp:LinkButton ID="LinkButtonTrackSettings" runat="server" Text="Track settings" CausesValidation="false" OnClick="LinkButtonTrackSettings_Click" />
 <asp:MultiView ID="MultiViewPreferencesMain" runat="server" ActiveViewIndex="0" OnActiveViewChanged="MultiViewPreferencesMain_ActiveViewChanged">
 <asp:View ID="ViewClickPossition" runat="server">
 <span id="lbCurrLat" runat="server"></span> <span id="lbCurrLon" runat="server"></span>
@@ -51,8 +51,8 @@
 <asp:Label ID="lblErrorMessage" runat="server" />
 </asp:View>
 <asp:View ID="ViewTrackSettings" runat="server">
-<asp:RadioButton ID="RadioButtonTr102" runat="server" GroupName="TrackDevice" />
-<asp:RadioButton ID="RadioButtonGeneric" runat="server" GroupName="TrackDevice" />
+<asp:RadioButton ID="RadioButtonTr102" runat="server" Text="TR-102" GroupName="TrackDevice" />
+<asp:RadioButton ID="RadioButtonGeneric" runat="server" Text="Generic" GroupName="TrackDevice" />
 <asp:TextBox ID="inputtime" runat="server" />
 <asp:RangeValidator ID="RangeValidatorTrackSettingsTimeFilter" runat="server" ControlToValidate="inputtime" Type="Double" MinimumValue="0" MaximumValue="1000000" ValidationGroup="TrackSettings" />
 <asp:TextBox ID="inputdistance" runat="server" />
@@ -68,7 +68,7 @@
 <asp:GridView ID="GridViewTrackVisibility" runat="server" AutoGenerateColumns="false" DataKeyNames="group_id" OnRowDataBound="GridViewTrackVisibility_DataBound">
 <Columns>
 <asp:BoundField DataField="group_name" />
-<asp:TemplateField><ItemTemplate><asp:RadioButton ID="RadioButtonVisible" runat="server" GroupName="TrackVisibility" /><asp:RadioButton ID="RadioButtonHidden" runat="server" GroupName="TrackVisibility" /></ItemTemplate></asp:TemplateField>
+<asp:TemplateField><ItemTemplate><asp:RadioButton ID="RadioButtonVisible" runat="server" Text="Visible" GroupName="TrackVisibility" /><asp:RadioButton ID="RadioButtonHidden" runat="server" Text="Hidden" GroupName="TrackVisibility" /></ItemTemplate></asp:TemplateField>
 </Columns>
 </asp:GridView>
 <asp:Button ID="ImageButtonChangeTrackVisSettings" runat="server" CausesValidation="false" OnClick="ButtonChangeTrackVisSettings_Click" />

@@ -4,7 +4,7 @@
 <body>
 <form id="form1" runat="server">
 <input type="hidden" id="registrationId" runat="server" />
-<div id="MessageContainer" runat="server"><asp:HyperLink ID="LinkLogin2" runat="server" NavigateUrl="Index.aspx" /></div>
+<div id="MessageContainer" runat="server"><asp:HyperLink ID="LinkLogin2" runat="server" Text="Log in" NavigateUrl="Index.aspx" /></div>
 <asp:TextBox ID="TextBoxScreenname" runat="server" />
 <asp:RegularExpressionValidator ID="RegExpUsername" runat="server" ValidationExpression="[\w.@-]{1,15}" ControlToValidate="TextBoxScreenname" />
 <asp:CustomValidator ID="ValidateUsername" runat="server" ControlToValidate="TextBoxScreenname" OnServerValidate="ValidateUsername_OnServerValidate" />
@@ -18,7 +18,7 @@
 <asp:RegularExpressionValidator ID="RegularExpressionValidatorPassword" runat="server" ValidationExpression=".+" ControlToValidate="TextBoxPassword1" />
 <asp:TextBox ID="TextBoxPassword2" runat="server" TextMode="Password" />
 <asp:CompareValidator ID="CompareValidator1" runat="server" ControlToValidate="TextBoxPassword2" ControlToCompare="TextBoxPassword1" />
-<asp:CheckBox ID="CheckBoxLicense" runat="server" />
+<asp:CheckBox ID="CheckBoxLicense" runat="server" Text="I accept the licence" />
 <asp:CustomValidator ID="Customvalidator1" runat="server" OnServerValidate="LicenseValidate" />
 <asp:Button ID="ButtonRegister" runat="server" OnClick="ButtonRegister_Click" />
 <asp:Label ID="LabelErrorMessage" runat="server" />

@@ -10,7 +10,7 @@
 <asp:PlaceHolder ID="PlaceHolderParameters" runat="server">
 <uc:ReportParameterSelectorControl ID="ParameterSelector" runat="server" OnControlError="ParameterSelector_Error" />
 <asp:DropDownList ID="DropDownListRenderers" runat="server" />
-<asp:CheckBox ID="CheckBoxSendEmail" runat="server" />
+<asp:CheckBox ID="CheckBoxSendEmail" runat="server" Text="Send e-mail" />
 <asp:TextBox ID="TextBoxSendEmail" runat="server" />
 <asp:RegularExpressionValidator ID="RegularExpressionValidatorSendEmail" runat="server" ControlToValidate="TextBoxSendEmail" ValidationExpression="[^@\s]+@[^@\s]+" />
 <asp:Button ID="ButtonRender" runat="server" OnClick="ButtonRender_Click" />
@@ -23,12 +23,12 @@
 </asp:PlaceHolder>
 <asp:PlaceHolder ID="PlaceHolderRenderingInProgress" runat="server" Visible="false">
 <asp:Label ID="LabelRenderingInProgress" runat="server" />
-<asp:Button ID="ButtonAbortRendering" runat="server" OnClick="ButtonAbortRendering_Click" />
+<asp:Button ID="ButtonAbortRendering" runat="server" Text="Abort" OnClick="ButtonAbortRendering_Click" />
 </asp:PlaceHolder>
 <asp:HiddenField ID="HiddenQueueItemID" runat="server" />
 <asp:HiddenField ID="HiddenTmpFilePath" runat="server" />
 <asp:HiddenField ID="HiddenCmdError" runat="server" />
-<asp:Button ID="ButtonComplete" runat="server" OnClick="ButtonComplete_Click" />
+<asp:Button ID="ButtonComplete" runat="server" Text="Complete" OnClick="ButtonComplete_Click" />
 <asp:Literal ID="LiteralHTML" runat="server" />
 </form>
 </body>

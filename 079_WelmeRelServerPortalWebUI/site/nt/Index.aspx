@@ -6,7 +6,7 @@
 <asp:Panel ID="PanelStatus" runat="server">
 <asp:Label ID="LabelStatus" runat="server" />
 <asp:Label ID="Label1" runat="server" />
-<asp:Button ID="ButtonOK" runat="server" OnClick="ButtonOK_Click" />
+<asp:Button ID="ButtonOK" runat="server" Text="OK" OnClick="ButtonOK_Click" />
 </asp:Panel>
 </form>
 </body>

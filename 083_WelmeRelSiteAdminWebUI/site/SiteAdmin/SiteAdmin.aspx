@@ -16,8 +16,8 @@
 <asp:HiddenField ID="HiddenFieldSwitchState" runat="server" />
 <asp:HiddenField ID="HiddenFieldSwithToControl" runat="server" />
 <asp:HiddenField ID="HiddenFieldSwitchToPage" runat="server" />
-<asp:Button ID="ButtonSwitchControl" runat="server" OnClick="ButtonSwitchControl_Click" />
-<asp:Button ID="ButtonSwitchPageAndControl" runat="server" OnClick="ButtonSwitchPageAndControl_Click" />
+<asp:Button ID="ButtonSwitchControl" runat="server" Text="Switch" OnClick="ButtonSwitchControl_Click" />
+<asp:Button ID="ButtonSwitchPageAndControl" runat="server" Text="Switch page" OnClick="ButtonSwitchPageAndControl_Click" />
 <asp:Label ID="LabelCRYear" runat="server" />
 </form>
 </body>

@@ -140,7 +140,7 @@
 </asp:FormView>
 <asp:Button ID="ButtonFinishAddDevice" runat="server" OnClick="WizardAddUser_FinishButtonAddDevClick" Text="Finish and add device" />
 </asp:WizardStep>
-<asp:WizardStep runat="server" StepType="Complete" />
+<asp:WizardStep runat="server" StepType="Complete" Title="Complete" />
 </WizardSteps>
 </asp:Wizard>
 </div>

@@ -60,8 +60,8 @@
 <asp:Panel ID="PanelExpressions" runat="server" />
 <asp:DropDownList ID="DropDownListExpressionTypes" runat="server" AutoPostBack="true" OnSelectedIndexChanged="DropDownListExpressionTypes_SelectedIndexChanged" />
 <asp:PlaceHolder ID="PlaceHolderBooleanOperator" runat="server">
-<asp:RadioButton ID="RadioButtonOr" runat="server" GroupName="Operator" />
-<asp:RadioButton ID="RadioButtonAnd" runat="server" GroupName="Operator" />
+<asp:RadioButton ID="RadioButtonOr" runat="server" Text="Or" GroupName="Operator" />
+<asp:RadioButton ID="RadioButtonAnd" runat="server" Text="And" GroupName="Operator" />
 </asp:PlaceHolder>
 <img id="imgAdvClose" runat="server" alt="" />
 <img id="imgAdvOpen" runat="server" alt="" />
@@ -69,8 +69,8 @@
 <asp:Panel ID="PanelEndExpressions" runat="server" />
 <asp:DropDownList ID="DropDownListEndExpressionTypes" runat="server" AutoPostBack="true" OnSelectedIndexChanged="DropDownListEndExpressionTypes_SelectedIndexChanged" />
 <asp:PlaceHolder ID="PlaceHolderEndBooleanOperator" runat="server">
-<asp:RadioButton ID="RadioButtonEndOr" runat="server" GroupName="EndOperator" />
-<asp:RadioButton ID="RadioButtonEndAnd" runat="server" GroupName="EndOperator" />
+<asp:RadioButton ID="RadioButtonEndOr" runat="server" Text="Or" GroupName="EndOperator" />
+<asp:RadioButton ID="RadioButtonEndAnd" runat="server" Text="And" GroupName="EndOperator" />
 </asp:PlaceHolder>
 </div>
 <asp:Panel ID="PanelPostConditions" runat="server" />

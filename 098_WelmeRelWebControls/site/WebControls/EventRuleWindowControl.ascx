@@ -18,8 +18,8 @@
 <ItemTemplate>
 <asp:TextBox ID="TextBoxRuleName" runat="server" />
 <asp:TextBox ID="TextBoxRuleDescription" runat="server" />
-<asp:RadioButton ID="RadioButtonEnabled" runat="server" GroupName="Enabled" />
-<asp:RadioButton ID="RadioButtonDisabled" runat="server" GroupName="Enabled" />
+<asp:RadioButton ID="RadioButtonEnabled" runat="server" Text="Enabled" GroupName="Enabled" />
+<asp:RadioButton ID="RadioButtonDisabled" runat="server" Text="Disabled" GroupName="Enabled" />
 </ItemTemplate>
 <NavigationTemplate>
 <asp:Button ID="ButtonStep1Next" runat="server" CommandName="NextItem" CommandArgument="0" Text="Next" />
@@ -27,8 +27,8 @@
 </wc:AccordionItem>
 <wc:AccordionItem ID="Step2" runat="server" Title="Users">
 <ItemTemplate>
-<asp:RadioButton ID="RadioButtonTags" runat="server" GroupName="UserMatch" />
-<asp:RadioButton ID="RadioButtonRoles" runat="server" GroupName="UserMatch" />
+<asp:RadioButton ID="RadioButtonTags" runat="server" Text="Tags" GroupName="UserMatch" />
+<asp:RadioButton ID="RadioButtonRoles" runat="server" Text="Roles" GroupName="UserMatch" />
 <asp:Panel ID="PanelTags" runat="server">
 <asp:Repeater ID="RepeaterTags" runat="server" OnItemDataBound="RepeaterTags_DataBinding">
 <ItemTemplate><asp:CheckBox ID="CheckBoxTag" runat="server" /><uc:ErrorControl ID="ErrorControlNoUserInTag" runat="server" /></ItemTemplate>
@@ -60,8 +60,8 @@
 <asp:Panel ID="PanelExpressions" runat="server" />
 <asp:DropDownList ID="DropDownListExpressionTypes" runat="server" AutoPostBack="true" OnSelectedIndexChanged="DropDownListExpressionTypes_SelectedIndexChanged" />
 <asp:PlaceHolder ID="PlaceHolderBooleanOperator" runat="server">
-<asp:RadioButton ID="RadioButtonOr" runat="server" GroupName="Operator" />
-<asp:RadioButton ID="RadioButtonAnd" runat="server" GroupName="Operator" />
+<asp:RadioButton ID="RadioButtonOr" runat="server" Text="Or" GroupName="Operator" />
+<asp:RadioButton ID="RadioButtonAnd" runat="server" Text="And" GroupName="Operator" />
 </asp:PlaceHolder>
 <img id="imgAdvClose" runat="server" alt="" />
 <img id="imgAdvOpen" runat="server" alt="" />
@@ -69,8 +69,8 @@
 <asp:Panel ID="PanelEndExpressions" runat="server" />
 <asp:DropDownList ID="DropDownListEndExpressionTypes" runat="server" AutoPostBack="true" OnSelectedIndexChanged="DropDownListEndExpressionTypes_SelectedIndexChanged" />
 <asp:PlaceHolder ID="PlaceHolderEndBooleanOperator" runat="server">
-<asp:RadioButton ID="RadioButtonEndOr" runat="server" GroupName="EndOperator" />
-<asp:RadioButton ID="RadioButtonEndAnd" runat="server" GroupName="EndOperator" />
+<asp:RadioButton ID="RadioButtonEndOr" runat="server" Text="Or" GroupName="EndOperator" />
+<asp:RadioButton ID="RadioButtonEndAnd" runat="server" Text="And" GroupName="EndOperator" />
 </asp:PlaceHolder>
 </div>
 <asp:Panel ID="PanelPostConditions" runat="server" />
@@ -93,10 +93,10 @@
 <wc:AccordionItem ID="Step6" runat="server" Title="Presentation">
 <ItemTemplate>
 <asp:HiddenField ID="HiddenFieldPresentation" runat="server" Value="{}" />
-<asp:CheckBox ID="CheckBoxRealTime" runat="server" AutoPostBack="true" OnCheckedChanged="CheckBoxRealTime_CheckedChanged" />
+<asp:CheckBox ID="CheckBoxRealTime" runat="server" Text="Real time" AutoPostBack="true" OnCheckedChanged="CheckBoxRealTime_CheckedChanged" />
 <asp:PlaceHolder ID="PlaceHolderPresentation" runat="server">
-<asp:RadioButton ID="RadioButtonManualClose" runat="server" GroupName="Close" />
-<asp:RadioButton ID="RadioButtonAutoClose" runat="server" GroupName="Close" />
+<asp:RadioButton ID="RadioButtonManualClose" runat="server" Text="Close manually" GroupName="Close" />
+<asp:RadioButton ID="RadioButtonAutoClose" runat="server" Text="Close automatically" GroupName="Close" />
 </asp:PlaceHolder>
 </ItemTemplate>
 <NavigationTemplate>

@@ -2,7 +2,7 @@
 <asp:PlaceHolder ID="PlaceHolderLogin" runat="server">
 <asp:TextBox ID="TextBoxUsername" runat="server" />
 <asp:TextBox ID="TextBoxPassword" runat="server" TextMode="Password" />
-<asp:PlaceHolder ID="PlaceHolderPassword" runat="server"><a id="aPassw" runat="server" href="#"></a></asp:PlaceHolder>
+<asp:PlaceHolder ID="PlaceHolderPassword" runat="server"><a id="aPassw" runat="server" href="#">Forgot password?</a></asp:PlaceHolder>
 <asp:Button ID="btnLogin" runat="server" OnClick="ImageButtonLogin_Click" />
 <asp:Label ID="LabelError" runat="server" />
 </asp:PlaceHolder>
@@ -11,7 +11,7 @@
 <asp:TextBox ID="tbOldPassword" runat="server" TextMode="Password" />
 <asp:TextBox ID="tbNewPassword1" runat="server" TextMode="Password" />
 <asp:TextBox ID="tbNewPassword2" runat="server" TextMode="Password" />
-<asp:Button ID="btnSetPassword" runat="server" OnClick="btnSetPassword_Click" />
+<asp:Button ID="btnSetPassword" runat="server" Text="Set password" OnClick="btnSetPassword_Click" />
 <asp:Label ID="LabelPasswordResetError" runat="server" />
 </asp:PlaceHolder>
 <asp:PlaceHolder ID="PlaceHolderLicensereminder" runat="server" Visible="false" />

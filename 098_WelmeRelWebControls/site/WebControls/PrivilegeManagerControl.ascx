@@ -10,7 +10,7 @@
 <asp:Label ID="LabelAction" runat="server" />
 <asp:TextBox ID="TextBoxName" runat="server" />
 <asp:TextBox ID="TextBoxDescription" runat="server" />
-<asp:CheckBox ID="CheckBoxAutoAlloweNewItems" runat="server" />
+<asp:CheckBox ID="CheckBoxAutoAlloweNewItems" runat="server" Text="Allow new items" />
 <asp:CheckBoxList ID="CheckBoxListUsers" runat="server" />
 <asp:Repeater ID="RepeaterCore" runat="server" OnItemDataBound="Core_DataBound">
 <ItemTemplate>

@@ -10,18 +10,18 @@
 <asp:DropDownList ID="DropDownListParamValues" runat="server" />
 <asp:CheckBox ID="CheckBoxVisibility" runat="server" OnCheckedChanged="CheckBoxVisibility_CheckedChanged" AutoPostBack="true" />
 <asp:PlaceHolder ID="PlaceHolderEdit" runat="server">
-<asp:Button ID="ButtonEdit" runat="server" OnClick="ButtonEdit_Click" />
-<asp:Button ID="ButtonDelete" runat="server" OnClick="ButtonDelete_Click" />
+<asp:Button ID="ButtonEdit" runat="server" Text="Edit" OnClick="ButtonEdit_Click" />
+<asp:Button ID="ButtonDelete" runat="server" Text="Delete" OnClick="ButtonDelete_Click" />
 </asp:PlaceHolder>
 </asp:View>
 <asp:View ID="ViewEdit" runat="server">
 <asp:TextBox ID="TextBoxParamName" runat="server" />
-<asp:CheckBox ID="CheckBoxMultiValue" runat="server" />
+<asp:CheckBox ID="CheckBoxMultiValue" runat="server" Text="Multiple values" />
 <asp:GridView ID="GridViewSelectableValues" runat="server" OnRowCommand="GridViewSelectableValues_RowCommand" />
 <asp:TextBox ID="TextBoxNewLabel" runat="server" />
 <asp:RequiredFieldValidator ID="CustomLabelRequiredValidator" runat="server" ControlToValidate="TextBoxNewLabel" />
 <asp:TextBox ID="TextBoxNewValue" runat="server" />
 <asp:RequiredFieldValidator ID="CustomValueRequiredValidator" runat="server" ControlToValidate="TextBoxNewValue" />
-<asp:Button ID="ButtonAddNewValue" runat="server" OnClick="ButtonAddNewValue_Click" />
+<asp:Button ID="ButtonAddNewValue" runat="server" Text="Add" OnClick="ButtonAddNewValue_Click" />
 </asp:View>
 </asp:MultiView>

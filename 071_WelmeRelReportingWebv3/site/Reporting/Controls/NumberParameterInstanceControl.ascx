@@ -7,8 +7,8 @@
 <asp:Literal ID="ltrNumBox" runat="server" />
 <asp:CheckBox ID="CheckBoxVisibility" runat="server" OnCheckedChanged="CheckBoxVisibility_CheckedChanged" AutoPostBack="true" />
 <asp:PlaceHolder ID="PlaceHolderEdit" runat="server">
-<asp:Button ID="ButtonEdit" runat="server" OnClick="ButtonEdit_Click" />
-<asp:Button ID="ButtonDelete" runat="server" OnClick="ButtonDelete_Click" />
+<asp:Button ID="ButtonEdit" runat="server" Text="Edit" OnClick="ButtonEdit_Click" />
+<asp:Button ID="ButtonDelete" runat="server" Text="Delete" OnClick="ButtonDelete_Click" />
 </asp:PlaceHolder>
 </asp:View>
 <asp:View ID="ViewEdit" runat="server">

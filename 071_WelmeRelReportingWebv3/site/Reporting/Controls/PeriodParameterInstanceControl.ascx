@@ -18,12 +18,12 @@
 <asp:HiddenField ID="HiddenFieldEndUTCHours" runat="server" />
 <asp:HiddenField ID="HiddenFieldEndUTCMinutes" runat="server" />
 <asp:HiddenField ID="HiddenFieldEndUTCSeconds" runat="server" />
-<asp:Button ID="ButtonPeriodPrev" runat="server" OnClick="ButtonPeriodPaging_Click" />
-<asp:Button ID="ButtonPeriodNext" runat="server" OnClick="ButtonPeriodPaging_Click" />
+<asp:Button ID="ButtonPeriodPrev" runat="server" Text="Previous" OnClick="ButtonPeriodPaging_Click" />
+<asp:Button ID="ButtonPeriodNext" runat="server" Text="Next" OnClick="ButtonPeriodPaging_Click" />
 <asp:CheckBox ID="CheckBoxVisibility" runat="server" OnCheckedChanged="CheckBoxVisibility_CheckedChanged" AutoPostBack="true" />
 <asp:PlaceHolder ID="PlaceHolderEdit" runat="server">
-<asp:Button ID="ButtonEdit" runat="server" OnClick="ButtonEdit_Click" />
-<asp:Button ID="ButtonDelete" runat="server" OnClick="ButtonDelete_Click" />
+<asp:Button ID="ButtonEdit" runat="server" Text="Edit" OnClick="ButtonEdit_Click" />
+<asp:Button ID="ButtonDelete" runat="server" Text="Delete" OnClick="ButtonDelete_Click" />
 </asp:PlaceHolder>
 </asp:View>
 <asp:View ID="ViewEdit" runat="server">

@@ -10,13 +10,13 @@
 <asp:DropDownList ID="DropDownListParamValues" runat="server" />
 <asp:CheckBox ID="CheckBoxVisibility" runat="server" OnCheckedChanged="CheckBoxVisibility_CheckedChanged" AutoPostBack="true" />
 <asp:PlaceHolder ID="PlaceHolderEdit" runat="server">
-<asp:Button ID="ButtonEdit" runat="server" OnClick="ButtonEdit_Click" />
-<asp:Button ID="ButtonDelete" runat="server" OnClick="ButtonDelete_Click" />
+<asp:Button ID="ButtonEdit" runat="server" Text="Edit" OnClick="ButtonEdit_Click" />
+<asp:Button ID="ButtonDelete" runat="server" Text="Delete" OnClick="ButtonDelete_Click" />
 </asp:PlaceHolder>
 </asp:View>
 <asp:View ID="ViewEdit" runat="server">
 <asp:TextBox ID="TextBoxParamName" runat="server" />
-<asp:CheckBox ID="CheckBoxMultiValue" runat="server" />
+<asp:CheckBox ID="CheckBoxMultiValue" runat="server" Text="Multiple values" />
 <asp:DropDownList ID="DropDownListQueries" runat="server" OnSelectedIndexChanged="DropDownListQueries_IndexChanged" AutoPostBack="true" />
 <asp:DropDownList ID="DropDownListQueryLabelField" runat="server" />
 <asp:DropDownList ID="DropDownListQueryValueField" runat="server" />

@@ -13,11 +13,11 @@
 <asp:BoundField DataField="Type" />
 </Columns></asp:GridView>
 <asp:Panel ID="ButtonBoxPanel" runat="server"></asp:Panel>
-<asp:Button ID="ButtonNew" runat="server" OnClick="ButtonNew_Clicked" />
+<asp:Button ID="ButtonNew" runat="server" Text="New" OnClick="ButtonNew_Clicked" />
 <asp:PlaceHolder ID="PlaceHolderManageProvider" runat="server"></asp:PlaceHolder>
 <asp:PlaceHolder ID="PlaceHolderConfigType" runat="server"></asp:PlaceHolder>
 <asp:DropDownList ID="DropDownListProviderType" runat="server" />
-<asp:Button ID="ButtonNext" runat="server" OnClick="ButtonNext_Clicked" />
+<asp:Button ID="ButtonNext" runat="server" Text="Next" OnClick="ButtonNext_Clicked" />
 <asp:PlaceHolder ID="PlaceHolderConfigColumns" runat="server"></asp:PlaceHolder>
 <asp:TextBox ID="TextBoxDataProviderName" runat="server" />
 <asp:TextBox ID="TextBoxDataProviderDescription" runat="server" />
@@ -29,18 +29,18 @@
 <asp:TemplateField><ItemTemplate><asp:LinkButton ID="LinkButtonEditColumn" runat="server" CommandName="Edit" Text="Edit" /> <asp:LinkButton ID="LinkButtonRemoveColumn" runat="server" CommandName="Delete" Text="Remove" /></ItemTemplate><EditItemTemplate><asp:LinkButton ID="LinkButtonUpdateColumn" runat="server" CommandName="Update" Text="Update" /> <asp:LinkButton ID="LinkButtonCancelColumn" runat="server" CommandName="Cancel" Text="Cancel" /></EditItemTemplate></asp:TemplateField>
 </Columns></asp:GridView>
 <asp:DropDownList ID="DropDownListColumnType" runat="server" />
-<asp:Button ID="ButtonAddColumn" runat="server" OnClick="ButtonAddColumn_Clicked" />
+<asp:Button ID="ButtonAddColumn" runat="server" Text="Add" OnClick="ButtonAddColumn_Clicked" />
 <asp:GridView ID="GridViewResolutions" runat="server" OnRowDeleting="GridViewResolutions_RowDeleting" OnRowDataBound="GridViewResolutions_RowDataBound" AutoGenerateColumns="false"><Columns>
 <asp:TemplateField><ItemTemplate><asp:Label ID="LabelResolutionType" runat="server" /></ItemTemplate></asp:TemplateField>
 <asp:TemplateField><ItemTemplate><uc:ObjectPropertyControl ID="ObjectPropertyControl" runat="server" /></ItemTemplate></asp:TemplateField>
 <asp:TemplateField><ItemTemplate><asp:LinkButton ID="LinkButtonRemoveResolution" runat="server" CommandName="Delete" Text="Remove" /></ItemTemplate></asp:TemplateField>
 </Columns></asp:GridView>
 <asp:DropDownList ID="DropDownListResolution" runat="server" />
-<asp:Button ID="ButtonAddResolution" runat="server" OnClick="ButtonAddResolution_Clicked" />
+<asp:Button ID="ButtonAddResolution" runat="server" Text="Add" OnClick="ButtonAddResolution_Clicked" />
 <asp:Panel ID="SaveCancelButtonBox" runat="server"></asp:Panel>
-<asp:Button ID="ButtonSaveProvider" runat="server" OnClick="ButtonSaveProvider_Clicked" />
-<asp:Button ID="ButtonCancelProvider" runat="server" OnClick="ButtonCancelProvider_Clicked" />
+<asp:Button ID="ButtonSaveProvider" runat="server" Text="Save" OnClick="ButtonSaveProvider_Clicked" />
+<asp:Button ID="ButtonCancelProvider" runat="server" Text="Cancel" OnClick="ButtonCancelProvider_Clicked" />
 <asp:Panel ID="BackButtonBox" runat="server"></asp:Panel>
-<asp:Button ID="BackButton" runat="server" />
-<input type="button" id="btnDelete" runat="server" />
-<asp:Button ID="ButtonConfirmDelete" runat="server" OnClick="ButtonConfirmDelete_Click" />
+<asp:Button ID="BackButton" runat="server" Text="Back" />
+<input type="button" id="btnDelete" runat="server" value="Delete" />
+<asp:Button ID="ButtonConfirmDelete" runat="server" Text="Confirm delete" OnClick="ButtonConfirmDelete_Click" />

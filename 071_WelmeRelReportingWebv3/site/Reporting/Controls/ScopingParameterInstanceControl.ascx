@@ -6,8 +6,8 @@
 <asp:CheckBoxList ID="CheckBoxListParamValues" runat="server" />
 <input type="hidden" id="Hidden1" runat="server" />
 <asp:PlaceHolder ID="PlaceHolderEdit" runat="server">
-<asp:Button ID="ButtonEdit" runat="server" OnClick="ButtonEdit_Click" />
-<asp:Button ID="ButtonDelete" runat="server" OnClick="ButtonDelete_Click" />
+<asp:Button ID="ButtonEdit" runat="server" Text="Edit" OnClick="ButtonEdit_Click" />
+<asp:Button ID="ButtonDelete" runat="server" Text="Delete" OnClick="ButtonDelete_Click" />
 </asp:PlaceHolder>
 </asp:View>
 <asp:View ID="ViewEdit" runat="server">

@@ -9,12 +9,12 @@
 <asp:PlaceHolder ID="PlaceHolderTableEditor" runat="server"></asp:PlaceHolder>
 <uc:ReportLayoutControl ID="ReportLayout" runat="server" />
 <asp:DropDownList ID="DropDownListQuerySelector" runat="server" />
-<asp:Button ID="QueryEditorButton" runat="server" OnClick="QueryEditorButton_Click" />
+<asp:Button ID="QueryEditorButton" runat="server" Text="Query editor" OnClick="QueryEditorButton_Click" />
 <asp:Panel ID="ExportTemplatePanel" runat="server"></asp:Panel>
-<asp:Button ID="ExportTemplateButton" runat="server" OnClick="ExportTemplateButton_Click" />
+<asp:Button ID="ExportTemplateButton" runat="server" Text="Export" OnClick="ExportTemplateButton_Click" />
 <div id="ErrorExportTemplate" runat="server"></div>
 <asp:Panel ID="ButtonBoxPanel" runat="server"></asp:Panel>
-<asp:Button ID="ButtonSaveReportDefinition" runat="server" OnClick="ButtonSaveReportDefinition_Click" />
-<asp:Button ID="ButtonCancelReportDefinition" runat="server" OnClick="ButtonCancelReportDefinition_Click" />
+<asp:Button ID="ButtonSaveReportDefinition" runat="server" Text="Save" OnClick="ButtonSaveReportDefinition_Click" />
+<asp:Button ID="ButtonCancelReportDefinition" runat="server" Text="Cancel" OnClick="ButtonCancelReportDefinition_Click" />
 <asp:Panel ID="BackButtonBoxPanel" runat="server"></asp:Panel>
-<asp:Button ID="ButtonBack" runat="server" />
+<asp:Button ID="ButtonBack" runat="server" Text="Back" />

@@ -10,14 +10,14 @@
 <EditInsertParametersTemplate>
 <asp:TextBox ID="TextBoxName" runat="server" />
 <asp:CheckBoxList ID="CheckBoxListUsers" runat="server" />
-<asp:RadioButton ID="RadioButtonDaily" runat="server" GroupName="Period" />
-<asp:RadioButton ID="RadioButtonWeekly" runat="server" GroupName="Period" />
-<asp:RadioButton ID="RadioButtonMonthly" runat="server" GroupName="Period" />
-<asp:RadioButton ID="RadioButtonCustom" runat="server" GroupName="Period" />
+<asp:RadioButton ID="RadioButtonDaily" runat="server" Text="Daily" GroupName="Period" />
+<asp:RadioButton ID="RadioButtonWeekly" runat="server" Text="Weekly" GroupName="Period" />
+<asp:RadioButton ID="RadioButtonMonthly" runat="server" Text="Monthly" GroupName="Period" />
+<asp:RadioButton ID="RadioButtonCustom" runat="server" Text="Custom" GroupName="Period" />
 <asp:CheckBoxList ID="ChekcBoxListDaysInWeek" runat="server" />
 <asp:Calendar ID="CalendarFrom" runat="server" />
 <asp:Calendar ID="CalendarTo" runat="server" />
-<asp:CheckBox ID="CheckBoxFullDay" runat="server" AutoPostBack="true" OnCheckedChanged="CheckBoxFullDay_CheckedChanged" />
+<asp:CheckBox ID="CheckBoxFullDay" runat="server" Text="Full day" AutoPostBack="true" OnCheckedChanged="CheckBoxFullDay_CheckedChanged" />
 <asp:DropDownList ID="DropDownListTimeFilterFrom" runat="server" />
 <asp:DropDownList ID="DropDownListTimeFilterTo" runat="server" />
 </EditInsertParametersTemplate>

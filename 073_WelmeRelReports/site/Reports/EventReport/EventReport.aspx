@@ -10,16 +10,16 @@
 <EditInsertParametersTemplate>
 <asp:TextBox ID="TextBoxReportName" runat="server" />
 <asp:DropDownList ID="DropDownListEventRules" runat="server" />
-<asp:CheckBox ID="CheckBoxUserReport" runat="server" AutoPostBack="true" OnCheckedChanged="CheckBoxUserReport_CheckedChanged" />
+<asp:CheckBox ID="CheckBoxUserReport" runat="server" Text="User report" AutoPostBack="true" OnCheckedChanged="CheckBoxUserReport_CheckedChanged" />
 <asp:PlaceHolder ID="PlaceHolderUsers" runat="server"><asp:CheckBoxList ID="CheckBoxListUsers" runat="server" /></asp:PlaceHolder>
-<asp:RadioButton ID="RadioButtonDaily" runat="server" GroupName="Period" />
-<asp:RadioButton ID="RadioButtonWeekly" runat="server" GroupName="Period" />
-<asp:RadioButton ID="RadioButtonMonthly" runat="server" GroupName="Period" />
-<asp:RadioButton ID="RadioButtonCustom" runat="server" GroupName="Period" />
+<asp:RadioButton ID="RadioButtonDaily" runat="server" Text="Daily" GroupName="Period" />
+<asp:RadioButton ID="RadioButtonWeekly" runat="server" Text="Weekly" GroupName="Period" />
+<asp:RadioButton ID="RadioButtonMonthly" runat="server" Text="Monthly" GroupName="Period" />
+<asp:RadioButton ID="RadioButtonCustom" runat="server" Text="Custom" GroupName="Period" />
 <asp:CheckBoxList ID="ChekcBoxListDaysInWeek" runat="server" />
 <asp:Calendar ID="CalendarFrom" runat="server" />
 <asp:Calendar ID="CalendarTo" runat="server" />
-<asp:CheckBox ID="CheckBoxFullDay" runat="server" AutoPostBack="true" OnCheckedChanged="CheckBoxFullDay_CheckedChanged" />
+<asp:CheckBox ID="CheckBoxFullDay" runat="server" Text="Full day" AutoPostBack="true" OnCheckedChanged="CheckBoxFullDay_CheckedChanged" />
 <asp:DropDownList ID="DropDownListTimeFilterFrom" runat="server" />
 <asp:DropDownList ID="DropDownListTimeFilterTo" runat="server" />
 </EditInsertParametersTemplate>

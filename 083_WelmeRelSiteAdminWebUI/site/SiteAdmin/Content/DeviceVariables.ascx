@@ -5,10 +5,10 @@
 <asp:HiddenField ID="hSort" runat="server" />
 <asp:Repeater ID="rptVaraibles" runat="server" OnItemCommand="rptVariables_ItemCommand" OnItemDataBound="rptVariables_ItemDataBound">
 <HeaderTemplate>
-<asp:LinkButton ID="lbName" runat="server" CommandName="Sort" CommandArgument="Name" />
-<asp:LinkButton ID="lbDescription" runat="server" CommandName="Sort" CommandArgument="Description" />
-<asp:LinkButton ID="lbType" runat="server" CommandName="Sort" CommandArgument="Type" />
-<asp:LinkButton ID="lbUnit" runat="server" CommandName="Sort" CommandArgument="Unit" />
+<asp:LinkButton ID="lbName" runat="server" Text="Name" CommandName="Sort" CommandArgument="Name" />
+<asp:LinkButton ID="lbDescription" runat="server" Text="Description" CommandName="Sort" CommandArgument="Description" />
+<asp:LinkButton ID="lbType" runat="server" Text="Type" CommandName="Sort" CommandArgument="Type" />
+<asp:LinkButton ID="lbUnit" runat="server" Text="Unit" CommandName="Sort" CommandArgument="Unit" />
 </HeaderTemplate>
 <ItemTemplate>
 <asp:HiddenField ID="hID" runat="server" />

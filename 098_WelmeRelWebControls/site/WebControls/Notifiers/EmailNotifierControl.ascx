@@ -14,7 +14,7 @@
 <asp:TextBox ID="TextBoxMessage" runat="server" TextMode="MultiLine" />
 <asp:DropDownList ID="DropDownListSupportedVariables" runat="server" />
 </div>
-<asp:CheckBox ID="CheckBoxIsHtml" runat="server" />
+<asp:CheckBox ID="CheckBoxIsHtml" runat="server" Text="HTML" />
 <asp:DropDownList ID="DropDownListMode" runat="server">
 <asp:ListItem Value="0" Text="Start" />
 <asp:ListItem Value="1" Text="End" />

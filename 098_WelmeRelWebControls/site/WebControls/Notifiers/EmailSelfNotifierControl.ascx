@@ -1,6 +1,6 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="WelmeRel.WebControls.Notifiers.EmailSelfNotifierControl" %>
 <asp:Label ID="LabelNotifierType" runat="server" />
-<asp:CheckBox ID="EmailDriver" runat="server" />
+<asp:CheckBox ID="EmailDriver" runat="server" Text="Driver" />
 <asp:Literal ID="LiteralSubjectPreview" runat="server" />
 <div id="divSubjectContent" runat="server">
 <asp:TextBox ID="TextBoxSubject" runat="server" />
@@ -11,7 +11,7 @@
 <asp:TextBox ID="TextBoxMessage" runat="server" TextMode="MultiLine" />
 <asp:DropDownList ID="DropDownListSupportedVariables" runat="server" />
 </div>
-<asp:CheckBox ID="CheckBoxIsHtml" runat="server" />
+<asp:CheckBox ID="CheckBoxIsHtml" runat="server" Text="HTML" />
 <asp:DropDownList ID="DropDownListMode" runat="server">
 <asp:ListItem Value="0" Text="Start" />
 <asp:ListItem Value="1" Text="End" />

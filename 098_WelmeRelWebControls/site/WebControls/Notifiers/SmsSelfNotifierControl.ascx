@@ -1,6 +1,6 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="WelmeRel.WebControls.Notifiers.SmsSelfNotifierControl" %>
 <asp:Label ID="LabelNotifierType" runat="server" />
-<asp:CheckBox ID="SmsDriver" runat="server" />
+<asp:CheckBox ID="SmsDriver" runat="server" Text="Driver" />
 <asp:Literal ID="LiteralMessagePreview" runat="server" />
 <div id="divMessageContent" runat="server">
 <asp:TextBox ID="TextBoxMessage" runat="server" TextMode="MultiLine" />

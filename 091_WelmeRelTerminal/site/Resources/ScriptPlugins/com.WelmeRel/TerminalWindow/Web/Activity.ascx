@@ -21,7 +21,7 @@
 <asp:ListItem>Interface</asp:ListItem>
 </asp:CheckBoxList>
 <asp:Label ID="lbMyIP" runat="server" />
-<asp:CheckBox ID="cbIgnoreMyIP" runat="server" />
+<asp:CheckBox ID="cbIgnoreMyIP" runat="server" Text="Ignore my IP" />
 <asp:Button ID="btnFilter" runat="server" OnClick="btnFilter_Click" Text="Filter" />
 <asp:PlaceHolder ID="phResults" runat="server">
 <asp:PlaceHolder ID="phCSV" runat="server"><asp:Button ID="btnCSV" runat="server" OnClick="btnCsv_Click" Text="CSV" /></asp:PlaceHolder>

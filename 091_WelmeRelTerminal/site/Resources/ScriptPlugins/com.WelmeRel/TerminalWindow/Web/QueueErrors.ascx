@@ -8,7 +8,7 @@
 <asp:Repeater ID="RepeaterQueueErrors" runat="server">
 <ItemTemplate>
 <asp:Label ID="lblCmdID" runat="server" Visible="false" Text='<%# Eval("ID") %>' />
-<asp:CheckBox ID="chkIsFailureNotificationEnabled" runat="server" Checked='<%# Eval("IsFailureNotificationEnabled") %>' />
+<asp:CheckBox ID="chkIsFailureNotificationEnabled" runat="server" Text="Failure notification" Checked='<%# Eval("IsFailureNotificationEnabled") %>' />
 </ItemTemplate>
 </asp:Repeater>
 <asp:Button ID="btnSaveFailureNotiication" runat="server" OnClick="OnClick_SaveFailureNotiication" Text="Save" />
