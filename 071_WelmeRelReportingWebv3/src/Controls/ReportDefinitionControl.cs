@@ -332,6 +332,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 		protected void ReportQuery_Add(object sender, QueryEventArgs e)
 		{
 			this.SetupReportDefinition.AddQuery(e.Query);
+			m_ClearServerQueryCache();
 		}
 		//
 		// Event when the query editor (frame) close action is performed
@@ -385,6 +386,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 		{
 			// Refresh before returning so the query editor lists the changed data provider.
 			this.ReportQuery.Refresh();
+			m_ClearServerQueryCache();
 			ReportDefinitionMultiView.SetActiveView(QueryEditorView);
 		}
 
@@ -404,6 +406,22 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 		protected void NewReport_Error(object sender, ErrorEventArgs e)
 		{
 			SetError(e.GetException().Message);
+		}
+
+		/// <summary>
+		/// The service renders from its own copy of the queries (CachedQueryReader), which a save here clears only in
+		/// this process: the service is told to clear it too. A failure is only logged; the save stands.
+		/// </summary>
+		private void m_ClearServerQueryCache()
+		{
+			try
+			{
+				WelmeRel.Online.Net.Tcp.WelmeRelClientTrust.Execute(new Privitix.Nmea.Command.Cache(new CachedQueryReader(), Privitix.Nmea.Command.ICacheAction.Clear, null));
+			}
+			catch (Exception ex)
+			{
+				m_nlog.ErrorException("Could not clear the service's query cache", ex);
+			}
 		}
 
 		//

@@ -146,7 +146,7 @@ namespace WelmeRel.WebControls
                     transaction.Commit();
                 }
 
-                m_NotifyServer(user.ID);
+                m_NotifyServer(user.ID, false);
                 this.UserID = user.ID;
 
                 if (this.Save != null)
@@ -187,7 +187,7 @@ namespace WelmeRel.WebControls
                         Privitix.Directory.Session.CurrentSession.Application.RemoveUserFromApplication(user, Privitix.Directory.Session.CurrentSession.User, true);
                         transaction.Commit();
                     }
-                    m_NotifyServer(iUserID);
+                    m_NotifyServer(iUserID, true);
                 }
 
                 if (this.Delete != null)
@@ -254,14 +254,18 @@ namespace WelmeRel.WebControls
         }
 
         /// <summary>
-        /// Tells the service about the changed user and clears the authentication caches; best effort.
+        /// Tells the service about the changed user (a removed one has none to push) and clears the authentication
+        /// caches; best effort.
         /// </summary>
-        private void m_NotifyServer(int iUserID)
+        private void m_NotifyServer(int iUserID, bool bRemoved)
         {
             AuthenticationManager.Clear();
             try
             {
-                WelmeRelClientTrust.Execute(new PushUpdatedUserCmdBuilder(iUserID));
+                if (!bRemoved)
+                {
+                    WelmeRelClientTrust.Execute(new PushUpdatedUserCmdBuilder(iUserID));
+                }
                 WelmeRelClientTrust.Execute(new Cache(new AuthenticationManager(), ICacheAction.Clear, (string)null));
             }
             catch (Exception ex)
