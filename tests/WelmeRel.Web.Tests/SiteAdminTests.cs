@@ -173,7 +173,8 @@ namespace WelmeRel.Web.Tests
 			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "siteunit")));
 		}
 
-		/// <summary>SiteAdmin Users: a new user saved there, opened and deleted in the user editor, is gone.</summary>
+		/// <summary>SiteAdmin Users: a new user saved there, opened and deleted in the user editor, is gone; the service
+		/// gets no push of the removed user, and its authentication cache clear.</summary>
 		[Fact]
 		public void UserIsDeletedInTheUserEditor()
 		{
@@ -188,8 +189,15 @@ namespace WelmeRel.Web.Tests
 				{ SiteAdminUser.Field(client, "$SiteAdminUserEdit$ButtonSave"), "Save" },
 			});
 			client.Get("SiteAdmin/SiteAdmin.aspx?page=0:3&roleid=" + SiteFixture.Scalar("SELECT user_id FROM users WHERE username = ?", "sitegone"));
+			int iLogLength = m_site.ServiceLog.Length;
 			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$SiteAdminUserEdit$ButtonDelete"), "Delete" } });
 			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM users WHERE username = ?", "sitegone")));
+			for (int i = 0; i < 20 && !m_site.ServiceLog.Substring(iLogLength).Contains("Clear ICache = Privitix.Directory.AuthenticationManager"); i++)
+			{
+				Thread.Sleep(500);
+			}
+			Assert.Contains("Clear ICache = Privitix.Directory.AuthenticationManager", m_site.ServiceLog.Substring(iLogLength));
+			Assert.DoesNotContain("_PushUpdatedUser", m_site.ServiceLog.Substring(iLogLength));
 		}
 
 		/// <summary>
