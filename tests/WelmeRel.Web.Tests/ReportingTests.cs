@@ -289,6 +289,33 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
+		/// A GPS distance column added to the position data provider on Manage Reports after the service has rendered a
+		/// report (and so read the stored queries once): the provider's Save has the service read them again, and a report
+		/// over a query that takes the new column from the provider renders it.
+		/// </summary>
+		[Fact]
+		public void ReportRendersAColumnAddedToTheProviderAfterTheServiceRenderedOne()
+		{
+			SendTrip();
+			RenderV3(OpenReport(), "HTML");
+			SiteClient client = OpenManageReports();
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
+			string strView = SiteAdminUser.Field(client, "$RadioButtonListView");
+			client.PostBack(new Dictionary<string, string> { { strView, "Data providers" }, { "__EVENTTARGET", strView + "$2" } });
+			SiteAdminUser.Click(client, "GateMessageReportDataProvider");
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListColumnType"), "Distance (GPS)" }, { SiteAdminUser.Field(client, "$ButtonAddColumn"), "Add" } });
+			SiteAdminUser.Click(client, "LinkButtonUpdateColumn", new Dictionary<string, string> { { SiteAdminUser.Field(client, "$TextBoxColName"), "LaterDistance" },
+				{ SiteAdminUser.Field(client, "$DropDownListColField"), "Odometer" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonSaveProvider"), "Save" } });
+
+			// Through 068's writer, not the query editor (whose Save tells the service too): only the provider's Save does.
+			QueryWriter query = new QueryWriter(new UserQuery(null, "LaterTrips", new Query.QueryTexts("SELECT GateMessageReportDataProvider.LaterDistance FROM GateMessageReportDataProvider", "")));
+			query.Update();
+			Assert.Contains(">LaterDistance</th>", RenderV3(OpenReport(query.ID), "HTML").Html);
+		}
+
+		/// <summary>
 		/// A definition with a report removed through the list's Remove: the service's RemoveReportDefinitionCmdExe
 		/// removes the report, and 070's ReportWriterHandler logs it as the administrator's user action.
 		/// </summary>
@@ -393,11 +420,11 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>The administrator (with an e-mail address, where the page sends the viewed report) on Render.aspx
-		/// with the v3 report defined.</summary>
-		private SiteClient OpenReport()
+		/// with the v3 report defined (over the query, when one is given).</summary>
+		private SiteClient OpenReport(int iQueryID = 0)
 		{
 			SiteAdminUser.RunWizard(m_site);
-			string strReport = DefineReport();
+			string strReport = DefineReport(iQueryID);
 			SiteClient client = VehicleTrackerTests.Login(new SiteClient());
 			client.Get("Reporting/Render.aspx?rpt=" + Uri.EscapeDataString(strReport));
 			return client;
@@ -430,11 +457,12 @@ namespace WelmeRel.Web.Tests
 
 		/// <summary>
 		/// The report as Create.aspx and the layout editor (absent) would define it, through 068's writers: a distance
-		/// column in the position data provider, a definition over its query, the application's report.
+		/// column in the position data provider, a definition over its query (or over the query given, defined anew each
+		/// time), the application's report.
 		/// </summary>
-		private static string DefineReport()
+		private static string DefineReport(int iQueryID = 0)
 		{
-			if (m_strReport != null)
+			if (m_strReport != null && iQueryID == 0)
 			{
 				return m_strReport;
 			}
@@ -445,7 +473,7 @@ namespace WelmeRel.Web.Tests
 				provider.ColumnsChanged();
 				provider.Update();
 			}
-			ReportDefinitionWriter definition = new ReportDefinitionWriter { Name = "Trips v3", QueryID = provider.QueryID, State = "saved", ScopeID = Guid.NewGuid().ToString() };
+			ReportDefinitionWriter definition = new ReportDefinitionWriter { Name = "Trips v3", QueryID = iQueryID > 0 ? iQueryID : provider.QueryID, State = "saved", ScopeID = Guid.NewGuid().ToString() };
 			definition.TableDefinition = TableDefinition.CreateFromQuery(definition.Query);
 			definition.Update();
 			ReportWriter report = new ReportWriter { Name = "Trips v3", ReportDefinitionID = definition.ID, ApplicationID = SiteUser.Application.ID, ShowParameters = true,
@@ -460,8 +488,8 @@ namespace WelmeRel.Web.Tests
 			tag.Update();
 			report.Recipients = new[] { tag.ID };
 			report.Update();
-			m_strReport = "{\"ID\":" + report.ID + ",\"DefID\":" + definition.ID + "}";
-			return m_strReport;
+			string strReport = "{\"ID\":" + report.ID + ",\"DefID\":" + definition.ID + "}";
+			return iQueryID > 0 ? strReport : m_strReport = strReport;
 		}
 
 		/// <summary>Clicks the day (days since 2000-01-01) in the calendar whose ID ends with strCalendar.</summary>
