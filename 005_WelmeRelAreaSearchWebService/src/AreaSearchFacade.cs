@@ -170,7 +170,7 @@ namespace WelmeRel.AreaSearch.Web.Service
 
             // AppId and UserId are overwritten from the session, so the values the client sends
             // are ignored and the stored query is bound to the caller.
-            query.AppId = appId;
+            query.AppId = Session.CurrentSession.ApplicationID;
             query.UserId = Session.CurrentSession.UserID;
 
             AreaSearchAuthorize.CheckAreaSearchPrivilege();
