@@ -42,6 +42,7 @@ namespace WelmeRel.WebService.Json {
         }
 
         [JsonRpcMethod("getReferrerLogInfo", Idempotent = true)]
+        [ServiceSecurity(ValidatorType = typeof(GroupReferrerLogValidator), ValidatorParameters = new object[] { "groupName", "appId", false })]
         public GroupReferrersLog GetReferrerLogInfo(int appId, string groupName) {
             return GpsTrackingBase.GetReferrerLogInfo(appId, groupName);
         }
