@@ -142,6 +142,7 @@ namespace WelmeRel.SiteAdminApplication
             {
                 m_nlog.ErrorException(e.GetType().FullName, e);
                 m_nlog.Error("Error while setup SiteAdmin application instance. Message: {0}", e.Message);
+                throw;
             }
 		}
 		
@@ -512,6 +513,7 @@ namespace WelmeRel.SiteAdminApplication
             {
                 m_nlog.ErrorException(e.GetType().FullName, e);
                 m_nlog.Error("Error while installing privileges. Message: {0}", e.Message);
+                throw;
             }
         }
     }
