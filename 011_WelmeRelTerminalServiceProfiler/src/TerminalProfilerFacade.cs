@@ -119,11 +119,12 @@ namespace WelmeRel.Terminal.Service.Profiler
             // Stays null only if CmdToServer itself returns null, because any failure is rethrown
             // rather than swallowed.
             GenericCmd response = null;
+            WelmeRelClientCmd client = null;
 
             try
             {
                 //Create a new client to be able to send and read a response. 
-                WelmeRelClientCmd client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
+                client = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
                 // Connects as the current session's user and application, not as the appId passed
                 // to the public method.
                 client.Connect("TRUST", 
@@ -131,14 +132,18 @@ namespace WelmeRel.Terminal.Service.Profiler
                     null, 
                     Privitix.Directory.Session.CurrentSession.ApplicationID);
                 response = client.CmdToServer(cmd);
-                // Left open, the trusted connection stays logged in as the user beside his devices' connections.
-                client.Disconnect();
             }
             catch (System.Exception ex)
             {
                 // Rethrowing with "throw ex" resets the stack trace to this line, which hides
                 // where the failure first happened.
                 throw ex;
+            }
+            finally
+            {
+                // Left open, the trusted connection stays logged in as the user beside his devices' connections.
+                if (client != null)
+                    client.Disconnect();
             }
             return response;
         }
