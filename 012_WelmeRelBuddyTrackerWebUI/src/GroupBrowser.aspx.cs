@@ -543,6 +543,7 @@ namespace WelmeRel.BuddyTracker.WebUI
                 }                
                 else if (e.CommandName == "AddReferer")
                 {
+                    if (this.IsOwner(privitixSession.User.ID, groupId))
                     try
                     {
                         TextBox textbox = fv.FindControl("TextBoxAddReferrer") as TextBox;
@@ -614,7 +615,8 @@ namespace WelmeRel.BuddyTracker.WebUI
             try
             {
                
-                if (e.CommandName == "delete")
+                if (e.CommandName == "delete" && this.m_MasterPage.PrivitixSession != null
+                    && this.IsOwner(this.m_MasterPage.PrivitixSession.User.ID, Int32.Parse(FormViewGroupInfo.DataKey.Value.ToString())))
                 {
                     Int32 iGroupId = Int32.Parse(FormViewGroupInfo.DataKey.Value.ToString());
                     Privitix.Directory.GroupReferrers grpRefs = new GroupReferrers();
