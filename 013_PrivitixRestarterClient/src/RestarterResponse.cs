@@ -65,7 +65,7 @@ namespace Privitix.Restarter.Client
 				}
 				else if (reader.LocalName == "Restarter" && reader.NodeType == XmlNodeType.EndElement)
 				{
-					bRead = false;
+					break;
 				}
 
 				if(!reader.Read())

@@ -91,7 +91,7 @@ namespace Privitix.Restarter.Client
                 {
                     if (reader.NodeType == XmlNodeType.EndElement)
                     {
-                        bDone = false;
+                        break;
                     }
                 }
 
