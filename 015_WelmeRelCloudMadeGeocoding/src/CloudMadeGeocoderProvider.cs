@@ -368,7 +368,7 @@ namespace WelmeRel.CloudMade.Geocoding
                     // WebException.Response is null for failures with no HTTP reply, such as
                     // timeouts or name resolution errors. Those take the else branch and are
                     // retried in the same way.
-                    var response = wex.Response as HttpWebResponse;
+                    using (var response = wex.Response as HttpWebResponse)
                     if (response != null)
                     {
                         if (response.StatusCode.Equals(HttpStatusCode.Forbidden))

@@ -857,7 +857,7 @@ namespace Privitix.Geo.Geocoding.Providers
 				catch (WebException ex)
 				{
 					ProfilerManager.ProfileError(this.Name + "." + ex.Message); 
-					HttpWebResponse errorResponse = ex.Response as HttpWebResponse;
+					using (HttpWebResponse errorResponse = ex.Response as HttpWebResponse)
 					if (errorResponse != null)
 					{
 						if (errorResponse.StatusCode.Equals(HttpStatusCode.Forbidden))

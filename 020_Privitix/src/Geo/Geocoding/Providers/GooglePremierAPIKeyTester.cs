@@ -83,7 +83,7 @@ namespace Privitix.Geo.Geocoding.Providers
             }
             catch (WebException ex)
             {
-                HttpWebResponse errorResponse = ex.Response as HttpWebResponse;
+                using (HttpWebResponse errorResponse = ex.Response as HttpWebResponse)
                 if (errorResponse != null)
                 {
                     if (errorResponse.StatusCode.Equals(HttpStatusCode.Forbidden))

@@ -94,7 +94,7 @@ namespace Privitix.Geo.Geocoding.Providers
             {
                 // Only WebExceptions are caught; other failures, such as invalid JSON, reach the
                 // caller.
-                HttpWebResponse webResponse = ex.Response as HttpWebResponse;
+                using (HttpWebResponse webResponse = ex.Response as HttpWebResponse)
                 if (webResponse != null)
                 {
                     // Only a 403 is logged; other HTTP errors and timeouts return false without a
