@@ -20,9 +20,9 @@ namespace Privitix.Aspects
 		public virtual void Intercept(IInterceptedInvocation invocation)
 		{
 			// Aspects are gathered from the target and declaring assemblies, types and methods, so
-			// an empty list means the call runs with no hooks at all.
+			// an empty list with no parameter aspects means the call runs with no hooks at all.
 			var aspects = CollectAspects(invocation);
-			if (aspects.Count > 0)
+			if (aspects.Count > 0 || CollectParameterAspects(invocation.TargetMethod, invocation.Method).Count > 0)
 			{
 				//	Aspect custom attributes unique per method invocation:
 				var aspectsIgnore = aspects.OfType<IgnoreAspectAttribute>().Any();
