@@ -33,7 +33,7 @@ namespace Privitix.Aspects
 		}
 
 		/// <summary>
-		/// After deserialization InnerExceptions is null, so ToString would throw on that instance.
+		/// After deserialization InnerExceptions is null, so ToString lists no gathered errors for that instance.
 		/// </summary>
 		protected DataValidationException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
 			: base(info, context)
@@ -44,7 +44,7 @@ namespace Privitix.Aspects
 			var str = base.ToString();
 
 			// Each gathered error is added to the text with its index, from 0.
-			for (var i = 0; i < InnerExceptions.Count; ++i)
+			for (var i = 0; InnerExceptions != null && i < InnerExceptions.Count; ++i)
 			{
 				str = string.Format(
 					System.Globalization.CultureInfo.InvariantCulture,
