@@ -35,8 +35,7 @@ namespace Privitix.Cache
         /// <returns>A Cache instance</returns>
         public static T GetCacheInstance(string strCacheId)
         {
-            // Stays null when the writer-lock path finds the id already added by another thread,
-            // so a caller can get null on a first concurrent request.
+            // Stays null until the id is found or registered.
             T ret = null;
 
             // Attempt to access from the registered caches.
@@ -61,6 +60,10 @@ namespace Privitix.Cache
                             // Each id maps to exactly one instance for the life of the process;
                             // nothing in this class removes entries.
                             m_registeredCaches.Add(strCacheId, ret);
+                        }
+                        else
+                        {
+                            ret = m_registeredCaches[strCacheId] as T;
                         }
                     }
                 }
