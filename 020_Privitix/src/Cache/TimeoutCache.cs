@@ -44,8 +44,8 @@ namespace Privitix.Cache
     public class TimeoutCache : FixedSizeCache
     {
         /// <summary>
-        /// Fixed once at construction: every default insert gets the same absolute expiry, one hour
-        /// after this cache was created, not after the insert.
+        /// Fixed once at construction; default inserts do not use it and instead expire one hour
+        /// after the insert.
         /// </summary>
         protected DateTime m_dtDefaultExpired = DateTime.UtcNow.AddHours(1);
         private int iCleanUpCounter = 0;
@@ -67,7 +67,7 @@ namespace Privitix.Cache
                 }
                 else
                 {
-                    Insert(strKey, item, m_dtDefaultExpired);
+                    Insert(strKey, item, DateTime.UtcNow.AddHours(1));
                 }
             }
         }
