@@ -31,5 +31,31 @@ namespace Privitix.Tests
 			Assert.Contains("42", strJson);
 			Assert.DoesNotContain("secret-key", strJson);
 		}
+
+		/// <summary>
+		/// Two instances load the same setting and write it one after the other: the later write is stored
+		/// (the DAOs' default concurrency is LastUpdateWins).
+		/// </summary>
+		[Fact]
+		public void LaterWriteOfTheSameSettingWins()
+		{
+			SiteSettings settings = new SiteSettings();
+			settings.LoadByNamespace("unittest.lastwins");
+			settings.SetValue("Interval", 1);
+			settings.Update();
+
+			SiteSettings first = new SiteSettings();
+			first.LoadByNamespace("unittest.lastwins");
+			SiteSettings second = new SiteSettings();
+			second.LoadByNamespace("unittest.lastwins");
+			first.SetValue("Interval", "two");
+			first.Update();
+			second.SetValue("Interval", 3);
+			second.Update();
+
+			SiteSettings reread = new SiteSettings();
+			reread.LoadByNamespace("unittest.lastwins");
+			Assert.Equal("3", Convert.ToString(reread.GetValue("Interval")));
+		}
 	}
 }

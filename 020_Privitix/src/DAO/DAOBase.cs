@@ -233,10 +233,10 @@ namespace Privitix.DAO
             {
                 _LegacyOnDataSetCreated();
 
-                // When the counts differ, the names are rebuilt from the table map, which may have
+                // The names are rebuilt from the table map on every update, since the map may have
                 // been replaced through DataTableUpdateOrder or BaseTable; Update walks the names,
                 // not the tables.
-                if (_dictUpdateOrderTables.Count > 0 && _dictUpdateOrderTables.Count != _dictUpdateOrderNames.Count)
+                if (_dictUpdateOrderTables.Count > 0)
                 {
                     _dictUpdateOrderNames.Clear();
                     foreach (int key in _dictUpdateOrderTables.Keys)
@@ -999,10 +999,10 @@ namespace Privitix.DAO
                 // Use command builder quick create INSERT, UPDATE and DELTE commands.
                 DbCommandBuilder cmdBuilder = daoConn.CreateCommandBuilder();
                 cmdBuilder.DataAdapter = adapter;
-                // Optimistic uses OverwriteChanges in the builder; LastUpdateWins compares all
-                // searchable values.
+                // Optimistic compares all searchable values in the builder; LastUpdateWins uses
+                // OverwriteChanges.
                 cmdBuilder.ConflictOption = this.ConcurrencyOption == ConcurrencyOption.Optimistic ? 
-                    ConflictOption.OverwriteChanges : ConflictOption.CompareAllSearchableValues;
+                    ConflictOption.CompareAllSearchableValues : ConflictOption.OverwriteChanges;
                 bool bRetry = false;
                 do
                 {
@@ -3024,8 +3024,8 @@ namespace Privitix.DAO
             if (_bUseDatasetPool)
                 throw new InvalidOperationException("Cannot be called for Pooled DAO");
             // Equals on arrays compares references, so the same bytes in a different array still
-            // count as a change; a NULL field makes GetBlob return null and this line throws.
-            if (_bSetOnlyIfValueChanged && (GetBlob(dr, strFieldName).Equals(binValue)))
+            // count as a change; a NULL field makes GetBlob return null, which equals only null.
+            if (_bSetOnlyIfValueChanged && object.Equals(GetBlob(dr, strFieldName), binValue))
                 return;
             dr[strFieldName] = (object)binValue;
         }
