@@ -57,7 +57,7 @@ namespace Privitix.DAO
                         string[] arrPK = new string[iPrimaryKeys];
                         for (int i = 0; i < iPrimaryKeys; i++)
                         {
-                            arrPK[i] = table.Columns[i].ColumnName;
+                            arrPK[i] = table.PrimaryKey.Length > 0 ? table.PrimaryKey[i].ColumnName : table.Columns[i].ColumnName;
                         }
                         _htPrimaryKeys[strTableName] = arrPK;
                     }
