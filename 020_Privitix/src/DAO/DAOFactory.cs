@@ -858,6 +858,7 @@ namespace Privitix.DAO {
           // Check for too many connections with same method in the list
           if(daoConn != null && _daoRT.Method != null) {
             strMethod = _daoRT.Method;
+            WaitThread evHandOver = null;
             using(TimedLock lockConn = TimedLock.Lock(daoPool.LockConn, DAOFactory.LOCK_TIMEOUT,
               "DAOFactory.m_GetFromPool(Method check)")) {
               int iSameMethodCount = 0;
@@ -865,18 +866,30 @@ namespace Privitix.DAO {
                 if(conn.Method == strMethod &&
                   ++iSameMethodCount >= 3) {
                   inUsePool.Remove(iThreadID);
-                  currPool.Insert(0, daoConn);
-                  daoConn = null;
                   // Just in case we are at the front of the Wait queue,
                   // place it at the end instead.
                   if(waitThread != null) {
                     daoPool.WaitFifo.Remove(waitThread);
                     daoPool.WaitFifo.Add(waitThread);
                   }
+                  // Hand the connector over to the first other waiting thread, if any
+                  if(daoPool.WaitFifo.Count > 0 && daoPool.WaitFifo[0] != waitThread) {
+                    evHandOver = daoPool.WaitFifo[0];
+                    daoPool.WaitFifo.Remove(evHandOver);
+                    daoConn.ThreadID = 0;
+                    inUsePool[evHandOver.ThreadID] = daoConn;
+                    daoConn.QueryString = "Hand over to ThreadID " + evHandOver.ThreadID;
+                  }
+                  else {
+                    currPool.Insert(0, daoConn);
+                  }
+                  daoConn = null;
                   break;
                 }
               }
             }
+            if(evHandOver != null)
+              evHandOver.Event.Set();
           }
           
           if(daoConn == null) {
