@@ -35,7 +35,7 @@ namespace Privitix.DAO
 			get
 			{
 				int iID = 0;
-				if (IsBaseNew)
+				if (IsBaseNew && m_iRemovedID == 0)
 				{
 					// This object might have been loaded from the pool and subsequently removed
 					// in which case the base data row will be marked as deleted.
