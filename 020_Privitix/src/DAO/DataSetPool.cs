@@ -81,12 +81,19 @@ namespace Privitix.DAO
                 tbl.Clear();
 
             Stack<DataSet> dsStack = m_htPool[strKey] as Stack<DataSet>;
-            // The first push for a key creates its stack, and there is no lock around this
-            // check-and-insert step.
+            // The first push for a key creates its stack, and this check-and-insert step is
+            // done under a lock on the table.
             if( dsStack == null )
             {
-                dsStack = new Stack<DataSet>();
-                m_htPool[strKey] = dsStack;
+                using (TimedLock.Lock(m_htPool.SyncRoot))
+                {
+                    dsStack = m_htPool[strKey] as Stack<DataSet>;
+                    if (dsStack == null)
+                    {
+                        dsStack = new Stack<DataSet>();
+                        m_htPool[strKey] = dsStack;
+                    }
+                }
             }
             using (TimedLock.Lock(dsStack))
             {
