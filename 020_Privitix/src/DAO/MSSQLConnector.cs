@@ -136,9 +136,9 @@ namespace Privitix.DAO
                         string[] temp1 = strConn.Split(';');
                         foreach (string temp in temp1)
                         {
-                            // A value that itself contains '=' is cut at the first '=', and a UID
+                            // Only the first '=' separates key and value, and a UID
                             // or PWD part with no '=' throws and is reported as an invalid string.
-                            string[] temp2 = temp.Split('=');
+                            string[] temp2 = temp.Split(new char[] { '=' }, 2);
                             if (string.Compare(temp2[0], "UID", true) == 0)
                             {
                                 user = temp2[1];
