@@ -73,9 +73,8 @@ namespace Privitix.DAO
 				// just generated for this row's INSERT.
 				OdbcCommand com = new OdbcCommand("SELECT LAST_INSERT_ID()", m_odbcConn);
 				object autoID = com.ExecuteScalar();
-				// The unboxing cast requires the scalar to be a boxed long; any other type throws
-				// InvalidCastException.
-				long idVal = (long)autoID;
+				// Converts the scalar to long whatever numeric type the provider boxed it as.
+				long idVal = Convert.ToInt64(autoID);
 				if (idVal > 0) {
 					e.Row[0] = autoID;
 					// Skipping stops the adapter from processing the row further after its first
@@ -103,8 +102,14 @@ namespace Privitix.DAO
             myAdapter.SelectCommand.Connection = m_odbcConn;
             
             m_odbcConn.Open();
-            myAdapter.Fill(dataSet.Tables[strTableName]);
-            m_odbcConn.Close();
+            try
+            {
+                myAdapter.Fill(dataSet.Tables[strTableName]);
+            }
+            finally
+            {
+                m_odbcConn.Close();
+            }
         }
 	}
 
