@@ -93,7 +93,7 @@ namespace Privitix.DAO
             // While an HTTP request is running on this thread, the cache is neither read nor
             // filled.
             if (HttpContext.Current != null) return true;
-            return (threadDirtyTables != null) && (threadDirtyTables.Contains(tableName));
+            return (threadDirtyTables != null) && (threadDirtyTables.Contains(tableName) || threadDirtyTables.Contains(ReservedForAllTables));
         }
         
         /// <summary>
