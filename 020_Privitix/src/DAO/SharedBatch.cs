@@ -297,9 +297,9 @@ namespace Privitix.DAO
                 DataColumn[] primaryKeyColumnArray = this.BaseTable.PrimaryKey;
                 _iColumnCount = BaseTable.Columns.Count;
 
-                // With no key or a single-column key, the first column is made the primary key.
+                // With no key, the first column is made the primary key.
                 // Rows.Find and _CreateHashKey always have at least one key column.
-                if(primaryKeyColumnArray.Length <= 1) 
+                if(primaryKeyColumnArray.Length == 0) 
                 {
                     primaryKeyColumnArray = new DataColumn[1];
                     primaryKeyColumnArray[0] = BaseTable.Columns[0];
