@@ -187,6 +187,7 @@ namespace Privitix.DAO {
                 return;
             } else {
                 // Real commit!
+                bool bCommitted = false;
                 try {
                     try {
                         string commitLabel = m_sbLabels.ToString();
@@ -203,6 +204,7 @@ namespace Privitix.DAO {
                             DAOConnector.QueryString = commitLabel;
                             _Dbtrans.Commit();
                         }
+                        bCommitted = true;
                     } catch (Exception ex) {
                         throw new CommitException("Commit error", ex);
                     } finally {
@@ -212,7 +214,7 @@ namespace Privitix.DAO {
                     --_iTransactionLevel; // Transaction has been closed, make sure to decrement!
 
                     // Mark the transaction done
-                    m_TransactionDone(true);
+                    m_TransactionDone(bCommitted);
 
                     if (DAOConnector != null) {
                         DAOFactory.ReleaseConnection(DAOConnector);
