@@ -317,9 +317,10 @@ namespace Privitix.Directory.Activity
 
 				Key that = (Key)obj;
 
-				// Keys are equal whenever their hash codes match, so distinct strings with the
-				// same string hash are treated as one key.
-				return m_iHashCode == that.m_iHashCode;
+				// Keys are equal when session, application and interface all match.
+				return m_iSessionID == that.m_iSessionID
+					&& m_iApplicationID == that.m_iApplicationID
+					&& m_interfaceType == that.m_interfaceType;
 			}
 
 			public override int GetHashCode()
