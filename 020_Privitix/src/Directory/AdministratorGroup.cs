@@ -110,8 +110,8 @@ namespace Privitix.Directory
 					{
 						Application app = Privitix.DAO.BOItem.CreateBoItem("applications", "application_id", this.ApplicationID) as Application;
 
-						// Check if sitadmin
-						if (app.GetType().FullName == "WelmeRel.SiteAdminApplication.SiteAdminApplication")
+						// Check if not sitadmin
+						if (app.GetType().FullName != "WelmeRel.SiteAdminApplication.SiteAdminApplication")
 						{
 
 							UserCollection ucColl = new UserCollection();
