@@ -44,6 +44,7 @@ namespace Privitix.Directory
                 
                 using (TimedReaderWriterLock.WriterLock(m_rwLock, "CryptoHelper.GetSystemAESKey"))
                 {
+                    settings = SettingsManager.GetSiteSettings();
                     aesKeyObject = settings.GetValue("AES_KEY");
                     if (aesKeyObject == null)
                     {
