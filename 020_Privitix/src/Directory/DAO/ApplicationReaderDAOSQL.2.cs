@@ -84,7 +84,8 @@ namespace Privitix.Directory.DAO
 			"AND (t.template_id IS NOT NULL AND t.readonly = 1 AND t.partial = 0 AND t.original = 1)" :
 			"AND ( " +
 			"  t.template_id IS NULL " +
-			"  OR (t.readonly = 0 AND t.partial = 0) )");
+			"  OR (t.readonly = 0 AND t.partial = 0) )") +
+			" ORDER BY q1.application_id";
 			
 			// The joins to users and devices return one row per application, user and device, so
 			// the match reader folds those rows back into a single bag per application.
@@ -275,7 +276,7 @@ namespace Privitix.Directory.DAO
       "JOIN groups g ON a.application_id = g.application_id " +
       "JOIN user_groups ug ON ug.group_id = g.group_id " +
       "JOIN tag_users tu ON tu.user_id = ug.user_id " +
-      "JOIN tag t ON t.application_id = a.application_id " +
+      "JOIN tag t ON t.application_id = a.application_id AND t.tag_id = tu.tag_id " +
       "LEFT JOIN tag_privileges tp ON tp.tag_id = tu.tag_id " +
       "WHERE a.deleted <> 1 AND ug.user_id = " + iUserID + " AND " +
       (kind == PrivilegeKind.Allow ? "tp.privilege_id = " + iPrivilege : "tp.privilege_id IS NULL");
@@ -346,18 +347,23 @@ namespace Privitix.Directory.DAO
       System.DateTime dtCreated = DateTime.MinValue;
       Dictionary<string, List<string>> dicMatch = null;
       string strBOType = null;
+      int iBag = 0;
       
 			foreach(IDataReader reader in Execute())
       {
         // Rows must be ordered by application_id for this grouping to produce one bag per
-        // application, yet the match query has no ORDER BY; paging is not applied in this reader,
-        // so iIndex and iCount have no effect here.
+        // application; paging counts finished bags, so iIndex and iCount apply to applications.
         if(iApplicationID == 0 || iApplicationID != GetInteger(reader, "application_id"))
         {
           if (iApplicationID > 0)
-            yield return new ApplicationBag(iApplicationID, strName, strDescription, 
-                                            iMaxUsers, iUserCount, iLicUserCount, 
-                                            dtExpire, dtCreated, dicMatch, strBOType);
+          {
+            if (iCount != -1 && iBag >= iIndex + iCount)
+              yield break;
+            if (iBag++ >= iIndex)
+              yield return new ApplicationBag(iApplicationID, strName, strDescription, 
+                                              iMaxUsers, iUserCount, iLicUserCount, 
+                                              dtExpire, dtCreated, dicMatch, strBOType);
+          }
                                                
           iApplicationID = GetInteger("application_id");
           strName = GetString("name");
@@ -378,7 +384,7 @@ namespace Privitix.Directory.DAO
         Match(dicMatch, "match_dev");
       }
 
-      if (iApplicationID > 0)
+      if (iApplicationID > 0 && iBag >= iIndex && (iCount == -1 || iBag < iIndex + iCount))
         yield return new ApplicationBag(iApplicationID, strName, strDescription, 
                                         iMaxUsers, iUserCount, iLicUserCount, 
                                         dtExpire, dtCreated, dicMatch, strBOType);
