@@ -342,9 +342,9 @@ namespace Privitix.Directory.DAO
             else if (typeof(T) == typeof(string))
             {
                 string strVal = (string)Convert.ChangeType(attr.Value, typeof(T));
-                // Strings are compared without regard to case. A change only in letter case, for
-                // example "abc" to "ABC", is not written and does not update the timestamp.
-                if (String.Compare(GetString(ATTRIBUTE_STRING_VALUE_COLUMN, row), strVal, StringComparison.InvariantCultureIgnoreCase) != 0)
+                // Strings are compared with regard to case. A change only in letter case, for
+                // example "abc" to "ABC", is written and updates the timestamp.
+                if (String.Compare(GetString(ATTRIBUTE_STRING_VALUE_COLUMN, row), strVal, StringComparison.Ordinal) != 0)
                 {
                     bModified = true;
                     SetString(row, ATTRIBUTE_STRING_VALUE_COLUMN, strVal);
@@ -400,7 +400,7 @@ namespace Privitix.Directory.DAO
             else if (typeof(T) == typeof(string))
             {
                 string strVal = (string)Convert.ChangeType(attr.Value, typeof(T));
-                if (String.Compare(GetString(strTableName, AttributeWriterDAO.ATTRIBUTE_STRING_VALUE_COLUMN), strVal, StringComparison.InvariantCultureIgnoreCase) != 0)
+                if (String.Compare(GetString(strTableName, AttributeWriterDAO.ATTRIBUTE_STRING_VALUE_COLUMN), strVal, StringComparison.Ordinal) != 0)
                 {
                     bModified = true;
                     SetString(strTableName, AttributeWriterDAO.ATTRIBUTE_STRING_VALUE_COLUMN, strVal);
