@@ -70,6 +70,7 @@ namespace Privitix.Directory.DAO
         /// </summary>
         public void LoadGroupNameAndApplication(string strGroupName, int iAppId)
         {
+            BaseTable.ChildRelations[m_strRelationName].ChildTable.Clear();
             string strSQL = "SELECT r.* FROM referrer r JOIN group_referrer gr ON gr.ref_id = r.ref_id JOIN groups g ON g.group_id = gr.group_id WHERE g.group_name = '" + EscapeString(strGroupName) + "' AND g.application_id = " + iAppId;
             this.Fill(strSQL, "referrer");
             if (!IsBaseEmpty) {
