@@ -107,6 +107,10 @@ namespace Privitix.Directory.DAO
         /// <param name="uriRef">uri, with full host+</param>
         public virtual void LogUrl(int iGroupID, Uri uriRef)
         {
+            if (uriRef == null)
+            {
+                return;
+            }
             // Looks up the existing row for this exact group and URL string, so URLs that differ
             // only in form are counted as separate referrers.
             string strSQL = "SELECT * FROM " + m_strTableName + " WHERE group_id = " + iGroupID +
