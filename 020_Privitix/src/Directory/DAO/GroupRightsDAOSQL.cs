@@ -108,6 +108,13 @@ namespace Privitix.Directory.DAO
         {
             string strSql = "SELECT * FROM user_groups WHERE group_id = " + iGroupID;
 
+            // Rows already loaded for this group that still hold unsaved changes are kept as they are.
+            DataTable tblUsers = DataSet.Tables["user_groups"];
+            if (tblUsers.GetChanges() != null && tblUsers.Select("group_id = " + iGroupID).Length > 0)
+            {
+                return;
+            }
+
             // Old rows are cleared first, so earlier loads for another group do not stay mixed
             // into the table.
             DataSet.Tables["user_groups"].Rows.Clear();
