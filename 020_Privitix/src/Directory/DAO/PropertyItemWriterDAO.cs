@@ -187,9 +187,9 @@ namespace Privitix.Directory.DAO {
 							lstDataRowsToBeDeleted.Add(iPropertyItemID);
 						} else {
 							object oValue = GetValueData(matchedRow, null, "value", "type");
-							// A stored value that reads back as null never triggers an update
-							// here.
-							if (oValue != null && !oValue.Equals(pair_Value)) {
+							// A stored value that reads back as null triggers an update only
+							// when the new value is not null.
+							if (oValue == null ? pair_Value != null : !oValue.Equals(pair_Value)) {
 								if (dictPropertyItemsToBeUpdated.ContainsKey(iPropertyItemID) == false) {
 									dictPropertyItemsToBeUpdated.Add(iPropertyItemID, pair.Value);
 								}
