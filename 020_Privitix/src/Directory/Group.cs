@@ -416,6 +416,8 @@ namespace Privitix.Directory
                     User userToRemove = (User)user.CreateObjectAsBOType();
                     userToRemove.Remove();
                     userToRemove.Update();
+                    m_groupDAO.RemoveUserFromGroup(user.ID);
+                    continue;
 	            }
 
 	          this.RemoveUserFromGroup(user, user);
