@@ -27,8 +27,8 @@ namespace Privitix.Directory {
   public class GroupRights : BOItem
   {
     /// <summary>
-    /// Cache key is namespace and name joined with no separator, so ("ab","c") and ("a","bc") share
-    /// one entry.
+    /// Cache key is the namespace length, a colon, the namespace and the name, so distinct pairs
+    /// get distinct entries.
     /// </summary>
     private static Dictionary<string, GroupRights> m_cachedRights = new Dictionary<string, GroupRights>();
     private bool m_bReadOnly = false;
@@ -59,13 +59,14 @@ namespace Privitix.Directory {
     public static GroupRights GetRights(string strNamespace, string strName)
     {
       GroupRights gr = null;
+      string strKey = (strNamespace ?? "").Length + ":" + strNamespace + strName;
 
       using(TimedReaderWriterLock.ReaderLock(m_rwLockRights, "GroupRights.GetRights"))
       {
         // Only the lookup runs under the reader lock, so two threads that both miss may each build
         // and store an object; the last store wins.
-        if (m_cachedRights.ContainsKey(strNamespace + strName))//Test if it's cached
-          gr = m_cachedRights[strNamespace + strName];
+        if (m_cachedRights.ContainsKey(strKey))//Test if it's cached
+          gr = m_cachedRights[strKey];
       
       }
       // A miss takes the writer lock and loads from storage while holding it, so every other
@@ -78,7 +79,7 @@ namespace Privitix.Directory {
           //Load rights, create if they don't exist
            GroupRights ret_gr = new GroupRights(strNamespace, strName, true);
           // Overwrites any entry another thread stored after this thread released the reader lock.
-          m_cachedRights[strNamespace + strName] = ret_gr;//Add to cache
+          m_cachedRights[strKey] = ret_gr;//Add to cache
           gr = ret_gr;
         }
       }
@@ -312,14 +313,14 @@ namespace Privitix.Directory {
 		}
 
 		/// <summary>
-		/// Each item is cast to Group; items of another type raise InvalidCastException during the
+		/// Each item is cast to GroupRights; items of another type raise InvalidCastException during the
 		/// loop.
 		/// </summary>
 		public string[] ToStringArr()
 		{
 			string[] strArr = new string[Count];
 			int i=0;
-			foreach (Group item in this)
+			foreach (GroupRights item in this)
 			{
 				strArr[i++] = item.Name;
 			}
