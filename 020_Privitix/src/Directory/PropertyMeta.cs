@@ -83,12 +83,13 @@ namespace Privitix.Directory
     }
 
     /// <summary>
-    /// Equality compares only hash codes, so two different metas whose XORed hashes collide count
-    /// as equal.
+    /// Equality compares name, namespace, default value and property type.
     /// </summary>
     public override bool Equals(object obj)
     {
-      return (obj != null) && (obj is PropertyMeta) && (GetHashCode().Equals(obj.GetHashCode()));
+      PropertyMeta other = obj as PropertyMeta;
+      return (other != null) && string.Equals(Name, other.Name) && string.Equals(Namespace, other.Namespace)
+        && object.Equals(DefaultValue, other.DefaultValue) && (PropertyType == other.PropertyType);
     }
 
     public override int GetHashCode()
