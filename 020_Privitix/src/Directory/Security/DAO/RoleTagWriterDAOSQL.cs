@@ -210,9 +210,9 @@ namespace Privitix.Directory.Security.DAO
         {
             int nRemoved = 0;
             
-            // Deleting inside the loop keeps the row in the collection with state Deleted, so
-            // enumeration is not disturbed.
-            foreach (DataRow dr in DataSet.Tables[PRIVILEGES_TAG_OBJ_TABLE].Rows)
+            // The loop runs over a snapshot of the rows, so deleting a row, which removes an
+            // added row from the collection, does not disturb enumeration.
+            foreach (DataRow dr in DataSet.Tables[PRIVILEGES_TAG_OBJ_TABLE].Select())
             {
                 if (dr.RowState == DataRowState.Deleted)
                     continue;
