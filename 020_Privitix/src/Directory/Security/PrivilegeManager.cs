@@ -762,6 +762,7 @@ namespace Privitix.Directory.Security
             // tag IDs, in that order.
             TransactionDoneHelper.OnTransactionDone( delegate( Transaction _transaction, bool _success )
             {
+                if ( !_success ) return;
 				object[] arrParams = new object[] { iApplicationID, iUserID, _lstRoleIDs, _lstTagIDs };
                 new ObjectEventManager( ).Signal( this, USER_ROLES_REMOVED_TRN_COMPLETE, arrParams );
             } );
