@@ -157,10 +157,13 @@ namespace Privitix.Directory
                 throw new InvalidOperationException("Cannot load shared settings for another Namespace.");
             }
 
-            m_DAO.LoadByNamespace(strNamespace);
-            // Recorded only after the load succeeds, so a failed load leaves the earlier namespace
-            // as the one the lock check compares against.
-            _strLoadedForNamespace = strNamespace;
+            using (TimedLock.Lock(m_oLock))
+            {
+                m_DAO.LoadByNamespace(strNamespace);
+                // Recorded only after the load succeeds, so a failed load leaves the earlier namespace
+                // as the one the lock check compares against.
+                _strLoadedForNamespace = strNamespace;
+            }
         }
 
         protected override Type GetItemType()
