@@ -51,8 +51,7 @@ namespace Privitix.Directory
         }
 
         /// <summary>
-        /// Equality compares hash codes built from ID, name and description, so two different tags
-        /// whose strings hash the same will count as equal. ApplicationID plays no part.
+        /// Equality compares ID, name and description. ApplicationID plays no part.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -65,7 +64,7 @@ namespace Privitix.Directory
             else
             {
                 Tag t = (Tag) obj;
-                bRet = t.GetHashCode() == this.GetHashCode();
+                bRet = t.m_iID == this.m_iID && t.m_strName == this.m_strName && t.m_strDescription == this.m_strDescription;
             }
 
             return bRet;
