@@ -470,8 +470,9 @@ namespace Privitix.Directory
 
                     using (var _l = Threading.TimedLock.Lock(_rwLock, "TagStore.Put(X)"))
                     {
-                        // The search runs on the array captured before the lock, so a replacement
-                        // made between All() and taking the lock is not seen.
+                        // The search runs on the current array, re-read under the lock, so a
+                        // replacement made between All() and taking the lock is seen.
+                        _arrTagOld = _arrTag;
                         int _iTagIndexOld = Array.FindIndex(_arrTagOld, roTag => roTag.ID == tag.ID);
 
                         if (_iTagIndexOld == -1)

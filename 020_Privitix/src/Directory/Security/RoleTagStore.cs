@@ -198,6 +198,8 @@ namespace Privitix.Directory.Security
 
                 using (TimedLock tempLock = TimedLock.Lock(_lock, "RoleTagStore.Put(X)"))
                 {
+                    // Re-read under the lock, so a Put made between All() and the lock is kept.
+                    tags = _arrRoles;
                     // Matched by ID: an existing role is replaced in place, a new one appended.
                     int iPos = Array.FindIndex(tags,
                                                delegate(RoleTag role)
