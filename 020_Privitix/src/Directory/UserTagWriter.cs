@@ -313,10 +313,20 @@ namespace Privitix.Directory
                 }
             }
 
-            // The list is sent as object[]. FromObjectEventArg casts its argument to int[], which
-            // fails for an object[], so it falls back to zeros.
+            // The list is sent as object[]. FromObjectEventArg converts it to int[] before reading it.
             ObjectEventManager manager = new ObjectEventManager();
             manager.Signal(this, strOperation, lstOPeration.ToArray());
+        }
+
+        private static int[] m_ToIntArray(object arg)
+        {
+            object[] _objs = arg as object[];
+            if (_objs == null)
+                return arg as int[];
+            int[] _ints = new int[_objs.Length];
+            for (int i = 0; i < _objs.Length; i++)
+                _ints[i] = Convert.ToInt32(_objs[i]);
+            return _ints;
         }
 
         public virtual void OnError(Exception ex, string strOperation)
@@ -371,7 +381,7 @@ namespace Privitix.Directory
             public override void FromObjectEventArg(object arg)
             {
                 Reset();
-                int[] _args = arg as int[];
+                int[] _args = m_ToIntArray(arg);
                 if ((_args == null) || (_args.Length == 0))
                     return;
 
@@ -453,7 +463,7 @@ namespace Privitix.Directory
             public override void FromObjectEventArg(object arg)
             {
                 Reset();
-                int[] _args = arg as int[];
+                int[] _args = m_ToIntArray(arg);
                 if ((_args == null) || (_args.Length == 0))
                     return;
 
@@ -533,7 +543,7 @@ namespace Privitix.Directory
             public override void FromObjectEventArg(object arg)
             {
                 Reset();
-                int[] _args = arg as int[];
+                int[] _args = m_ToIntArray(arg);
                 if ((_args == null) || (_args.Length == 0))
                     return;
 
