@@ -20,12 +20,11 @@ namespace Privitix.Geo.Geocoding.DAO
 		{
 			Geocoder result = null;
 			
-			// If several applications are linked to the geocoder, each provider row repeats once
-			// per application, and ExecuteReader then fails on the repeated priority.
+			// Each provider row is read once, however many applications are linked to the geocoder.
 			m_strSQL = "SELECT gc.geocoder_id, gc.name, gc.description, gc.bo_type, " +
 				"gcp.geocoder_provider_id, gcp.priority, gcp.type_id, gcp.provider_url, " +
-				"lt.assembly_name, lt.type_name, lt.deleted, gca.application_id " +
-				" FROM geocoder_application gca JOIN geocoder gc ON gca.geocoder_id = gc.geocoder_id JOIN " +
+				"lt.assembly_name, lt.type_name, lt.deleted " +
+				" FROM geocoder gc JOIN " +
 				"geocoder_provider gcp ON gc.geocoder_id=gcp.geocoder_id JOIN " +
 				"loadable_type lt ON gcp.type_id=lt.type_id " +
 				"WHERE gc.geocoder_id=" + iGeocoderId +
