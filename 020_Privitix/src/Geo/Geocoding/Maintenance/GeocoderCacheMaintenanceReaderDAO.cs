@@ -43,19 +43,19 @@ namespace Privitix.Geo.Geocoding.Maintenance
 	{
 		#region DAO Methods
 		/// <summary>
-		/// Keyset paging: rows with id above lStartID, at most iCount of them. No ORDER BY is
-		/// given, so the order is whatever the database returns.
+		/// Keyset paging: rows with id above lStartID, at most iCount of them, in ascending id
+		/// order.
 		/// </summary>
 		internal IEnumerable<CacheItem> Read(long lStartID, int iCount)
 		{
 			if (DAOFactory.DatabaseType == "MySQL")
 			{
 				// MySQL has no TOP, so the same limit is written with LIMIT.
-				m_strSQL = "SELECT geocoder_cache_id, lon_lat_hash, lon, lat FROM geocoder_cache WHERE geocoder_cache_id > " + lStartID + " LIMIT " + iCount;
+				m_strSQL = "SELECT geocoder_cache_id, lon_lat_hash, lon, lat FROM geocoder_cache WHERE geocoder_cache_id > " + lStartID + " ORDER BY geocoder_cache_id LIMIT " + iCount;
 			}
 			else
 			{
-				m_strSQL = "SELECT TOP(" + iCount + ") geocoder_cache_id, lon_lat_hash, lon, lat FROM geocoder_cache WHERE geocoder_cache_id > " + lStartID;
+				m_strSQL = "SELECT TOP(" + iCount + ") geocoder_cache_id, lon_lat_hash, lon, lat FROM geocoder_cache WHERE geocoder_cache_id > " + lStartID + " ORDER BY geocoder_cache_id";
 			}
 
 			foreach (IDataReader dr in Execute())
