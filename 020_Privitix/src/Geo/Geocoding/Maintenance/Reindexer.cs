@@ -33,7 +33,7 @@ namespace Privitix.Geo.Geocoding.Maintenance
 					try
 					{
 						updateProgress(0, 3, "Adding Indexes", result, delProgressChange);
-						dao.ExecuteNonQuery("ALTER TABLE geocoder_cache ADD CONSTRAINT PK_geocoder_cache_id PRIMARY KEY CLUSTERED (geocoder_cache_id)");
+						dao.ExecuteNonQuery("IF OBJECT_ID('PK_geocoder_cache_id') IS NULL ALTER TABLE geocoder_cache ADD CONSTRAINT PK_geocoder_cache_id PRIMARY KEY CLUSTERED (geocoder_cache_id)");
 					}
 					catch
 					{
