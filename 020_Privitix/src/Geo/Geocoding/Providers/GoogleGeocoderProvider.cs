@@ -891,16 +891,16 @@ namespace Privitix.Geo.Geocoding.Providers
 			}
 
 			// Reached with iTried equal to 3 after every try failed. A successful third try also
-			// leaves iTried at 3, so that case is logged and counted as a failure too.
-			if (iTried >= iRetry)
+			// leaves iTried at 3, so the response object is checked as well.
+			if (iTried >= iRetry && jsonObj == null)
 			{
 				ProfilerManager.ProfileError(this.Name + ".EMPTY_ADDRESS");
 				m_nlog.Error("Failed geocode request {0} times. Returns empty address.", iTried);
 			}
 
             // A call that gets any usable response resets the run of failures; only a call that
-            // uses all three tries adds one, so ten such calls in a row trip the shutdown below.
-            m_iFailCount = (iTried < iRetry) ? 0 : m_iFailCount + 1;
+            // fails all three tries adds one, so ten such calls in a row trip the shutdown below.
+            m_iFailCount = (iTried < iRetry || jsonObj != null) ? 0 : m_iFailCount + 1;
 
 			// Google might be down, temporary turn off and fatal
 			if (m_iFailCount == MAX_SEQUENCED_FAILURS)
