@@ -36,16 +36,18 @@ namespace Privitix.Geo.Geocoding.Providers
 
             HttpWebRequest lHttpRequest = (HttpWebRequest)WebRequest.Create(lRequestUrl);
             lHttpRequest.Method = "GET";
-            // The response and stream are not disposed here, and web errors are not caught, so
+            // The response and stream are disposed after parsing; web errors are not caught, so
             // they reach the caller.
-            HttpWebResponse lHttpResponse = (HttpWebResponse)lHttpRequest.GetResponse();
-            Stream lResponseStream = lHttpResponse.GetResponseStream();
-            // With XmlResolver set to null, the reader resolves no external entities or DTDs from
-            // the response.
-            XmlReader lResponseReader = new XmlTextReader(lResponseStream) { XmlResolver = null };
+            using (HttpWebResponse lHttpResponse = (HttpWebResponse)lHttpRequest.GetResponse())
+            using (Stream lResponseStream = lHttpResponse.GetResponseStream())
+            {
+                // With XmlResolver set to null, the reader resolves no external entities or DTDs from
+                // the response.
+                XmlReader lResponseReader = new XmlTextReader(lResponseStream) { XmlResolver = null };
 
-            List<Location> lResultEntries = m_ParseLocationList(lResponseReader);
-            lResult = new GeocodeResult(lResultEntries, Name, strQuery, "OK");
+                List<Location> lResultEntries = m_ParseLocationList(lResponseReader);
+                lResult = new GeocodeResult(lResultEntries, Name, strQuery, "OK");
+            }
 
             return lResult;
         }
@@ -112,13 +114,15 @@ namespace Privitix.Geo.Geocoding.Providers
 
                     HttpWebRequest lHttpRequest = (HttpWebRequest)WebRequest.Create(lRequestUrl);
                     lHttpRequest.Method = "GET";
-                    HttpWebResponse lHttpResponse = (HttpWebResponse)lHttpRequest.GetResponse();
-                    Stream lResponseStream = lHttpResponse.GetResponseStream();
-                    XmlReader lResponseReader = new XmlTextReader(lResponseStream) { XmlResolver = null };
+                    using (HttpWebResponse lHttpResponse = (HttpWebResponse)lHttpRequest.GetResponse())
+                    using (Stream lResponseStream = lHttpResponse.GetResponseStream())
+                    {
+                        XmlReader lResponseReader = new XmlTextReader(lResponseStream) { XmlResolver = null };
 
-                    Location lLocation = m_ParseLocation(lResponseReader, pos);
-                    if (lLocation != null)
-                        lLocations.Add(lLocation);
+                        Location lLocation = m_ParseLocation(lResponseReader, pos);
+                        if (lLocation != null)
+                            lLocations.Add(lLocation);
+                    }
                 }
 
                 // The position count is passed separately because positions with no Location found
