@@ -336,9 +336,8 @@ namespace Privitix.Geo
 		
 		public override int GetHashCode()
 		{
-			// The hash is per instance, so two locations that compare equal can still hash
-			// differently and will not meet in hashed collections.
-			return base.GetHashCode ();
+			// The hash follows the position, matching Equals.
+			return m_Position != null ? m_Position.GetHashCode() : 0;
 		}
 
 		#region string output converters
@@ -404,6 +403,9 @@ namespace Privitix.Geo
 			writer.WriteEndElement();
 			writer.WriteStartElement("StreetName");
 			writer.WriteString(StreetName);
+			writer.WriteEndElement();
+			writer.WriteStartElement("StreetNumber");
+			writer.WriteString(StreetNumber);
 			writer.WriteEndElement();
 			writer.WriteStartElement("StreetBox");
 			writer.WriteString(StreetBox);
