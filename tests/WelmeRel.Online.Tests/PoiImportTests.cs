@@ -39,6 +39,23 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(lLocationID, new ImportRefReader().GetByCustomIDAndApplicationGuid(typeof(Privitix.Geo.Location).FullName, "D-1", strAppGuid).RefID);
 		}
 
+		/// <summary>
+		/// 063's POI cache, whose grid cells load on a first search: a search whose radius reaches over the edge of its
+		/// cell into the next one, in an area not searched before, finds the point lying beside it in its own cell.
+		/// </summary>
+		[Fact]
+		public void FirstSearchOverACellEdgeFindsThePointInItsOwnCell()
+		{
+			LocationCategoryWriter category = new LocationCategoryWriter();
+			category.Name = "Edge";
+			category.ApplicationID = DeviceUser.Application.ID;
+			category.Update();
+			Import("61.0985,15.1200,Sawmill,Beside the cell edge,S-1", category.ID, Guid.NewGuid().ToString());
+			long lLocationID = Convert.ToInt64(GatewayFixture.Scalar("SELECT location_id FROM location WHERE location_category_id = " + category.ID));
+
+			Assert.Contains(POICache.GetCache().Find(new Privitix.Geo.Position(15.12, 61.099), 200), l => l.ID == lLocationID);
+		}
+
 		/// <summary>One CSV line imported as the import control imports its file; the existing location's ID or 0.</summary>
 		private static long Import(string strLine, int iCategoryID, string strAppGuid)
 		{

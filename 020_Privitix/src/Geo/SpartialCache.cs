@@ -183,6 +183,7 @@ namespace Privitix.Geo
                 }
             }
             List<T> returnValue = new List<T>();
+            List<SpartialItemInfo<T>> notFound = new List<SpartialItemInfo<T>>();
             using (TimedReaderWriterLock.ReaderLock(m_rwLock))
             {
                 IEnumerable<SpartialItemInfo<T>> items;
@@ -220,14 +221,25 @@ namespace Privitix.Geo
                     }
                     catch (NotFoundException)
                     {
-                        // An item that throws NotFoundException is dropped from both the tree and
-                        // the id map so later lookups do not return it.
-                        m_Cache.Delete(item.Item.BoundingBox, item);
-                        if (m_IdToItem.ContainsKey(item.Item.ID) == true)
+                        // An item that throws NotFoundException is collected here and dropped
+                        // from both the tree and the id map below, so later lookups do not return it.
+                        notFound.Add(item);
+                    }
+                }
+            }
+            if (notFound.Count > 0)
+            {
+                using (TimedReaderWriterLock.WriterLock(m_rwLock))
+                {
+                    foreach (SpartialItemInfo<T> item in notFound)
+                    {
+                        SpartialItemInfo<T> current;
+                        if (m_IdToItem.TryGetValue(item.Item.ID, out current) == true && current == item)
                         {
+                            m_Cache.Delete(item.Item.BoundingBox, item);
                             m_IdToItem.Remove(item.Item.ID);
+                            Interlocked.Decrement(ref m_iCount);
                         }
-                        Interlocked.Decrement(ref m_iCount);
                     }
                 }
             }
@@ -321,8 +333,7 @@ namespace Privitix.Geo
                 }
             }
 
-            // The centre cell is only checked when no neighbouring cell is missing.
-            if (returnValue.Count == 0)
+            // The centre cell is checked as well as the neighbouring cells.
             {
                 if (m_Grid.Nearest(position, 0).Count == 0)
                 {
