@@ -113,7 +113,7 @@ namespace Privitix.Geo
         {
             bool bRVal = false;
 
-            TrackPoint tpOther = (TrackPoint)obj;
+            TrackPoint tpOther = obj as TrackPoint;
             if (tpOther != null)
             {
                 // Two null positions count as equal. ID takes no part in equality, so points that
@@ -128,7 +128,7 @@ namespace Privitix.Geo
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return m_utc.GetHashCode() ^ m_bValid.GetHashCode();
         }
 
         #region IXmlSerializable members
