@@ -147,7 +147,7 @@ namespace Privitix.Geo
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Heading.GetHashCode() ^ (GroundSpeed.GetHashCode() * 397);
         }
 
         public override string ToString()
