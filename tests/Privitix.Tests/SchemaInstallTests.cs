@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using Privitix.Install.DB;
 using Xunit;
 
 namespace Privitix.Tests
@@ -21,6 +22,27 @@ namespace Privitix.Tests
 			Assert.Equal(iExpected, lTables);
 			int iModules = System.IO.Directory.GetFiles(TestDatabase.PackagesPath, "*.Module.xml").Length;
 			Assert.Equal((long)iModules, Convert.ToInt64(TestDatabase.Scalar("SELECT COUNT(*) FROM version")));
+		}
+
+		/// <summary>A module whose Dependency element begins with an XML comment still checks its dependencies.</summary>
+		[Fact]
+		public void ModuleWithACommentBeforeItsDependencyIsChecked()
+		{
+			string strFile = WriteModule("Commented", "<!-- needs the core -->" + ModuleXml("Privitix"));
+			Assert.True(new Module(strFile, false, "MySQL").CheckDependencies());
+		}
+
+		private static string WriteModule(string strName, string strDependency)
+		{
+			string strFile = Path.Combine(Path.GetTempPath(), "SchemaInstallTests." + strName + ".Module.xml");
+			File.WriteAllText(strFile, "<Privitix.Install.Module><Install>" + ModuleXml(strName) + "</Install>" +
+				(strDependency == null ? "" : "<Dependency>" + strDependency + "</Dependency>") + "</Privitix.Install.Module>");
+			return strFile;
+		}
+
+		private static string ModuleXml(string strName)
+		{
+			return "<Module Name=\"" + strName + "\"><Version><Major>1</Major><Minor>0</Minor><Build>0</Build><Revision>0</Revision></Version></Module>";
 		}
 	}
 }

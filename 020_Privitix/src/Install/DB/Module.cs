@@ -353,23 +353,23 @@ namespace Privitix.Install.DB
                     throw ex;
                 }
 
-                // The array is sized by all child nodes, including comments and whitespace.
-                versionArr = new ModuleVersion[ node.ChildNodes.Count ];
+                // Only module children are collected; comments and whitespace are skipped.
+                List<ModuleVersion> versionList = new List<ModuleVersion>();
 
                 for (int i = 0; i < node.ChildNodes.Count; i++)
                 {
                     if ( node.ChildNodes[i].Name.ToLower() != "module" )
                     {
-                        // Reading stops at the first non-module child, so the remaining slots stay
-                        // null. That includes an XML comment placed before the modules.
-                        break;
+                        // Non-module children, such as an XML comment, are skipped.
+                        continue;
                     }
 
                     ModuleVersion modVer = new ModuleVersion();
                     modVer.LoadFromXmlNode( node.ChildNodes[i] );
 
-                    versionArr[i] = modVer;
+                    versionList.Add( modVer );
                 }
+                versionArr = versionList.ToArray();
             }
             return versionArr;
         }
