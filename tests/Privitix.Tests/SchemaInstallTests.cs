@@ -32,6 +32,20 @@ namespace Privitix.Tests
 			Assert.True(new Module(strFile, false, "MySQL").CheckDependencies());
 		}
 
+		/// <summary>A package of two base modules and a module on the second one has its dependencies met.</summary>
+		[Fact]
+		public void PackageWithTwoBaseModulesMeetsItsDependencies()
+		{
+			WriteModule("BaseA", null);
+			WriteModule("BaseB", null);
+			WriteModule("OnB", ModuleXml("BaseB"));
+			string strPackage = Path.Combine(Path.GetTempPath(), "SchemaInstallTests.Package.xml");
+			File.WriteAllText(strPackage, "<Privitix.Install.Package><Package Name=\"SchemaInstallTests\"><Module>" +
+				"<FilePath>SchemaInstallTests.BaseA.Module.xml</FilePath><FilePath>SchemaInstallTests.BaseB.Module.xml</FilePath>" +
+				"<FilePath>SchemaInstallTests.OnB.Module.xml</FilePath></Module></Package></Privitix.Install.Package>");
+			Assert.True(new Package(strPackage, "MySQL").CheckDependencies());
+		}
+
 		private static string WriteModule(string strName, string strDependency)
 		{
 			string strFile = Path.Combine(Path.GetTempPath(), "SchemaInstallTests." + strName + ".Module.xml");

@@ -83,14 +83,12 @@ namespace Privitix.Install.DB
 
             ModuleVersion[] arrReady = new ModuleVersion[0];
 
-            // Stops at the first module whose dependencies are met with nothing installed, so at
-            // most one module is seeded here.
+            // Seeds every module whose dependencies are met with nothing installed.
             foreach (var module in arrModules)
             {
                if (module.CheckDependencies(arrReady) == true)
                {
                   listModules.Add(module);
-                  break;
                }
             }
             Module[] availModules = (Module[])listModules.ToArray(typeof(Module));
@@ -265,12 +263,11 @@ namespace Privitix.Install.DB
                {
                   // This check runs against the database state, unlike the seeded check in
                   // CheckDependencies.
-                  if (module.CheckDependencies() == true)
+                  if (listLeft.Contains(module.Version.ModuleName) == true && module.CheckDependencies() == true)
                   {
                      module.Install(bDoNotCreate);
-                     // The count grows each time a module is installed. If a module passes the
-                     // check in more than one pass it is counted again, so the total can exceed
-                     // the module count.
+                     // The count grows each time a module is installed. Modules installed in an
+                     // earlier pass are skipped, so each module is counted once.
                      nInstalled++;
                      listLeft.Remove(module.Version.ModuleName);
                   }
