@@ -66,9 +66,9 @@ namespace Privitix.Message.DAO
             // without the load only rows added in memory would be marked deleted.
             if (!m_bIsChildTableLoadedFieldEntries) m_LoadDictionaryEntriesForAdding();
 
-            // Delete only marks rows; they stay in the collection until Update, so enumeration is
-            // not disturbed.
-            foreach (DataRow dr in DataSet.Tables[m_strEntryTableName].Rows)
+            // Delete marks stored rows but takes added rows out at once, so a copy of the rows is
+            // enumerated.
+            foreach (DataRow dr in DataSet.Tables[m_strEntryTableName].Select())
                 dr.Delete();
         }
 
@@ -90,7 +90,7 @@ namespace Privitix.Message.DAO
         {
             if (!m_bIsChildTableLoadedFieldScripts) m_LoadDictionaryScriptsForAdding();
 
-            foreach (DataRow dr in DataSet.Tables[m_strFieldScriptTableName].Rows)
+            foreach (DataRow dr in DataSet.Tables[m_strFieldScriptTableName].Select())
                 dr.Delete();
         }
 
@@ -110,7 +110,7 @@ namespace Privitix.Message.DAO
         {
             if (!m_bIsChildTableLoadedFieldTripDefinition) m_LoadDictionaryTripDefinitionForAdding();
 
-            foreach (DataRow dr in DataSet.Tables[m_strFieldTripDefinitionTableName].Rows)
+            foreach (DataRow dr in DataSet.Tables[m_strFieldTripDefinitionTableName].Select())
                 dr.Delete();
         }
 
@@ -205,7 +205,7 @@ namespace Privitix.Message.DAO
                     }
                 }
                 // All other trip_definition have to be one or derived from one message_field
-                else if ((int)dr["out_msg_field_id"] == dataBag.OutMessageField.Value.ID && (int)dr["msg_field_dict_id"] == ID)
+                else if (dataBag.OutMessageField.HasValue && dr["out_msg_field_id"] != DBNull.Value && (int)dr["out_msg_field_id"] == dataBag.OutMessageField.Value.ID && (int)dr["msg_field_dict_id"] == ID)
                 {
                     findRow = dr;
                     break;
@@ -262,9 +262,9 @@ namespace Privitix.Message.DAO
 
             if (toRemove != -1)
             {
-                // RemoveAt takes the row out of the table instead of marking it deleted, so Update
-                // does not issue a delete for a row that already exists in the database.
-                DataSet.Tables[m_strFieldScriptTableName].Rows.RemoveAt(toRemove);
+                // Delete marks the row deleted, so Update issues a delete for a row that already
+                // exists in the database.
+                DataSet.Tables[m_strFieldScriptTableName].Rows[toRemove].Delete();
             }
         }
 
@@ -295,7 +295,7 @@ namespace Privitix.Message.DAO
 
             if (toRemove != -1)
             {
-                DataSet.Tables[m_strFieldTripDefinitionTableName].Rows.RemoveAt(toRemove);
+                DataSet.Tables[m_strFieldTripDefinitionTableName].Rows[toRemove].Delete();
             }
         }
 
