@@ -93,8 +93,8 @@ namespace Privitix.Message.DAO
 		/// </summary>
 		public IEnumerable<ProviderMessageBag> GetQueueListByDevice(int iDeviceID)
 		{
-			// Unlike GetQueueList, device and user are inner-joined, so a message whose user row
-			// is missing is left out.
+			// Unlike GetQueueList, device is inner-joined, while user is left-joined so a message
+			// without a user still appears.
 			string strSQL = @"SELECT q.*, 
 						 d.device_name, 
 						 u.username,
@@ -106,7 +106,7 @@ namespace Privitix.Message.DAO
 						   ON mp.msg_prov_id = pmq.msg_prov_id
 						 INNER JOIN device d 
 						   ON d.device_id = q.client_device_id
-						 INNER JOIN users u 
+						 LEFT JOIN users u 
 						   ON u.user_id = q.client_user_id
 				   WHERE q.client_device_id = " + iDeviceID + @"
 				   ORDER BY q.provider_message_id DESC";
