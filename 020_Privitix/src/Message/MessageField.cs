@@ -75,9 +75,8 @@ namespace Privitix.Message
             m_strLocalizationKey = strLocaliationKey;
             m_strKind = strKind;
 
-            // The hash uses only the name and the namespace id. Equals compares these hashes, so
-            // two fields with different ids, types or descriptions count as equal. Two different
-            // name and namespace pairs whose hashes happen to collide would also compare equal.
+            // The hash uses only the name and the namespace id. Equals compares these two values, so
+            // two fields with different ids, types or descriptions count as equal.
             m_iHashCode = (m_strName + m_iNamespaceId).GetHashCode();
 
             if (m_strLocalizationKey == null && strName != null)
@@ -207,7 +206,7 @@ namespace Privitix.Message
         public override bool Equals(object obj)
         {
             // An object that is not a MessageField, including null, is never equal to this field.
-            return obj is MessageField && obj.GetHashCode().Equals(GetHashCode());
+            return obj is MessageField && ((MessageField)obj).m_iNamespaceId == m_iNamespaceId && string.Equals(((MessageField)obj).m_strName, m_strName);
         }
 
         public override int GetHashCode()
