@@ -217,20 +217,22 @@ namespace Privitix.Message
                 {
                     if (m_dicFieldID == null)
                     {
-                        m_dicFieldID = new Dictionary<int, MessageField>();
-                        m_dicFieldName = new Dictionary<string, MessageField>();
+                        Dictionary<int, MessageField> dicFieldID = new Dictionary<int, MessageField>();
+                        Dictionary<string, MessageField> dicFieldName = new Dictionary<string, MessageField>();
                         foreach (MessageField msgField in m_DAO.LoadAll())
                         {
                             string strKey = msgField.NamespaceId + "&" + msgField.Name;
 
                             // On a duplicate key or ID, the first row loaded wins and later ones
                             // are dropped silently.
-                            if (!m_dicFieldName.ContainsKey(strKey))
-                                m_dicFieldName.Add(strKey, msgField);
+                            if (!dicFieldName.ContainsKey(strKey))
+                                dicFieldName.Add(strKey, msgField);
 
-                            if (!m_dicFieldID.ContainsKey(msgField.ID))
-                                m_dicFieldID.Add(msgField.ID, msgField);
+                            if (!dicFieldID.ContainsKey(msgField.ID))
+                                dicFieldID.Add(msgField.ID, msgField);
                         }
+                        m_dicFieldName = dicFieldName;
+                        m_dicFieldID = dicFieldID;
                     }
                 }
             }
