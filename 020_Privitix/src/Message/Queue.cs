@@ -369,7 +369,7 @@ namespace Privitix.Message {
 
 						using( TimedLock.Lock(m_oLock, WaitTimeout, "Queue.ProcessPendingForDevice") ) {
 
-							if(itemPending == null)
+							if(!(CachePendingStatus && bQueuePendingStatusKnown) || itemPending == null || itemPending.ClientDeviceID != iDeviceID)
 								itemPending = QueueItemDAO.GetPendingItem(ID, m_bOutgoing, iDeviceID);
 
 							if(itemPending != null) {
@@ -408,7 +408,7 @@ namespace Privitix.Message {
 						throw new InvalidOperationException("Cache item mismatch item to resend.");
 					}
 				}
-				QueueItem i = itemPending != null ? itemPending : QueueItemDAO.GetItem(lngQueueItemID);
+				QueueItem i = (bQueuePendingStatusKnown && itemPending != null) ? itemPending : QueueItemDAO.GetItem(lngQueueItemID);
 
 				if(i == null) {
 					throw new NotFoundException("Queue Item not found");
