@@ -81,6 +81,9 @@ namespace Privitix.Message
                 {
                     DoStart();
                     ExecuteNewItems();
+                    if (m_iCheckFailedPendingInterval != 0 && m_timerFailedPendingCheck == null)
+                        m_timerFailedPendingCheck = new Timer(new TimerCallback(m_CheckFailedPending), null,
+                            m_iCheckFailedPendingInterval, Timeout.Infinite);
                 }
                 catch (Exception ex)
                 {
@@ -268,9 +271,16 @@ namespace Privitix.Message
                 finally
                 {
                     // Re-armed in finally so the check keeps running after errors. The timer is
-                    // created even when the interval has since been set to 0.
-                    m_timerFailedPendingCheck = new Timer(new TimerCallback(m_CheckFailedPending), null,
-                        m_iCheckFailedPendingInterval, Timeout.Infinite);
+                    // not re-created once the manager is stopped or the interval set to 0.
+                    using (TimedLock tl = TimedLock.Lock(m_oLockNextRun, "QueueManager.m_CheckFailedPending"))
+                    {
+                        if (m_timerFailedPendingCheck != null && m_iCheckFailedPendingInterval != 0)
+                        {
+                            m_timerFailedPendingCheck.Dispose();
+                            m_timerFailedPendingCheck = new Timer(new TimerCallback(m_CheckFailedPending), null,
+                                m_iCheckFailedPendingInterval, Timeout.Infinite);
+                        }
+                    }
                     Directory.Session.EndSessionRoundTrip();
                     Privitix.DAO.DAOFactory.EndRoundTrip("CheckFailedPending");
                 }
