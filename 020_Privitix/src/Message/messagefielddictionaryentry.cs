@@ -228,9 +228,11 @@ namespace Privitix.Message
 
 		override public int GetHashCode()
 		{
-			// Equality uses only the field IDs and dictionary ID, but the hash comes from the base
-			// struct implementation.
-			return base.GetHashCode();
+			// Equality uses only the field IDs and dictionary ID, so the hash uses the same values.
+			unchecked
+			{
+				return (InMessageField.ID.GetHashCode() * 397) ^ (OutMessageField.ID.GetHashCode() * 31) ^ DictionaryId;
+			}
 		}
 
 		override public String ToString()
