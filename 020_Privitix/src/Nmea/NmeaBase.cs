@@ -101,9 +101,8 @@ namespace Privitix.Nmea
 		/// <returns></returns>
 		public override int GetHashCode()
 		{
-			// The hash code is reference based and does not follow Equals, so equal objects may
-			// hash differently.
-			return base.GetHashCode ();
+			// The hash code follows Equals, so equal objects hash alike.
+			return ToSentence().GetHashCode();
 		}
 	}
 }
