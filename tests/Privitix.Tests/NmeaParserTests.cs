@@ -21,5 +21,23 @@ namespace Privitix.Tests
 			Assert.Equal(11.516667, rmc.Position.Longitude, 4);
 			Assert.Equal(new DateTime(1994, 3, 23, 12, 35, 19), rmc.UTC);
 		}
+
+		private class TwoEndPatternParser : Parser
+		{
+			public TwoEndPatternParser() : base(new string[] { "$" }, new string[] { "#", "\r\n" })
+			{
+				ChecksumMandatory = false;
+			}
+		}
+
+		/// <summary>With two end patterns a sentence ends at the one that comes first, so two sentences are read apart.</summary>
+		[Fact]
+		public void EarliestEndPatternEndsTheSentence()
+		{
+			Parser parser = new TwoEndPatternParser();
+			parser.Write("$A,1\r\n$B,2#");
+			Assert.Equal("$A,1\r\n", parser.NextSentence().ToString());
+			Assert.Equal("$B,2#", parser.NextSentence().ToString());
+		}
 	}
 }

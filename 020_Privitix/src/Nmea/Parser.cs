@@ -217,14 +217,15 @@ namespace Privitix.Nmea
 					m_iUsedEndPatternIndex = 0;	//Default to first end pattern
 					while(true)
 					{
-						int iResult = 0;
+						int iResult = -1;
 						int iIndex = 0;
-						for(iIndex = 0; iIndex < m_arrEndPattern.Length; iIndex++)
+						for(int iPattern = 0; iPattern < m_arrEndPattern.Length; iPattern++)
 						{
-							iResult = m_cirbuf.FindData(m_arrEndPattern[iIndex], iSuffix);
-							if(iResult != -1)
+							int iFound = m_cirbuf.FindData(m_arrEndPattern[iPattern], iSuffix);
+							if(iFound != -1 && (iResult == -1 || iFound < iResult))
 							{
-								break;
+								iResult = iFound;
+								iIndex = iPattern;
 							}
 						}
 						iSuffix = iResult;
