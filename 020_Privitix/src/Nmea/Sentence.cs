@@ -106,8 +106,9 @@ namespace Privitix.Nmea
 			if(iIndex >= 0 && iIndex < m_arrStringFields.Length)
 			{
 				// Filled only by the UTF8 path; in ASCII mode m_arrBinaryFields stays null, so
-				// this line throws there.
-				arrReturn = m_arrBinaryFields[iIndex];
+				// the string field is encoded instead.
+				if(m_arrBinaryFields != null)
+					arrReturn = m_arrBinaryFields[iIndex];
 				if(arrReturn == null)
 				{
 					//UTF8 needed to get correct length for longer strings
@@ -375,9 +376,8 @@ namespace Privitix.Nmea
 		/// <returns></returns>
 		public override int GetHashCode()
 		{
-			// Equals compares text but the hash is the object's identity, so equal sentences can
-			// hash differently.
-			return base.GetHashCode ();
+			// Equals compares text, so the hash is taken from the same text.
+			return ToString().GetHashCode();
 		}
 
 		/// <summary>
