@@ -345,12 +345,14 @@ namespace Privitix.ObjectEvent
             // A nested Signal on the same thread finds the existing counter, so the depth keeps
             // adding up across the whole chain.
             CallCounter cc = null;
+            bool bCreatedCounter = false;
 
             using (TimedLock.Lock(m_oLock, "ObjectEventManager"))
             {
                 if (!m_diCalls.TryGetValue(Thread.CurrentThread.ManagedThreadId, out cc))
                 {
                     cc = new CallCounter();
+                    bCreatedCounter = true;
                     m_diCalls[Thread.CurrentThread.ManagedThreadId] = cc;
                 }
             }
@@ -457,7 +459,7 @@ namespace Privitix.ObjectEvent
             {
                 using (TimedLock.Lock(m_oLock, "ObjectEventManager"))
                 {
-                    if (m_diCalls.ContainsKey(Thread.CurrentThread.ManagedThreadId))
+                    if (bCreatedCounter && m_diCalls.ContainsKey(Thread.CurrentThread.ManagedThreadId))
                     {
                         m_diCalls.Remove(Thread.CurrentThread.ManagedThreadId);
                     }
