@@ -11,9 +11,9 @@ using Privitix.Threading;
 namespace Privitix.ObjectEvent
 {
     /// <summary>
-    /// A per-server cache of database subscribers, keyed by publisher ID, publisher type and
-    /// operation. Changes are applied when the thread's transaction ends and are mirrored to other
-    /// servers.
+    /// A per-server cache of database subscribers, keyed by publisher ID, publisher type,
+    /// operation and application ID. Changes are applied when the thread's transaction ends and
+    /// are mirrored to other servers.
     /// </summary>
     public class ObjectEventSubscriptionStore : IMirrored
     {
@@ -151,8 +151,8 @@ namespace Privitix.ObjectEvent
                 m_InvalidatePublisher(key);
             });
 
-            // Other servers are told at once, even though the local change waits for the
-            // transaction to end.
+            // The mirrorer tells other servers only once the thread's transaction has committed,
+            // like the local change.
             Mirrorer.PropagateChanges(new MirroredMutatedArgument(this)
                 .AddArgument(ACTION, ACTION_INVALIDATE_PUB)
                 .AddArgument(ARG_KEY, key));
@@ -162,7 +162,12 @@ namespace Privitix.ObjectEvent
         {
             using (TimedReaderWriterLock.WriterLock(m_lock, "InvalidatePublisher"))
             {
-                m_dicSubscribers.Remove(key);
+                // Entries are cached per application ID, as the key followed by "#" and the ID.
+                foreach (string k in new List<string>(m_dicSubscribers.Keys))
+                {
+                    if (k == key || k.StartsWith(key + "#", StringComparison.Ordinal))
+                        m_dicSubscribers.Remove(k);
+                }
             }
         }
 
@@ -217,9 +222,10 @@ namespace Privitix.ObjectEvent
             }
 
             List<SubscriberBag> aCustom = null;
+            string strCacheOperation = strOperation + "#" + appID;
             using (TimedReaderWriterLock.ReaderLock(m_lock, "GetSubscribers - Read "))
             {
-                aCustom = m_GetCachedSubscribers(pubType, pubID, strOperation);
+                aCustom = m_GetCachedSubscribers(pubType, pubID, strCacheOperation);
 
                 if (aCustom != null)
                     return aCustom;
@@ -232,7 +238,7 @@ namespace Privitix.ObjectEvent
                 // The lock was free while the database was read, so another thread may have cached
                 // the key by now. If the two results differ, the entry is dropped instead of
                 // picking one, and the next read fetches again.
-                List<SubscriberBag> aCustomTag = m_GetCachedSubscribers(pubType, pubID, strOperation);
+                List<SubscriberBag> aCustomTag = m_GetCachedSubscribers(pubType, pubID, strCacheOperation);
 
                 if (aCustomTag != null)
                 {
@@ -241,12 +247,12 @@ namespace Privitix.ObjectEvent
 
                     if (!m_IsEqual(aCustom, aCustomTag))
                     {
-                        m_RemoveCachedSubscribers(pubType, pubID, strOperation);
+                        m_RemoveCachedSubscribers(pubType, pubID, strCacheOperation);
                     }
                 }
                 else
                 {
-                    m_UpdateCachedSubscribers(pubType, pubID, strOperation, aCustom);
+                    m_UpdateCachedSubscribers(pubType, pubID, strCacheOperation, aCustom);
                 }
             }
             return aCustom;
