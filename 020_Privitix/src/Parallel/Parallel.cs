@@ -48,6 +48,7 @@ namespace Privitix.Parallel
 
             private int _threadsStarted = 0;
             private volatile bool _completed = false;
+            private Exception _error = null;
 
             private System.Threading.AutoResetEvent _evtCompleted = new System.Threading.AutoResetEvent(false);
             private object _locker = new object();
@@ -81,6 +82,8 @@ namespace Privitix.Parallel
                 _completed = true;
                 if (_threadsStarted > 0)
                     _evtCompleted.WaitOne();
+                if (_error != null)
+                    throw _error;
             }
 
             public List<TResult> convertAll<T, TResult>(List<T> items, Privitix.Functional.Func<T, TResult> func)
@@ -102,6 +105,8 @@ namespace Privitix.Parallel
                 _completed = true;
                 if (_threadsStarted > 0)
                     _evtCompleted.WaitOne();
+                if (_error != null)
+                    throw _error;
 
                 return new List<TResult>(result);
             }
@@ -155,9 +160,13 @@ namespace Privitix.Parallel
                             action(items[j]);
                         }
                     }
-                    catch
+                    catch (Exception e)
                     {
-                        // do nothing
+                        lock (_locker)
+                        {
+                            if (_error == null)
+                                _error = e;
+                        }
                     }
                     finally
                     {

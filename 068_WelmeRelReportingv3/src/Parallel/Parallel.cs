@@ -83,6 +83,7 @@ namespace WelmeRel.Reporting.v3.Parallel
 
             private int _threadsStarted = 0;
             private volatile bool _completed = false;
+            private Exception _error = null;
             private AutoResetEvent _evtCompleted = new AutoResetEvent(false);
             private object _locker = new object();
 
@@ -132,6 +133,8 @@ namespace WelmeRel.Reporting.v3.Parallel
                 // The count is 0 then, so the caller skips the wait.
                 if (_threadsStarted > 0)
                     _evtCompleted.WaitOne();
+                if (_error != null)
+                    throw _error;
             }
 
             public List<TResult> convertAll<T, TResult>(List<T> items, Privitix.Functional.Func<T, TResult> func)
@@ -161,6 +164,8 @@ namespace WelmeRel.Reporting.v3.Parallel
                 _completed = true;
                 if (_threadsStarted > 0)
                     _evtCompleted.WaitOne();
+                if (_error != null)
+                    throw _error;
 
                 // build the final list
                 return new List<TResult>(result);
@@ -203,8 +208,8 @@ namespace WelmeRel.Reporting.v3.Parallel
                 // index and length.
                 ThreadPool.QueueUserWorkItem(state =>
                 {
-                    // Exceptions from the action are swallowed. The rest of that batch is skipped,
-                    // and in convertAll its result slots keep default(TResult). The finally still
+                    // The first exception from the action is kept and rethrown to the caller once all
+                    // threads are done; the rest of that batch is skipped. The finally still
                     // releases the slot, so the caller never hangs.
                     try
                     {
@@ -224,8 +229,13 @@ namespace WelmeRel.Reporting.v3.Parallel
                             action(items[i]);
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        lock (_locker)
+                        {
+                            if (_error == null)
+                                _error = ex;
+                        }
                     }
                     finally
                     {
