@@ -48,8 +48,7 @@ namespace Privitix.Parsers
 
                     while( ( line = readFile.ReadLine() ) != null )
                     {
-                        // A row with more fields than the header throws IndexOutOfRangeException;
-                        // missing fields stay null.
+                        // Fields beyond the header's count are dropped; missing fields stay null.
                         string[] fields = new string[header.Count];
                         // Blank lines are skipped and are never kept as empty rows.
                         if( !String.IsNullOrEmpty( line ) )
@@ -59,7 +58,8 @@ namespace Privitix.Parsers
                             for( int i = 0; i < line.Length; ++i )
                             {
                                 string strField = m_ReadCsvField( line, ref i );
-                                fields[currentField++] = strField.Trim();
+                                if( currentField < fields.Length )
+                                    fields[currentField++] = strField.Trim();
                             }
                             parsedLines.Add( fields );
                         }
