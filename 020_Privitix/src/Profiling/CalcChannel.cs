@@ -279,12 +279,10 @@ namespace Privitix.Profiling
 			int iChannelCount = _iChannelCount;
 
 			Hashtable htLabelResultsMap = new Hashtable();
-			for (int i = 0; i < iLabelResultsPosition; i++) {
-				LabelResult lr = _labelResults[i];
-				htLabelResultsMap[lr.Label] = lr;
-			}
+			LabelResult[] sourceResults = _labelResults;
+			LabelResult[] labelResults = new LabelResult[sourceResults.Length];
 
-			return new CalcChannel
+			CalcChannel clone = new CalcChannel
 				(
 					_strName,
 					_dtTimeCreated,
@@ -292,9 +290,17 @@ namespace Privitix.Profiling
 					lngChannelTotalTime,
 					iChannelCount,
 					htLabelResultsMap,
-					_labelResults,
+					labelResults,
 					iLabelResultsPosition
 				);
+
+			for (int i = 0; i < iLabelResultsPosition; i++) {
+				LabelResult lr = sourceResults[i].CopyFor(clone);
+				labelResults[i] = lr;
+				htLabelResultsMap[lr.Label] = lr;
+			}
+
+			return clone;
 
 		}
 
@@ -322,6 +328,13 @@ namespace Privitix.Profiling
 			{
 			}
 
+
+			internal LabelResult CopyFor(CalcChannel cc)
+			{
+				LabelResult copy = new LabelResult(_strLabel, _iCount, Interlocked.Read(ref _tsTime), _dtCreated, _lastActivity, cc);
+				copy._tsMax = Interlocked.Read(ref _tsMax);
+				return copy;
+			}
 
 			private LabelResult(string strLabel, int iCount, long tsTime, DateTime dtCreated, DateTime dtLastActivity, CalcChannel cc)
 			{
