@@ -81,7 +81,7 @@ namespace Privitix.Profiling {
 		public static ILogTarget GetTarget(Type targetType) {
 			ILogTarget output = null;
 
-			if (_config.Targets.Exists(targetConfig => targetConfig.Target.GetType() == targetType)) {
+			if (_config != null && _config.Targets.Exists(targetConfig => targetConfig.Target.GetType() == targetType)) {
 				output = _config.Targets.Find(targetConfig => targetConfig.Target.GetType() == targetType).Target;
 			}
 
