@@ -51,9 +51,19 @@ namespace Privitix.Reflection
 		{
 			Assembly assembly = null;
 
-			// The lookup runs outside the lock, so a reader can race with a writer adding to the
+			// The lookup runs under the reader lock, so it cannot overlap a writer adding to the
 			// dictionary.
-			if ( !m_dictAssembly.TryGetValue(assemblyName.FullName, out assembly) )
+			bool bFound;
+			m_rwLock.AcquireReaderLock( Timeout.Infinite );
+			try
+			{
+				bFound = m_dictAssembly.TryGetValue(assemblyName.FullName, out assembly);
+			}
+			finally
+			{
+				m_rwLock.ReleaseReaderLock();
+			}
+			if ( !bFound )
 			{
 				using( TimedReaderWriterLock.WriterLock( m_rwLock, "AssemblyLoader.Load" ) )
 				{
