@@ -215,12 +215,16 @@ namespace Privitix.Scheduling.DAO
                 // error.
                 foreach (DataRow drTask in DataSet.Tables[TASK_TABLE_NAME].Rows)
                 {
+                    if (drTask.RowState == DataRowState.Deleted)
+                    {
+                        continue;
+                    }
                     int iTaskID = GetInteger("scheduler_task_id", drTask);
                     Dictionary<string, ITaskParameter> mapParams = new Dictionary<string, ITaskParameter>();
 
                     foreach (DataRow drParam in DataSet.Tables[TASK_PARAMETER_TABLE_NAME].Rows)
                     {
-                        if (GetInteger("scheduler_task_id", drParam) == iTaskID)
+                        if (drParam.RowState != DataRowState.Deleted && GetInteger("scheduler_task_id", drParam) == iTaskID)
                         {
                             Type t = FindType(GetString("parameter_assembly_name", drParam), GetString("parameter_type_name", drParam));
                             if (t != null)
