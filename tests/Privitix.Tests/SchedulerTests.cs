@@ -33,5 +33,22 @@ namespace Privitix.Tests
 				Assert.True(CountingTask.s_iRuns >= 2);
 			}
 		}
+
+		/// <summary>A canceled repeating task runs at most once more and is then not run again.</summary>
+		[Fact]
+		public void CanceledRepeatingTaskStops()
+		{
+			using (Scheduler scheduler = new Scheduler("unittest-cancel", 2))
+			{
+				TaskDescription task = new TaskDescription("tock", "test", typeof(CountingTask));
+				scheduler.Schedule(task, new IntervalTrigger(200, DateTime.UtcNow, 0, true), false);
+				scheduler.Start();
+				Assert.True(CountingTask.Ran.WaitOne(5000));
+				scheduler.Cancel(task);
+				CountingTask.Ran.WaitOne(1000);
+				CountingTask.Ran.Reset();
+				Assert.False(CountingTask.Ran.WaitOne(1000));
+			}
+		}
 	}
 }

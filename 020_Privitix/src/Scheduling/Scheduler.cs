@@ -157,7 +157,7 @@ namespace Privitix.Scheduling
                     using (TimedReaderWriterLock.WriterLock(_rwLock))
                     {
                         int c = _taskQueue.Count;
-                        if (c == 0)
+                        if (c == 0 || !_isStarted)
                         {
                             // When count reaches 0, just do not step the timer back - removes attempting
                             // to be queued until the next task is actually scheduled.
@@ -221,9 +221,10 @@ namespace Privitix.Scheduling
                             System.Threading.Thread.Sleep(diff);
                         }
 
-                        // The task is marked Queued before it is handed off, so the state shows
-                        // that it has left the task queue but has not started yet.
-                        execContext.TaskDescription.State = TaskState.Queued;
+                        // A task that is not canceled or removed is marked Queued before it is handed
+                        // off, so the state shows that it has left the task queue but has not started yet.
+                        if (execContext.TaskDescription.State != TaskState.Canceled && execContext.TaskDescription.State != TaskState.Removed)
+                            execContext.TaskDescription.State = TaskState.Queued;
                         _workerQueue.EnqueueWork(execContext, this);
                     }
                 }
@@ -240,7 +241,8 @@ namespace Privitix.Scheduling
                     ITaskExecutionContext execContext = task as ITaskExecutionContext;
                     if (execContext != null)
                     {
-                        execContext.TaskDescription.State = TaskState.Executing;
+                        if (execContext.TaskDescription.State != TaskState.Canceled && execContext.TaskDescription.State != TaskState.Removed)
+                            execContext.TaskDescription.State = TaskState.Executing;
                         try
                         {
                             if (_scheduler.BeginExecuteTask != null)
@@ -566,10 +568,11 @@ namespace Privitix.Scheduling
 
                     // Find the task
                     ITaskExecutionContext execContext = FindTaskContext(strTaskID);
+                    // A running task has already left the queue, so it is marked even when not found.
+                    task.State = TaskState.Removed;
                     if (execContext != null)
                     {
                         // The task has been found.
-                        task.State = TaskState.Removed;
                         using (TimedReaderWriterLock.WriterLock(_rwLock))
                         {
                             // Adjusting the timer is only critical if the task was found and removed,
@@ -659,7 +662,7 @@ namespace Privitix.Scheduling
                     // the call, so the lock has to be reentrant.
                     _DoProcessSchedulingBuffer(null);
                     _isStarted = false;
-                    _timer.Close();
+                    _timer.Stop();
                 }
 
             }
@@ -872,8 +875,11 @@ namespace Privitix.Scheduling
             {
                 if (!_isRunning)
                 {
-                    GetAllWorkers().ForEach(worker => worker.Start());
-                    _isRunning = true;
+                    using (TimedLock.Lock(_workerPool, "Scheduler.Start.Workers"))
+                    {
+                        GetAllWorkers().ForEach(worker => worker.Start());
+                        _isRunning = true;
+                    }
                 }
             }
         }
