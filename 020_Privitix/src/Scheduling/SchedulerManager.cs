@@ -210,7 +210,7 @@ namespace Privitix.Scheduling
 
         public void DisposeAll()
         {
-            using (TimedReaderWriterLock.ReaderLock(m_rwLock, "ScheduleManager.DisposeAll"))
+            using (TimedReaderWriterLock.WriterLock(m_rwLock, "ScheduleManager.DisposeAll"))
             {
                 foreach (IScheduler scheduler in m_SchedulerCache.Values)
                 {
@@ -219,14 +219,14 @@ namespace Privitix.Scheduling
                         scheduler.Dispose();
                     }
                 }
-                // The cache is replaced, not cleared, even though only the reader lock is held.
+                // The cache is replaced, not cleared, while the writer lock is held.
                 m_SchedulerCache = new Dictionary<String, IScheduler>();
             }            
         }
 
         public void ShutdownAll()
         {
-            using (TimedReaderWriterLock.ReaderLock(m_rwLock, "ScheduleManager.ShutdownAll"))
+            using (TimedReaderWriterLock.WriterLock(m_rwLock, "ScheduleManager.ShutdownAll"))
             {
                 foreach (IScheduler scheduler in m_SchedulerCache.Values)
                 {
