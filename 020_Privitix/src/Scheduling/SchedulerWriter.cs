@@ -164,6 +164,9 @@ namespace Privitix.Scheduling
         private SchedulerWriter loadForTask(string strTaskID)
         {
             SchedulerWriter writer = new SchedulerWriter();
+            // The task writer shares this writer's map, so a failed Update drops it from there.
+            writer._taskWriterMap = _taskWriterMap;
+            writer._taskWriterMapLock = _taskWriterMapLock;
             writer.LoadForTask(Name, strTaskID);
             return writer;
         }
@@ -198,7 +201,7 @@ namespace Privitix.Scheduling
                 {
                     using (TimedLock lk = TimedLock.Lock(_taskWriterMapLock, "ScheduleWriter.Update.RemoveCachedWriter"))
                     {
-                        _taskWriterMap.Remove(m_GetCacheKey(m_strTaskID));
+                        _taskWriterMap.Remove(m_strTaskID);
                     }
                 }
                 throw;
