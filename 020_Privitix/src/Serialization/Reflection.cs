@@ -151,18 +151,22 @@ namespace Privitix.Serialization
 			return GetSerializableMembersCached(type, bCamelCase, SerializeAttribute.DefaultNamespace);
 		}
 		/// <summary>
-		/// The lookup runs outside the lock and only the write is locked, so two threads can both
+		/// The lookup and the write are locked but the build runs outside the lock, so two threads can both
 		/// miss and build the same entry; the later write replaces the earlier one with equal data.
 		/// </summary>
 		public static MemberData GetSerializableMembersCached(Type type, bool bCamelCase, string strNamespace)
 		{
 			MemberData memberData;
+			bool bFound;
 			var key = new Pair<Type,string>(type, strNamespace);
 			
 			// The two name styles need separate caches because the same key maps to different
 			// member names in each.
 			if (bCamelCase) {
-				if (!ms_MemberCache1.TryGetValue(key, out memberData)) {
+				using (TimedLock.Lock(ms_MemberCache1)) {
+					bFound = ms_MemberCache1.TryGetValue(key, out memberData);
+				}
+				if (!bFound) {
 					memberData = GetSerializableMembers(type, bCamelCase, strNamespace);
 					
 					using (TimedLock.Lock(ms_MemberCache1)) {
@@ -171,7 +175,10 @@ namespace Privitix.Serialization
 				}
 			}
 			else {
-				if (!ms_MemberCache2.TryGetValue(key, out memberData)) {
+				using (TimedLock.Lock(ms_MemberCache2)) {
+					bFound = ms_MemberCache2.TryGetValue(key, out memberData);
+				}
+				if (!bFound) {
 					memberData = GetSerializableMembers(type, bCamelCase, strNamespace);
 					
 					using (TimedLock.Lock(ms_MemberCache2)) {
@@ -333,7 +340,11 @@ namespace Privitix.Serialization
 
 			// Null results are cached too, so members without a matching attribute are not looked
 			// up again.
-			if ( !ms_AttributeCache.TryGetValue(key, out sa)) {
+			bool bFound;
+			using (TimedLock.Lock(ms_AttributeCache)) {
+				bFound = ms_AttributeCache.TryGetValue(key, out sa);
+			}
+			if ( !bFound) {
 				sa = GetSerializeAttribute(info, strNamespace);
 
 				using (TimedLock.Lock(ms_AttributeCache)) {
