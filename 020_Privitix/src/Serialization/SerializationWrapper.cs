@@ -29,6 +29,7 @@ namespace Privitix.Serialization
 			m_xfrm = xfrm;
 			m_overrideName = overrideName;
 			m_dtQueryTimeStamp = dtTimeStamp;
+			ObjectType = objSerialize == null ? null : objSerialize.GetType().Name;
 		}
 		/// <summary>
 		/// Unless told otherwise, the wrapper is named "result" and has no timestamp.
