@@ -419,7 +419,7 @@ namespace Privitix.Serialization
 					if (strTypeName == null)
 					{
 						// If the first item has no known name, the whole array is left out. A null
-						// first item throws in GetNameSerializeAttribute.
+						// first item has no known name either.
 						return;
 					}
 				}
@@ -488,6 +488,10 @@ namespace Privitix.Serialization
 		{
 			strTypeName = null;
 			iDecimals = -1;
+			if (obj == null)
+			{
+				return;
+			}
 			SerializeAttribute serializeAttribute = Reflection.GetSerializeAttributeCached(obj.GetType(), strNamespace);
 			if (serializeAttribute != null)
 			{
