@@ -42,8 +42,8 @@ namespace Privitix.Taip
 				double dblLongitude = Privitix.Nmea.Parser.ParseNmeaCoordinate(strAll.Substring(27, 10), strAll.Substring(26, 1) == "+" ? "E" : "W");
 				double dblSpeed = Privitix.Nmea.Parser.ParseNmeaDouble(strAll.Substring(37, 3));
 				double dblHeading = Privitix.Nmea.Parser.ParseNmeaDouble(strAll.Substring(40, 3));
-				// Any age character other than "0" marks the position as fresh.
-				bool bFreshPosition = (strAll.Substring(43, 1) != "0");
+				// Only the age character "2" marks the position as fresh.
+				bool bFreshPosition = (strAll.Substring(43, 1) == "2");
 
 				SetTrackPoint(new TrackPoint(new Position(dblLongitude, dblLatitude), new Velocity(dblSpeed, dblHeading, SpeedUnits.Kph), dtUTC, bFreshPosition));
 			}
