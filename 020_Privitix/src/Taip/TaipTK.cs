@@ -72,7 +72,7 @@ namespace Privitix.Taip
 					double dblLongitude = TaipParser.ParseTaipDouble(strSubField, 7);
 
 					strSubField = strField.Substring(53, 6);
-					double dblAltitude = 0;
+					double dblAltitude = TaipParser.ParseTaipInt(strSubField);
 
 					strSubField = strField.Substring(59, 3);
 					double dblSpeed = TaipParser.ParseTaipInt(strSubField);
