@@ -32,18 +32,21 @@ namespace Privitix.Text
             if (m_iParseLevel == 0)
             {
                 OnBeginParse(strTemplate);
-                // The unresolved list is never cleared, so it keeps growing across separate
-                // top-level Parse calls.
+                // Both lists are cleared at the start of each top-level Parse call.
                 m_lstResolvedVariables.Clear();
+                m_lstUnresolvedVariables.Clear();
             }
 
             // The depth limit stops resolvers that call Parse again from recursing forever. When
-            // this throws, the level is not decremented, so the parser stays at a nonzero level
-            // afterwards.
+            // this throws, the level is restored first.
             if (++m_iParseLevel >= 50)
             {
+                --m_iParseLevel;
                 throw new Exception("TemplateParser Parse recursion too deep.");
             }
+
+            try
+            {
 
             StringBuilder builder = new StringBuilder();
 
@@ -108,11 +111,13 @@ namespace Privitix.Text
 
             builder.Append(strTemplate.Substring(iIndex));
 
-            // The level is decremented only on a normal return. Any exception above leaves it
-            // raised.
-            --m_iParseLevel;
-
             return builder.ToString();
+            }
+            finally
+            {
+                // The level is decremented on every exit, including exceptions.
+                --m_iParseLevel;
+            }
         }
 
         /// <summary>Returns a match such that the regex is the one that has the first capture result. Returns null if no match.</summary>
