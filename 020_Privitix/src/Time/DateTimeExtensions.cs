@@ -60,7 +60,7 @@ namespace Privitix.Time
             DateTime dayTurningLocal = kind == DateTimeKind.Local ? dayTurningDateTime : timeZone.ToLocalTime(dayTurningDateTime);
             dayTurningLocal = dayTurningLocal.Date.ConvertToKind(kind, timeZone);
 
-            return dayTurningLocal.Add(dayTurningTime);
+            return dayTurningLocal.Add(dayTurningTime, timeZone);
         }
 
         public static DateTime DayMaxTime(this DateTime dateTime)
