@@ -65,7 +65,7 @@ namespace Privitix.Validation.Client {
 
 				if (GetStringValue(oValue, out strStringValue)) {
 					strValue = strStringValue;
-				} else if (GetNumberValue(oValue, out dValue) && dValue > 0) {
+				} else if (GetNumberValue(oValue, out dValue) && dValue != 0) {
 					strValue = dValue.ToString();
 				} else if (GetBooleanValue(oValue, out bBoolValue)) {
 					// A false boolean maps to null, so an unticked mandatory checkbox is reported.
