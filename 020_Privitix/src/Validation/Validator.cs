@@ -78,9 +78,11 @@ namespace Privitix.Validation
         /// share this field and overwrite each other's list.
         /// </summary>
         private List<ValidatorMemberInfo> m_memberInfo;
+        private HashSet<Type> m_typePath;
         protected virtual List<ValidatorMemberInfo> GetAttributeMembers(IValidatable validatable)
         {
             m_memberInfo = new List<ValidatorMemberInfo>();
+            m_typePath = new HashSet<Type>();
             m_GetMembers(validatable.GetType(), null, validatable);
             return m_memberInfo;
         }
@@ -93,12 +95,13 @@ namespace Privitix.Validation
                 // checked itself. Validation attributes on such a property are therefore ignored.
                 if (typeof(IValidatable).IsAssignableFrom(pi.PropertyType))
                 {
-                    if (pi.CanRead)
+                    if (pi.CanRead && m_typePath.Add(pi.PropertyType))
                     {
                         // A null nested object is still traversed by its declared type. Its rules
-                        // then receive a null validatable. Because the walk follows declared types
-                        // rather than live values, cycles between types recurse without end.
-                        m_GetMembers(pi.PropertyType, pi, (IValidatable)pi.GetValue(validatable, null));
+                        // then receive a null validatable. A type already being traversed higher
+                        // up is not entered again, so cycles between types end there.
+                        m_GetMembers(pi.PropertyType, pi, validatable == null ? null : (IValidatable)pi.GetValue(validatable, null));
+                        m_typePath.Remove(pi.PropertyType);
                     }
                 }
                 else
