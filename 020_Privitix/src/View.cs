@@ -121,8 +121,15 @@ namespace Privitix
 
 		public static bool IsEmpty(IEnumerable range)
 		{
-			// A fresh enumerator is taken each call and never disposed.
-			return !range.GetEnumerator().MoveNext();
+			// A fresh enumerator is taken each call and disposed afterwards.
+			IEnumerator enumerator = range.GetEnumerator();
+			try {
+				return !enumerator.MoveNext();
+			} finally {
+				IDisposable disposable = enumerator as IDisposable;
+				if (disposable != null)
+					disposable.Dispose();
+			}
 		}
 		
 		/// <summary>
@@ -158,7 +165,7 @@ namespace Privitix
 		
 		public static IEnumerable<T> Unique<T>(IEnumerable<T> range)
 		{
-			return Unique(range, (lhs, rhs) => lhs.Equals(rhs));
+			return Unique(range, (lhs, rhs) => object.Equals(lhs, rhs));
 		}
 		
 		/// <summary>
