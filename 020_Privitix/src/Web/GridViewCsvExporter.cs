@@ -63,7 +63,7 @@ namespace Privitix.Web
                     for (int i = 0; i < gv.HeaderRow.Cells.Count; i++)
                     {
                         // export only visible cell
-                        if (gv.Columns[i].Visible)
+                        if (i >= gv.Columns.Count || gv.Columns[i].Visible)
                         {
                             TableCell headerCell = gv.HeaderRow.Cells[i];
                             GetCellTextHandler cellTextGetter;
@@ -101,7 +101,7 @@ namespace Privitix.Web
                     for (int j = 0; j < gvr.Cells.Count; j++)
                     {
                         // export only visible cell
-                        if (gv.Columns[j].Visible)
+                        if (j >= gv.Columns.Count || gv.Columns[j].Visible)
                         {
                             TableCell itemCell = gvr.Cells[j];
 
@@ -133,8 +133,8 @@ namespace Privitix.Web
         #endregion
 
         /// <summary>
-        /// Turns br tags into newlines, strips other tags, doubles quotes, then wraps in quotes if
-        /// needed; null or empty input is returned unchanged.
+        /// Turns br tags into newlines, strips other tags, decodes HTML entities, doubles quotes,
+        /// then wraps in quotes if needed; null or empty input is returned unchanged.
         /// </summary>
         private string m_escapeCellText(string strContent)
         {
@@ -143,6 +143,9 @@ namespace Privitix.Web
                 strContent = strContent.Replace("<br/>", "\n");
                 strContent = strContent.Replace("<br>", "\n");
                 strContent = Regex.Replace(strContent, "<[^>]*>", string.Empty);
+                // Decoded after the tags are stripped, so encoded brackets stay as text. The grid
+                // writes "&nbsp;" for an empty cell.
+                strContent = strContent == "&nbsp;" ? string.Empty : HttpUtility.HtmlDecode(strContent);
                 // Quotes are doubled before the check below, so a lone quote shows up as "" and
                 // triggers wrapping, e.g. a"b becomes "a""b".
                 strContent = strContent.Replace("\"", "\"\"");
