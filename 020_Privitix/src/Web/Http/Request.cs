@@ -157,9 +157,9 @@ namespace Privitix.Web.Http
                     if (FRVAL.IsFRVAL(s))
                     {
                         FRVAL f = new FRVAL(s);
-                        // Names and values are appended unencoded here; Get re-encodes the whole
+                        // Names and values are URL-encoded here; Get decodes and re-encodes the whole
                         // string through ParseQueryString afterwards.
-                        querystring += "&" + f.Name + "=" + f.Value;
+                        querystring += "&" + HttpUtility.UrlEncode(f.Name) + "=" + HttpUtility.UrlEncode(f.Value);
                     }
                 }
             }
