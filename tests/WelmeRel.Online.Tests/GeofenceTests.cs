@@ -47,6 +47,8 @@ namespace WelmeRel.Online.Tests
 			string strCookie = new DAOCrypto().EncryptSessionID(new Privitix.Directory.AuthenticationManager().Authenticate(DeviceUser.USERNAME, DeviceUser.PASSWORD, "127.0.0.1", iAppID).ID);
 
 			Assert.Contains("0 of 0 polygons imported", Upload(Encoding.UTF8.GetBytes(string.Format(KML, "")), "sites.kml", "Empty", strCookie));
+			// A non-ASCII tag name ahead of the file must not shift the file's bytes.
+			Assert.Contains("0 of 0 polygons imported", Upload(Encoding.UTF8.GetBytes(string.Format(KML, "")), "sites.kml", "T\u00f6mt", strCookie));
 			using (MemoryStream kmz = new MemoryStream())
 			{
 				using (ZipFile zip = new ZipFile())

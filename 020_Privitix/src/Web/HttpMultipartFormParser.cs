@@ -73,20 +73,20 @@ namespace Privitix.Web
 						{
 							HttpForm.HttpFile file = new HttpForm.HttpFile();
 
-							// This regex runs on the whole body, so every file part picks up the
-							// first Content-Type header found.
+							// This regex runs on the whole body, starting at this section, so each
+							// file part picks up its own Content-Type header.
 							Regex regFileBin = new Regex(@"(?<=Content\-Type:)(.*?)(?=\r\n\r\n)");
 
-							Match fileMatch = regFileBin.Match(strContent);
+							Match fileMatch = regFileBin.Match(strContent, strContent.IndexOf(section, StringComparison.Ordinal));
 
 							if (fileMatch.Success)
 							{
 								file.ContentType = fileMatch.Value.Trim();
 								file.Filename = strFileName;
 
-								// Byte offsets are taken from string indexes, so they line up only
-								// with a single-byte encoding.
-								int startIndex = fileMatch.Index + fileMatch.Length + "\r\n\r\n".Length;
+								// Byte offsets are computed from the encoded length of the text
+								// before the file contents.
+								int startIndex = encoding.GetByteCount(strContent.Substring(0, fileMatch.Index + fileMatch.Length + "\r\n\r\n".Length));
 
 								byte[] endBoundary = encoding.GetBytes("\r\n" + boundary);
 
@@ -105,10 +105,10 @@ namespace Privitix.Web
 						// Normal attribute
 						else if (!string.IsNullOrEmpty(strGetAttributeName) && strGetAttributeName.Trim() != string.Empty)
 						{
-							// The value is assumed to start four characters after the name, which
-							// is taken to be its closing quote plus a blank line.
-							int startIndex = section.IndexOf(strGetAttributeName) + strGetAttributeName.Length + "\r\n\r\n".Length;
-							form.Parameters.Add(strGetAttributeName, section.Substring(startIndex).TrimEnd("\r\n".ToCharArray()).Trim());
+							// The value is assumed to start after the blank line that ends the
+							// section headers.
+							int startIndex = section.IndexOf("\r\n\r\n", StringComparison.Ordinal) + "\r\n\r\n".Length;
+							form.Parameters[strGetAttributeName] = section.Substring(startIndex).TrimEnd("\r\n".ToCharArray()).Trim();
 						}
 					}
 				}
