@@ -29,7 +29,7 @@ namespace Privitix.Web.Script.Plugin.DAO
             // and services are left-joined, so one plugin spans pages x files x services rows;
             // m_Execute folds them back. Ordering by script_plugin_id keeps each plugin's rows
             // adjacent, which m_Execute relies on.
-            m_strSQL = "SELECT sp.*, sf.*, ss.script_service_id, ss.url as serviceUrl, ss.namespace, ss.method, spage.* " +
+            m_strSQL = "SELECT sp.*, sf.*, sf.load_order as fileLoadOrder, ss.script_service_id, ss.url as serviceUrl, ss.namespace, ss.method, spage.* " +
                         " FROM script_page spage " +
                         " INNER JOIN script_plugin sp ON sp.script_plugin_id = spage.script_plugin_id " +
                         " LEFT JOIN script_file sf ON sf.script_plugin_id = sp.script_plugin_id " +
@@ -181,12 +181,12 @@ namespace Privitix.Web.Script.Plugin.DAO
                     listHandledPages.Add(iScriptPageID);
                 }
 
-                // A plugin with no file row still reaches here through the left join; the ID from
-                // the null row is recorded once like any other.
+                // A plugin with no file row still reaches here through the left join; file IDs of
+                // zero or less are skipped, which drops that null row.
                 int iScriptFileID = GetInteger("script_file_id");
-                if (!listHandledFiles.Contains(iScriptFileID))
+                if (iScriptFileID > 0 && !listHandledFiles.Contains(iScriptFileID))
                 {
-                    files.Add(new ScriptFileBag(GetString("url"), GetString("language"), GetInteger("load_order"), GetString("version")));
+                    files.Add(new ScriptFileBag(GetString("url"), GetString("language"), GetInteger("fileLoadOrder"), GetString("version")));
                     listHandledFiles.Add(iScriptFileID);
                 }
 
