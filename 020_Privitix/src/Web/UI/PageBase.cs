@@ -160,7 +160,7 @@ namespace Privitix.Web.UI
 					"Context.Session.ApplicationId = " + WebContext.Application.ID + ";\r\n" +
 					"Context.Session.UserId = " + iUserID + ";\r\n" +
 					"Context.Session.Hash = \"" + strPtHash + "\";\r\n" +
-					"Context.Session.UserName = \"" + strUsername + "\";\r\n" +
+					"Context.Session.UserName = \"" + HttpUtility.JavaScriptStringEncode( strUsername ) + "\";\r\n" +
 					"Context.Server.ApplicationBasePath = \"" + GetSiteRoot() + scriptBasePath + "\";\r\n\n";
 
 				Page.ClientScript.RegisterClientScriptBlock( this.GetType(), "context", context, true );
