@@ -165,7 +165,7 @@ namespace Privitix.Web.UI.Plugin
 
                     if (pp != null)
                     {
-                        pp.VirtualPath = PagePluginManager.CreateVirtualOfPhysic(strPluginPath, strVirtualDirectoryPath);
+                        pp.VirtualPath = VirtualPathUtility.Combine(VirtualPathUtility.AppendTrailingSlash(strVirtualDirectoryPath), strPluginPath.Substring(strAbsoluteDirectoryPath.Length).Replace('\\', '/').TrimStart('/'));
                         yield return pp;
                     }
 
