@@ -169,7 +169,12 @@ namespace Privitix
             {
                 using (TimedLock.Lock(sync))
                 {
-                    m_bWorking = false;
+                    m_bWorking = m_WorkQueue.Count > 0;
+                    if (m_bWorking)
+                    {
+                        AsyncMethodInvoker d = new AsyncMethodInvoker(m_ProcessWorks);
+                        d.BeginInvoke(null, null, null);
+                    }
                 }
             }
         }
