@@ -728,7 +728,7 @@ namespace Privitix.Diagnostics
                 // The view choice depends on the bitness reported by SystemInfo.
                 bool b64bit = SystemInfo.Is64BitSystem();
                 using (RegistryKey hk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine,
-                                                                (!b64bit) ? RegistryView.Registry64 : RegistryView.Registry32))
+                                                                (b64bit) ? RegistryView.Registry64 : RegistryView.Registry32))
                 {
                     using (RegistryKey hkey =
                         hk.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server"))
