@@ -290,7 +290,7 @@ namespace Privitix.Diagnostics
 
         public static bool IsAspRegistered()
         {
-            return IsIISComponentInstalled("iis_asp");
+            return IsIISComponentInstalled("iis_asp") || IsIISComponentInstalled("IIS-ASP");
         }
 
         public static Boolean IsAspNet10Registered()
@@ -685,7 +685,7 @@ namespace Privitix.Diagnostics
                     }
                 }
 
-                String[] lines = output.Split(new[] {'\n'}, StringSplitOptions.RemoveEmptyEntries);
+                String[] lines = output.Split(new[] {'\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
                 if (lines.Length > 0)
                 {
                     foreach (var line in lines)
@@ -1306,7 +1306,7 @@ namespace Privitix.Diagnostics
             }
 
             /// <summary>
-            /// XOR of the four field hashes. All four fields must be non-null, because
+            /// XOR of the four field hashes. A null field contributes zero, because
             /// ASPNetVersion can be null when no version was found.
             /// </summary>
             public override int GetHashCode()
@@ -1316,10 +1316,10 @@ namespace Privitix.Diagnostics
                 unchecked
                 {
                     Int32 hash = 0;
-                    hash ^= ASPNetVersion.GetHashCode();
-                    hash ^= FriendlyName.GetHashCode();
-                    hash ^= MetabasePath.GetHashCode();
-                    hash ^= PhysicalPath.GetHashCode();
+                    hash ^= ASPNetVersion != null ? ASPNetVersion.GetHashCode() : 0;
+                    hash ^= FriendlyName != null ? FriendlyName.GetHashCode() : 0;
+                    hash ^= MetabasePath != null ? MetabasePath.GetHashCode() : 0;
+                    hash ^= PhysicalPath != null ? PhysicalPath.GetHashCode() : 0;
                     return hash;
                 }
             }
@@ -1745,6 +1745,7 @@ namespace Privitix.Diagnostics
                     if (de != null)
                     {
                         de.InvokeSet("AppPoolIdentityType", new[] {(Object)2});
+                        de.CommitChanges();
                         // 2 = Network Service account
                     }
                 }
