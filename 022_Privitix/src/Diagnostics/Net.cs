@@ -43,8 +43,9 @@ namespace Privitix.Diagnostics
                     // ignored.
                     if (tcpRow.LocalEndPoint.Port == iPort)
                     {
-                        // A per-row failure (process exited, MainModule access denied) is logged
-                        // and skipped so the remaining rows are still checked.
+                        // A per-row failure (process exited) is logged and skipped so the
+                        // remaining rows are still checked; an unreadable MainModule falls back
+                        // to the process name.
                         try
                         {
                             Process processTemp = Process.GetProcessById(tcpRow.ProcessId);
@@ -52,7 +53,16 @@ namespace Privitix.Diagnostics
                             // them counts as open.
                             if (processTemp.ProcessName != "System")
                             {
-                                string sFilenameTemp = processTemp.MainModule.FileName;
+                                string sFilenameTemp;
+                                try
+                                {
+                                    sFilenameTemp = processTemp.MainModule.FileName;
+                                }
+                                catch (Exception exModule)
+                                {
+                                    m_nlog.ErrorException("Error reading port listener module", exModule);
+                                    sFilenameTemp = processTemp.ProcessName;
+                                }
                                 // Dictionary.Add throws on a duplicate key, so a second row for
                                 // the same process name lands in the inner catch; each name
                                 // appears once.
