@@ -510,10 +510,12 @@ namespace Privitix.Sys
                             Application app = s.Applications["/" + appName];
                             if (app == null)
                             {
-                                // CreateApplication opens and commits its own ServerManager, so
-                                // this instance has no pending change. The later CommitChanges has
-                                // nothing from this branch to save.
-                                app = CreateApplication(siteName, appName, path, physicalPath);
+                                // The application is added to this instance at "/" + appName, and
+                                // a non-root path becomes a virtual directory under it. The later
+                                // CommitChanges saves both together.
+                                app = s.Applications.Add("/" + appName, physicalPath);
+                                if (path != "/")
+                                    app.VirtualDirectories.Add(path, physicalPath);
                             }
                             else
                             {
