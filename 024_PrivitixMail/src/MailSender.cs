@@ -129,7 +129,7 @@ namespace Privitix.Mail
         {
           // With no user name, the sender address is used as the login.
           if (strSMTPUsername == null)
-            MailClient.Credentials = new NetworkCredential(MailFrom.ToString(), strSMTPPassword);
+            MailClient.Credentials = new NetworkCredential(MailFrom.Address, strSMTPPassword);
           else
             MailClient.Credentials = new NetworkCredential(strSMTPUsername, strSMTPPassword);
         }
