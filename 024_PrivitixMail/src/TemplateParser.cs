@@ -26,9 +26,9 @@ namespace Privitix.Mail
 
       foreach (string strKey in nameValuePairs.AllKeys)
       {
-        // The key is used as a regex pattern and the value as a replacement pattern, so characters
-        // such as '.', '(' or '$' in them are interpreted, not copied literally.
-        strHTML = Regex.Replace(strHTML, "##" + strKey + "##", nameValuePairs[strKey]);
+        // The key and the value are both used literally; a missing value is replaced by empty text.
+        string strValue = nameValuePairs[strKey] ?? string.Empty;
+        strHTML = Regex.Replace(strHTML, Regex.Escape("##" + strKey + "##"), m => strValue);
       }
 
       return strHTML;
