@@ -43,6 +43,10 @@ namespace Privitix.Map.DAO
 		public virtual void LoadByMapDataIdArr(IEnumerable<int> iArrMapDataId)
 		{
 			string whereInSQLString = DAOBase.BuildWhereInSQLString<int>(iArrMapDataId);
+			if (whereInSQLString == null)
+			{
+				return;
+			}
 			// DISTINCT keeps one row per map library entry when several of the given map data ids
 			// link to it.
 			string whereSQL = "SELECT DISTINCT ml.* from map_lib ml JOIN map_lib_map_data mlmd ON mlmd.map_lib_id = ml.map_lib_id " + " AND mlmd.map_data_id IN " + whereInSQLString;
