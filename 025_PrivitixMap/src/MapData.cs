@@ -234,7 +234,11 @@ namespace Privitix.Map
                         case "MAPDATA":
                             break;
                         case "NAME":
-                            retMap.Name = mapDataReader.ReadElementContentAsString().Trim();
+                            using (System.Xml.XmlReader nameReader = mapDataReader.ReadSubtree())
+                            {
+                                nameReader.Read();
+                                retMap.Name = nameReader.ReadElementContentAsString().Trim();
+                            }
                             break;
                         case "ID":
                             break;

@@ -40,6 +40,12 @@ namespace WelmeRel.Online.Tests
 				Assert.Single(result.ImportErrors);
 				Assert.Equal("Maps/north", GatewayFixture.Scalar("SELECT virtual_path FROM map_data WHERE name = 'North'"));
 				Assert.Empty(facade.RefreshMapData(SiteAdminUser.ApplicationID, strMaps, null).NewMapData);
+
+				// A MapData.xml written without line breaks imports as well.
+				System.IO.Directory.CreateDirectory(Path.Combine(strMaps, "south"));
+				File.WriteAllText(Path.Combine(strMaps, "south", "MapData.xml"), (strMapData + "<Projection><Type>1</Type><OrigoE>17.9</OrigoE>" +
+					"<OrigoN>59.4</OrigoN><DEDX>0.0003</DEDX><DNDY>-0.0004</DNDY></Projection></MapData>").Replace("\n", "").Replace(">North<", ">South<"));
+				Assert.Equal("South", Assert.Single(facade.RefreshMapData(SiteAdminUser.ApplicationID, strMaps, null).NewMapData).Name);
 			}
 			finally
 			{
