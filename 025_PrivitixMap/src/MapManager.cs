@@ -99,7 +99,7 @@ namespace Privitix.Map
                 }
             }
 
-            // Every remaining .xml file is treated as new, whatever its name, and a file that
+            // Every remaining MapData.xml file is treated as new, and a file that
             // fails is recorded in the errors while the rest still import.
             foreach (string xmlFile in mapDataFiles)
             {
@@ -180,7 +180,7 @@ namespace Privitix.Map
 
         private static IEnumerable<String> m_FindMapDataXMLFiles(string dir)
         {
-            return FindFiles(dir, "*.xml");
+            return FindFiles(dir, "MapData.xml");
         }
 
         /// <summary>

@@ -46,6 +46,10 @@ namespace WelmeRel.Online.Tests
 				File.WriteAllText(Path.Combine(strMaps, "south", "MapData.xml"), (strMapData + "<Projection><Type>1</Type><OrigoE>17.9</OrigoE>" +
 					"<OrigoN>59.4</OrigoN><DEDX>0.0003</DEDX><DNDY>-0.0004</DNDY></Projection></MapData>").Replace("\n", "").Replace(">North<", ">South<"));
 				Assert.Equal("South", Assert.Single(facade.RefreshMapData(SiteAdminUser.ApplicationID, strMaps, null).NewMapData).Name);
+
+				// Another XML file beside a map is no map data: only the broken map is reported.
+				File.WriteAllText(Path.Combine(strMaps, "south", "Legend.xml"), "<Legend><Name>South</Name></Legend>");
+				Assert.Single(facade.RefreshMapData(SiteAdminUser.ApplicationID, strMaps, null).ImportErrors);
 			}
 			finally
 			{
