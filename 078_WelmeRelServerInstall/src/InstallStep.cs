@@ -375,8 +375,13 @@ namespace WelmeRel.ServerInstall
                         ServiceStarting(service, new ServiceInstalingEventArgs(service, true));
                     }
                     sc.Start();
-                    // Blocks with no timeout until the service reports Running.
-                    sc.WaitForStatus(ServiceControllerStatus.Running);
+                    // Waits while the service is starting; one that stops again ends the wait.
+                    sc.Refresh();
+                    while (sc.Status == ServiceControllerStatus.StartPending)
+                    {
+                        System.Threading.Thread.Sleep(250);
+                        sc.Refresh();
+                    }
                     m_logger.Info(serviceName + " started");
                     if (ServiceStarted != null)
                     {

@@ -80,7 +80,12 @@ namespace Privitix.Restarter
 				using (ServiceController sc = new ServiceController(serviceName))
 				{
 					sc.Start();
-					sc.WaitForStatus(ServiceControllerStatus.Running);
+					sc.Refresh();
+					while (sc.Status == ServiceControllerStatus.StartPending)
+					{
+						System.Threading.Thread.Sleep(250);
+						sc.Refresh();
+					}
 					return sc.Status.Equals(ServiceControllerStatus.Running);
 				}
 			}
