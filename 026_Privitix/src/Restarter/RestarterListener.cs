@@ -233,6 +233,7 @@ namespace Privitix.Restarter
 				}
 			} catch (Exception e) {
 				m_nlog.Error("Could not read client IP and Port to service name mappings: {0}. Error message: {1}", strXmlFilePath, e.ToString());
+				dictClientIPsToServiceNameMappings = null;
 			}
 
 			return dictClientIPsToServiceNameMappings;
