@@ -64,16 +64,16 @@ namespace Privitix.Localization.Service.json
         }
 
         /// <summary>
-        /// Although marked Idempotent, this setter changes stored state.
+        /// This setter changes stored state.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetUserLanguage(Int32 appId, string langKey)
         {
             string strLangPath = ServerConfiguration.LanguagesAbsolutePath;
             this.LocalizationFacade.SetUserLanguage(appId, langKey, strLangPath);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetSiteLanguage(Int32 appId, string langKey)
         {
             string strLangPath = ServerConfiguration.LanguagesAbsolutePath;
