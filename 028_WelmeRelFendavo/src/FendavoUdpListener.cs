@@ -50,9 +50,9 @@ namespace WelmeRel.Fendavo
         /// </summary>
         protected override object GetDeviceID(byte[] arrData)
         {
-            FendavoParser parser = (GetParser() as FendavoParser);
-            // Writing here leaves the bytes, and anything after the first packet, in the
-            // listener's shared parser buffer.
+            FendavoParser parser = new FendavoParser();
+            // A parser of its own is used here, so the listener's shared parser buffer
+            // is left untouched.
             parser.Write(arrData);
             FendavoReport report = parser.NextReport();
             return report != null ? report.DeviceSerialNumber : null;

@@ -46,14 +46,14 @@ namespace WelmeRel.Megastek
         }
         /// <summary>
         /// Parses a datagram only to obtain its IMEI so it can be routed to a connection. Returns
-        /// null when no complete sentence is buffered yet.
+        /// null when the datagram holds no complete sentence.
         /// </summary>
         protected override object GetDeviceID(byte[] arrData)
         {
             object DeviceID = null;
-            MegastekParser p = GetParser() as MegastekParser;
-            // The datagram is fed into the shared pool parser, so bytes left over from earlier
-            // datagrams may be combined with it.
+            MegastekParser p = CreateParser() as MegastekParser;
+            // The datagram is fed into a parser of its own, so no bytes left over from earlier
+            // datagrams are combined with it.
             p.Write(arrData);
             MegastekSentence sen = p.NextSentence() as MegastekSentence;
             if (sen != null)

@@ -81,7 +81,7 @@ namespace WelmeRel.Jalneria
 		/// </summary>
 		protected override object GetDeviceID(byte[] arrData)
 		{
-			_Parsers parsers = GetParser() as _Parsers;
+			_Parsers parsers = CreateParser() as _Parsers;
 			parsers.Parser1.Write(arrData);
 			JalneriaTcpSentence meiSen = parsers.Parser1.NextSentence() as JalneriaTcpSentence;
 			if (meiSen != null)

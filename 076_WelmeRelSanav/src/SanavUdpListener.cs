@@ -75,9 +75,9 @@ namespace WelmeRel.Sanav
         /// <returns>The protocol ID of this packet if available</returns>
         protected override object GetDeviceID(byte[] arrData)
         {
-            // The shared parser keeps state between datagrams, so an IMEI found here may come from
-            // data left by an earlier packet. This returns null when no IMEI has been seen.
-            IMEIParser parser = GetParser() as IMEIParser;
+            // A parser of its own is used for each datagram, so nothing is left from an earlier
+            // packet. This returns null when the datagram holds no IMEI.
+            IMEIParser parser = CreateParser() as IMEIParser;
             parser.Write(arrData);
             return parser.NextIMEI();
         }
