@@ -309,7 +309,7 @@ namespace WelmeRel.AppScript.Service
                     Privitix.Directory.Security.AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
             }
 
-            if (iSuScriptID > 0 && !sess.CheckApplicationPrivilege("_EditClickScript"))
+            if (!sess.CheckApplicationPrivilege("_EditClickScript"))
             {
                 throw new Privitix.Directory.Security.AuthorizationException(
                     "You have insufficient rights to perform this operation",
@@ -341,6 +341,17 @@ namespace WelmeRel.AppScript.Service
             css.Name = strName;
             css.Script = strScript;
             css.Disabled = bDisabled;
+            if (iScriptAppID > 0)
+            {
+                ScriptApp app = new ScriptApp();
+                app.LoadByID(iScriptAppID);
+                if (app.ApplicationID != iApplicationID)
+                {
+                    throw new Privitix.Directory.Security.AuthorizationException(
+                        "App does not belong to this application",
+                        Privitix.Directory.Security.AuthorizationException.PredefinedLangKeys.EX_ITEM_NOT_FOUND_IN_APP);
+                }
+            }
             css.ScriptAppID = iScriptAppID;
             css.PublisherIDs = arrPublisherIDs;
 
