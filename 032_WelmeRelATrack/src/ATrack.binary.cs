@@ -282,7 +282,7 @@ namespace WelmeRel.ATrack
                             case "HP": AddStatus("HDOP", ATrackBinaryParser.ParseUInt16(arrData, pos) * 0.1); pos += 2; break;
                             
                             // input/output
-                            case "IN0": AddStatus("Input0", arrData[pos++] != 0); AddStatus("Ignition", arrData[pos++] != 0); break;
+                            case "IN0": AddStatus("Input0", arrData[pos] != 0); AddStatus("Ignition", arrData[pos++] != 0); break;
                             case "IN1": AddStatus("Input1", arrData[pos++] != 0); break;
                             case "IN2": AddStatus("Input2", arrData[pos++] != 0); break;
                             case "IN3": AddStatus("Input3", arrData[pos++] != 0); break;
