@@ -85,13 +85,13 @@ namespace WelmeRel.ATrack
 				case "JO7":
 					AddCANStatus("FMS_Driver1Working", (double)(uiValue&0x0007));
 					AddCANStatus("FMS_Driver2Working", (double)((uiValue&0x0038) >> 3));
-					// Here any state other than 01 gives true, the reverse of the pedal flags.
-					AddCANStatus("FMS_Motion", (uiValue&0x00C0)!=0x0040);
+					// As with the pedal flags, only state 01 gives true.
+					AddCANStatus("FMS_Motion", (uiValue&0x00C0)==0x0040);
 					break;
 				case "JO8":
 					AddCANStatus("FMS_Driver1Time", (double)(uiValue&0x0F));
 					AddCANStatus("FMS_Driver1Card", (uiValue&0x30)==0x10);
-					AddCANStatus("FMS_OverSpeed", (uiValue&0xC0)!=0x40);
+					AddCANStatus("FMS_OverSpeed", (uiValue&0xC0)==0x40);
 					break;
 				case "JO9":
 					AddCANStatus("FMS_Driver2Time", (double)(uiValue&0x0F));
@@ -324,10 +324,10 @@ namespace WelmeRel.ATrack
 			AddCANStatus("Speed", (((bArrMessage[iInstanceOfFirstByte++] << 8) | bArrMessage[iInstanceOfFirstByte++]) / 256.0));
 			AddCANStatus("FuelConsumption", (double)bArrMessage[iInstanceOfFirstByte++]);
 			AddCANStatus("FuelLevel", (bArrMessage[iInstanceOfFirstByte++] * 0.4));
-			AddCANStatus("AxleWeight1", (((bArrMessage[iInstanceOfFirstByte++] << 8) | bArrMessage[iInstanceOfFirstByte++]) / 0.5));
-			AddCANStatus("AxleWeight2", (((bArrMessage[iInstanceOfFirstByte++] << 8) | bArrMessage[iInstanceOfFirstByte++]) / 0.5));
-			AddCANStatus("AxleWeight3", (((bArrMessage[iInstanceOfFirstByte++] << 8) | bArrMessage[iInstanceOfFirstByte++]) / 0.5));
-			AddCANStatus("AxleWeight4", (((bArrMessage[iInstanceOfFirstByte++] << 8) | bArrMessage[iInstanceOfFirstByte++]) / 0.5));
+			AddCANStatus("AxleWeight1", (((bArrMessage[iInstanceOfFirstByte++] << 8) | bArrMessage[iInstanceOfFirstByte++]) * 0.5));
+			AddCANStatus("AxleWeight2", (((bArrMessage[iInstanceOfFirstByte++] << 8) | bArrMessage[iInstanceOfFirstByte++]) * 0.5));
+			AddCANStatus("AxleWeight3", (((bArrMessage[iInstanceOfFirstByte++] << 8) | bArrMessage[iInstanceOfFirstByte++]) * 0.5));
+			AddCANStatus("AxleWeight4", (((bArrMessage[iInstanceOfFirstByte++] << 8) | bArrMessage[iInstanceOfFirstByte++]) * 0.5));
 			AddCANStatus("EngineTurbochargerBoostPressure", (bArrMessage[iInstanceOfFirstByte++] * 2.0));
 			AddCANStatus("EngineCoolantTemperature", (bArrMessage[iInstanceOfFirstByte++] - 40.0));
 			AddCANStatus("EngineIntakeManifold1Temperature", (bArrMessage[iInstanceOfFirstByte++] - 40.0));
