@@ -330,10 +330,10 @@ namespace WelmeRel.ATrack
 			AddStatus("Speed", ((bArrMessage[offset++] << 8 | bArrMessage[offset++])) / 256d);
 			AddStatus("FuelConsumption", (double)bArrMessage[offset++]);
 			AddStatus("FuelLevel", bArrMessage[offset++] * 0.4);
-			AddStatus("AxleWeight1", ((bArrMessage[offset++] << 8 | bArrMessage[offset++])) / 0.5);
-			AddStatus("AxleWeight2", ((bArrMessage[offset++] << 8 | bArrMessage[offset++])) / 0.5);
-			AddStatus("AxleWeight3", ((bArrMessage[offset++] << 8 | bArrMessage[offset++])) / 0.5);
-			AddStatus("AxleWeight4", ((bArrMessage[offset++] << 8 | bArrMessage[offset++])) / 0.5);
+			AddStatus("AxleWeight1", ((bArrMessage[offset++] << 8 | bArrMessage[offset++])) * 0.5);
+			AddStatus("AxleWeight2", ((bArrMessage[offset++] << 8 | bArrMessage[offset++])) * 0.5);
+			AddStatus("AxleWeight3", ((bArrMessage[offset++] << 8 | bArrMessage[offset++])) * 0.5);
+			AddStatus("AxleWeight4", ((bArrMessage[offset++] << 8 | bArrMessage[offset++])) * 0.5);
 			AddStatus("EngineTurbochargerBoostPressure", bArrMessage[offset++] * 2d);
 			AddStatus("EngineCoolantTemperature", bArrMessage[offset++] - 40d);
 			AddStatus("EngineIntakeManifold1Temperature", bArrMessage[offset++] - 40d);
