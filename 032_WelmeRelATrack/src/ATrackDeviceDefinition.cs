@@ -43,6 +43,7 @@ namespace WelmeRel.ATrack
 
         //ReportFormat - Parsed Report packet format from "AT$FORM" and "AT$SATC".
         private ReportFormat m_format = null;
+        private ReportFormat m_formatIridium = null;
 
         #region Helper methods
 
@@ -51,14 +52,15 @@ namespace WelmeRel.ATrack
         }
 
         /// <summary>
-        /// The format is parsed once and cached, so the bIsIridium flag only matters on the first
-        /// call; later calls return the same format whatever flag they pass.
+        /// The format is parsed once per bIsIridium value and cached; later calls return the
+        /// cached format for the flag they pass.
         /// </summary>
         public ReportFormat GetReportFormat(bool bIsIridium)
         {
-            if (m_format == null)
+            ReportFormat format = bIsIridium ? m_formatIridium : m_format;
+            if (format == null)
             {
-                m_format = new ReportFormat();
+                format = new ReportFormat();
 
                 // Iridium satellite reports use the AT$SATC layout and other reports use AT$FORM;
                 // AT$FMSC is read in both cases.
@@ -72,10 +74,14 @@ namespace WelmeRel.ATrack
                 meta = GetMetaFieldByName("AT$FMSC");
                 string strFmsc = meta != null ? (string)meta.Value : null;
 
-                m_format = ReportFormat.Parse(strForm, strFmsc);
+                format = ReportFormat.Parse(strForm, strFmsc);
+                if (bIsIridium)
+                    m_formatIridium = format;
+                else
+                    m_format = format;
             }
 
-            return m_format; 
+            return format; 
         }
 
         /// <summary>
