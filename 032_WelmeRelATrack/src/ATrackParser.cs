@@ -124,7 +124,9 @@ namespace WelmeRel.ATrack
         /// </summary>
         public override int Write(byte[] arrData, int iStartIndex, int iLength)
         {
-            byte[] bTrimmed = _TrimNullCharacterStart(arrData);
+            byte[] bSlice = new byte[iLength];
+            Array.Copy(arrData, iStartIndex, bSlice, 0, iLength);
+            byte[] bTrimmed = _TrimNullCharacterStart(bSlice);
             _CheckChecksum(bTrimmed);
 
             return base.Write(bTrimmed, 0, bTrimmed.Length);
