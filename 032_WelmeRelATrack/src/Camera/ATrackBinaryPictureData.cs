@@ -9,7 +9,7 @@ namespace WelmeRel.ATrack.Camera
         #region Constructors
         /// <summary>
         /// length is the count of valid bytes in arrData, which can be a larger reused buffer; it
-        /// is used only by MessageAsHexString.
+        /// bounds parsing and MessageAsHexString.
         /// </summary>
         public ATrackBinaryPictureData(byte[] arrData, int length)
         {
@@ -97,8 +97,8 @@ namespace WelmeRel.ATrack.Camera
         {
             if (arrData == null) throw new ArgumentNullException("arrData");
 
-            // Arrays of 24 bytes or fewer are left unparsed, and every field keeps its default.
-            if (arrData.Length > 24)
+            // Data of 24 valid bytes or fewer is left unparsed, and every field keeps its default.
+            if (m_binDataLength > 24)
             {
                 m_iSeqID = ATrackBinaryParser.ParseInt16(arrData, 6);
                 m_strUnitID = ATrackBinaryParser.ParseUInt64(arrData, 8).ToString();
@@ -109,7 +109,7 @@ namespace WelmeRel.ATrack.Camera
 
                 // A declared size larger than the available bytes throws instead of copying past
                 // the end.
-                if (arrData.Length - 24 >= m_iPictureDataSize)
+                if (m_binDataLength - 24 >= m_iPictureDataSize)
                 {
                     m_arrPictureData = new byte[m_iPictureDataSize];
                     Buffer.BlockCopy(arrData, 24, m_arrPictureData, 0, m_iPictureDataSize);
