@@ -51,10 +51,18 @@ namespace WelmeRel.ATrack.Camera
                 if (_bufferPos >= _pkgLen)
                 {
                     int pkgLen = _pkgLen;
+                    int extra = _bufferPos - _pkgLen;
                     // Reset only clears the counters, so _buffer still holds the packet until the
                     // next chunk arrives.
                     Reset();
                     r.PicturePacket = new ATrackBinaryPictureData(_buffer, pkgLen);
+                    if (extra > 0)
+                    {
+                        byte[] rest = new byte[extra];
+                        Buffer.BlockCopy(_buffer, pkgLen, rest, 0, extra);
+                        _buffer = null;
+                        TryParse(rest);
+                    }
                 }
             }
 
