@@ -92,7 +92,22 @@ namespace WelmeRel.BuddyTracker
                     //Invite pending user
                     base.InviteMember(userToInvite);
                     //Send new invitation mail to pending user
-                    m_SendInviteNewMail(userToInvite, strEmailMessage);
+                    try
+                    {
+                        m_SendInviteNewMail(userToInvite, strEmailMessage);
+                    }
+                    catch (Exception)
+                    {
+                        // If the mail cannot be sent, undo the invitation: remove the user from this
+                        // group, save the group, then remove the user.
+                        m_nlog.Error("Cleaning up new user and group");
+                        //Clean up new buddylist and user
+                        RemoveUserFromGroup(userToInvite);
+                        Update();
+                        userToInvite.Remove();
+                        userToInvite.Update();
+                        throw;
+                    }
                 }
             }
             catch (Exception ex)
@@ -193,15 +208,9 @@ namespace WelmeRel.BuddyTracker
             }
             catch (Exception ex)
             {
-                // If the mail cannot be sent, undo the invitation: remove the user from this
-                // group, save the group, then remove the user. The exception is rethrown so
-                // InviteByEmail reports the failure.
-                m_nlog.Error("Faild to send Invite new Email. Cleaning up new user and group");
-                //Clean up new buddylist and user
-                RemoveUserFromGroup(userToInvite);
-                Update();
-                userToInvite.Remove();
-                userToInvite.Update();
+                // The exception is rethrown so InviteByEmail reports the failure and undoes
+                // any pending user it created.
+                m_nlog.Error("Faild to send Invite new Email.");
                 throw ex;
             }
 
