@@ -38,7 +38,7 @@ namespace WelmeRel.Cleanup.Providers.Alarm
       SystemUser systemUser = new SystemUser();
       int iAlarmsClosed = 0;
 
-      foreach( EventBag e in m_getNewAlarms() )
+      foreach( EventBag e in new List<EventBag>( m_getNewAlarms() ) )
       {
         // Open events are read with no time bound, so the cutoff is applied here on each event's
         // newest time.
