@@ -75,7 +75,7 @@ namespace Privitix.Geo
 
 		public static bool IsNullOrEmpty(TrackPoint tp)
 		{
-			return (tp == null || tp.Position.Latitude == 0.0 && tp.Position.Longitude == 0.0);
+			return (tp == null || tp.Position == null || tp.Position.Latitude == 0.0 && tp.Position.Longitude == 0.0);
 		}
 
 		[Serialize(Name="pos")]
@@ -122,9 +122,8 @@ namespace Privitix.Geo
 
 			if(tp != null)
 			{
-				bRet = (tp.Position != null || Position != null) ? tp.Position.Equals(Position) : true;
-				bRet = bRet && ((tp.Velocity != null || Velocity != null) ?
-						   tp.Velocity.Equals(Velocity) : true);
+				bRet = object.Equals(tp.Position, Position);
+				bRet = bRet && object.Equals(tp.Velocity, Velocity);
 				bRet = bRet && tp.UTC.Equals(UTC) && Valid == tp.Valid;
 			}
 
@@ -133,7 +132,7 @@ namespace Privitix.Geo
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return m_utc.GetHashCode () ^ m_bValid.GetHashCode ();
 		}
 
 		public void WriteXml(XmlWriter writer)
