@@ -111,7 +111,7 @@ namespace Privitix.Geo
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return Heading.GetHashCode() ^ GroundSpeed.GetHashCode();
 		}
 
 		public override string ToString()
