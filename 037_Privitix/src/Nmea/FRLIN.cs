@@ -98,6 +98,10 @@ namespace Privitix.Nmea
 					{
 						sb.Append((char)((25 - (c - 'A')) + 'a'));
 					}
+					else
+					{
+						sb.Append(c);
+					}
 				}
 				strRet = sb.ToString();
 			}
