@@ -98,7 +98,7 @@ namespace Privitix.Nmea
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return ToSentence().GetHashCode ();
 		}
 	}
 }
