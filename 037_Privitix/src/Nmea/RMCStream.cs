@@ -110,6 +110,9 @@ namespace Privitix.Nmea
 				// input is not NMEA.
 				if (objSentence == null)
 				{
+					if (iReadCount < arrBuf.Length)
+						continue;
+
 					m_bNoNmeaFile = true;
 					m_nlog.Error ("Input stream does not contain any NMEA data {0}", m_streamInput);
 					throw new NmeaFormatException("No NMEA data in file");
@@ -126,9 +129,9 @@ namespace Privitix.Nmea
 							byte[] data = objSentence.ToByteArray();
 
 							// Discards older unread bytes to make room when the buffer is short of
-							// space. The amount is iReadCount, not the sentence length.
-							if (iReadCount > m_cirRead.EmptyLength)
-								m_cirRead.Seek (iReadCount - m_cirRead.EmptyLength);
+							// space. The amount is the sentence length.
+							if (data.Length > m_cirRead.EmptyLength)
+								m_cirRead.Seek (data.Length - m_cirRead.EmptyLength);
 
 							m_cirRead.Write (data, 0, data.Length);
 						}
