@@ -101,6 +101,9 @@ namespace WelmeRel.Client
     // if OnError is executing, m_Disconnect does not wait for the disconnect event
     private bool m_bOnErrorExecuting = false;
 
+    // managed thread id of the read callback while it processes sentences, 0 otherwise
+    private volatile int m_iReadThreadId = 0;
+
     // true if Disconnect() was called explicitly
     private bool m_bDisconnectCalled = false;
 
@@ -374,6 +377,11 @@ namespace WelmeRel.Client
         }
 
         m_ClearSession();
+        lock (this)
+        {
+          if (m_stream != null) m_stream.Close();
+          if (m_tcpClient != null) m_tcpClient.Close();
+        }
         m_evDisconnect.Set();
 
         // if synchronous connect, re-throw
@@ -499,7 +507,7 @@ namespace WelmeRel.Client
 
       // if called from on error event -> same thread,
       // don't wait for event to be fired from background thread
-      if (!m_bOnErrorExecuting)
+      if (!m_bOnErrorExecuting && m_iReadThreadId != Thread.CurrentThread.ManagedThreadId)
       {
         // wait for background thread to leave end read statement in connect()
         // and set event disconnected
@@ -875,10 +883,12 @@ namespace WelmeRel.Client
         // process received data
         m_parser.Write(m_arrReceive, 0, iCount);
         Sentence sentence = null;
+        m_iReadThreadId = Thread.CurrentThread.ManagedThreadId;
         while ((sentence = m_parser.NextSentence()) != null)
         {
           m_ProcessSentence(sentence);
         }
+        m_iReadThreadId = 0;
 
         // renew asynchronous read
         lock (this)
@@ -889,6 +899,7 @@ namespace WelmeRel.Client
       }
       catch (Exception e)
       {
+        m_iReadThreadId = 0;
         m_nlog.Trace("Socket closed {0}", this);
 
         if (IsConnected)

@@ -306,6 +306,8 @@ namespace WelmeRel.Client
 					OnError(ex);
 				}
 				m_ClearSession();
+				if (m_gateStream != null && !m_bDisconnectCalled)
+					m_gateStream.Close();
 				m_evDisconnect.Set();
 				// Async callers get the error only through the Error event. An explicit Disconnect
 				// suppresses the error entirely.
