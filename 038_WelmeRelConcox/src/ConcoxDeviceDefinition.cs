@@ -63,7 +63,7 @@ namespace WelmeRel.Concox
             }
         }
         /// <summary>
-        /// Field names must match exactly; "LowBattery" maps to the default "Low Battery", and
+        /// Field names must match exactly; "LowBattery" or "LowPower" maps to the default "Low Battery", and
         /// unmatched fields get no mapping.
         /// </summary>
         protected override MessageFieldDictionaryEntry? InstallDefaultMapperEntryFor(MessageField inField, MessageFieldDictionary defaultMapper)
@@ -78,6 +78,7 @@ namespace WelmeRel.Concox
                     ret = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("SOS", defaultNamespace).Value, false);
                     break;
                 case "LowBattery":
+                case "LowPower":
                     ret = defaultMapper.NewFieldEntry(inField, reader.FindMessageField("Low Battery", defaultNamespace).Value, false);
                     break;
                 case "Ignition":
