@@ -203,7 +203,7 @@ namespace WelmeRel.CustomFields
             int iHashCode = key.GetHashCode();
             // Math.Abs is applied after the modulo so a negative hash still maps to a valid index;
             // for example, hash -7 with 4 shards gives -3, then 3.
-            return _htShards[Math.Abs(iHashCode % Shards)];       
+            return _htShards[Math.Abs(iHashCode % _htShards.Length)];       
         }
 
         private string _getCachedValueByLabel(Key key)
