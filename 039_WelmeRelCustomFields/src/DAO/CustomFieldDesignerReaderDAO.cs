@@ -21,21 +21,21 @@ namespace WelmeRel.CustomFields.DAO
         {
             m_strSQL = "SELECT * FROM custom_field_designer WHERE designer_id = '" + iDesignerID + "'";
 
-            return ExecuteGateCustomFieldDesignerReader(0, -1);
+            return new List<CustomFieldDesignerBag>(ExecuteGateCustomFieldDesignerReader(0, -1));
         }
 
         public IEnumerable<CustomFieldDesignerBag> GetCustomFieldDesignerByApplicationID(int iApplicationID)
         {
             m_strSQL = "SELECT * FROM custom_field_designer WHERE application_id = '" + iApplicationID + "'";
 
-            return ExecuteGateCustomFieldDesignerReader(0, -1);
+            return new List<CustomFieldDesignerBag>(ExecuteGateCustomFieldDesignerReader(0, -1));
         }
 
         public IEnumerable<CustomFieldDesignerBag> GetCustomFieldDesignerByApplicationID(int iApplicationID, string strNamespace)
         {
             m_strSQL = "SELECT * FROM custom_field_designer WHERE application_id = '" + iApplicationID + "' AND namespace = '" + EscapeSqlString(strNamespace) + "'";
 
-            return ExecuteGateCustomFieldDesignerReader(0, -1);
+            return new List<CustomFieldDesignerBag>(ExecuteGateCustomFieldDesignerReader(0, -1));
         }
 
         /// <summary>
@@ -45,13 +45,13 @@ namespace WelmeRel.CustomFields.DAO
         {
             m_strSQL = "SELECT * FROM custom_field_designer WHERE namespace = '" + EscapeSqlString(strNamespace) + "'";
 
-            return ExecuteGateCustomFieldDesignerReader(0, -1);
+            return new List<CustomFieldDesignerBag>(ExecuteGateCustomFieldDesignerReader(0, -1));
         }
         public IEnumerable<CustomFieldDesignerBag> GetAllCustomFieldDesigners()
         {
             m_strSQL = "SELECT * FROM custom_field_designer";
 
-            return ExecuteGateCustomFieldDesignerReader(0, -1);
+            return new List<CustomFieldDesignerBag>(ExecuteGateCustomFieldDesignerReader(0, -1));
         }
 
         /// <summary>
