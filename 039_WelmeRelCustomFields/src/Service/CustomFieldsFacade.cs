@@ -96,6 +96,10 @@ namespace WelmeRel.CustomFields.Service
 				if (customFieldDesignerItems[i].DesignerItemID != 0)
 				{
 					theCustomFieldDesignerItem.LoadByID(customFieldDesignerItems[i].DesignerItemID);
+					if (theCustomFieldDesignerItem.DesignerID != theCustomFieldDesignerWriter.DesignerID)
+					{
+						throw new AuthorizationException(lSession.Locale.Lang["VehicleTracker"].Server["Access denied."]);
+					}
 				}
 				
 				theCustomFieldDesignerItem.DesignerID = theCustomFieldDesignerWriter.DesignerID;
@@ -166,6 +170,7 @@ namespace WelmeRel.CustomFields.Service
 				theCustomFieldDesignerWriter.LoadByApplicationIDAndNamespace(iApplicationID, strNamespace);
 				theCustomFieldTemplateWriter.DesignerID = theCustomFieldDesignerWriter.ID;
 				theCustomFieldTemplateWriter.Update();
+				iCustomFieldTemplateID = theCustomFieldTemplateWriter.ID;
 			}
 			
 			// Get template items for the designer
@@ -229,6 +234,15 @@ namespace WelmeRel.CustomFields.Service
 		public SerializationWrapper SaveCustomFieldTemplateItems(int iApplicationID, int iCustomFieldTemplateID, WelmeRel.Online.Directory.CustomFieldTemplateItemBag[] customFieldDesignerItems)
 		{
             Session lSession = GetSession(iApplicationID);
+			
+			CustomFieldTemplateWriter theCustomFieldTemplateWriter = new CustomFieldTemplateWriter();
+			theCustomFieldTemplateWriter.LoadByID(iCustomFieldTemplateID);
+			CustomFieldDesignerWriter theCustomFieldDesignerWriter = new CustomFieldDesignerWriter();
+			theCustomFieldDesignerWriter.LoadByID(theCustomFieldTemplateWriter.DesignerID);
+			if (theCustomFieldDesignerWriter.ApplicationID != iApplicationID)
+			{
+				throw new AuthorizationException(lSession.Locale.Lang["VehicleTracker"].Server["Access denied."]);
+			}
 			
 			for (int i = 0; i < customFieldDesignerItems.Length; i++)
 			{

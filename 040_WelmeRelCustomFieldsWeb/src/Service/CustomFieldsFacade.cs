@@ -87,6 +87,10 @@ namespace WelmeRel.CustomFields.Web.Service
                 List<int> newIDs = new List<int>();
                 foreach (CustomFieldDesignerItemBag eachBag in customFieldDesignerItems)
                 {
+                    if (eachBag.ID != 0 && cfMgr.GetDesignerItem(eachBag.ID).DesignerID != cfMgr.DesignerId)
+                    {
+                        throw new Privitix.Directory.Security.AuthorizationException(s.Locale.Lang["VehicleTracker"].Server["Access denied."]);
+                    }
                     int iNewID = cfMgr.SaveDesignerItem(eachBag);
                     newIDs.Add(iNewID);
                 }
@@ -170,6 +174,10 @@ namespace WelmeRel.CustomFields.Web.Service
             {
                 CustomFieldManager cfMgr = new CustomFieldManager();
                 cfMgr.LoadTemplate(iCustomFieldTemplateID);
+                if (cfMgr.TemplateId > 0 && cfMgr.ApplicationId != iApplicationID)
+                {
+                    throw new Privitix.Directory.Security.AuthorizationException(s.Locale.Lang["VehicleTracker"].Server["Access denied."]);
+                }
                 foreach (CustomFieldTemplateItemBag eachBag in customFieldTemplateItems)
                 {
                     cfMgr.SaveTemplateItem(new CustomFieldTemplateItemBag(0, eachBag.DesignerItemID, cfMgr.TemplateId, eachBag.Visible, eachBag.Required, eachBag.DefaultValue));
