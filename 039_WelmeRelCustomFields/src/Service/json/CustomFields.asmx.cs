@@ -36,7 +36,7 @@ namespace WelmeRel.CustomFields.Service.json
 			return Facade.GetCustomFieldsDesignerItemsByAppIDAndNamespace(appId, strNamespace);
 		}
 
-		[JsonRpcMethodAttribute(Idempotent = true)]
+		[JsonRpcMethodAttribute(Idempotent = false)]
 		public SerializationWrapper SaveCustomFieldDesignerItemsByAppIDAndNamespace(int appId, string strNamespace, CustomFieldDesignerItemBag[] customFieldDesignerItems)
 		{
 			return Facade.SaveCustomFieldDesignerItemsByAppIDAndNamespace(appId, strNamespace, customFieldDesignerItems);
@@ -48,7 +48,7 @@ namespace WelmeRel.CustomFields.Service.json
 			return Facade.GetCustomFieldsTemplate(appId, iCustomFieldTemplateID, strNamespace);
 		}
 		
-		[JsonRpcMethodAttribute(Idempotent = true)]
+		[JsonRpcMethodAttribute(Idempotent = false)]
 		public SerializationWrapper SaveCustomFieldTemplateItems(int appId, int iCustomFieldTemplateID, WelmeRel.Online.Directory.CustomFieldTemplateItemBag[] customFieldDesignerItems)
 		{
 			return Facade.SaveCustomFieldTemplateItems(appId, iCustomFieldTemplateID, customFieldDesignerItems);
@@ -61,7 +61,7 @@ namespace WelmeRel.CustomFields.Service.json
 			return Facade.GetCustomFields(appId, iCustomFieldTemplateID, iObjectID, strNamespace);
 		}
 		
-		[JsonRpcMethodAttribute(Idempotent = true)]
+		[JsonRpcMethodAttribute(Idempotent = false)]
 		public SerializationWrapper SaveCustomFieldValues(int appId, int iObjectID, WelmeRel.Online.Directory.CustomFieldTemplateItemBag[] customFieldDesignerItems, string strNamespace)
 		{
 			return Facade.SaveCustomFieldValues(appId, iObjectID, customFieldDesignerItems, strNamespace);
