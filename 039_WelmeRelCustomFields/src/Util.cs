@@ -45,7 +45,7 @@ namespace WelmeRel.CustomFields
             int i = 1;
             // Parts are read in pairs as choice then stored value; a trailing odd part is skipped,
             // and a repeated choice throws.
-            while (i < strParts.Length - 1)
+            while (i < strParts.Length)
             {
                 dictChoices.Add(strParts[i - 1], strParts[i]);
                 i += 2;
