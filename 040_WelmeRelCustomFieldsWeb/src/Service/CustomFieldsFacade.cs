@@ -247,6 +247,7 @@ namespace WelmeRel.CustomFields.Web.Service
         public SerializationWrapper SaveCustomFieldValues(int iApplicationID, int iObjectID, CustomFieldTemplateItemBag[] customFieldTemplateItems, string strNamespace)
         {
             Session s = GetSession(iApplicationID);
+            s.AssertUserLevelAccess(iObjectID);
             CustomFieldManager cfMgr = new UserCustomFieldManager(iApplicationID);
             using (AutoTransaction trans = new AutoTransaction())
             {
