@@ -44,7 +44,7 @@ namespace WelmeRel.CustomFields.Web.Service.json
             return Facade.GetCustomFieldsDesignerItemsByAppIDAndNamespace(appId, strNamespace);
         }
       
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod(Idempotent = false)]
         public SerializationWrapper SaveCustomFieldDesignerItemsByAppIDAndNamespace(int appId, string strNamespace, CustomFieldDesignerItemBag[] customFieldDesignerItems)
         {
             return Facade.SaveCustomFieldDesignerItemsByAppIDAndNamespace(appId, strNamespace, customFieldDesignerItems);
@@ -56,7 +56,7 @@ namespace WelmeRel.CustomFields.Web.Service.json
             return Facade.GetCustomFieldsTemplate(appId, iCustomFieldTemplateID, strNamespace);
         }
         
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod(Idempotent = false)]
         public SerializationWrapper SaveCustomFieldTemplateItems(int appId, int iCustomFieldTemplateID, CustomFieldTemplateItemBag[] customFieldTemplateItems)
         {
             return Facade.SaveCustomFieldTemplateItems(appId, iCustomFieldTemplateID, customFieldTemplateItems);
@@ -68,7 +68,7 @@ namespace WelmeRel.CustomFields.Web.Service.json
             return Facade.GetCustomFields(appId, iCustomFieldTemplateID, iObjectID, strNamespace);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod(Idempotent = false)]
         public SerializationWrapper SaveCustomFieldValues(int appId, int iObjectID, CustomFieldTemplateItemBag[] customFieldDesignerItems, string strNamespace)
         {
             return Facade.SaveCustomFieldValues(appId, iObjectID, customFieldDesignerItems, strNamespace);

@@ -33,20 +33,20 @@ namespace WelmeRel.Dispatch.Web.Service.json
  	        return this.DispatchFacade.GetJobs(appId, dtFrom, dtTo, arrVehicleIDs, arrStates);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod(Idempotent = false)]
         public SerializationWrapper AddJob(int appId, JsonObject job, int iWorkerID)
         {
             Job deserializedJob = Privitix.Serialization.Json.Deserialize<Job>(job);
             return this.DispatchFacade.AddJob(appId, deserializedJob, iWorkerID);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod(Idempotent = false)]
         public void RemoveJob(int appId, int iJobID)
         {
             this.DispatchFacade.RemoveJob(appId, iJobID);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod(Idempotent = false)]
         public void SendJob(int appId, JsonObject job, int[] arrUserIDs, int iMaxJobID)
         {
             Job deserializedJob = Privitix.Serialization.Json.Deserialize<Job>(job);
@@ -59,7 +59,7 @@ namespace WelmeRel.Dispatch.Web.Service.json
             return this.DispatchFacade.GetJobStatus(appId, iJobID);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod(Idempotent = false)]
         public void AbortSendJob(int appId, int iDeviceID)
         {
             this.DispatchFacade.AbortSendJob(appId, iDeviceID);
