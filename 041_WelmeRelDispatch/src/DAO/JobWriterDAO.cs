@@ -146,6 +146,9 @@ namespace WelmeRel.Dispatch.DAO
 
 		public void RemoveJob(int iJobID)
 		{
+			base.DataSet.Tables[ASSIGNMENT_TABLE].Clear();
+			base.DataSet.Tables[JOB_TABLE].Clear();
+
 			Fill("SELECT * FROM " + JOB_TABLE + " WHERE job_id = " + iJobID, JOB_TABLE);
 
 			if (IsBaseEmpty == false)
