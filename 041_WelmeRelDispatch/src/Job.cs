@@ -33,7 +33,7 @@ namespace WelmeRel.Dispatch
 		private int m_iUserID = 0;
 		private GateUserBag m_User;
 
-		private List<JobAssignment> m_lstAssignments;
+		private List<JobAssignment> m_lstAssignments = new List<JobAssignment>();
 
 		public Job()
 		{}
