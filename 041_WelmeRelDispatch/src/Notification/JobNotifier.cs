@@ -124,8 +124,9 @@ namespace WelmeRel.Dispatch.Notification
 
 					if (arrExpression.Length == 2)
 					{
-						// A non-numeric id makes Convert.ToInt32 throw.
-						int iJobID = Convert.ToInt32(arrExpression[0]);
+						// A non-numeric id is read as 0 and ignored.
+						int iJobID;
+						int.TryParse(arrExpression[0], out iJobID);
 						string strAction = arrExpression[1];
 
 						if (iJobID > 0 && !string.IsNullOrEmpty(strAction))
