@@ -47,7 +47,16 @@ namespace WelmeRel.Dispatch.Web.Service
         {
             Session session = GetSession(iApplicationID);
 
-            DispatchAuthorize authorization = new DispatchAuthorize(true, (job.ID!=0?new int[]{job.UserID, job.Assignments[0].Worker.Id}:new int[]{session.UserID}));
+            int[] arrRightsUserIDs = new int[] { session.UserID };
+            if (job.ID != 0)
+            {
+                JobReader storedReader = new JobReader();
+                List<Job> lctStoredJob = new List<Job>(storedReader.GetJobs(new int[] { job.ID }));
+                Job storedJob = lctStoredJob.Count > 0 ? lctStoredJob[0] : null;
+                arrRightsUserIDs = new int[] { storedJob.UserID, storedJob.Assignments[0].Worker.Id };
+            }
+
+            DispatchAuthorize authorization = new DispatchAuthorize(true, arrRightsUserIDs);
             if (!authorization.Authorize(session))
             {
                 throw new AuthorizationException("You have insufficient permissions to perform that operation", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
@@ -99,6 +108,18 @@ namespace WelmeRel.Dispatch.Web.Service
 
             int iSendToDevicesWithoutDispatch = 0;
 
+            DispatchAuthorize authorization = new DispatchAuthorize(true, new int[] { session.UserID });
+            if (!authorization.Authorize(session))
+            {
+                throw new AuthorizationException("You have insufficient permissions to perform that operation", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
+            }
+            foreach (int iTargetUserID in arrUserIDs)
+            {
+                if (iTargetUserID > 0) session.AssertUserLevelAccess(iTargetUserID);
+            }
+
+            int iJobID = job.ID;
+
             try
             {
                 foreach (int iUserID in arrUserIDs)
@@ -111,7 +132,7 @@ namespace WelmeRel.Dispatch.Web.Service
                         {
                             DeviceBag device = lstDevices[0];
 
-                            JobStatusWriter jobStatus = JobStatusWriter.AddRow(job.ID,
+                            JobStatusWriter jobStatus = JobStatusWriter.AddRow(iJobID,
                                 job.Assignments[0].ID,
                                 iUserID, device.ID,
                                 iMaxJobID);
