@@ -294,6 +294,7 @@ namespace WelmeRel.Enfora
                         // if no variable has enough time passed yet, then
                         // multiple request would occur one after one
                         m_iPendingODBDAT = iReq;
+                        m_strObdOutVariable = strReq;
                         m_dtOldestOBDII = DateTime.MinValue;
                     }
                     else if (!m_dicLastRequest.ContainsKey(iReq) || (dtNow - m_dicLastRequest[iReq]).TotalSeconds >= m_dblPollTimeout)
