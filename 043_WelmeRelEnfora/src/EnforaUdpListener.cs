@@ -53,7 +53,7 @@ using WelmeRel.Online.Net.Udp;
 
         protected override IPoolParser CreateParser()
         {
-            // One parser is created here and reused by GetDeviceID.
+            // A new parser is created on each call; GetDeviceID takes its own per datagram.
             return new EnforaParser(false);
         }
 
@@ -61,9 +61,9 @@ using WelmeRel.Online.Net.Udp;
         {
             string modemID = null;
 
-            // The shared parser is fed each datagram, and only its first complete message supplies
+            // A fresh parser is fed each datagram, and only its first complete message supplies
             // the ID; null means no ID was found.
-            EnforaParser parser = GetParser() as EnforaParser;
+            EnforaParser parser = CreateParser() as EnforaParser;
             parser.Write(arrData);
             EnforaMessage msg = parser.NextMessage();
 
