@@ -19,7 +19,9 @@ namespace WelmeRel.ZalmeNex {
 
         public override void TranslateFromDevice(byte[] arrData, int iStart, int iLength) {
             ZalmeNexBinaryReport binReport;
-            m_parser.Write(arrData);
+            byte[] arrValid = new byte[iLength];
+            Array.Copy(arrData, iStart, arrValid, 0, iLength);
+            m_parser.Write(arrValid);
             while ((binReport = m_parser.NextReport()) != null) {
                 do {
                     if (binReport.DeviceID != null) {
