@@ -147,7 +147,7 @@ namespace WelmeRel.HttpMessage
 
                         string query = httpListenerContext.Request.Url.Query;
                         string messageText = "";
-                        foreach (string parameter in query.Split('&'))
+                        foreach (string parameter in query.TrimStart('?').Split('&'))
                         {
                             if (parameter.StartsWith("message"))
                             {
