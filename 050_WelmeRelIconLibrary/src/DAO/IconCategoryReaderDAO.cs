@@ -24,12 +24,12 @@ namespace WelmeRel.IconLibrary.DAO
         /// </summary>
         public IEnumerable<IconCategoryBag> GetIconCategories(int iApplicationID)
         {
-            // The application ID argument is not used in the query, so every category is returned
-            // whatever value is passed.
-            m_strSQL = "SELECT * FROM iconlib_category";
+            // Only categories of the given application ID and the shared ones (application ID 0)
+            // are returned.
+            m_strSQL = "SELECT * FROM iconlib_category WHERE application_id IN (0, ?)";
 
             // Start 0 and count -1 mean no paging: every distinct category is returned.
-            return this.ExecuteGateIconReader(0, -1);
+            return this.ExecuteGateIconReader(0, -1, iApplicationID);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace WelmeRel.IconLibrary.DAO
         /// </summary>
         /// <param name="iStartIndex">0-based start row number</param>
         /// <param name="iCount">Max number of rows to return</param>
-        protected virtual IEnumerable<IconCategoryBag> ExecuteGateIconReader(int iStartIndex, int iCount)
+        protected virtual IEnumerable<IconCategoryBag> ExecuteGateIconReader(int iStartIndex, int iCount, params object[] arrValues)
         {
             int iCategoryID = 0;
             int iApplicationID = 0;
@@ -71,7 +71,7 @@ namespace WelmeRel.IconLibrary.DAO
             DateTime dtLastActive = DateTime.MinValue;
 
             //Get data into IconReader
-            foreach (IDataReader dr in Execute())
+            foreach (IDataReader dr in Execute(arrValues))
             {
                 // A count of -1 turns off the upper bound; otherwise reading stops once
                 // iStartIndex + iCount categories are counted, for example start 2 and count 3
