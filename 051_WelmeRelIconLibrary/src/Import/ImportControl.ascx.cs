@@ -239,7 +239,11 @@ namespace WelmeRel.IconLibrary.Import {
 					iIconWriter.Update();											
 				}
 				
-			} catch {
+			} catch (Exception ex) {
+				m_nlog.Error("Icon import failed: " + ex.ToString());
+				imageLoadedCheck.Checked = false;
+				iconGUIDLabel.Text = "";
+				iconFileLabel.Text = "";
 				
 			}// try
 
