@@ -181,7 +181,7 @@ namespace WelmeRel.IconLibrary.Service {
 				
 			// Remove the file.
 			for ( int i = 0; i < iconBagList.Count; i++ ) {
-				File.Delete( strPath + iconBagList[i].IconName );
+				File.Delete( strPath + "Icons/" + iconBagList[i].IconGUID );
 			}
 			
 			return new SerializationWrapper( true, "result" );
@@ -231,6 +231,10 @@ namespace WelmeRel.IconLibrary.Service {
 
 			IconCategoryWriter iCategoryWriter = new IconCategoryWriter();
 			iCategoryWriter.LoadByID( iCategoryID );
+			if ( iCategoryWriter.ApplicationID != iApplicationID ) {
+				Session objSession = GetSession( iApplicationID );
+				throw new AuthorizationException(objSession.Locale.Lang["VehicleTracker"].Server[ "You have insufficient rights to perform this operation (_EditIconCategory)" ], AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
+			}
 			
 			iCategoryWriter.ApplicationID = iApplicationID;
 			iCategoryWriter.Category_Name = strCategory_Name;
