@@ -71,7 +71,7 @@ namespace WelmeRel.IconLibrary.Service.json {
 		/// <param name="strCategory_name">The category name</param>
 		/// <param name="strCategory_description">The category description</param>
 		/// <returns>IconCategoryBag (serialization)</returns>
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public SerializationWrapper NewCategory( int appId, string strCategory_name, string strCategory_description ) {
 			return Facade.NewCategory( appId, strCategory_name, strCategory_description );
 		}// NewCategory
@@ -82,7 +82,7 @@ namespace WelmeRel.IconLibrary.Service.json {
 		/// </summary>
 		/// <param name="appId">The application ID</param>
 		/// <param name="iIconID">The icon ID</param>
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public SerializationWrapper RemoveIcon( int appId, int iIconID ) {
 			return Facade.RemoveIcon( appId, iIconID );
 		}// RemoveIcon
@@ -93,7 +93,7 @@ namespace WelmeRel.IconLibrary.Service.json {
 		/// </summary>
 		/// <param name="appId">The application ID</param>
 		/// <param name="strIconGUID">The icon guid</param>
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public SerializationWrapper RemoveIconByGUID( int appId, string strIconGUID ) {
 			return Facade.RemoveIconByGUID( appId, strIconGUID );
 		}// RemoveIconByGUID
@@ -105,7 +105,7 @@ namespace WelmeRel.IconLibrary.Service.json {
 		/// <param name="appId">The application ID</param>
 		/// <param name="iCategoryID">The category ID</param>
 		/// <returns>Always True</returns>
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public SerializationWrapper RemoveIconFilesFromCategoryByID( int appId, int iCategoryID ) {
 			return Facade.RemoveIconFilesFromCategoryByID( appId, iCategoryID );
 		}// RemoveIconFilesFromCategoryByID
@@ -115,7 +115,7 @@ namespace WelmeRel.IconLibrary.Service.json {
 		/// </summary>
 		/// <param name="appId">The application ID</param>
 		/// <param name="iCategoryID">The category ID</param>			
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public SerializationWrapper RemoveCategoryByID( int appId, int iCategoryID ) {
 			return Facade.RemoveCategoryByID( appId, iCategoryID );
 		}// RemoveCategoryByID
@@ -129,7 +129,7 @@ namespace WelmeRel.IconLibrary.Service.json {
 		/// <param name="strCategory_name">The category name</param>
 		/// <param name="strCategory_description">The category description</param>
 		/// <returns>IconCategoryBag (serialization)</returns>
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public SerializationWrapper SaveCategory( int appId, int iCategoryID, string strCategory_name, string strCategory_description ) {
 			return Facade.SaveCategory( appId, iCategoryID, strCategory_name, strCategory_description);
 		}// SaveCategory
@@ -144,7 +144,7 @@ namespace WelmeRel.IconLibrary.Service.json {
 		/// <param name="iIcon_offset_y">The icon offset y</param>
 		/// <param name="bRotatable">Is the icon rotatable</param>
 		/// <returns>IconBag (serialization)</returns>
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public SerializationWrapper SaveIcon( int appId, int iIconID, int iIcon_offset_x, int iIcon_offset_y, bool bRotatable ) {
 			return Facade.SaveIcon( appId, iIconID, iIcon_offset_x, iIcon_offset_y, bRotatable );
 		}// SaveIcon
@@ -158,7 +158,7 @@ namespace WelmeRel.IconLibrary.Service.json {
 		/// <param name="iIcon_offset_x">The icon offset x</param>
 		/// <param name="iIcon_offset_y">The icon offset y</param>
 		/// <param name="bRotatable">Is the icon rotatable</param>
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public SerializationWrapper SaveIconByGUID( int appId, string strIconGUID, int iIcon_offset_x, int iIcon_offset_y, bool bRotatable ) {
 			return Facade.SaveIconByGUID( appId, strIconGUID, iIcon_offset_x, iIcon_offset_y, bRotatable );
 		}// SaveIconByGUID
@@ -171,7 +171,7 @@ namespace WelmeRel.IconLibrary.Service.json {
 		/// <param name="iIconID">The ID of the icon to move</param>
 		/// <param name="iCategoryID">The ID of the category where icon will be moved</param>
 		/// <returns>IconBag (serialization)</returns>
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public SerializationWrapper MoveIcon(int appId, int iIconID, int iCategoryID) {
 			return Facade.MoveIcon( appId, iIconID, iCategoryID );
 		}// MoveIcon
