@@ -70,6 +70,8 @@ namespace WelmeRel.Megastek
 
                 // TryParse leaves speed and course at 0 when the field is empty or not numeric.
                 double.TryParse(sen.GetField(posIndex + 7), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out speed);
+                // RMC speed is in knots; convert to km/h.
+                speed = speed * 1.852;
 
                 double.TryParse(sen.GetField(posIndex + 8), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out course);
 

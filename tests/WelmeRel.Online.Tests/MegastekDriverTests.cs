@@ -30,6 +30,10 @@ namespace WelmeRel.Online.Tests
 				client.GetStream().Write(arrData, 0, arrData.Length);
 				string strPoint = Group2Devices.WaitForPosition(59.4718, 18.0530);
 				Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "SOS"));
+				// The RMC speed, 20.0 knots, is stored as 10.3 m/s.
+				string[] arrKey = strPoint.Split(':');
+				Assert.Equal(10.3, Convert.ToDouble(Group2Devices.Scalar("SELECT ROUND(ground_speed, 1) FROM track_data_v6 WHERE track_info_id = ? AND sequence_num = ?",
+					int.Parse(arrKey[0]), int.Parse(arrKey[1])), CultureInfo.InvariantCulture));
 			}
 			// The next report as a datagram to the Megastek UDP listener, which finds the device's connection by the imei.
 			using (UdpClient client = new UdpClient())
