@@ -163,7 +163,7 @@ namespace WelmeRel.Jalneria
 							&& int.TryParse(strFuel.Substring(0, 2), NumberStyles.HexNumber, NumberFormatInfo.InvariantInfo, out iFuel)
 							&& int.TryParse(strFuel.Substring(2, 2), NumberStyles.HexNumber, NumberFormatInfo.InvariantInfo, out iFuelFraction))
 						{
-							if (double.TryParse(String.Concat(iFuel, ".", iFuelFraction), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out dTemp))
+							if (double.TryParse(String.Concat(iFuel, ".", iFuelFraction.ToString("D2", NumberFormatInfo.InvariantInfo)), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out dTemp))
 								AddStatus("FuelPercentage", dTemp);
 						}
 					}
