@@ -144,7 +144,7 @@ namespace WelmeRel.Jalneria
 			// discarded rather than partly overwritten.
 			if (arrData != null && m_cirBuf.UsedLength + arrData.Length > m_cirBuf.Length)
 			{
-				m_cirBuf.Reset();
+				Reset();
 			}
 			return arrData != null ? m_cirBuf.Write(arrData) : 0;
 		}
