@@ -248,7 +248,7 @@ namespace WelmeRel.Jalneria.JalneriaFirmwareUpdate
                         {
                             //Command 6 OTA data checksum
                             /////////////////////////////////
-                            data = OTADataChecksum(1, 87786);
+                            data = OTADataChecksum(0, fileData.Length);
                             SendToDevice(data, "tcp", true);
                             UpdateProgress(7, 10, "Obtaining OTA Data Checksum...", "FC2_response");
                         }
@@ -499,7 +499,7 @@ namespace WelmeRel.Jalneria.JalneriaFirmwareUpdate
                 string str_data = "," + DeviceImei + ",FC1,";
                 // The added 6 accounts for the 4-byte offset and 2-byte length fields in front of
                 // the binary data.
-                string str_header = "@@P" + (str_data.Length + 6 + iDataLength).ToString() + str_data;
+                string str_header = "@@P" + (str_data.Length + 6 + iDataLength + 5).ToString() + str_data;
 
                 byte[] data1 = new byte[str_header.Length + iDataLength + 6 + 1];
 
