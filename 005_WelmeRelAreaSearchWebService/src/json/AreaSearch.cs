@@ -29,14 +29,14 @@ namespace WelmeRel.AreaSearch.Web.Service.json
         }
 
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public int StartSearch(int appId, AreaSearchQuery query)
         {
             return AreaSearchFacade.StartSearch(appId, query);
         }
 
         /// <summary>
-        /// Marked idempotent although each call of StartSearch inserts a new query, so repeated
+        /// StartSearch is not marked idempotent: each call inserts a new query, so repeated
         /// calls are not free of side effects.
         /// </summary>
         [JsonRpcMethod(Idempotent = true)]
@@ -50,7 +50,7 @@ namespace WelmeRel.AreaSearch.Web.Service.json
         {
             return AreaSearchFacade.PollSearchResults(appId, iQueryId, iLatestResultId);
         }
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void CancelSearches(int appId)
         {
             AreaSearchFacade.CancelSearches(appId);

@@ -47,10 +47,10 @@ namespace WelmeRel.Terminal.Service.Profiler.json
         }
         
         /// <summary>
-        /// Marked idempotent even though it resets data; calling it twice leaves the data just as
+        /// Not marked idempotent, since it resets data; calling it twice leaves the data just as
         /// empty as calling it once.
         /// </summary>
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void ResetData(Int32 appId)
         {
             TerminalProfilerFacade.ResetData(appId);

@@ -20,10 +20,10 @@ using Privitix.Json.Rpc;
         private JsonNetFacade m_NetFacade = null;
 
         /// <summary>
-        /// Every method is marked Idempotent, so Jayrock also accepts these calls over HTTP GET,
-        /// including the ones that change state.
+        /// Read-only methods are marked Idempotent, so Jayrock also accepts those calls over HTTP GET;
+        /// the ones that change state are not marked.
         /// </summary>
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void AssignDeviceToNewDeviceUserInApplication(int appId, int iTargetApplicationId, int iDeviceDefinitionId, int iFailedLoginID, string strUsername, string strName)
         {
             // Each RPC method passes its arguments unchanged to the facade; checks and errors come
@@ -31,7 +31,7 @@ using Privitix.Json.Rpc;
             this.NetFacade.AssignDeviceToNewDeviceUserInApplication(appId, iTargetApplicationId, iDeviceDefinitionId, iFailedLoginID, strUsername, strName);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public SerializationWrapper ControlFirewallPort(int appId, int iPort, string strProtocolType, string strProtocolAction)
         {
             return this.NetFacade.ControlFirewallPort(appId, iPort, strProtocolType, strProtocolAction);
@@ -73,13 +73,13 @@ using Privitix.Json.Rpc;
             return this.NetFacade.ProtocolAllowedOnPort(appId, iPort, strProtocolType);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void StartListener(int appId, NmeaListenerView listener)
         {
             this.NetFacade.StartListener(appId, listener);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void StopListener(int appId, NmeaListenerView listener)
         {
             this.NetFacade.StopListener(appId, listener);
@@ -97,13 +97,13 @@ using Privitix.Json.Rpc;
             return this.NetFacade.TestPort(appId, iPort, arrTests, strServiceUrl);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void UpdateConnectionTest(int appId, NmeaListenerView listener)
         {
             this.NetFacade.UpdateConnectionTest(appId, listener);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void UpdateListener(int appId, NmeaListenerView listener)
         {
             this.NetFacade.UpdateListener(appId, listener);

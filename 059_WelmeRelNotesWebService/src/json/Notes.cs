@@ -44,49 +44,49 @@ namespace WelmeRel.Notes.Web.Service.json
 			}
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void CreateNote(int appId, Note note)
 		{
 			Facade.CreateNote(appId, note);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void AddNoteText(int appId, NoteText text)
 		{
 			Facade.AddNoteText(appId, text);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void MarkAsRead(int appId, NoteUser user)
 		{
 			Facade.MarkAsRead(appId, user);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void ArchiveNote(int appId, NoteUser user, bool bArchive)
 		{
 			Facade.ArchiveNote(appId, user, bArchive);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void DeleteNote(int appId, int iNoteID)
 		{
 			Facade.DeleteNote(appId, iNoteID);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void ModifyNoteRecipients(int appId, int iNoteID, NoteUser[] lstNoteUsers)
 		{
 			Facade.ModifyNoteRecipients(appId, iNoteID, lstNoteUsers);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void ModifyNoteCategories(int appId, int iNoteID, NoteCategory[] lstNoteCategogies)
 		{
 			Facade.ModifyNoteCategories(appId, iNoteID, lstNoteCategogies);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void PinNote(int appId, NoteUser noteUser, bool bPin)
 		{
 			Facade.PinNote(appId, noteUser, bPin);
@@ -152,13 +152,13 @@ namespace WelmeRel.Notes.Web.Service.json
 			return new SerializationWrapper(Facade.GetNoteCategories(appId), "categories");
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void CreateEditNoteCategory(int appId, NoteCategory noteCategory)
 		{
 			Facade.CreateEditNoteCategory(appId, noteCategory);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void DeleteNoteCategory(int appId, NoteCategory noteCategory)
 		{
 			Facade.DeleteNoteCategory(appId, noteCategory);

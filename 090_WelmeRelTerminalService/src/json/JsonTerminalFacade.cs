@@ -53,13 +53,13 @@ namespace WelmeRel.Terminal.Service.json
             return TerminalFacade.GetMessageList(appId, lngID, strType, dtLastUpdate);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public string SendMessage(int appId, long lngID, string strType, string strTransport, string strData)
         {
             return TerminalFacade.SendMessage(appId, lngID, strType, strTransport, strData);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public string DisconnectTerminalSession(int appId, long lngID)
         {
             return TerminalFacade.DisconnectTerminalSession(appId, lngID);

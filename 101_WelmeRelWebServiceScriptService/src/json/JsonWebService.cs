@@ -79,7 +79,7 @@ namespace WelmeRel.WebServiceScript.Service.json
         /// </summary>
         /// <param name="appId">The application id</param>
         /// <param name="iServiceScriptID">The service script id</param>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void DeleteServiceScript(int appId, int iServiceScriptID)
         {
             Facade.DeleteServiceScript(appId, iServiceScriptID);
@@ -92,7 +92,7 @@ namespace WelmeRel.WebServiceScript.Service.json
         /// </summary>
         /// <param name="appId">The application id</param>
         /// <param name="bag">The service script data</param>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SaveServiceScript(int appId, WebServiceScriptFacade.WebServiceScriptSaveBag bag)
         {
             Facade.SaveServiceScript(appId, bag);

@@ -30,10 +30,10 @@ namespace WelmeRel.Deploy.Web.Service.json {
     public class Deploy : JsonServiceBase {
         #region SOAP equivalent functions
         /// <summary>
-        /// Marked Idempotent, which lets Jayrock accept the call over HTTP GET as well as POST,
-        /// even though this method downloads and unpacks a package.
+        /// Not marked Idempotent, so Jayrock accepts the call over HTTP POST only, since this
+        /// method downloads and unpacks a package.
         /// </summary>
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void DownloadUnzipDeployPackage(int appId, string strRepositoryUrl, JsonObject joRepositoryDeployPackageBag, bool bBackupDeployPackage) { 
             DeployFacade.DownloadUnzipDeployPackage(appId, strRepositoryUrl, joRepositoryDeployPackageBag, bBackupDeployPackage);
         }
@@ -42,12 +42,12 @@ namespace WelmeRel.Deploy.Web.Service.json {
         /// Same as the download above, but goes through the facade's upgrade path; the arguments
         /// are passed through unchanged.
         /// </summary>
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void DownloadUnzipDeployPackageForUpgrade(int appId, string strRepositoryUrl, JsonObject joRepositoryDeployPackageBag, bool bBackupDeployPackage) { 
             DeployFacade.DownloadUnzipDeployPackageForUpgrade(appId, strRepositoryUrl, joRepositoryDeployPackageBag, bBackupDeployPackage);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public bool ScanDeployPackagesSetDefaultRepositoryUrl(int appId) { 
             return DeployFacade.ScanDeployPackagesSetDefaultRepositoryUrl(appId);
         }
@@ -72,7 +72,7 @@ namespace WelmeRel.Deploy.Web.Service.json {
             return DeployFacade.GetRegisteredDeployPackage(appId, iDeployPackageID, bIncludeDeploySteps);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void ScanScriptPlugins(int appId) { 
             DeployFacade.ScanScriptPlugins(appId);
         }
@@ -86,17 +86,17 @@ namespace WelmeRel.Deploy.Web.Service.json {
         /// The facade receives both appId and the package ID as given; any check on the package ID
         /// is left to the facade.
         /// </summary>
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void InstallDeployPackage(int appId, int iDeployPackageID) { 
             DeployFacade.InstallDeployPackage(appId, iDeployPackageID);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void UpgradeDeployPackage(int appId, int iDeployPackageID) { 
             DeployFacade.UpgradeDeployPackage(appId, iDeployPackageID);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void UninstallDeployPackage(int appId, int iDeployPackageID) { 
             DeployFacade.UninstallDeployPackage(appId, iDeployPackageID);
         }
@@ -147,12 +147,12 @@ namespace WelmeRel.Deploy.Web.Service.json {
             return DeployFacade.GetDeployRepositoryUrls(appId);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void SaveDeployRepositoryUrl(int appId, string strRepositoryUrl) {
             DeployFacade.SaveDeployRepositoryUrl(appId, strRepositoryUrl);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void DeleteDeployRepositoryUrl(int appId, string strRepositoryUrl) {
             DeployFacade.DeleteDeployRepositoryUrl(appId, strRepositoryUrl);
         }

@@ -96,7 +96,7 @@ namespace Privitix.Localization.Service.json
             return this.LocalizationFacade.GetUserMeasurementTable(appId);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetUserMeasurementTable(Int32 appId, String strMeasurementName)
         {
             this.LocalizationFacade.SetUserMeasurementTable(appId, strMeasurementName, ServerConfiguration.LanguagesAbsolutePath);
@@ -108,7 +108,7 @@ namespace Privitix.Localization.Service.json
             return this.LocalizationFacade.GetSiteMeasurementTable(ServerConfiguration.LanguagesAbsolutePath);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetSiteMeasurementTable(Int32 appId, String strMeasurementName)
         {
             string strPath = ServerConfiguration.LanguagesAbsolutePath;
@@ -145,7 +145,7 @@ namespace Privitix.Localization.Service.json
             return this.LocalizationFacade.GetSiteTimeZone();
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetApplicationTimeZone(Int32 appId, String strFullName)
         {
             this.LocalizationFacade.SetApplicationTimeZone(appId, strFullName);
@@ -155,7 +155,7 @@ namespace Privitix.Localization.Service.json
         /// The three setters run in order with no rollback. If a later step fails, for example on
         /// an unknown time zone, the earlier settings stay changed.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetSiteLocalizationSettings(Int32 appId, String strLangName, String strMeasurementName, String strTimeZone)
         {
             string strLangPath = ServerConfiguration.LanguagesAbsolutePath;
@@ -167,7 +167,7 @@ namespace Privitix.Localization.Service.json
 
         // Added methods for setting localization variables to the user
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetUserLocalizationSettings(Int32 appId, String strLangName, String strMeasurementName, String strTimeZone)
         {
             string strLangPath = ServerConfiguration.LanguagesAbsolutePath;
@@ -177,7 +177,7 @@ namespace Privitix.Localization.Service.json
             this.LocalizationFacade.SetApplicationTimeZone(appId, strTimeZone);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetApplicationGeocoderLanguageKey(Int32 appId, String strGeocodingLanguageKey)
         {
             this.LocalizationFacade.SetApplicationGeocoderLanguageKey(appId, strGeocodingLanguageKey);
@@ -192,7 +192,7 @@ namespace Privitix.Localization.Service.json
         /// <summary>
         /// The parameter carries the address format template despite its name.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetApplicationGeocoderAddressFormatTemplate(Int32 appId, String strGeocodingLanguageKey)
         {
             this.LocalizationFacade.SetApplicationGeocoderAddressFormatTemplate(appId, strGeocodingLanguageKey);
@@ -204,7 +204,7 @@ namespace Privitix.Localization.Service.json
             return this.LocalizationFacade.GetApplicationGeocoderAddressFormatTemplate(appId);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetSiteGeocoderLanguageKey(Int32 appId, String strGeocodingLanguageKey)
         {
             this.LocalizationFacade.SetSiteGeocoderLanguageKey(appId, strGeocodingLanguageKey);
@@ -219,7 +219,7 @@ namespace Privitix.Localization.Service.json
         /// <summary>
         /// The parameter carries the address format template despite its name.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetSiteGeocoderAddressFormatTemplate(Int32 appId, String strGeocodingLanguageKey)
         {
             this.LocalizationFacade.SetSiteGeocoderAddressFormatTemplate(appId, strGeocodingLanguageKey);
@@ -231,7 +231,7 @@ namespace Privitix.Localization.Service.json
             return this.LocalizationFacade.GetSiteGeocoderAddressFormatTemplate(appId);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void ResetResourceCache(Int32 appId)
         {
             this.LocalizationFacade.ResetResourceCahche(appId,ServerConfiguration.LanguagesAbsolutePath);

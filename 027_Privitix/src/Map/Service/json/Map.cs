@@ -26,13 +26,13 @@ namespace Privitix.Map.Service.json
 			return GetFacade().GetAllMaps(appId);
 		}
 
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public ImportMapDataResult RefreshMaps(int appId)
 		{
             // Both filesystem methods work on the application's Maps folder. The virtual paths
             // built in RefreshMapData assume this same root, so they begin with "Maps/".
             string strPath = Server.MapPath("~/Maps");
-			// Writes to the database when new maps are found, although it is marked Idempotent;
+			// Writes to the database when new maps are found, so it is not marked Idempotent;
 			// calling it again imports nothing further.
 			return GetFacade().RefreshMapData(appId, strPath, System.Web.HttpContext.Current);
 		}
@@ -62,48 +62,48 @@ namespace Privitix.Map.Service.json
 			return GetFacade().GetAllMapData(appId);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void ResolveMissingZoomLevels(int appId, int[] arrMapLibId)
 		{
 			GetFacade().ResolveMissingZoomLevels(appId, arrMapLibId);
 		}
 
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public void DeleteMapData(int appId, int mapDataId)
 		{
 			// The single-id form wraps the id in a one-element array and reuses the array path.
 			GetFacade().DeleteMapData(appId, new int[] { mapDataId });
 		}
 
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public void DeleteMapDataArr(int appId, int[] arrMapDataId)
 		{
 			GetFacade().DeleteMapData(appId, arrMapDataId);
 		}
 
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public void DeleteMapLib(int appId, int mapLibId)
 		{
 			GetFacade().DeleteMapLib(appId, mapLibId);
 		}
 
 		/// <summary>
-		/// Each call creates another library, so repeating the same call produces duplicates even
-		/// though the method is marked Idempotent.
+		/// Each call creates another library, so repeating the same call produces duplicates;
+		/// the method is not marked Idempotent.
 		/// </summary>
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public int CreateMapLib(int appId, string strMapLibName)
 		{
 			return GetFacade().CreateMapLib(appId, strMapLibName);
 		}
 
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public void SetMapLibName(int appId, int mapLibId, string mapLibName)
 		{
 			GetFacade().SetMapLibName(appId, mapLibId, mapLibName);
 		}
 
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public void SetMapDataName(int appId, int mapDataId, string mapDataName)
 		{
 			GetFacade().SetMapDataName(appId, mapDataId, mapDataName);
@@ -121,7 +121,7 @@ namespace Privitix.Map.Service.json
 			return GetFacade().GetMapsByMapDataArr(appId, mapDataId);
 		}
 
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public void AddMapData(int appId, int mapLibId, int mapDataId, int zoomLevel)
 		{
 			GetFacade().AddMapData(appId, mapLibId, mapDataId, zoomLevel);
@@ -130,19 +130,19 @@ namespace Privitix.Map.Service.json
 		/// <summary>
 		/// Zoom levels are set by the order of mapDataIds, starting at 1.
 		/// </summary>
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public void AddMapDataArr(int appId, int mapLibId, int[] mapDataIds)
 		{
 			GetFacade().AddMapDataArr(appId, mapLibId, mapDataIds);
 		}
 
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public void RemoveMapData(int appId, int mapLibId, int mapDataId)
 		{
 			GetFacade().RemoveMapData(appId, mapLibId, mapDataId);
 		}
 
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public void ClearMapLib(int appId, int mapLibId)
 		{
 			GetFacade().ClearMapLib(appId, mapLibId);

@@ -34,13 +34,13 @@ namespace WelmeRel.Admin.Service.json
             return Facade.GetAccumulatorTypesForUsersInApp(appId);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public int AddOrModifyAccumulatorType(int appId, AccumulatorTypeBag accType)
         {
             return Facade.AddOrModifyAccumulatorType(appId, accType);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void DeleteAccumulatorType(int appId, int iAccumulatorTypeID)
         {
             Facade.DeleteAccumulatorType(appId, iAccumulatorTypeID);

@@ -79,14 +79,14 @@ namespace WelmeRel.Admin.Service.json
         #endregion
 
         #region Set-Functions
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetUserLanguage(int appId, string langKey)
         {
             string strFilePath = ServerConfiguration.LanguagesAbsolutePath;
             LocalizationFacade.SetUserLanguage(appId, langKey, strFilePath);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetSiteLanguage(int appId, string langKey)
         {
             string strFilePath = ServerConfiguration.LanguagesAbsolutePath;
@@ -127,13 +127,13 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// Returns the GUID of the new language, which the GUID-taking methods expect as a string.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public Guid CreateNewLanguage(int appId, LanguageEntry entry)
         {
             return LocalizationFacade.CreateNewLanguage(appId, entry);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void ModifyLanguage(int appId, LanguageEntry entry)
         {
             LocalizationFacade.ModifyLanguage(appId, entry);
@@ -142,20 +142,20 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// bClient and bServer are passed through unchanged to mark where the translation applies.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void UpdateKeyTranslationPair(int appId, string strGuid, string strKey, string strTranslation, string strModule, bool bClient, bool bServer)
         {
             LocalizationFacade.UpdateKeyTranslationPair(appId, new Guid(strGuid), strKey, strTranslation, strModule, bClient, bServer);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void DeleteLanguage(int appId, string strGuid)
         {
             // Same GUID parsing rule as above: invalid text throws a FormatException.
             LocalizationFacade.DeleteLanguage(appId, new Guid(strGuid));
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void UpdateLocalization(int appId)
         {
             LocalizationFacade.UpdateLocalization(appId);
@@ -165,7 +165,7 @@ namespace WelmeRel.Admin.Service.json
         /// Unlike the other GUID methods, this one passes the language GUID through as a string
         /// without parsing it here.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void CreateNewKey(int appId, string strLangGuid, string strKeyPhrase, string strTranslation, string strModule, bool bClient, bool bServer)
         {
             LocalizationFacade.CreateNewKey(appId, strLangGuid, strKeyPhrase, strTranslation, strModule, bClient, bServer);
@@ -196,7 +196,7 @@ namespace WelmeRel.Admin.Service.json
             return LocalizationFacade.GetUserMeasurementTable(appId);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetUserMeasurementTable(int appId, string strMeasurementName)
         {
             LocalizationFacade.SetUserMeasurementTable(appId, strMeasurementName, ServerConfiguration.LanguagesAbsolutePath);
@@ -208,7 +208,7 @@ namespace WelmeRel.Admin.Service.json
             return LocalizationFacade.GetSiteMeasurementTable(ServerConfiguration.LanguagesAbsolutePath);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetSiteMeasurementTable(int appId, string strMeasurementName)
         {
             string strLocalizationPath = ServerConfiguration.LanguagesAbsolutePath;
@@ -258,7 +258,7 @@ namespace WelmeRel.Admin.Service.json
             return LocalizationFacade.GetSiteTimeZone();
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetApplicationTimeZone(int appId, string strFullName)
         {
             LocalizationFacade.SetApplicationTimeZone(appId, strFullName);
@@ -268,7 +268,7 @@ namespace WelmeRel.Admin.Service.json
         /// Applies language, units and time zone in sequence, then UpdateLocalization; the steps
         /// are separate calls, so an exception part-way leaves the earlier settings applied.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetSiteLocalizationSettings(int appId, string strLangName, string strMeasurementName, string strTimeZone)
         {
             string strLocalizationPath = ServerConfiguration.LanguagesAbsolutePath;
@@ -282,7 +282,7 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// Same sequence at application level; the time zone goes through SetApplicationTimeZone.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetUserLocalizationSettings(int appId, string strLangGUID, string strMeasurementName, string strTimeZone)
         {
             string strLocalizationPath = ServerConfiguration.LanguagesAbsolutePath;
@@ -292,7 +292,7 @@ namespace WelmeRel.Admin.Service.json
             LocalizationFacade.UpdateLocalization(appId);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetApplicationGeocoderLanguageKey(int appId, string strGeocodingLanguageKey)
         {
             LocalizationFacade.SetApplicationGeocoderLanguageKey(appId, strGeocodingLanguageKey);
@@ -308,7 +308,7 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// The parameter is passed through to the facade as the address format template.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetApplicationGeocoderAddressFormatTemplate(int appId, string strGeocodingLanguageKey)
         {
             LocalizationFacade.SetApplicationGeocoderAddressFormatTemplate(appId, strGeocodingLanguageKey);
@@ -321,7 +321,7 @@ namespace WelmeRel.Admin.Service.json
         }
 
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetSiteGeocoderLanguageKey(int appId, string strGeocodingLanguageKey)
         {
             LocalizationFacade.SetSiteGeocoderLanguageKey(appId, strGeocodingLanguageKey);
@@ -336,7 +336,7 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// As above, the argument is passed through as the site address format template.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetSiteGeocoderAddressFormatTemplate(int appId, string strGeocodingLanguageKey)
         {
             LocalizationFacade.SetSiteGeocoderAddressFormatTemplate(appId, strGeocodingLanguageKey);
@@ -367,7 +367,7 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// Asks the facade to reset the resource cache for the configured languages path.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void ResetResourceCache(int appId)
         {
             LocalizationFacade.ResetResourceCahche(appId, ServerConfiguration.LanguagesAbsolutePath);

@@ -20,7 +20,7 @@ namespace WelmeRel.Admin.Service.json
             return Facade.GetRoles(appId);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void DeleteRole(int appId, int iRoleID)
         {
             Facade.DeleteRole(appId,iRoleID);
@@ -29,7 +29,7 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// Validate checks the bag before SaveRole runs.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         [Validate]  
         public void SaveRole(int appId, RoleSaveBag rsBag)
         {
@@ -61,7 +61,7 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// Sets role states for one privilege across several roles in one call.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void UpdateRoles(int appId, PrivilegeInfoBag privilegeInfoBag, RoleStateBag[] arrRolesState)
         {
             Facade.UpdateRoles(appId, privilegeInfoBag, arrRolesState);

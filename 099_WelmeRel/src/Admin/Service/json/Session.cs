@@ -21,7 +21,7 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// Closes every listed session ID; the facade decides which of them the caller may close.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void CloseSessions(int appId, int[] IDsToClose)
         {
             Facade.CloseSessions(appId, IDsToClose);

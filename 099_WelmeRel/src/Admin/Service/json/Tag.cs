@@ -29,7 +29,7 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// Validate rejects an invalid TagBag before the facade saves it.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         [Validate]
         public void SaveTag(int appId, TagBag tagBag)
         {
@@ -39,7 +39,7 @@ namespace WelmeRel.Admin.Service.json
         /// <summary>
         /// Removes a tag by ID; existence and rights checks are left to the facade.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void RemoveTag(int appId, int iTagID)
         {
             Facade.RemoveTag(appId, iTagID);

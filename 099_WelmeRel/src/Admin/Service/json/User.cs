@@ -33,7 +33,7 @@ namespace WelmeRel.Admin.Service.json
 			return Facade.QueryUsers( appId, query );
 		}
 
-		[JsonRpcMethod(Idempotent=true)]
+		[JsonRpcMethod]
 		public SerializationWrapper BatchEditUsers(int appId, int[] arrUserTypesID, WelmeRel.Online.Command.BatchCommandBag[] arrBatchCommandBag )
 		{
 			return Facade.BatchEditUsers( appId, arrUserTypesID, arrBatchCommandBag );
@@ -49,14 +49,14 @@ namespace WelmeRel.Admin.Service.json
 		/// ValidateAttribute marks the bag argument for validation by the JSON-RPC pipeline before
 		/// the facade receives it.
 		/// </summary>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		[ValidateAttribute]
 		public SerializationWrapper SaveUser( int appId, ViewBags.UserBag user)
 		{
 			return Facade.SaveUser( appId, user );
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public SerializationWrapper SendConfigurationRequests(int appId, int deviceId)
 		{
 			// The facade's result is wrapped under the key "result" so the client reads it from a
@@ -67,7 +67,7 @@ namespace WelmeRel.Admin.Service.json
 		/// <summary>
 		/// Returns the facade's boolean unchanged rather than a SerializationWrapper.
 		/// </summary>
-		[JsonRpcMethod( Idempotent = true )]
+		[JsonRpcMethod]
 		public bool RemoveUser( int appId, int id )
 		{
 			return Facade.RemoveUser( appId, id );
@@ -97,7 +97,7 @@ namespace WelmeRel.Admin.Service.json
 			return Facade.GetImportUserTemplates( appId );
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		[ValidateAttribute]
 		public bool SaveEditUserAccessMask( int appId, UserTemplateAccessMaskBag accessMask )
 		{
@@ -105,13 +105,13 @@ namespace WelmeRel.Admin.Service.json
 		}
 
 		[ValidateAttribute]
-		[JsonRpcMethod( Idempotent = true )]
+		[JsonRpcMethod]
 		public bool SaveUserTemplate( int appId, UserTemplateBag userTemplate )
 		{
 			return Facade.SaveUserTemplate( appId, userTemplate );
 		}
 
-		[JsonRpcMethod( Idempotent = true )]
+		[JsonRpcMethod]
 		public bool RemoveUserTemplate( int appId, int id )
 		{
 			return Facade.RemoveUserTemplate( appId, id );
@@ -147,7 +147,7 @@ namespace WelmeRel.Admin.Service.json
 			return Facade.GetMobileNetworks( appId, country );
 		}
 
-		[JsonRpcMethod( Idempotent = true )]
+		[JsonRpcMethod]
 		public void SendStart( int appId, int userId, int[] deviceIds )
 		{
 			Facade.SendStart( appId, userId, deviceIds );

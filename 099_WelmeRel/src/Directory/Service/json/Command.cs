@@ -37,7 +37,7 @@ namespace WelmeRel.Directory.Service.json
         /// Unlike Send, returns the facade's result object wrapped under "result" instead of a
         /// plain string.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public SerializationWrapper SendAndReturn(int appId, int deviceId, string command)
         {
             return new SerializationWrapper(CommandFacade.Send(appId, deviceId, command), "result");
@@ -47,13 +47,13 @@ namespace WelmeRel.Directory.Service.json
         /// Returns the facade's string result directly with no wrapper, so clients read it as a
         /// bare JSON string.
         /// </summary>
-        [JsonRpcMethod (Idempotent=true)]
+        [JsonRpcMethod]
         public string Send(int appId, int deviceId, string command)
         {
             return CommandFacade.ExecuteOutgoingCommand(appId, deviceId, command);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public string SendWithArgs(int appId, int deviceId, string strCmd)
         {
             return CommandFacade.ExecuteOutgoingCommandWithArgs(appId, deviceId, strCmd);
@@ -100,7 +100,7 @@ namespace WelmeRel.Directory.Service.json
             return new SerializationWrapper(CommandFacade.GetDeviceCommandStatusClient(appId, deviceId, isOutgoing), "cmdQueueStatus");
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void ResetCommandQueue(int appId, int deviceId, Boolean isOutgoing)
         {
             CommandFacade.ResetCommandQueue(appId, deviceId, isOutgoing);
@@ -109,13 +109,13 @@ namespace WelmeRel.Directory.Service.json
         /// <summary>
         /// Same as ResetCommandQueue, but also passes a queue name to the facade.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void ResetCommandQueueEx(int appId, int deviceId, Boolean isOutgoing, string queueName)
         {
             CommandFacade.ResetCommandQueueEx(appId, deviceId, isOutgoing, queueName);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void AbortCommand(int appId, int deviceId, int queueId)
         {
             CommandFacade.AbortCommand(appId, deviceId, queueId);
@@ -146,13 +146,13 @@ namespace WelmeRel.Directory.Service.json
             return new SerializationWrapper(CommandFacade.GetCommandTags(appId), "result");
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SaveCommandTag(int appId, CommandTagBag commandBag)
         {
             CommandFacade.SaveCommandTag(appId, commandBag);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void RemoveCommandTag(int appId, int iCommandTagID)
         {
             CommandFacade.RemoveCommandTag(appId, iCommandTagID);

@@ -38,7 +38,7 @@ namespace WelmeRel.Directory.Service.json
             return DirectoryFacade.Login(appId, strUserName, strPassword, bStaySignedIn);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void Logout( int appId )
         {
             DirectoryFacade.Logout(appId);
@@ -126,7 +126,7 @@ namespace WelmeRel.Directory.Service.json
             }
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void SetPassword( int appId, string oldPassword, string password )
         {
             // Takes the old password as well, so the facade can check it before it accepts the new
@@ -208,24 +208,24 @@ namespace WelmeRel.Directory.Service.json
             return DirectoryFacade.CreateApplicationTag( appId, strApplicationTagName );
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public bool ModifyApplicationTag( int appId, int iApplicationTagID, string strApplicationTagName ) {
             return DirectoryFacade.ModifyApplicationTag(appId, iApplicationTagID, strApplicationTagName);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public bool RemoveApplicationTag( int appId, int iApplicationTagID )
         {
             return DirectoryFacade.RemoveApplicationTag( appId, iApplicationTagID );
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public bool AssignApplication( int appId, int iApplicationTagID, int iApplicationID )
         {
             return DirectoryFacade.AssignApplication( appId, iApplicationTagID, iApplicationID );
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public bool UnassignApplication( int appId, int iApplicationTagID, int iApplicationID )
         {
             return DirectoryFacade.UnassignApplication( appId, iApplicationTagID, iApplicationID );
@@ -235,7 +235,7 @@ namespace WelmeRel.Directory.Service.json
         /// bClean is passed straight through. Its effect on tags already assigned is decided by the
         /// facade.
         /// </summary>
-        [JsonRpcMethod( Idempotent = true )]
+        [JsonRpcMethod]
         public bool AssignApplications( int appId, int iApplicationTagID, int[] arrApplicationIDs, bool bClean )
         {
             return DirectoryFacade.AssignApplications( appId, iApplicationTagID, arrApplicationIDs, bClean );
@@ -287,7 +287,7 @@ namespace WelmeRel.Directory.Service.json
         /// The parallel arrays are passed on in the same order. Their lengths and pairing are
         /// checked, if at all, by the facade.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void EditMessageFieldDictionary(int appId, string groupName, int id, string name, string description, int[] arrInFieldIds, int[] arrOutFieldIds,
 			string[] arrMultiplicator, double[] arrConstant, bool[] arrSaveOnChange, int deviceDefinitionId, int[] arrScriptOutFieldIds, string[] arrScripts, 
             string[] arrEditorContexts, JsonObject jsonTripDefinition)
@@ -310,7 +310,7 @@ namespace WelmeRel.Directory.Service.json
                                                        jsonTripDefinition);
         }       
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void SetMessageFieldDictionary(int appId, string groupName, string name, string description, int[] arrInFieldIds, int[] arrOutFieldIds,
 			string[] arrMultiplicator, double[] arrConstant, bool[] arrSaveOnChange, int deviceDefinitionId, int[] arrScriptOutFieldIds, string[] arrScripts, 
              string[] arrEditorContexts, JsonObject jsonTripDefinition)
@@ -330,7 +330,7 @@ namespace WelmeRel.Directory.Service.json
                                                       jsonTripDefinition);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void RemoveMessageFieldDictionary( int appId, string groupName, int fieldDictionaryId )
         {
             DirectoryFacade.RemoveMessageFieldDictionary( appId, fieldDictionaryId );
@@ -355,7 +355,7 @@ namespace WelmeRel.Directory.Service.json
 
         #endregion
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void CloseFlagNotifier( int appId, string strOperation, int iUserID )
         {
             DirectoryFacade.CloseFlagNotifier( appId, strOperation, iUserID );
@@ -394,32 +394,32 @@ namespace WelmeRel.Directory.Service.json
             return new SerializationWrapper(CommandFacade.GetDeviceCommandStatus(appId, iDeviceID, bOutgoing), "cmdQueueStatus");
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void ResetCommandQueue(int appId, string groupName, int iDeviceID, bool bOutgoing)
         {
             CommandFacade.ResetCommandQueue(appId, iDeviceID, bOutgoing);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void ResetCommandQueueEx(int appId, string groupName, int iDeviceID, bool bOutgoing, string strQueue)
         {
             // Like ResetCommandQueue, but strQueue also names one queue to reset.
             CommandFacade.ResetCommandQueueEx(appId, iDeviceID, bOutgoing, strQueue);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void AbortCommand(int appId, int iDeviceID, int iQueueItemId)
         {
             CommandFacade.AbortCommand(appId, iDeviceID, iQueueItemId);
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public void ClearResourceCache( int appId )
         {
             DirectoryFacade.ClearResourceCache( appId );
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void ClearIISResourceCache(int appId)
         {
             DirectoryFacade.ClearIISResourceCache(appId);
@@ -431,7 +431,7 @@ namespace WelmeRel.Directory.Service.json
             return CommandFacade.GetTransportsByProtocol(appId, strProtocolID);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public string SendDisconnectDeviceCommand(int appId, int iDeviceId)
         {
             return DirectoryFacade.SendDisconnectDeviceCommand( appId, iDeviceId );
@@ -528,7 +528,7 @@ namespace WelmeRel.Directory.Service.json
             return new SerializationWrapper( DirectoryFacade.GetGenericLinkItems( appId ), "data" );
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public SerializationWrapper SaveGenericLinkItems( int appId, string groupName, int[] arrIDs, string[] arrStringIDs, string[] arrNames, int[] arrDeletedIDs )
         {
             return new SerializationWrapper( DirectoryFacade.SaveGenericLinkItems( appId, arrIDs, arrStringIDs, arrNames, arrDeletedIDs ), "data" );
@@ -554,13 +554,13 @@ namespace WelmeRel.Directory.Service.json
             return new SerializationWrapper( DirectoryFacade.GetLinkNamespaceByID(appId, nsId), "result" );
         }
 
-        [JsonRpcMethod( Idempotent = true )]
+        [JsonRpcMethod]
         public void SaveLinkNamespace( int appId, string groupName, int iNamespaceID, string strName, bool bAutoLogout )
         {
             DirectoryFacade.SaveLinkNamespace( appId, iNamespaceID, strName, bAutoLogout );
         }
 
-        [JsonRpcMethod( Idempotent = true )]
+        [JsonRpcMethod]
         public void RemoveLinkNamespace( int appId, string groupName, int iNamespaceID )
         {
             DirectoryFacade.RemoveLinkNamespace( appId, iNamespaceID );
@@ -578,7 +578,7 @@ namespace WelmeRel.Directory.Service.json
             return new SerializationWrapper( DirectoryFacade.GetLinkScriptByID( appId, scriptId ), "result" );
         }
 
-        [JsonRpcMethod( Idempotent = true )]
+        [JsonRpcMethod]
         public void SaveLinkScript( int appId, string groupName, int iScriptID, string strName, string strScript, string strEditorContext, bool bDisabled, int[] arrTagIDs )
         {
             // The one call both creates and updates a script. iScriptID tells the facade which to
@@ -586,7 +586,7 @@ namespace WelmeRel.Directory.Service.json
             DirectoryFacade.SaveLinkScript( appId, iScriptID, strName, strScript, strEditorContext, bDisabled, arrTagIDs );
         }
 
-        [JsonRpcMethod( Idempotent = true )]
+        [JsonRpcMethod]
         public void RemoveLinkScript( int appId, string groupName, int iSubId )
         {
             DirectoryFacade.RemoveLinkScript( appId, iSubId );

@@ -101,7 +101,7 @@ namespace WelmeRel.Directory.Service.json
             return this.Facade.GetNearbyDate(appId, date, users, rules, direction).ToString("o");
         }
 
-        [JsonRpcMethod(Idempotent=true)]
+        [JsonRpcMethod]
         public long CloseEvents(int appId, long[] arrEventIDs)
         {
             return this.Facade.CloseEvents(appId, arrEventIDs);           

@@ -34,7 +34,7 @@ namespace WelmeRel.Directory.Service.json
 		/// <param name="bUseInGeocoding">A value indicating whether the tag should be used in the geocoding</param>
 		/// <param name="strColor">The color of the tag</param>
 		/// <param name="arrGeofences">The geofences of the tag</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
         public SerializationWrapper AddTag(int appId, 
             string strName, string strDescription, bool bAlwaysVisible,
             bool bUseInGeocoding, string strColor, int[] arrGeofences)
@@ -58,7 +58,7 @@ namespace WelmeRel.Directory.Service.json
 		/// <param name="strColor">The color of the tag</param>
 		/// <param name="arrNewGeofences">The geofences of this tag</param>
 		/// <returns>The edited tag</returns>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public SerializationWrapper EditTag(int appId, int iTagID, string strNewName, string strNewDescription,
             bool bAlwaysVisible, bool bUseInGeocoding, string strColor, int[] arrNewGeofences)
 		{
@@ -83,7 +83,7 @@ namespace WelmeRel.Directory.Service.json
 		/// </summary>
 		/// <param name="appId">The application id</param>
 		/// <param name="iTagID">The tags id</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
         public void RemoveTag(int appId, int iTagID)
 		{
             this.GeofenceFacade.RemoveTag(appId, iTagID);
@@ -108,7 +108,7 @@ namespace WelmeRel.Directory.Service.json
 		/// </summary>
 		/// <param name="appId">The application id</param>
 		/// <param name="arrJoGeofence">The geofences to add</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
         public SerializationWrapper AddGeofences(int appId, 
             JsonObject[] arrJoGeofence)
 		{
@@ -122,7 +122,7 @@ namespace WelmeRel.Directory.Service.json
 		/// </summary>
 		/// <param name="appId">The applicaiton id</param>
 		/// <param name="arrJoGeofence">The geofences to edit</param>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public SerializationWrapper EditGeofences(int appId,
             JsonObject[] arrJoGeofence)
         {
@@ -136,7 +136,7 @@ namespace WelmeRel.Directory.Service.json
 		/// </summary>
 		/// <param name="appId">The application id</param>
 		/// <param name="arrGeofenceIDs">The id's of the geofences to remove</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void RemoveGeofences(int appId, int[] arrGeofenceIDs)
 		{
             this.GeofenceFacade.RemoveGeofences(appId, arrGeofenceIDs);

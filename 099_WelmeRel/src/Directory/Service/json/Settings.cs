@@ -49,7 +49,7 @@ namespace WelmeRel.Directory.Service.json
 		/// <param name="groupName">The groupname</param>
 		/// <param name="valueName">The value name</param>
 		/// <param name="value">The new value</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void SetApplicationSetting(int appId, string groupName, string valueName, object value)
 		{
             this.SettingsFacade.SetApplicationSetting(appId, valueName, value);
@@ -63,7 +63,7 @@ namespace WelmeRel.Directory.Service.json
 		/// <param name="groupName">The groupname</param>
 		/// <param name="valueName">The value name</param>
 		/// <param name="value">The new value</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void SetApplicationSettingInt(int appId, string groupName, string valueName, int value)
 		{
             this.SettingsFacade.SetApplicationSetting(appId, valueName, value);
@@ -76,7 +76,7 @@ namespace WelmeRel.Directory.Service.json
 		/// <param name="groupName">The group name</param>
 		/// <param name="valueName">The value name</param>
 		/// <param name="value">The new value</param>		
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void SetApplicationSettingFloat(int appId, string groupName, string valueName, double value)
 		{
             this.SettingsFacade.SetApplicationSetting(appId, valueName, value);
@@ -89,7 +89,7 @@ namespace WelmeRel.Directory.Service.json
 		/// <param name="groupName">The group name</param>
 		/// <param name="valueName">The value name</param>
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void RemoveApplicationSetting(int appId, string groupName, string valueName)
 		{
             this.SettingsFacade.RemoveApplicationSetting(appId, valueName);
@@ -126,7 +126,7 @@ namespace WelmeRel.Directory.Service.json
 		/// <param name="appId">The application id</param>
 		/// <param name="valueName">The value name</param>
 		/// <param name="value">The new value</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void SetUserSetting(int appId, string valueName, object value)
 		{
             this.SettingsFacade.SetUserSetting(appId, valueName, value);
@@ -139,7 +139,7 @@ namespace WelmeRel.Directory.Service.json
 		/// <param name="valueName">The value name</param>
 		/// <param name="value">The new value</param>
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void SetUserSettingInt(int appId, string valueName, int value)
 		{
             this.SettingsFacade.SetUserSetting(appId, valueName, value);
@@ -152,7 +152,7 @@ namespace WelmeRel.Directory.Service.json
 		/// <param name="valueName">The value name</param>
 		/// <param name="value">The new value</param>
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void SetUserSettingFloat(int appId, string valueName, double value)
 		{
             this.SettingsFacade.SetUserSetting(appId, valueName, value);
@@ -163,7 +163,7 @@ namespace WelmeRel.Directory.Service.json
 		/// </summary>
 		/// <param name="appId">The application id</param>
 		/// <param name="valueName">The value name</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void RemoveUserSetting(int appId, string valueName)
 		{
 			this.SettingsFacade.RemoveUsersSetting(appId, valueName);
@@ -194,7 +194,7 @@ namespace WelmeRel.Directory.Service.json
         /// <param name="appId">The application id</param>
         /// <param name="valueName">The value name</param>
         /// <param name="value">The new value</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
         public void SetUserAndAppSetting(int appId, string valueName, object value)
         {
             this.SettingsFacade.SetUserAndAppSetting(appId, valueName, value);
@@ -206,7 +206,7 @@ namespace WelmeRel.Directory.Service.json
 		/// <param name="appId">The application id</param>
 		/// <param name="valueName">The value name</param>
 		/// <param name="value">The new value</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void SetUserAndAppSettingInt(int appId, string valueName, int value)
 		{
             this.SettingsFacade.SetUserAndAppSetting(appId, valueName, value);
@@ -254,7 +254,7 @@ namespace WelmeRel.Directory.Service.json
         /// <param name="appId">The application id</param>
         /// <param name="valueName">The value name</param>
         /// <param name="value">The new value</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public bool SetSiteSetting(int appId, string valueName, object value)
 		{
             bool bRetVal = true;
@@ -268,7 +268,7 @@ namespace WelmeRel.Directory.Service.json
         /// <param name="appId">The application id</param>
         /// <param name="valueName">The value name</param>
         /// <param name="strTextToEncrypt">The new value to be encrypted</param>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public bool SetSiteSettingEncryptText(int appId, string valueName, string strTextToEncrypt)
         {
             bool bRetVal = true;
@@ -282,7 +282,7 @@ namespace WelmeRel.Directory.Service.json
         /// <param name="appId">The application id</param>
         /// <param name="valueName">The value name</param>
         /// <param name="value">The new value</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public bool SetSiteSettingInt(int appId, string valueName, int value)
 		{
             bool bRetVal = true;
@@ -296,7 +296,7 @@ namespace WelmeRel.Directory.Service.json
         /// <param name="appId">The application id</param>
         /// <param name="valueName">The value name</param>
         /// <param name="value">The new value</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public bool SetSiteSettingFloat(int appId, string valueName, double value)
 		{
             bool bRetVal = true;
@@ -309,7 +309,7 @@ namespace WelmeRel.Directory.Service.json
 		/// </summary>
 		/// <param name="appId">The application id</param>
 		/// <param name="valueName">The value name</param>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public bool RemoveSiteSetting(int appId, string valueName)
 		{
             bool bRetVal = true;
@@ -334,13 +334,13 @@ namespace WelmeRel.Directory.Service.json
 		/// <summary>
 		/// Clears the IIS settings cache
 		/// </summary>
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void ClearIISSettingsCache(int appId)
 		{
             this.SettingsFacade.ClearIISSettingsCache(appId);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void ClearNMEAServiceSettingsCache(int appId)
 		{
             this.SettingsFacade.ClearNMEAServiceSettingsCache(appId);
