@@ -375,9 +375,11 @@ namespace WelmeRel.Notes.Directory
 
                     foreach (NoteUser user in lstNoteUsers)
                     {
+                        user.NoteID = iNoteID;
+
                         NoteUserWriter noteUserWriter = new NoteUserWriter();
-                        // New recipients are added with the flags they carry; the caller must set
-                        // NoteID.
+                        // New recipients are added with the flags they carry and are linked to
+                        // this note.
                         noteUserWriter.AddNoteUser(user);
                         noteUserWriter.Update();
                     }
