@@ -64,6 +64,7 @@ namespace WelmeRel.Notes.Web.Service
 		{
 			Session session = GetSession(iAppID);
 			m_assertReadNotePrivilege(session);
+			m_assertOwnNoteUser(session, user);
 
 			NoteManager nManager = new NoteManager();
 			nManager.SetRead(user, true);
@@ -77,6 +78,7 @@ namespace WelmeRel.Notes.Web.Service
 		{
 			Session session = GetSession(iAppID);
 			m_assertReadNotePrivilege(session);
+			m_assertOwnNoteUser(session, user);
 
 			NoteManager nManager = new NoteManager();
 			nManager.SetOpen(user, !bArchive);
@@ -91,6 +93,13 @@ namespace WelmeRel.Notes.Web.Service
 			Session session = GetSession(iAppID);
 			m_assertDeleteNote(session);
 
+			NoteReader reader = new NoteReader();
+			Note note = reader.GetVanillaNoteByID(iNoteID);
+			if (note.NoteType == NoteType.User)
+			{
+				session.AssertUserLevelAccess(note.ObjectID);
+			}
+
 			NoteManager nManager = new NoteManager();
 
 			//------------ Domain Logic Here ------------			
@@ -104,6 +113,7 @@ namespace WelmeRel.Notes.Web.Service
 		{
 			Session session = GetSession(iAppID);
 			m_assertReadNotePrivilege(session);
+			m_assertOwnNoteUser(session, noteUser);
 
 			NoteManager nManager = new NoteManager();
 			nManager.PinNote(noteUser, bPin);			
@@ -154,6 +164,8 @@ namespace WelmeRel.Notes.Web.Service
 
 			if (category.ID > 0)
 			{
+				m_assertCategoryInApplication(iAppID, category);
+
 				NoteManager nManager = new NoteManager();
 				nManager.UpdateNoteCategory(category);
 			}
@@ -181,6 +193,7 @@ namespace WelmeRel.Notes.Web.Service
 			Session session = GetSession(iAppID);
 
 			session.AssertApplicationPrivileges(Entities.Privileges.DeleteCategory);
+			m_assertCategoryInApplication(iAppID, noteCategory);
 
 			NoteManager nManager = new NoteManager();
 			nManager.DeleteCategory(noteCategory);
@@ -412,6 +425,26 @@ namespace WelmeRel.Notes.Web.Service
 		private void m_assertDeleteCategoryPrivilege(Session session)
 		{
 			session.AssertApplicationPrivileges(Entities.Privileges.DeleteCategory);
+		}
+
+		private void m_assertOwnNoteUser(Session session, NoteUser user)
+		{
+			if (user.UserID != session.UserID)
+			{
+				throw new NoteException("Note state can only be changed for the logged in user");
+			}
+		}
+
+		private void m_assertCategoryInApplication(int iAppID, NoteCategory category)
+		{
+			foreach (NoteCategory existing in new NoteCategoryReader().GetNoteCategoriesForApplication(iAppID))
+			{
+				if (existing.ID == category.ID)
+				{
+					return;
+				}
+			}
+			throw new NoteException("Categories can only be edited within the logged in application");
 		}
 
 		private void m_assertDeleteNote(Session session)
