@@ -171,11 +171,11 @@ namespace WelmeRel.Online.Accumulator
 				AccumulatorData returnValue = new AccumulatorData(
 					nextData.Equals(AccumulatorData.Empty()) ? lastKnownData.ID : nextData.ID,
 					lastKnownData.AccumulatorID > 0 ? lastKnownData.AccumulatorID : nextData.AccumulatorID,
-					lastKnownData.AccumulatorName ?? nextData.AccumulatorName,
+					string.IsNullOrEmpty(lastKnownData.AccumulatorName) ? nextData.AccumulatorName : lastKnownData.AccumulatorName,
 					nextData.Equals(AccumulatorData.Empty()) ? lastKnownData.RawValue : nextData.RawValue,
 					lastKnownData.Correction + nextCorrection.Correction,
 					nextData.TimeStamp < nextCorrection.TimeStamp ? nextCorrection.TimeStamp : nextData.TimeStamp,
-					lastKnownData.MeasureKey ?? nextData.MeasureKey);
+					string.IsNullOrEmpty(lastKnownData.MeasureKey) ? nextData.MeasureKey : lastKnownData.MeasureKey);
 
 				lastKnownData = returnValue;
 
