@@ -460,7 +460,7 @@ namespace WelmeRel.Online.Accumulator
 			if (dtStartingFrom.HasValue && iResetIntervalSec.HasValue)
 			{
 				this.Settings["ResetTaskStartingFrom"] = dtStartingFrom.Value;
-				this.Settings["ResetTaskInterval"] = iResetIntervalSec.Value;
+				this.Settings["ResetTaskInterval"] = iResetIntervalSec.Value / 3600.0;
 			}
 			else
 			{
