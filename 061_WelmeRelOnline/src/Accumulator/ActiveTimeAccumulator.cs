@@ -425,6 +425,7 @@ namespace WelmeRel.Online.Accumulator
         {
             LatestRecorderValue = 0;
             LatestValue = 0;
+            this.ActiveSince = null;
 
             // Clear previous data
             AccumulatorInfoID=0;
