@@ -70,14 +70,18 @@ namespace WelmeRel.Online.Accumulator.Command
 		{
             if (m_bBatch)
             {
+                List<int> listFreedIDs = new List<int>();
                 foreach (int accId in m_listAccumulatorIDs)
                 {
                     Accumulator acc = new AccumulatorReader().GetID(accId);
+                    if (acc == null)
+                        continue;
                     AccumulatorCmdAuth.AssertMayEditUser(acc.UserID);
                     FreeAcc(acc);
+                    listFreedIDs.Add(accId);
                     DisconnectUser(acc.UserID);
                 }
-                foreach (int accId in m_listAccumulatorIDs)
+                foreach (int accId in listFreedIDs)
                 {
                     CleanUpAccData(accId);
                 }
