@@ -219,7 +219,7 @@ namespace WelmeRel.Online.Accumulator.DAO
 			return new AccumulatorCorrection(GetLong(dr, "accumulator_data_id"), //accumulator_data id
 					 GetDouble(dr, "delta"), //delta
 					 GetUTCDateTime(dr, "time_stamp"), //time_stamp
-					 (CorrectionKind) base.GetInteger("delta_type")); //kind
+					 (CorrectionKind) GetInteger(dr, "delta_type")); //kind
 					
 			}
 
