@@ -57,6 +57,20 @@ namespace WelmeRel.Online.Tests
 			Assert.Contains("12.5", ServiceRpc.Result("Accumulator", "GetAccumulatorValueByName", "{\"iUserID\":" + DeviceUser.User.ID + ",\"strAccName\":\"Engine\",\"dtTime\":\"2024-06-01T00:00:00Z\"}"));
 		}
 
+		/// <summary>Accumulator: a scheduled reset of an accumulator already reset since its last reading is done too.</summary>
+		[Fact]
+		public void SecondScheduledResetWithoutANewReadingIsDone()
+		{
+			ServiceRpc.Result("AccumulatorType", "AddOrModifyAccumulatorType", "{\"accType\":{\"id\":0,\"Name\":\"Idle hours\",\"Description\":\"\",\"TypeName\":\"WelmeRel.Online.Accumulator.ActiveTimeAccumulator\"}}");
+			ServiceRpc.Result("Accumulator", "CreateAccumulator", "{\"iUserID\":" + DeviceUser.User.ID + ",\"strName\":\"Idle hours\",\"dblInitialValue\":7,\"dtTime\":\"2024-03-01T00:00:00Z\"}");
+			DateTime dtReset = new DateTime(2024, 3, 1, 6, 0, 0, DateTimeKind.Utc);
+			Accumulator.AccumulatorDataReader reader = new Accumulator.AccumulatorDataReader();
+			Accumulator.Accumulator acc = new Accumulator.AccumulatorReader().GetID(reader.GetValue(DeviceUser.User.ID, "Idle hours", dtReset).AccumulatorID);
+			acc.Correct(0, dtReset, Accumulator.CorrectionKind.ScheduledReset);
+			acc.Correct(0, dtReset.AddHours(6), Accumulator.CorrectionKind.ScheduledReset);
+			Assert.Equal(0, reader.GetValue(acc.ID, dtReset.AddHours(6)).Value);
+		}
+
 		/// <summary>Tracks and TrackExporter: the track of a reported position is listed and exported as CSV and KML.</summary>
 		[Fact]
 		public void TrackOfAReportedPositionIsListedAndExportedAsCsvAndKml()

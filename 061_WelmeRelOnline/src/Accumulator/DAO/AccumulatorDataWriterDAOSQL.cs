@@ -64,6 +64,7 @@ namespace WelmeRel.Online.Accumulator.DAO
 			else
 			{
 				_drInfo = DataSet.Tables[tbl_accumulator_info].Rows[0];
+				_Info = null;
 			}
 		}
 
@@ -208,7 +209,7 @@ namespace WelmeRel.Online.Accumulator.DAO
 				DataSet.Tables[tbl_accumulator_data].Rows.Add(drNewData);
 				// Commits the copied reading so that its database ID is available for the new
 				// correction.
-				Update();
+				base.Update();
 
 				//Create new correction correctionated to the emulated accumulator_data originating from the scheduled correction
 				drCorrection = DataSet.Tables[tbl_accumulator_correction].NewRow();
