@@ -185,9 +185,9 @@ namespace WelmeRel.Online.ApplicationConsole
 
       internal List<ApplicationConsolePushMessage> GetAll()
       {
-        // The live list itself is returned, not a copy; the lock covers only the handoff.
+        // A copy of the list is returned, taken under the read lock.
         using (TimedReaderWriterLock.ReaderLock(_rwLock, "_getMessage"))
-          return _messages;
+          return new List<ApplicationConsolePushMessage>(_messages);
       }
     }
   }
