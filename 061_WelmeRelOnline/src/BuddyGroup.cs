@@ -786,7 +786,7 @@ namespace WelmeRel.Online
                 // The new source is set before the old one is disposed, so the router never holds
                 // a disposed source.
                 m_nmeaRouter.SourceConnection = nmeaConn; // Set the data source!
-                if (oldSourceConnection != null)
+                if (oldSourceConnection != null && !object.ReferenceEquals(oldSourceConnection, nmeaConn))
                 {
                     m_nlog.Info("Replaces source in {0} with {1}. Disposes old connection", this, nmeaConn);
                     oldSourceConnection.Dispose();
