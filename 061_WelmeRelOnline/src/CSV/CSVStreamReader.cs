@@ -66,7 +66,7 @@ namespace WelmeRel.Online.CSV
 									@"Could not parse CSV after row {0}, column {1}.",
 									data.Count, columns.Count));
 
-							worker.Append(char.ConvertFromUtf32(nextChar));
+							worker.Append((char)nextChar);
 							prevChar = nextChar;
 						}
 
@@ -95,7 +95,7 @@ namespace WelmeRel.Online.CSV
 							// break if the next character is a delimiter (comma, newline, or quote)
 							nextChar != '\n' && nextChar != '"')
 						{
-							worker.Append(char.ConvertFromUtf32(nextChar));
+							worker.Append((char)nextChar);
 							prevChar = nextChar;
 						}
 
