@@ -227,7 +227,7 @@ namespace WelmeRel.Online.Command
 
                                 // The first match in dictionary order wins when several keys map
                                 // to the same command.
-                                if (iValue == this.GateCmd.ID)
+                                if (this.GateCmd != null && iValue == this.GateCmd.ID)
                                 {
                                     // Found it!
                                     iCmdID = iKey;
@@ -399,12 +399,16 @@ namespace WelmeRel.Online.Command
         public override void OnPermanentFailure()
         {
             // GateCmd can be null here when the handler cannot be rebuilt.
-            this.GateCmd.OnPermanentFailure(this.ErrorDesc);
+            GateCmd gateCmd = this.GateCmd;
+            if (gateCmd != null)
+                gateCmd.OnPermanentFailure(this.ErrorDesc);
         }
 
         public override void OnFailureNotificationRequired()
         {
-            this.GateCmd.OnFailureNotificationRequired();
+            GateCmd gateCmd = this.GateCmd;
+            if (gateCmd != null)
+                gateCmd.OnFailureNotificationRequired();
         }
     }
 }
