@@ -44,11 +44,11 @@ namespace WelmeRel.Online.Command
 		{ }
 
         /// <summary>
-        /// The strSenderUserName argument is not forwarded; null is passed in its place and the
+        /// The strSenderUserName argument is forwarded as given and the
         /// guaranteed flag is false.
         /// </summary>
         public CmdQueueItemBag(int iID, string strCommandName, int iCurrentStep, int iMaxSteps, string strStepDesc, string strErrorDesc, int iClientDeviceID, string strClientDeviceName, int iClientUserID, string strClientUserName, string strSenderUserName, DeliveryStatus deliveryStatus, bool bOutgoing, DateTime dtClient, DateTime dtQueued, DateTime dtDelivered, DateTime dtLastTry, int iRetryCount, string strCustomState, int iQueueID)
-            : this(iID, strCommandName, iCurrentStep, iMaxSteps, strStepDesc, strErrorDesc, iClientDeviceID, strClientDeviceName, iClientUserID, strClientUserName, null, deliveryStatus, bOutgoing, dtClient, dtQueued, dtDelivered, dtLastTry, iRetryCount, strCustomState, iQueueID, false)
+            : this(iID, strCommandName, iCurrentStep, iMaxSteps, strStepDesc, strErrorDesc, iClientDeviceID, strClientDeviceName, iClientUserID, strClientUserName, strSenderUserName, deliveryStatus, bOutgoing, dtClient, dtQueued, dtDelivered, dtLastTry, iRetryCount, strCustomState, iQueueID, false)
 		{ }
 
 		/// <summary>
