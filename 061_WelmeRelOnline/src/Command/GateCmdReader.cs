@@ -275,9 +275,9 @@ namespace WelmeRel.Online.Command
 				bFoundType = m_dicAllByID.TryGetValue(iGateCmdID, out typeToLoad);
 			}
 
-			// Count is read outside the lock; the second check under the writer lock makes sure
-			// only one thread loads the full table.
-			if ( m_dicAllByID.Count == 0 )
+			// On a miss the writer lock is taken; the Count check under it makes sure only one
+			// thread loads the full table, and a table already loaded is looked up again.
+			if ( !bFoundType )
 			{
                 // The connection is ensured before the writer lock is taken, so waiting for the
                 // database does not hold the lock.
@@ -299,6 +299,10 @@ namespace WelmeRel.Online.Command
 								bFoundType = true;
 							}
 						}
+					}
+					else
+					{
+						bFoundType = m_dicAllByID.TryGetValue(iGateCmdID, out typeToLoad);
 					}
 				}
 			}
@@ -335,26 +339,33 @@ namespace WelmeRel.Online.Command
 				}
 			}
 
-			// Unlike the ID overload, there is no second Count check under the lock, so concurrent
-			// first calls may each query the store and write the same entries again.
-			if ( dicTypes.Count == 0 )
+			// As in the ID overload, the Count is checked again under the writer lock, so only one
+			// thread fills the dictionary and the others look the name up again.
+			if ( !bFoundType )
 			{
 				using (TimedReaderWriterLock.WriterLock(m_rwLock, "GateCmdReader.m_GetType(2)"))
 				{
-					m_DAO.SetParameters(bOutgoing, strNamespace);
-
-					foreach ( LoadableType lt in LoadLoadableTypes )
+					if ( dicTypes.Count == 0 )
 					{
-						string strInstanceName = lt.GetString("name");
-						// Names are case-sensitive keys here, and a duplicate name keeps the last
-						// row loaded.
-						dicTypes[strInstanceName] = lt;
+						m_DAO.SetParameters(bOutgoing, strNamespace);
 
-						if ( strInstanceName == strName )
+						foreach ( LoadableType lt in LoadLoadableTypes )
 						{
-							typeToLoad = lt;
-							bFoundType = true;
+							string strInstanceName = lt.GetString("name");
+							// Names are case-sensitive keys here, and a duplicate name keeps the last
+							// row loaded.
+							dicTypes[strInstanceName] = lt;
+
+							if ( strInstanceName == strName )
+							{
+								typeToLoad = lt;
+								bFoundType = true;
+							}
 						}
+					}
+					else
+					{
+						bFoundType = dicTypes.TryGetValue(strName, out typeToLoad);
 					}
 				}
 			}
