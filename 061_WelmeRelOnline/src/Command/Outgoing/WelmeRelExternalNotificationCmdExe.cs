@@ -40,7 +40,7 @@ namespace WelmeRel.Online.Command.Outgoing {
         Logger m_nlog = LogManager.GetCurrentClassLogger();
         private string ruleName;
         private string appName;
-        private ReaderWriterLock m_rwLock = new ReaderWriterLock();
+        private static ReaderWriterLock m_rwLock = new ReaderWriterLock();
 
         protected System.Threading.ReaderWriterLock FailedExternalDevicesLock {
             get {
@@ -78,8 +78,12 @@ namespace WelmeRel.Online.Command.Outgoing {
             //the route transport is not set in stone, so the implementation will have to support both http and tcp.
             if (ROUTE.Transport == "tcp") {
                 WelmeRelClientCmd client = new WelmeRelClientCmd(hostname, port);
-                client.Connect();
-                client.CmdToServer(m_CmdWrapper);
+                try {
+                    client.Connect();
+                    client.CmdToServer(m_CmdWrapper);
+                } finally {
+                    client.Disconnect();
+                }
             }else if (ROUTE.Transport == "http") {
                 try {
                     // Try and profile the external request.
@@ -189,7 +193,7 @@ namespace WelmeRel.Online.Command.Outgoing {
 
         /// <summary>
         /// Static and shared by all instances, so one address's alert time spans every command.
-        /// Each instance has its own lock, though.
+        /// The lock guarding it is static and shared as well.
         /// </summary>
         public static Hashtable failedExternalDevices = new Hashtable();
 
