@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -46,6 +47,11 @@ namespace WelmeRel.Online.Tests
 				// definition, and the gateway's command cache cleared.
 				TemplateCmdStepBag horn = TemplateCmdStepBag.Create("WelmeRel").CommandName("Horn").Template("HORN ON").Transport(new[] { "tcp" }).AckRegex("HORN,OK");
 				new TemplateCmdWriter().UpdateTemplate(horn);
+				// Steps read before a count on the same reader are still the command's steps.
+				TemplateCmdReader stepReader = new TemplateCmdReader();
+				IEnumerable<TemplateCmdStepBag> steps = stepReader.GetSteps(horn.CommandID);
+				Assert.Equal(1, stepReader.GetStepCount(horn.CommandID));
+				Assert.Equal("HORN ON", new List<TemplateCmdStepBag>(steps)[0].Template);
 				Device dev = new Device();
 				dev.LoadByID(iDeviceID);
 				dev.DeviceDefinition.RegisterCustomCommand(new GateCmdReader().GetByCommandID(horn.CommandID), horn.Transport);

@@ -25,9 +25,9 @@ namespace WelmeRel.Online.Command.Template.DAO {
         /// <returns></returns>
         public IEnumerable<TemplateCmdStepBag> GetSteps( int iGateCommandID ) {
             m_strSQL = "SELECT * FROM template_cmd_step tcs INNER JOIN gate_command gc ON tcs.gate_command_id = gc.gate_command_id WHERE gc.gate_command_id = " + iGateCommandID;
-            // Deferred: the query runs only when the result is enumerated. If another call
-            // reassigns the SQL before then, that call's SQL runs instead.
-            return m_Execute();
+            // The rows are read here, so a later call that reassigns the SQL does not
+            // change this result.
+            return new List<TemplateCmdStepBag>( m_Execute() );
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace WelmeRel.Online.Command.Template.DAO {
         public IEnumerable<TemplateCmdStepBag> GetSteps( string strCommandName, string strProtocol ) {
             m_strSQL = @"SELECT * FROM template_cmd_step tcs INNER JOIN gate_command gc ON tcs.gate_command_id = gc.gate_command_id  " +
                 @"WHERE gc.name = '" + EscapeString( strCommandName ) + "' AND  gc.namespace = '" + EscapeString( strProtocol ) + "'";
-            return m_Execute();
+            return new List<TemplateCmdStepBag>( m_Execute() );
         }
 
         /// <summary>
