@@ -69,6 +69,8 @@ namespace WelmeRel.Online.Tests
 				ack.SetField(1, "OK");
 				GatewayClient.Send(stream, ack.ToSentence());
 				Assert.Equal("Delivered", Status(iDeviceID, "Horn"));
+				// A doubled bracket in a template is one literal bracket.
+				Assert.Equal("[1]", Encoding.ASCII.GetString(TemplateParserHex.GetBytes("[[1]]")));
 
 				Assert.Throws<GateCommandException>(() => GatewayClient.Trusted(user, new TemplateCmdBuilder("_PollPosition", Route(987654))));
 			}

@@ -66,7 +66,7 @@ namespace WelmeRel.Online.Command.Template
             if (strTemplate == null) throw new ArgumentException("Template may not be null");
 
             //Escape brackets. replace  ]] with [0x5D] and [[ with [0x5B]
-            strTemplate = strTemplate.Replace("]]", "][0x5D]").Replace("[[", "[0x5B][");
+            strTemplate = strTemplate.Replace("]]", "[0x5D]").Replace("[[", "[0x5B]");
 
             this.OnBeginParse(strTemplate);
 
