@@ -44,7 +44,7 @@ namespace WelmeRel.Online.Directory
                 {
                     // Checked again under the writer lock because another thread may have loaded
                     // the view between releasing the reader lock and taking the writer lock.
-                    if (!m_diCached.ContainsKey(iViewID))
+                    if (!m_diCached.TryGetValue(iViewID, out bag))
                     {
                         bag = new ViewReader().GetByID(new int[] { iViewID }).First();
                         // ViewReader cannot return null for null View objects so we need two catch
@@ -57,8 +57,7 @@ namespace WelmeRel.Online.Directory
                 }
             }
 
-            // If another thread filled the entry first, bag is still unassigned here and null is
-            // returned for this one call.
+            // If another thread filled the entry first, bag holds the value that thread cached.
             return bag;
         }
 
