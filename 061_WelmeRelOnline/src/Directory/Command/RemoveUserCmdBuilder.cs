@@ -6,10 +6,10 @@ namespace WelmeRel.Online.Directory.Command
 	public class RemoveUserCmdBuilder : Privitix.Nmea.FRCMD
 	{
 		/// <summary>
-		/// This overload always sends AppID 0, Force false and SpecialUser true.
+		/// This overload always sends AppID 0 and Force false, and sends SpecialUser as given.
 		/// </summary>
 		public RemoveUserCmdBuilder( int iUserID, bool isSpecialUser)
-		: this( iUserID, 0, false, true )
+		: this( iUserID, 0, false, isSpecialUser )
 		{
 		}
 		public RemoveUserCmdBuilder( int iUserID, int iAppID )
