@@ -89,7 +89,7 @@ namespace WelmeRel.Online.Directory.DAO
         /// <param name="strEmail"></param>
         public virtual void LoadByEmail(string strEmail)
         {
-            Fill("SELECT * FROM device WHERE email = '" + EscapeLikeString(strEmail) + @"'");
+            Fill("SELECT * FROM device WHERE email = '" + EscapeString(strEmail) + @"'");
 
             // Check if object could be loaded
             if (IsBaseEmpty)
