@@ -241,8 +241,16 @@ namespace WelmeRel.Online.Directory.DAO
         private void m_LoadMetaFields() {
             // The list is created only here, so its non-null state shows that meta fields were
             // touched. For a new definition (ID 0) it stays empty, since nothing is loaded.
-            if (m_listMetaFields == null)
+            if (m_listMetaFields == null) {
                 m_listMetaFields = new List<DeviceDefinitionMetaField>();
+                if (m_bIsMetaFieldChildLoaded) {
+                    foreach (DataRow r in DataSet.Tables[m_strMetaFieldTable].Rows) {
+                        if (r.RowState != DataRowState.Deleted)
+                            m_listMetaFields.Add(new DeviceDefinitionMetaField(GetString("name", r), GetString("value_type", r),
+                                GetString("value", r), System.Globalization.CultureInfo.InvariantCulture));
+                    }
+                }
+            }
 
             if (!m_bIsMetaFieldChildLoaded && ID > 0) {
                 m_listMetaFields.Clear();
@@ -345,9 +353,9 @@ namespace WelmeRel.Online.Directory.DAO
 
             m_LoadMetaFields();
 
-            // Delete on an Added row removes it from the collection, so a new, unsaved row can
-            // break this enumeration.
-            foreach (DataRow dr in DataSet.Tables[m_strMetaFieldTable].Rows) {
+            // Delete on an Added row removes it from the collection, so the current rows are
+            // enumerated from a copy.
+            foreach (DataRow dr in DataSet.Tables[m_strMetaFieldTable].Select()) {
                 dr.Delete();
             }
 
