@@ -288,7 +288,7 @@ namespace WelmeRel.Online.Directory.DAO
 			// Covers devices the user owns and devices whose owner has the user as a child in
 			// driver_id_status. A device qualifies if it is a Plain-protocol device with a phone
 			// number, or if its definition offers the named gate command.
-			m_strSQL = "SELECT d.* FROM device d " +
+			m_strSQL = "SELECT DISTINCT d.* FROM device d " +
 				"LEFT JOIN driver_id_status dis ON dis.parent_user_id = d.owner_id " +
 				"LEFT JOIN device_def_gate_command ddgc ON ddgc.dev_def_id = d.dev_def_id " +
 				"LEFT JOIN gate_command gc ON gc.gate_command_id = ddgc.gate_command_id " +
