@@ -56,7 +56,7 @@ namespace WelmeRel.Online.Directory.DAO
 					"OR l.address LIKE '" + strQuery + "' " +
 						"OR l.point_of_interest LIKE '" + strQuery + "' " +
 					") " +
-					"ORDER BY u.name ASC";
+					"ORDER BY u.name ASC, u.user_id ASC";
 
 			return ExecuteGateUserReader(iStart, iCount);
 		}
@@ -494,7 +494,7 @@ namespace WelmeRel.Online.Directory.DAO
 						"WHERE u.user_id IN " + BuildWhereInSQLString<int>(userIDs) +
 						" ORDER BY u.user_id "; // Needed so that we get all devices sorted together by the user.
 
-			return ExecuteGateUserReader(0, -1);
+			return ExecuteGateUserReader(iIndex, iCount);
 		}
 
 		public IEnumerable<GateUserBag> GetUsersByApplicationRoleTag(int iAppID, IEnumerable<int> arrRoleIDs, IEnumerable<int> arrTagIDs)
@@ -789,6 +789,14 @@ namespace WelmeRel.Online.Directory.DAO
 					}
 				}
 
+				// A row that starts a new user before the page is counted here, so that the row
+				// reaching iStartIndex is read into the page below.
+				if (iPostLoopIndex < iStartIndex && iTestUserID != 0 && iTestUserID != GetInteger(reader, "user_id"))
+				{
+					iTestUserID = GetInteger(reader, "user_id");
+					iPostLoopIndex++;
+				}
+
 				if (iPostLoopIndex >= iStartIndex)
 				{
 					// This is the first row inside the page, so it starts the first user. Later
@@ -939,8 +947,8 @@ namespace WelmeRel.Online.Directory.DAO
 			}
 
 			// The last user has no following row to trigger its yield. An iUserID still at 0 means
-			// no row reached the page.
-			if (iUserID != 0)
+			// no row reached the page. A user that starts after the page end is not yielded.
+			if (iUserID != 0 && (iCount == -1 || iPostLoopIndex < iStartIndex + iCount))
 			{
 				yield return new GateUserBag(iUserID, strUsername, strName, strSurname, strDescription, strLastTransport, strEmail, dtActivity, track, AdminRight.Member, new List<AttributeBase>(dicAttributes.Values), strDriverID, iUserTemplateID, null, new List<DeviceBag>(dicDevices.Values), strCellPhoneNumber, icon, dicCustomFields, dblSpeed, accData, iApplicationID);
 			}
