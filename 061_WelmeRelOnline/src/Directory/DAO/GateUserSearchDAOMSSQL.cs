@@ -31,20 +31,21 @@ namespace WelmeRel.Online.Directory.DAO
             string sqlFirst = Regex.Replace(sql, "XX", "1");
             string sqlSecond = Regex.Replace(sql, "XX", "2");
 
-            // The subquery has no ORDER BY, so which iStart users are skipped depends on the
-            // server's row order and may not match the outer query.
+            // Both queries are ordered by user_id, so the iStart skipped users follow the same
+            // order as the outer query.
             string strCompleteSQL =
             "SELECT TOP " + iCount + " u1.*, gu1.* " +
             sqlFirst +
             " AND u1.user_id NOT IN (SELECT TOP " + iStart + " u2.user_id " + 
-            sqlSecond + ")";
+            sqlSecond + " ORDER BY u2.user_id)" +
+            " ORDER BY u1.user_id";
 
             Fill(strCompleteSQL);
         }
 
         /// <summary>
-        /// Unlike the MySQL variant, the NOT IN subquery has no DISTINCT, so a user in several
-        /// groups can fill more than one of the iStart skipped slots.
+        /// The NOT IN subquery uses DISTINCT, so a user in several groups fills only one of
+        /// the iStart skipped slots.
         /// </summary>
         public override void LoadGateUsersByApplication(int iApplicationID, int iStart, int iStop)
         {
@@ -61,8 +62,9 @@ namespace WelmeRel.Online.Directory.DAO
             string strCompleteSQL =
             "SELECT DISTINCT TOP " + iCount + " u1.*, gu1.* " +
             sqlFirst +
-            "WHERE u1.user_id NOT IN (SELECT TOP " + iStart + " u2.user_id " + 
-            sqlSecond + ")";
+            "WHERE u1.user_id NOT IN (SELECT DISTINCT TOP " + iStart + " u2.user_id " + 
+            sqlSecond + " ORDER BY u2.user_id)" +
+            " ORDER BY u1.user_id";
 
             Fill(strCompleteSQL);
         }
@@ -79,13 +81,13 @@ namespace WelmeRel.Online.Directory.DAO
             string sqlFirst = Regex.Replace(sql, "XX", "1");
             string sqlSecond = Regex.Replace(sql, "XX", "2");
 
-            // Only the outer query is sorted by username, so the skipped set and the returned page
-            // are not taken from the same ordering.
+            // Both queries are sorted by username, so the skipped set and the returned page
+            // are taken from the same ordering.
             string strCompleteSQL =
             "SELECT TOP " + iCount + " u1.*, gu1.*, ar1.admin_right_name " +
             sqlFirst +
             " WHERE u1.user_id NOT IN (SELECT TOP " + iStart + " u2.user_id " +
-            sqlSecond + ")" + 
+            sqlSecond + " ORDER BY u2.username)" + 
             " ORDER BY u1.username";
 
             Fill(strCompleteSQL);
@@ -114,7 +116,8 @@ namespace WelmeRel.Online.Directory.DAO
             "latitude, altitude, time_stamp, admin_right_name " +
             sqlFirst +
             "AND gu1.user_id NOT IN (SELECT TOP " + iStart + " u2.user_id " +
-            sqlSecond + " ORDER BY u2.username)";
+            sqlSecond + " ORDER BY u2.username)" +
+            " ORDER BY u1.username";
 
             Fill(strCompleteSQL);
         }
