@@ -29,8 +29,9 @@ namespace WelmeRel.Online.Directory.DAO
 
         public IEnumerable<View> GetByApplicationAndID(int iApplicationID, IEnumerable<int> arrViewID) 
         {
+            string idList = BuildWhereInSQLString(arrViewID);
             m_strSQL = "SELECT * FROM gate_view v LEFT JOIN gate_view_tags vt ON v.gate_view_id = vt.gate_view_id " +
-                "WHERE v.gate_view_id IN " + BuildWhereInSQLString(arrViewID) + 
+                (idList != null ? "WHERE v.gate_view_id IN " + idList : "WHERE 1 = 2 ") + 
                 " AND v.application_id = " + iApplicationID;
 
             return ExecuteViewReader();
