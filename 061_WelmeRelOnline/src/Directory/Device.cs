@@ -787,9 +787,10 @@ namespace WelmeRel.Online.Directory
         {
             TemplateVariable vVariable = null;
 
-            // The owner is dereferenced for every key, so a device without an owner throws here
-            // even for keys that do not use the recorder.
-            TrackRecorder trackRecorder = this.DeviceOwner.LifeTrackRecorder;
+            // The recorder is null when the device has no owner; only the filter and motion keys
+            // use it.
+            GateUser guOwner = this.DeviceOwner;
+            TrackRecorder trackRecorder = (guOwner != null) ? guOwner.LifeTrackRecorder : null;
 
             // Keys are matched trimmed and case-insensitively. An unknown key falls through to the
             // protocol port, then the custom field, then the device definition meta field; if none
