@@ -810,9 +810,9 @@ namespace WelmeRel.Online.Directory
                 // new and updated 
                 foreach (ProfileViewObject pvo in arrProfiles)
                 {
-                    // The first profile missing a name, template or transport stops the loop, so
-                    // profiles after it are not saved either.
-                    if (string.IsNullOrEmpty(pvo.Name) || string.IsNullOrEmpty(pvo.Template) || string.IsNullOrEmpty(pvo.Transport)) break;
+                    // A profile missing a name, template or transport is skipped; the profiles
+                    // after it are still saved.
+                    if (string.IsNullOrEmpty(pvo.Name) || string.IsNullOrEmpty(pvo.Template) || string.IsNullOrEmpty(pvo.Transport)) continue;
                     SettingsProfileItem item;
                     SettingsProfileBag settingsProfileBag = new SettingsProfileBag();
                     settingsProfileBag.DeviceDefinitionId = iDeviceDefinitionId;
