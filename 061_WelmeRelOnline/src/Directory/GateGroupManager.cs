@@ -101,17 +101,25 @@ namespace WelmeRel.Online.Directory
 					else
 					{
 						// Upgrading the lock can briefly release it, so another thread may add the
-						// same group in between and leave it listed twice.
+						// same group in between; the list is searched again under the writer lock.
 						using (TimedReaderWriterLock.UpgradeToWriterLock(m_rwGroups, "GateGroupManager.m_Merge"))
 						{
-							m_listGroups.Add(gateGroupDB);
+							idxDBGroup = m_listGroups.IndexOf(gateGroupDB);
+							if (idxDBGroup != -1)
+							{
+								gateGroupFound = (GateGroup)m_listGroups[idxDBGroup];
+							}
+							else
+							{
+								m_listGroups.Add(gateGroupDB);
+								// This groupCount may not be consistent with list added to.
+								iGroupCount = m_listGroups.Count;
+								gateGroupFound = gateGroupDB;
+								// The manager subscribes only for newly listed groups, so it never holds
+								// two handlers on one group.
+								gateGroupFound.NoConnectionsInGroup += new GateGroup.NoConnectionsInGroupHandler(m_NoConnectionsInGroup);
+							}
 						}
-						// This groupCount may not be consistent with list added to.
-						iGroupCount = m_listGroups.Count;
-						gateGroupFound = gateGroupDB;
-						// The manager subscribes only for newly listed groups, so it never holds
-						// two handlers on one group.
-						gateGroupFound.NoConnectionsInGroup += new GateGroup.NoConnectionsInGroupHandler(m_NoConnectionsInGroup);
 					}
                 }
 				
