@@ -259,8 +259,7 @@ namespace WelmeRel.Online.Directory.Net
 			{
 				if (_customFieldsValue == null)
 				{
-					// This cache is never cleared, so a value read before UpdateCustomField stays
-					// stale even though _staticBag is replaced.
+					// This cache is cleared by UpdateCustomField when _staticBag is replaced.
 					_customFieldsValue = new ReadOnlyDictionary<string, string>(_staticBag.CustomFieldsValue);
 				}
 
@@ -313,9 +312,10 @@ namespace WelmeRel.Online.Directory.Net
 
 		internal void UpdateCustomField(string strLabel, string strValue)
 		{
-			// The static bag is replaced rather than changed in place, which leaves the cached
-			// _customFieldsValue pointing at the old values.
+			// The static bag is replaced rather than changed in place, so the cached
+			// _customFieldsValue is cleared to be rebuilt from the new values.
 			this._staticBag = this._staticBag.UpdateCustomField(strLabel, strValue);
+			this._customFieldsValue = null;
 		}
 
 		internal GateUserStaticBag GetStaticBag(){
