@@ -25,6 +25,7 @@ namespace WelmeRel.Online.Directory.Net
         /// arrival order.
         /// </summary>
         private BlockingQueue<UserDynamicDataPushBag> _initBuffer = new BlockingQueue<Directory.Net.UserDynamicDataPushBag>();
+        private readonly object _drainLock = new object();
         
         /// <summary>
         /// To create the Publisher using the loadable framework.
@@ -55,11 +56,14 @@ namespace WelmeRel.Online.Directory.Net
                 {
                     var userDataStore = UserDataStore.GetInstance();
                     UserDynamicDataPushBag message;
-                    while (_initBuffer.TryDequeue(out message, 0))
+                    lock (_drainLock)
                     {
-                        message = userDataStore.UpdateDynamicData(message);
-                        if (message != null)
-                            TriggerMessageAvailable(message);
+                        while (_initBuffer.TryDequeue(out message, 0))
+                        {
+                            message = userDataStore.UpdateDynamicData(message);
+                            if (message != null)
+                                TriggerMessageAvailable(message);
+                        }
                     }
                 }
                 catch(Exception e)
@@ -88,20 +92,26 @@ namespace WelmeRel.Online.Directory.Net
                 ProfilerManager.Profile("Push", "UserDataPublisher: Process init buffer");
                 _initBuffer.Enqueue(message);
                 UserDynamicDataPushBag bufferedMessage;
-                while (_initBuffer.TryDequeue(out bufferedMessage, 0))
+                lock (_drainLock)
                 {
-                    bufferedMessage = userDataStore.UpdateDynamicData(bufferedMessage);
-                    if (bufferedMessage != null)
-                        TriggerMessageAvailable(bufferedMessage);
+                    while (_initBuffer.TryDequeue(out bufferedMessage, 0))
+                    {
+                        bufferedMessage = userDataStore.UpdateDynamicData(bufferedMessage);
+                        if (bufferedMessage != null)
+                            TriggerMessageAvailable(bufferedMessage);
+                    }
                 }
                 ProfilerManager.EndProfile("Push");
             }
             else
             {
                 // UpdateDynamicData returns null when the merge leaves nothing to push.
-                message = userDataStore.UpdateDynamicData(message);
-                if (message != null)
-                    TriggerMessageAvailable(message);
+                lock (_drainLock)
+                {
+                    message = userDataStore.UpdateDynamicData(message);
+                    if (message != null)
+                        TriggerMessageAvailable(message);
+                }
             }            
         }
 
