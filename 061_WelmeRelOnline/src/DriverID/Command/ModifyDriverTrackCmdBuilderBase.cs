@@ -33,9 +33,9 @@ namespace WelmeRel.Online.DriverID.Command
                 this.AddSentence(new FRVAL("ApplicationID", iApplicationID));
             }
 
-            // DriverID is sent only when the vehicle ID is positive; otherwise the receiver's
+            // DriverID is sent when the vehicle ID or the driver ID is positive; otherwise the receiver's
             // driver ID stays 0.
-            if (iVehicleID > 0)
+            if (iVehicleID > 0 || iDriverID > 0)
             {
                 this.AddSentence(new FRVAL("DriverID", iDriverID));
             }
