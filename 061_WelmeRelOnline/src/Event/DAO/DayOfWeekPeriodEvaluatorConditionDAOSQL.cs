@@ -109,7 +109,7 @@ namespace WelmeRel.Online.Event.DAO
 
 				// Every stored window is deleted and saved first. The in-memory list is then
 				// written back as new rows, so the table ends up matching the list exactly.
-				foreach (DataRow row in DataSet.Tables[TABLE_EVALUATOR_CONDITION_DAYOFWEEK_PERIOD].Rows)
+				foreach (DataRow row in DataSet.Tables[TABLE_EVALUATOR_CONDITION_DAYOFWEEK_PERIOD].Select())
 				{
 					row.Delete();
 				}
