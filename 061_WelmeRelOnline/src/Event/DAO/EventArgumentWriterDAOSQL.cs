@@ -105,6 +105,10 @@ namespace WelmeRel.Online.Event.DAO
         {
             if (BaseDataRow.RowState == DataRowState.Unchanged)
                 BaseDataRow.SetAdded();
+            if (ChildTableName != null)
+                foreach (DataRow childRow in DataSet.Tables[ChildTableName].Rows)
+                    if (childRow.RowState == DataRowState.Unchanged)
+                        childRow.SetAdded();
         }
 
         /// <summary>
