@@ -458,6 +458,7 @@ namespace WelmeRel.Online.Event.DAO
             // even if neither condition property was read.
             if (!m_bIsEvaluatorConditionsLoaded)
             {
+                m_lstEvaluatorConditions.Clear();
                 FillEvaluatorConditions();
             }
             foreach (EvaluatorCondition evalCond in m_lstEvaluatorConditions)
