@@ -140,7 +140,7 @@ namespace WelmeRel.Online.Event.DAO
 						   ON e.expression_evaluator_id = ee.gate_event_expression_evaluator_id
 						 LEFT JOIN users u 
 						   ON u.user_id = e.closed_by_user_id
-						  AND e.application_id = ", iApplicationID, @"
+				   WHERE e.application_id = ", iApplicationID, @"
 				ORDER BY e.min_time_stamp ASC, e.user_id ASC, e.expression_evaluator_id ASC ");
 
 			// A count of zero or less returns every matching row.
