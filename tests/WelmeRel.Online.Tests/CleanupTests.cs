@@ -127,6 +127,30 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
+		/// 035: the event cleanup removes a finished event of a day before the period and keeps the day's row of the
+		/// rule and user that an ongoing event of that day still uses.
+		/// </summary>
+		[Fact]
+		public void EventCleanupKeepsTheDayOfAnOngoingEvent()
+		{
+			int iAppID = DeviceUser.Application.ID;
+			DateTime dtOld = DateTime.UtcNow.Date.AddYears(-2);
+			GatewayFixture.Scalar("INSERT INTO gate_event_expression_evaluator (application_id, name, support_ui, disabled) VALUES (?, 'm45', 1, 0)", iAppID);
+			object oRule = GatewayFixture.Scalar("SELECT MAX(gate_event_expression_evaluator_id) FROM gate_event_expression_evaluator");
+			GatewayFixture.Scalar("INSERT INTO event_date_info (date, expression_evaluator_id, user_id) VALUES (?, ?, ?)", dtOld, oRule, DeviceUser.User.ID);
+			foreach (int iOngoing in new[] { 0, 1 })
+			{
+				GatewayFixture.Scalar("INSERT INTO event (application_id, expression_evaluator_id, user_id, min_time_stamp, max_time_stamp, ongoing, closed, server_time_stamp) " +
+					"VALUES (?, ?, ?, ?, ?, ?, 0, ?)", iAppID, oRule, DeviceUser.User.ID, dtOld, dtOld, iOngoing, dtOld);
+				GatewayFixture.Scalar("INSERT INTO event_info_map (event_info_id, event_id, info_kind) SELECT MAX(event_date_info_id), (SELECT MAX(event_id) FROM event), 0 FROM event_date_info");
+			}
+
+			RunCleanup(typeof(WelmeRel.Cleanup.Providers.Alarm.EventCleanupProvider), iAppID);
+			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM event WHERE expression_evaluator_id = ?", oRule)));
+			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM event_date_info WHERE expression_evaluator_id = ?", oRule)));
+		}
+
+		/// <summary>
 		/// 067: the archiving rule's run at the track data cleanup exports the report definitions that its applications'
 		/// master roles grant (_CreateReport on the definition) through the report definition archiving factory: a
 		/// template document in the rule's ReportDefinitions folder and the definition's export state.

@@ -132,7 +132,8 @@ namespace WelmeRel.Cleanup.Providers.Alarm
 							// Dependent rows go first, date infos through the map, then the map
 							// and argument values, and the event rows last; only the last count is
 							// reported.
-							evtwriterdao.ExecuteNonQuery( "DELETE i FROM event_date_info i JOIN event_info_map m ON i.event_date_info_id = m.event_info_id WHERE m.event_id IN " + strIDs );
+							evtwriterdao.ExecuteNonQuery( "DELETE i FROM event_date_info i JOIN event_info_map m ON i.event_date_info_id = m.event_info_id WHERE m.event_id IN " + strIDs
+								+ " AND NOT EXISTS (SELECT 1 FROM event_info_map m2 WHERE m2.event_info_id = i.event_date_info_id AND m2.event_id NOT IN " + strIDs + ")" );
 							evtwriterdao.ExecuteNonQuery( "DELETE FROM event_info_map WHERE event_id IN " + strIDs );
 							evtwriterdao.ExecuteNonQuery( "DELETE FROM event_argument_value WHERE event_id IN " + strIDs );
 							iEventsDeletedTemp += evtwriterdao.ExecuteNonQuery( "DELETE FROM event WHERE event_id IN " + strIDs );

@@ -434,7 +434,7 @@ namespace WelmeRel.Online.Event.DAO
 
         #region Extra Methods
         /// <summary>
-        /// Deletes up to iCount events of the user together with their arguments, date rows and
+        /// Deletes up to iCount events of the user together with their arguments, unshared date rows and
         /// index links, and returns the number of event rows deleted. When there are no ids, the
         /// empty list's count is returned, which is zero.
         /// </summary>
@@ -447,7 +447,8 @@ namespace WelmeRel.Online.Event.DAO
                 ExecuteNonQuery("DELETE FROM event_argument_value WHERE event_id IN " + strWhereString);
                 // Date rows are deleted through the map before the map rows themselves, because
                 // the join needs the map rows to find them.
-                ExecuteNonQuery("DELETE di FROM event_info_map m JOIN event_date_info di ON di.event_date_info_id = m.event_info_id WHERE m.event_id IN " + strWhereString);
+                ExecuteNonQuery("DELETE di FROM event_info_map m JOIN event_date_info di ON di.event_date_info_id = m.event_info_id WHERE m.event_id IN " + strWhereString
+                    + " AND NOT EXISTS (SELECT 1 FROM event_info_map m2 WHERE m2.event_info_id = di.event_date_info_id AND m2.event_id NOT IN " + strWhereString + ")");
                 ExecuteNonQuery("DELETE FROM event_info_map WHERE event_id IN " + strWhereString);     
                 return ExecuteNonQuery("DELETE FROM event WHERE event_id IN " + strWhereString);
             }
@@ -461,7 +462,8 @@ namespace WelmeRel.Online.Event.DAO
             if (!String.IsNullOrEmpty(strWhereString))
             {
                 ExecuteNonQuery("DELETE FROM event_argument_value WHERE event_id IN " + strWhereString);
-                ExecuteNonQuery("DELETE di FROM event_info_map m JOIN event_date_info di ON di.event_date_info_id = m.event_info_id WHERE m.event_id IN " + strWhereString);
+                ExecuteNonQuery("DELETE di FROM event_info_map m JOIN event_date_info di ON di.event_date_info_id = m.event_info_id WHERE m.event_id IN " + strWhereString
+                    + " AND NOT EXISTS (SELECT 1 FROM event_info_map m2 WHERE m2.event_info_id = di.event_date_info_id AND m2.event_id NOT IN " + strWhereString + ")");
                 ExecuteNonQuery("DELETE FROM event_info_map WHERE event_id IN " + strWhereString);          
                 return ExecuteNonQuery("DELETE FROM event WHERE event_id IN " + strWhereString);
             }
