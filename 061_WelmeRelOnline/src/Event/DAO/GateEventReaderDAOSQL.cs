@@ -93,8 +93,8 @@ namespace WelmeRel.Online.Event.DAO
         /// <summary>
         /// Rows sharing one gate event id are collapsed into a single GateEvent, and lStartIndex
         /// counts distinct events. An event is yielded only when a row with a different id appears,
-        /// or after the loop for the last one. iIndex is never incremented, so the iCount limit
-        /// checks against lStartIndex only.
+        /// or after the loop for the last one. iIndex counts the events yielded in the loop, and the
+        /// read stops once it reaches iCount.
         /// </summary>
         protected virtual IEnumerable<GateEvent> ExecuteGateEventReader(long lStartIndex, int iCount, int iStateID, params object[] arrValues)
         {
@@ -114,7 +114,7 @@ namespace WelmeRel.Online.Event.DAO
 
             foreach (var reader in Execute(arrValues))
             {
-                if (iCount != -1 && iIndex >= (lStartIndex + iCount))
+                if (iCount != -1 && iIndex >= iCount)
                 {
                     break;
                 }
@@ -159,6 +159,7 @@ namespace WelmeRel.Online.Event.DAO
                         (EventStage)iCurrentStage,
                         bb,
                         bIsScheduled);
+                        iIndex++;
 
                         userBag = new GateUserBag(
                         GetInteger("u_user_id"),
