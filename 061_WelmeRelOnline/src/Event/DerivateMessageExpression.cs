@@ -146,8 +146,7 @@ namespace WelmeRel.Online.Event
                     }
                 }
                 
-                // This is null if the field was never found, and Resolve then fails on the null
-                // list.
+                // This is null if the field was never found, and Resolve then finds no variable.
                 return m_listSupportedVariables;
             }
         }
@@ -162,7 +161,8 @@ namespace WelmeRel.Online.Event
         /// <returns>The variable or null</returns>
         public override Privitix.Text.TemplateVariable Resolve(Privitix.Text.TemplateParser p, string strVariable)
         {
-            TemplateVariable tv = SupportedVariables.Find(templateVar => templateVar.Key.Equals(strVariable, StringComparison.InvariantCultureIgnoreCase));
+            List<TemplateVariable> supported = SupportedVariables;
+            TemplateVariable tv = (supported == null) ? null : supported.Find(templateVar => templateVar.Key.Equals(strVariable, StringComparison.InvariantCultureIgnoreCase));
 
             if (tv != null)
             {
