@@ -48,6 +48,7 @@ namespace WelmeRel.Online.Event
         /// </summary>
         public override void Process(WelmeRel.Online.Message.ApplicationRuleContext context, WelmeRel.Online.Message.GateMessage gateMessage, List<GateEventWriter> gateEvents, GateMessageHandle messageHandle)
         {
+            m_childUserForVehicleBeforeInjection = context.ChildGateUser;
             DriverIDStatusBag driverInfo = _DriverCache.GetCurrentDriver(context.GateUser.ID);
             if (driverInfo != null)
             {
@@ -98,6 +99,7 @@ namespace WelmeRel.Online.Event
 
         public override void ProcessHistory(WelmeRel.Online.Message.ApplicationRuleContext context, WelmeRel.Online.Message.GateMessage gateMessage, List<GateEventWriter> gateEvents, GateMessageHandle messageHandle)
         {
+            m_childUserForVehicleBeforeInjection = context.ChildGateUser;
             m_Process(context, gateMessage, gateEvents, messageHandle, true);
         }
 
