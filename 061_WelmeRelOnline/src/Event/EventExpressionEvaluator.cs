@@ -2247,7 +2247,22 @@ namespace WelmeRel.Online.Event
 						exp.SetEvaluatingContext(new EventExpressionEvaluationContext(this, null, RuleContext.GateUser, RuleContext.ChildGateUser, null));
                     exp.Reset();
                 });
-                _lstNotifiers = null;
+                // Notifiers are dropped only when they can be loaded again from their types.
+                if (_lstLoadableNotifiers != null && _lstNotifiers != null)
+                {
+                    foreach (WelmeRel.Online.Notification.Notifier n in _lstNotifiers)
+                    {
+                        try
+                        {
+                            n.Dispose();
+                        }
+                        catch (Exception ex)
+                        {
+                            _nlog.ErrorException("Error disposing Notifier", ex);
+                        }
+                    }
+                    _lstNotifiers = null;
+                }
                 _iUserID = 0;
             }
 		}
