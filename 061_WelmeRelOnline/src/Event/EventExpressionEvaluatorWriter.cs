@@ -249,7 +249,7 @@ namespace WelmeRel.Online.Event
 			}
 
 			// Check if the event expression evaluator should be reprocessed because of changes.
-			bool reprocessReport = false;
+			bool reprocessReport = (mode == PublishMode.Updated) && m_reprocessReport();
 
 			// clear scheduled task.
 			if ((mode == PublishMode.Updated) || (!DAO.IsBaseDataRowDeleted && Deleted))
