@@ -208,29 +208,35 @@ namespace WelmeRel.Online.Event
 
                                     string funname = xtr.GetAttribute("name");
 
+                                    bool funEmpty = xtr.IsEmptyElement;
+
                                     xtr.ReadStartElement("fun");
 
                                     // A repeated function name overwrites the earlier entry; the
                                     // last one in the XML wins.
                                     Dictionary<string, string> vars = state[funname] = new Dictionary<string, string>();
 
-                                    while (xtr.IsStartElement())
+                                    while (!funEmpty && xtr.IsStartElement())
                                     {
                                         xtr.MoveToContent();
 
                                         string varname = xtr.GetAttribute("name");
 
+                                        bool varEmpty = xtr.IsEmptyElement;
+
                                         xtr.ReadStartElement("var");
 
-                                        string varvalue = xtr.ReadContentAsString();
+                                        string varvalue = varEmpty ? string.Empty : xtr.ReadContentAsString();
 
-                                        xtr.ReadEndElement(); // Ends reading element
+                                        if (!varEmpty)
+                                            xtr.ReadEndElement(); // Ends reading element
 
                                         // Repeated variable names within one function likewise
                                         // keep only the last value.
                                         vars[varname] = varvalue;
                                     }
-                                    xtr.ReadEndElement();
+                                    if (!funEmpty)
+                                        xtr.ReadEndElement();
                                 }
                                 xtr.ReadEndElement();
                             }
