@@ -247,7 +247,7 @@ namespace WelmeRel.Online.Event.Push
             foreach (var updatedArgument in updatedBag.ArgumentSIValues)
             {
                 string argumentSIValue;
-                if (!inStoreBag.ArgumentSIValues.TryGetValue(updatedArgument.Key, out argumentSIValue) || !argumentSIValue.Equals(updatedArgument.Value))
+                if (!inStoreBag.ArgumentSIValues.TryGetValue(updatedArgument.Key, out argumentSIValue) || !string.Equals(argumentSIValue, updatedArgument.Value))
                     inStoreBag.ArgumentSIValues[updatedArgument.Key] = slimUpdatedBag.ArgumentSIValues[updatedArgument.Key] = updatedArgument.Value;
             }
             // Empty dictionaries are set to null so that OmitEmpty leaves them out of the payload.
