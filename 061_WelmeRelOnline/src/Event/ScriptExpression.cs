@@ -288,8 +288,8 @@ namespace WelmeRel.Online.Event
 
         public override TemplateVariable Resolve(TemplateParser p, string strVariable)
         {
-            // Variable keys match without regard to case, but the dictionary lookup below is
-            // case-sensitive.
+            // Variable keys match without regard to case, and the dictionary lookup below uses
+            // the key as it was stored.
             TemplateVariable supportedVar = SupportedVariables.Find(templateVar => { return templateVar.Key.Equals(strVariable, StringComparison.InvariantCultureIgnoreCase); });
 
             string strNamespace = null;
@@ -304,7 +304,7 @@ namespace WelmeRel.Online.Event
                 strNamespace = string.Empty;
             }
 
-            string strDictKey = m_GetDictionaryKey(strVariable, strNamespace);
+            string strDictKey = m_GetDictionaryKey(supportedVar != null ? supportedVar.Key : strVariable, strNamespace);
             TemplateVariable retVal = null;
 
             if (supportedVar != null)
@@ -314,7 +314,7 @@ namespace WelmeRel.Online.Event
                 // set.
                 if (!m_dicVariableValues.TryGetValue(strDictKey, out retVal))
                 {
-                    retVal = m_dicVariableValues[strVariable];
+                    retVal = m_dicVariableValues[supportedVar.Key];
                 }
             }
 
