@@ -1321,6 +1321,7 @@ namespace WelmeRel.Online
 			// Reset so that a Stop issued after this call waits for this startup attempt, not an
 			// earlier one.
 			_evStartBlockingTimeout.Reset();
+			_evCancelTryStart.Reset();
 			try
 			{
 				// Registered on every call to Start, so calling Start twice adds the handler
@@ -1382,7 +1383,10 @@ namespace WelmeRel.Online
 				// Waits with no timeout until the background startup has finished or been
 				// cancelled, so Stop never tears down a half-started service.
 				if (_bStartCalled)
+				{
+					_evCancelTryStart.Set();
 					_evStartBlockingTimeout.WaitOne();
+				}
 
 				bool bStopCompleted = false;
 				// Checked once outside the lock to skip locking when nothing is running, and again
