@@ -44,6 +44,7 @@ namespace WelmeRel.Online
         private bool _bMarkedForRemoval = false;
 
         private bool _bTrackFilterSettingsChecked = false;
+        private PostProcessing.TrackFilterSettings _trackFilterSettings = null;
 
         private OdometerType _odometerType = OdometerType.GpsDistance;
         private bool _bOdometerTypeChecked = false;
@@ -436,8 +437,8 @@ namespace WelmeRel.Online
         public WelmeRel.Online.PostProcessing.TrackFilterSettings GetTrackFilterSettings()
         {
             PostProcessing.TrackFilterSettings ret = null;
-            // Settings are looked up only on the first call; every later call returns null, even
-            // when the first call found settings.
+            // Settings are looked up only on the first call; later calls return the cached
+            // result.
             if (!_bTrackFilterSettingsChecked)
             {
                 _bTrackFilterSettingsChecked = true;
@@ -456,9 +457,10 @@ namespace WelmeRel.Online
                         }
                     }
                 }
+                _trackFilterSettings = ret;
             }
 
-            return ret;
+            return _trackFilterSettings;
         }
         private WelmeRel.Tracks.TrackRecorder _CreateLifeTrackRecorder()
         {
@@ -783,9 +785,9 @@ namespace WelmeRel.Online
             lw.ClearAssociatedLocations(this.ID);
             try
             {
-                // The cast assumes Locations implements ICollection<Location>; a failed cast, like
-                // any error while saving, is swallowed and leaves locations partly saved.
-                if (((ICollection<Location>)options.Locations).Count > 0
+                // Any error while saving is passed on to the caller and may leave locations
+                // partly saved.
+                if (new List<Location>(options.Locations).Count > 0
                     && !string.IsNullOrEmpty(options.LocationCategoryName))
                 {
                     var lcw = new LocationCategoryWriter();
@@ -799,7 +801,7 @@ namespace WelmeRel.Online
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
