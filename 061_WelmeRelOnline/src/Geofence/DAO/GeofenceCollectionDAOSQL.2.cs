@@ -141,7 +141,8 @@ namespace WelmeRel.Online.Geofence.DAO
 						 LEFT JOIN geofence_polygon p ON p.geofence_id = gf.geofence_id
 						 LEFT JOIN geofence_route r ON r.geofence_id = gf.geofence_id
 						 LEFT JOIN geofence_circular c ON c.geofence_id = gf.geofence_id
-				  WHERE  t.tag_id = " + iTagID;
+				  WHERE  t.tag_id = " + iTagID + @"
+				  ORDER  BY gf.geofence_id";
 
             return ExecuteGeofenceBagReaderWithShape();
         }
@@ -166,7 +167,8 @@ namespace WelmeRel.Online.Geofence.DAO
 						 LEFT JOIN geofence_route r ON r.geofence_id = gf.geofence_id
 						 LEFT JOIN geofence_circular c ON c.geofence_id = gf.geofence_id
 						 LEFT JOIN tag ON tag.tag_id = t.tag_id
-				  WHERE  gf.application_id = " + iAppID;
+				  WHERE  gf.application_id = " + iAppID + @"
+				  ORDER  BY gf.geofence_id";
             return ExecuteGeofenceBagReaderWithShape();
         }
 
@@ -187,8 +189,7 @@ namespace WelmeRel.Online.Geofence.DAO
             BoundingBox bbox = null;
 
             // Rows are grouped by consecutive geofence_id, so each geofence's rows must arrive
-            // together; this query has no ORDER BY, so the grouping relies on the order the
-            // database returns joined rows in.
+            // together; the queries order by geofence_id so that they do.
             foreach (IDataReader reader in Execute())
             {
                 //first time
@@ -398,7 +399,7 @@ namespace WelmeRel.Online.Geofence.DAO
                     //Constructing BusinessObject for each geofences
                     isValidToCreateBO = true;
                 }
-                else if (action == GeofenceAction.Outside && !bag.BoundingBox.IsInside(pos.Longitude, pos.Latitude))
+                else if (action == GeofenceAction.Outside && (bTestInside || !bag.BoundingBox.IsInside(pos.Longitude, pos.Latitude)))
                 {
                     //Constructing BusinessObject for each geofences
                     isValidToCreateBO = true;
