@@ -31,10 +31,14 @@ namespace WelmeRel.Online.Geofence
                 foreach (GeofenceTag tg in gftrReader.GetByApplicationAndName(iApplicationID, strTagName))
                 {
                     // The key uses the name from the database. If that differs from strTagName
-                    // (for example in case), later lookups still miss the cache and Add can throw
-                    // on the duplicate key.
-                    m_dicAppTagNameTag.Add(new Pair<int, string>(iApplicationID, tg.Name), tg);
-                    gftTag = tg;
+                    // (for example in case), later lookups still miss the cache, and the tag
+                    // already cached under the database name is returned.
+                    Pair<int, string> pKey = new Pair<int, string>(iApplicationID, tg.Name);
+                    if (!m_dicAppTagNameTag.TryGetValue(pKey, out gftTag))
+                    {
+                        m_dicAppTagNameTag.Add(pKey, tg);
+                        gftTag = tg;
+                    }
                     //Break to prevent programming errors like trying to add same tag twice to the dictionary.
                     break;
                 }
