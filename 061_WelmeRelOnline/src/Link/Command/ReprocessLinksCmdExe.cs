@@ -156,8 +156,8 @@ namespace WelmeRel.Online.Link.Command
             // start re-evaluating the link-scripts
             DateTime dtFrom = m_dtFrom;
             // The period is walked in one-day windows starting at m_dtFrom. A trailing part
-            // shorter than a day is skipped; for example, 2.5 days covers only two windows.
-            for (DateTime dtTo = m_dtFrom.AddDays(1); dtTo <= m_dtTo; dtTo = dtTo.AddDays(1))
+            // shorter than a day forms a last, shorter window ending at m_dtTo.
+            for (DateTime dtTo = m_dtFrom.AddDays(1); dtFrom < m_dtTo; dtTo = dtTo.AddDays(1))
             {
                 foreach (int iUserID in m_lstUserIDs)
                 {
@@ -180,7 +180,7 @@ namespace WelmeRel.Online.Link.Command
                         GateMessageReader readerMsg = new GateMessageReader();
                         // Messages from the current one-day window are passed through
                         // EmulateMessageRecords before the scripts run.
-                        List<GateMessage> msgs = new List<GateMessage>(GateMessageReader.EmulateMessageRecords(readerMsg.GetGateMessageByUser(iUserID, dtFrom, dtTo, false), new Dictionary<int, GateMessageRecord>(), true, true));
+                        List<GateMessage> msgs = new List<GateMessage>(GateMessageReader.EmulateMessageRecords(readerMsg.GetGateMessageByUser(iUserID, dtFrom, dtTo > m_dtTo ? m_dtTo : dtTo, false), new Dictionary<int, GateMessageRecord>(), true, true));
 
                         // evaluate linkscripts
                         LinkScriptEvaluator evaluator = new LinkScriptEvaluator();
