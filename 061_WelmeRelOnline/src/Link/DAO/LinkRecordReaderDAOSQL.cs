@@ -298,10 +298,11 @@ namespace WelmeRel.Online.Link.DAO
 				// obtain all namespaces within provided application, build IN selection
 				List<int> lstNamespaceIDs = LinkNamespaceCache.GetCache().GetByApplication(iApplicationID).ConvertAll(delegate(LinkNamespace x) { return x.ID; });
 				
-				// An application with no namespaces adds no filter, so every namespace matches
-				// rather than none.
+				// An application with no namespaces matches no records.
 				if(lstNamespaceIDs.Count > 0)
 					m_strSQL += "AND link_ns_id IN " + DAOBase.BuildWhereInSQLString(lstNamespaceIDs);
+				else
+					return Enumerable.Empty<LinkRecord>();
 			}	
 
 			return ExecuteReader();
