@@ -160,7 +160,7 @@ namespace WelmeRel.Online.Link.DAO
             string strSQL = "DELETE FROM link_record WHERE timestamp BETWEEN " + timestampFrom + " AND " + timestampTo + " AND date BETWEEN " + dateFrom + " AND " + dateTo + " ";
 
 			// The namespace takes priority over the application. With neither set, all namespaces
-			// match. An application with no namespaces also matches all of them.
+			// match. An application with no namespaces matches no records.
 			if (iNamespaceID > 0) {
 				strSQL += "AND link_ns_id = " + iNamespaceID + " ";
 			}
@@ -170,6 +170,8 @@ namespace WelmeRel.Online.Link.DAO
 				
 				if(lstNamespaceIDs.Count > 0)
 					strSQL += "AND link_ns_id IN " + DAOBase.BuildWhereInSQLString(lstNamespaceIDs) + " ";
+				else
+					strSQL += "AND 1 = 0 ";
 			}
 
             // An empty user list means all users.
