@@ -232,10 +232,10 @@ namespace WelmeRel.Online.Link
                                         dtFrom, dtTo);
                                 }
 
-                                // Signalled before Commit, so the caller may resume while the
-                                // commit is still in progress.
-                                evRemoved.Set();
+                                // Signalled after Commit, so the caller resumes only once the
+                                // removal is persisted.
                                 tran.Commit();
+                                evRemoved.Set();
                             }
                             catch (ObjectDisposedException)
                             {
@@ -360,13 +360,17 @@ namespace WelmeRel.Online.Link
                         {   // put back on queue. Keep time order
                             using (TimedLock.Lock(m_oLock, -1))
                             {
-                                if (m_operation == Operation.Add)
+                                if (currentOperation == Operation.Add)
                                 {
-                                    m_queueRecordsToAdd.Enqueue(rec);
+                                    Queue<LinkRecord> queueRetry = new Queue<LinkRecord>();
+                                    queueRetry.Enqueue(rec);
+                                    foreach (LinkRecord queued in m_queueRecordsToAdd)
+                                        queueRetry.Enqueue(queued);
+                                    m_queueRecordsToAdd = queueRetry;
                                     // if switched to add now then set flag
                                     m_evPending.Set();
                                 }
-                                else if(m_operation == Operation.Remove)
+                                else if(currentOperation == Operation.Remove)
                                     m_queueRemovalDelegates.Enqueue(removeDelegate);
                             }
                             // Rethrown only to reach the outer handler, which logs it and keeps
