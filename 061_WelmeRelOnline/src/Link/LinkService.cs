@@ -24,9 +24,13 @@ namespace WelmeRel.Online.Link
 	{
         private static Logger m_nlog = LogManager.GetCurrentClassLogger();
 
+		// Set while the service is stopped so handlers still attached to open connections do nothing.
+		private volatile bool m_bStopped;
+
 
 		protected override void OnStart()
 		{
+			m_bStopped = false;
 			NmeaServiceApplication nmeaApp = NmeaServiceApplication.GetNmeaServiceApplicationSingleton();
 			// Subscribes per connection only after authentication, since scripts are looked up by
 			// the session's user.
@@ -36,6 +40,7 @@ namespace WelmeRel.Online.Link
 
 		protected override void OnStop()
 		{
+			m_bStopped = true;
 			NmeaServiceApplication nmeaApp = NmeaServiceApplication.GetNmeaServiceApplicationSingleton();
 			// Removing a new delegate instance works because delegate equality compares target and
 			// method.
@@ -58,6 +63,8 @@ namespace WelmeRel.Online.Link
 		/// </summary>
 		void nmeaConn_GateMessageDispatched(NmeaConnection nmeaConn, GateMessage gMsg)
 		{
+			if (m_bStopped)
+				return;
 			// Scripts and evaluator are cached on the connection, so database changes to scripts
 			// are not seen until the connection is new.
 			List<LinkScriptBag> scriptList = m_getFromConn<List<LinkScriptBag>>(nmeaConn, "Scripts");
