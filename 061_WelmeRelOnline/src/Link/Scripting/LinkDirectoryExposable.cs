@@ -53,7 +53,9 @@ namespace WelmeRel.Online.Link.Scripting
             LinkItemExposable lie = this.getLinkItem(strID);
             if(lie == null)
             {
-                Privitix.Link.LinkItem li = new Privitix.Link.LinkItem();
+                Privitix.Link.LinkItem li = m_listGeneratedLinkItems.Find(x => x.StringID == strID);
+                if (li != null) return new LinkItemExposable(li, m_message);
+                li = new Privitix.Link.LinkItem();
                 li.ApplicationID = Session.CurrentSession.ApplicationID;
                 li.FriendlyName = strName;
                 li.StringID = strID;
