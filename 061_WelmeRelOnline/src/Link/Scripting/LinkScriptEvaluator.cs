@@ -111,6 +111,7 @@ namespace WelmeRel.Online.Link.Scripting
 			m_message = gm;
             m_linkScript = asc;
 
+            m_listGeneratedLinkItems.Clear();
             Run(asc);
 
             int result = m_listGeneratedRecords.Count;
