@@ -56,13 +56,17 @@ namespace WelmeRel.Online.Link.Scripting
 
         private static List<LinkScriptBag> m_listScripts = null;
 
+        private static int m_iCachedApplicationID;
+
+        private static bool m_bCachedEnabledOnly;
+
         public override List<LinkScriptBag> GetByApplication(int iApplicationID, bool bEnabledOnly)
         {
             List<LinkScriptBag> listScripts = null;
 
             using (TimedReaderWriterLock.ReaderLock(m_rwLock, "Link Script Reader - read"))
             {
-                if (m_listScripts != null)
+                if (m_listScripts != null && m_iCachedApplicationID == iApplicationID && m_bCachedEnabledOnly == bEnabledOnly)
                 {
                     // Callers get a copy so they can change their list without touching the cache.
                     listScripts = new List<LinkScriptBag>(m_listScripts);
@@ -75,11 +79,13 @@ namespace WelmeRel.Online.Link.Scripting
                 {
                     // Rechecked under the writer lock because another thread may have filled the
                     // cache between the two locks.
-                    if (m_listScripts == null)
+                    if (m_listScripts == null || m_iCachedApplicationID != iApplicationID || m_bCachedEnabledOnly != bEnabledOnly)
                     {
-                        // The cache holds the first caller's application and filter; later calls
-                        // with other arguments get that same list.
+                        // The cache holds the last loaded application and filter; calls with other
+                        // arguments reload it.
                         m_listScripts = new List<LinkScriptBag>(base.GetByApplication(iApplicationID, bEnabledOnly));
+                        m_iCachedApplicationID = iApplicationID;
+                        m_bCachedEnabledOnly = bEnabledOnly;
                     }
                     listScripts = new List<LinkScriptBag>(m_listScripts);
                 }
