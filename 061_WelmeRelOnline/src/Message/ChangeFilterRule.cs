@@ -29,11 +29,13 @@ namespace WelmeRel.Online.Message
         /// </summary>
         private static List<string> _lstSaveIf = null;
 
+        private static volatile bool _bSaveIfLoaded = false;
+
         private static List<string> SaveIfList
         {
             get
             {
-                if (_lstSaveIf == null)
+                if (!_bSaveIfLoaded)
                 {
                     // Called before the lock, so the database connection is set up even when
                     // another thread is about to fill the list.
@@ -83,6 +85,7 @@ namespace WelmeRel.Online.Message
                                 // stay in use; nothing is retried.
                                 LogManager.GetCurrentClassLogger().ErrorException("Failed to load 'SaveIfList'", ex);
                             }
+                            _bSaveIfLoaded = true;
                         }
                     }
                 }
