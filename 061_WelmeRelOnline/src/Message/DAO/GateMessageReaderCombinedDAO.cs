@@ -122,10 +122,10 @@ namespace WelmeRel.Online.Message.DAO
 			string joinMatches = bFilterNotMapped ? strJoinLatestNotMapped : string.Empty;
 
 			// ExecuteRecordLatest groups consecutive rows, so rows for one user must come
-			// together; the order within a user is left to the database.
+			// together, ordered by time stamp within a user.
 			m_sql = "SELECT grl.* FROM gate_record_latest_v2 grl " + joinMatches +
 				"WHERE grl.user_id IN " + DAOBase.BuildWhereInSQLString(arrUserID)
-				+ " ORDER by grl.user_id";
+				+ " ORDER by grl.user_id, grl.time_stamp";
 		
 			return ExecuteRecordLatest();
 		}
