@@ -130,7 +130,7 @@ namespace WelmeRel.Online.Message
 								{
 									// For a boolean input whose last value was true, the mapper is
 									// run with false, so an absent flag is recorded as cleared.
-									if (DictionaryEntry.InMessageField.FieldType == typeof (bool) && ((bool) (currentValueRecord.RecordData.Data)))
+									if (DictionaryEntry.InMessageField.FieldType == typeof (bool) && currentValueRecord.RecordData.Data is bool && ((bool) (currentValueRecord.RecordData.Data)))
 									{
 										savedRecord = GateMessageRecord.NewRecord(DictionaryEntry.OutMessageField,
 											DictionaryEntry.Calculate(false), true);
