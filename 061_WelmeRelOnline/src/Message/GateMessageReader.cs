@@ -58,7 +58,7 @@ namespace WelmeRel.Online.Message
             }
             if (clsTrackInfo.ParentTrackInfoID > 0)
             {
-                System.Collections.Generic.List<GateMessage> lstMessages = m_DAO.GetGateMessageByTrackInfo(iTrackInfoID, utcStart, utcStop, bValid).ToList();
+                System.Collections.Generic.List<GateMessage> lstMessages = m_DAO.GetGateMessageByTrackInfo(iTrackInfoID, DateTime.MinValue, utcStop, bValid).ToList();
                 int start = 0;
 
                 // A child track only covers part of its parent's span, so the window is narrowed
@@ -395,8 +395,8 @@ namespace WelmeRel.Online.Message
             foreach (GateMessage message in messages)
             {
                 List<GateMessageRecord> records = new List<GateMessageRecord>(cache.FilterByObjectLevelAccess(message.Records, record => record.Field.ID));
-                // Only a message that has lost fields is rebuilt. The rebuilt message does not
-                // copy Falsify or ParentUserID.
+                // Only a message that has lost fields is rebuilt. The rebuilt message keeps
+                // Falsify and ParentUserID.
                 if (records.Count == message.RecordCount)
                 {
                     yield return message;
@@ -404,6 +404,8 @@ namespace WelmeRel.Online.Message
                 else
                 {
                     GateMessage filteredMessage = new GateMessage(message.LongID, message.TrackPoint, records.ToArray(), message.ServerTimeStamp, message.UserID, message.DeviceID, message.TrackInfoID);
+                    filteredMessage.Falsify = message.Falsify;
+                    filteredMessage.SetParentUserID(message.ParentUserID);
                     yield return filteredMessage;
                 }
             }
