@@ -64,8 +64,8 @@ namespace WelmeRel.Online.Message
 			m_tpUse = trackPoint;
 			if (m_tpUse == null || m_tpUse.Position == null)
 			{
-				// Unlike the device constructor, this placeholder uses local time instead of UTC.
-				m_tpUse = new TrackPoint(new Position(0,0), (Velocity)null, DateTime.Now, false);
+				// As in the device constructor, this placeholder uses UTC.
+				m_tpUse = new TrackPoint(new Position(0,0), (Velocity)null, DateTime.UtcNow, false);
 			}
 			
 			SetDaoObject((DAOBase)m_CreateDAO());
