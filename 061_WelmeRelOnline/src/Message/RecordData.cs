@@ -67,8 +67,8 @@ namespace WelmeRel.Online.Message
             if (val != null)
             {
                 // Both the type and the value must match, so an int 5 and a double 5.0 are not
-                // equal. A null Data throws here.
-                bRet = val.DataType.Equals(this.DataType) && val.Data.Equals(this.Data);
+                // equal. Two null Data values are equal.
+                bRet = val.DataType.Equals(this.DataType) && object.Equals(val.Data, this.Data);
             }
             return bRet;
         }
@@ -79,9 +79,9 @@ namespace WelmeRel.Online.Message
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // Uses the reference hash, so two equal RecordData objects can give different hash
-            // codes; they will not match as keys in hash-based collections.
-            return base.GetHashCode();
+            // Combines the type and value hashes, so two equal RecordData objects give the same
+            // hash code and match as keys in hash-based collections.
+            return DataType.GetHashCode() ^ (Data == null ? 0 : Data.GetHashCode());
         }
         #endregion
     }
