@@ -89,9 +89,10 @@ namespace WelmeRel.Online.Message
             }
             set
             {
-                // Only the stored chain ID changes here, and a null value throws. A later get
-                // still returns the chain cached earlier, if there is one.
+                // Stores the chain ID and drops the cached chain, so the next get loads the chain
+                // for the new ID. A null value throws.
                 ObjDAO.ChainId = value.ID;
+                m_ruleChain = null;
             }
         }
 

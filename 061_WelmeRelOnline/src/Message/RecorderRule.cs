@@ -85,9 +85,10 @@ namespace WelmeRel.Online.Message
             }
             set
             {
-                // The setter only stores the chain id; the cached m_ruleChain is not replaced, so
-                // a getter that already ran keeps returning the old chain.
+                // The setter stores the chain id and drops the cached m_ruleChain, so the next
+                // getter call loads the chain for the new id.
                 ObjDAO.ChainId = value.ID;
+                m_ruleChain = null;
             }
         }
 
