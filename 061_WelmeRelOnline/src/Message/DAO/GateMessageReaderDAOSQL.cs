@@ -15,7 +15,7 @@ namespace WelmeRel.Online.Message.DAO
             // The query yields one row per track point and record, so a point with several records
             // comes back as several rows sharing track_data_id; the LEFT JOINs keep points that
             // have no message.
-            this.strSQL = "SELECT td.*, ti.owner_id, gm.*, gmr.* FROM track_data td  JOIN track_info ti ON ti.track_info_id = td.track_info_id  LEFT JOIN gate_message gm " + DAOReaderBase.IndexHint(null, true, DAOReaderBase.IndexHintTarget.Both) + " ON td.track_data_id = gm.track_data_id  LEFT JOIN gate_message_record gmr " + DAOReaderBase.IndexHint(null, true, DAOReaderBase.IndexHintTarget.Both) + " ON gmr.msg_id = gm.msg_id WHERE td.track_info_id = " + iTrackInfoID;
+            this.strSQL = "SELECT td.*, ti.owner_id, gm.*, gmr.* FROM track_data td  JOIN track_info ti ON ti.track_info_id = td.track_info_id  LEFT JOIN gate_message gm " + DAOReaderBase.IndexHint(null, true, DAOReaderBase.IndexHintTarget.Both) + " ON td.track_data_id = gm.track_data_id  LEFT JOIN gate_message_record gmr " + DAOReaderBase.IndexHint(null, true, DAOReaderBase.IndexHintTarget.Both) + " ON gmr.msg_id = gm.msg_id WHERE td.track_info_id = " + iTrackInfoID + " ORDER BY td.track_data_id";
             // Passing a count of -1 means no limit; Execute only stops early when the count is 0.
             return this.Execute(0L, -1L);
         }

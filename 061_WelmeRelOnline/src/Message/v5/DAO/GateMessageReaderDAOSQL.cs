@@ -56,7 +56,7 @@ FROM track_data_v5 td
         ON ti.track_info_id = td.track_info_id
         LEFT JOIN gate_message_record_v5 gmr 
         ON gmr.track_data_id = td.track_data_id
-WHERE td.track_info_id = " + iTrackInfoID;
+WHERE td.track_info_id = " + iTrackInfoID + "\r\nORDER BY td.track_data_id";
 
 
 			
