@@ -22,7 +22,7 @@ namespace WelmeRel.Online.Message.v6.DAO
 		public override IEnumerable<GateMessage> GetGateMessageByTrackInfo(int iTrackInfoID)
 		{
 			// The LEFT JOIN yields one row per stored field value, and still one row for a track
-			// point that has no field values. Rows for one track point are assumed to come back
+			// point that has no field values. Rows are ordered by key so rows for one track point come back
 			// next to each other, because ExecuteReader groups rows by a change of key.
 			strSQL = @"SELECT " + GetTrackDataColumns() + @",
 						gmr.*,
@@ -32,7 +32,8 @@ namespace WelmeRel.Online.Message.v6.DAO
 						ON ti.track_info_id = td.track_info_id
 						LEFT JOIN gate_message_record_v6 gmr 
 						ON gmr.track_info_id = td.track_info_id AND gmr.sequence_num = td.sequence_num 
-				WHERE td.track_info_id = " + iTrackInfoID;
+				WHERE td.track_info_id = " + iTrackInfoID + @"
+				ORDER BY td.track_info_id, td.sequence_num";
 
 			return ExecuteReader();
 		}
