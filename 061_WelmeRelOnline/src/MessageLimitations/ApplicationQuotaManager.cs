@@ -126,9 +126,9 @@ namespace WelmeRel.Online.MessageLimitations
 				// The history row is looked up from today's midnight in local time, converted to
 				// UTC, so at most one notice goes out per local day.
 				qhWriter.LoadByAppTypeTimestamp(m_iAppID, ItemType, System.DateTime.Today.ToUniversalTime());
-				// A notice is sent only when a quota row already exists for today and is not yet
-				// marked; with no row yet, nothing is sent.
-				if (!qhWriter.IsNew && !qhWriter.NotificationSent)
+				// A notice is sent when no quota row exists yet for today, or when the existing
+				// row is not yet marked.
+				if (qhWriter.IsNew || !qhWriter.NotificationSent)
 				{
 					// Load the default email target if subscriber email is not set
 					if (String.IsNullOrEmpty(strSubscriberEmail))
@@ -143,6 +143,13 @@ namespace WelmeRel.Online.MessageLimitations
 					SendCommand(new QuotaExceededNotificationCmdBuilder(strSubscriberEmail, ItemType.ToString(), strOutAppType, m_iAppID, this.ApplicationMessageLimit, iDeliveredMessageCount, dtSince));
 					// Marked only after the command was queued, so a failed send leaves the flag
 					// clear and a later abort tries again.
+					if (qhWriter.IsNew)
+					{
+						qhWriter.ApplicationID = m_iAppID;
+						qhWriter.Timestamp = System.DateTime.Today.ToUniversalTime();
+						qhWriter.Count = 0;
+						qhWriter.MessageType = ItemType;
+					}
 					qhWriter.NotificationSent = true;
 					qhWriter.Update();
 				}
