@@ -34,7 +34,7 @@ namespace WelmeRel.Online.Net.DAO
 			SetInteger("call_interval", bag.CallInterval);
 			SetLong("custom_long", bag.CustomLong);
 			SetString("custom_string", bag.CustomString);
-			SetInteger("timeout", bag.Timeout);
+			SetInteger("call_timeout", bag.Timeout);
 
 			Update();
 
