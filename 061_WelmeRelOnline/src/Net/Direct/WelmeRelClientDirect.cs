@@ -407,9 +407,9 @@ namespace WelmeRel.Online.Net.Direct
                 CmdParser cmdParser = new CmdParser();
 
                 FRERR errServer = null;
-                // A new handler is attached on every call and never removed, so reusing the client
-                // stacks handlers.
-                _connCmd.RawDataToDevice += (NmeaConnection conn, Byte[] arrData) =>
+                // A handler is attached for this call only and removed once the command has been
+                // sent.
+                NmeaConnection.RawDataToDeviceHandler rawHandler = (NmeaConnection conn, Byte[] arrData) =>
                 {
                     nmeaParser.Write(arrData);
                     Sentence sentence = null;
@@ -427,6 +427,7 @@ namespace WelmeRel.Online.Net.Direct
                         }
                     }
                 };
+                _connCmd.RawDataToDevice += rawHandler;
                 cmdParser.GenericCmdFound += (CmdParser cmdParserEv, GenericCmd genRetEv) =>
                 {
                     genRet = genRetEv;
@@ -436,10 +437,17 @@ namespace WelmeRel.Online.Net.Direct
                 Sentence sentCmd = null;
                 // Sends sentences 0, 1, 2 … until ToSentence returns null; responses arrive in the
                 // handlers during these calls.
-                while ((sentCmd = cmd.ToSentence(i)) != null)
+                try
                 {
-                    _connCmd.DeviceToProtocol(sentCmd.ToByteArray());
-                    i++;
+                    while ((sentCmd = cmd.ToSentence(i)) != null)
+                    {
+                        _connCmd.DeviceToProtocol(sentCmd.ToByteArray());
+                        i++;
+                    }
+                }
+                finally
+                {
+                    _connCmd.RawDataToDevice -= rawHandler;
                 }
                 // A server error takes priority over a missing response.
                 if (errServer != null) throw new WelmeRel.Client.GateCommandException(errServer.Code, errServer.Message);
