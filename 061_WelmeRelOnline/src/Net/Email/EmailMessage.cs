@@ -172,12 +172,12 @@ namespace WelmeRel.Online.Net.Email
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // Throws NullReferenceException if To, From, Subject or the body is null, as happens
-            // for connection-built mail whose From is null.
-            return To.GetHashCode() ^
-                From.GetHashCode() ^
-                Subject.GetHashCode() ^
-                Message.GetHashCode() ^
+            // To, From, Subject or the body may be null, as happens for connection-built mail
+            // whose From is null; a null field contributes zero.
+            return (To == null ? 0 : To.GetHashCode()) ^
+                (From == null ? 0 : From.GetHashCode()) ^
+                (Subject == null ? 0 : Subject.GetHashCode()) ^
+                (Message == null ? 0 : Message.GetHashCode()) ^
                 IsBodyHtml.GetHashCode();
         }
         /// <summary>
