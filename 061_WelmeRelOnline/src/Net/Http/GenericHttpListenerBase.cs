@@ -74,6 +74,8 @@ namespace WelmeRel.Online.Net.Http
         private int m_iHttpsPort = Default_HTTPS_Port;
 
         private object m_oRunStateLock = new object();
+        private static readonly object s_oRunningCountLock = new object();
+        private static int s_iRunningCount = 0;
         private HttpListener m_httpListener;
         private bool m_bIsRunning = false;
 
@@ -125,6 +127,10 @@ namespace WelmeRel.Online.Net.Http
                         m_httpListener.Start();
                         DoStart();
                         m_bIsRunning = true;
+                        using (TimedLock.Lock(s_oRunningCountLock))
+                        {
+                            s_iRunningCount++;
+                        }
                         m_httpListener.BeginGetContext(processRequest, m_httpListener);
                     }
                 }
@@ -145,7 +151,13 @@ namespace WelmeRel.Online.Net.Http
                     m_httpListener.Close();
                     m_httpListener = null;
 
-                    HttpRequestDispatcher.Dispose();
+                    using (TimedLock.Lock(s_oRunningCountLock))
+                    {
+                        if (--s_iRunningCount == 0)
+                        {
+                            HttpRequestDispatcher.Dispose();
+                        }
+                    }
                     
                     DoStop();
                 }
