@@ -109,7 +109,17 @@ namespace WelmeRel.HttpMessage
             try
             {
                 HttpListener listener = (HttpListener)result.AsyncState;
-                HttpListenerContext httpListenerContext = HttpListener.EndGetContext(result);
+                HttpListenerContext httpListenerContext;
+                try
+                {
+                    httpListenerContext = HttpListener.EndGetContext(result);
+                }
+                catch
+                {
+                    // A failed accept still queues the next one, so the provider keeps listening.
+                    listener.BeginGetContext(new AsyncCallback(this.OnNewRequest), listener);
+                    throw;
+                }
                 m_nlog.Info("New HTTP Message from {0} type {1}", httpListenerContext.Request.RemoteEndPoint, GetType());
                 try
                 {

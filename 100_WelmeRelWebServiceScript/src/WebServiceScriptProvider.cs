@@ -70,10 +70,17 @@ namespace WelmeRel.WebServiceScript
             try
             {
                 listener = (HttpListener)result.AsyncState;
-                HttpListenerContext context = m_httpListener.EndGetContext(result);
-                // The next receive is queued before this request is processed, so slow scripts do
-                // not block new requests.
-                m_httpListener.BeginGetContext(m_RequestHandler, m_httpListener);
+                HttpListenerContext context;
+                try
+                {
+                    context = m_httpListener.EndGetContext(result);
+                }
+                finally
+                {
+                    // The next receive is queued before this request is processed, so slow scripts
+                    // do not block new requests; a failed accept queues it too.
+                    listener.BeginGetContext(m_RequestHandler, listener);
+                }
 
                 // Process the request
                 HttpListenerResponseExposable responseExposable = null;

@@ -112,10 +112,15 @@ namespace WelmeRel.Online.Net.Http
             try
             {
                 HttpListener listener = (HttpListener)result.AsyncState;
-                context = _httpListener.EndGetContext(result);
-
-                // Make sure we keep listening
-                _httpListener.BeginGetContext(_NewRequest, _httpListener);
+                try
+                {
+                    context = _httpListener.EndGetContext(result);
+                }
+                finally
+                {
+                    // Make sure we keep listening
+                    listener.BeginGetContext(_NewRequest, listener);
+                }
                 HttpNmeaConnection conn = null;
                 object oCustomState = null; // Used to pass state on in CreateHttpConnection. Will be ignored for pool
                 bool bTransactionDisabled = false;
