@@ -84,10 +84,10 @@ namespace WelmeRel.Online.Net.Http.Push
                 if (iStart >= 0)
                 {
                     iStart++;
-                    for (; iStart < m_lstSentBuffer.Count; iStart++)
-                        Send(m_lstSentBuffer[iStart]);
+                    for (Int32 i = iStart; i < m_lstSentBuffer.Count; i++)
+                        Send(m_lstSentBuffer[i]);
                     
-                    m_lstSentBuffer.Clear();
+                    m_lstSentBuffer.RemoveRange(0, iStart);
                 }
             }
         }
