@@ -176,7 +176,7 @@ namespace WelmeRel.Online.Net.Http.Push
 		/// <exception cref="System.IO.IOException"></exception>
 		/// <exception cref="AuthenticationException"></exception>
 		/// <exception cref="DAOException"></exception>
-		public void Login()
+		public void Login(HttpListenerContext request = null)
 		{
 			// -1 is passed on when no session ID was given.
 			int iSessionKey = -1;
@@ -188,8 +188,11 @@ namespace WelmeRel.Online.Net.Http.Push
 
 			String strIP = string.Empty;
 
-			if (m_context.Request.RemoteEndPoint != null)
-				strIP = m_context.Request.RemoteEndPoint.Address.ToString();
+			// A hibernated connection has no stored context; the address then comes from the request.
+			HttpListenerContext context = m_context ?? request;
+
+			if (context != null && context.Request.RemoteEndPoint != null)
+				strIP = context.Request.RemoteEndPoint.Address.ToString();
 
 			m_session = new Privitix.Directory.AuthenticationManager().Authenticate(iSessionKey, strIP, m_iApplicationID);
 		}
@@ -300,7 +303,7 @@ namespace WelmeRel.Online.Net.Http.Push
 							if (iAppID != m_iApplicationID)
 							{
 								m_iApplicationID = iAppID;
-								Login();
+								Login(context);
 							}
 						}							
 
