@@ -243,7 +243,7 @@ namespace WelmeRel.Online.Net
 
         public int ActiveConnectionCount
         {
-            get { return _connList.Count; }
+            get { return _connList == null ? 0 : _connList.Count; }
         }
         #endregion
 
