@@ -45,8 +45,8 @@ namespace WelmeRel.Online.Net
                 // The old source is detached before the new one is stored. If this order were
                 // reversed, the old connection would keep feeding this router's sinks.
                 using (TimedLock l = TimedLock.Lock(m_oLockThis)) {
-                    // Setting the same connection again does not detach it. Its handlers are then
-                    // added a second time, so each sentence is forwarded twice.
+                    // Setting the same connection again does not detach it. Its handlers are removed
+                    // before they are added, so each sentence is still forwarded once.
                     if (m_source != null && m_source != value) {
                         m_nlog.Info("New source!");
                         // This also calls DoDisconnectedSource for the replaced connection. It
@@ -58,6 +58,10 @@ namespace WelmeRel.Online.Net
                     m_source = value;
 
                     if (value != null) {
+                        m_source.RawDataToWelmeRelEvent -= new NmeaConnection.RawDataToWelmeRelHandler(m_source_RawData);
+                        m_source.NmeaDataToWelmeRelEvent -= new NmeaConnection.NmeaDataToWelmeRelHandler(m_source_NmeaData);
+                        m_source.Disconnected -= new NmeaConnection.DisconnectedHandler(
+                            m_source_Disconnected);
                         m_source.RawDataToWelmeRelEvent += new NmeaConnection.RawDataToWelmeRelHandler(m_source_RawData);
                         m_source.NmeaDataToWelmeRelEvent += new NmeaConnection.NmeaDataToWelmeRelHandler(m_source_NmeaData);
                         m_source.Disconnected += new NmeaConnection.DisconnectedHandler(
@@ -100,6 +104,9 @@ namespace WelmeRel.Online.Net
                 conn = new NmeaConnInterval(dblInterval, nmeaConnection, routeType, 
                     m_strSourceUserName);
                 nmeaConnection.SetConnIntervalForSource(m_strSourceUserName, conn);
+            }
+            else {
+                nmeaConnection.SetConnIntervalForSource(m_strSourceUserName, null);
             }
 
             // A new sink receives the last stored position right away, so it does not have to wait
