@@ -70,6 +70,7 @@ namespace WelmeRel.Online.Net.Orbcomm
                 {
                     timer.Dispose();
                 }
+                this.m_dicTimers.Clear();
             }
 
             base.DoStop();
@@ -92,8 +93,8 @@ namespace WelmeRel.Online.Net.Orbcomm
                     // request.
                     if (iTimeout == 0) iTimeout = 180;
 
-                    string strGetAuthURL = webService.Url + "/Authenticate?LOGIN=" + webService.Username
-                                                          + "&PSSWD=" + webService.Password;
+                    string strGetAuthURL = webService.Url + "/Authenticate?LOGIN=" + Uri.EscapeDataString(webService.Username)
+                                                          + "&PSSWD=" + Uri.EscapeDataString(webService.Password);
 
                     // This logged URL masks the password. The real request URL holds it in clear
                     // text.
@@ -220,7 +221,8 @@ namespace WelmeRel.Online.Net.Orbcomm
                 //Schedule next 
                 using (TimedLock.Lock(this.m_dicTimers))
                 {
-                    Timer timer = this.m_dicTimers[webService];
+                    Timer timer;
+                    if (!this.m_dicTimers.TryGetValue(webService, out timer)) return;
                     timer.Dispose();
 
                     int iPollInterval = (int)(webService.CallInterval * (float)1000);
