@@ -62,6 +62,20 @@ namespace WelmeRel.Online.Tests
 			}
 		}
 
+		/// <summary>Looking up the SMS route of a device's own number (the site administration's _MatchSmsRouteProvider)
+		/// leaves the device's stored number as it was.</summary>
+		[Fact]
+		public void MatchingTheSmsRouteOfADeviceKeepsItsNumber()
+		{
+			DeviceUser.Reset();
+			Device device = SmsDevice();
+			InSession(() => WelmeRel.Online.Net.Tcp.WelmeRelClientTrust.Execute(new MatchSmsRouteProviderCmdBuilder(PHONE)));
+			System.Threading.Thread.Sleep(1000);
+			Device stored = new Device();
+			stored.LoadByID(device.ID);
+			Assert.Equal(MSISDN.Parse(PHONE), stored.MSISDN);
+		}
+
 		/// <summary>Runs a step in the session of the logged-in user, as the site administration (which sends its
 		/// commands over TCP in the trusted domain) and the notifiers do.</summary>
 		internal static void InSession(Action step)

@@ -45,6 +45,7 @@ namespace WelmeRel.Online.Net.Providers.Command
             // For the moment we are using the _MatchSmsRouteProvider to update the device's MSISDN.
             // Therefore we need to use an empty device that isn't in use somewhere.
             WelmeRel.Online.Directory.Device devTemp = new WelmeRel.Online.Directory.Device();
+            bool bUsesTestDevice = false;
 
             // devTemp is declared outside the try so the finally can clear its MSISDN even after a
             // failure.
@@ -88,6 +89,7 @@ namespace WelmeRel.Online.Net.Providers.Command
                             // Using the _SMSTESTDEVICE from the _SMSTESTUSER that was setup during installation.
                             // Note: The _SMSTEST DEVICE is internal and not connected to real device, but should still work
                             // for routing of sms messages.
+                            bUsesTestDevice = true;
                             GateUser smstestUser = new GateUser();
                             // The _SMSTESTUSER is created, inactive, when it does not exist, so
                             // later lookups find it.
@@ -159,13 +161,12 @@ namespace WelmeRel.Online.Net.Providers.Command
             {
                 //If our new device was created remove the MSISDN to "release" it!
                 //So number can be assigned to a device.
-                if (!devTemp.IsNew)
+                if (bUsesTestDevice && !devTemp.IsNew)
                 {
                     //Delete the devices MSISDN!
                     devTemp.MSISDN = MSISDN.Empty;
-                    // A device that was saved, whether found or created, has its MSISDN cleared
-                    // again here. This also clears the number from a real device that held it
-                    // before this command.
+                    // Only the _SMSTESTDEVICE, once saved, has its MSISDN cleared again here;
+                    // a real device that held the number before this command keeps it.
                     devTemp.Update();
                 }
             }
