@@ -103,7 +103,7 @@ namespace WelmeRel.Online.Net.Providers
 		{
 			return new EmailRouteProviderBag(
 				new ProviderBag(ID, BOType, Name, Enabled, TypeID, Created, Url, Username, Password, CallInterval, CustomLong, CustomString, CallTimeout, RouteLabel, DefaultProvider, IsStarted),
-				ExecutionOrder, ApplicationTags.ToArray(), EmailAddressPatterns.ToArray(), SmtpSender, SmtpHostname, SmtpPortNumber, SmtpUsername, SmtpPassword, SmtpSslEnabled
+				ExecutionOrder, ApplicationTags.ToArray(), EmailAddressPatterns.ToArray(), SmtpSender, SmtpHostname, SmtpPortNumber, SmtpUsername, SmtpPassword, SmtpSslEnabled, VirtualASCXFilePath
 			);
 		}
 
