@@ -416,13 +416,14 @@ namespace WelmeRel.Online.Net
 					msg.ClientAddress, msg.Message, timestamp, msg.Transport);
 
 				m_nlog.Info("Try Outgoing... - {0}", msg);
+				// A reply left over from an earlier, timed-out send must not satisfy this wait.
+				m_evSmsSent.Reset();
 				// This returns without waiting. The result arrives through
 				// ReceiveResponseFromProxy, which sets m_evSmsSent.
 				proxy.WelmeRelToProtocol(cmdCmd); // Fire & Forget
 
 				// A timeout throws instead of returning false, so the queue handles it as a failed
-				// attempt. A reply that arrives late leaves the event set, and that could satisfy
-				// the next send's wait.
+				// attempt. The event is reset before each send, so a late reply is discarded.
 				if (m_evSmsSent.WaitOne(SMS_SEND_TIMEOUT, false) == false)
 				{
 					/* Sms sending time-out. Send message failure. */
