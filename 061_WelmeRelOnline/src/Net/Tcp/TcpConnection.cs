@@ -479,6 +479,13 @@ namespace WelmeRel.Online.Net.Tcp
 							// Shutdown callback
 							if ( asyncParams != null )
 								_ShutDownSocket( asyncParams.Socket, asyncParams.Stream );
+							// The closed socket is let go, so no read is started on it; a socket that a
+							// restart put in its place meanwhile is kept.
+							if ( asyncParams != null && ReferenceEquals( asyncParams.Stream, _streamClient ) )
+							{
+								_socket = null;
+								_streamClient = null;
+							}
 
 							ProfilerManager.ProfileOneShot( "Message", Protocol.StringID + ".Device Disconnect" );
 							TriggerConnectionInfo( this, "Device Disconnect" );
@@ -516,11 +523,11 @@ namespace WelmeRel.Online.Net.Tcp
 			}
 			finally
 			{
-				// Round trips are opened only for socket reads, so replayed pooled data has
-				// nothing to close here.
+				// DAO round trips are opened only for socket reads, so replayed pooled data has
+				// only its connection round trip to close here.
+				EndConnectionRoundTrip();
 				if (asyncResult != null)
 				{
-					EndConnectionRoundTrip();
 					DAOFactory.EndRoundTrip(null);
 				}
 			}
