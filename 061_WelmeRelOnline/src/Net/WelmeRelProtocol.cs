@@ -147,7 +147,13 @@ namespace WelmeRel.Online.Net
         /// <param name="iLength"></param>
         public override void TranslateFromDevice(byte[] arrData, int iStart, int iLength)
         {
-            _parser.Write(arrData);
+            byte[] arrSlice = arrData;
+            if (iStart != 0 || iLength != arrData.Length)
+            {
+                arrSlice = new byte[iLength];
+                Array.Copy(arrData, iStart, arrSlice, 0, iLength);
+            }
+            _parser.Write(arrSlice);
             Sentence nmeaSentence = null;
             while ((nmeaSentence = _parser.NextSentence()) != null)
             {
@@ -379,7 +385,7 @@ namespace WelmeRel.Online.Net
                            
 
                         CmdQueue queue = CmdQueue.GetQueue(outcmd.ClientDeviceID);
-                        int iApplicationID = _route.ApplicationID;
+                        int iApplicationID = _route != null ? _route.ApplicationID : 0;
                         if (iApplicationID == 0 && Session.CurrentSession.User.Username != Privitix.Directory.User.SYSTEM_USERNAME)
                         {
                             iApplicationID = Session.CurrentSession.ApplicationID;
