@@ -33,16 +33,19 @@ namespace WelmeRel.Online
         /// <returns></returns>
         public static NmeaServiceApplication GetNmeaServiceApplicationSingleton<TApplication>() where TApplication : NmeaServiceApplication
         {
-            // This check and assignment are not taken under the lock used by ClearSingleton, so
-            // two first callers at once may each create an instance.
-            if (m_app == null)
+            // This check and assignment are taken under the lock used by ClearSingleton, so
+            // only one first caller creates an instance.
+            using (TimedLock.Lock(typeof(NmeaServiceApplication)))
             {
-                // The nonPublic flag is true because the constructor is protected. The first
-                // caller's TApplication decides the type; later calls return that instance
-                // whatever type they name.
-                m_app = (NmeaServiceApplication)Activator.CreateInstance(typeof(TApplication), true);
+                if (m_app == null)
+                {
+                    // The nonPublic flag is true because the constructor is protected. The first
+                    // caller's TApplication decides the type; later calls return that instance
+                    // whatever type they name.
+                    m_app = (NmeaServiceApplication)Activator.CreateInstance(typeof(TApplication), true);
+                }
+                return m_app;
             }
-            return m_app;
         }
 
         /// <summary>
