@@ -106,9 +106,15 @@ namespace WelmeRel.Online.Notification.Argument
         /// <param name="context"></param>
         public override void NotifyEnd(NotificationContext context)
         {
-            // At the end of an event the values change only when the template asks for a "$FINAL"
-            // variable; otherwise whatever Notify or NotifyPending stored is kept.
-            if (!string.IsNullOrEmpty(this.StartValue) && this.StartValue.Contains("$FINAL"))
+            // At the end of an event a configured EndValue is resolved; without one the values
+            // change only when the template asks for a "$FINAL" variable; otherwise whatever Notify
+            // or NotifyPending stored is kept.
+            if (!string.IsNullOrEmpty(this.EndValue))
+            {
+                m_strArgumentValue = m_Resolve(context, this.EndValue);
+                m_strArgumentSIValue = m_ResolveSIValue(context, this.EndValue);
+            }
+            else if (!string.IsNullOrEmpty(this.StartValue) && this.StartValue.Contains("$FINAL"))
             {
                 m_strArgumentValue = m_Resolve(context, this.StartValue);
                 m_strArgumentSIValue = m_ResolveSIValue(context, this.StartValue);
