@@ -273,6 +273,10 @@ namespace WelmeRel.Online.Notification.Command.Outgoing
                 if ((CmdDAO.RecipiantType != "EXT_SERVER" && value == "EXT_SERVER") || value == "PING_BACK")
                 {
                     DeviceID = -1;
+                    if (_dev != null && _dev.ID > 0)
+                    {
+                        _dev = null;
+                    }
                 }
                 CmdDAO.RecipiantType = value;
             }
