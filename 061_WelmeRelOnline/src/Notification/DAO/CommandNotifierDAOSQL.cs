@@ -99,6 +99,7 @@ namespace WelmeRel.Online.Notification.DAO
                 this.Fill("SELECT * FROM " + CHILD_MESSAGE_TEMPLATE_TABLE + " WHERE notifier_id = " + ID, CHILD_MESSAGE_TEMPLATE_TABLE);
                 // With no template row, the text stays null and Update will throw unless a
                 // template is set first.
+                m_strTemplateMessageText = null;
                 if (!IsDerivedTableEmpty(CHILD_MESSAGE_TEMPLATE_TABLE))
                 {
                     m_strTemplateMessageText = GetString(CHILD_MESSAGE_TEMPLATE_TABLE, "template_text");
@@ -150,6 +151,11 @@ namespace WelmeRel.Online.Notification.DAO
                 base.Update();
                 m_bIsTagLoaded = false;
                 return;
+            }
+
+            if (m_strTemplateMessageText == null)
+            {
+                throw new NoMessageTemplateException("No message template specified for notifier ID = " + ID);
             }
 
             foreach (DataRow row in this.DataSet.Tables[CHILD_TAG_TABLE].Rows)
