@@ -151,8 +151,8 @@ namespace WelmeRel.Online.Notification.Email
 
         #region Equals() and GetHashCode()
         /// <summary>
-        /// Two notifiers count as equal when their hash codes match, so unequal settings that hash
-        /// alike also compare as equal.
+        /// Two notifiers count as equal when their HTML mode, subject, message template, recipient
+        /// tags and mode match.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -160,9 +160,28 @@ namespace WelmeRel.Online.Notification.Email
             EmailNotifier otherNotifier = obj as EmailNotifier;
             if (otherNotifier != null)
             {
-                bRet = otherNotifier.GetHashCode().Equals(GetHashCode());
+                bRet = IsContentHtml == otherNotifier.IsContentHtml &&
+                    string.Equals(Subject, otherNotifier.Subject) &&
+                    ((string.IsNullOrEmpty(MessageTemplateText) && string.IsNullOrEmpty(otherNotifier.MessageTemplateText)) ||
+                        string.Equals(MessageTemplateText, otherNotifier.MessageTemplateText)) &&
+                    SameTags(RecipiantTags, otherNotifier.RecipiantTags) &&
+                    object.Equals(Mode, otherNotifier.Mode);
             }
             return bRet;
+        }
+
+        private static bool SameTags(ICollection<int> a, ICollection<int> b)
+        {
+            if (a == null || b == null)
+                return a == b;
+            if (a.Count != b.Count)
+                return false;
+            foreach (int i in a)
+            {
+                if (!b.Contains(i))
+                    return false;
+            }
+            return true;
         }
 
         public override int GetHashCode()
@@ -173,8 +192,8 @@ namespace WelmeRel.Online.Notification.Email
                 iMsgTemplateHash = MessageTemplateText.GetHashCode();
             }
             // Combines HTML mode, subject, message template, recipient tags and mode. An empty
-            // template text adds 0. Subject must not be null, or this call throws.
-            return IsContentHtml.GetHashCode() ^ this.Subject.GetHashCode() ^ iMsgTemplateHash.GetHashCode() ^ 
+            // template text adds 0. A null subject adds 0.
+            return IsContentHtml.GetHashCode() ^ (this.Subject == null ? 0 : this.Subject.GetHashCode()) ^ iMsgTemplateHash.GetHashCode() ^ 
                 GetIntListHashCode(RecipiantTags) ^ Mode.GetHashCode();
         }
 
