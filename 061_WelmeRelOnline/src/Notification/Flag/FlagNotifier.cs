@@ -118,9 +118,9 @@ namespace WelmeRel.Online.Notification.Flag
         {
             // DELETE ops that are obviously removed
             DAOBase.ExecuteNonQuery("DELETE o FROM flag_notifier_operation o " +
-                "LEFT JOIN script_flag_notifier_operation so ON so.flag_notifier_operation_id = o.flag_notifier_operation_id " +
-                "LEFT JOIN script_plugin p ON p.script_plugin_id = so.script_plugin_id " +
-                "WHERE p.script_plugin_id IS NULL OR p.deleted = 1");
+                "WHERE NOT EXISTS (SELECT 1 FROM script_flag_notifier_operation so " +
+                "JOIN script_plugin p ON p.script_plugin_id = so.script_plugin_id " +
+                "WHERE so.flag_notifier_operation_id = o.flag_notifier_operation_id AND (p.deleted IS NULL OR p.deleted <> 1))");
 
             // DELETE duplicates
             DAOBase.ExecuteNonQuery("DELETE o1 FROM flag_notifier_operation o1 " +
