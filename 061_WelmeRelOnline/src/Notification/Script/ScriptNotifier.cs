@@ -241,14 +241,14 @@ namespace WelmeRel.Online.Notification.Script
 		public override int GetHashCode()
 		{
 			// Summing the file hashes makes the result independent of order, so the same files in
-			// any order hash alike. Script must not be null here or GetHashCode throws.
+			// any order hash alike. A null Script adds nothing to the hash.
 			int iIncludeFilesHashCode = 0;
 
 			// Include all files in the hash. The order of the files doesn't matter.
 			IncludeFiles.ForEach(strFile => iIncludeFilesHashCode += strFile.GetHashCode());
 
 			return
-				Script.GetHashCode() +
+				(Script == null ? 0 : Script.GetHashCode()) +
 				ScriptExecutionMode.GetHashCode() +
 				iIncludeFilesHashCode;
 		}
