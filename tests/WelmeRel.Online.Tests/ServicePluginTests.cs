@@ -73,11 +73,13 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(0L, Convert.ToInt64(GatewayClient.Scalar(strOldSql, "_Old")));
 
 			// Pairing: a new connection gives the phone number of the vehicle's phone and the IMEI of the tracker in it
-			// ($FRPAIR); the phone's device takes the IMEI ($FRPRS). A number that no device has is refused ($FRERR).
+			// ($FRPAIR); the phone's device takes the IMEI ($FRPRS). A number that no device has is refused ($FRERR), and so
+			// is another tracker on a phone whose device holds an IMEI already.
 			DeviceUser.User.ConfigureEntities(new GateUser.UserConfiguration(null, MSISDN.Parse("+46701234567"), "g3device@example.org", null, iAppID));
 			Assert.StartsWith("$FRPRS,356938035643810", Pair("+46 70 123 45 67", "356938035643810"));
 			Assert.Equal("+46701234567", GatewayClient.Scalar("SELECT phone_number FROM device WHERE imei = ?", "356938035643810"));
 			Assert.StartsWith("$FRERR", Pair("+46 70 999 99 99", "356938035643811"));
+			Assert.StartsWith("$FRERR", Pair("+46 70 123 45 67", "356938035643812"));
 
 			using (TcpClient unknown = new TcpClient("127.0.0.1", 30175))
 			{

@@ -7,9 +7,12 @@ namespace WelmeRel.Online.PairingService.DAO
     {
         protected static readonly string DEVICE_TABLE = "device";
 
+        private readonly string registrationKey;
+
         public PairingWriterDAOSQL(string phoneNumber, string registrationKey)
             : base(DEVICE_TABLE)
         {
+            this.registrationKey = registrationKey;
             Fill("select * from " + DEVICE_TABLE + " where phone_number = '" + EscapeString(phoneNumber) + "' OR imei = '" + EscapeString(registrationKey) + "'");
         }
 
@@ -36,7 +39,7 @@ namespace WelmeRel.Online.PairingService.DAO
             else
             {
                 string imei = GetString("IMEI", rows[0]);
-                return (!string.IsNullOrEmpty(imei));
+                return (!string.IsNullOrEmpty(imei) && imei == registrationKey);
             }
         }
 
