@@ -25,9 +25,9 @@ namespace WelmeRel.Online.PostProcessing
                 double dAlt = 0;
                 int iEmptyPosition = 0;
                 Position no = new Position(0, 0, 0);
-                // The loop runs from iStartIndex up to iLength, not iStartIndex + iLength, so for
-                // a nonzero start it covers fewer points.
-                for (int i = iStartIndex; i < iLength; i++)
+                // The loop runs from iStartIndex up to iStartIndex + iLength, so it covers
+                // iLength points.
+                for (int i = iStartIndex; i < iStartIndex + iLength; i++)
                 {
                     TrackPoint tp = Peek(i);
                     Position pos = tp.Position;
