@@ -38,9 +38,8 @@ namespace WelmeRel.Online.PostProcessing.DAO
             // Search for exisisting row.
             foreach (DataRow r in BaseTable.Rows)
             {
-                // The check reads GetInteger without the loop row r, so the match depends on what
-                // the base class treats as the current row.
-                if (GetInteger("track_info_id") == iTrackInfoID && GetInteger("post_processor_id") == iPostProcessorID)
+                // The check reads the values of the loop row r.
+                if (GetInteger("track_info_id", r) == iTrackInfoID && GetInteger("post_processor_id", r) == iPostProcessorID)
                 {
                     row = r;
                     break;
