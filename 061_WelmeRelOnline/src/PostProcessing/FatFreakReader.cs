@@ -584,7 +584,7 @@ namespace WelmeRel.Online.PostProcessing
             
             if (this._processingResults.ContainsKey(iTrackInfoId))
             {
-                return this._processingResults[iTrackInfoId].FatPoints.FindAll(p => p.StartTime > dtFrom || p.StartTime <= dtTo);
+                return this._processingResults[iTrackInfoId].FatPoints.FindAll(p => p.StartTime > dtFrom && p.StartTime <= dtTo);
             }
 
             var fatPointReader = new FatPointReader();
