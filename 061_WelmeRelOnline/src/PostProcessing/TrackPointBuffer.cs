@@ -319,9 +319,8 @@ namespace WelmeRel.Online.PostProcessing
             double dAlt = 0;
             int iRemoveCount = 0;
 
-            // iLength is used as the end index, not a count. Only from index 0 does it equal the
-            // number of points averaged.
-            for (int i = iStartIndex; i < iLength; i++)
+            // iLength is the number of points averaged from iStartIndex.
+            for (int i = iStartIndex; i < iStartIndex + iLength; i++)
             {
                 TrackPoint tp = Peek(i);
                 if (!tp.Valid)
