@@ -80,5 +80,20 @@ namespace WelmeRel.Online.Tests
 			Assert.True(JobHandle.Get(job.ID).IsDataReady());
 			Assert.Equal(2L, GatewayClient.Count(strSql, provider.ID, rule.ID, user.ID, "Ignition on", dtEvent, dtEvent));
 		}
+
+		/// <summary>A stored report (061) renamed without its parameters being read keeps its stored parameter rows.</summary>
+		[Fact]
+		public void RenamedStoredReportKeepsItsParameters()
+		{
+			StoredReport report = new StoredReport();
+			report.Name = "Weekly";
+			report.Parameters = new Dictionary<string, ReportParameter> { { "Days", new GenericReportParameter(7) } };
+			report.Update();
+			StoredReport renamed = new StoredReport();
+			renamed.LoadByID(report.ID);
+			renamed.Name = "Weekly trips";
+			renamed.Update();
+			Assert.Equal(1L, GatewayClient.Count("SELECT COUNT(*) FROM report_parameter WHERE report_id = ?", report.ID));
+		}
 	}
 }

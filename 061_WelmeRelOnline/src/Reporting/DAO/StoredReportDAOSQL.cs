@@ -120,6 +120,7 @@ namespace WelmeRel.Online.Reporting.DAO
                 {
                     string strSQL = string.Format("SELECT * FROM {0} WHERE report_id = {1}", CHILD_PARAMETER_TABLE_NAME, ID);
                     Fill(strSQL, CHILD_PARAMETER_TABLE_NAME);
+                    m_Parameters = new Dictionary<string, ReportParameter>();
 
                     ReportParameter param;
                     String strParamTypeName;
@@ -161,6 +162,10 @@ namespace WelmeRel.Online.Reporting.DAO
             }
             set
             {
+                if (!m_bIsParametersLoaded && !this.IsBaseNew)
+                {
+                    Dictionary<string, ReportParameter> loaded = Parameters;
+                }
                 m_Parameters = value;
             }
         }
@@ -189,10 +194,11 @@ namespace WelmeRel.Online.Reporting.DAO
                 // could not be matched and removed.
                 if (!m_bIsParametersLoaded)
                 {
-                    Fill("SELECT * FROM " + CHILD_PARAMETER_TABLE_NAME + " WHERE report_id = " + ID, CHILD_PARAMETER_TABLE_NAME);
+                    Dictionary<string, ReportParameter> loaded = Parameters;
                 }
 
                 String strName;
+                Dictionary<string, ReportParameter> newParameters = new Dictionary<string, ReportParameter>(m_Parameters);
 
                 //Remove old parameters
                 foreach (DataRow dr in DataSet.Tables[CHILD_PARAMETER_TABLE_NAME].Rows)
@@ -203,14 +209,13 @@ namespace WelmeRel.Online.Reporting.DAO
                     else
                         m_SetParameterRow(dr, strName, m_Parameters[strName]);
 
-                    // This empties the caller's dictionary as a side effect; after Update,
-                    // Parameters holds only names that had no stored row.
-                    m_Parameters.Remove(strName);
+                    // The working copy keeps only names that had no stored row.
+                    newParameters.Remove(strName);
                 }
 
                 //Insert new parameters
                 DataRow drParam;
-                foreach (KeyValuePair<string, ReportParameter> pair in m_Parameters)
+                foreach (KeyValuePair<string, ReportParameter> pair in newParameters)
                 {
                     drParam = DataSet.Tables[CHILD_PARAMETER_TABLE_NAME].NewRow();
                     m_SetParameterRow(drParam, pair.Key, pair.Value);
@@ -219,8 +224,8 @@ namespace WelmeRel.Online.Reporting.DAO
             }
 
             base.Update();
-            // The cleared flag makes the next Parameters read fetch again; rows already in the
-            // dictionary are added again then, so a repeated name throws.
+            // The cleared flag makes the next Parameters read fetch again into a fresh
+            // dictionary.
             m_bIsParametersLoaded = false; //Load again next time we need it
         }
 
