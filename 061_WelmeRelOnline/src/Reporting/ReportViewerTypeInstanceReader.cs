@@ -140,22 +140,24 @@ namespace WelmeRel.Online.Reporting
             using (TimedLock.Lock(DAO))
             {
                 DAO.LoadAll();
-                // Returns the lazy sequence over the DAO state, not a copy; it is read after the
-                // lock is released and reflects whatever was loaded last.
-                return ReportViewerInstances;
+                // Returns a copy of the loaded viewers, taken while the lock is held.
+                return new List<ReportViewer>(ReportViewerInstances);
             }
         }
 
         public ReportViewer GetByID(int iID)
         {
-            // Called without the DAO lock, unlike the other loads.
-            DAO.GetByID(iID);
             ReportViewer viewer = null;
-            // Only the first loaded instance is taken.
-            foreach (ReportViewer instance in ReportViewerInstances)
+            // Loaded and read under the DAO lock, like the other loads.
+            using (TimedLock.Lock(DAO))
             {
-                viewer = instance;
-                break;
+                DAO.GetByID(iID);
+                // Only the first loaded instance is taken.
+                foreach (ReportViewer instance in ReportViewerInstances)
+                {
+                    viewer = instance;
+                    break;
+                }
             }
             if (viewer == null)
             {
