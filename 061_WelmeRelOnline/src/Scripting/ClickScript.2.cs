@@ -199,8 +199,11 @@ namespace WelmeRel.Online.Scripting
 
                 if (!m_DAO.IsBaseRemoved)
                 {
-                    // This throws a null reference if Schedule was never called on this instance.
-                    m_updateTask();
+                    // The existing schedule is kept if Schedule was never called on this instance.
+                    if (m_updateTask != null)
+                    {
+                        m_updateTask();
+                    }
                 }
                 else
                 {
