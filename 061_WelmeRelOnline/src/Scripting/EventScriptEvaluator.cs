@@ -246,7 +246,7 @@ namespace WelmeRel.Online.Scripting
                     // Midnight of the message's local day, converted back to UTC as the query
                     // start, covering one day.
                     dtStart = dtStart.Date;
-                    DateTime dtFrom = dtStart.ToUniversalTime();
+                    DateTime dtFrom = Privitix.Directory.Session.CurrentSession.Locale.TimeZone.ToUniversalTime( dtStart );
 
                     FatFreakReader oReader = new FatFreakReader();
                     List<TrackInfoBag> tracks = new List<TrackInfoBag>( oReader.GetTrackInfoByUser( new int[] { user.ID }, dtFrom, dtFrom.AddDays( 1 ) ) );
