@@ -41,14 +41,22 @@ namespace WelmeRel.Online.Scripting
 			// call.
 			var geocoder = GeocoderPool.GetPool().Get(_applicationId);
 			if (geocoder != null)
-				result = geocoder.ReverseGeocode(positions);
+			{
+				try
+				{
+					result = geocoder.ReverseGeocode(positions);
+				}
+				finally
+				{
+					GeocoderPool.GetPool().Release(_applicationId, geocoder);
+				}
+			}
 			else
 			{
 				Log.Info("No geocoder found for application id " + _applicationId);
 				// A missing geocoder is logged and then raised to the script as an error.
 				throw new GeocodingException("No geocoder found for application id " + _applicationId);
 			}
-			GeocoderPool.GetPool().Release(_applicationId, geocoder);
 
 			// Only exactly one match gives a location. Zero or several results give null.
 			return (result.Locations != null && result.Locations.Count == 1)
