@@ -245,6 +245,7 @@ namespace WelmeRel.Online.Scripting
 				m_trackInfo = reader.GetTrackInfoById(new int[] { iTrackInfoID }).First();
 
 				m_start = m_trackInfo.BoundingBox.MinTime;
+				m_dtStartTimeFromNextMessage = null;
 
 				WelmeRel.Online.Message.GateMessageReader gmReader = new WelmeRel.Online.Message.GateMessageReader();
 				// The message count lets the last point of the track be recognised in the else
