@@ -126,8 +126,16 @@ namespace WelmeRel.Online.Scripting
                 // Takes the lock before loading, so the copy cannot be changed by another holder
                 // between load and update.
                 _lock = Privitix.Threading.TimedLock.Lock(oAppLock);
-                _app = new ScriptApp();
-                _app.LoadByID(iScriptAppID);
+                try
+                {
+                    _app = new ScriptApp();
+                    _app.LoadByID(iScriptAppID);
+                }
+                catch
+                {
+                    _lock.Dispose();
+                    throw;
+                }
                 _iManagedThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
             }
 
@@ -465,9 +473,15 @@ namespace WelmeRel.Online.Scripting
                 // The app is removed through the per-ID lock so this does not race a concurrent
                 // locked update of the same app.
                 SyncScriptApp app = Sync.GetLockedApp(this.ID) as SyncScriptApp;
-                app.App.Remove();
-                app.App.Update();
-                app.Lock.Dispose();
+                try
+                {
+                    app.App.Remove();
+                    app.App.Update();
+                }
+                finally
+                {
+                    app.Lock.Dispose();
+                }
 
                 trans.Commit();
             }
