@@ -33,7 +33,7 @@ namespace WelmeRel.Online.Scripting
 
 						// Only value types and strings are kept, so scripts cannot mutate shared
 						// message data; any other type aborts the whole constructor.
-						if (value.GetType().IsValueType || value is string)
+						if (value == null || value.GetType().IsValueType || value is string)
 						{
 							// A repeated field name overwrites the earlier value; the last record
 							// wins.
