@@ -41,11 +41,15 @@ namespace WelmeRel.Online.Scripting
         }
 
         /// <summary>
-        /// Compares the wrapped node against the argument itself, so a wrapper equals its raw
-        /// XmlNode but not another wrapper around that node.
+        /// Compares the wrapped node against the argument, or against the node wrapped by the
+        /// argument, so a wrapper equals its raw XmlNode and any wrapper around that node.
         /// </summary>
         public override bool Equals(object obj)
         {
+            XmlNodeExposable other = obj as XmlNodeExposable;
+            if (other != null)
+                return m_xmlNode.Equals(other.GetUnderlyingNode());
+
             return m_xmlNode.Equals(obj);
         }
 
