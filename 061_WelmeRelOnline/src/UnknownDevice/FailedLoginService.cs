@@ -48,9 +48,9 @@ namespace WelmeRel.Online.UnknownDevice
                 private void nmeaApp_LoginFailed(NmeaConnection nmeaConn, string strDomain, string strUsername, string strPassword)
                 {
                         GateApplication application = NmeaServiceApplication.GetNmeaServiceApplicationSingleton();
-                        NmeaListener listener = application.GetListener(nmeaConn.Protocol.StringID, nmeaConn.Transport);
+                        NmeaListener listener = nmeaConn.Protocol != null ? application.GetListener(nmeaConn.Protocol.StringID, nmeaConn.Transport) : null;
                         UnknownDeviceManager udManager = new UnknownDeviceManager();
-                        udManager.AddFailedLogin(new FailedLoginBag(0, nmeaConn.LastDataUTC, nmeaConn.Protocol != null ? nmeaConn.Protocol.StringID : null, listener.ServerPort, nmeaConn.Transport, nmeaConn.ClientAddress, strDomain, strUsername, strPassword));
+                        udManager.AddFailedLogin(new FailedLoginBag(0, nmeaConn.LastDataUTC, nmeaConn.Protocol != null ? nmeaConn.Protocol.StringID : null, listener != null ? listener.ServerPort : 0, nmeaConn.Transport, nmeaConn.ClientAddress, strDomain, strUsername, strPassword));
                 }
         }
 }
