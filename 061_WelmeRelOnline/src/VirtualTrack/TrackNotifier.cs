@@ -50,12 +50,11 @@ namespace WelmeRel.Online.VirtualTrack
         }
 
         /// <summary>
-        /// Equal instances get a base hash code that may differ, so hash lookups can miss a
-        /// notifier that Equals would match.
+        /// All instances share one hash code, so hash lookups agree with Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return typeof(TrackNotifier).GetHashCode();
         }
     }
 }
