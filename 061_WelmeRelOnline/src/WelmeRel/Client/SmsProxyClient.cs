@@ -42,6 +42,7 @@ namespace WelmeRel.Client
 
 		// DATA
 		private AutoResetEvent m_evRetFromServer = new AutoResetEvent(false);
+		private readonly object m_cmdLock = new object();
 		private GenericCmd m_retFromServer = null;
 		private FRERR m_errFromServer = null;
 		private string m_strServerAddress;
@@ -244,25 +245,29 @@ namespace WelmeRel.Client
 			if (cmdToSend == null)
 				throw new ArgumentException("Argument cannot be null");
 
-			// Reconnects on demand using the last outgoing SMS setting.
-			Connect(m_bAcceptOutgoingSMS);
-
-			if (!this.IsConnected)
-				throw new GateConnectException("Client not connected");
-			m_ggClient.CmdToServerAsync(cmdToSend);
-
-			// Any return from the server sets this shared event and completes the wait.
-			bool bTimeout = !m_evRetFromServer.WaitOne(SERVER_RESPONSE_TIMEOUT, false);
-			if (bTimeout)
+			lock (m_cmdLock)
 			{
-				// A timeout is treated as a dead connection.
-				m_DisconnectAndRetry();
-				throw new GateConnectException("Response from server timed out");
-			}
+				// Reconnects on demand using the last outgoing SMS setting.
+				Connect(m_bAcceptOutgoingSMS);
 
-			if (m_errFromServer != null)
-			{
-				throw new GateCommandException(m_errFromServer.Code, m_errFromServer.Message);
+				if (!this.IsConnected)
+					throw new GateConnectException("Client not connected");
+				m_evRetFromServer.Reset();
+				m_ggClient.CmdToServerAsync(cmdToSend);
+
+				// Any return from the server sets this shared event and completes the wait.
+				bool bTimeout = !m_evRetFromServer.WaitOne(SERVER_RESPONSE_TIMEOUT, false);
+				if (bTimeout)
+				{
+					// A timeout is treated as a dead connection.
+					m_DisconnectAndRetry();
+					throw new GateConnectException("Response from server timed out");
+				}
+
+				if (m_errFromServer != null)
+				{
+					throw new GateCommandException(m_errFromServer.Code, m_errFromServer.Message);
+				}
 			}
 		}
 
