@@ -553,7 +553,7 @@ namespace WelmeRel.Client
       m_nlog.Trace("Enter trackPoint = {0}", trackPoint);
 
       m_bTrackPointAsync = false;
-      m_SendTrackPoint(trackPoint);
+      m_SendTrackPoint(trackPoint, false);
 
       m_nlog.Trace("Exit");
     }
@@ -566,12 +566,12 @@ namespace WelmeRel.Client
     {
       m_nlog.Trace("Enter trackPoint = {0}", trackPoint);
       m_bTrackPointAsync = true;
-      ThreadPool.QueueUserWorkItem(new WaitCallback(m_SendTrackPoint), trackPoint);
+      ThreadPool.QueueUserWorkItem(delegate(object o) { m_SendTrackPoint(o, true); }, trackPoint);
 
       m_nlog.Trace("Exit");
     }
 
-    private void m_SendTrackPoint(object objTrackPoint)
+    private void m_SendTrackPoint(object objTrackPoint, bool bAsync)
     {
       m_nlog.Trace("Enter objTrackPoint = {0}", objTrackPoint);
 
@@ -610,7 +610,7 @@ namespace WelmeRel.Client
       catch (Exception e)
       {
         m_nlog.ErrorException(e.GetType().ToString(), e);
-        if (m_bTrackPointAsync)
+        if (bAsync)
         {
           OnError(e);
           OnDisconnected();

@@ -253,7 +253,7 @@ namespace WelmeRel.Client
 								m_nlog.Info("No response from server, will try next in pool or new socket");
 								// Resetting here also sets m_bConnecting again, so the next pass
 								// tries another connection instead of stopping.
-								m_ConnectSetup(m_strDomain, m_strUsername, m_strPassword, false);
+								m_ConnectSetup(m_strDomain, m_strUsername, m_strPassword, m_bIsConnectAsync);
 								m_clientMode = ClientMode.Disconnected;
 							}
 							else
@@ -272,7 +272,7 @@ namespace WelmeRel.Client
 								if (m_gateStream.Reused)
 								{
 									m_nlog.Info("Socket from pool was bad, will try next in pool or new socket");
-									m_ConnectSetup(m_strDomain, m_strUsername, m_strPassword, false);
+									m_ConnectSetup(m_strDomain, m_strUsername, m_strPassword, m_bIsConnectAsync);
 									m_clientMode = ClientMode.Disconnected;
 								}
 								else
@@ -460,14 +460,14 @@ namespace WelmeRel.Client
 		public virtual void SendTrackPoint(TrackPoint trackPoint)
 		{
 			m_bTrackPointAsync = false;
-			m_SendTrackPoint(trackPoint);
+			m_SendTrackPoint(trackPoint, false);
 		}
 		public virtual void SendTrackPointAsync(TrackPoint trackPoint)
 		{
 			m_bTrackPointAsync = true;
-			ThreadPool.QueueUserWorkItem(new WaitCallback(m_SendTrackPoint), trackPoint);
+			ThreadPool.QueueUserWorkItem(delegate(object o) { m_SendTrackPoint(o, true); }, trackPoint);
 		}
-		private void m_SendTrackPoint(object objTrackPoint)
+		private void m_SendTrackPoint(object objTrackPoint, bool bAsync)
 		{
 			try
 			{
@@ -498,7 +498,7 @@ namespace WelmeRel.Client
 			{
 				// Async sends have no caller to receive the exception, so it is raised as events
 				// instead.
-				if (m_bTrackPointAsync )
+				if (bAsync)
 				{
 					OnError(ex);
 					OnDisconnected();
