@@ -67,6 +67,8 @@ namespace WelmeRel.Client
 			// Build and send request
 			try
 			{
+				// A request can only be sent once, so each call builds a new one.
+				m_webRequest = null;
 				if (m_webRequest == null)
 				{
 					m_webRequest = (HttpWebRequest)HttpWebRequest.Create(m_strUrl);
