@@ -42,7 +42,7 @@ namespace WelmeRel.Tracks.DAO
 		public virtual string Description
 		{
 			get { return GetString("description"); }
-			set { SetString("description", string.Empty); }
+			set { SetString("description", value); }
 		}
 
 		public virtual int OwnerID
