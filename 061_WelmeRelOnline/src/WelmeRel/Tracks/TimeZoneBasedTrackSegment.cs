@@ -53,7 +53,7 @@ namespace WelmeRel.Tracks {
       if (dblUTCOffsetStart != dblUTCOffsetEnd) {
         if (dblUTCOffset == dblUTCOffsetEnd) {
           dtStart = dtStart.AddSeconds(dblUTCOffsetEnd - dblUTCOffsetStart); // extend
-        } else if (dblUTCOffsetEnd == dblUTCOffsetStart) {
+        } else if (dblUTCOffset == dblUTCOffsetStart) {
           dtEnd = dtEnd.AddSeconds(dblUTCOffsetStart - dblUTCOffsetEnd); // extend
         }
       }
