@@ -71,9 +71,9 @@ namespace WelmeRel.Tracks
 
             //Normalize messages
             var normalized = new List<GateMessage>(GateMessageReader.EmulateMessageRecords(messages, new Dictionary<int, GateMessageRecord>()));
-            // Assumes every normalized message has a track point. Messages before the start time
+            // Messages without a track point are left for the filter. Messages before the start time
             // are removed again after normalization.
-            normalized.RemoveAll(gm => gm.TrackPoint.UTC < m_utcFrom);
+            normalized.RemoveAll(gm => gm.TrackPoint != null && gm.TrackPoint.UTC < m_utcFrom);
 
             if (scripts != null && scripts.Count > 0)
             {
