@@ -186,7 +186,11 @@ namespace WelmeRel.Tracks
 				int drawCount = m_format.DrawIfCount;
 				foreach (Online.Message.GateMessage msg in GetMessageData(tib.ID, tib.OwnerId))
 				{
-					// Every message goes into the line, including those later skipped as points.
+					// Messages without a valid track point are left out of the line and the points.
+					if (msg.TrackPoint == null || !msg.TrackPoint.Valid)
+						continue;
+
+					// Every other message goes into the line, including those later skipped as points.
 					// Invariant culture keeps '.' as the decimal separator whatever the session
 					// locale is.
 					coords.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0:N6},{1:N6},{2:N6} ", msg.TrackPoint.Position.Longitude, msg.TrackPoint.Position.Latitude, msg.TrackPoint.Position.Altitude);
