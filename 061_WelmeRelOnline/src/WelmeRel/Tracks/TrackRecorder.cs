@@ -244,8 +244,8 @@ namespace WelmeRel.Tracks
             if (currentSegment != null && _dicSwitchCache.TryGetValue(currentSegment.Interval, out sw))
             {
                 // The outgoing track is saved before its fields are overwritten with the cached
-                // ones.
-                Update();
+                // ones. Skipped in NoDB mode, because Update throws there.
+                if (!_bNoDB) Update();
                 LastValidTrackPoint = sw.LastValidTrackPoint;
                 LastUncertainTrackPoint = sw.LastUncertainTrackPoint;
                 m_DAO.TrackInfoID = sw.TInfo.ID;
@@ -742,6 +742,8 @@ namespace WelmeRel.Tracks
                         ti.LoadByID(trackinfoID);
                         _nlog.Info("TrackInfo reloaded: {0}", ti);
                         TrackInfo = ti;
+                        tpLastValid = LastValidTrackPoint;
+                        tpLastUncertain = LastUncertainTrackPoint;
                     }
                     else
                     {
