@@ -59,8 +59,10 @@ namespace WelmeRel.Tracks
 
         public override bool Equals(object obj)
         {
-            // Equality is decided only by comparing hash codes.
-            return obj != null && obj is Trip && GetHashCode().Equals(obj.GetHashCode());
+            // Equality compares the start point, end point, distance and max speed.
+            if (obj == null || !(obj is Trip)) return false;
+            Trip other = (Trip)obj;
+            return object.Equals(m_tpStart, other.m_tpStart) && object.Equals(m_tpEnd, other.m_tpEnd) && m_dblTotDistance.Equals(other.m_dblTotDistance) && m_dblMaxSpeed.Equals(other.m_dblMaxSpeed);
         }
 
         /// <summary>
