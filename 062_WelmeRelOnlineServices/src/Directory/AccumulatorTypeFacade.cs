@@ -122,6 +122,8 @@ namespace WelmeRel.Online.Services.Directory
 
         public IEnumerable<WelmeRel.Online.Directory.ViewBags.AccumulatorTypeBag> GetAccumulatorTypesForUsersInApp (int appId)
         {
+            Privitix.Directory.Session session = GetSession(appId);
+
             foreach (var typeIter in new WelmeRel.Online.Accumulator.AccumulatorTypeReader().GetAccumulatorTypesForUsersInApp(appId))
             {
                 yield return new WelmeRel.Online.Directory.ViewBags.AccumulatorTypeBag(typeIter);

@@ -119,6 +119,8 @@ namespace WelmeRel.Admin.Service
         /// <returns>All found AccumulatorTypeBags</returns>
         public IEnumerable<AccumulatorTypeBag> GetAccumulatorTypesForUsersInApp(int appId)
         {
+            var session = GetSession(appId);
+
             //Bug B3749
             foreach (AccumulatorType type in new AccumulatorTypeReader().GetAccumulatorTypesForUsersInApp(appId))
                 yield return new AccumulatorTypeBag(type);
