@@ -46,7 +46,8 @@ namespace WelmeRel.Online.Services.Directory
             // An empty ID list yields nothing, and the result is lazy, so the privilege check runs
             // only when enumeration starts.
             foreach (var databag in UserDataStore.GetInstance().GetByApplication(iApplicationID))
-                if (userIDs.Length > 0 && Array.FindIndex(userIDs, x => x == (int)databag.ID) >= 0)
+                if (userIDs.Length > 0 && Array.FindIndex(userIDs, x => x == (int)databag.ID) >= 0
+                    && session.CheckUserLevelAccess((int)databag.ID))
                     yield return databag;
         }
 
@@ -121,6 +122,9 @@ namespace WelmeRel.Online.Services.Directory
             {
                 foreach (var userID in userIDs)
                 {
+                    if (!session.CheckUserLevelAccess(userID))
+                        continue;
+
                     var reader = new LinkRecordReader();
                     // A new reader per user and namespace; links are taken as active at the
                     // current UTC time in the caller's time zone.
