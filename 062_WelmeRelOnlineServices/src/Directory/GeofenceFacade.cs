@@ -238,6 +238,12 @@ namespace WelmeRel.Online.Services.Directory
 				throw new AuthorizationException("You have insufficient rights to perform this operation", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
 			}
 
+			List<GeofenceTag> listAppTags = new List<GeofenceTag>(new GeofenceTagReader().GetByApplication(iApplicationID));
+			if (listAppTags.Find(delegate(GeofenceTag t) { return t.ID == iTagID; }) == null)
+			{
+				throw new AuthorizationException("You have insufficient rights to perform this operation", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
+			}
+
 			IEnumerable<GeofenceBag> geofences = null;
 			try
 			{

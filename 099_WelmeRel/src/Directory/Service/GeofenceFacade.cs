@@ -334,7 +334,7 @@ namespace WelmeRel.Directory.Service
             {
                 GeofenceCollection collection = new GeofenceCollection();
                 list = collection.GetForUIByTag(iTagID);
-                activeSession.FilterByApplication(list,
+                list = activeSession.FilterByApplication(list,
                     delegate(GeofenceBag gf)
                     {
                         return gf.ApplicationID;
