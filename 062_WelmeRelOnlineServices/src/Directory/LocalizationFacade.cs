@@ -495,9 +495,9 @@ namespace WelmeRel.Online.Services.Directory
                 }
                 session.AssertApplicationPrivilege("_EditLanguage", entry.ID);
                 TranslationWriter writer = new TranslationWriter();
-                // The lookup always passes client true and server false, whatever bClient and
-                // bServer hold. An ID of 0 means no stored key was found.
-                writer.LoadTranslation(entry.ID, strKeyPhrase, strModule, true, false);
+                // The lookup passes bClient and bServer as given. An ID of 0 means no stored key
+                // was found.
+                writer.LoadTranslation(entry.ID, strKeyPhrase, strModule, bClient, bServer);
                 if (writer.ID == 0)
                 {
                     if (bClient && bServer)

@@ -427,7 +427,7 @@ namespace WelmeRel.Admin.Service
 				session.AssertApplicationPrivilege("_EditLanguage", language.ID);
 
 				TranslationWriter writer = new TranslationWriter();
-				writer.LoadTranslation(language.ID, strKeyPhrase, strModule, true, false);
+				writer.LoadTranslation(language.ID, strKeyPhrase, strModule, bClient, bServer);
 				if (writer.ID == 0)
 				{
 					if (bClient && bServer)
