@@ -147,6 +147,10 @@ namespace WelmeRel.Online.Services.Directory
                         {
                             RoleTagWriter sourceRole = new RoleTagWriter();
                             sourceRole.LoadByApplicationAndID(iApplicationID, rsBag.CloneSourceID);
+                            if (sourceRole.Kind == RoleTagKind.Master || sourceRole.Hidden)
+                            {
+                                throw new System.InvalidOperationException("Role cannot be copied");
+                            }
                             foreach (Privilege priv in sourceRole.Privileges)
                             {
                                 role.AddPrivilege(priv);

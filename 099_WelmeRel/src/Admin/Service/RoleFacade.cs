@@ -163,6 +163,10 @@ namespace WelmeRel.Admin.Service
 					// Create a new role based on an existing one.
 					RoleTagWriter writer = new RoleTagWriter();
 					writer.LoadByApplicationAndID(iApplicationID, rsBag.CloneSourceID);
+					if (writer.Kind == RoleTagKind.Master || writer.Hidden)
+					{
+						throw new InvalidOperationException("Role cannot be copied");
+					}
 
 					foreach (Privilege priv in writer.Privileges)
 					{
