@@ -124,6 +124,11 @@ namespace WelmeRel.Online.Services.Directory.Rpc
                                         if (reference.RefID > 0)
                                         {
                                             geofence.LoadByID((int)reference.RefID);
+                                            if (geofence.ApplicationID != appId)
+                                            {
+                                                geofence = new PolygonGeofence();
+                                                geofence.BaseDAO.DisablePooling();
+                                            }
                                         }
                                     }
                                     
