@@ -1423,6 +1423,9 @@ namespace WelmeRel.Online.Services.Directory
 
             if (userId != 0)
             {
+                if (!session.Application.IsInApplication(userId))
+                    throw new Privitix.Directory.Security.AuthorizationException("User does not belong to this application", Privitix.Directory.Security.AuthorizationException.PredefinedLangKeys.EX_ITEM_NOT_FOUND_IN_APP);
+
                 DeviceReader reader = new DeviceReader();
                 IEnumerable<DeviceBag> list = reader.GetByOwnerID(userId);
                 IEnumerable<DeviceBag> deviceEnumeration = deviceIds != null ? Privitix.Functional.Linq.Extensions.Where(list, (DeviceBag device) => Privitix.Functional.Linq.Extensions.Any(deviceIds, (int id) => id == device.ID)) : list;

@@ -2698,6 +2698,12 @@ namespace WelmeRel.Admin.Service
 
             if (userId != 0)
             {
+                if (!session.Application.IsInApplication(userId))
+                {
+                    throw new AuthorizationException("User does not belong to this application",
+                        AuthorizationException.PredefinedLangKeys.EX_ITEM_NOT_FOUND_IN_APP);
+                }
+
                 DeviceReader devReader = new DeviceReader();
                 IEnumerable<DeviceBag> userDevices = devReader.GetByOwnerID(userId);
                 IEnumerable<DeviceBag> selectedDevices = (deviceIds == null) ? userDevices : Privitix.Functional.Linq.Extensions.Where(userDevices, delegate(DeviceBag device) {
