@@ -165,7 +165,17 @@ namespace WelmeRel.Online.Services.Event
     {
       var session = GetSession(iApplicationID);
       session.AssertApplicationPrivileges("_ReadGateEvent");
-      return new EventReader().GetArguments(events);
+      if (events.Length == 0) return new EventArgument[0];
+      EventReader reader = new EventReader();
+      List<long> accessible = new List<long>();
+      foreach (var e in session.FilterUserLevelDataAccess(reader.GetEvents(events).ToList(), e2 => e2.UserID))
+      {
+        if (e.ApplicationID == iApplicationID && session.CheckApplicationPrivilege("_ReadEventRule", e.ExpressionEvaluatorID))
+        {
+          accessible.Add(e.LongID);
+        }
+      }
+      return reader.GetArguments(accessible.ToArray());
     }
 
     public IEnumerable<ArgumentInfo> GetArgumentInfo(int iApplicationID, int[] rules)
