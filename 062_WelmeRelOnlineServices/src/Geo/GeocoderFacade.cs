@@ -36,15 +36,18 @@ namespace WelmeRel.Online.Services.Geo
 			// A geocoder taken from the pool must be handed back with Release after use.
 			var geocoder = GeocoderPool.GetPool().Get(iApplicationID);
 			if (geocoder != null) {
-				revGeoResult = geocoder.ReverseGeocode(lstPositions);
+				try {
+					revGeoResult = geocoder.ReverseGeocode(lstPositions);
+				} finally {
+					// Release runs whether ReverseGeocode succeeds or throws.
+					GeocoderPool.GetPool().Release(iApplicationID, geocoder);
+				}
 			} else {
 				m_nlog.Info("No geocoder found for application id " + iApplicationID);
 				// Throws when the application has no geocoder, so callers never get a null result
 				// from here.
 				throw new GeocodingException("No geocoder found for application id " + iApplicationID);
 			}
-			// Release is reached only on success; if ReverseGeocode throws, this line is skipped.
-			GeocoderPool.GetPool().Release(iApplicationID, geocoder);
 
 			return revGeoResult;
 		}
