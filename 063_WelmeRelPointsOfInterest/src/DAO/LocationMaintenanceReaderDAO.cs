@@ -22,8 +22,8 @@ namespace WelmeRel.PointsOfInterest.DAO
             if (Privitix.DAO.DAOFactory.DatabaseType == "MySQL")
             {
                 // Keyset paging: pass the last ID of the previous batch as lStartID to get the
-                // next batch. This branch has no ORDER BY, so batch order is left to the server.
-                m_strSQL = "SELECT location_id, lon, lat FROM location WHERE location_id > " + lStartID + " LIMIT " + iCount;
+                // next batch. Rows are ordered by ID so the last ID of a batch is its maximum.
+                m_strSQL = "SELECT location_id, lon, lat FROM location WHERE location_id > " + lStartID + " ORDER BY location_id LIMIT " + iCount;
             }
             else
             {
