@@ -32,11 +32,12 @@ namespace WelmeRel.PointsOfInterest.DAO
         {
             // In MSSQL, we cannot add LIMIT at the end of the SQL command, so instead we
             // wrap the query in one with ROW_NUMBER() OVER () 
+            String strCos = "(SIN(" + DoubleToString(dblLat) + " * PI() / 180) * SIN(l.lat * PI() / 180) + COS(" + DoubleToString(dblLat) + " * PI() / 180) * COS(l.lat * PI() / 180) * COS((" + DoubleToString(dblLon) + " - l.lon) * PI() / 180))";
             m_strSQL =
                 "SELECT * FROM (" +
                 "   SELECT" +
                 "     ROW_NUMBER() OVER (" +
-                "       ORDER BY c.max_zoom DESC, c.min_zoom DESC, ((ACOS(SIN(" + DoubleToString(dblLat) + " * PI() / 180) * SIN(l.lat * PI() / 180) + COS(" + DoubleToString(dblLat) + " * PI() / 180) * COS(l.lat * PI() / 180) * COS((" + DoubleToString(dblLon) + " - l.lon) * PI() / 180)) * 180 / PI()) * " + DoubleToString(dblFactor) + ") ASC" +
+                "       ORDER BY c.max_zoom DESC, c.min_zoom DESC, ((ACOS(CASE WHEN " + strCos + " > 1 THEN 1 WHEN " + strCos + " < -1 THEN -1 ELSE " + strCos + " END) * 180 / PI()) * " + DoubleToString(dblFactor) + ") ASC" +
                 "     ) AS rownum," +
                 "     l.*," +
                 "     c.max_zoom,c.min_zoom" +
