@@ -225,6 +225,7 @@ namespace WelmeRel.PointsOfInterest.Import
                 POICustomFieldManager poicfm = null;
 
                 LocationCategoryWriter categoryWriter = new LocationCategoryWriter();
+                bool bNewCategory = (iCategoryID == 0);
 
                 // The category creation and every point save commit together; any exception leaves
                 // the transaction uncommitted.
@@ -287,7 +288,7 @@ namespace WelmeRel.PointsOfInterest.Import
 				{
 					// Access is granted only to a category created by this import, read from
 					// categoryWriter; for an existing category the writer holds the loaded one.
-					if (this.ApplicationID > 0 && this.UpdateSession)
+					if (bNewCategory && this.ApplicationID > 0 && this.UpdateSession)
 					{
 						//Check if current session has privileges/role Location - Add, Location Category - Edit, Location Category - Read
 						List<Privilege> lstAppPrivileges = new List<Privilege>(this.WebContext.Session.GetApplicationPrivileges());
