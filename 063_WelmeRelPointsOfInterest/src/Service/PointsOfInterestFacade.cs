@@ -253,6 +253,7 @@ namespace WelmeRel.PointsOfInterest.Service
         public SerializationWrapper SavePoiCategoryCustomFields(int iApplicationID, int iLocationCategoryID, CustomFieldTemplateItemBag[] customFieldDesignerItems)
         {
             Session session = GetSession(iApplicationID);
+            session.AssertApplicationPrivilege("_EditLocationCategory", iLocationCategoryID);
             LocationCategoryWriter locationCategoryWriter = new LocationCategoryWriter();
             locationCategoryWriter.LoadByID(iLocationCategoryID);
             int iCustomFieldTemplateID = locationCategoryWriter.CustomFieldTemplateID;
@@ -303,6 +304,7 @@ namespace WelmeRel.PointsOfInterest.Service
             Session session = GetSession(iApplicationID);
             LocationWriter locationWriter = new LocationWriter();
             locationWriter.LoadByID(iLocationID);
+            session.AssertApplicationPrivilege("_EditLocation", locationWriter.LocationCategoryID);
 
             LocationCategoryWriter locationCategoryWriter = new LocationCategoryWriter();
             locationCategoryWriter.LoadByID(locationWriter.LocationCategoryID);
