@@ -71,7 +71,7 @@ namespace WelmeRel.PointsOfInterest.Service.Rpc
 			return Facade.GetLocations(appId, min, max, center, iZoom, arrCategoryIDs, iOffset);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public SerializationWrapper SavePoiCategoryCustomFields(int appId, int iLocationCategoryID, WelmeRel.CustomFields.CustomFieldTemplateItemBag[] customFieldDesignerItems)
 		{
 			return Facade.SavePoiCategoryCustomFields(appId, iLocationCategoryID, customFieldDesignerItems);
@@ -83,7 +83,7 @@ namespace WelmeRel.PointsOfInterest.Service.Rpc
 			return Facade.GetCategoryCustomFields(appId, iLocationCategoryID);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public SerializationWrapper SaveLocation(             int appId,
 		                                         JsonObject jo,
 		                                         string strCategoryName)
@@ -96,7 +96,7 @@ namespace WelmeRel.PointsOfInterest.Service.Rpc
 		}
 
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public SerializationWrapper SaveLocationCustomFields(int appId, int iLocationID, CustomFieldTemplateItemBag[] customFieldTemplateItems)
 		{
 			return Facade.SaveLocationCustomFields(appId, iLocationID, customFieldTemplateItems);
@@ -108,7 +108,7 @@ namespace WelmeRel.PointsOfInterest.Service.Rpc
 			return Facade.GetLocationCustomFields(appId, iLocationID, iLocationCategory);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void RemoveLocation(int appId, long iLocationID)
 		{
 			Facade.RemoveLocation(appId, iLocationID);
@@ -126,7 +126,7 @@ namespace WelmeRel.PointsOfInterest.Service.Rpc
 			return Facade.GetDesignerItemsFromApplicationID(appId, strNamespace);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public SerializationWrapper SaveCategory(int appId, JsonObject jo)
 		{
 			LocationCategoryBag category = Json.Deserialize<LocationCategoryBag>(jo);
@@ -134,13 +134,13 @@ namespace WelmeRel.PointsOfInterest.Service.Rpc
 			return Facade.SaveCategory(appId, category);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void RemoveCategory(int appId, int iCategoryID)
 		{
 			Facade.RemoveCategory(appId, iCategoryID);
 		}
 
-		[JsonRpcMethod(Idempotent = true)]
+		[JsonRpcMethod]
 		public void ClearCategory(int appId, int iCategoryID)
 		{
 			Facade.ClearCategory(appId, iCategoryID);
