@@ -58,7 +58,7 @@ namespace WelmeRel.PointsOfInterest.Service.json
             return Facade.GetLocations(appId, pMin, pMax, pCenter, iZoom, arrCategoryIDs, iOffset);
 	    }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public SerializationWrapper SavePoiCategoryCustomFields(Int32 appId, Int32 iLocationCategoryID, CustomFieldTemplateItemBag[] customFieldDesignerItems)
         {
             return Facade.SavePoiCategoryCustomFields(appId, iLocationCategoryID, customFieldDesignerItems);
@@ -71,10 +71,10 @@ namespace WelmeRel.PointsOfInterest.Service.json
         }
 
         /// <summary>
-        /// Marked idempotent although it saves, so a repeated call reaches the facade again with
+        /// Not marked idempotent, since it saves; a repeated call reaches the facade again with
         /// the same data.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public SerializationWrapper SaveLocation(Int32 appId, JsonObject jo, String strCategoryName)
 	    {
             // The JSON is turned into a Location here, so a field that does not match is handled
@@ -83,7 +83,7 @@ namespace WelmeRel.PointsOfInterest.Service.json
             return Facade.SaveLocation(appId, l, strCategoryName);
 	    }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public SerializationWrapper SaveLocationCustomFields(Int32 appId, Int32 iLocationID, CustomFieldTemplateItemBag[] customFieldTemplateItems)
         {
             return Facade.SaveLocationCustomFields(appId, iLocationID, customFieldTemplateItems);
@@ -98,7 +98,7 @@ namespace WelmeRel.PointsOfInterest.Service.json
         /// <summary>
         /// Takes a 64-bit location ID, while the custom field calls take 32-bit location IDs.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void RemoveLocation(Int32 appId, Int64 iLocationID)
         {
             Facade.RemoveLocation(appId, iLocationID);
@@ -116,7 +116,7 @@ namespace WelmeRel.PointsOfInterest.Service.json
             return Facade.GetDesignerItemsFromApplicationID(appId, strNamespace);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public SerializationWrapper SaveCategory (Int32 appId, JsonObject jo)
         {	        
             // The category arrives as raw JSON and is deserialized into a bag before the save.
@@ -124,7 +124,7 @@ namespace WelmeRel.PointsOfInterest.Service.json
             return Facade.SaveCategory (appId, l);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void RemoveCategory(Int32 appId, Int32 iCategoryID)
         {
             Facade.RemoveCategory(appId, iCategoryID);
@@ -134,7 +134,7 @@ namespace WelmeRel.PointsOfInterest.Service.json
         /// ClearCategory and RemoveCategory both pass only the category ID on, and any difference
         /// between them lies in the facade.
         /// </summary>
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void ClearCategory(Int32 appId, Int32 iCategoryID)
         {
             Facade.ClearCategory(appId, iCategoryID);
