@@ -200,8 +200,10 @@ namespace WelmeRel.PointsOfInterest.Archiving
         /// </summary>
         private string _applyQuotesIfNeeded(string strData)
         {
+            if (strData == null)
+                return "";
             if ((strData == "") || strData.Contains(",") || strData.Contains("\n") || strData.Contains("\r") || strData.Contains("\""))
-                return "\"" + strData + "\"";
+                return "\"" + strData.Replace("\"", "\"\"") + "\"";
             else
                 return strData;
         }
