@@ -76,7 +76,7 @@ namespace WelmeRel.PointsOfInterest.Archiving
                 string strName = listNewFiles[listNewFiles.Count - 1];
                 // Takes the 17 characters before the extension, which is the timestamp, and parses
                 // them as UTC. This works for .csv and .zip names alike.
-                DateTime dtLastAdded = DateTime.ParseExact(strName.Substring(strName.LastIndexOf('.') - 17, 17), "yyyy-MM-dd HHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
+                DateTime dtLastAdded = DateTime.ParseExact(strName.Substring(strName.LastIndexOf('.') - 17, 17), "yyyy-MM-dd HHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal);
                 // The stored date only ever moves forward.
                 if (dtLastAdded > dtNewLastImported)
                     dtNewLastImported = dtLastAdded;
