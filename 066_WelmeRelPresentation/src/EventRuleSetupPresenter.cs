@@ -336,13 +336,13 @@ namespace WelmeRel.Presentation
 
         private IEnumerable<ValidationError> Validate(int iIndex)
         {
-            // The check rule is built from the view only once and then reused for every later step
-            // validation. Edits made after the first validation call are not copied into it here.
+            // The check rule is created once and reused for every later step validation. The
+            // current view state is copied into it on each call.
             if (m_CheckRule == null)
             {
                 m_CheckRule = new EventExpressionEvaluatorWriter();
-                m_CheckRule = this.PopulateRuleFromView(m_CheckRule);
             }
+            m_CheckRule = this.PopulateRuleFromView(m_CheckRule);
             return Validate(m_CheckRule, iIndex);
         }
 
@@ -456,6 +456,7 @@ namespace WelmeRel.Presentation
                 m_nlog.Error("Could not save rule with ID = {0}", iEventRuleID);
 
 				tr.Rollback();
+				saved = false;
 				m_View.ShowException(ex);
             }
 		
@@ -503,6 +504,7 @@ namespace WelmeRel.Presentation
 			            DisconnectDevices(rule.TagIDs, rule.ApplicationID);
 			        }
 
+			        m_EvaluatorSource = null;
 			        m_View.SetMode("ListRules");
 			        m_View.ListEventRules(this.EventExpressionEvaluatorSource);
 			    }
@@ -538,6 +540,7 @@ namespace WelmeRel.Presentation
                     client.Disconnect();
 
                     deleted = true;
+                    m_EvaluatorSource = null;
 
                     m_nlog.Info("Deleted EventExpressionEvaluator ID = {0}", iEventRuleID);
                 }
@@ -734,10 +737,9 @@ namespace WelmeRel.Presentation
 
         protected virtual EventExpressionEvaluatorWriter GetEventRule(int iEventRuleID)
         {
-            // The loaded rule is cached for the presenter's lifetime. After the first load, every
-            // later call returns that same instance whatever ID is passed. A non-positive first ID
-            // returns null.
-            if (m_RuleInView == null && iEventRuleID > 0)
+            // A positive ID loads that rule and keeps it as the rule in view. A non-positive ID
+            // returns the rule loaded last, or null if none was loaded.
+            if (iEventRuleID > 0)
             {
                 m_RuleInView = new EventExpressionEvaluatorWriter();
                 m_RuleInView.LoadByID(iEventRuleID);
@@ -906,8 +908,8 @@ namespace WelmeRel.Presentation
         {
             get
             {
-                // Built once. Later calls return the same dictionary, including after a save or
-                // delete.
+                // Built on first use. A save or delete clears it so the next call reads the rules
+                // again.
                 if (m_EvaluatorSource == null)
                 {
                     m_EvaluatorSource = new Dictionary<EventExpressionEvaluator, IEnumerable<ValidationError>>();
@@ -927,8 +929,8 @@ namespace WelmeRel.Presentation
                         EventExpressionEvaluatorWriter bpolder = new EventExpressionEvaluatorWriter();
                         int ruleid = holder.ID;
                         // Each rule is loaded again as a writer so it can be fully validated. This
-                        // costs one load per rule, and the result is cached until the presenter is
-                        // recreated.
+                        // costs one load per rule, and the result is cached until the next save or
+                        // delete.
                         bpolder.LoadByID(ruleid);
 
                         // The dictionary key uses EventExpressionEvaluator equality. A second
