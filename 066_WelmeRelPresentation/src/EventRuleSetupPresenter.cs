@@ -549,6 +549,8 @@ namespace WelmeRel.Presentation
             {
                 m_nlog.ErrorException(ex.GetType().ToString(), ex);
                 m_nlog.Error("Could not delete rule with ID = {0}", iEventRuleID);
+                m_View.ShowException(ex);
+                return;
             }
 
             // deletedBag is loaded before the server command is sent, because the rule is gone
@@ -563,8 +565,7 @@ namespace WelmeRel.Presentation
                 RefreshSchedulers();
             }
             
-            // The list is shown again even when deletion failed. The failure is only logged and is
-            // not shown to the user.
+            // The list is shown again after the deletion. A failed deletion shows its error instead.
             m_View.SetMode("ListRules");
             m_View.ListEventRules(this.EventExpressionEvaluatorSource);
         }

@@ -318,12 +318,13 @@ namespace WelmeRel.Presentation
         }
 
         /// <summary>
-        /// The rule built for validation is cached in m_CheckRule and built only once. Later view
-        /// edits are not copied into it. If building it throws, a single error carrying the
-        /// exception message is returned, and m_CheckRule stays set for the next call.
+        /// The rule built for validation is rebuilt from the view into m_CheckRule on every call,
+        /// so later view edits are seen. If building it throws, a single error carrying the
+        /// exception message is returned.
         /// </summary>
         private IEnumerable<ValidationError> Validate(int iIndex)
         {
+            m_CheckRule = null;
             if (m_CheckRule == null)
             {
                 string message = null;
@@ -540,8 +541,8 @@ namespace WelmeRel.Presentation
 
         /// <summary>
         /// The server is asked to remove the rule. Devices are disconnected and schedulers
-        /// refreshed only if that command did not throw. The window closes in every case, even when
-        /// the delete failed.
+        /// refreshed only if that command did not throw. If it throws, the error is shown and the
+        /// window stays open.
         /// </summary>
         private void View_OnDeleteRule(int iEventRuleID)
         {
@@ -572,6 +573,8 @@ namespace WelmeRel.Presentation
             {
                 m_nlog.ErrorException(exc.GetType().ToString(), exc);
                 m_nlog.Error("Could not delete rule with ID = {0}", iEventRuleID);
+                m_View.ShowException(exc);
+                return;
             }
 
             if (bRemoved && eee != null)
@@ -861,7 +864,7 @@ namespace WelmeRel.Presentation
                         rtw.AddAccessRestriction(rolePrivilege, eeer);
                         rtw.Update();
                     }
-                    else if (role.Privileges.Contains(rolePrivilege) && role.ContainsAccessRestriction("_UseRoleBasedEventRule", eeer.ID))
+                    else if (!RolesInView.Contains(role.ID) && role.Privileges.Contains(rolePrivilege) && role.ContainsAccessRestriction("_UseRoleBasedEventRule", eeer.ID))
                     {
                         RoleTagWriter rtw = new RoleTagWriter();
                         rtw.LoadByID(role.ID);
