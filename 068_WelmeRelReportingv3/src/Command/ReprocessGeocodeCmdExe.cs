@@ -165,34 +165,33 @@ namespace WelmeRel.Reporting.v3.Command
                         // Do it day by day
                         ReportDataStoreReader readerRdp = new ReportDataStoreReader();
                         DateTime dtStart = m_dtFrom;
-                        // Windows are whole days starting at From, and a trailing partial day
-                        // before To is never processed.
+                        // Windows are whole days starting at From; the last window ends at To.
                         DateTime dtStop = m_dtFrom.AddDays(1.0);
 
                         // Progress 
                         int iProgressCurrentValue = 0;
-                        // The progress total truncates the day count; with an empty user list it
-                        // is 0 and the inner loop never runs, so nothing is reprocessed.
-                        int iProgressMaxValue = (int)(m_dtTo - m_dtFrom).TotalDays * m_lstUserIDs.Count;
+                        // The progress total counts partial days; an empty user list counts as one
+                        // pass over all users.
+                        int iProgressMaxValue = (int)Math.Ceiling((m_dtTo - m_dtFrom).TotalDays) * Math.Max(m_lstUserIDs.Count, 1);
                         UpdateProgress(iProgressCurrentValue, iProgressMaxValue, "Init");
                         DoFlushProgress();
 
-                        while (dtStop <= m_dtTo)
+                        while (dtStart < m_dtTo)
                         {
                             // Records are read and written per user and per day, which keeps each
                             // update batch small.
-                            foreach (int UserID in m_lstUserIDs)
+                            foreach (int UserID in m_lstUserIDs.Count > 0 ? m_lstUserIDs : new List<int> { 0 })
                             {
                                 UpdateProgress(++iProgressCurrentValue, iProgressMaxValue, string.Format("UserID={0}, Date={1}", UserID, dtStart));
                                 DoFlushProgress();
 
                                 KeyValuePair<string, int> usrKey =
                                     new KeyValuePair<string, int>(
-                                    strUserKey,
+                                    m_lstUserIDs.Count > 0 ? strUserKey : null,
                                     UserID);
 
                                 // Read and prepare the update data
-                                foreach (ReportDataStoreBag bag in readerRdp.GetRecords(m_iApplicationID, m_iReportDataProviderID, dtStart, dtStop, evtKey, usrKey))
+                                foreach (ReportDataStoreBag bag in readerRdp.GetRecords(m_iApplicationID, m_iReportDataProviderID, dtStart, dtStop < m_dtTo ? dtStop : m_dtTo, evtKey, usrKey))
                                 {
                                     // Get the bag column
                                     Column bagCol = bag.Column == "Start" ? colStart : colStop;
