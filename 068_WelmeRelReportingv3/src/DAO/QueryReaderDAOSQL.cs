@@ -98,7 +98,7 @@ namespace WelmeRel.Reporting.v3.DAO
                 "LEFT JOIN template t ON rq.report_query_id = t.object_id AND rq.bo_type = t.object_type" +
 		" LEFT JOIN reportv3_query_index rqi ON rq.report_query_id = rqi.report_query_id" +
 		" LEFT JOIN reportv3_query_index_column rqic ON rqi.report_query_index_id = rqic.report_query_index_id" +
-                " " + (strScope != null ? "WHERE rq.scope IS NULL OR rq.scope = '" + EscapeString(strScope) + "'" : "");
+                " " + (strScope != null ? "WHERE rq.scope IS NULL OR rq.scope = '" + EscapeString(strScope) + "'" : "") + " ORDER BY rq.report_query_id";
 
             foreach (Query q in ExecuteQueryReader())
             {
@@ -131,9 +131,9 @@ namespace WelmeRel.Reporting.v3.DAO
                 "LEFT JOIN template t ON rq.report_query_id = t.object_id AND rq.bo_type = t.object_type" +
 		" LEFT JOIN reportv3_query_index rqi ON rq.report_query_id = rqi.report_query_id" +
 		" LEFT JOIN reportv3_query_index_column rqic ON rqi.report_query_index_id = rqic.report_query_index_id" +
-                " ";
+                " ORDER BY rq.report_query_id";
 
-            return ExecuteQueryReader();
+            return new List<Query>(ExecuteQueryReader());
         }
 
         /// <summary>
