@@ -187,11 +187,14 @@ namespace WelmeRel.Reporting.v3.DAO
             Type paramType = null;
             // The type name alone is the cache key, so two assemblies holding the same full name
             // share one entry.
-            if (!m_nameToType.TryGetValue(strClassName, out paramType))
+            lock (m_nameToType)
             {
-                AssemblyName assemblyName = new AssemblyName(GetString(reader, "param_assembly_name"));
-                Assembly assemblyToLoad = Assembly.Load(assemblyName);
-                m_nameToType[strClassName] = paramType = assemblyToLoad.GetType(strClassName);
+                if (!m_nameToType.TryGetValue(strClassName, out paramType))
+                {
+                    AssemblyName assemblyName = new AssemblyName(GetString(reader, "param_assembly_name"));
+                    Assembly assemblyToLoad = Assembly.Load(assemblyName);
+                    m_nameToType[strClassName] = paramType = assemblyToLoad.GetType(strClassName);
+                }
             }
 
             XmlSerializer deserializer = new XmlSerializer(paramType);
