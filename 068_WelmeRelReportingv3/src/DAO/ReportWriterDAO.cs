@@ -161,11 +161,14 @@ namespace WelmeRel.Reporting.v3.DAO
 					bool visible = GetBool( "visible", parameterRow );
 
 					Type paramType = null;
-					if ( !m_nameToType.TryGetValue( strClassName, out paramType ) )
+					lock ( m_nameToType )
 					{
-						AssemblyName assemblyName = new AssemblyName( GetString( "assembly_name", parameterRow ) );
-						Assembly assemblyToLoad = Assembly.Load( assemblyName );
-						m_nameToType[strClassName] = paramType = assemblyToLoad.GetType( strClassName );
+						if ( !m_nameToType.TryGetValue( strClassName, out paramType ) )
+						{
+							AssemblyName assemblyName = new AssemblyName( GetString( "assembly_name", parameterRow ) );
+							Assembly assemblyToLoad = Assembly.Load( assemblyName );
+							m_nameToType[strClassName] = paramType = assemblyToLoad.GetType( strClassName );
+						}
 					}
 
 					XmlSerializer deserializer = new XmlSerializer( paramType );
