@@ -49,7 +49,12 @@ namespace WelmeRel.Reporting.v3
 
 		public override bool Equals(object obj)
 		{
-			return ((obj is DbColumn) && (obj.GetHashCode().Equals(this.GetHashCode())));
+			if (!(obj is DbColumn))
+				return false;
+			DbColumn other = (DbColumn)obj;
+			return m_strName == other.m_strName &&
+				m_strTable == other.m_strTable &&
+				object.Equals(m_Type, other.m_Type);
 		}
 
 		public override int GetHashCode()
