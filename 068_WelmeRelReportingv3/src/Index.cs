@@ -19,7 +19,12 @@ namespace WelmeRel.Reporting.v3
                 throw new ArgumentException("Name null or empty.");
 
             m_strName = strName;
-            m_listColumns = (listColumns == null) ? new List<IndexColumn>() : listColumns;
+            m_listColumns = new List<IndexColumn>();
+            if (listColumns != null)
+            {
+                foreach (IndexColumn column in listColumns)
+                    AddColumn(column);
+            }
         }
 
         public string Name
