@@ -79,8 +79,13 @@ namespace Privitix.Parallel
                     this.runActionAsync<T>(items, part, action);
                 }
 
-                _completed = true;
-                if (_threadsStarted > 0)
+                bool wait;
+                lock (_locker)
+                {
+                    _completed = true;
+                    wait = _threadsStarted > 0;
+                }
+                if (wait)
                     _evtCompleted.WaitOne();
                 if (_error != null)
                     throw _error;
@@ -102,8 +107,13 @@ namespace Privitix.Parallel
                     });
                 }
 
-                _completed = true;
-                if (_threadsStarted > 0)
+                bool wait;
+                lock (_locker)
+                {
+                    _completed = true;
+                    wait = _threadsStarted > 0;
+                }
+                if (wait)
                     _evtCompleted.WaitOne();
                 if (_error != null)
                     throw _error;

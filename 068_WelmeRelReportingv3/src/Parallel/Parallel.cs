@@ -128,10 +128,15 @@ namespace WelmeRel.Reporting.v3.Parallel
                 }
 
                 // wait for last thread to complete
-                _completed = true;
-                // If every worker already finished before _completed was set, none will signal.
-                // The count is 0 then, so the caller skips the wait.
-                if (_threadsStarted > 0)
+                bool wait;
+                lock (_locker)
+                {
+                    _completed = true;
+                    // If every worker already finished before _completed was set, none will signal.
+                    // The count is 0 then, so the caller skips the wait.
+                    wait = _threadsStarted > 0;
+                }
+                if (wait)
                     _evtCompleted.WaitOne();
                 if (_error != null)
                     throw _error;
@@ -161,8 +166,13 @@ namespace WelmeRel.Reporting.v3.Parallel
                 }
 
                 // wait for last thread to complete
-                _completed = true;
-                if (_threadsStarted > 0)
+                bool wait;
+                lock (_locker)
+                {
+                    _completed = true;
+                    wait = _threadsStarted > 0;
+                }
+                if (wait)
                     _evtCompleted.WaitOne();
                 if (_error != null)
                     throw _error;
