@@ -62,9 +62,8 @@ namespace WelmeRel.Reporting.v3
 			// Passing null or an empty name throws here, before any type entry is recorded.
 			AddParameter(strName, parameter);
 
-			// Every type other than Users is filed under EventRules, so Tags or ApplicationID
-			// passed here end up in the event-rule ids.
-			string strType = type == TypedParameters.Users ? ParameterValues.TypedParameters.Users.ToString() : ParameterValues.TypedParameters.EventRules.ToString();
+			// Each parameter is filed under the name of its own type.
+			string strType = type.ToString();
 
 
 			if (!m_types.ContainsKey(strType))
@@ -207,9 +206,9 @@ namespace WelmeRel.Reporting.v3
 								m_types[userParam.TypedParameter] = new List<KeyValuePair<string, ReportParameter>>();
 							}
 
-							// Throws ArgumentException when the report declares this parameter but
-							// no value was supplied, because the indexer has no fallback.
-							m_types[userParam.TypedParameter].Add(new KeyValuePair<string, WelmeRel.Online.Reporting.ReportParameter>(reportParam.Name, this[reportParam.Name]));
+							// Parameters declared by the report but without a value are skipped.
+							if (ContainsParameter(reportParam.Name))
+								m_types[userParam.TypedParameter].Add(new KeyValuePair<string, WelmeRel.Online.Reporting.ReportParameter>(reportParam.Name, this[reportParam.Name]));
 
 						}
 
