@@ -168,7 +168,7 @@ namespace WelmeRel.Reporting.v3.Provider
                 while (m.Success)
                 {
                     string strVariable = m.Value.Substring(1, m.Value.Length - 2).ToLowerInvariant();
-                    m_Variables.Add(new KeyValuePair<string, DataField>(m.Value.ToLowerInvariant(), new DataField(strVariable, typeof(object))));
+                    m_Variables.Add(new KeyValuePair<string, DataField>(m.Value, new DataField(strVariable, typeof(object))));
 
                     m = m.NextMatch();
                 }
