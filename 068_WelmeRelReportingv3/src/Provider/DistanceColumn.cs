@@ -155,6 +155,10 @@ namespace   WelmeRel.Reporting.v3.Provider
                                 {
                                     distance = m_tpLastTPwithOdo.Position.Distance(trkPoint.Position);
                                 }
+                                else
+                                {
+                                    distance = 0;
+                                }
                             }
                             else
                             {
