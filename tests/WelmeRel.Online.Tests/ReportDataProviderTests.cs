@@ -81,6 +81,16 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(2L, GatewayClient.Count(strSql, provider.ID, rule.ID, user.ID, "Ignition on", dtEvent, dtEvent));
 		}
 
+		/// <summary>A period over the spring DST change (Europe/Stockholm, 31 March 2024) that starts in the afternoon of
+		/// 30 March: the execution plan's first day is 30 March.</summary>
+		[Fact]
+		public void ExecutionPlanOverDstChangeKeepsItsFirstDay()
+		{
+			Privitix.Localization.TimeZone stockholm = new Privitix.Localization.TimeZoneManager().GetResource("Europe/Stockholm");
+			ExecutionPlan plan = ExecutionPlan.Create(stockholm, new DateTime(2024, 3, 30, 14, 0, 0, DateTimeKind.Utc), new DateTime(2024, 4, 2, 8, 0, 0, DateTimeKind.Utc));
+			Assert.Equal(new DateTime(2024, 3, 29, 23, 0, 0, DateTimeKind.Utc), plan.FirstStart);
+		}
+
 		/// <summary>A stored report (061) renamed without its parameters being read keeps its stored parameter rows.</summary>
 		[Fact]
 		public void RenamedStoredReportKeepsItsParameters()

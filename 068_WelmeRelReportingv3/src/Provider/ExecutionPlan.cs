@@ -187,8 +187,8 @@ namespace WelmeRel.Reporting.v3.Provider
       if (timeZone.GetUTCOffset(start) != timeZone.GetUTCOffset(end))
       {
         // Timezones do not match => have to assume DST. Localized start and end to midnight.
-        start = timeZone.ToUniversalTime(TimeMath.Round(timeZone.ToLocalTime(start), new TimeSpan(1, 0, 0, 0)));
-        end = timeZone.ToUniversalTime(TimeMath.Round(timeZone.ToLocalTime(end), new TimeSpan(1, 0, 0, 0)));
+        start = timeZone.ToUniversalTime(TimeMath.Floor(timeZone.ToLocalTime(start), new TimeSpan(1, 0, 0, 0)));
+        end = timeZone.ToUniversalTime(TimeMath.Ceiling(timeZone.ToLocalTime(end), new TimeSpan(1, 0, 0, 0)));
       }
 
       DateTime localStart = timeZone.ToLocalTime(start);
