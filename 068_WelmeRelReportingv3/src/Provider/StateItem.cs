@@ -66,13 +66,15 @@ namespace WelmeRel.Reporting.v3.Provider
         public object Value { get { return m_oValue; } set { m_oValue = value; } }
 
         /// <summary>
-        /// Equality goes by hash only, so two items whose key and category strings join to the same
-        /// text are equal. For example, key "ab" with category "c" equals key "a" with category
-        /// "bc". A string hash collision also makes items equal.
+        /// Equality goes by key and category, each compared on its own. A null key or category
+        /// counts as empty.
         /// </summary>
         public override bool Equals(object obj)
         {
-            return (obj is StateItem && obj.GetHashCode().Equals(this.GetHashCode()));
+            StateItem other = obj as StateItem;
+            return other != null
+                && string.Equals(this.m_strKey ?? "", other.m_strKey ?? "", StringComparison.Ordinal)
+                && string.Equals(this.m_strCategory ?? "", other.m_strCategory ?? "", StringComparison.Ordinal);
         }
 
         public override int GetHashCode()
@@ -90,7 +92,13 @@ namespace WelmeRel.Reporting.v3.Provider
         public int CompareTo(StateItem other)
         {
             // The sort order follows the hash value, not the alphabetical order of the keys.
-            return this.GetHashCode().CompareTo(other.GetHashCode());
+            // Equal hashes are ordered by key, then by category.
+            int result = this.GetHashCode().CompareTo(other.GetHashCode());
+            if (result == 0)
+                result = string.CompareOrdinal(this.m_strKey ?? "", other.m_strKey ?? "");
+            if (result == 0)
+                result = string.CompareOrdinal(this.m_strCategory ?? "", other.m_strCategory ?? "");
+            return result;
         }
 
         #endregion
