@@ -297,7 +297,7 @@ namespace WelmeRel.Reporting.v3
         /// <returns>Found table name, or empty string otherwise</returns>
       private static String findTable(string query)
       {
-        int fromKeywordIndex = query.IndexOf("FROM", StringComparison.InvariantCulture);
+        int fromKeywordIndex = query.IndexOf("FROM", StringComparison.InvariantCultureIgnoreCase);
         if (fromKeywordIndex > -1)
         {
           // continue to search after FROM keyword
