@@ -568,21 +568,20 @@ namespace WelmeRel.Reporting.v3
 					if (param is WelmeRel.Online.Reporting.ArrayReportParameter)
 					{
 						WelmeRel.Online.Reporting.ArrayReportParameter arrParam = (WelmeRel.Online.Reporting.ArrayReportParameter)param;
-						// Only the first element is checked by IsArrayOfNumbers, so an array is
-						// filtered as user ids when its first value is a short, int or long.
-						if (userParams.Count > 0 && userParams.Exists(_param => _param == param) && IsArrayOfNumbers((object[])arrParam.Value))
+						// User, tag and event id arrays are filtered whatever the type of their values.
+						if (userParams.Count > 0 && userParams.Exists(_param => _param == param) && arrParam.Value != null)
 						{
 							// The user list is filtered down to the ids this session may see; if
 							// none remain, ToSqlString turns the empty array into "(SELECT '')".
 							object[] idsArray = new List<object>(Session.CurrentSession.FilterUserLevelDataAccess((object[])arrParam.Value, id => Convert.ToInt32(id))).ToArray();
 							strValue = ToSqlString(idsArray);
 						}
-						else if (tagParams.Count > 0 && tagParams.Exists(_param => _param == param) && IsArrayOfNumbers((object[])arrParam.Value))
+						else if (tagParams.Count > 0 && tagParams.Exists(_param => _param == param) && arrParam.Value != null)
 						{
 							object[] idsArray = new List<object>(Session.CurrentSession.FilterTagLevelDataAccess((object[])arrParam.Value, id => Convert.ToInt32(id))).ToArray();
 							strValue = ToSqlString(idsArray);
 						}
-						else if (eventParams.Count > 0 && eventParams.Exists(_param => _param == param)  && IsArrayOfNumbers((object[])arrParam.Value))
+						else if (eventParams.Count > 0 && eventParams.Exists(_param => _param == param)  && arrParam.Value != null)
 						{
 							// Event rule ids are kept only for site admins or when the session
 							// holds "_ReadEventRule" for that id, so one array can be passed
@@ -592,8 +591,7 @@ namespace WelmeRel.Reporting.v3
 						}
 						else
 						{
-							// Arrays that are not user, tag or event parameters, or whose first
-							// value is not a whole number, are written out unfiltered.
+							// Arrays that are not user, tag or event parameters are written out unfiltered.
 							strValue = ToSqlString((object[])arrParam.Value);
 						}
 					}
@@ -610,23 +608,23 @@ namespace WelmeRel.Reporting.v3
 							// When the single user id fails the access check, strValue stays
 							// "(SELECT '')", so the query matches nothing rather than throwing or
 							// exposing that user's data.
-							if (IsSiteAdminSession || Session.CurrentSession.CheckUserLevelAccess((int)genParam.Value))
+							if (IsSiteAdminSession || Session.CurrentSession.CheckUserLevelAccess(Convert.ToInt32(genParam.Value)))
 							{
-								strValue = ToSqlString((int)genParam.Value);
+								strValue = ToSqlString(Convert.ToInt32(genParam.Value));
 							}
 						}
 						else if (tagParams.Count > 0 && tagParams.Exists(_param => _param == param) && IsNumber(genParam.Value))
 						{
-							if (IsSiteAdminSession || Session.CurrentSession.CheckTagLevelAccess((int)genParam.Value))
+							if (IsSiteAdminSession || Session.CurrentSession.CheckTagLevelAccess(Convert.ToInt32(genParam.Value)))
 							{
-								strValue = ToSqlString((int)genParam.Value);
+								strValue = ToSqlString(Convert.ToInt32(genParam.Value));
 							}
 						}
 						else if (eventParams.Count > 0 && eventParams.Exists(_param => _param == param) && IsNumber(genParam.Value))
 						{
-							if (IsSiteAdminSession || Session.CurrentSession.CheckApplicationPrivilege("_ReadEventRule", (int)genParam.Value))
+							if (IsSiteAdminSession || Session.CurrentSession.CheckApplicationPrivilege("_ReadEventRule", Convert.ToInt32(genParam.Value)))
 							{
-								strValue = ToSqlString((int)genParam.Value);
+								strValue = ToSqlString(Convert.ToInt32(genParam.Value));
 							}
 						}
 						else

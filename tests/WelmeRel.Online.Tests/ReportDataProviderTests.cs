@@ -91,6 +91,18 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(new DateTime(2024, 3, 29, 23, 0, 0, DateTimeKind.Utc), plan.FirstStart);
 		}
 
+		/// <summary>A query's user id parameter holding a long (as a JSON number is read) is written into its SQL.</summary>
+		[Fact]
+		public void QueryWritesAUserIdGivenAsLong()
+		{
+			SystemQuery query = new SystemQuery("UserById", new Query.QueryTexts("SELECT user_id FROM users WHERE user_id = [UserID]"));
+			ParameterValues parameters = new ParameterValues();
+			parameters.AddParameter("UserID", new GenericReportParameter((long)DeviceUser.User.ID), ParameterValues.TypedParameters.Users);
+			string strSql = null;
+			MessageProviderTests.InSession(() => strSql = query.ParseSql(parameters));
+			Assert.EndsWith("user_id = " + DeviceUser.User.ID, strSql.Trim());
+		}
+
 		/// <summary>A stored report (061) renamed without its parameters being read keeps its stored parameter rows.</summary>
 		[Fact]
 		public void RenamedStoredReportKeepsItsParameters()
