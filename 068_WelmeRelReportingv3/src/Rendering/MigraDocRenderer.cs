@@ -454,7 +454,7 @@ namespace WelmeRel.Reporting.v3.Rendering
 			}
 
 			Column pdf_col = null;
-			for (int i = 0; i < m_dColWidths.Length; i++)
+			for (int i = pdf_table.Columns.Count; i < m_dColWidths.Length; i++)
 			{
                 pdf_col = pdf_table.AddColumn();
                 pdf_col.Width = m_dColWidths[i] + "pt";
@@ -484,8 +484,8 @@ namespace WelmeRel.Reporting.v3.Rendering
 			for (int i = 0; i < m_iColCount; i++)
 			{
 				m_dColWidths[i] = width;
-				// Columns are added here and again by the loop in GetPdfTable, so an auto-sized
-				// table receives each column twice.
+				// Columns are added here; the loop in GetPdfTable only adds columns not yet
+				// present on the table.
 				tbl.AddColumn().Width = m_dColWidths[i];
 			}
 		}
