@@ -359,11 +359,13 @@ namespace WelmeRel.Reporting.v3
             }
         }
 
+        private static readonly object m_syncLock = new object();
         /// <summary>
-        /// Holds the single pending Updating handler; while one is attached, further Sync calls add
-        /// nothing.
+        /// Holds the pending Updating handler for each writer; while one is attached, further Sync
+        /// calls for that writer add nothing.
         /// </summary>
-        private static EventHandler m_OnUpdating = null;
+        private static readonly Dictionary<RoleTagWriter, EventHandler> m_pendingHandlers =
+            new Dictionary<RoleTagWriter, EventHandler>();
         /// <summary>
         /// Scheduling is deferred to the template's Updating event so it uses the role's state at
         /// save time, including whether it is marked for removal.
@@ -372,9 +374,12 @@ namespace WelmeRel.Reporting.v3
         {
             if (rtw.Kind == RoleTagKind.Master)
             {
-                if( m_OnUpdating == null)
+                lock (m_syncLock)
                 {
-                    m_OnUpdating = delegate(object sender, EventArgs e)
+                if( !m_pendingHandlers.ContainsKey(rtw) )
+                {
+                    EventHandler onUpdating = null;
+                    onUpdating = delegate(object sender, EventArgs e)
                                     {
                                         try
                                         {
@@ -386,12 +391,17 @@ namespace WelmeRel.Reporting.v3
                                             // The handler detaches itself in finally so it runs
                                             // only once, even if syncing throws, and a later Sync
                                             // can attach a new one.
-                                            rtw.Updating -= m_OnUpdating;
-                                            m_OnUpdating = null;
+                                            rtw.Updating -= onUpdating;
+                                            lock (m_syncLock)
+                                            {
+                                                m_pendingHandlers.Remove(rtw);
+                                            }
                                         }
                                     };
 
-                    rtw.Updating += m_OnUpdating;
+                    m_pendingHandlers.Add(rtw, onUpdating);
+                    rtw.Updating += onUpdating;
+                }
                 }
             }
         }
