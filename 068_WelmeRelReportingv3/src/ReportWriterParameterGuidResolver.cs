@@ -63,7 +63,7 @@ namespace WelmeRel.Reporting.v3
                                                         {
                                                             GenericReportParameter param = parameter as GenericReportParameter;
 
-                                                            if (param != null && param.Guid.HasValue)
+                                                            if (param != null && param.Guid.HasValue && param.Guid.Value == RequiredGuid)
                                                             {
                                                                 dicParamsToFix[name] = typeof (GenericReportParameter);
                                                             }
@@ -72,7 +72,8 @@ namespace WelmeRel.Reporting.v3
                                                                 ArrayReportParameter aparam = parameter as ArrayReportParameter;
 
                                                                 if (aparam != null && aparam.Guids != null &&
-                                                                    aparam.Guids.Count > 0)
+                                                                    aparam.Guids.Count > 0 &&
+                                                                    aparam.Guids.Exists(delegate(Pair<int, Guid> x) { return x.Second == RequiredGuid; }))
                                                                 {
                                                                     dicParamsToFix[name] = typeof (ArrayReportParameter);
                                                                 }
@@ -84,8 +85,7 @@ namespace WelmeRel.Reporting.v3
                 {
                     if (kvp.Value == typeof (GenericReportParameter))
                     {
-                        // Any Guid-carrying generic parameter gets this one object's ID, even if
-                        // its Guid is not RequiredGuid.
+                        // Only a generic parameter whose Guid is RequiredGuid gets this object's ID.
                         reportParams.AddParameter(kvp.Key, new GenericReportParameter(archiveObj.ObjectID));
                     }
                     else if (kvp.Value == typeof (ArrayReportParameter))
