@@ -262,12 +262,12 @@ namespace WelmeRel.Reporting.v3.StyleClasses
         /// </summary>
         private BorderDefinition GetBorderFromString(string border_attr)
         {
-            // Expects "<style> <color>". A value with one word makes the index [1] throw.
+            // Expects "<style> <color>". A value with one word uses black as the colour.
             if (string.IsNullOrEmpty(border_attr)) return null;
             string[] borders = border_attr.Split(' ');
 
             BorderStyles style = (BorderStyles)Enum.Parse(typeof(BorderStyles), borders[0], true);
-            Color color = borders[1].GetColorFromHtmlOrDefault(System.Drawing.Color.Black);
+            Color color = borders.Length > 1 ? borders[1].GetColorFromHtmlOrDefault(System.Drawing.Color.Black) : System.Drawing.Color.Black;
 
             BorderDefinition definition = new BorderDefinition() { BorderColor = color, Style = style };
             return definition;
@@ -311,7 +311,7 @@ namespace WelmeRel.Reporting.v3.StyleClasses
         /// </summary>
         void SetElement(string style, string val)
         {
-            if (!IsImmutable(style))
+            if (!IsImmutable(style.Trim()))
             {
                 if (!String.IsNullOrEmpty(style) && !String.IsNullOrEmpty(val))
                 {
