@@ -56,9 +56,11 @@ namespace WelmeRel.Reporting.v3
         {
             get
             {
-                // A missing page definition yields a fresh default on each read and is never
-                // stored, so settings made on that default are lost.
-                return m_pagesize == null ? new PageDefinition() : m_pagesize;
+                // A missing page definition is created on first read and kept, so settings made on
+                // it are retained.
+                if (m_pagesize == null)
+                    m_pagesize = new PageDefinition();
+                return m_pagesize;
             }
             set
             {
