@@ -297,11 +297,11 @@ namespace WelmeRel.Reporting.Web.v3.Controls
         {            
             double retVal = 0;
             // Text that does not parse, including an empty box, falls back to the parameter's
-            // default, which is cast to double and so must be a double.
+            // default, which is cast to double and so must be a double; without a default it is 0.
             if ( !double.TryParse(this.TextBoxValue.Text.Trim(), System.Globalization.NumberStyles.Number, Privitix.Directory.Session.CurrentSession.Locale.CultureInfo, out retVal))
             {
                 ReportSqlParameter param = Param.ToParam();
-                retVal = (double)param.DefaultValue;
+                retVal = param.DefaultValue != null ? (double)param.DefaultValue : 0;
             }
             return retVal;
         }
