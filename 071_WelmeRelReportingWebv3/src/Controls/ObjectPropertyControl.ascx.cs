@@ -43,6 +43,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
         {
             base.DataBind();
             int nBoundUIs = 0;
+            bool wasInitialized = this.Initialized;
             // Properties are rendered only once per source; later binds leave the rendered
             // controls as they are.
             if (!this.Initialized && oSource!=null)
@@ -66,9 +67,9 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 }
                 this.Initialized = true;
             }           
-            // Counted only during the bind that renders, so a bind after initialization finds zero
-            // and hides the control.
-            this.Visible=nBoundUIs > 0;
+            // Counted only during the bind that renders, so visibility is set only by that bind.
+            if (!wasInitialized)
+                this.Visible=nBoundUIs > 0;
         }
 
         protected void RenderAttribute(UIPropertyAttribute attr, System.Reflection.PropertyInfo pi)
@@ -103,6 +104,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 }
                 else
                 {
+                    this.DropDownListValues.Items.Clear();
                     if (listValues!=null)
                     {
                          
@@ -112,8 +114,8 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                             // An item is selected only when it matches the value exactly,
                             // including case.
                             li.Selected=(s==val); 
-							// Items are appended without clearing, so the list is built only on
-							// the first bind.
+							// Items are appended to a freshly cleared list, so it holds only
+							// the current values.
 							this.DropDownListValues.Items.Add(li);
 						}
                     }
