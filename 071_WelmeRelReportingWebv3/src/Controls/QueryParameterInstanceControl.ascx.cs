@@ -226,8 +226,8 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 					if (qrSqlParam != null)
 					{
 						this.DropDownListQueries.SelectedValue = qrSqlParam.Query;
-						this.DropDownListQueryValueField.SelectedValue = qrSqlParam.ValueField;
-						this.DropDownListQueryLabelField.SelectedValue = qrSqlParam.LabelField;
+						this.DropDownListQueryValueField.SelectedIndex = this.DropDownListQueryValueField.Items.IndexOf(this.DropDownListQueryValueField.Items.FindByText(qrSqlParam.ValueField));
+						this.DropDownListQueryLabelField.SelectedIndex = this.DropDownListQueryLabelField.Items.IndexOf(this.DropDownListQueryLabelField.Items.FindByText(qrSqlParam.LabelField));
 						this.CheckBoxMultiValue.Checked = qrSqlParam.MultiValue;
 					}
 				}
@@ -564,7 +564,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 ListItem valueSelect = null;
 				
 				QueryReportSqlParameter queryParam = null;
-                if (Param.ToParam() is QueryReportSqlParameter)
+                if (Param != null && Param.ToParam() is QueryReportSqlParameter)
                 {
                     queryParam = (Param.ToParam() as QueryReportSqlParameter);
                 }

@@ -442,7 +442,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 DropDownListQueryIDField.Items.Clear();
 
                 QueryReportSqlParameter qsp = null;
-                if (Param.ToParam() is QueryReportSqlParameter)
+                if (Param != null && Param.ToParam() is QueryReportSqlParameter)
                 {
                     qsp = Param.ToParam() as QueryReportSqlParameter;
                 }
