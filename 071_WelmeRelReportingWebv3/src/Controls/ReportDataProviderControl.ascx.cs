@@ -418,10 +418,12 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 		{
 			try
 			{
-				// Cancel drops the last column on the assumption that it was just added with
+				// Cancel drops the last column only when it is the row just added with
 				// ButtonAddColumn, which opens the new row for editing. Canceling an edit of an
-				// existing row also removes the last column.
-				ProviderColumns.RemoveAt(ProviderColumns.Count - 1);
+				// existing row keeps all columns.
+				ColumnRepr cancelledCol = (ColumnRepr)ProviderColumns[e.RowIndex];
+				if (e.RowIndex == ProviderColumns.Count - 1 && cancelledCol.ID <= 0 && cancelledCol.FieldName == DataField.Empty.Name)
+					ProviderColumns.RemoveAt(ProviderColumns.Count - 1);
 				m_bindColumnMapping(ProviderColumns, -1);
 			}
 			catch (Exception ex)
@@ -446,7 +448,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 				{
 					ReportDataProvider provider = m_getProvider(SelectedProviderID);
 					DataField field = Array.Find<DataField>(provider.Provides, (df) => { return df.Name == ddlField.SelectedValue; });
-					Column newSelectedColumn = m_getColumns().FindIf((c) => { return c.TypeDisplayName == DropDownListColumnType.SelectedValue; });
+					Column newSelectedColumn = m_getColumns().FindIf((c) => { return c.TypeDisplayName == ((ColumnRepr)ProviderColumns[e.RowIndex]).TypeDisplayName; });
 					
 					if(newSelectedColumn != null)
 					{
@@ -606,9 +608,9 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 			{
 				ObjectPropertyControl opc = gvr.FindControl("ObjectPropertyControl") as ObjectPropertyControl;
 
-				if (opc != null && String.IsNullOrEmpty(opc.SelectedValue))
+				if (opc != null && !String.IsNullOrEmpty(opc.SelectedValue))
 				{
-					if (ProviderResolutions.Count - 1 <= gvr.RowIndex)
+					if (gvr.RowIndex < ProviderResolutions.Count)
 					{
 						((ResolutionRepr)ProviderResolutions[gvr.RowIndex]).CustomData = opc.SelectedValue;
 					}
@@ -753,6 +755,8 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 
 		            dbt.Commit();
 
+		            SelectedProviderID = rdp.ID;
+
 		            m_nlog.Info("Provider {0} saved", rdp);
 
 		            // Clearing and rebinding reloads the lists from the saved provider, so the new
@@ -806,16 +810,15 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 				// by clearing the flag.
 				rdp.Deleted = true;
 
-				// The server is told about the removal before the database update. If the update
-				// then fails the catch marks the provider as not deleted, but the server has
-				// already been sent the command.
+				rdp.Update();
+
+				// The server is told about the removal only after the database update has
+				// succeeded.
 				WelmeRelClientCmd
 					welmeRelCmd = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
 				welmeRelCmd.Connect("TRUST", WebContext.Session.User.Username, null);
 				welmeRelCmd.CmdToServer(new RemoveReportDataProviderCmdBuilder(rdp.ID));
 				welmeRelCmd.Disconnect();
-
-				rdp.Update();
 
 				delete.Commit();
 
