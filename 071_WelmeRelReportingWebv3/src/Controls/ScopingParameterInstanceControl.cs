@@ -180,7 +180,8 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                         if (scopingSqlParameter != null)
                         {
                             DropDownListQueries.SelectedValue = scopingSqlParameter.Query;
-                            DropDownListQueryIDField.SelectedValue = scopingSqlParameter.ValueField;
+                            ListItem idItem = DropDownListQueryIDField.Items.FindByText(scopingSqlParameter.ValueField);
+                            DropDownListQueryIDField.SelectedValue = idItem != null ? idItem.Value : scopingSqlParameter.ValueField;
                         }
                     }
                 }
