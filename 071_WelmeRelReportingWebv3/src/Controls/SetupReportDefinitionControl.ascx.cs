@@ -102,6 +102,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 
                           writer.Update();
                           writer.ClearRevisions(context.ReportDefinitionID);
+                          objReportDefinition = new ReportDefinitionReader().GetById(context.ReportDefinitionID);
                       }
                   }
                   // Export stays disabled while the stored definition is in the "unsaved" state.
@@ -291,9 +292,13 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                         Response.Write(s);
                     }
                     // Response.End stops the page from rendering after the file is written. It
-                    // raises a ThreadAbortException, which the catch below also receives.
+                    // raises a ThreadAbortException, which the first catch below lets pass on.
                     Response.End();
                 }
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
