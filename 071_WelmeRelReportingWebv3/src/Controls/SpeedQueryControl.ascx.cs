@@ -442,7 +442,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
             SpeedQuery newQuery = CreateSpeedQuery(currentQuery == null ? -1 : currentQuery.ID,
                 TextBoxName.Text.Trim(),
                 new Query.QueryTexts(TextBoxMySQL.Text, TextBoxTSQL.Text),
-                null,
+                currentQuery == null ? null : currentQuery.Indexes,
                 DropDownType.SelectedValue);
 
             EnsureUniqueName(newQuery);
