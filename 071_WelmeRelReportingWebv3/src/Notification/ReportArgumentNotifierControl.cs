@@ -25,7 +25,7 @@ namespace WelmeRel.Reporting.Web.v3.Notification
         {
             base.Page_Load(sender, e);
             LabelNotifierName.Text = Privitix.Directory.Session.CurrentSession.Locale.Lang["Reporting"].Server["Report argument"];
-            LiteralMessagePreview.Text = TextBoxMessage.Text;
+            LiteralMessagePreview.Text = System.Web.HttpUtility.HtmlEncode(TextBoxMessage.Text);
         }
 
         protected override void OnPreRender(EventArgs e)
@@ -48,7 +48,7 @@ namespace WelmeRel.Reporting.Web.v3.Notification
             ReportArgumentNotifier pn = notifier as ReportArgumentNotifier;
             if (pn != null)
             {
-                LiteralMessagePreview.Text = pn.Template;
+                LiteralMessagePreview.Text = System.Web.HttpUtility.HtmlEncode(pn.Template);
                 TextBoxMessage.Text = pn.Template;
                 TextBoxName.Text = pn.ArgumentName;
                 if (templateResolver != null)
