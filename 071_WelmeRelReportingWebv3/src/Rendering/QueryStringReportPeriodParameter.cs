@@ -32,8 +32,7 @@ namespace WelmeRel.Reporting.Web.v3.Rendering
 			DateTime start = DateTime.MinValue;
 			DateTime end = DateTime.MinValue;
 		
-			// Captured but never read; the loops below stop on the first EndObject the reader
-			// reaches.
+			// The depth of this value; the period's own closing token lies one level deeper.
 			int iNumObjectsToRead = reader.Depth;
 			// Reads token by token until an EndObject, looking for a "period" member at any level
 			// it passes over.
@@ -85,6 +84,8 @@ namespace WelmeRel.Reporting.Web.v3.Rendering
 							reader.Read();
 						}
 					}		
+					if (reader.Depth > iNumObjectsToRead)
+						reader.Read();
 				}
 			}
 			// Moves past the closing EndObject so the caller's reader continues after this value.
