@@ -184,6 +184,10 @@ namespace WelmeRel.Reporting.Web.v3.Service
 
 			// request a new send e-mail request
 			JobHandle handle = JobHandle.Get(iLogID);
+			if (!oSess.CheckApplicationPrivilege("_SiteAdminUILogin") && handle.UserID != oSess.UserID)
+			{
+				throw new ReportingWebServiceException(string.Format("User {0} didn´t start process with handle {1}", oSess.UserID, iLogID));
+			}
 			if (handle.IsDataReady())
 			{
 				WelmeRel.Reporting.v3.Command.SendReportCmdBuilder sendReportCmd = new WelmeRel.Reporting.v3.Command.SendReportCmdBuilder(oSess.ApplicationID, iLogID);
@@ -408,7 +412,7 @@ namespace WelmeRel.Reporting.Web.v3.Service
 
                 WelmeRel.Reporting.v3.CoreExtensions.CmdQueueItemReaderExt readerExt = new WelmeRel.Reporting.v3.CoreExtensions.CmdQueueItemReaderExt();
                 List<WelmeRel.Online.Command.CmdQueueItemBag> oQueueList = new List<WelmeRel.Online.Command.CmdQueueItemBag>(
-                    readerExt.GetQueueListByUserID(DateTime.UtcNow.AddDays(-1), DateTime.UtcNow, deliveryStatuses, null, WelmeRel.Reporting.v3.Command.ReportDataProviderProcessCmdBuilder._NAME, oAppSession.UserID)
+                    readerExt.GetQueueListByUserID(DateTime.UtcNow.AddDays(-1), DateTime.UtcNow, deliveryStatuses, null, WelmeRel.Reporting.v3.Command.ReportDataProviderProcessCmdBuilder._NAME, handle.UserID)
                     );
 
                 WelmeRel.Online.Command.CmdQueueItemBag oQueueItem = null;
