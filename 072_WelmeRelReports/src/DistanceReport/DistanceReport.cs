@@ -107,8 +107,9 @@ namespace WelmeRel.Reports.DistanceReport
 
                                         // Moves the first trip's local time back to the Monday of
                                         // its week, using DayOfWeek numbering where Monday is 1.
-                                        // For a Wednesday (3) this adds (3 - 1) * -1 = -2 days.
-                                        DateTime dtStartDate = GetLocalDateTime(subreport.MinTime).AddDays(((int)GetLocalDateTime(subreport.MinTime).DayOfWeek - 1) * -1);
+                                        // For a Wednesday (3) this adds ((3 + 6) % 7) * -1 = -2 days,
+                                        // and for a Sunday (0) it adds -6 days.
+                                        DateTime dtStartDate = GetLocalDateTime(subreport.MinTime).AddDays((((int)GetLocalDateTime(subreport.MinTime).DayOfWeek + 6) % 7) * -1);
                                         // Truncates to midnight so the week span starts at 00:00
                                         // rather than at the first trip's time of day.
                                         dtStartDate = dtStartDate.Date;
