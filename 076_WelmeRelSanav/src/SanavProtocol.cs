@@ -87,6 +87,11 @@ namespace WelmeRel.Sanav
                 m_parser.OnePacket = true;
             }
 
+            // Only the valid range of the buffer is handled
+            byte[] arrValid = new byte[iLength];
+            Array.Copy(arrData, iStart, arrValid, 0, iLength);
+            arrData = arrValid;
+
             // Write it to the decoder
             m_parser.Write(arrData);
 
