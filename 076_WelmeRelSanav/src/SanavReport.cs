@@ -59,10 +59,10 @@ namespace WelmeRel.Sanav
                     if (strValue == String.Empty)
                         continue;
 
-                    // The first non-empty field that is not a millivolt reading is taken as either
-                    // an event keyword or, failing that, a barcode, so one report gets at most one
-                    // of the two.
-                    if (nEvent == -1){
+                    // The first non-empty field that is not a battery voltage or level reading is
+                    // taken as either an event keyword or, failing that, a barcode, so one report
+                    // gets at most one of the two.
+                    if (nEvent == -1 && !IsBatteryReading(strValue)){
                         bool bBarcode = true;
                         // Check if the value is any keyword
                         foreach (string strKeyword in ms_arrEvents){
@@ -88,7 +88,8 @@ namespace WelmeRel.Sanav
 
                     // This blocks any later field from becoming the event or barcode, unless the
                     // millivolt branch below releases the slot again.
-                    nEvent = i;
+                    if (nEvent != -1 || !IsBatteryReading(strValue))
+                        nEvent = i;
                     // Test if RFID
                     if ((strValue.Length == 8 || strValue.Length == 10)
                         && long.TryParse(strValue,
@@ -111,7 +112,8 @@ namespace WelmeRel.Sanav
                             out dblValue)
                             )
                         {
-                            // This always holds here, because nEvent was set to i just above.
+                            // This holds when an earlier field took the slot, because nEvent was
+                            // then set to i just above.
                             if (nEvent == i)
                                 nEvent = -1;
 
@@ -215,8 +217,9 @@ namespace WelmeRel.Sanav
 
                 // A four-character field at 1+nShift is read as a hex bit mask of inputs and
                 // outputs. This only happens for the field counts listed here.
-                if ((arrFields.Length >= 44 + nShift || arrFields.Length == 2 + nShift || arrFields.Length == 9 || arrFields.Length == 8 || arrFields.Length == 6) && arrFields[1 + nShift].Length == 4){ // To ensure is should be a hex
-                    int nInputOutput = int.Parse(arrFields[1 + nShift], System.Globalization.NumberStyles.HexNumber, System.Globalization.NumberFormatInfo.InvariantInfo);
+                int nInputOutput = 0;
+                if ((arrFields.Length >= 44 + nShift || arrFields.Length == 2 + nShift || arrFields.Length == 9 || arrFields.Length == 8 || arrFields.Length == 6) && arrFields[1 + nShift].Length == 4
+                    && int.TryParse(arrFields[1 + nShift], System.Globalization.NumberStyles.HexNumber, System.Globalization.NumberFormatInfo.InvariantInfo, out nInputOutput)){ // To ensure is should be a hex
                     // Bits 0 to 4 are inputs 1 to 5, bits 6 and 7 are outputs 1 and 2, bit 8 is
                     // external power, and bit 9 is the battery state. Bit 5 is not read.
                     m_dicStatus["Input1"]        = (nInputOutput & 0x0001) != 0;
@@ -291,7 +294,7 @@ namespace WelmeRel.Sanav
                                 nShift2 = -35;
                             }
                             // Analog 1
-                            if (double.TryParse(arrFields[41+nShift+nShift2],
+                            if (41+nShift+nShift2 < arrFields.Length && double.TryParse(arrFields[41+nShift+nShift2],
                                 System.Globalization.NumberStyles.Float, 
                                 System.Globalization.NumberFormatInfo.InvariantInfo, 
                                 out dblValue)
@@ -301,7 +304,7 @@ namespace WelmeRel.Sanav
                             }
 
                             // Analog 2
-                            if (double.TryParse(arrFields[42+nShift+nShift2], 
+                            if (42+nShift+nShift2 < arrFields.Length && double.TryParse(arrFields[42+nShift+nShift2], 
                                 System.Globalization.NumberStyles.Float, 
                                 System.Globalization.NumberFormatInfo.InvariantInfo, 
                                 out dblValue)
@@ -312,7 +315,7 @@ namespace WelmeRel.Sanav
                             
                             // An eight-field report has no temperature, because index 43-35 would
                             // be index 8, which is past the end of the array.
-                            if (arrFields.Length >= 9)
+                            if (arrFields.Length > 43+nShift+nShift2)
                                 // Temperature
                                 if (double.TryParse(arrFields[43+nShift+nShift2], 
                                     System.Globalization.NumberStyles.Float, 
@@ -343,6 +346,24 @@ namespace WelmeRel.Sanav
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Tell whether a field is a battery voltage or level reading.
+        /// </summary>
+        private static bool IsBatteryReading(string strValue){
+            double dblValue = 0;
+            System.Globalization.NumberStyles style = System.Globalization.NumberStyles.Float;
+            IFormatProvider provider = System.Globalization.NumberFormatInfo.InvariantInfo;
+            if (strValue.IndexOf("mV") == 4)
+                return double.TryParse(strValue.Substring(0, 4), style, provider, out dblValue);
+            if (strValue.IndexOf('V') == 0)
+                return double.TryParse(strValue.Substring(1), style, provider, out dblValue);
+            if (strValue.IndexOf('V') == (strValue.Length - 1))
+                return double.TryParse(strValue.Substring(0, strValue.Length - 1), style, provider, out dblValue);
+            if (strValue.IndexOf('%') == (strValue.Length - 1))
+                return double.TryParse(strValue.Substring(0, strValue.Length - 1), style, provider, out dblValue);
+            return false;
         }
 
         /// <summary>

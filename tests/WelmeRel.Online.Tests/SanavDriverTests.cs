@@ -52,6 +52,30 @@ namespace WelmeRel.Online.Tests
 			}
 			Group2Devices.WaitForPosition(59.4927, 18.0760);
 		}
+
+		/// <summary>
+		/// Reports of the other status layouts are stored: nine fields with the battery millivolts ahead of the
+		/// event, the I/O mask, HDOP, satellites and two analog inputs, and six fields whose second is a parking event.
+		/// </summary>
+		[Fact]
+		public void ReportsWithOtherStatusLayoutsAreStored()
+		{
+			Group2Devices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076001");
+			DateTime dtNow = DateTime.UtcNow;
+			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5929.9600,N,01804.5600,E,0.00,90.0," +
+				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
+			string strRmc2 = "$GPRMC," + dtNow.AddSeconds(1).ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5930.5600,N,01804.5600,E,0.00,90.0," +
+				dtNow.AddSeconds(1).ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
+			using (TcpClient client = new TcpClient("127.0.0.1", 1337))
+			{
+				byte[] arrData = Encoding.ASCII.GetBytes("356000000076001," + strRmc + "*" + Group2Devices.Checksum(strRmc) + ",3700mV,AUTO,0301,1.2,8,240,1,12.5,13.5\r\n");
+				client.GetStream().Write(arrData, 0, arrData.Length);
+				Group2Devices.WaitForPosition(59.4993, 18.0760);
+				arrData = Encoding.ASCII.GetBytes("356000000076001," + strRmc2 + "*" + Group2Devices.Checksum(strRmc2) + ",LP,PARK,1.2,8,ABCD1234,1\r\n");
+				client.GetStream().Write(arrData, 0, arrData.Length);
+				Group2Devices.WaitForPosition(59.5093, 18.0760);
+			}
+		}
 	
 		/// <summary>
 		/// _PollPosition for a GC-101 goes by SMS as the control message "#username,password,POLL*" (the defaults of
