@@ -311,6 +311,10 @@ namespace WelmeRel.ServerInstall
                 else
                 {
                     m_DSNs = DatabaseSetupStep.GetMySQLDSNs();
+                    // A bound combo box cannot sort itself, so the list is sorted by name instead.
+                    if (m_DSNs != null)
+                        m_DSNs.Sort((a, b) => String.Compare(a.Name, b.Name, StringComparison.CurrentCulture));
+                    comboBoxSystemDSN.Sorted = false;
                     comboBoxSystemDSN.DataSource = m_DSNs;
                     comboBoxSystemDSN.DisplayMember = "Name";
 
