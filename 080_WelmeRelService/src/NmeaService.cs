@@ -82,8 +82,8 @@ namespace WelmeRel.Service
                 m_nlog.Info("Created new NmeaServiceExecuter");
             }
 
-            // Exceptions are caught so OnStart returns normally, and the service reports as
-            // running even if the executer failed to start.
+            // Exceptions are logged and rethrown so the service manager sees that the
+            // executer failed to start.
             try
             {
                 m_nlog.Info("Starting NmeaServiceExecuter");
@@ -99,6 +99,7 @@ namespace WelmeRel.Service
                 {
                     m_nlog.Error("InnerException: {0}", ex.InnerException.Message);
                 }
+                throw;
             }
 
         }
