@@ -207,7 +207,7 @@ namespace WelmeRel.SignUp.Application
             GateUser oFranserUser = null;
             Privitix.Directory.Application appNew = null;
             WelmeRel.Online.Directory.Device oPrivitixDevice = null;
-            string strTempPassword = Guid.NewGuid().ToString().Substring(0,6); // Generate a random password
+            string strTempPassword = Guid.NewGuid().ToString("N"); // Generate a random password
 
             if (errorList.Count == 0)
             {
