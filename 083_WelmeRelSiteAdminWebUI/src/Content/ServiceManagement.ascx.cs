@@ -51,16 +51,24 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
         /// </summary>
         protected void btnStartStop_Click(object sender, EventArgs e)
         {
-            if (master.IsServiceRunning())
+            try
             {
-                master.StopService();
-            }
-            else
-            {
-                master.StartService();
-            }
+                if (master.IsServiceRunning())
+                {
+                    master.StopService();
+                }
+                else
+                {
+                    master.StartService();
+                }
 
-            m_setStatus();
+                m_setStatus();
+            }
+            catch (Exception ex)
+            {
+                m_nlog.ErrorException(ex.GetType().ToString(), ex);
+                LabelError.Text = ex.Message;
+            }
         }
 
         #endregion
