@@ -82,6 +82,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
 
             public string Surname;
             public string Email;
+            [NonSerialized]
             public string Password;
             public bool IsInApp;
         }
@@ -357,6 +358,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
                 gur.Name = TextBoxAdminCreateName.Text;
                 gur.Surname = TextBoxAdminCreateSurname.Text;
                 gur.Password = TextBoxPassword1.Text;
+                PendingPasswords[gur.Username] = TextBoxPassword1.Text;
 
                 // An empty e-mail box leaves Email null rather than an empty string.
                 if (!string.IsNullOrEmpty(TextBoxAdminCreateEmail.Text))
@@ -417,7 +419,8 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
                             gateUser.Name = gur.Name;
                             gateUser.Surname = gur.Surname;
                             gateUser.Username = gur.Username;
-                            gateUser.Password = gur.Password;
+                            string password;
+                            gateUser.Password = (gur.Username != null && PendingPasswords.TryGetValue(gur.Username, out password)) ? password : gur.Password;
                             gateUser.Email = gur.Email;
 
                             gateUser.IsActivated = true;
@@ -444,6 +447,24 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
                     ViewState["gateuserrepr"] = new ArrayList();
                 }
                 return (ArrayList)ViewState["gateuserrepr"];
+            }
+        }
+
+        /// <summary>
+        /// Passwords of new accounts, kept on the server by username.
+        /// </summary>
+        private Dictionary<string, string> PendingPasswords
+        {
+            get
+            {
+                string key = "pendingpasswords_" + UniqueID;
+                Dictionary<string, string> passwords = Session[key] as Dictionary<string, string>;
+                if (passwords == null)
+                {
+                    passwords = new Dictionary<string, string>();
+                    Session[key] = passwords;
+                }
+                return passwords;
             }
         }
 
