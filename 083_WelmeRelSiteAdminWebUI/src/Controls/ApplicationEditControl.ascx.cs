@@ -236,7 +236,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
                 CmdQueueItemBag item = MergeApplicationCmdExe.GetLatestItem(ApplicationID);
                 if (item != null && item.DeliveryStatus == DeliveryStatus.PermanentFailure)
                 {
-                    ((SiteAdmin)Page).TriggerError("An error occurred: " + item.ErrorDesc + "<br />See the error log for more details.");
+                    ((SiteAdmin)Page).TriggerError("An error occurred: " + HttpUtility.HtmlEncode(item.ErrorDesc) + "<br />See the error log for more details.");
                 }
             }
             ((SiteAdmin)Page).NavigateTo("Applications", "Search and Manage");
