@@ -79,7 +79,7 @@ namespace WelmeRel.SelvoVel
 			int iEndIndex = 0;
 
 			// While a history record is pending, each call returns its next entry; a failing index
-			// ends the record and returns null.
+			// ends the record and parsing continues with the buffered lines.
 			if( m_arrHistoryData != null )
 			{
 				// Continue to parse Tracks
@@ -102,7 +102,8 @@ namespace WelmeRel.SelvoVel
 					m_iHistoryIndex = 0;
 
 				}
-				return tp;
+				if( tp != null )
+					return tp;
 
 
 			}

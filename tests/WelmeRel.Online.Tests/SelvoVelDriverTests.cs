@@ -49,12 +49,18 @@ namespace WelmeRel.Online.Tests
 			Group3Devices.Register("WelmeRel.SelvoVel.R9ProDeviceDefinition", "353463123450002");
 			using (UdpClient client = new UdpClient())
 			{
-				// Time (hour, minute, second), 5536.6000 N 01300.6000 E, 12.5 kn, heading 90, date (day, month, year).
-				DateTime dt = dtUtc.AddSeconds(1);
-				byte[] arrData = Encoding.ASCII.GetBytes("353463123450002," + Rover9(dt.Hour) + Rover9(dt.Minute) + Rover9(dt.Second) +
-					"5536600001300600000125090" + Rover9(dt.Day) + Rover9(dt.Month) + Rover9(dt.Year - 2000) + ",\r");
+				// Time (hour, minute, second), 5536.6000 N 01300.6000 E, 12.5 kn, heading 90, date (day, month, year);
+				// second 30, a letter.
+				DateTime dt = dtUtc.AddSeconds(30 - dtUtc.Second);
+				byte[] arrData = Encoding.ASCII.GetBytes(Rover9Record(dt, "55366000"));
 				client.Send(arrData, arrData.Length, "127.0.0.1", 6082);
 				Group3Devices.WaitForDevicePosition("353463123450002", 55.61, 13.01);
+				Assert.Equal(dt.ToString("HH:mm:ss"), ((DateTime)Group3Devices.Scalar("SELECT time_stamp FROM device WHERE imei = ?", "353463123450002")).ToString("HH:mm:ss"));
+
+				// Two records in one datagram (5536.9000 N, then 5537.2000 N): both are read.
+				arrData = Encoding.ASCII.GetBytes(Rover9Record(dt.AddSeconds(1), "55369000") + Rover9Record(dt.AddSeconds(2), "55372000"));
+				client.Send(arrData, arrData.Length, "127.0.0.1", 6082);
+				Group3Devices.WaitForDevicePosition("353463123450002", 55.62, 13.01);
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", 6082))
@@ -64,13 +70,20 @@ namespace WelmeRel.Online.Tests
 			}
 		}
 
-		/// <summary>
-		/// A number of a Rover9 time or date as SelvoVelTrackPointHistory reads it: '0' + n, and from 42 on
-		/// (past 'Y') 7 more.
-		/// </summary>
-		private static char Rover9(int n)
+		/// <summary>A Rover9 history record of the R9 Pro at the time and latitude (ddmmmmmm), 01300.6000 E.</summary>
+		private static string Rover9Record(DateTime dt, string strLatitude)
 		{
-			return (char)(n < 42 ? '0' + n : '0' + 7 + n);
+			return "353463123450002," + Rover9(dt.Hour) + Rover9(dt.Minute, true) + Rover9(dt.Second, true) + strLatitude +
+				"01300600000125090" + Rover9(dt.Day) + Rover9(dt.Month) + Rover9(dt.Year - 2000) + ",\r";
+		}
+
+		/// <summary>
+		/// A number of a Rover9 time or date as SelvoVelTrackPointHistory reads it: '0' + n, and a minute or second
+		/// from 10 on ('A') 7 more.
+		/// </summary>
+		private static char Rover9(int n, bool bMinSec = false)
+		{
+			return (char)(bMinSec && n >= 10 ? '0' + 7 + n : '0' + n);
 		}
 	}
 }
