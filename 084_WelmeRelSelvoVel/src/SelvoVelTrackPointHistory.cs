@@ -114,9 +114,9 @@ namespace WelmeRel.SelvoVel
             // 48.
             var hr = Convert.ToInt32(Time[0]) - 48;
             var min = Convert.ToInt32(Time[1]);
-            min = (min > 89 ? min - 7 : min) - 48;
+            min = (min > 57 ? min - 7 : min) - 48;
             var sec = Convert.ToInt32(Time[2]);
-            sec = (sec > 89 ? sec - 7 : sec) - 48;
+            sec = (sec > 57 ? sec - 7 : sec) - 48;
             var Date = strMessage.Substring(31, 3).ToCharArray();
             // The date characters are stored as day, month, year, and the year is a single digit
             // added to 2000.
@@ -155,9 +155,9 @@ namespace WelmeRel.SelvoVel
             var Time = strMessage.Substring(30, 3).ToCharArray();
             var hr = Convert.ToInt32(Time[0]) - 48;
             var min = Convert.ToInt32(Time[1]);
-            min = (min > 89 ? min - 7: min) - 48;
+            min = (min > 57 ? min - 7: min) - 48;
             var sec = Convert.ToInt32(Time[2]);
-            sec = (sec > 89 ? sec - 7 : sec) - 48;
+            sec = (sec > 57 ? sec - 7 : sec) - 48;
             var Date = strMessage.Substring(33, 3).ToCharArray();
             var year = Convert.ToInt32(Date[2]) - 48 + 2000;
             var month = Convert.ToInt32(Date[1]) - 48;
@@ -182,9 +182,9 @@ namespace WelmeRel.SelvoVel
             var Time = strMessage.Substring(0, 3).ToCharArray();
             var hr = Convert.ToInt32(Time[0]) - 48;
             var min = Convert.ToInt32(Time[1]);
-            min = (min > 89 ? min - 7 : min) - 48;
+            min = (min > 57 ? min - 7 : min) - 48;
             var sec = Convert.ToInt32(Time[2]);
-            sec = (sec > 89 ? sec - 7 : sec) - 48;
+            sec = (sec > 57 ? sec - 7 : sec) - 48;
 
             var Date = strMessage.Substring(28, 3).ToCharArray();
             var year = Convert.ToInt32(Date[2]) - 48 + 2000;
