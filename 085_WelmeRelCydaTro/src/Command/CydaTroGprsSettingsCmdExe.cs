@@ -156,9 +156,8 @@ namespace WelmeRel.CydaTro.Command
          builder.SetCommand("AT$IPTYPE");
          settings.LoadByKey("CydaTro", OutgoingDevice.DeviceOwnerID, "Transport");
          String araTransport = (String)settings.GetValue("Transport", null, typeof(String), "tcp");
-         builder.SetField(1, String.Compare(araTransport, "tcp", StringComparison.InvariantCultureIgnoreCase) == 0 ? 1 : 0);
-         // Overwrites field 1 written on the line above, so the transport setting never reaches
-         // the device.
+         builder.SetField(2, String.Compare(araTransport, "tcp", StringComparison.InvariantCultureIgnoreCase) == 0 ? 1 : 0);
+         // Field 1 selects the server; the transport setting goes in field 2.
          builder.SetField(1, 1); // 1 = main server
          msgBuilder.AddSmallMessage(builder.ToString());
          builder.Reset();
