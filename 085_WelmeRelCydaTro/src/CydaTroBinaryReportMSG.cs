@@ -46,7 +46,7 @@ namespace WelmeRel.CydaTro
                 SetMessageLength(6 + CydaTroBinaryParser.ParseUInt16(arrData, 4));
 
                 // The text starts at offset 16, and the last 7 bytes are left out.
-                string strPosition = Encoding.ASCII.GetString(arrData, 16, arrData.Length - 16 - 7);
+                string strPosition = Encoding.ASCII.GetString(arrData, 16, (6 + CydaTroBinaryParser.ParseUInt16(arrData, 4)) - 16 - 7);
                 string[] arrParts = strPosition.Split(',');
 
                 SetIMEI(arrParts[0]);
