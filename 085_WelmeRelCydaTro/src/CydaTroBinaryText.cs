@@ -42,7 +42,7 @@ namespace WelmeRel.CydaTro
                 SetMessageLength(6 + CydaTroBinaryParser.ParseUInt16(arrData, 4));
 
                 // The trailing 12 bytes hold the timestamp, not text.
-                string strText = Encoding.ASCII.GetString(arrData, 6, arrData.Length - 6 - 12);
+                string strText = Encoding.ASCII.GetString(arrData, 6, CydaTroBinaryParser.ParseUInt16(arrData, 4) - 12);
 
                 int iIndexOfComma = strText.IndexOf(",");
                 // The text must contain a comma before the IMEI; without one, Substring throws and
@@ -51,7 +51,7 @@ namespace WelmeRel.CydaTro
                 strText = strText.Substring(iIndexOfComma + 1);
 
 
-                DateTime dtTime = CydaTroBinaryParser.ParseDateTime(arrData, arrData.Length - 12);
+                DateTime dtTime = CydaTroBinaryParser.ParseDateTime(arrData, 6 + CydaTroBinaryParser.ParseUInt16(arrData, 4) - 12);
 
                 // Text messages carry no position, so they produce an invalid point at 0,0.
                 SetTrackPoint(new TrackPoint(new Position(0, 0), null, dtTime, false));
