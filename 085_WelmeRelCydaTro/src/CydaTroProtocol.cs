@@ -78,6 +78,11 @@
           // The message is parsed once to read its command, then fed back through the normal ASCII
           // path after a reset so that it is not parsed twice.
           CydaTroSentence ackSns = _asciiParser.NextSentence() as CydaTroSentence;
+          if (ackSns == null)
+          {
+            _asciiParser.Reset();
+            return;
+          }
           ProcessPendingCommand(ackSns);
           
           _asciiParser.Reset();
