@@ -1,5 +1,6 @@
   using System;
   using System.Collections.Generic;
+  using System.Globalization;
   using Privitix.Geo;
   using Privitix.Nmea;
 
@@ -152,10 +153,11 @@
         else if (m_iReportID == 221)
         for(int iSensor = 0; iSensor < 4; iSensor++)
         {
-        // Report 221 holds four sensor ID and value pairs, starting at field 16. Parse throws on a
-        // non-numeric value.
-        AddOneWire(sentence.GetField(16 + (iSensor * 2)), double.Parse(sentence.GetField(17 + (iSensor * 2)).ToString())
-        );
+        // Report 221 holds four sensor ID and value pairs, starting at field 16. A sensor whose
+        // value is missing or non-numeric is skipped.
+        double dSensor;
+        if (double.TryParse(Convert.ToString(sentence.GetField(17 + (iSensor * 2))), NumberStyles.Float, CultureInfo.InvariantCulture, out dSensor))
+          AddOneWire(sentence.GetField(16 + (iSensor * 2)), dSensor);
         }
         else if(m_iReportID == 227)
           SetStatus("HarshCornering", true);
