@@ -192,11 +192,11 @@ namespace WelmeRel.CydaTro
 
                 if (customData != null)
                 {
-                    // For report ID 21 the value is stored as RFID, taken from field 12 even when
-                    // field 13 held the custom data.
+                    // For report ID 21 the value is stored as RFID, taken from field 13 when
+                    // field 12 held the odometer.
                     if (rp.ReportID == 21) // Checkin, RFID tag
                     {
-                        dicStatus["RFID"] = odString;
+                        dicStatus["RFID"] = customData;
                     }
                     else
                     {
