@@ -87,9 +87,9 @@ namespace WelmeRel.Jalterex
 					string strSent = System.Text.Encoding.ASCII.GetString( lstTemp.GetRange( 14, 14 ).ToArray() );
 					AddStatus( "DDD_Sent", strSent );
 
-					// The length bytes are shifted by 3, 2, 1 and 0 bits and summed, then clamped
+					// The length bytes are shifted by 24, 16, 8 and 0 bits and summed, then clamped
 					// to the data length; error text is added only past offset 28.
-					int iErrorLength = ( arrPacket[ iStart + 1 ] << 3 ) + ( arrPacket[ iStart + 2 ] << 2 ) + ( arrPacket[ iStart + 3 ] << 1 ) + ( arrPacket[ iStart + 4 ] );
+					int iErrorLength = ( arrPacket[ iStart + 1 ] << 24 ) + ( arrPacket[ iStart + 2 ] << 16 ) + ( arrPacket[ iStart + 3 ] << 8 ) + ( arrPacket[ iStart + 4 ] );
 					if( iErrorLength > lstTemp.Count )
 					{
 						iErrorLength = lstTemp.Count;
