@@ -632,7 +632,7 @@ namespace WelmeRel.Jalterex
         public override void TunnelToDevice(byte[] arrData)
         {
             TelTcpConnection tcp = NmeaConnection as TelTcpConnection;
-            if (tcp .IsPooled)
+            if (tcp != null && tcp.IsPooled)
             {
                 if (SlaveClient != null)
                 {
