@@ -208,14 +208,14 @@ namespace WelmeRel.Terminal.Service
             lngID, strType, dtLastUpdate), "terminal");
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public string SendMessage(int appId, long lngID, string strType,
             string strTransport, string strData)
         {
             return TerminalFacade.SendMessage(appId, lngID, strType, strTransport, strData);
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public string DisconnectTerminalSession(int appId, long lngID)
         {
             return TerminalFacade.DisconnectTerminalSession(appId, lngID);
@@ -257,7 +257,7 @@ namespace WelmeRel.Terminal.Service
                 TerminalFacade.GetProfilingItemsGroupedByHour(appId), "groupedChannels");
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod]
         public void ResetData(int appId)
         {
             TerminalFacade.ResetData(appId);
