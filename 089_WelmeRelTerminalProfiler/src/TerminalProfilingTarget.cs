@@ -60,12 +60,18 @@ namespace WelmeRel.Terminal.Profiler
         /// </summary>
         public void Print(CalcChannel cc)
         {
-            m_logData.Add(cc);
+            using (TimedReaderWriterLock.WriterLock(m_rwLock))
+            {
+                m_logData.Add(cc);
+            }
         }
 
         public void PrintPeek(CalcChannel cc)
         {
-            m_logData.Add(cc, true);
+            using (TimedReaderWriterLock.WriterLock(m_rwLock))
+            {
+                m_logData.Add(cc, true);
+            }
         }
 
         public void Print(string strChannel, string strMessage)
@@ -82,14 +88,14 @@ namespace WelmeRel.Terminal.Profiler
         }
 
         /// <summary>
-        /// Pending profiler data is flushed before the list is cleared, and both happen under the
-        /// writer lock.
+        /// Pending profiler data is flushed before the list is cleared under the writer lock; the
+        /// flush takes the lock through Print, so it runs outside it.
         /// </summary>
         public void Reset()
         {
+            Privitix.Profiling.ProfilerManager.Flush();
             using (TimedReaderWriterLock.WriterLock(m_rwLock))
             {
-                Privitix.Profiling.ProfilerManager.Flush();
                 m_logData.Clear();
             }
         }
