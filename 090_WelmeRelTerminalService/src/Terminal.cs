@@ -26,7 +26,7 @@ namespace WelmeRel.Terminal.Service
                 "groupedChannels");
         }
 
-        [JsonRpcMethod(Idempotent = true)]
+        [JsonRpcMethod(Idempotent = false)]
         public void ResetData(int appId)
         {
             TerminalFacade.ResetData(appId);
