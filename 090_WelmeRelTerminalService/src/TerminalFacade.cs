@@ -170,13 +170,14 @@ namespace WelmeRel.Terminal.Service
         protected GenericCmd SendCommand(FRCMD cmd)
         {
             GenericCmd oRetM = null;
+            WelmeRelClientCmd CmdClient = null;
 
             try
             {
                 // A new connection to the tracking server is opened on every call, addressed by
                 // the configured service address and TCP NMEA port; nothing here keeps it for
                 // later calls.
-                WelmeRelClientCmd CmdClient = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
+                CmdClient = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
 
                 // The command connection logs in as the user and application of the current
                 // session rather than the caller's iApplicationID, so SendCommand relies on
@@ -188,6 +189,11 @@ namespace WelmeRel.Terminal.Service
             catch (Exception e)
             {
                 throw e;
+            }
+            finally
+            {
+                if (CmdClient != null)
+                    CmdClient.Disconnect();
             }
                      
             return oRetM;
