@@ -55,6 +55,11 @@ namespace WelmeRel.Terminal.Web
                 this.InitControls();
                 this.btnFilter_Click(null, null);
             }
+            else
+            {
+                if (this.ViewState["SortBy"] != null) this.m_strSortBy = (string)this.ViewState["SortBy"];
+                if (this.ViewState["SortDir"] != null) this.m_iSortDir = (int)this.ViewState["SortDir"];
+            }
         }
 
         //Control Methods
@@ -161,7 +166,15 @@ namespace WelmeRel.Terminal.Web
         {
             DateTime startTime, endTime;
 
-            this.GetStartAndEndTime(out startTime, out endTime);
+            try
+            {
+                this.GetStartAndEndTime(out startTime, out endTime);
+            }
+            catch (Exception ex)
+            {
+                this.SetError("An error occurred. (" + ex.Message + ")");
+                return;
+            }
 
             // prepare start time for next search
             if (startTime == DateTime.MinValue)
@@ -180,7 +193,15 @@ namespace WelmeRel.Terminal.Web
         {
             DateTime startTime, endTime;
 
-            this.GetStartAndEndTime(out startTime, out endTime);
+            try
+            {
+                this.GetStartAndEndTime(out startTime, out endTime);
+            }
+            catch (Exception ex)
+            {
+                this.SetError("An error occurred. (" + ex.Message + ")");
+                return;
+            }
 
             // prepare start time for next search
 
@@ -295,7 +316,7 @@ namespace WelmeRel.Terminal.Web
             foreach (string strUsername in strUsernames)
             {
                 GateUserBag user =
-                    reader.GetUserByUsername(strUsername);
+                    reader.GetUserByUsername(strUsername.Trim());
 
                 // Only ids greater than zero are kept, so unknown names are silently skipped.
                 if (user.Id > 0)
@@ -418,6 +439,14 @@ namespace WelmeRel.Terminal.Web
                             if (bag.Timestamp >= lGroupedActivityBags[iIndexInList].Timestamp && bag.Start <= lGroupedActivityBags[iIndexInList].Timestamp)
                             {
                                 lGroupedActivityBags[iIndexInList].Timestamp = bag.Timestamp;
+                                MergeNonGroupDataFromBagToBagInList(listKeys, lGroupedActivityBags, iIndexInList, bag);
+                                bBagMergedWithBagInList = true;
+                            }
+
+                            // A bag lying wholly inside the grouped bag adds no time but still
+                            // belongs to the group.
+                            if (bag.Start >= lGroupedActivityBags[iIndexInList].Start && bag.Timestamp <= lGroupedActivityBags[iIndexInList].Timestamp)
+                            {
                                 MergeNonGroupDataFromBagToBagInList(listKeys, lGroupedActivityBags, iIndexInList, bag);
                                 bBagMergedWithBagInList = true;
                             }
@@ -770,6 +799,8 @@ namespace WelmeRel.Terminal.Web
             // The sort key is the header text without its arrow, so the header names must match
             // the keys in GetSortComparison.
             this.m_strSortBy = headerLink.Text.Replace("▼", "").Replace("▲", "");
+            this.ViewState["SortBy"] = this.m_strSortBy;
+            this.ViewState["SortDir"] = this.m_iSortDir;
             this.btnFilter_Click(null, null);
         }
 

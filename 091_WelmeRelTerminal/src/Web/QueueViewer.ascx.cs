@@ -189,7 +189,15 @@ namespace WelmeRel.Terminal.Web
         protected void btnDateTimeHour_Click(object sender, EventArgs e)
         {
             DateTime dtStartTime, dtEndTime;
-            GetStartAndEndTime(out dtStartTime, out dtEndTime);
+            try
+            {
+                GetStartAndEndTime(out dtStartTime, out dtEndTime);
+            }
+            catch (Exception ex)
+            {
+                SetError("An error occurred. (" + ex.Message + ")");
+                return;
+            }
 
             // With no start time set, this goes back one hour from local now; otherwise it moves
             // the current start back one more hour.
@@ -209,7 +217,15 @@ namespace WelmeRel.Terminal.Web
         protected void btnDateTimeDay_Click(object sender, EventArgs e)
         {
             DateTime dtStartTime, dtEndTime;
-            GetStartAndEndTime(out dtStartTime, out dtEndTime);
+            try
+            {
+                GetStartAndEndTime(out dtStartTime, out dtEndTime);
+            }
+            catch (Exception ex)
+            {
+                SetError("An error occurred. (" + ex.Message + ")");
+                return;
+            }
 
             // With no start time set, this goes back one day from local now; otherwise it moves
             // the current start back one more day.
