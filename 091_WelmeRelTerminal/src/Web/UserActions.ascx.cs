@@ -241,7 +241,7 @@ namespace WelmeRel.Terminal.Web
           hfUser.Value = bag.UserID.ToString();
           // Category
           LinkButton lnkbtnCategory = (LinkButton)row.Cells[3].FindControl("LinkButtonCategory");
-          lnkbtnCategory.Text = bag.Category;
+          lnkbtnCategory.Text = System.Web.HttpUtility.HtmlEncode(bag.Category);
           // Message
           row.Cells[4].Text = System.Web.HttpUtility.HtmlEncode(bag.Message);
           // ObjectData
@@ -281,7 +281,8 @@ namespace WelmeRel.Terminal.Web
       HiddenField hfUser = (HiddenField)lnkbtn.Parent.FindControl("HiddenFieldUser");
       // Must come after the application change repopulates the user list. SelectedValue throws if
       // the value is not among the items.
-      DropDownListUser.SelectedValue = hfUser.Value;
+      if (DropDownListUser.Items.FindByValue(hfUser.Value) != null)
+        DropDownListUser.SelectedValue = hfUser.Value;
 
       // Filter
       ButtonFilter_Click(null, null);
@@ -305,7 +306,7 @@ namespace WelmeRel.Terminal.Web
       LinkButton lnkbtn = (LinkButton)sender;
 
       // Category
-      DropDownListCategory.SelectedValue = lnkbtn.Text;
+      DropDownListCategory.SelectedValue = System.Web.HttpUtility.HtmlDecode(lnkbtn.Text);
 
       // Filter
       ButtonFilter_Click(null, null);
