@@ -357,24 +357,26 @@ namespace WelmeRel.BelroVel
 
             for (int i = 0; i < (iNumOfCards > 2 ? 2 : iNumOfCards); ++i)
             {
-                AddStatus("TT_Card" + (i + 1), BitConverter.ToString(arrData, iNumOfCards * 12, 4).Replace("-", string.Empty));
+                int iCardIndex = iReferenceIndex + 2 + i * 12;
 
-                AddStatus("TT_Card" + (i + 1) + "_BatteryVoltage", BelroVel4Parser.ParseUInt16(arrData, iNumOfCards * 12 + 4) * 0.01);
+                AddStatus("TT_Card" + (i + 1), BitConverter.ToString(arrData, iCardIndex, 4).Replace("-", string.Empty));
 
-                AddStatus("TT_Card" + (i + 1) + "_Temperature1_Connected", !((arrData[iNumOfCards * 12 + 6] & 0x80) == 1));
-                byte[] arrTmp = new byte[] { arrData[iNumOfCards * 12 + 6], arrData[iNumOfCards * 12 + 7] };
+                AddStatus("TT_Card" + (i + 1) + "_BatteryVoltage", BelroVel4Parser.ParseUInt16(arrData, iCardIndex + 4) * 0.01);
+
+                AddStatus("TT_Card" + (i + 1) + "_Temperature1_Connected", !((arrData[iCardIndex + 6] & 0x80) == 1));
+                byte[] arrTmp = new byte[] { arrData[iCardIndex + 6], arrData[iCardIndex + 7] };
                 arrTmp[0] = (byte)(arrTmp[0] & 0x3F); // we should get rid of te 2 status bits in the 3rd byte
-                AddStatus("TT_Card" + (i + 1) + "_Temperature1_Value", BelroVel4Parser.ParseUInt16(arrTmp, 0) * ((((arrData[iNumOfCards * 12 + 6] & 0x80) >> 7) == 0x01) ? 0.01 : -0.01));
+                AddStatus("TT_Card" + (i + 1) + "_Temperature1_Value", BelroVel4Parser.ParseUInt16(arrTmp, 0) * ((((arrData[iCardIndex + 6] & 0x80) >> 7) == 0x01) ? 0.01 : -0.01));
 
-                AddStatus("TT_Card" + (i + 1) + "_Temperature1_Connected", !((arrData[iNumOfCards * 12 + 8] & 0x80) == 1));
-                arrTmp = new byte[] { arrData[iNumOfCards * 12 + 8], arrData[iNumOfCards * 12 + 9] };
+                AddStatus("TT_Card" + (i + 1) + "_Temperature2_Connected", !((arrData[iCardIndex + 8] & 0x80) == 1));
+                arrTmp = new byte[] { arrData[iCardIndex + 8], arrData[iCardIndex + 9] };
                 arrTmp[0] = (byte)(arrTmp[0] & 0x3F); // we should get rid of te 2 status bits in the 3rd byte
-                AddStatus("TT_Card" + (i + 1) + "_Temperature1_Value", BelroVel4Parser.ParseUInt16(arrTmp, 0) * ((((arrData[iNumOfCards * 12 + 8] & 0x80) >> 7) == 0x01) ? 0.01 : -0.01));
+                AddStatus("TT_Card" + (i + 1) + "_Temperature2_Value", BelroVel4Parser.ParseUInt16(arrTmp, 0) * ((((arrData[iCardIndex + 8] & 0x80) >> 7) == 0x01) ? 0.01 : -0.01));
 
-                AddStatus("TT_Card" + (i + 1) + "_Temperature1_Connected", !((arrData[iNumOfCards * 12 + 10] & 0x80) == 1));
-                arrTmp = new byte[] { arrData[iNumOfCards * 12 + 10], arrData[iNumOfCards * 12 + 11] };
+                AddStatus("TT_Card" + (i + 1) + "_Temperature3_Connected", !((arrData[iCardIndex + 10] & 0x80) == 1));
+                arrTmp = new byte[] { arrData[iCardIndex + 10], arrData[iCardIndex + 11] };
                 arrTmp[0] = (byte)(arrTmp[0] & 0x3F); // we should get rid of te 2 status bits in the 3rd byte
-                AddStatus("TT_Card" + (i + 1) + "_Temperature1_Value", BelroVel4Parser.ParseUInt16(arrTmp, 0) * ((((arrData[iNumOfCards * 12 + 10] & 0x80) >> 7) == 0x01) ? 0.01 : -0.01));
+                AddStatus("TT_Card" + (i + 1) + "_Temperature3_Value", BelroVel4Parser.ParseUInt16(arrTmp, 0) * ((((arrData[iCardIndex + 10] & 0x80) >> 7) == 0x01) ? 0.01 : -0.01));
             }
         }
 
