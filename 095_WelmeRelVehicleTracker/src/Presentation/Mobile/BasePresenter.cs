@@ -61,6 +61,12 @@ namespace WelmeRel.VehicleTracker.Presentation.Mobile
             {
                 m_nlog.ErrorException(ex.GetType().ToString(), ex);
                 m_nlog.Error("Exception init Presenter. Message = {0}", ex.Message );
+                if (RequireAuthentication)
+                {
+                    Dictionary<string, string> param = new Dictionary<string, string>();
+                    param.Add("msg", ex.Message);
+                    m_view.ChangeView("login", param);
+                }
             }
             
 
