@@ -391,7 +391,7 @@ namespace WelmeRel.VehicleTracker
                 }
                 if (oldVersion <= new Version("4.0.0.2962"))
                 {
-                    pm.Save(new Privilege("_ImportTemplate", "Allows importing templates in Vehicle Tracker application", "Admin", true, new string[] { "_Administrator" }), appType, new Guid("{6F3B3A89-EBB1-4778-AC18-43F567952F02}"));   
+                    pm.Save(new Privilege("_ImportTemplate", "Allows importing templates in Vehicle Tracker application", "Admin", true, new string[] { "_Administrator" }), appType, new Guid("{7673250C-BB7F-4C89-ABA1-77C28AA2790C}"));   
                 }
                 if (oldVersion <= new Version("4.0.0.3022"))
                 {
