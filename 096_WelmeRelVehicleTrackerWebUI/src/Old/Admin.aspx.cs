@@ -915,6 +915,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Old
                                         LabelUsernameError.Text = Lang.Server["VT_ADMIN_ERROR_DESCTOLONG"];
                                         LabelUsernameError.Visible = true;
                                         m_bError = true;
+                                        tr.Rollback();
                                         break;
                                     }
                                     else
@@ -1267,7 +1268,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Old
                 }
 
                 //Save the password to be able to create the account when done
-                this.ViewState["password"] = TextBoxWizPassword.Text;
+                System.Web.HttpContext.Current.Session["password"] = TextBoxWizPassword.Text;
 
                 //check discovery conditions
                 if (TextBoxWizEmail.Text != "")
@@ -1397,7 +1398,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Old
                 newUser.Surname = TextBoxWizSurname.Text;
                 newUser.Email = TextBoxWizEmail.Text;
                 newUser.Description = TextBoxWizDescription.Text;
-                newUser.Password = this.ViewState["password"].ToString();
+                newUser.Password = System.Web.HttpContext.Current.Session["password"].ToString();
                 newUser.IsActivated = true;
                 newUser.DriverID = TextBoxWizDriverID.Text; // DriverID
 
@@ -1519,7 +1520,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Old
             WizardAddUser.ActiveStepIndex = 0;
 
             //delete the password
-            this.ViewState["password"] = null;
+            System.Web.HttpContext.Current.Session["password"] = null;
 
             LabelWizAddUserError.Text = "";
             PlaceHolderWizards.Visible = false;
