@@ -312,7 +312,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Mobile
 
         private string m_BuildQueryString(IDictionary<string, string> param)
         {
-            if (param.Count == 0) return string.Empty;
+            if (param == null || param.Count == 0) return string.Empty;
 
             StringBuilder sb = new StringBuilder("?");
             foreach (KeyValuePair<string, string> kvp in param)
