@@ -76,11 +76,11 @@ namespace WelmeRel.VehicleTracker.WebUI.Mobile
         {
             get
             {
-                return TextBoxPassword.Attributes["value"];
+                return ViewState["Password"] as string;
             }
             set
             {
-                TextBoxPassword.Attributes.Add("value", value);
+                ViewState["Password"] = value;
             }
         }
 
@@ -96,7 +96,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Mobile
 
         protected void ButtonLogin_Clicked(object sender, EventArgs e)
         {
-            // The password textbox must be set manually since setting the Text property doesn't work.
+            // The password must be kept manually since the password textbox doesn't keep its Text property.
             Password = TextBoxPassword.Text;
 
             if (OnLogin != null)

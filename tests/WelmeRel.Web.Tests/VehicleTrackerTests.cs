@@ -288,8 +288,9 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// The mobile pages (097 over 095's presenters): a wrong password shows the login view's message, the right one
-		/// opens the summary with the application's views; 056's plugins.asmx answers with the plug-in loader script.
+		/// The mobile pages (097 over 095's presenters): a wrong password shows the login view's message and is not written
+		/// back into the page, the right one opens the summary with the application's views; 056's plugins.asmx answers
+		/// with the plug-in loader script.
 		/// </summary>
 		[Fact]
 		public void MobileLoginOpensTheSummaryOfViews()
@@ -298,6 +299,7 @@ namespace WelmeRel.Web.Tests
 			client.Get("vt/index.aspx");
 			Submit(client, new Dictionary<string, string> { { "TextBoxUsername", SiteUser.USERNAME }, { "TextBoxPassword", "wrong" } }, "ButtonLogin");
 			Assert.False(string.IsNullOrEmpty(client.Text("LabelError")));
+			Assert.DoesNotContain("value=\"wrong\"", client.Html);
 			Submit(client, new Dictionary<string, string> { { "TextBoxUsername", SiteUser.USERNAME }, { "TextBoxPassword", SiteUser.PASSWORD } }, "ButtonLogin");
 			if (client.Html.Contains("RadioButtonListApplicationa"))
 			{
