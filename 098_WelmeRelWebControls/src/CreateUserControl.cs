@@ -80,7 +80,11 @@ namespace WelmeRel.WebControls
          {
             try
             {
-               CreateUser();
+               Page.Validate(ButtonCreateUser.ValidationGroup);
+               if (Page.IsValid)
+               {
+                  CreateUser();
+               }
             }
             catch (Exception ex)
             {
