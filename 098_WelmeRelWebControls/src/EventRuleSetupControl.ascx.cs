@@ -1157,8 +1157,16 @@ namespace WelmeRel.WebControls
             // equals the entry built by ListNotifierTypes. With no channel notifier, str stays
             // null and every entry stays enabled.
             string str= null;
-            foreach (Notifier currentNotifier in this.Notifiers)
+            foreach (INotifierControl rowCtrl in m_FindControls<INotifierControl>(this.PanelNotifiers))
             {
+                Notifier currentNotifier = null;
+                try
+                {
+                    currentNotifier = rowCtrl.ToNotifier(this.m_GetDatabaseID<INotifierControl>(rowCtrl));
+                }
+                catch
+                {
+                }
                 if (currentNotifier is ChannelNotifier)
                 {
                     str = ApplicationContext.Locale.Lang["VehicleTracker"].Server[currentNotifier.NotifierTypeName];
