@@ -1478,9 +1478,15 @@ namespace WelmeRel.WebControls
                         match = false;
                     }
                 }
-                // The item is found by text from the "VehicleTracker" language module. It is found
-                // only when that text equals the one ListNotifierTypes produced for the item.
-                ListItem item = this.DropDownListNotifierTypes.Items.FindByText(this.ApplicationContext.Locale.Lang["VehicleTracker"].Server[notifier.NotifierTypeName]);
+                // The item is found by text from the notifier's own language module, built the
+                // same way ListNotifierTypes produced it for the item.
+                string notifierName = notifier.ModuleName;
+                Language.Module module = this.ApplicationContext.Locale.Lang[notifier.ModuleName];
+                if (module != null)
+                {
+                    notifierName = module.Server[notifier.NotifierTypeName];
+                }
+                ListItem item = this.DropDownListNotifierTypes.Items.FindByText(notifierName);
                 if (item != null)
                 {
                     item.Enabled = match;
