@@ -46,6 +46,7 @@ namespace WelmeRel.WebControls
 		private bool m_bAppendAppIDQueryString = true;
 		private bool m_bRedirectIdMobile = true;
 		private AuthenticationManager m_AuthManager = new AuthenticationManager();
+		private bool m_bRetryingLogin = false;
 
         protected void Page_Load(Object sender, EventArgs e)
         {
@@ -599,9 +600,25 @@ namespace WelmeRel.WebControls
                 m_logger.ErrorException("Exception during login", licEx);
                 LabelError.Text = Lang.Server["LOGINCONTROL_ERROR_LICENSEERROR"] + " \n Details: " + licEx.Message;
             }
-            catch (SessionExpiredException)
+            catch (SessionExpiredException sessExpEx)
             {
-                Login(TextBoxUsername.Text, TextBoxPassword.Text);
+                if (!m_bRetryingLogin)
+                {
+                    m_bRetryingLogin = true;
+                    try
+                    {
+                        Login(strUsername, strPassword);
+                    }
+                    finally
+                    {
+                        m_bRetryingLogin = false;
+                    }
+                }
+                else
+                {
+                    m_logger.WarnException("Exception during login", sessExpEx);
+                    LabelError.Text = Lang.Server["LOGINCONTROL_ERROR_FAITALLOGINERROR"];
+                }
             }
             catch (PrivitixApplicationException applicationEx)
             {
