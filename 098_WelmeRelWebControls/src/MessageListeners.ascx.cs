@@ -47,13 +47,14 @@ namespace WelmeRel.WebControls
             TableCmdBuilder cmdlisteners = new TableCmdBuilder(cmd);
 
             // Sort the list by description
-            SortedList<string, FRROW> sortedlist = new SortedList<string, FRROW>();
+            List<FRROW> sortedlist = new List<FRROW>();
             foreach (FRROW l in cmdlisteners.GetRows())
             {
-                sortedlist.Add(l.GetField("Description"), l);
+                sortedlist.Add(l);
             }
+            sortedlist.Sort(delegate(FRROW a, FRROW b) { return string.Compare(a.GetField("Description"), b.GetField("Description")); });
 
-            GridViewListeners.DataSource = sortedlist.Values;
+            GridViewListeners.DataSource = sortedlist;
             GridViewListeners.DataBind();
         }
 
