@@ -70,7 +70,7 @@ using Privitix.Web.Application;
         {
             LabelError.Text = string.Empty;
             LiteralSubjectPreview.Text = System.Web.HttpUtility.HtmlEncode(TextBoxSubject.Text);
-            LiteralMessagePreview.Text = TextBoxMessage.Text;
+            LiteralMessagePreview.Text = System.Web.HttpUtility.HtmlEncode(TextBoxMessage.Text);
             base.Page_Load(sender, e);
         }
 
@@ -138,7 +138,7 @@ using Privitix.Web.Application;
                 LabelNotifierType.Text = Lang.Server[notifier.NotifierTypeName];
                 LiteralSubjectPreview.Text = System.Web.HttpUtility.HtmlEncode(emailNotifier.Subject);
                 TextBoxSubject.Text = emailNotifier.Subject;
-                LiteralMessagePreview.Text = emailNotifier.MessageTemplateText;
+                LiteralMessagePreview.Text = System.Web.HttpUtility.HtmlEncode(emailNotifier.MessageTemplateText);
                 TextBoxMessage.Text = emailNotifier.MessageTemplateText;
                 CheckBoxIsHtml.Checked = emailNotifier.IsContentHtml;
                 foreach (ListItem li in DropDownListMode.Items)

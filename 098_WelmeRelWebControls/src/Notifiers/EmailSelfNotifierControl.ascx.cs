@@ -44,7 +44,7 @@ namespace WelmeRel.WebControls.Notifiers
 		protected override void Page_Load(object sender, EventArgs e)
 		{
 			LabelError.Text = string.Empty;
-			LiteralMessagePreview.Text = TextBoxMessage.Text;
+			LiteralMessagePreview.Text = System.Web.HttpUtility.HtmlEncode(TextBoxMessage.Text);
 			base.Page_Load(sender, e);
 		}
 
@@ -110,7 +110,7 @@ namespace WelmeRel.WebControls.Notifiers
 				LabelNotifierType.Text = Lang.Server[notifier.NotifierTypeName];
 				LiteralSubjectPreview.Text = System.Web.HttpUtility.HtmlEncode(emailNotifier.Subject);
 				TextBoxSubject.Text = emailNotifier.Subject;
-				LiteralMessagePreview.Text = emailNotifier.MessageTemplateText;
+				LiteralMessagePreview.Text = System.Web.HttpUtility.HtmlEncode(emailNotifier.MessageTemplateText);
 				TextBoxMessage.Text = emailNotifier.MessageTemplateText;
 				CheckBoxIsHtml.Checked = emailNotifier.IsContentHtml;
 				EmailDriver.Checked = emailNotifier.EmailDriver; 
