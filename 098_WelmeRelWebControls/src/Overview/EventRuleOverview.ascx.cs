@@ -130,6 +130,7 @@ namespace WelmeRel.WebControls.Overview
                 // tables, even if they contain notifiers.
                 if (tagAccessData.Elements.Count == 0)
                     continue;
+                rules.Add(new EventRuleAccess(rule, tagAccessData));
 
                 // Build a list of all notifications for the user (in the list of notifications we have no information about which user associated with it!)
                 foreach (Notifier notifier in rule.Notifiers)
@@ -172,8 +173,7 @@ namespace WelmeRel.WebControls.Overview
             repeater_partOf.DataSource = partOfRules;
             repeater_partOf.DataBind();
 
-            // The list bound here is never filled in the loop above, so this repeater always
-            // renders with no items.
+            // The list bound here holds each live rule that gives the user visible tag access.
             repeater_alarmsFrom.DataSource = rules;
             repeater_alarmsFrom.DataBind();
 
@@ -602,7 +602,7 @@ namespace WelmeRel.WebControls.Overview
                 else
                     foreach (UserTag readDataTag in this.GetReadDataTags())
                         if (readDataTag.Kind == UserTagKind.Normal /* Right now we don't care about Me and All ReadData tags, since a subset of these notifications are added also as "normal" group ReadData tags, and will thus get the correct tag access attached to it */)
-                            accessData.Add(_AllTag, new EventRuleOverview.AccessSource(readDataTag, EventRuleOverview.AccessSource.AccessKind.Partial));
+                            accessData.Add(_AllTag ?? readDataTag, new EventRuleOverview.AccessSource(readDataTag, EventRuleOverview.AccessSource.AccessKind.Partial));
 
                 // Check access when user has access to _ReadData.Me
                 if (_MeTag != null && HasReadAccessOnTag(_MeTag.ID))
