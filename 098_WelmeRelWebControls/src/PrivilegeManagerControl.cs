@@ -288,9 +288,9 @@ namespace WelmeRel.WebControls
         {
             int iSelectedID = SelectedTagID;
             RoleTag rtCurrent = SourceRoleTags.Find(t => t.ID == iSelectedID);
-            // Find returns null when the id is not in the list; this branch relies on the selected
-            // key always being present.
-            if (rtCurrent.ID > 0)
+            // Find returns null when the id is not in the list; that case falls back to the
+            // new-role view.
+            if (rtCurrent != null && rtCurrent.ID > 0)
             {
                 BindRoleTag(rtCurrent, false);
             }
