@@ -81,6 +81,12 @@ namespace WelmeRel.WebControls.Providers.Controls
                 TextBoxBOType.Text = provider.BoType;
                 ProviderEnabled = provider.Enabled;
 
+                TextBoxEmailAddressPatterns.Text = string.Empty;
+                foreach (ListItem li in CheckBoxListApplicationTags.Items)
+                {
+                    li.Selected = false;
+                }
+
                 List<int> lSelectedAppTags = new List<int>();
                 if (provider.ApplicationTags != null)
                 {
