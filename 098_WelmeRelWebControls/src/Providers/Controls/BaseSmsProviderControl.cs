@@ -357,7 +357,7 @@ namespace WelmeRel.WebControls.Providers.Controls {
 				if (!phoneNumber.StartsWith("+", StringComparison.InvariantCultureIgnoreCase))
 				{
 					nLogger.Warn("Phone numbers should start with '+' for message provider");
-					this.LabelPhoneNumbersError.Text = "Phone number (" + phoneNumber + ") should start with '+'. Please check format.";
+					this.LabelPhoneNumbersError.Text = "Phone number (" + HttpUtility.HtmlEncode(phoneNumber) + ") should start with '+'. Please check format.";
 					yield return new ValidationError("Phone number (" + phoneNumber + ") should start with '+'. Please check format", Severity.Error);
 				}
 			}
