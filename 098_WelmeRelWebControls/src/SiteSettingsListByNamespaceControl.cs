@@ -123,7 +123,7 @@ namespace WelmeRel.WebControls
 			if (bErrorOccured)
 			{
 				// Assign error label text
-				this.LabelErrorMessage.Text = strDisplayError; 
+				this.LabelErrorMessage.Text = HttpUtility.HtmlEncode(strDisplayError); 
 				// Diplay saving error message
 				ErrorMessagePanel.Visible = true; 
 			}
