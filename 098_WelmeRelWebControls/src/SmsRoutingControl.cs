@@ -74,7 +74,10 @@ namespace WelmeRel.WebControls
 			ButtonSaveMessageLimit.Text = Lang.Server["SMSPROXYCONTROL_BTN_SAVE"];
 			ButtonSendTestSMS.Text = Lang.Server["SMSPROXYCONTROL_BTN_SEND_TEST_SMS"];
 			ButtonPreviewSelectedProvider.Text = Lang.Server["SMSPROXYCONTROL_BTN_PREVIEW_SELECTED_PROVIDER"];
-			TextBoxTestMessage.Text = Lang.Server["SMSPROXYCONTROL_SMSTEST_MESSAGE"];
+			if (!bIsPostBack)
+			{
+				TextBoxTestMessage.Text = Lang.Server["SMSPROXYCONTROL_SMSTEST_MESSAGE"];
+			}
 			this.LabelTestPhoneNumberError.Attributes["style"] = "color:#FF0000"; 
 
 			// Call OnLoaded in child
@@ -219,7 +222,8 @@ namespace WelmeRel.WebControls
 	
 				// Finally send the message to client
 				ROUTE route = new ROUTE("device", tempTestDevice.ID.ToString(), "sms");
-				PlainTextCmdBuilder cmd = new PlainTextCmdBuilder(route, TextBoxTestMessage.Text);
+				// Mono's indentation before the text (tabs after a line break), which a browser posts back, is no part of it.
+				PlainTextCmdBuilder cmd = new PlainTextCmdBuilder(route, TextBoxTestMessage.Text.TrimStart('\t'));
 				GenericCmd resultCmd = m_ExecuteCmd(cmd); 
 
 				// Success
