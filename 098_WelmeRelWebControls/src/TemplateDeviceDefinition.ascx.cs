@@ -388,7 +388,7 @@ namespace WelmeRel.WebControls
 
 					// tbName holds the new template's name only because ReloadDeviceDefinition has
 					// just bound it.
-					this.SetStatus(string.Format("\"{0}\" has been created.", tbName.Text));
+					this.SetStatus(string.Format("\"{0}\" has been created.", System.Web.HttpUtility.HtmlEncode(tbName.Text)));
                 }
                 catch (Exception ex)
                 {
@@ -581,7 +581,7 @@ namespace WelmeRel.WebControls
             ReloadDeviceDefinition(id.ToString());
 
             this.SetView(View.Details);
-            this.SetStatus(string.Format("\"{0}\" has been updated.", tbName.Text));
+            this.SetStatus(string.Format("\"{0}\" has been updated.", System.Web.HttpUtility.HtmlEncode(tbName.Text)));
         }
         
         /// <summary>
@@ -596,6 +596,10 @@ namespace WelmeRel.WebControls
             {
                 DeviceDefinitionReader ddr = new DeviceDefinitionReader();
                 DeviceDefinition dd = ddr.LoadByType(deviceTypeParts[1]).FirstOrDefault();
+                if (dd == null)
+                {
+                    return;
+                }
 
                 List<Online.Directory.DeviceFieldProperty> availableEntries =
                     dd.GetAvailableMsgFieldDictEntries().ToList();
@@ -672,7 +676,7 @@ namespace WelmeRel.WebControls
                     this.GetMsgFieldTripDefinition());
                 
                 this.SetStatus(string.Format("\"{0}\" has been updated.{1}",
-                    tbName.Text, ignoreDictChangesNotice));
+                    System.Web.HttpUtility.HtmlEncode(tbName.Text), ignoreDictChangesNotice));
                 
                 this.ReloadDeviceType(string.Empty);
                 this.ReloadDeviceDefinition(id.ToString());
@@ -926,7 +930,7 @@ namespace WelmeRel.WebControls
                     string deletedName = tbName.Text;
                     ReloadDeviceType(string.Empty);
 
-                    this.SetStatus(string.Format("\"{0}\" has been deleted.", deletedName));
+                    this.SetStatus(string.Format("\"{0}\" has been deleted.", System.Web.HttpUtility.HtmlEncode(deletedName)));
                 }
                 catch (InvalidOperationException error)
                 {
@@ -1773,7 +1777,7 @@ namespace WelmeRel.WebControls
                 var liTypeValue = ddlTripDefinitionTypeValue.SelectedItem;
                 // SelectedItem may be null when the list is empty, for example when no boolean
                 // outputs remain.
-                if (liTypeValue.Value == "-1")
+                if (liTypeValue == null || liTypeValue.Value == "-1")
                 {
                     throw new System.InvalidOperationException("Trip definition does not have the input field selected.");
                 }
