@@ -23,6 +23,11 @@ namespace WelmeRel.WebControls
         UserType    m_type;
         string      m_password;
 
+        public int UserId { get { return m_userid; } }
+        public string Name { get { return m_name; } }
+        public UserType Type { get { return m_type; } }
+        public string Password { get { return m_password; } }
+
 
         public CreateUserEventArgs(int UserId, string Name, UserType Type)
         {
