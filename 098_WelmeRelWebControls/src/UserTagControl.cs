@@ -168,8 +168,8 @@ namespace WelmeRel.WebControls
                         catch (Exception ex)
                         {
                             txn.Rollback();
-                            // Rethrowing reaches the outer catch, which only logs; the caller gets
-                            // no error and no message is shown.
+                            // Rethrowing reaches the outer catch, which logs the error and passes
+                            // it on to the caller.
                             throw ex;
                         }
                     }
@@ -183,6 +183,7 @@ namespace WelmeRel.WebControls
             {
                 m_nlog.ErrorException(ex.GetType().ToString(), ex);
                 m_nlog.Error(string.Format("Error saving tags"));
+                throw;
             }
         }
 
