@@ -73,7 +73,7 @@ namespace WelmeRel.Online.Services.Directory
         {
             get
             {
-                return !string.IsNullOrEmpty(Name);
+                return !string.IsNullOrEmpty(Username);
             }
         }
 

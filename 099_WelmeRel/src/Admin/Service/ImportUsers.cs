@@ -108,12 +108,11 @@ namespace WelmeRel.Admin.Service
         }
 
         /// <summary>
-        /// Because Name falls back to Username, a record is valid when either of the two is
-        /// non-empty.
+        /// A record is valid when Username is non-empty; Name alone is not enough.
         /// </summary>
         public bool Valid
         {
-            get { return !string.IsNullOrEmpty(this.Name); }
+            get { return !string.IsNullOrEmpty(this.Username); }
         }
 
         public Dictionary<string, string> CustomFields
