@@ -731,6 +731,11 @@ namespace WelmeRel.Online.Services.Directory
                     // application from being changed through this application's session.
                     session.AssertApplicationID(role);
 
+                    if (role.Kind == RoleTagKind.Master || role.Hidden)
+                    {
+                        throw new System.InvalidOperationException("Role cannot be modified");
+                    }
+
                     FeatureCollection features = new FeatureCollection();
 
                     foreach (PrivilegeBag privBag in privsToCheck)

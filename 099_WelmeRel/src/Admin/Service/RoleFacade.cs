@@ -823,6 +823,12 @@ namespace WelmeRel.Admin.Service
 					// application before anything is written.
 					session.AssertApplicationID(role);
 
+					if (role.Kind == RoleTagKind.Master ||
+						role.Hidden)
+					{
+						throw new InvalidOperationException("Role cannot be modified");
+					}
+
 					FeatureCollection fc = new FeatureCollection();
 
 					// Add selected privileges and instance to the collection.
