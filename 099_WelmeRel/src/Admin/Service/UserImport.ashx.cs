@@ -173,10 +173,16 @@ namespace WelmeRel.Admin.Service
 				// type is set inside the using block.
 				context.Response.ContentType = "text/html; charset=UTF-8";
 				JsonResponse json     = new JsonResponse();
-				string strFormat      = Session.CurrentSession.Locale.Lang["VehicleTracker"].Server["ERROR: Multiple file uploads not permitted. Please wait and try later. {0}"];
+				Session session       = GetSession( Convert.ToInt32( context.Request["appId"] ) );
+				string strFormat      = session.Locale.Lang["VehicleTracker"].Server["ERROR: Multiple file uploads not permitted. Please wait and try later. {0}"];
 				json.ErrorMessage     = string.Format(strFormat, lte.Message);
 				context.Response.Write( json );
 				context.ApplicationInstance.CompleteRequest ();
+			}
+			finally
+			{
+				// Ends the session round trip set up by GetSession on every path.
+				Privitix.Directory.Session.EndSessionRoundTrip();
 			}
 		}
 
