@@ -29,6 +29,8 @@ namespace WelmeRel.Online.Tests
 			string strTagID = Id(ServiceRpc.Result("Tag", "GetTags", "{}"), "Fleet A");
 			ServiceRpc.Result("View", "SaveView", "{\"viewBag\":{\"id\":0,\"Name\":\"Fleet view\",\"Description\":\"\",\"MatchAllTags\":false,\"TagIDs\":[" + strTagID + "]}}");
 			string strViewID = Id(ServiceRpc.Result("View", "GetViews", "{}"), "Fleet view");
+			ServiceRpc.Result("View", "SaveView", "{\"viewBag\":{\"id\":0,\"Name\":\"Untagged view\",\"Description\":\"\",\"MatchAllTags\":false}}");
+			Id(ServiceRpc.Result("View", "GetViews", "{}"), "Untagged view");
 
 			Assert.Contains(DeviceUser.USERNAME, ServiceRpc.Result("Directory", "GetLatestUserDataByView", "{\"iViewID\":" + strViewID + "}"));
 			Assert.Contains("\"Tags\":[\"" + strTagID + "\"]", ServiceRpc.Result("User", "LoadUser", "{\"id\":" + iUserID + "}"));

@@ -100,7 +100,7 @@ namespace WelmeRel.Online.Services.Directory
 					writer.TagIDs.Clear();
 					// Only tag IDs that exist in this application are kept; unknown or foreign IDs
 					// are dropped without error.
-					List<int> incomingTagIDs = new List<int>(viewBag.TagIDs);
+					List<int> incomingTagIDs = viewBag.TagIDs != null ? new List<int>(viewBag.TagIDs) : new List<int>();
 					UserTagStore userTagStore = UserTagStore.GetInstance();
 					UserTag[] userTags = userTagStore.Get(iApplicationID);
 					foreach (var userTag in userTags)

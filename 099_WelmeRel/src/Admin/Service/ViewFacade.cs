@@ -113,7 +113,7 @@ namespace WelmeRel.Admin.Service
                 // Tags are replaced wholesale; an empty TagIDs list leaves the view with no tags.
                 writer.TagIDs.Clear();
                 // AssertApplicationID for user-defined tags
-                List<int> viewBagTagIds = new List<int>(viewBag.TagIDs); 
+                List<int> viewBagTagIds = viewBag.TagIDs != null ? new List<int>(viewBag.TagIDs) : new List<int>(); 
                 UserTagReader tagReader = new UserTagReader();
                 List<UserTag> userTags = new List<UserTag>(tagReader.GetByApplication(iApplicationID)); 
                 // Only IDs of this application's user tags are kept; unknown, foreign or duplicate
