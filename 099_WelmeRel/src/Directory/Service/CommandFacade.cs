@@ -480,6 +480,11 @@ namespace WelmeRel.Directory.Service
 			using (AutoTransaction trans = new AutoTransaction())
 			{
 				writer.LoadByID(commandTagBag.ID);
+				if (commandTagBag.ID > 0)
+				{
+					this.m_AssertItemFound(writer);
+					session.AssertApplicationID(writer);
+				}
 				writer.Name = commandTagBag.Name;
 				writer.ApplicationID = iApplicationID;
 				writer.Description = commandTagBag.Description;
