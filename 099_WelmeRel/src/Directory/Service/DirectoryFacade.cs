@@ -1763,7 +1763,7 @@ namespace WelmeRel.Directory.Service
         public void RemoveLinkNamespace(int iApplicationID, int iNamespaceID)
         {
             var session = GetSession(iApplicationID);
-            if (!session.CheckApplicationPrivilege("_EditLinkScript"))
+            if (!session.CheckApplicationPrivilege("_EditLinkNamespace"))
             {
                 throw new AuthorizationException("You have insufficient rights to perform this operation", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
             }
@@ -2911,6 +2911,14 @@ namespace WelmeRel.Directory.Service
             {
                 Session session = GetSession(iApplicationID);
                 session.AssertApplicationPrivileges("_EditUsers");
+                session.AssertUserLevelAccess(iUserID);
+
+                //Check if user is in the application userlist
+                if (!session.Application.IsInApplication(iUserID))
+                {
+                    throw new AuthorizationException("User does not belong to this application", AuthorizationException.PredefinedLangKeys.EX_ITEM_NOT_FOUND_IN_APP);
+                }
+
                 UserFacade.AssertSharedUserCase(session, iUserID);
                 UserFacade.AssertPrivilegeSiteAdminCase(session, iUserID);
 
