@@ -129,6 +129,7 @@ namespace WelmeRel.Online.Services.Event
       catch (Exception e)
       {
         m_nlog.ErrorException(e.GetType().ToString(), e);
+        throw;
       }
       finally
       {

@@ -143,6 +143,7 @@ namespace WelmeRel.Directory.Service
       catch ( Exception ex )
       {
         m_nlog.ErrorException( ex.GetType().ToString(), ex );
+        throw;
       }
       finally
       {
