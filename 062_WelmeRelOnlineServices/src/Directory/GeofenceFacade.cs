@@ -220,10 +220,10 @@ namespace WelmeRel.Online.Services.Directory
 			}
 			catch (Exception ex)
 			{
-				// Errors are logged, not rethrown. The caller then gets null instead of an
-				// exception.
+				// Errors are logged and rethrown.
 				m_nlog.Error("Error GetGeofenceTags ApplicationID = {0}", iApplicationID);
 				m_nlog.ErrorException(ex.Message, ex);
+				throw;
 			}
 
 			return arrTags;
@@ -321,10 +321,10 @@ namespace WelmeRel.Online.Services.Directory
 			}
 			catch (Exception ex)
 			{
-				// Errors are swallowed. The caller then gets whatever was gathered before the
-				// failure, possibly an empty list.
+				// Errors are logged and rethrown.
 				m_nlog.Error("Error GetAllGeofences iAppID = {0}", iApplicationID);
 				m_nlog.ErrorException(ex.Message, ex);
+				throw;
 			}
 			return geofences;
 		}

@@ -305,6 +305,7 @@ namespace WelmeRel.Directory.Service
             {
                 m_nlog.Error("Error GetGeofenceTags ApplicationID = {0}", iApplicationID);
                 m_nlog.ErrorException(ex.Message, ex);
+                throw;
             }
 
             return tags;
@@ -419,6 +420,7 @@ namespace WelmeRel.Directory.Service
             {
                 m_nlog.Error("Error GetAllGeofences iAppID = {0}", iApplicationID);
                 m_nlog.ErrorException(ex.Message, ex);
+                throw;
             }
 
             return list;
