@@ -151,6 +151,9 @@ namespace WelmeRel.Directory.Service
         // Notifier script scenario. Used when running a script notfier. Works like exposing a web service.
         public void ExposeNotifierScript(RequestInfo requestInfo)
         {
+            // Verify validity.
+            Facade.GetSession(requestInfo.ApplicationID);
+
             ScriptNotifier scriptNotifier = new ScriptNotifier();
             scriptNotifier.LoadByID(requestInfo.NotifierID);
 
@@ -230,7 +233,7 @@ namespace WelmeRel.Directory.Service
             string onlineScriptsPath = Path.Combine(m_GetOnlineScriptsDir(), "WelmeRel.VehicleTracker", "scripting", "api", "worker");
             foreach (string fileName in requestInfo.IncludedFiles)
             {
-                if (File.Exists(Path.Combine(onlineScriptsPath, fileName)))
+                if (fileName == Path.GetFileName(fileName) && File.Exists(Path.Combine(onlineScriptsPath, fileName)))
                 {
                     includeFilesList.Add(fileName);
                 }
