@@ -84,7 +84,7 @@ pluginDepsText.ToString() + jsonpDepsText.ToString() + proxyDepsText.ToString(),
       if (m_PluginServices == null) {
         using (TimedLock.Lock(m_ServiceLock, "Load Plugin Services")) {
           if (m_PluginServices == null) {
-            m_PluginServices = new List<KeyValuePair<IPluginableService, string>>();
+            List<KeyValuePair<IPluginableService, string>> loaded = new List<KeyValuePair<IPluginableService, string>>();
             TypeCollection types = new TypeCollection();
             types.LoadByBaseType(typeof(PluginableJsonServiceBase));
 
@@ -92,7 +92,7 @@ pluginDepsText.ToString() + jsonpDepsText.ToString() + proxyDepsText.ToString(),
               try {
                 IPluginableService loadedService = TypeManager.Load(lt) as IPluginableService;
                 if (loadedService != null) {
-                  m_PluginServices.Add(new KeyValuePair<IPluginableService, string>(loadedService, lt.Version));
+                  loaded.Add(new KeyValuePair<IPluginableService, string>(loadedService, lt.Version));
                 }
               } catch {
                 m_nlog.Error("Failed to load PluginService: {0}", lt);
@@ -106,12 +106,13 @@ pluginDepsText.ToString() + jsonpDepsText.ToString() + proxyDepsText.ToString(),
               try {
                 IPluginableService loadedStreamService = TypeManager.Load(lt) as IPluginableService;
                 if (loadedStreamService != null) {
-                  m_PluginServices.Add(new KeyValuePair<IPluginableService, string>(loadedStreamService, lt.Version));
+                  loaded.Add(new KeyValuePair<IPluginableService, string>(loadedStreamService, lt.Version));
                 }
               } catch {
                 m_nlog.Error("Failed to load PluginService: {0}", lt);
               }
             }
+            m_PluginServices = loaded;
           }
         }// Use the cached Types.
       }
