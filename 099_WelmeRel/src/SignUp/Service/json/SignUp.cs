@@ -36,7 +36,7 @@ namespace WelmeRel.SignUp.Service.json
 		return SignUpBase.GetNetworksInCountry( strCountry );
 	}
 
-	[JsonRpcMethod( Idempotent = true )]
+	[JsonRpcMethod]
 	[ServiceSecurity( ValidatorType = typeof( GroupReferrerValidator ),
 					 ValidatorParameters = new object[] { "groupName", "appId", true } )]
 	public SerializationWrapper CommitSignUp( int appId, string groupName, string strUsername, string strEmail, int iDeviceDefinitionID,
