@@ -56,10 +56,10 @@ namespace WelmeRel.Tracks.Service.json
         }
 
         /// <summary>
-        /// Marked idempotent even though it sends a command to the device; repeating it resends the
+        /// Not marked idempotent because it sends a command to the device; repeating it resends the
         /// same settings.
         /// </summary>
-        [Jayrock.JsonRpc.JsonRpcMethodAttribute(Idempotent = true)]
+        [Jayrock.JsonRpc.JsonRpcMethodAttribute(Idempotent = false)]
         public void SetLifeTrackRecorderFilters(int appId, int iOwnerID, double dblTimeFilter,
             double dblDistanceFilter, double dblRestartInterval, double dblRestartIntervalOffset,
             double dblDirectionFilter, double dblDirectionThreshold, double dblSpeedFilter,
@@ -71,10 +71,10 @@ namespace WelmeRel.Tracks.Service.json
         }
 
         /// <summary>
-        /// Marked idempotent; repeating sets Deleted again and disconnects the owner's devices
+        /// Not marked idempotent; repeating sets Deleted again and disconnects the owner's devices
         /// again.
         /// </summary>
-        [Jayrock.JsonRpc.JsonRpcMethodAttribute(Idempotent = true)]
+        [Jayrock.JsonRpc.JsonRpcMethodAttribute(Idempotent = false)]
         public void DeleteTrack(int appId, int iTrackInfoID)
         {
             TracksFacade.DeleteTrackInfo(appId, iTrackInfoID);
