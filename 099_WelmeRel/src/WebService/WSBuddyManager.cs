@@ -113,7 +113,12 @@ namespace WelmeRel.WebService
 			BuddyTrackerApplication btApp = m_getBuddyTrackerApp;
 			GateUserBag[] userArr = null;
 			if(btApp != null && u != null)
-				userArr = btApp.GetGateUsersByRangeAndGroup(iStart, iStop, iGroupID);
+			{
+				Group g = new Group();
+				g.LoadByID(iGroupID);
+				if (g.IsPublic == true || g.IsInGroup(u))
+					userArr = btApp.GetGateUsersByRangeAndGroup(iStart, iStop, iGroupID);
+			}
 
 			m_logger.Trace("Exit groupArr = {0}", userArr);
 			return userArr;
@@ -140,7 +145,12 @@ namespace WelmeRel.WebService
 			BuddyTrackerApplication btApp = m_getBuddyTrackerApp;
 			GateUserBag[] userArr = null;
 			if(btApp != null && u != null)
-				userArr = btApp.GetGateUsersByRangeTimeAndGroup(iStart, iStop, iTimeSpan, iGroupID);
+			{
+				Group g = new Group();
+				g.LoadByID(iGroupID);
+				if (g.IsPublic == true || g.IsInGroup(u))
+					userArr = btApp.GetGateUsersByRangeTimeAndGroup(iStart, iStop, iTimeSpan, iGroupID);
+			}
 
 			m_logger.Trace("Exit groupArr = {0}", userArr);
 			return userArr;
@@ -419,7 +429,7 @@ namespace WelmeRel.WebService
 			}
 			catch (Exception e)
 			{
-				SoapExceptionFactory.Create(e);
+				throw SoapExceptionFactory.Create(e);
 			}
 
 			return ds;
@@ -444,7 +454,7 @@ namespace WelmeRel.WebService
 			}
 			catch (Exception e)
 			{
-				SoapExceptionFactory.Create(e);
+				throw SoapExceptionFactory.Create(e);
 			}
 
 			return ds;
@@ -469,7 +479,7 @@ namespace WelmeRel.WebService
 			}
 			catch (Exception e)
 			{
-				SoapExceptionFactory.Create(e);
+				throw SoapExceptionFactory.Create(e);
 			}
 
 			return ds;
@@ -556,7 +566,8 @@ namespace WelmeRel.WebService
 					catch (Exception ex)
 					{
 						m_logger.ErrorException("Unable to load application.", ex);
-						SoapExceptionFactory.Create(ex);
+						btApp = null;
+						throw SoapExceptionFactory.Create(ex);
 					}
 				}
 				return btApp;
