@@ -70,9 +70,9 @@ namespace WelmeRel.WebServiceScript.ServiceFacade
             }
 
             // Users already in the tag, or listed twice, are added only once; duplicates within
-            // listUsersToAdd are not filtered by this check.
+            // listUsersToAdd are filtered against the new member list.
             foreach (int userID in listUsersToAdd)
-                if (!tag.UserIDs.Contains(userID) && usersInApp.Contains(userID))
+                if (!tag.UserIDs.Contains(userID) && !newUserList.Contains(userID) && usersInApp.Contains(userID))
                 {
                     newUserList.Add(userID);
                     // Added users also go into removedUsers, so they are disconnected too and any
