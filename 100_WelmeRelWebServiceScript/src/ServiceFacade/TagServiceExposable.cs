@@ -59,9 +59,12 @@ namespace WelmeRel.WebServiceScript.ServiceFacade
             List<int> addList = GetIntItems(addIds);
             List<int> remList = GetIntItems(remIds);
 
-            // A missing tag makes the facade return null, which is passed into TagExposable
-            // unchanged.
-            return new TagExposable(m_facade.UpdateUsers(ApplicationID, tagId, addList, remList), Global);
+            // A missing tag makes the facade return null, in which case null is returned.
+            var t = m_facade.UpdateUsers(ApplicationID, tagId, addList, remList);
+            if (t != null)
+                return new TagExposable(t, Global);
+            else
+                return null;
         }
 
         /// <summary>
