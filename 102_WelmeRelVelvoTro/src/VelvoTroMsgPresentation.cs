@@ -23,13 +23,13 @@ namespace WelmeRel.VelvoTro
 		{
 			try
 			{
-				if (arrMsg.Length >= 19)
+				if (arrMsg.Length >= 20)
 				{
 					//	Byte 4-5: SequenceNumber
 					//	Byte 6-7: Length of Data
 					//	Byte 8-19: Unit Identification
 
-					SetUnitID(Encoding.ASCII.GetString(arrMsg, 6, 12));
+					SetUnitID(Encoding.ASCII.GetString(arrMsg, 8, 12));
 				}
 			}
 			catch (Exception ex)

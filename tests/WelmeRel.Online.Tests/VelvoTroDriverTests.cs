@@ -42,12 +42,33 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
+		/// A unit that presents itself first (type 50, its 12-character unit ID as the data) logs in by that ID, and its
+		/// alert message without a unit ID is stored.
+		/// </summary>
+		[Fact]
+		public void PresentationLogsIn()
+		{
+			Group3Devices.Register("WelmeRel.VelvoTro.VelvoTroDeviceDefinition", "356895037512");
+			using (TcpClient client = new TcpClient("127.0.0.1", 3001))
+			{
+				NetworkStream stream = client.GetStream();
+				Send(stream, Encoding.ASCII.GetBytes("356895037512"), 50);
+				Send(stream, Alert(null, DateTime.UtcNow, "5549.5000", "2"));
+				string strPoint = Group3Devices.WaitForPosition(55.825, 14.8223);
+				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "SOS"));
+			}
+		}
+
+		/// <summary>
 		/// The data of an alert message: type 10, then tag fields (tag, a byte, text ended by 0).
 		/// </summary>
 		private static byte[] Alert(string strUnitID, DateTime dtUtc, string strLatitude, string strAlert)
 		{
 			List<byte> lst = new List<byte> { 10, 0 };
-			AddText(lst, 247, strUnitID);
+			if (strUnitID != null)
+			{
+				AddText(lst, 247, strUnitID);
+			}
 			AddText(lst, 4, Group3Devices.Nmea("$GPRMC," + dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ",A," + strLatitude + ",N,01449.3364,E,012.0,101.3," +
 				dtUtc.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",000.0,E").TrimEnd());
 			if (strAlert != null)
@@ -66,10 +87,10 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// Frames the data as VelvoTroProtocol.WrapData does: 0x02, 49, then escaped sequence number, data length and
+		/// Frames the data as VelvoTroProtocol.WrapData does: 0x02, the type (49), then escaped sequence number, data length and
 		/// checksum (16 bit ones' complement sum) and the data, then 0x03.
 		/// </summary>
-		private static void Send(NetworkStream stream, byte[] arrData)
+		private static void Send(NetworkStream stream, byte[] arrData, byte bType = 49)
 		{
 			uint uSum = 0;
 			for (int i = 0; i < arrData.Length; i += 2)
@@ -82,7 +103,7 @@ namespace WelmeRel.Online.Tests
 			}
 			List<byte> lstMsg = new List<byte> { 0, 1, (byte)(arrData.Length >> 8), (byte)arrData.Length, (byte)(uSum >> 8), (byte)uSum };
 			lstMsg.AddRange(arrData);
-			List<byte> lst = new List<byte> { 0x02, 49 };
+			List<byte> lst = new List<byte> { 0x02, bType };
 			foreach (byte b in lstMsg)
 			{
 				if (b == 0xDB || b == 0x02 || b == 0x03)
