@@ -26,7 +26,9 @@ namespace WelmeRel.VelvoTro
 
 		public override void TranslateFromDevice(byte[] arrData, int iStart, int iLength)
 		{
-			m_parser.Write(arrData);
+			byte[] arrChunk = new byte[iLength];
+			Array.Copy(arrData, iStart, arrChunk, 0, iLength);
+			m_parser.Write(arrChunk);
 			VelvoTroMsg msg = null;
 			while ((msg = m_parser.NextMsg()) != null)
 			{
