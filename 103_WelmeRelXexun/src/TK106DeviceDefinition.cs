@@ -50,8 +50,9 @@ namespace WelmeRel.Xexun
         ///<param name="retListEntries">Fields will be installed in retListEntries</param>
         protected override void InstallMessageFields(Privitix.Message.MessageNamespace deviceNamespace, List<DeviceFieldProperty> retListEntries)
         {
-                 // This override never calls base.InstallMessageFields, so TK106 lacks SOS,
+                 // This override calls base.InstallMessageFields first, so TK106 gets SOS,
                  // LowBattery, Message and any fields DeviceDefinition installs.
+                 base.InstallMessageFields(deviceNamespace, retListEntries);
                  MessageField field = new MessageField("Ignition","",deviceNamespace,typeof(bool),Unit.BOOLEAN);
          retListEntries.Add(new DeviceFieldProperty(field, true));
 

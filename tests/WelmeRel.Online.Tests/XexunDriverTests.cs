@@ -42,5 +42,23 @@ namespace WelmeRel.Online.Tests
 				Group3Devices.WaitForFailedLogin("Xexun", "tcp", "359586015999999");
 			}
 		}
+
+		/// <summary>
+		/// A TK106 gets the Xexun fields too: its "help me" report is stored with the SOS its definition maps.
+		/// </summary>
+		[Fact]
+		public void TK106HelpMeIsStoredWithSos()
+		{
+			Group3Devices.Register("WelmeRel.Xexun.TK106DeviceDefinition", "359586015829806");
+			DateTime dtUtc = DateTime.UtcNow;
+			using (TcpClient client = new TcpClient("127.0.0.1", 5110))
+			{
+				NetworkStream stream = client.GetStream();
+				Group3Devices.Send(stream, "imei:359586015829806,help me," + dtUtc.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + ",,F," +
+					dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A,5741.4000,N,01159.2879,E,1.89,45.5;");
+				string strPoint = Group3Devices.WaitForPosition(57.69, 11.9881);
+				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "SOS"));
+			}
+		}
 	}
 }
