@@ -44,6 +44,9 @@ namespace WelmeRel.Xexun
             XexunReport xRep = null;
             bool bInBetweenResponses = false;
 
+            byte[] arrChunk = new byte[iLength];
+            Array.Copy(arrData, iStart, arrChunk, 0, iLength);
+            arrData = arrChunk;
             string messString = System.Text.Encoding.ASCII.GetString(arrData);
             m_nlog.Info("Data: {0}", messString);
             if (m_bUseTK103Parser)
