@@ -509,7 +509,7 @@ namespace WelmeRel.Deploy.Command
                         m_nlog.Warn("Could not delete deploy steps file for command ID {0}", this.ID);
 
                     // Turn off access block to items in the database.
-                    DAOFactory.BlockEnabled = false;
+                    if (RequireBlockEnabled) DAOFactory.BlockEnabled = false;
 
                     m_nlog.Info(strDescription);
                 }
