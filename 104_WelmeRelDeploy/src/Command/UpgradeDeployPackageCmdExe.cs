@@ -104,6 +104,10 @@ namespace WelmeRel.Deploy.Command
 					// the package's install steps come after all of them.
 					deployPackageDeploySteps.DeploySteps.Add(copyDirectoryDeployStep);
 
+					// Add a deploy step to delete the deploy packages files in the database for the deploy package to be upgraded.
+					DeployStepBag deleteDbDeployPackageFiles = CreateDeleteDbDeployPackageFilesStep();
+					deployPackageDeploySteps.DeploySteps.Add(deleteDbDeployPackageFiles);
+
 					// Add a deploy step to scan all files in the deploy package.
 					DeployStepBag scanDeployPackageDirectoryDeployStep = CreateScanDeployPackageDirectoryStep(deployPackageBag);
 					deployPackageDeploySteps.DeploySteps.Add(scanDeployPackageDirectoryDeployStep);
