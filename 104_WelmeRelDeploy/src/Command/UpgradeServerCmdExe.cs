@@ -321,7 +321,7 @@ namespace WelmeRel.Deploy.Command
 						}
 
 						//Update the deploy package name
-						DeployCmdQueueCustomStateDeployPackageParser dparser = new DeployCmdQueueCustomStateDeployPackageParser();
+						DeployCmdQueueCustomStateDeployPackageParser dparser = new DeployCmdQueueCustomStateDeployPackageParser(strCustomState);
 						dparser.SetDeployPackageID(m_iCurrentCommandDeployPackageID);
 
 						DeployPackageManager dpm = new DeployPackageManager();
