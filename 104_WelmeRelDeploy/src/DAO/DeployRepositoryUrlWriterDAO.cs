@@ -28,9 +28,8 @@ namespace WelmeRel.Deploy.DAO
             if (IsBaseEmpty)
             {
                 DataRow dr = base.BaseTable.NewRow();
-                // The stored value is the escaped form, while the lookup compares against the
-                // unescaped URL, so a URL that escaping changes will not match its own row.
-                base.SetString(dr, "repository_url", DAOBase.EscapeString(strRepositoryUrl));
+                // The stored value is the unescaped URL, which is what the lookup compares against.
+                base.SetString(dr, "repository_url", strRepositoryUrl);
                 base.BaseTable.Rows.Add(dr);
                 Update();
             }
@@ -55,7 +54,7 @@ namespace WelmeRel.Deploy.DAO
 
             foreach (DataRow dataRow in base.BaseTable.Rows)
             {
-                // Returned as stored, including any escaping added on save.
+                // Returned as stored.
                 lstRepositoryUrls.Add(GetString("repository_url", dataRow));
             }
 
