@@ -314,10 +314,14 @@ namespace WelmeRel.Deploy
                         // add a new value if not empty
                         string strValues = strVariableAndValuesArray[1];
                         // If the only segment has an empty value list, e.g. "failedupgr:", the
-                        // state is left unchanged and the new value is not added.
+                        // new value becomes its only value.
                         if (strValues.Length > 0)
                         {
                             strNewCustomState = strCustomStateVariableName + ":" + strValues + "," + strValue;
+                        }
+                        else
+                        {
+                            strNewCustomState = strCustomStateVariableName + ":" + strValue;
                         }
 
                     }
