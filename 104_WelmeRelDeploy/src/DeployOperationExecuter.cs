@@ -32,8 +32,8 @@ namespace WelmeRel.Deploy
         /// </summary>
         private static object m_sLock = new object();
         /// <summary>
-        /// Set by m_LogSetErrorAndState when execution or event raising fails; it is never reset,
-        /// so an instance reused after a failure keeps reporting the old error.
+        /// Set by m_LogSetErrorAndState when execution or event raising fails; it is reset when
+        /// a new operation is queued by ExecuteAsync.
         /// </summary>
         private Exception m_exError = null;
 
@@ -124,6 +124,7 @@ namespace WelmeRel.Deploy
                 // reads index 0 package ID, 1 step, 2 operation, 3 parameter list; keep both in
                 // sync.
                 object[] state = new object[] { int.Parse(deployPackageIDParameter.Value), int.Parse(stepIndexParameter.Value), deployOperation, lstParameters }; 
+                m_exError = null;
                 // Only the queuing is under the lock; the work item runs afterwards on a pool
                 // thread, and this method returns without waiting for it.
                 ThreadPool.QueueUserWorkItem(new WaitCallback(m_DoExecuteDeployOperationAsync), state);
@@ -579,6 +580,7 @@ namespace WelmeRel.Deploy
                 List<DeployOperationParameter> lstDeployOperationParameter = null;
 
                 string stepDesc = "";
+                bool bCompletedRaised = false;
 
                 object[] operationParams = state as object[];
                 // The state must be exactly the four-element array built in ExecuteAsync; anything
@@ -639,6 +641,7 @@ namespace WelmeRel.Deploy
                         {
                             // Raised on success and on failure; m_exError carries any failure. The
                             // state is passed twice, matching the event-args constructor.
+                            bCompletedRaised = true;
                             if (DeployOperationCompleted != null)
                                 DeployOperationCompleted(this, new DeployOperationCompletedEventArgs(m_exError,
                                     false,
@@ -667,6 +670,9 @@ namespace WelmeRel.Deploy
                 {
                     m_nlog.ErrorException(connexc.GetType().ToString(), connexc);
                     m_nlog.Error("Error when reserving a database connection for thread: {0}", connexc);
+                    m_LogSetErrorAndState("Error when reserving a database connection for deploy package ID " + iDeployPackageID + " deploy operation " + deployOperation.Name, connexc);
+                    if (!bCompletedRaised && DeployOperationCompleted != null)
+                        DeployOperationCompleted(this, new DeployOperationCompletedEventArgs(m_exError, false, deployOperation.Name, deployOperation.FinishedWhenExecuted, iStep, iDeployPackageID, stepDesc, stepDesc));
                 }
                 catch (Privitix.Threading.LockTimeoutException lte)
                 {
