@@ -819,13 +819,15 @@ namespace WelmeRel.Deploy
 
         /// <summary>
         /// Expects the reader positioned on the start tag named strXmlNodeName and reads until its
-        /// end tag; an empty element such as &lt;Install/&gt; has no end tag, so reading runs on
-        /// past it.
+        /// end tag; an empty element such as &lt;Install/&gt; has no end tag, so it gives an
+        /// empty list.
         /// </summary>
         private static List<DeployStepBag> ParseDeploySteps(XmlReader xmlReader, string strXmlNodeName)
         {
             List<DeployStepBag> lstOperations = new List<DeployStepBag>();
             DeployStepBuilder builder = null;
+            if (xmlReader.IsEmptyElement)
+                return lstOperations;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)

@@ -83,6 +83,22 @@ namespace WelmeRel.Online.Tests
 			}
 		}
 
+		/// <summary>A DeployPackage.xml whose Install section is empty keeps its Uninstall steps as uninstall steps.</summary>
+		[Fact]
+		public void EmptyInstallSectionKeepsUninstallSteps()
+		{
+			string strDir = Path.Combine(ServerConfiguration.InstallationRootAbsolutePath, "Deploy", "DeployPackages", "M21", "Empty");
+			System.IO.Directory.CreateDirectory(strDir);
+			string strFile = Path.Combine(strDir, "DeployPackage.xml");
+			File.WriteAllText(strFile, "<DeployPackage><Name>Empty</Name><Namespace>M21</Namespace><Category>Plugin</Category>" +
+				"<PackageVersion>1.0.0.0</PackageVersion><ServerVersion>3.0.0.0</ServerVersion><Deploy><Install/>" +
+				"<Uninstall><Execute op=\"HotDeleteFiles\"/><Execute op=\"ColdDeleteFiles\"/></Uninstall></Deploy></DeployPackage>");
+			WelmeRel.Deploy.DeployPackageBag bag = WelmeRel.Deploy.DeployPackageConfigParser.ParseDeployPackage(strFile);
+			System.IO.Directory.Delete(strDir, true);
+			Assert.Empty(bag.InstallSteps);
+			Assert.Equal(2, bag.UninstallSteps.Count);
+		}
+
 		/// <summary>A package of version strVersion: its IIS file holds the version, its DB package a table.</summary>
 		private static void WritePackage(string strDir, string strVersion, string strName)
 		{
