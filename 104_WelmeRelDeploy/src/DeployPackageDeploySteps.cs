@@ -107,9 +107,16 @@ namespace WelmeRel.Deploy
 
             if (obj is DeployPackageDeploySteps)
             {
-                // Equality compares hash codes only, so unequal objects that collide, such as ones
-                // differing by a pair of duplicated steps, compare as equal.
-                isEqual = (this.GetHashCode() == obj.GetHashCode());
+                // Equality compares the ID, name, namespace and each step in order.
+                DeployPackageDeploySteps other = (DeployPackageDeploySteps)obj;
+                isEqual = m_iDeployPackageID == other.m_iDeployPackageID
+                    && String.Equals(DeployPackageName, other.DeployPackageName)
+                    && String.Equals(DeployPackageNamespace, other.DeployPackageNamespace)
+                    && DeploySteps.Count == other.DeploySteps.Count;
+                for (int i = 0; isEqual && i < DeploySteps.Count; i++)
+                {
+                    isEqual = Object.Equals(DeploySteps[i], other.DeploySteps[i]);
+                }
             }
 
             return isEqual;
