@@ -91,11 +91,11 @@ List<DeployPackageBag>();}msr_Result.Add(msr_DeployPackageBag);break;}}}return(m
 List<DeployPackageBag>GetDeployPackagesHavingNonUniqueDestinationFileRows(){m_strSQL=@"SELECT dp.*, dpd.only_if_exists,dpd.deploy_package_dependency_id, dpd.owner_deploy_package_id as dep_owner_deploy_package_id, dpd.name as dep_name, dpd.namespace as dep_namespace, dpd.min_package_version as dep_min_package_version, dpd.max_package_version as dep_max_package_version,dpf.*, dpfd.* 
 FROM(SELECT
 destination_root_directory_path, destination_root_relative_file_path FROM deploy_package_file_destination GROUP BY destination_root_directory_path, destination_root_relative_file_path HAVING COUNT(*)>1) AS destfiles JOIN deploy_package_file_destination dpfd ON destfiles.destination_root_directory_path=dpfd.destination_root_directory_path AND destfiles.destination_root_relative_file_path=dpfd.destination_root_relative_file_path JOIN deploy_package_file_deploy_package_file_destination dpfdpfd
-ON dpfd.deploy_package_file_destination_id = dpfdpfd.deploy_package_file_destination_id JOIN deploy_package_file dpf ON dpf.deploy_package_file_id=dpfdpfd.deploy_package_file_id JOIN deploy_package dp ON dpf.deploy_package_id=dp.deploy_package_id LEFT JOIN deploy_package_dependency dpd ON dpd.owner_deploy_package_id = dp.deploy_package_id";
+ON dpfd.deploy_package_file_destination_id = dpfdpfd.deploy_package_file_destination_id JOIN deploy_package_file dpf ON dpf.deploy_package_file_id=dpfdpfd.deploy_package_file_id JOIN deploy_package dp ON dpf.deploy_package_id=dp.deploy_package_id LEFT JOIN deploy_package_dependency dpd ON dpd.owner_deploy_package_id = dp.deploy_package_id 
+ORDER BY dp.deploy_package_id, dp.created";
 // Inner joins limit each returned package to its files whose destination directory and relative
-// path pair is shared by more than one destination row. This query has no ORDER BY. Because
-// m_Execute starts a new bag whenever the package id changes, a package whose rows are not
-// adjacent comes back as several bags.
+// path pair is shared by more than one destination row. The ORDER BY keeps each package's rows
+// adjacent, because m_Execute starts a new bag whenever the package id changes.
 List<DeployPackageBag> msr_Result=m_Execute();return(msr_Result);}public InstallStatus
 GetDeployPackageStatus(string strName,string strNamespace){InstallStatus msr_Result=InstallStatus.Uninstalled;m_strSQL=
 "SELECT install_status FROM deploy_package WHERE name = '"+EscapeString(strName)+"' AND namespace = '"+
