@@ -121,9 +121,31 @@ namespace WelmeRel.Deploy
             bool blnMatch = false;
             DeployStepBag blDeployStepBag = obj as DeployStepBag;
             if (blDeployStepBag != null)
-                blnMatch = GetHashCode() == blDeployStepBag.GetHashCode();
+                blnMatch = GetHashCode() == blDeployStepBag.GetHashCode()
+                    && string.Equals(m_strName, blDeployStepBag.m_strName)
+                    && string.Equals(m_strDescription, blDeployStepBag.m_strDescription)
+                    && SameParameters(Parameters, blDeployStepBag.Parameters);
 
             return blnMatch;
+        }
+
+        /// <summary>
+        /// Compares two parameter lists regardless of order, counting duplicates. A null list counts as empty.
+        /// </summary>
+        private static bool SameParameters(List<DeployOperationParameter> lstA, List<DeployOperationParameter> lstB)
+        {
+            List<DeployOperationParameter> lstRemaining = lstB != null
+                ? new List<DeployOperationParameter>(lstB)
+                : new List<DeployOperationParameter>();
+            if (lstA != null)
+            {
+                foreach (DeployOperationParameter dosp in lstA)
+                {
+                    if (!lstRemaining.Remove(dosp))
+                        return false;
+                }
+            }
+            return lstRemaining.Count == 0;
         }
 
 
