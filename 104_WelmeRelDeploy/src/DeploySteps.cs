@@ -394,9 +394,23 @@ namespace WelmeRel.Deploy
             bool blnMatch = false;
             DeploySteps det = obj as DeploySteps;
             if (det != null)
-                blnMatch = GetHashCode() == det.GetHashCode();
+                blnMatch = GetHashCode() == det.GetHashCode() && HasSameContent(det);
 
             return blnMatch;
+        }
+
+        private bool HasSameContent(DeploySteps det)
+        {
+            if (m_iCommandID != det.m_iCommandID || !String.Equals(m_strCommandName, det.m_strCommandName))
+                return false;
+            if (m_lstDeployPackagesDeploySteps.Count != det.m_lstDeployPackagesDeploySteps.Count)
+                return false;
+            for (int i = 0; i < m_lstDeployPackagesDeploySteps.Count; i++)
+            {
+                if (!Object.Equals(m_lstDeployPackagesDeploySteps[i], det.m_lstDeployPackagesDeploySteps[i]))
+                    return false;
+            }
+            return true;
         }
         #endregion
 
