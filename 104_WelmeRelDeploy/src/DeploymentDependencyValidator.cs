@@ -324,11 +324,12 @@ namespace WelmeRel.Deploy
                         bool bFound = false;
                         foreach (DeployPackageBag okdependentDeployPackage in lstFailingDeployPackages)
                         {
-                            // Only the first entry with the same name and namespace is checked, so
-                            // an installed older version hides a newer one queued later.
-                            if (dependency.Name == okdependentDeployPackage.Name && dependency.Namespace == okdependentDeployPackage.Namespace)
+                            // Every entry with the same name and namespace is checked, so a newer
+                            // version queued later is found behind an installed older one.
+                            if (dependency.Name == okdependentDeployPackage.Name && dependency.Namespace == okdependentDeployPackage.Namespace
+                                && dependency.IsSatisfiedByDeployPackage(okdependentDeployPackage))
                             {
-                                bFound = dependency.IsSatisfiedByDeployPackage(okdependentDeployPackage);
+                                bFound = true;
                                 break;
                             }
                         }
