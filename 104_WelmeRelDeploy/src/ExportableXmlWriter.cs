@@ -42,6 +42,7 @@ namespace WelmeRel.Deploy
                     {
                         m_nlog.ErrorException(ex.GetType().ToString(), ex);
                         m_nlog.Error("Error when XML serializing IExportable object");
+                        throw;
                     }
                     finally
                     {   // Make sure we close the writer
