@@ -137,8 +137,8 @@ namespace WelmeRel.Deploy.TargetFramework
             lstFiles.AddRange(System.IO.Directory.GetFiles(strDir, "*.exe", System.IO.SearchOption.AllDirectories));
             lstFiles.Sort();
             // Files carrying any zone marker, such as those downloaded from the internet, count as
-            // blocked. Only files with no zone pass.
-            List<String> lstBlockedFiles = lstFiles.FindAll(file => System.Security.Policy.Zone.CreateFromUrl(file).SecurityZone != System.Security.SecurityZone.NoZone);
+            // blocked. Only files in the local machine zone pass.
+            List<String> lstBlockedFiles = lstFiles.FindAll(file => System.Security.Policy.Zone.CreateFromUrl(file).SecurityZone != System.Security.SecurityZone.MyComputer);
             // Only file names are reported, so identically named files in different subfolders
             // appear more than once.
             lstBlockedFiles = lstBlockedFiles.ConvertAll(file => new System.IO.FileInfo(file).Name);
