@@ -99,6 +99,15 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(2, bag.UninstallSteps.Count);
 		}
 
+		/// <summary>A repository package's versioned target framework such as Net4.6.1 is read as its version.</summary>
+		[Fact]
+		public void VersionedTargetFrameworkIsParsed()
+		{
+			WelmeRel.Deploy.RepositoryDeployPackageBag bag = new WelmeRel.Deploy.RepositoryDeployPackageBag(null, "Sample", "M21", null,
+				"Plugin", "1.0.0.0", "3.0.0.0", null, null, null, null, false, "Net4.6.1", null);
+			Assert.Equal(new Version(4, 6, 1), WelmeRel.Deploy.TargetFramework.FrameworkValidator.ParseTargetFramework(bag));
+		}
+
 		/// <summary>A package of version strVersion: its IIS file holds the version, its DB package a table.</summary>
 		private static void WritePackage(string strDir, string strVersion, string strName)
 		{

@@ -216,9 +216,9 @@ namespace WelmeRel.Deploy.TargetFramework
             {
                 try
                 {
-                    // Assumes a four-character prefix: "Net4.6.1" yields 4.6.1. Values too short
+                    // Assumes a three-character prefix: "Net4.6.1" yields 4.6.1. Values too short
                     // or not a valid version become a deploy exception.
-                    return new Version(bag.TargetFramework.Substring(4));
+                    return new Version(bag.TargetFramework.Substring(3));
                 }
                 catch
                 {
