@@ -1129,10 +1129,18 @@ namespace WelmeRel.Deploy.Web.Service
                 //Get the status of the command queue
                 CmdQueueStatusCmdBuilder cmdBuilder = new CmdQueueStatusCmdBuilder("device", iDeviceID, true);
                 WelmeRelClientCmd ggClient = new WelmeRelClientCmd(ServerCapabilities.ServiceAddress(), ServerCapabilities.TcpNmeaPort());
-                // The queue status is read over the NMEA TCP port using the system account,
-                // separately from the trusted connection used to send commands.
-                ggClient.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
-                GenericCmd cmdRet = ggClient.CmdToServer(cmdBuilder);
+                GenericCmd cmdRet = null;
+                try
+                {
+                    // The queue status is read over the NMEA TCP port using the system account,
+                    // separately from the trusted connection used to send commands.
+                    ggClient.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
+                    cmdRet = ggClient.CmdToServer(cmdBuilder);
+                }
+                finally
+                {
+                    ggClient.Disconnect();
+                }
 
                 //Get the number of commands in the queue
                 string strDeliveryStatus = GetCommandFieldValue(cmdRet, "STATUS");
