@@ -1052,6 +1052,10 @@ namespace WelmeRel.Online.Services.Directory
                             break;
                         }
                         bAdd = (!hasMobileLogin && !hasWebLogin);
+                        if (!bAdd)
+                        {
+                            break;
+                        }
                     }
                     if (bAdd)
                     {

@@ -2254,6 +2254,10 @@ namespace WelmeRel.Admin.Service
                             break;
                         }
                         isAppropriate = (!check1 && !check2);
+                        if (!isAppropriate)
+                        {
+                            break;
+                        }
                     }
                     if (isAppropriate)
                     {
