@@ -17,7 +17,7 @@ root=${1:?usage: build/layout.sh <root> [--no-build]}
 if [ "${2:-}" != "--no-build" ]; then
   dotnet build WelmeRel.slnx -nologo -v:q
 fi
-bin=080_WelmeRelService/bin/Debug
+bin=WelmeRel.Service/bin/Debug
 [ -f "$bin/WelmeRel.Service.exe" ] || { echo "$bin/WelmeRel.Service.exe is missing: build 080 first" >&2; exit 1; }
 svc="$root/Privitix NMEA Service"
 mkdir -p "$svc" "$root/IIS/Packages/PostDbInstallPackages" "$root/Deploy/DeployPackages"
@@ -31,7 +31,7 @@ if [ -f build/service-plugins.txt ]; then
   done
 fi
 # 020's ProfilerManager reads Profiler.config from the service's folder (089's: the terminal profiling target).
-cp -a 089_WelmeRelTerminalProfiler/Profiler.config "$svc"/
+cp -a WelmeRel.Terminal.Profiler/Profiler.config "$svc"/
 # Every part's Packages folder (020, 061 and the parts with tables of their own): the service installs them all.
 for pkg in */Packages; do
   cp -a "$pkg"/. "$root/IIS/Packages"/

@@ -1,5 +1,5 @@
 // Stand-in for OpenPop.Mime.Message of OpenPop.NET (not served by NuGet); written for this project from its callers
-// (065_WelmeRelPop PopMessageProvider), not from the original source. Holds a raw RFC 822 / MIME message as the
+// (WelmeRel.Pop PopMessageProvider), not from the original source. Holds a raw RFC 822 / MIME message as the
 // POP3 server sent it: Save writes it to a file, ToMailMessage turns it into a System.Net.Mail.MailMessage (header
 // fields with RFC 2047 encoded words, the text body (text/plain before text/html) and the other parts as
 // attachments; quoted-printable and base64 decoded, charsets applied).

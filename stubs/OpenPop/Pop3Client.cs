@@ -1,5 +1,5 @@
 // Stand-in for OpenPop.Pop3.Pop3Client of OpenPop.NET (not served by NuGet); written for this project from its
-// callers (065_WelmeRelPop PopMessageProvider), not from the original source. A POP3 client (RFC 1939) over TCP,
+// callers (WelmeRel.Pop PopMessageProvider), not from the original source. A POP3 client (RFC 1939) over TCP,
 // optionally TLS: USER/PASS login, STAT, RETR, DELE, QUIT on dispose (the server deletes the marked messages then).
 using System;
 using System.IO;

@@ -376,7 +376,7 @@ namespace WelmeRel.Web.Tests
 			SiteFixture.Run("bash", "stubs/WindowsHost/prepare.sh \"" + strWinHost + "\" 127.0.0.1 3306 WelmeRelServer welmerel welmerel \"" +
 				m_site.Root + "\"", m_site.RepositoryRoot, 30);
 			SiteFixture.Run("env", "MONO_REGISTRY_PATH=" + strWinHost + "/registry mono-service -l:" + strLock + " -d:. Privitix.SysMonitor.Service.exe",
-				Path.Combine(m_site.RepositoryRoot, "PrivitixSysMonitorService", "bin", "Debug"), 30);
+				Path.Combine(m_site.RepositoryRoot, "Privitix.SysMonitor.Service", "bin", "Debug"), 30);
 			try
 			{
 				for (int i = 0; i < 40 && !client.Get("SiteAdmin/SiteAdmin.aspx?page=3:0").Contains("Running..."); i++)
