@@ -103,8 +103,8 @@ namespace WelmeRel.ATrack.Camera
                 m_iSeqID = ATrackBinaryParser.ParseInt16(arrData, 6);
                 m_strUnitID = ATrackBinaryParser.ParseUInt64(arrData, 8).ToString();
                 m_dtRTC = ATrackBinaryParser.ParseUnixTime(arrData, 16);
-                m_bPackageIndex = (byte)arrData[20];
-                m_bTotalPackages = (byte)arrData[21];
+                m_bPackageIndex = arrData[20];
+                m_bTotalPackages = arrData[21];
                 m_iPictureDataSize = ATrackBinaryParser.ParseUInt16(arrData, 22);
 
                 // A declared size larger than the available bytes throws instead of copying past
