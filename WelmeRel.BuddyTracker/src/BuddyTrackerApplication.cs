@@ -85,8 +85,7 @@ namespace WelmeRel.BuddyTracker
             m_groupSearchObject.FetchGroupByApplicationAndTypeWithRelationTables(this.ID, typeof(VehicleGroup).FullName, iGroupId);
             // This depends on the fetch above going through m_groupSearchObject, which has already
             // created m_groupSearch, so the field is not null here.
-            DataSet dsResult = m_groupSearch.ToDataSet();
-            return dsResult;
+            return m_groupSearch.ToDataSet();
         }
 
         public DataSet GetTopMemberGroups(int iCount)
@@ -96,8 +95,7 @@ namespace WelmeRel.BuddyTracker
             m_nlog.Trace("Exit");
             // This reads whatever the fetch above left in the shared search object, so the fetch
             // has to run first.
-            DataSet dsResult = m_groupSearch.ToDataSet();
-            return dsResult;
+            return m_groupSearch.ToDataSet();
         }
 
         public DataSet GetLatestCreatedGroups(int iCount)
@@ -107,8 +105,7 @@ namespace WelmeRel.BuddyTracker
             m_nlog.Trace("Exit");     
             // As in GetTopMemberGroups, the result is read back from the shared search object
             // after the fetch.
-            DataSet dsResult = m_groupSearch.ToDataSet();
-            return dsResult;
+            return m_groupSearch.ToDataSet();
         }
 
         public DataSet GetGateUsersByGroup(Group group)
@@ -551,8 +548,7 @@ namespace WelmeRel.BuddyTracker
         private GateUserBag m_CreateGateUserStruct(GateUser gateUser)
         {
             // Every bag built here is given Member rights whatever the user's real rights are.
-            GateUserBag guResult = new GateUserBag(gateUser.ID, gateUser.Username, gateUser.Name, gateUser.Surname, gateUser.Description, gateUser.LastTransport, gateUser.Email, gateUser.DeviceActivity, gateUser.TrackPoint, AdminRight.Member, null);
-            return guResult;
+            return new GateUserBag(gateUser.ID, gateUser.Username, gateUser.Name, gateUser.Surname, gateUser.Description, gateUser.LastTransport, gateUser.Email, gateUser.DeviceActivity, gateUser.TrackPoint, AdminRight.Member, null);
         }
 
         #endregion private methods
