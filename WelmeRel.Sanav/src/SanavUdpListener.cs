@@ -64,8 +64,7 @@ namespace WelmeRel.Sanav
         {
             // At the listener level only the IMEI is parsed, to route each datagram to its device
             // connection.
-            IMEIParser parser = new IMEIParser();
-            return parser;
+            return new IMEIParser();
         }
 
         /// <summary>
