@@ -66,8 +66,7 @@ namespace WelmeRel.Sierra
         /// <returns></returns>
         public string GetAsUnicode()
         {
-            string strData = Encoding.Unicode.GetString(m_arrArgument);
-            return strData;
+            return Encoding.Unicode.GetString(m_arrArgument);
         }
 
         /// <summary>
