@@ -169,9 +169,9 @@ namespace WelmeRel.Fendavo
 
             DateTime dtReportTime = ParseDateTime(iStartPosition);
             iStartPosition += 6;
-            double dLatitude = ParseCoordenate(iStartPosition);
+            double dLatitude = ParseCoordinate(iStartPosition);
             iStartPosition += 4;
-            double dLongitude = ParseCoordenate(iStartPosition);
+            double dLongitude = ParseCoordinate(iStartPosition);
             iStartPosition += 4;
             //2 data bytes each for speed and heading in BCD
             double dSpeed = ReadIntFromBCD(m_bArrData[iStartPosition++]) * 100 + ReadIntFromBCD(m_bArrData[iStartPosition++]);
@@ -253,7 +253,7 @@ namespace WelmeRel.Fendavo
         /// Parses the Coordinates data of a report
         /// </summary>
         /// <param name="iStartPosition"></param>
-        private double ParseCoordenate(int iStartPosition)
+        private double ParseCoordinate(int iStartPosition)
         {
             // The top bit of the first byte is the hemisphere: clear gives positive, set gives
             // negative.
