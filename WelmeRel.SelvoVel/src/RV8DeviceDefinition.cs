@@ -163,8 +163,8 @@ namespace WelmeRel.SelvoVel
 			listEntries.Add(new DeviceFieldProperty(fieldHarshTurnLeft, true));
 			MessageField fieldSpeedLimitAlert = new MessageField("SpeedLimitAlert", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldSpeedLimitAlert, true));
-			MessageField fieldOsnlineMode = new MessageField("OnlineMode", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
-			listEntries.Add(new DeviceFieldProperty(fieldOsnlineMode, true));
+			MessageField fieldOnlineMode = new MessageField("OnlineMode", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
+			listEntries.Add(new DeviceFieldProperty(fieldOnlineMode, true));
 			MessageField fieldGsmLowSignal = new MessageField("GsmLowSignal", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
 			listEntries.Add(new DeviceFieldProperty(fieldGsmLowSignal, true));
 			MessageField fieldGsmNoSignal = new MessageField("GsmNoSignal", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
