@@ -370,10 +370,10 @@ namespace WelmeRel.ATrack
                 {
                     _dtLastDriverID = NmeaConnection.Device.TrackPoint.UTC;
                     WelmeRel.Online.Message.GateMessageRecordLatest recordLatest = WelmeRel.Online.Message.GateMessageRecordLatest.GetRecordLatest(NmeaConnection.GateUser.ID);
-                    WelmeRel.Online.Message.GateMessageRecord igninitionRecord = recordLatest.FindRecord("WelmeRel", "Ignition");
+                    WelmeRel.Online.Message.GateMessageRecord ignitionRecord = recordLatest.FindRecord("WelmeRel", "Ignition");
 
-                    if (igninitionRecord != null)
-                        _bLastIGN = (bool)igninitionRecord.RecordData.Data;
+                    if (ignitionRecord != null)
+                        _bLastIGN = (bool)ignitionRecord.RecordData.Data;
                 }
 
                 object driverID;
