@@ -64,7 +64,7 @@ namespace WelmeRel.ATrack
                 ((this.Device.DeviceDefinition is ATrackDeviceDefinitionAT5)
                 || (this.Device.DeviceDefinition is ATrackDeviceDefinitionAU7)))
             {
-                DoCommandTodeviceViaGateway(arrData);
+                DoCommandToDeviceViaGateway(arrData);
             }
             else
             {
@@ -85,7 +85,7 @@ namespace WelmeRel.ATrack
         /// configured to the gateway address.
         /// </summary>
         /// <param name="arrData">Command to send to device.</param>
-        private void DoCommandTodeviceViaGateway(byte[] arrData)
+        private void DoCommandToDeviceViaGateway(byte[] arrData)
         {
             string gatewayAddress = "data@sbd.iridium.com";
             SystemUser owner = new SystemUser();
