@@ -108,8 +108,8 @@ namespace WelmeRel.ATrack
             MessageField engineOnField = new MessageField("EngineOn", "", deviceNamespace, typeof(Boolean), Unit.BOOLEAN);
             retListEntries.Add(new DeviceFieldProperty(engineOnField, true)); //Set App as default
 
-            MessageField satellitCountField = new MessageField("SatelliteCount", "", deviceNamespace, typeof(Double), Unit.NONE);
-            retListEntries.Add(new DeviceFieldProperty(satellitCountField, true)); //Set App as default
+            MessageField satelliteCountField = new MessageField("SatelliteCount", "", deviceNamespace, typeof(Double), Unit.NONE);
+            retListEntries.Add(new DeviceFieldProperty(satelliteCountField, true)); //Set App as default
 
             MessageField mainPowerField = new MessageField("MainPower", "", deviceNamespace, typeof(Double), Unit.VOLT);
             retListEntries.Add(new DeviceFieldProperty(mainPowerField, true)); //Set App as default

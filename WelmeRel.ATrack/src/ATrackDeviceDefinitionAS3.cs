@@ -74,8 +74,8 @@ namespace WelmeRel.ATrack
             MessageField output2Field = new MessageField("Output2", "", deviceNamespace, typeof(Boolean), Unit.BOOLEAN);
             retListEntries.Add(new DeviceFieldProperty(output2Field, true)); //Set App as default
                         
-            MessageField satellitCountField = new MessageField("SatelliteCount", "", deviceNamespace, typeof(Double), Unit.NONE);
-            retListEntries.Add(new DeviceFieldProperty(satellitCountField, true)); //Set App as default
+            MessageField satelliteCountField = new MessageField("SatelliteCount", "", deviceNamespace, typeof(Double), Unit.NONE);
+            retListEntries.Add(new DeviceFieldProperty(satelliteCountField, true)); //Set App as default
 
             MessageField mainPowerField = new MessageField("MainPower", "", deviceNamespace, typeof(Double), Unit.VOLT);
             retListEntries.Add(new DeviceFieldProperty(mainPowerField, true)); //Set App as default
