@@ -27,8 +27,8 @@ namespace WelmeRel.Holux
 		{
 			try
 			{
-				char[] sepator = { '-', 'T', ':', 'Z' };
-				string[] arrStr = strField.Split(sepator);
+				char[] separator = { '-', 'T', ':', 'Z' };
+				string[] arrStr = strField.Split(separator);
 
 				return new DateTime(
 					int.Parse(arrStr[0]),
