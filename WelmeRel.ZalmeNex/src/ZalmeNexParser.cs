@@ -135,7 +135,7 @@ namespace WelmeRel.ZalmeNex {
                 if (m_cirBuf.FindData(0xF8, 1) != -1) {
                     int iIndex = m_cirBuf.FindData(0xF8, 1);
                     byte[] arrData = m_cirBuf.Read(iIndex + 1);
-                    arrData = m_Unscape(arrData);
+                    arrData = m_Unescape(arrData);
                     repRet = new ZalmeNexBinaryReportF8(arrData);
                 }
             } else if (m_cirBuf.PeekByte() == '*') {
@@ -149,7 +149,7 @@ namespace WelmeRel.ZalmeNex {
             return repRet;
         }
 
-        private byte[] m_Unscape(byte[] arrData) {
+        private byte[] m_Unescape(byte[] arrData) {
             int iFindCount = 0;
             foreach (byte b in arrData) {
                 if (b == 0x1b) {
