@@ -201,7 +201,7 @@ namespace WelmeRel.Enfora
 					emReturn = new EnforaStatusBinary(arrParse);
 				else if(EnforaModemID.IsModemID(arrParse))
 					emReturn = new EnforaModemID(arrParse);
-				else if(EnforaStatusWakeup.IsWakup(arrParse))
+				else if(EnforaStatusWakeup.IsWakeup(arrParse))
 					emReturn = new EnforaStatusWakeup(arrParse);
 				else if(EnforaATResponse.IsATResponse(arrParse))
 					emReturn = new EnforaATResponse(arrParse);

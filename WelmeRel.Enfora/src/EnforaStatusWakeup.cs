@@ -22,7 +22,7 @@ namespace WelmeRel.Enfora
         /// True when the two-byte API number at offset 0 is WriteAck and the command type at offset
         /// 2 is CommandStatus; null or inputs of three bytes or fewer are never wakeups.
         /// </summary>
-        public static bool IsWakup(byte[] arrData)
+        public static bool IsWakeup(byte[] arrData)
         {
             bool bRet = false;
 
