@@ -133,7 +133,7 @@ namespace WelmeRel.LanmeRa
             retListEntries.Add(new DeviceFieldProperty(field, true));
             field = new MessageField("ProtocolVersion", LanmeRaFields.ProtocolVersionDesc, deviceNamespace, typeof(double), Unit.NONE);
             retListEntries.Add(new DeviceFieldProperty(field, true));
-            field = new MessageField("RSSI", LanmeRaFields.GSMSignalStregthDesc, deviceNamespace, typeof(double), Unit.NONE);
+            field = new MessageField("RSSI", LanmeRaFields.GSMSignalStrengthDesc, deviceNamespace, typeof(double), Unit.NONE);
             retListEntries.Add(new DeviceFieldProperty(field, true));
             field = new MessageField("SOS", "SOS", deviceNamespace, typeof(bool), Unit.BOOLEAN);
             retListEntries.Add(new DeviceFieldProperty(field, false));

@@ -17,7 +17,7 @@ namespace WelmeRel.LanmeRa
         public const string IgnitionDesc = "Ignition";
         public const string LEDOnDesc = "LED on";
         public const string ProtocolVersionDesc = "Protocol version";
-        public const string GSMSignalStregthDesc = "GSM signal strength";
+        public const string GSMSignalStrengthDesc = "GSM signal strength";
         public const string SoftwareVersionDesc = "Software version";
         public const string TemperatureDesc = "Temperature";
     }
