@@ -68,6 +68,6 @@ namespace WelmeRel.Aplicom
         /// </summary>
         NotEnoughData,
         CorruptData,
-        UnkownProtocol
+        UnknownProtocol
     }
 }
