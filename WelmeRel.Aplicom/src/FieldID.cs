@@ -6,7 +6,7 @@ namespace WelmeRel.Aplicom
     /// </summary>
     public enum FieldID
     {
-        UnitIDHight = 0x01,
+        UnitIDHigh = 0x01,
         FieldSelectorBits = 0x02,
         Timestamp = 0x04,
         GpsPosition = 0x08,
