@@ -12,7 +12,7 @@ namespace WelmeRel.Aplicom
         GpsPosition = 0x08,
         GpsDirection = 0x10,
         AnalogSignals = 0x20,
-        DigitalSinals = 0x40,
+        DigitalSignals = 0x40,
 
         Trip1 = 0x80,
         Trip2 = 0x100,
