@@ -23,7 +23,7 @@ namespace WelmeRel.Aplicom
 
         Altitude = 0x800,
 
-        AditionalBytes = 0x1000,
+        AdditionalBytes = 0x1000,
 
         SnapShotCount = 0x2000, //For logged messages
 
