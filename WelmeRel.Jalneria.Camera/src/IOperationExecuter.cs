@@ -10,7 +10,7 @@ namespace WelmeRel.Jalneria.Camera
     /// </summary>
     public interface IOperationExecuter
     {
-        void SendOutgoingCmdToDevice( byte[] arrData, string strPreferedTransport, bool bPreferedIsMandatory );
+        void SendOutgoingCmdToDevice( byte[] arrData, string strPreferredTransport, bool bPreferredIsMandatory );
 
         Device ResolveDevice();
 
