@@ -6,14 +6,14 @@ namespace WelmeRel.Cell.Command
 	/// <summary>
 	/// A builder class of the _LearnCell command
 	/// </summary>
-	public class LearnCellCmdBuider : FRCMD
+	public class LearnCellCmdBuilder : FRCMD
 	{
 		#region methods
 		/// <summary>
 		/// Initializes a new instance of the class.
 		/// </summary>
 		/// <param name="cellTP">The cell trackpoint.</param>
-		public LearnCellCmdBuider(WelmeRel.Cell.Directory.CellTrackPoint cellTP)
+		public LearnCellCmdBuilder(WelmeRel.Cell.Directory.CellTrackPoint cellTP)
 			: base(null, "_LearnCell",ParameterType.Nmea,0, null)
 		{
 			// The FCELL goes first and the FRPOS second. Together they pair the cell reading with

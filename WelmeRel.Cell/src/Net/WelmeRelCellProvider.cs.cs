@@ -80,7 +80,7 @@ namespace WelmeRel.Cell.Net
 				}
 				else //report this and don't resolve
 				{
-					LearnCellCmdBuider frcmd = new LearnCellCmdBuider(cellTP);
+					LearnCellCmdBuilder frcmd = new LearnCellCmdBuilder(cellTP);
 					m_ggClient.CmdToServer(frcmd);
 				}
 			}
