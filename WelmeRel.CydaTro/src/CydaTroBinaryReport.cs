@@ -21,7 +21,7 @@ namespace WelmeRel.CydaTro
             // plus the length held at offset 14.
             if (arrData != null
                 && arrData.Length >= 61
-                && arrData[2] == 0 && arrData[3] == 2
+                && arrData[2] == CydaTroBinaryParser.TYPE_REPORT && arrData[3] == FROM_UNIT
                 && arrData.Length >= 16 + CydaTroBinaryParser.ParseUInt16(arrData, 14) // Not enough data
                 )
             {

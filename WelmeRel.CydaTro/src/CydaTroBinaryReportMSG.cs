@@ -21,7 +21,7 @@ namespace WelmeRel.CydaTro
             // offset 4 excludes the first 6 bytes.
             if (arrData != null
                 && arrData.Length >= 61
-                && arrData[2] == 0x05 && arrData[3] == 0x02
+                && arrData[2] == CydaTroBinaryParser.TYPE_REPORT_MSG && arrData[3] == FROM_UNIT
                 && arrData[7] == 'M' && arrData[8] == 'S' && arrData[9] == 'G' 
                 && arrData.Length >= 6 + CydaTroBinaryParser.ParseUInt16(arrData, 4) // Not enough data
                 )

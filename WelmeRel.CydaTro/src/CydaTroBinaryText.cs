@@ -18,7 +18,7 @@ namespace WelmeRel.CydaTro
             // bytes.
             if (arrData != null
                 && arrData.Length >= 6
-                && arrData[2] == 0x02 && arrData[3] == 0x02
+                && arrData[2] == CydaTroBinaryParser.TYPE_TEXT && arrData[3] == FROM_UNIT
                 && arrData.Length >= 6 + CydaTroBinaryParser.ParseUInt16(arrData, 4) // Not enough data
                 )
             {

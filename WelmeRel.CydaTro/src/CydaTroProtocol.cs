@@ -725,8 +725,8 @@
             arrToDevice[0] = (byte)0x00;
             // Post-increment, so the byte wraps from 255 to 0.
             arrToDevice[1] = m_bteTransID++;
-            arrToDevice[2] = (byte)0x01;
-            arrToDevice[3] = (byte)0x00;
+            arrToDevice[2] = CydaTroBinaryParser.TYPE_AT;
+            arrToDevice[3] = CydaTroBinaryBase.TO_UNIT;
             arrToDevice[4] = (byte)0x00;
             // The length is stored in a single byte, so it wraps when the payload is longer than
             // 255 bytes.
