@@ -82,8 +82,8 @@ namespace WelmeRel.CalAmp.Base
                     SetMobileID(CalAmpParser.ParseBCDString(arrData, iPos, iLength));
                     iPos += iLength;
                 }
-                bool hasEquippmendID = ((iIndicator & 0x02) != 0);
-                if (hasEquippmendID)
+                bool hasEquipmentID = ((iIndicator & 0x02) != 0);
+                if (hasEquipmentID)
                 {
                     iLength = arrData[iPos++];
                     iPos += iLength;
