@@ -161,7 +161,7 @@ namespace WelmeRel.Jalterex
             string strImei = IMEI; //Query the IMEI, _arrAvlData is set when _strImei is ready
             if (_iAvlPacketCount > _iAvlPacketProcessed)
             {
-                if (_iCodecID == 8)
+                if (_iCodecID == (int)TelCodec.Codec8)
                 {
                     if (_propNS == PropertyNamespace.OBDII)
                         tp = new TelPacketCodecODBII();
@@ -172,7 +172,7 @@ namespace WelmeRel.Jalterex
                     else
                         tp = new TelPacketCodec8(UsedDeviceDef);
                 }
-                else if (_iCodecID == 0x07)
+                else if (_iCodecID == (int)TelCodec.Codec7)
                 {
                     tp = new TelPacketCodec7();
                 }
