@@ -81,7 +81,7 @@ namespace WelmeRel.ATrack
             // chunk.
             if (_bParsingBinary && ATrackKeepAlive.IsKeepAlive(arrData))
             {
-                _binParser.Reset(); //#25979
+                _binParser.Reset();
                 _bParsingBinary = false;
             }
 
