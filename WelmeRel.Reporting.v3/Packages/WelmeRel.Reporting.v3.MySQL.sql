@@ -1,5 +1,5 @@
 -- Schema of the reporting engine (WelmeRel.Reporting.v3), MySQL/MariaDB dialect, written from the code's SQL
--- (DAO/*.cs, Query.2.cs, GateMessageReportDataProvider.cs, Provider/ReportDataStoreSchema.cs). Same conventions as
+-- (DAO/*.cs, QueryReadersAndSqlParser.cs, GateMessageReportDataProvider.cs, Provider/ReportDataStoreSchema.cs). Same conventions as
 -- Privitix.MySQL.sql: the id of a DAO base table is its first column, GetBool columns are TINYINT, BOItem tables
 -- have bo_type. The speed query tables (reportv3_speed_store_*) are created at run time by SpeedQueryDataStoreDAO.
 
