@@ -45,19 +45,19 @@ namespace WelmeRel.WebControls
                 m_GetProperties(type, rules, messages, duplicateRules);
 
                 // We need to handle inherited classes with the same properties (aka reimplementations)
-                foreach (string rulce in duplicateRules)
+                foreach (string ruleName in duplicateRules)
                 {
                     // A base name that collided is moved to name + "1". For example "Name" and
                     // "Name2" become "Name1" and "Name2".
-                    object rule = rules[rulce];
-                    object messagey = messages[rulce];
+                    object rule = rules[ruleName];
+                    object messagey = messages[ruleName];
 
-                    rules.Remove(rulce);
-                    messages.Remove(rulce);
+                    rules.Remove(ruleName);
+                    messages.Remove(ruleName);
 
                     
-                    rules.Add(rulce + "1", rule);
-                    messages.Add(rulce + "1", messagey);
+                    rules.Add(ruleName + "1", rule);
+                    messages.Add(ruleName + "1", messagey);
                 }
 
                 Dictionary<string, object> options = new Dictionary<string, object>();
