@@ -50,14 +50,14 @@ namespace WelmeRel.WebControls
                     // A base name that collided is moved to name + "1". For example "Name" and
                     // "Name2" become "Name1" and "Name2".
                     object rule = rules[ruleName];
-                    object messagey = messages[ruleName];
+                    object message = messages[ruleName];
 
                     rules.Remove(ruleName);
                     messages.Remove(ruleName);
 
                     
                     rules.Add(ruleName + "1", rule);
-                    messages.Add(ruleName + "1", messagey);
+                    messages.Add(ruleName + "1", message);
                 }
 
                 Dictionary<string, object> options = new Dictionary<string, object>();
