@@ -1799,8 +1799,8 @@ namespace WelmeRel.WebControls
 			    yield return control as T;
 
 		    foreach (Control child in control.Controls)
-			    foreach (T childthct in m_FindControls<T>(child))
-				    yield return childthct;
+			    foreach (T descendant in m_FindControls<T>(child))
+				    yield return descendant;
         }
         
         /// <summary>
