@@ -49,11 +49,11 @@ namespace WelmeRel.WebControls.Import
             List<ListItem> lstListItems = new List<ListItem>();
 
             // Loop through all plugins and load them into the drop down list
-            TypeCollection typees = new TypeCollection();
+            TypeCollection types = new TypeCollection();
 
-            typees.LoadByBaseType(typeof(ImportPluginBase));
+            types.LoadByBaseType(typeof(ImportPluginBase));
 
-            foreach (LoadableType loadableTypee in typees)
+            foreach (LoadableType loadableTypee in types)
             {
                 ImportPluginBase importPluginBasee = (ImportPluginBase)TypeManager.Load(loadableTypee, false);
                 lstListItems.Add(new ListItem(importPluginBasee.Name, importPluginBasee.VirtualASCXFilePath));
