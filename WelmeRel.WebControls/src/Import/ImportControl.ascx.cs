@@ -53,9 +53,9 @@ namespace WelmeRel.WebControls.Import
 
             types.LoadByBaseType(typeof(ImportPluginBase));
 
-            foreach (LoadableType loadableTypee in types)
+            foreach (LoadableType loadableType in types)
             {
-                ImportPluginBase importPluginBasee = (ImportPluginBase)TypeManager.Load(loadableTypee, false);
+                ImportPluginBase importPluginBasee = (ImportPluginBase)TypeManager.Load(loadableType, false);
                 lstListItems.Add(new ListItem(importPluginBasee.Name, importPluginBasee.VirtualASCXFilePath));
             }
 
