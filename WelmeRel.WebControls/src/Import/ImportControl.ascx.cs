@@ -55,8 +55,8 @@ namespace WelmeRel.WebControls.Import
 
             foreach (LoadableType loadableType in types)
             {
-                ImportPluginBase importPluginBasee = (ImportPluginBase)TypeManager.Load(loadableType, false);
-                lstListItems.Add(new ListItem(importPluginBasee.Name, importPluginBasee.VirtualASCXFilePath));
+                ImportPluginBase importPlugin = (ImportPluginBase)TypeManager.Load(loadableType, false);
+                lstListItems.Add(new ListItem(importPlugin.Name, importPlugin.VirtualASCXFilePath));
             }
 
             // Sort based on plugin names
