@@ -127,7 +127,7 @@ namespace WelmeRel.WebControls
          if (!cue.Cancel)
          {
             // The password boxes are not reset here.
-            m_resetFileds();
+            m_resetFields();
          }
          return user;
       }
@@ -184,7 +184,7 @@ namespace WelmeRel.WebControls
          }
       }
 
-      private void m_resetFileds()
+      private void m_resetFields()
       {
          TextBoxAdminUsername.Text = string.Empty;
          TextBoxAdminName.Text = string.Empty;
