@@ -287,7 +287,7 @@ namespace WelmeRel.WebControls
             string name = "";
             string url = "";
             string username = "";
-            string passwod = "";
+            string password = "";
             int callIntervalVal = 0;
             long customLongVal = 0;
             string customStringVal = "";
@@ -310,7 +310,7 @@ namespace WelmeRel.WebControls
             name = TextBoxProviderName.Text;
             url = TextBoxProviderUrl.Text;
             username = TextBoxProviderUsername.Text;
-            passwod = TextBoxProviderPassword.Text;
+            password = TextBoxProviderPassword.Text;
 
             if (!string.IsNullOrEmpty(TextBoxProviderCallInterval.Text) &&
                 !int.TryParse(TextBoxProviderCallInterval.Text, out callIntervalVal))
@@ -338,7 +338,7 @@ namespace WelmeRel.WebControls
 
             if (errorMsg == "")
             {
-                providerBag = new ProviderBag(id, instanceGUID, name, bIsRemote, typeId, DateTime.MinValue, url, username, passwod, callIntervalVal,
+                providerBag = new ProviderBag(id, instanceGUID, name, bIsRemote, typeId, DateTime.MinValue, url, username, password, callIntervalVal,
                     customLongVal, customStringVal, callTimeoutVal, routeLabel, bIsDefaultProvider, false);
             }
             else
