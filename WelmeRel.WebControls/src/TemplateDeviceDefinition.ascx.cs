@@ -1447,14 +1447,14 @@ namespace WelmeRel.WebControls
             }
         }
 		
-        private int Save(int id, string strName, string strDescription, Guid trackFilterTemplatGuid, bool bUpgradable,
+        private int Save(int id, string strName, string strDescription, Guid trackFilterTemplateGuid, bool bUpgradable,
             Guid guid, MsgFieldDictEntryViewObject[] arrMsgFieldDict, CommandViewObject[] arrCommands, ProfileViewObject[] arrProfiles, MsgFieldDictScriptViewObject[] arrMsgFieldDictScripts,
             DeviceDefinitionMetaFieldBag[] arrMetaFields, MsgFieldDictTripDefinitionViewObject tripDefinition)
         {
             DeviceDefinitionWrapper ddWrapper = this.LoadDeviceDefinition(id);
             ddWrapper.MapperValidation = true;
 
-            return ddWrapper.Update(strName, strDescription, trackFilterTemplatGuid, bUpgradable, guid,
+            return ddWrapper.Update(strName, strDescription, trackFilterTemplateGuid, bUpgradable, guid,
                 arrMsgFieldDict, arrCommands, arrProfiles, arrMsgFieldDictScripts, arrMetaFields, tripDefinition);
         }
 		
