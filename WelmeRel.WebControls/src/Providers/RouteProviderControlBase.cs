@@ -970,13 +970,13 @@ namespace WelmeRel.WebControls.Providers
             if (strServiceAddress == null)
                 strServiceAddress = "localhost";
 
-            int iWelmerelHost = 0;
-            if (!Int32.TryParse(ConfigurationManager.AppSettings["NmeaPort"], out iWelmerelHost))
-                iWelmerelHost = 30175;
+            int iWelmerelPort = 0;
+            if (!Int32.TryParse(ConfigurationManager.AppSettings["NmeaPort"], out iWelmerelPort))
+                iWelmerelPort = 30175;
 
 
             // Send command to server.
-            WelmeRelClientCmd client = new WelmeRelClientCmd(strServiceAddress, iWelmerelHost);
+            WelmeRelClientCmd client = new WelmeRelClientCmd(strServiceAddress, iWelmerelPort);
             // Every command opens its own connection as the system user and closes it afterwards,
             // so no connection is kept between calls.
             client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
