@@ -41,7 +41,7 @@ namespace WelmeRel.WebControls
             set { LabelConfirmMessage.Text = value; }
         }
 
-        public string LinkButtonConfirmedtText
+        public string LinkButtonConfirmedText
         {
             get { return LinkButtonConfirmed.Text; }
             set { LinkButtonConfirmed.Text = value; }

@@ -141,7 +141,7 @@ namespace WelmeRel.WebControls
 
                ConfirmLinkButtonControl confirmDelButton = (ConfirmLinkButtonControl)e.Row.FindControl("DeleteProvider");
                confirmDelButton.LinkButtonPreConfirmedText = "Delete";
-               confirmDelButton.LinkButtonConfirmedtText = "YES";
+               confirmDelButton.LinkButtonConfirmedText = "YES";
                confirmDelButton.LinkButtonCancelText = "NO";
                confirmDelButton.LabelConfirmMessageText = "Are you sure?";
                confirmDelButton.LabelConfirmMessageStyleAttribute = "display:none";

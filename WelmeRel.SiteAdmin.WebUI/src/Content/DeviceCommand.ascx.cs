@@ -802,7 +802,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 
                 ConfirmLinkButtonControl deleteLinkButton = (ConfirmLinkButtonControl)e.Item.FindControl("DeleteStep");
                 deleteLinkButton.LinkButtonPreConfirmedText = "Delete";
-                deleteLinkButton.LinkButtonConfirmedtText = "YES";
+                deleteLinkButton.LinkButtonConfirmedText = "YES";
                 deleteLinkButton.LinkButtonCancelText = "NO";
                 deleteLinkButton.LabelConfirmMessageText = "Are you sure?";
                 deleteLinkButton.LabelConfirmMessageStyleAttribute = "display:none";
