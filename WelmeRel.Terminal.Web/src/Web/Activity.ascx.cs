@@ -44,7 +44,7 @@ namespace WelmeRel.Terminal.Web
 
         public void OnLoaded(bool bIsPostBack)
         {
-            ActivityPresenter AcitvityPresenter = new ActivityPresenter(this);
+            ActivityPresenter activityPresenter = new ActivityPresenter(this);
 
             if (bIsPostBack == false)
             {
