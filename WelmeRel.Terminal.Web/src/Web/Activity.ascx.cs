@@ -830,12 +830,12 @@ namespace WelmeRel.Terminal.Web
         {
             if (!string.IsNullOrEmpty(this.m_strSortBy))
             {
-                List<string> columnStingList = new List<string>();
+                List<string> columnStringList = new List<string>();
                 foreach (TableCell item in headerRow.Cells)
                 {
-                    columnStingList.Add((item.Controls[0] as LinkButton).Text);
+                    columnStringList.Add((item.Controls[0] as LinkButton).Text);
                 }
-                int iColumnIndex = columnStingList.FindIndex(x => x == this.m_strSortBy);
+                int iColumnIndex = columnStringList.FindIndex(x => x == this.m_strSortBy);
                 if (iColumnIndex >= 0)
                 {
                     LinkButton headerLink = headerRow.Cells[iColumnIndex].Controls[0] as LinkButton;
