@@ -117,16 +117,16 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 			}
 
 			// Stays -1 (no selection) when no item is named "Basic One"; the last match wins.
-			int iDefualtIndex = -1;
+			int iDefaultIndex = -1;
 			for (int i = 0; i < DropDownListTemplates.Items.Count; i++)
 			{		
 				if (DropDownListTemplates.Items[i].Text == "Basic One")
 				{
-					iDefualtIndex = i;
+					iDefaultIndex = i;
 				}
 			}	
 			
-			DropDownListTemplates.SelectedIndex = iDefualtIndex;
+			DropDownListTemplates.SelectedIndex = iDefaultIndex;
 			PlaceHolderTemplate.Visible = DropDownListTemplates.Items.Count > 0;
 		}
 
