@@ -297,8 +297,8 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
                     Literal ltName = (Literal)ri.FindControl("lName");
                     ltName.Text = mf.Name;
 
-                    Literal lDesctiption = (Literal)ri.FindControl("lDescription");
-                    lDesctiption.Text = HttpUtility.HtmlEncode(mf.Description);
+                    Literal lDescription = (Literal)ri.FindControl("lDescription");
+                    lDescription.Text = HttpUtility.HtmlEncode(mf.Description);
 
                     Literal lType = (Literal)ri.FindControl("lType");
                     lType.Text = mf.FieldType.FullName;
