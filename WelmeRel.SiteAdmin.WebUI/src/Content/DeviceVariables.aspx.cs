@@ -167,7 +167,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
                     List<DeviceDefinitionMapperBag> mappers = new List<DeviceDefinitionMapperBag>(reader.GetByOutFieldID(iID));
                     if(mappers.Count == 0)
                     {
-                        this.RemoveVaraible(iID);
+                        this.RemoveVariable(iID);
                         this.InitStepVariables();
                     }
                     else
@@ -454,7 +454,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
             try
             {
                 int iID = int.Parse((string)e.CommandArgument);
-                this.RemoveVaraible(iID);
+                this.RemoveVariable(iID);
 
                 this.InitStepVariables();
             }
@@ -487,7 +487,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
         /// Deletion goes to the server as a trusted TCP command rather than a local writer. The
         /// cache is then reset so the removal is seen.
         /// </summary>
-        protected void RemoveVaraible(int iID)
+        protected void RemoveVariable(int iID)
         {
             WelmeRel.Online.Directory.Command.RemoveMessageFieldCmdBuilder builder = new WelmeRel.Online.Directory.Command.RemoveMessageFieldCmdBuilder(iID);
             WelmeRel.Online.Net.Tcp.WelmeRelClientTrust client = new WelmeRel.Online.Net.Tcp.WelmeRelClientTrust();
