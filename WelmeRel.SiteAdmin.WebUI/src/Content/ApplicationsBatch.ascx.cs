@@ -888,10 +888,10 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 			try
 			{
 				Privitix.Directory.Application fApp = (Privitix.Directory.Application)Privitix.DAO.BOItem.CreateBoItem("applications", "application_id", SelectedTemplateID);
-				Privitix.Directory.Application fAppToMerg = (Privitix.Directory.Application)Privitix.DAO.BOItem.CreateBoItem("applications", "application_id", app.ID);
+				Privitix.Directory.Application fAppToMerge = (Privitix.Directory.Application)Privitix.DAO.BOItem.CreateBoItem("applications", "application_id", app.ID);
 
 				Privitix.Templating.TemplateManager templateManager = new Privitix.Templating.TemplateManager();
-				List<string> lUpdateInfo = templateManager.Merge(fApp, fAppToMerg, Guid.Empty, true);
+				List<string> lUpdateInfo = templateManager.Merge(fApp, fAppToMerge, Guid.Empty, true);
 
 				foreach (string strUpdateItem in lUpdateInfo)
 				{
