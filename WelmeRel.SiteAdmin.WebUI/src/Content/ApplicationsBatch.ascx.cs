@@ -397,7 +397,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 				{
 					dic.Add("SMSLimit", QuotaControl.SMSLimit);
 				}
-				if (QuotaControl.UpdatSMSLimitReset)
+				if (QuotaControl.UpdateSMSLimitReset)
 				{
 					dic.Add("SMSLimitReset", QuotaControl.SMSLimitReset);
 				}

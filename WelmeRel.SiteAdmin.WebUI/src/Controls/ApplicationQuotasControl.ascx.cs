@@ -345,7 +345,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
             }
         }
 
-        public bool UpdatSMSLimitReset
+        public bool UpdateSMSLimitReset
         {
             get
             {
