@@ -606,9 +606,9 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
 
             // Every validator in the group is run, even after one fails, so each shows its own
             // message.
-            ValidatorCollection valoll = this.Page.GetValidators(name);
+            ValidatorCollection validators = this.Page.GetValidators(name);
 
-            foreach (IValidator val in valoll)
+            foreach (IValidator val in validators)
             {
                 val.Validate();
 
