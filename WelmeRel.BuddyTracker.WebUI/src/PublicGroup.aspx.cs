@@ -133,15 +133,15 @@ namespace WelmeRel.BuddyTracker.WebUI
         /// <summary>
         /// Consulta si existe 
         /// </summary>
-        /// <param name="strGruopName">Nombre del grupo</param>
+        /// <param name="strGroupName">Nombre del grupo</param>
         /// <returns>true si el grupo existe</returns>
-        private bool m_GroupExist(string strGruopName, int iAppId)
+        private bool m_GroupExist(string strGroupName, int iAppId)
         {
             bool berror = false;
             try
             {
                 Privitix.Directory.Group g = new Privitix.Directory.Group();
-                g.LoadByNameAndApplication(strGruopName, iAppId);
+                g.LoadByNameAndApplication(strGroupName, iAppId);
                 berror = true;
             }
             catch(Exception ex)
