@@ -347,14 +347,14 @@ namespace WelmeRel.BuddyTracker.WebUI
         /// <summary>
         /// Generate a int32 from a string and a color
         /// </summary>
-        /// <param name="strIdetifier"> String with username</param>
+        /// <param name="strIdentifier"> String with username</param>
         /// <param name="color"> point color</param>
         /// <returns></returns>
-        private int m_getHashCode(string strIdetifier, Color color)
+        private int m_getHashCode(string strIdentifier, Color color)
         {
             // XOR of the two hashes. String hash values are not guaranteed stable across processes
             // or runtimes, so cached files may stop matching after a restart.
-            int iHash = strIdetifier.GetHashCode() ^ color.GetHashCode();
+            int iHash = strIdentifier.GetHashCode() ^ color.GetHashCode();
             return iHash;
         }
            
