@@ -27,7 +27,7 @@ namespace WelmeRel.BuddyTracker.WebUI
 
 
         private TimeoutCache m_userCache = CacheFactory<TimeoutCache>.GetCacheInstance("BT_ADMIN_USER_CACHE");
-        private DataView m_dvDataSOurceGateUsers = null;
+        private DataView m_dvDataSourceGateUsers = null;
 
         protected void Page_Load(object sender, EventArgs e)
         {
@@ -286,7 +286,7 @@ namespace WelmeRel.BuddyTracker.WebUI
 
         protected DataView DataSourceGateUsers
         {
-            get { return m_dvDataSOurceGateUsers; }
+            get { return m_dvDataSourceGateUsers; }
 
         }
 
