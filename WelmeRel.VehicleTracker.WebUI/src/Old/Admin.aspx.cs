@@ -245,11 +245,11 @@ namespace WelmeRel.VehicleTracker.WebUI.Old
         {
             SiteSettings ss = SettingsManager.GetSiteSettings();
             object o = ss.GetValue(Privitix.Web.Application.SettingsKeys.SCRIPT_COMPRESSION);
-            bool therebeCompressing = (bool)ss.GetValue(Privitix.Web.Application.SettingsKeys.SCRIPT_COMPRESSION, (string)null, typeof(bool), true);
+            bool isCompressed = (bool)ss.GetValue(Privitix.Web.Application.SettingsKeys.SCRIPT_COMPRESSION, (string)null, typeof(bool), true);
 
             Privitix.Web.ScriptManager sm = new Privitix.Web.ScriptManager();
             sm.DefaultCulture = WebContext.Locale.CultureInfo;
-            sm.RegisterScriptIncludes(ScriptIncludes.Core, Page, therebeCompressing ? Privitix.Web.CompressMode.Compressed : Privitix.Web.CompressMode.Uncompressed);
+            sm.RegisterScriptIncludes(ScriptIncludes.Core, Page, isCompressed ? Privitix.Web.CompressMode.Compressed : Privitix.Web.CompressMode.Uncompressed);
         }
 
         private VehicleTrackerMaster m_masterPage
