@@ -144,10 +144,10 @@ namespace WelmeRel.VehicleTracker.WebUI.Mobile
                     LabelUsername.Text = HttpUtility.HtmlEncode(alarm.GateUserBag.Name);
                 }
 
-                Label LableAlarmTimeStamp = e.Item.FindControl("LabelAlarmTimeStamp") as Label;
-                if (LableAlarmTimeStamp != null)
+                Label labelAlarmTimeStamp = e.Item.FindControl("LabelAlarmTimeStamp") as Label;
+                if (labelAlarmTimeStamp != null)
                 {
-                    LableAlarmTimeStamp.Text = FormatDate(alarm.TrackPoint.UTC);
+                    labelAlarmTimeStamp.Text = FormatDate(alarm.TrackPoint.UTC);
                 }
             }
         }
