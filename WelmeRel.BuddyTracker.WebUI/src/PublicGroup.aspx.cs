@@ -57,7 +57,7 @@ namespace WelmeRel.BuddyTracker.WebUI
         #endregion
 
 
-        #region rgion Atributes
+        #region Attributes
         private Privitix.Localization.Locale m_locale = null;
 
         private const string m_strServiceDir = "../Services";

@@ -47,7 +47,7 @@ namespace WelmeRel.BuddyTracker.WebUI
 
         #endregion
 
-        #region Privat properties
+        #region Private properties
 
         #region GetModifiedTime
         /// <summary>
@@ -96,7 +96,7 @@ namespace WelmeRel.BuddyTracker.WebUI
         }
         #endregion GetModifiedTime
 
-        #endregion Privat properties
+        #endregion Private properties
         #region Events
 
         #region Page events

@@ -160,7 +160,7 @@ namespace WelmeRel.WebControls
 
         protected Button ButtonDelete;
         #endregion
-        #endregion Accordoin
+        #endregion Accordion
 
         protected Label LabelUnhandledError;
 
@@ -229,7 +229,7 @@ namespace WelmeRel.WebControls
 
         #endregion IEventRuleSetupView Members
 
-        #region Accordion Event Handln
+        #region Accordion Event Handling
         
         protected void Accordion_ItemExpand(object sender, CommandEventArgs e)
         {

@@ -7,7 +7,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
     {
         protected LoginImpersonateControl ImpersonateLogin;
 
-        #region ILayoutCOntent
+        #region ILayoutContent
         public void OnLoaded(bool bIsPostBack)
         {
         }
