@@ -462,7 +462,7 @@ namespace WelmeRel.WebControls
                         tempErrorCtrl.AddError(err);
                     }
                     cb.Checked = TagItem.Value;
-                    cb.Text = (string)TagItem.Key.Name;
+                    cb.Text = TagItem.Key.Name;
                     if (bDisable)
                     {
 
