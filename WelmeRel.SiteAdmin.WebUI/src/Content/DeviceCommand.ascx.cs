@@ -1369,7 +1369,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
                 // The step stores its timeout in seconds and the form shows whole minutes.
                 // Converting truncates, so 90 s shows as 1 and 30 s shows as 0. A timeout under a
                 // minute therefore loads with the checkbox cleared.
-                TimeSpan span = new TimeSpan(0, 0, (int)stepBag.AckTimeout);
+                TimeSpan span = new TimeSpan(0, 0, stepBag.AckTimeout);
                 int minutes = (int)span.TotalMinutes;
 
                 AckTimeoutCheckbox.Checked = minutes > 0;
