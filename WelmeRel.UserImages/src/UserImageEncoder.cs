@@ -15,8 +15,7 @@ namespace WelmeRel.UserImages
     {
         public static string ConvertToBase64(byte[] imageBytes)
         {
-            string base64Image = Convert.ToBase64String(imageBytes);
-            return base64Image;
+            return Convert.ToBase64String(imageBytes);
         }
 
         public static string ConvertToBase64(Image image)
@@ -25,15 +24,13 @@ namespace WelmeRel.UserImages
             {
                 image.Save(stream, UserImageSettings.ImageEncoding.Format);
                 byte[] imageBytes = stream.ToArray();
-                string base64Img = Convert.ToBase64String(imageBytes);
-                return base64Img;
+                return Convert.ToBase64String(imageBytes);
             }
         }
 
         public static byte[] ConvertToByteArray(string base64Image)
         {
-            byte[] data = Convert.FromBase64String(base64Image);
-            return data;
+            return Convert.FromBase64String(base64Image);
         }
 
         public static byte[] ConvertToByteArray(Image image)
