@@ -14,8 +14,7 @@ namespace WelmeRel.UserImages
         public static bool ValidateBase64Image(string base64Image)
         {
             const string regexPattern = "^data:(image/(jpg|jpeg|gif|bmp|png))?;base64,([a-zA-Z0-9\\+/]+={0,2})$";
-            var match = Regex.IsMatch(base64Image, regexPattern, RegexOptions.IgnoreCase);
-            return match;
+            return Regex.IsMatch(base64Image, regexPattern, RegexOptions.IgnoreCase);
         }
 
         public static string RemoveBase64Headers(string base64Image)
