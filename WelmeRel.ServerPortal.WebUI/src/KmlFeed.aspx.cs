@@ -283,8 +283,7 @@ namespace WelmeRel.ServerPortal.WebUI
                 //The HEX value in DB is RGB and Google uses BGR. Reverse to get BGR.
                 strHEXAsBGR = strHEX.Substring(4, 2) + strHEX.Substring(2, 2) + strHEX.Substring(0, 2);
             }
-            string result = iAlpha.ToString("X") + strHEXAsBGR;
-            return result;
+            return iAlpha.ToString("X") + strHEXAsBGR;
         }
 
         private KmlFeedSettings m_settings = null;
@@ -296,8 +295,7 @@ namespace WelmeRel.ServerPortal.WebUI
         private string GetPositionAge(DateTime dtPosition)
         {
             TimeSpan duration = new TimeSpan(DateTime.UtcNow.Ticks - dtPosition.Ticks);
-            string strPositionAge = string.Format("{0} {1}:{2}:{3}", duration.Days, duration.Hours, duration.Minutes, duration.Seconds);
-            return strPositionAge;
+            return string.Format("{0} {1}:{2}:{3}", duration.Days, duration.Hours, duration.Minutes, duration.Seconds);
         }
 
 		private void InitResponse(System.Web.HttpResponse response, string mimeType, string strFileName, string extension)
