@@ -354,8 +354,7 @@ namespace WelmeRel.BuddyTracker.WebUI
         {
             // XOR of the two hashes. String hash values are not guaranteed stable across processes
             // or runtimes, so cached files may stop matching after a restart.
-            int iHash = strIdentifier.GetHashCode() ^ color.GetHashCode();
-            return iHash;
+            return strIdentifier.GetHashCode() ^ color.GetHashCode();
         }
            
         }
