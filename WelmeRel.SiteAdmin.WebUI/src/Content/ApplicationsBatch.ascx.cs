@@ -267,8 +267,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 				// An empty selection maps to -1, which matches no case, so every switch on
 				// Operation falls to its default branch. A value that is not a member name makes
 				// Enum.Parse throw.
-				Operation op = String.IsNullOrEmpty(this.rblOperation.SelectedValue) ? (Operation)(-1) : (Operation)Enum.Parse(typeof(Operation), this.rblOperation.SelectedValue) ;
-				return op;
+				return String.IsNullOrEmpty(this.rblOperation.SelectedValue) ? (Operation)(-1) : (Operation)Enum.Parse(typeof(Operation), this.rblOperation.SelectedValue) ;
 			}
 		}
 		#endregion
