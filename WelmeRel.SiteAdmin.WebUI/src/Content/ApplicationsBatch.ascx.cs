@@ -779,11 +779,11 @@ namespace WelmeRel.SiteAdmin.WebUI.Content
 		protected void rApplications_Click(object sender, EventArgs e)
 		{
 			LinkButton btn = sender as LinkButton;
-			Control containerContol = btn.Parent;
+			Control containerControl = btn.Parent;
 
-			HiddenField hfApplication = containerContol.FindControl("hfApplication") as HiddenField;
-			Repeater rSummary = containerContol.FindControl("rSummary") as Repeater;
-			Control liEmpty = containerContol.FindControl("liEmpty");
+			HiddenField hfApplication = containerControl.FindControl("hfApplication") as HiddenField;
+			Repeater rSummary = containerControl.FindControl("rSummary") as Repeater;
+			Control liEmpty = containerControl.FindControl("liEmpty");
 
 			List<string> lst = new List<string>();
 
