@@ -69,7 +69,7 @@ namespace WelmeRel.WebControls
 
 		protected void ButtonSaveSettings_Click(object sender, EventArgs e)
 		{
-			bool bErrorOccured = false; 
+			bool bErrorOccurred = false; 
 			string strDisplayError = ""; 
 
 			try
@@ -86,13 +86,13 @@ namespace WelmeRel.WebControls
 						// Check if all settings value have valid values
 						if (!c.CheckAllSettingsValid())
 						{
-							bErrorOccured = true; 
+							bErrorOccurred = true; 
 							strDisplayError = "Some settings did not have valid values. Please check input fields and correct the indicated settings.";
 						}
 					}
 				}
 
-				if ((!bErrorOccured) && (c != null))
+				if ((!bErrorOccurred) && (c != null))
 				{
 					// We dont need to save message, if an error has occured. 
 					// Save settings
@@ -113,14 +113,14 @@ namespace WelmeRel.WebControls
 			}
 			catch (Exception ex)
 			{
-				bErrorOccured = true; 
+				bErrorOccurred = true; 
 				m_nlog.ErrorException(ex.GetType().ToString(), ex); 
 
 				strDisplayError = String.Format("Error when saving settings: {0}", ex); 
 				m_nlog.Error(strDisplayError); 
 			}
 
-			if (bErrorOccured)
+			if (bErrorOccurred)
 			{
 				// Assign error label text
 				this.LabelErrorMessage.Text = HttpUtility.HtmlEncode(strDisplayError); 
