@@ -135,7 +135,7 @@ namespace WelmeRel.UserImages.DataAccess
             var selectedColumns = imageBuilder.GetSelectedColumns();
 
             this._sqlQuery =
-                string.Format("SELECT {0}", selectedColumns.ConcetanatedColumnNames) +
+                string.Format("SELECT {0}", selectedColumns.ConcatenatedColumnNames) +
                 string.Format(" FROM {0}", UserImageSettings.Database.TableName) +
                 string.Format(" WHERE {0} = {1}", UserImageSettings.Database.ColumnNames.Id, userImageId) +
                 string.Format(" AND {0} = {1}", UserImageSettings.Database.ColumnNames.UserId, userId);
@@ -176,7 +176,7 @@ namespace WelmeRel.UserImages.DataAccess
             var selectedColumns = imageBuilder.GetSelectedColumns();
 
             this._sqlQuery =
-                string.Format("SELECT {0}", selectedColumns.ConcetanatedColumnNames) +
+                string.Format("SELECT {0}", selectedColumns.ConcatenatedColumnNames) +
                 string.Format(" FROM {0}", UserImageSettings.Database.TableName) +
                 string.Format(" WHERE {0} = {1}", UserImageSettings.Database.ColumnNames.UserId, userId) +
                 string.Format(" ORDER BY {0} DESC", UserImageSettings.Database.ColumnNames.CreatedAt);
@@ -211,7 +211,7 @@ namespace WelmeRel.UserImages.DataAccess
             var selectedColumns = imageBuilder.GetSelectedColumns();
 
             this._sqlQuery =
-                string.Format("SELECT {0}", selectedColumns.ConcetanatedColumnNames) +
+                string.Format("SELECT {0}", selectedColumns.ConcatenatedColumnNames) +
                 string.Format(" FROM {0}", UserImageSettings.Database.TableName) +
                 string.Format(" WHERE {0} = {1}", UserImageSettings.Database.ColumnNames.UserId, userId) +
                 string.Format(" AND {0} = 1", UserImageSettings.Database.ColumnNames.IsPrimaryImage) +
@@ -291,7 +291,7 @@ namespace WelmeRel.UserImages.DataAccess
             public bool IsPrimaryImage_IsSelected { get; protected set; }
             public bool CreatedAt_IsSelected { get; protected set; }
 
-            public string ConcetanatedColumnNames
+            public string ConcatenatedColumnNames
             {
                 get
                 {
