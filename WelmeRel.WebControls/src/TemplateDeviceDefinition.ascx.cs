@@ -526,7 +526,7 @@ namespace WelmeRel.WebControls
             // and Remove. Indices after a removed row are renumbered; for example, removing index
             // 1 from four rows leaves indices 0, 1 and 2.
             List<MsgFieldDictScriptViewObject> arrMsgFieldDictScripts = new List<MsgFieldDictScriptViewObject>(this.GetMsgFieldDictScripts());
-            bool updateTrackDefintion = false;
+            bool updateTrackDefinition = false;
             if (e.CommandName == "Remove")
             {
                 int iIndex = int.Parse(e.CommandArgument.ToString());
@@ -537,12 +537,12 @@ namespace WelmeRel.WebControls
                     // that rebuild. An index out of range still throws at RemoveAt.
                     if (arrMsgFieldDictScripts[iIndex].Type == typeof(bool).ToString())
                     {
-                        updateTrackDefintion = true;
+                        updateTrackDefinition = true;
                     }
                 }
                 catch
                 {
-                    updateTrackDefintion = true;
+                    updateTrackDefinition = true;
                 }
                 arrMsgFieldDictScripts.RemoveAt(iIndex);
                 for (int i = iIndex; i < arrMsgFieldDictScripts.Count; i++)
@@ -560,7 +560,7 @@ namespace WelmeRel.WebControls
             rptMsgFieldDictScript.DataSource = arrMsgFieldDictScripts;
             rptMsgFieldDictScript.DataBind();
 
-            if (updateTrackDefintion)
+            if (updateTrackDefinition)
             {
                 this.m_updateTripDefinitionValue();
             }
