@@ -444,17 +444,17 @@ namespace WelmeRel.WebControls
 			try
 			{
 
-				SpamBlockManager spamBlockManger = new SpamBlockManager(SpamBlockMessageType.Sms);
-				spamBlockManger.GetSettings();
-				this.txtMessagesAllowed.Value = spamBlockManger.MessageLimit.ToString();
+				SpamBlockManager spamBlockManager = new SpamBlockManager(SpamBlockMessageType.Sms);
+				spamBlockManager.GetSettings();
+				this.txtMessagesAllowed.Value = spamBlockManager.MessageLimit.ToString();
 
-				string emailaddress = spamBlockManger.SubscriberEmail;
+				string emailaddress = spamBlockManager.SubscriberEmail;
 				// When no alert address is stored, the default notification subscriber's e-mail
 				// address is shown, if such a subscriber exists.
 				if (string.IsNullOrEmpty(emailaddress))
 				{
 					// Try to fetch the default address
-					GateUser spamBlockSubscriber = spamBlockManger.GetDefaultNotificationSubscriber();
+					GateUser spamBlockSubscriber = spamBlockManager.GetDefaultNotificationSubscriber();
 					if (spamBlockSubscriber != null)
 					{
 						emailaddress = spamBlockSubscriber.Email;
