@@ -127,7 +127,7 @@ namespace WelmeRel.SiteAdmin.WebUI
         /// Deletes all groups and applications only when the users table is empty. Errors are
         /// swallowed.
         /// </summary>
-        public static void CleanUpOrphanApplicatins()
+        public static void CleanUpOrphanApplications()
         {
             try
             {

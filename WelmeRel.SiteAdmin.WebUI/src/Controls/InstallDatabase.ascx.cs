@@ -86,7 +86,7 @@ namespace WelmeRel.SiteAdmin.WebUI.Controls
 					if (bSuccess)
 					{
 						strJson = BuildResultJSON(CallbackPkg.PkgCount, CallbackPkg.PkgLeft, "", "", bSuccess);
-						InstallUtils.CleanUpOrphanApplicatins();
+						InstallUtils.CleanUpOrphanApplications();
 					}
 					else
 					{
