@@ -298,19 +298,19 @@ namespace WelmeRel.SiteAdminApplication
 				// is skipped rather than aborting the setup.
 				foreach (Privilege p in privileges.FindAll(x => {try{return x.GetBORepresentationReader().GetType() == typeof(ApplicationTagReader);}catch{return false;}}))
                 {
-					Privilege roleCheckPrivilge;
+					Privilege roleCheckPrivilege;
 					// _ReadApplication, and every tag privilege when upgrading from a schema older
 					// than 4.0.0.1157, has no meaningful existing holders. Roles are picked by who
 					// holds _SiteAdminUILogin instead.
 					if (p.Name == "_ReadApplication" || bSchemaBefore1157)
-						roleCheckPrivilge = privileges.Find(x => x.Name == "_SiteAdminUILogin");
+						roleCheckPrivilege = privileges.Find(x => x.Name == "_SiteAdminUILogin");
 					else
-						roleCheckPrivilge = p;
+						roleCheckPrivilege = p;
 					
 					// The master role always receives the tag access, whether or not it holds the
 					// check privilege.
 					m_AddApplicationTagPrivilegeToRole(tags, p, rm.GetMasterRole());
-					foreach (RoleTag role in rm.GetRolesWithPrivilege(roleCheckPrivilge))
+					foreach (RoleTag role in rm.GetRolesWithPrivilege(roleCheckPrivilege))
                     {
 						m_AddApplicationTagPrivilegeToRole(tags, p, role);
                     }
