@@ -238,13 +238,13 @@ namespace WelmeRel.BuddyTracker.WebUI
             }
 			
 			int iUserId = WebContext.Session.User.ID; 
-			string iUsername = WebContext.Session.User.Username;
+			string strUsername = WebContext.Session.User.Username;
 			
 				string strHash = Server.UrlEncode(CryptoHelper.EncryptUsernamePassword(WebContext.Session.User.Username,WebContext.Session.User.Credentials.PasswordHash));
                 string strClientScript = "var Privitix_Session = { DEPRECATED: 'Use Context.Session', ApplicationId: " + LastKnownAppID + ", ActiveGroup: " + SelectedGroupID +
 						", UserId: " + iUserId +
 						", Hash: \"" + strHash +
-						"\", UserName: \"" + HttpUtility.JavaScriptStringEncode(iUsername) +
+						"\", UserName: \"" + HttpUtility.JavaScriptStringEncode(strUsername) +
 						"\"};\n";
 
                 Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "privitix_session", strClientScript, true);
