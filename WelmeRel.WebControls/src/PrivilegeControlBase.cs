@@ -147,7 +147,7 @@ namespace WelmeRel.WebControls
         }
         protected void Core_DataBind( Repeater repeaterCore )
         {
-            // As in Save: a control whose page does not call InitControl (096's Admin.aspx) gets its role
+            // As in Save: a control whose page does not call InitControl (VehicleTracker's Admin.aspx) gets its role
             // manager from ApplicationID and ApplicationBOType.
             if( m_roleMgr == null )
                 m_roleMgr = new RoleManager( ApplicationID, ApplicationBOType );
