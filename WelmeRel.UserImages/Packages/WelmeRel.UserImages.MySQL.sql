@@ -1,4 +1,4 @@
--- Schema of the user images (WelmeRel.UserImages), MySQL/MariaDB dialect, written from the code's SQL
+-- Schema of the user images, MySQL/MariaDB dialect, written from the code's SQL
 -- (DataAccess/UserImages.cs, column names in UserImageSettings.Database). Same conventions as Privitix.MySQL.sql:
 -- the id of a DAO base table is its first column, GetBool columns are TINYINT. The writer is a BOBase (not a
 -- BOItem), so the table has no bo_type.
