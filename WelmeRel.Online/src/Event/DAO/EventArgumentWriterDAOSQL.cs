@@ -41,11 +41,11 @@ namespace WelmeRel.Online.Event.DAO
         {
             get
             {
-                return (long) GetLong(TABLE_NAME, "gate_event_id");
+                return GetLong(TABLE_NAME, "gate_event_id");
             }
             set
             {
-                SetLong(TABLE_NAME, "gate_event_id", (long)value);
+                SetLong(TABLE_NAME, "gate_event_id", value);
             }
         }
 
@@ -53,7 +53,7 @@ namespace WelmeRel.Online.Event.DAO
         {
             get
             {
-                return (string)GetString(TABLE_NAME, "argument_description");
+                return GetString(TABLE_NAME, "argument_description");
             }
             set
             {
