@@ -232,7 +232,7 @@ namespace WelmeRel.Online.Geofence
                 double wy = m_z * b.m_x - m_x * b.m_z;
                 double wz = m_x * b.m_y - m_y * b.m_x;
                 // Parallel or identical inputs give a zero norm and NaN components.
-                double normal = (double)Math.Sqrt(wx * wx + wy * wy + wz * wz);   // Normalize
+                double normal = Math.Sqrt(wx * wx + wy * wy + wz * wz);   // Normalize
                 GeoPosition pos = new GeoPosition();
                 pos.m_x = wx / normal;
                 pos.m_y = wy / normal;

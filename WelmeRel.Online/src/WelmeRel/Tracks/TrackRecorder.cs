@@ -848,7 +848,7 @@ namespace WelmeRel.Tracks
                 // passes. The absolute value lets older points pass by the same gap.
                 TimeSpan ts = tpLastUncertain!=null ? tpAdd.UTC - tpLastUncertain.UTC : TimeSpan.MaxValue;
                 
-                double dTimeSpan = (double)ts.TotalMilliseconds / 1000;
+                double dTimeSpan = ts.TotalMilliseconds / 1000;
                 dTimeSpan = Math.Abs(dTimeSpan);
 
                 if (dTimeSpan >= dblTimeFilter)
