@@ -48,12 +48,12 @@ namespace WelmeRel.Online.Scripting
             {
                 if (!string.IsNullOrEmpty(strIMEI))
                 {
-                    var lst = WelmeRel.Online.Directory.Net.UserDataStore.GetInstance().GetByApplication((int)this.m_iApplicationID);
+                    var lst = WelmeRel.Online.Directory.Net.UserDataStore.GetInstance().GetByApplication(this.m_iApplicationID);
 
                     var filtered = lst.Where(u => u.Devices.Find(x => x.IMEI == strIMEI).ID > 0);
 
                     if (filtered.Count() > 0)
-                        return new UserExposable(filtered.First(), (int)this.m_iApplicationID, m_global);
+                        return new UserExposable(filtered.First(), this.m_iApplicationID, m_global);
                 }
             }
 
