@@ -26,12 +26,12 @@ namespace WelmeRel.Online.Notification.UserAttribute
     private Logger m_nlog = LogManager.GetCurrentClassLogger();
     private bool isHeaderModified = false;
     private int m_iLoadedUser = 0;
-    private UserAttributeWriter m_attrWriter = (UserAttributeWriter) null;
+    private UserAttributeWriter m_attrWriter = null;
     /// <summary>
     /// Last value written for m_iLoadedUser; null means unknown, so the next write always goes to
     /// the database.
     /// </summary>
-    private string m_strCurrentValue = (string) null;
+    private string m_strCurrentValue = null;
 
     public virtual string Header
     {
@@ -204,7 +204,7 @@ namespace WelmeRel.Online.Notification.UserAttribute
       this.m_attrWriter = new UserAttributeWriter();
       this.m_attrWriter.LoadByIDAndName(iUserID, strKey);
       this.m_iLoadedUser = iUserID;
-      this.m_strCurrentValue = (string) null;
+      this.m_strCurrentValue = null;
     }
 
     public override bool Equals(object obj)
@@ -226,7 +226,7 @@ namespace WelmeRel.Online.Notification.UserAttribute
       // A newly created rule gives every affected user the end value, meaning the rule is not
       // active yet.
       foreach (int iUserID in this.GetUserIDs(evaluator))
-        this.SetUserAttribute(iUserID, this.Key, this.EndValue, (NotificationContext) null);
+        this.SetUserAttribute(iUserID, this.Key, this.EndValue, null);
     }
 
     public virtual void OnUpdated(EventExpressionEvaluator evaluator)
@@ -234,13 +234,13 @@ namespace WelmeRel.Online.Notification.UserAttribute
       List<int> userIDs = this.GetUserIDs(evaluator);
       foreach (GateEvent gateEvent in new GateEventReader().GetPendingEvents((IEnumerable<int>) userIDs, evaluator.ID, 0L, -1))
       {
-        this.SetUserAttribute(gateEvent.UserId, this.Key, this.StartValue, (NotificationContext) null);
+        this.SetUserAttribute(gateEvent.UserId, this.Key, this.StartValue, null);
         // Users with a pending event get the start value and are taken out of the list, so the
         // rest get the end value.
         userIDs.Remove(gateEvent.UserId);
       }
       foreach (int iUserID in userIDs)
-        this.SetUserAttribute(iUserID, this.Key, this.EndValue, (NotificationContext) null);
+        this.SetUserAttribute(iUserID, this.Key, this.EndValue, null);
     }
 
     public virtual void OnRemoved()
