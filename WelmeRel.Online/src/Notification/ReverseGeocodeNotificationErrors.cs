@@ -82,7 +82,7 @@ namespace WelmeRel.Online.Notification
       object obj = siteSettings.GetValue("REVERSE_GEOCODE_ERRORS_NOTIFICATION_ALERT_SUBSCRIBER_EMAIL");
       // The configured address wins; when it is null or empty the default site administrator's
       // email is used instead.
-      string to = obj != null ? (string) obj : (string) null;
+      string to = obj != null ? (string) obj : null;
       if (string.IsNullOrEmpty(to))
       {
         GateUser administratorGateUser = GateUser.GetDefaultSiteAdminAdministrator();
@@ -105,7 +105,7 @@ namespace WelmeRel.Online.Notification
           // Connects only after the application has been loaded, so a failed lookup skips the
           // connection but still reaches Disconnect in finally.
           welmeRelClientDirect.Connect((GateUser) systemUser);
-          welmeRelClientDirect.CmdToServer(new WelmeRel.Online.Notification.Email.Command.SendEmailOutgoingCmdBuilder((string) null, to, "Reverse geocode errors", string.Format("<p>Hi, this is an automated email from your WelmeRel Server.</p> {0}\nServer: {1}. Application name: {2}.", (object) msg, (object) ServerHostname.GetServerHostname(), (object) application.Name), true));
+          welmeRelClientDirect.CmdToServer(new WelmeRel.Online.Notification.Email.Command.SendEmailOutgoingCmdBuilder(null, to, "Reverse geocode errors", string.Format("<p>Hi, this is an automated email from your WelmeRel Server.</p> {0}\nServer: {1}. Application name: {2}.", msg, ServerHostname.GetServerHostname(), application.Name), true));
         }
         catch (Exception ex)
         {
