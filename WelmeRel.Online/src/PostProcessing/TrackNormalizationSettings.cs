@@ -12,7 +12,7 @@ namespace WelmeRel.Online.PostProcessing
     struct TrackNormalizationSettings
     {
 		#region Track normalization settings
-        public double MaxRaduisThreshold { get; set; }
+        public double MaxRadiusThreshold { get; set; }
         public double HeadingChangeThreshold { get; set; }
         public double DistanceRatioThreshold { get; set; }
         public double GpsAccuracy { get; set; }
@@ -143,7 +143,7 @@ namespace WelmeRel.Online.PostProcessing
                 GpsAccuracy = settings.GetValue<double>("GpsAccuracy", (double)us.GetValue("GpsAccuracy", null, typeof(double), 0)),
                 DistanceRatioThreshold = settings.GetValue<double>("FatFreakDistanceRatio", (double)us.GetValue("FatFreakDistanceRatio", null, typeof(double), 0)),
                 HeadingChangeThreshold = settings.GetValue<double>("FatFreakHeadingChange", (double)us.GetValue("FatFreakHeadingChange", null, typeof(double), 0)),
-                MaxRaduisThreshold = settings.GetValue<double>("FatFreakMaxRadius", (double)us.GetValue("FatFreakMaxRadius", null, typeof(double), 0)),
+                MaxRadiusThreshold = settings.GetValue<double>("FatFreakMaxRadius", (double)us.GetValue("FatFreakMaxRadius", null, typeof(double), 0)),
                 
                 Motion = u.LifeTrackRecorder.Motion,
                 TripDefinition = valueType,

@@ -289,7 +289,7 @@ namespace WelmeRel.Online.PostProcessing
                     }
                     if (distratio <= distanceRatio &&
                         headingChange >= _settings.HeadingChangeThreshold &&
-                        gd >= _settings.MaxRaduisThreshold)
+                        gd >= _settings.MaxRadiusThreshold)
                     {
                         _insideFreakout(buffer, i);
                         break;
@@ -438,8 +438,8 @@ namespace WelmeRel.Online.PostProcessing
                     // The radius grows with heading change. For example, with a threshold of 90
                     // and a heading of 135, it becomes the radius times (1 + 45*4/90), so 3 times
                     // the radius.
-                    double raduisThreshold = _settings.MaxRaduisThreshold + _settings.MaxRaduisThreshold * ((heading - _settings.HeadingChangeThreshold) * 4 / _settings.HeadingChangeThreshold);
-                    if (dist <= raduisThreshold &&
+                    double radiusThreshold = _settings.MaxRadiusThreshold + _settings.MaxRadiusThreshold * ((heading - _settings.HeadingChangeThreshold) * 4 / _settings.HeadingChangeThreshold);
+                    if (dist <= radiusThreshold &&
                         heading >= _settings.HeadingChangeThreshold)
                     {
                         if (fatStart == null)
