@@ -19,7 +19,7 @@ namespace WelmeRel.Online.PostProcessing
 		public double MaxGpsSpeed { get; set; }
         public int FreakOutFilterLength { get; set; }
         public int UfoPicnicFilterLength { get; set; }
-        public double UfoPicinicDistanceRatio { get; set; }
+        public double UfoPicnicDistanceRatio { get; set; }
 		#endregion
 
 		#region FatPoint related
@@ -135,7 +135,7 @@ namespace WelmeRel.Online.PostProcessing
             {
                 UserID = iUserID,
 
-                UfoPicinicDistanceRatio = 0.05,
+                UfoPicnicDistanceRatio = 0.05,
                 UfoPicnicFilterLength = 20,
                 FreakOutFilterLength = 4,
 

@@ -209,7 +209,7 @@ namespace WelmeRel.Online.PostProcessing
                     double greatestspeed = buffer.GreatestSpeed(i);
                     // A low ratio of straight-line distance to path length combined with an
                     // impossible speed means the track looped back on itself.
-                    if (distratio < _settings.UfoPicinicDistanceRatio && greatestspeed > _settings.MaxGpsSpeed)
+                    if (distratio < _settings.UfoPicnicDistanceRatio && greatestspeed > _settings.MaxGpsSpeed)
                     {
                         _insideFreakout(buffer, i);
                         break;
