@@ -99,7 +99,7 @@ namespace WelmeRel.Online.Event
 				bool bNewStore = false;
 				/* Keep this here, since DAOFactory.DAO<XXX>() uses round trip and part of the databasecommand that is constructed in Init() disables round trip */
 				DAOFactory.EnsureConnection();
-				using (TimedReaderWriterLock.WriterLock(m_eventStoreLock, "OpenUIEventsStore.m_doUdpateStore"))
+				using (TimedReaderWriterLock.WriterLock(m_eventStoreLock, "OpenUIEventsStore.m_doUpdateStore"))
 				{
 					if (m_store == null)
 					{
@@ -122,7 +122,7 @@ namespace WelmeRel.Online.Event
 
 		internal static void ClearSingleton()
 		{
-			using (TimedReaderWriterLock.WriterLock(m_eventStoreLock, "OpenUIEventsStore.m_doUdpateStore"))
+			using (TimedReaderWriterLock.WriterLock(m_eventStoreLock, "OpenUIEventsStore.m_doUpdateStore"))
 			{
 				m_store = null;
 			}
@@ -167,15 +167,15 @@ namespace WelmeRel.Online.Event
 
 		public EventPushMessageBag UpdateStore(EventPushMessageBag message)
 		{
-			return m_doUdpateStore(message);
+			return m_doUpdateStore(message);
 		}
 
 		#endregion
 
-		private static EventPushMessageBag m_doUdpateStore(EventPushMessageBag newMessage)
+		private static EventPushMessageBag m_doUpdateStore(EventPushMessageBag newMessage)
 		{
 			EventPushMessageBag result = newMessage;
-			using (TimedReaderWriterLock.WriterLock(m_eventStoreLock, "OpenUIEventsStore.m_doUdpateStore"))
+			using (TimedReaderWriterLock.WriterLock(m_eventStoreLock, "OpenUIEventsStore.m_doUpdateStore"))
 			{
 				bool bOpen = !newMessage.Closed;
 				Dictionary<long, EventPushMessageBag> userEvents;
