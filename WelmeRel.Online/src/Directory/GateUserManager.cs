@@ -1374,7 +1374,7 @@ namespace WelmeRel.Online.Directory
                 {
                     gateUser.LoadByUsername(updatedUser.Username);
 
-                    this.m_udpateUser(iAppID, gateUser, updatedUser);
+                    this.m_updateUser(iAppID, gateUser, updatedUser);
                     // Users are disconnected in one command after the loop, not one by one.
                     lstToDisconnect.Add(gateUser.ID);
                 }
@@ -1415,7 +1415,7 @@ namespace WelmeRel.Online.Directory
                     bool bUpdated;
                     int iUserID;
                     // False means the username was not found in the store.
-                    if (!this.m_udpateUserDevices(iAppID, info, device, out bUpdated, out iUserID))
+                    if (!this.m_updateUserDevices(iAppID, info, device, out bUpdated, out iUserID))
                     {
                         lstNotFoundedUsers.Add(device.Username);
                     }
@@ -1453,7 +1453,7 @@ namespace WelmeRel.Online.Directory
         /// <param name="iAppID">Application id</param>
         /// <param name="bUpdated">Output, have been modified</param>
         /// <returns>Whether the user was found.</returns>
-        private bool m_udpateUserDevices(int iAppID, BatchDevicesUpdateInfoBag batchDevInfo,
+        private bool m_updateUserDevices(int iAppID, BatchDevicesUpdateInfoBag batchDevInfo,
             BatchDevicesUpdateBag batchUpdatedBag, out bool bUpdated, out int iUserID)
         {
             bUpdated = false;
@@ -1562,7 +1562,7 @@ namespace WelmeRel.Online.Directory
         /// <param name="iAppID"></param>
         /// <param name="user"></param>
         /// <param name="updatedUser"></param>
-        private void m_udpateUser(int iAppID, GateUser user, UserUpdateBag updatedUser)
+        private void m_updateUser(int iAppID, GateUser user, UserUpdateBag updatedUser)
         {
             var dctAtt = new Dictionary<string, AttributeBase>();
 
