@@ -29,9 +29,9 @@ namespace WelmeRel.Online.Reporting
             get;
         }
 
-        public PeroidicalParameter( TimeSpan tsSpanStart, TimeSpan tsSpanEnd, int iPeroidOffset, Privitix.Localization.TimeZone timeZone)
+        public PeroidicalParameter( TimeSpan tsSpanStart, TimeSpan tsSpanEnd, int iPeriodOffset, Privitix.Localization.TimeZone timeZone)
         {
-            m_iPeriodOffset = iPeroidOffset;
+            m_iPeriodOffset = iPeriodOffset;
             m_tz = timeZone;
             m_lTimeSpanStart = tsSpanStart.Ticks;
             m_lTimeSpanEnd = tsSpanEnd.Ticks;
