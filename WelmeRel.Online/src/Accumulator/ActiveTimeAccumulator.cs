@@ -86,14 +86,14 @@ namespace WelmeRel.Online.Accumulator
         }
 
         /// <summary>
-        /// Six minutes; also the IntervallFilter threshold and the minimum difference that triggers
+        /// Six minutes; also the IntervalFilter threshold and the minimum difference that triggers
         /// a correction.
         /// </summary>
         private static readonly double DEFAULT_TIME_FILTER_SECONDS = 6 * 60;
         private static readonly double MINIMUM_TIME_FILTER_SECONDS = 1 * 60;
         private static readonly double DEFAULT_MAX_TIME_BETWEEN_GATEMESSAGES_SECONDS = 0; // 0 = no limit
 
-        IntervallFilter m_filter;
+        IntervalFilter m_filter;
         List<SettingDefinition> m_lstDefinedSettings = null;
 
         protected override void DoStart(AccumulatorManager recorder, NmeaConnection connection)
@@ -390,7 +390,7 @@ namespace WelmeRel.Online.Accumulator
                 // Built once with the TimeFilter read at first use; a later change to the setting
                 // does not reach an existing filter.
                 if (m_filter == null)
-                    m_filter = new IntervallFilter(this, this.TimeFilter);
+                    m_filter = new IntervalFilter(this, this.TimeFilter);
 
                 return m_filter;
             }

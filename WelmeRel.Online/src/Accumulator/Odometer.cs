@@ -29,7 +29,7 @@ namespace WelmeRel.Online.Accumulator
         private static readonly double DEFAULT_DISTANCE_FILTER_METERS = 100d;
 
         private List<SettingDefinition> m_lstDefinedSettings = null;
-        private IntervallFilter m_filter = null;
+        private IntervalFilter m_filter = null;
 
         /// <summary>
         /// Step state between messages: the last valid position and, with UseDeviceOdometer, the
@@ -153,7 +153,7 @@ namespace WelmeRel.Online.Accumulator
             get
             {
                 if (m_filter == null)
-                    m_filter = new IntervallFilter(this, this.DistanceFilter);
+                    m_filter = new IntervalFilter(this, this.DistanceFilter);
 
                 return m_filter;
             }

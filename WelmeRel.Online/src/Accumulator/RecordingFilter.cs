@@ -28,14 +28,14 @@ namespace WelmeRel.Online.Accumulator
         }
     }
 
-    public class IntervallFilter : RecordingFilter
+    public class IntervalFilter : RecordingFilter
     {
-        private double m_dblIntervall = 0;
+        private double m_dblInterval = 0;
 
-        public IntervallFilter(Accumulator acc, double dblIntervall)
+        public IntervalFilter(Accumulator acc, double dblInterval)
             : base(acc)
         {
-            m_dblIntervall = dblIntervall;
+            m_dblInterval = dblInterval;
         }
 
         public override bool CheckAddData(double value, DateTime time)
@@ -50,7 +50,7 @@ namespace WelmeRel.Online.Accumulator
             }
 
             // An interval of 0 records every value that is not below the last recorded value.
-            return (diff >= m_dblIntervall);
+            return (diff >= m_dblInterval);
         }
     }
 }
