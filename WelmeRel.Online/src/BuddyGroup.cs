@@ -718,7 +718,7 @@ namespace WelmeRel.Online
         {
             bool bResult = true;
             string strUsernameToSteer = frrdt.Username;
-            double strprIntervall = frrdt.Interval;
+            double dblInterval = frrdt.Interval;
             string ownerUserName = null;
 
             try
@@ -739,7 +739,7 @@ namespace WelmeRel.Online
                 m_nlog.Info("NmeaConnection {0} will be added to READ from NmeaRouter {1}", nmeaConn, m_nmeaRouter);
                 // Interval 0 attaches a raw sink. Otherwise the sink gets that interval, and
                 // "_buddies" is limited to FRPOS data.
-                if (strprIntervall == 0)
+                if (dblInterval == 0)
                 {
                     m_nmeaRouter.AddRawSink(nmeaConn);
                 }
@@ -747,11 +747,11 @@ namespace WelmeRel.Online
                 {
                     if (string.Compare(strUsernameToSteer, "_buddies", StringComparison.InvariantCultureIgnoreCase) != 0)
                     {
-                        m_nmeaRouter.AddNmeaSink(nmeaConn, strprIntervall);
+                        m_nmeaRouter.AddNmeaSink(nmeaConn, dblInterval);
                     }
                     else
                     {
-                        m_nmeaRouter.AddNmeaSink(nmeaConn, strprIntervall, RouteDataType.FRPOS);
+                        m_nmeaRouter.AddNmeaSink(nmeaConn, dblInterval, RouteDataType.FRPOS);
                     }
                 }
             }
