@@ -1114,8 +1114,7 @@ namespace WelmeRel.Online.Directory
 
             // The D6 style format pads to six digits; a counter above 999999 produces seven digits
             // and a name longer than 64 characters.
-            String strName = strNameBase + String.Format("{0:000000}", maxInt);
-            return strName;
+            return strNameBase + String.Format("{0:000000}", maxInt);
         }
 
         private static System.Threading.ReaderWriterLock _rwCacheLock = new ReaderWriterLock();

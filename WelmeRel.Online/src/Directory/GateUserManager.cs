@@ -111,8 +111,7 @@ namespace WelmeRel.Online.Directory
         public UserImageBag LoadUserImage(int userId, int userImageId)
         {
             UserImageDataReaderDAO reader = UserImageDAOFactory.GetDAOFactory().GetUserImageDataReaderDAO();
-            UserImageBag bag = reader.GetByID(userId, userImageId, true);
-            return bag;
+            return reader.GetByID(userId, userImageId, true);
         }
 
         /// <summary>
@@ -123,8 +122,7 @@ namespace WelmeRel.Online.Directory
         public UserImageBag LoadPrimaryUserImage(int iUserID, bool loadFullSizeImage)
         {
             UserImageDataReaderDAO reader = UserImageDAOFactory.GetDAOFactory().GetUserImageDataReaderDAO();
-            UserImageBag bag = reader.LoadPrimaryUserImage(iUserID, loadFullSizeImage);
-            return bag;
+            return reader.LoadPrimaryUserImage(iUserID, loadFullSizeImage);
         }
         #endregion LoadUser
 
@@ -1390,8 +1388,7 @@ namespace WelmeRel.Online.Directory
 
             m_DisconnectUsersAfterBatchUpdate(lstToDisconnect);
 
-            var result = new BatchUpdateResult(lstNotFoundedUsers, lstErrors);
-            return result;
+            return new BatchUpdateResult(lstNotFoundedUsers, lstErrors);
             
         }
 
@@ -1432,8 +1429,7 @@ namespace WelmeRel.Online.Directory
 
             m_DisconnectUsersAfterBatchUpdate(lstToDisconnect);
 
-            var result = new BatchUpdateResult(lstNotFoundedUsers, lstErrors);
-            return result;
+            return new BatchUpdateResult(lstNotFoundedUsers, lstErrors);
         }
 
         private void m_DisconnectUsersAfterBatchUpdate(List<int> lstUserIDs)

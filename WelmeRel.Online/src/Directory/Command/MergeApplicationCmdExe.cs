@@ -180,8 +180,7 @@ namespace WelmeRel.Online.Directory.Command
             var reader = new CmdQueueItemReader();
             // NOTE: This is not exact. The expression is applied to the whole command, so if merging multiple applications
             // it will not find the latest item that merged this specific app.
-            var item = reader.GetLatestItem(user.ID, "_MergeApplication", "$FRVAL,TargetApplicationID," + iApplicationID + "%");
-            return item;
+            return reader.GetLatestItem(user.ID, "_MergeApplication", "$FRVAL,TargetApplicationID," + iApplicationID + "%");
         }
 
         #endregion

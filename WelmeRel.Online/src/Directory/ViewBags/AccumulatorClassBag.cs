@@ -35,8 +35,7 @@ namespace WelmeRel.Online.Directory.ViewBags
         {
             get
             {
-                AccumulatorClassBag bag = new AccumulatorClassBag();
-                return bag;
+                return new AccumulatorClassBag();
             }
         }
 
