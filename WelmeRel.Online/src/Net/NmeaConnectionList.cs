@@ -127,8 +127,7 @@ namespace WelmeRel.Online.Net
         /// </summary>
         public ArrayList GetInternalList()
         {
-            ArrayList list = new ArrayList();
-            return list;
+            return new ArrayList();
         }
 
         /// <summary>

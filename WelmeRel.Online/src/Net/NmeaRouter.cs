@@ -150,15 +150,13 @@ namespace WelmeRel.Online.Net
 
         public virtual int RawSinkCount {
             get {
-                int iAnswer = m_listRawSink.Count;
-                return iAnswer;
+                return m_listRawSink.Count;
             }
         }
 
         public virtual int NmeaSinkCount {
             get {
-                int iAnswer = m_listNmeaSink.Count;
-                return iAnswer;
+                return m_listNmeaSink.Count;
             }
         }
 

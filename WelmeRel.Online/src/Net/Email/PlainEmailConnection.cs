@@ -46,8 +46,7 @@ namespace WelmeRel.Online.Net.Email
         public override EmailMessageProvider GetProvider()
         {
             ProviderManager pm = NmeaServiceApplication.GetNmeaServiceApplicationSingleton().ProviderManager;
-            EmailMessageProvider pr = pm.GetMessageProvider(typeof(SmtpPopEmailMessageProvider)) as EmailMessageProvider;
-            return pr;
+            return pm.GetMessageProvider(typeof(SmtpPopEmailMessageProvider)) as EmailMessageProvider;
         }
 
         public override void SendEmail(EmailMessage msg)
