@@ -62,8 +62,7 @@ namespace WelmeRel.Online.Event
             get
             {
                 var reader = new EventExpressionEvaluatorReader();
-                int id = reader.GetApplicationByEvaluatorCondition(ID);
-                return id;
+                return reader.GetApplicationByEvaluatorCondition(ID);
             }
         }
 

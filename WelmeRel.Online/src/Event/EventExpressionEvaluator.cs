@@ -599,8 +599,7 @@ namespace WelmeRel.Online.Event
 				notifier.NotifyHistory(notificationContext);
 			}
 			// Always empty: history evaluation produces no events.
-			List<GateEventWriter> lst = new List<GateEventWriter>();
-			return lst;
+			return new List<GateEventWriter>();
 		}
 
 		private List<GateEventWriter> _Evaluate(ApplicationRuleContext ruleContext, GateMessage message, GateMessageHandle messageHandle)

@@ -145,8 +145,7 @@ namespace WelmeRel.Online.Event.DAO
 			PeriodDayOfWeek dayOfWeek = (PeriodDayOfWeek)GetInteger("day_of_week", dataRow);
 			PeriodEvaluationMethod evaluationMethod = (PeriodEvaluationMethod)GetInteger("evaluation_method", dataRow);
 
-			DayOfWeekPeriod period = new DayOfWeekPeriod(new TimeSpan(lStartTimeOfDay), new TimeSpan(lStopTimeOfDay), dayOfWeek, evaluationMethod);
-			return period;
+			return new DayOfWeekPeriod(new TimeSpan(lStartTimeOfDay), new TimeSpan(lStopTimeOfDay), dayOfWeek, evaluationMethod);
 		}
 	}
 }

@@ -433,8 +433,7 @@ namespace WelmeRel.Online.Event.DAO
             dic.Add("base_type_name", GetString("base_type_name", dr));
             dic.Add("base_type_description", GetString("base_type_description", dr));
             Privitix.Reflection.LoadableType loadableType = new Privitix.Reflection.LoadableType(dic, GetInteger("evaluator_condition_id", dr));
-            EvaluatorCondition evalCond = (EvaluatorCondition)Privitix.Reflection.TypeManager.Load(loadableType);
-            return evalCond;
+            return (EvaluatorCondition)Privitix.Reflection.TypeManager.Load(loadableType);
         }
 
         /// <summary>
