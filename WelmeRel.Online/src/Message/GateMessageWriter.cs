@@ -291,8 +291,7 @@ namespace WelmeRel.Online.Message
 
 		public GateMessageRecord GetRecord(int iMessageFieldID)
 		{
-			GateMessageRecord retGMRecord = Records.Find(delegate(GateMessageRecord record) { return record.Field.ID == iMessageFieldID; });
-			return retGMRecord;
+			return Records.Find(delegate(GateMessageRecord record) { return record.Field.ID == iMessageFieldID; });
 		}
 
 		public void AddRecord(GateMessageRecord rec)

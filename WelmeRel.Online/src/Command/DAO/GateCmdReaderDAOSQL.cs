@@ -161,8 +161,7 @@ namespace WelmeRel.Online.Command.DAO
 			{
 				strSQL.AppendFormat(" AND gc.namespace = '{0}'", EscapeString(m_strNamespace));
 			}
-			string sqlComm = strSQL.ToString();
-			return sqlComm;
+			return strSQL.ToString();
         }
         #endregion
 	}

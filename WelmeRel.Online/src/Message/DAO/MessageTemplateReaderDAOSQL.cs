@@ -18,8 +18,7 @@ namespace WelmeRel.Online.Message.DAO
 		public virtual MessageTemplate GetByNotifierID(int iNotifierID)
 		{
 			m_strSQL = "SELECT message_template_id, notifier_id, template_text from message_template WHERE notifier_id = " +iNotifierID;
-			MessageTemplate msgTemplate = ExecuteToMessageTemplate();
-			return msgTemplate;
+			return ExecuteToMessageTemplate();
 		}
 
 		/// <summary>
