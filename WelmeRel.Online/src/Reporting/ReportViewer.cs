@@ -146,8 +146,7 @@ namespace WelmeRel.Online.Reporting
             {
                 // A new list is returned each time, so callers may change it without touching the
                 // plugin.
-                List<Type> list = new List<Type>(this.SupportedApplicationDefinitions);
-                return list;
+                return new List<Type>(this.SupportedApplicationDefinitions);
             }
         }
         protected ReportViewerDAOSQL DAO

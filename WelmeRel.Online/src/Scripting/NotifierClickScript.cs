@@ -131,8 +131,7 @@ namespace WelmeRel.Online.Scripting
 
             GateMessage message = new GateMessage(userBag.TrackPoint, (GateMessageRecord[])null, userBag.DeviceActivity, user.ID, device.ID);
 
-            NotificationContext context = new NotificationContext(_testEventExpressionEvaluator, user.ID, device.ID, message, null);
-            return context;
+            return new NotificationContext(_testEventExpressionEvaluator, user.ID, device.ID, message, null);
         }
 
         public override void OnEvent(int iSubscriberID, IPublisher sender, string strOperation, object arg)

@@ -520,8 +520,7 @@ namespace WelmeRel.Online.VirtualTrack
             // Builds a bag only for the processing log. Distance fields not used there are passed
             // as zero or as empty positions.
             TrackInfoBag bag = new TrackInfoBag(ti.ID, ti.OwnerID, ti.TrackCategoryID, ti.Name, ti.Description, ti.TotalDistance, 0, ti.BoundingBox, new Position(), new Position(), ti.DirtyCount);
-            TrackInfoProcessBag tipb = new TrackInfoProcessBag(bag, m_iPostProcessorID, 0);
-            return tipb;
+            return new TrackInfoProcessBag(bag, m_iPostProcessorID, 0);
         }
 
         private static NLog.Logger m_nlog = NLog.LogManager.GetCurrentClassLogger();

@@ -34,8 +34,7 @@ namespace WelmeRel.Online.ApplicationConsole.Service
         throw new AuthorizationException("You have insufficient rights to perform this operation",
           AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
       }
-      var list = ConsoleLogStore.GetInstance().GetMessages(iApplicationID);
-      return list;
+      return ConsoleLogStore.GetInstance().GetMessages(iApplicationID);
     }
 
     /// <summary>

@@ -117,8 +117,7 @@ namespace WelmeRel.Online.Notification.Command
                 // key with no match is passed to the parser as null.
                 strMessage = messageTemplate.Parse((p, strVar) =>
                 {
-                    TemplateVariable templVar = m_lstTemplVars.Find(templateVariable => templateVariable.Key.Equals(strVar));
-                    return templVar;
+                    return m_lstTemplVars.Find(templateVariable => templateVariable.Key.Equals(strVar));
                 });
 
                 // Send notification

@@ -209,8 +209,7 @@ namespace WelmeRel.Online.Scripting.DAO
 
             // Passing false for both flags returns an empty list. Passing true for both returns
             // everything.
-            List<ScriptAppReference> aCleanedReferences = aReferences.FindAll(x => (x.Explicit == true && bExplicit == true) || (x.Explicit == false && bImplicit == true));
-            return aCleanedReferences;
+            return aReferences.FindAll(x => (x.Explicit == true && bExplicit == true) || (x.Explicit == false && bImplicit == true));
          }
     }
 }
