@@ -116,7 +116,7 @@ namespace WelmeRel.Online.Notification.UserAttribute.DAO
     {
       if (strTableName == PARENT_TABLE_NAME)
       {
-        this.Fill("SELECT * FROM " + this.CHILD_TABLE + " WHERE notifier_id = " + (object) this.ID, this.CHILD_TABLE);
+        this.Fill("SELECT * FROM " + this.CHILD_TABLE + " WHERE notifier_id = " + this.ID, this.CHILD_TABLE);
         // A notifier with no child row yet gets an empty child row carrying its ID, so later sets
         // have a row to write to.
         if (this.IsDerivedTableEmpty(this.CHILD_TABLE))

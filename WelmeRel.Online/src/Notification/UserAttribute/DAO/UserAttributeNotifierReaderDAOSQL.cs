@@ -13,7 +13,7 @@ namespace WelmeRel.Online.Notification.UserAttribute.DAO
     {
       // DISTINCT collapses notifiers that share header, type and key into a single column; results
       // are ordered by key.
-      this.m_strSQL = "SELECT DISTINCT uan.header, uan.type, uan.attribute_key FROM user_attribute_notifier uan WHERE uan.application_id = " + (object) iApplicationID + " ORDER BY uan.attribute_key ASC";
+      this.m_strSQL = "SELECT DISTINCT uan.header, uan.type, uan.attribute_key FROM user_attribute_notifier uan WHERE uan.application_id = " + iApplicationID + " ORDER BY uan.attribute_key ASC";
       return this.ExecuteReader();
     }
 
