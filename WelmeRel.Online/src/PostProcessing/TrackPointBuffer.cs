@@ -1,6 +1,5 @@
 using System;
 using Privitix.Geo;
-using Slf=NLog;
 using WelmeRel.Online.PostProcessing.DAO;
 using WelmeRel.Online.DAO;
 using Privitix.DAO;

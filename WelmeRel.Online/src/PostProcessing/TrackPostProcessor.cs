@@ -7,7 +7,6 @@ using Privitix.Threading;
 using WelmeRel.Online.DAO;
 using WelmeRel.Online.PostProcessing;
 using WelmeRel.Online.VirtualTrack;
-using Slf=NLog;
 
 namespace WelmeRel.Online.PostProcessing
 {
@@ -96,7 +95,7 @@ namespace WelmeRel.Online.PostProcessing
 
         #region Process
 
-        private static Slf.Logger m_nlog = Slf.LogManager.GetCurrentClassLogger();
+        private static NLog.Logger m_nlog = NLog.LogManager.GetCurrentClassLogger();
         /// <summary>
         /// One lock object per route id, shared by all processors in the process. Entries are never
         /// removed.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using WelmeRel.Online.DAO;
 using Privitix.Threading;
 using WelmeRel.Online.PostProcessing.DAO;
-using Slf=NLog;
 using Privitix.DAO;
 
 namespace WelmeRel.Online.PostProcessing
