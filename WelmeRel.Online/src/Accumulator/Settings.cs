@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
-using Introspector = System.ComponentModel.TypeDescriptor;
 
 namespace WelmeRel.Online.Accumulator
 {
