@@ -25,7 +25,7 @@ namespace WelmeRel.Online.Command.DAO
         /// </summary>
         public IEnumerable<CmdQueueItemBag> GetQueueList(DateTime dtStartTime, DateTime dtEndTime, List<DeliveryStatus> statusList, string strFullText, string strCommand)
         {
-            string dtFilter = BuildFilter(dtStartTime, dtEndTime, statusList, strFullText, strCommand);
+            string strFilter = BuildFilter(dtStartTime, dtEndTime, statusList, strFullText, strCommand);
 
             // Inner joins drop any queue item whose device, client user or sender user row is
             // missing; the application join is outer because application_id may have no match.
@@ -35,7 +35,7 @@ namespace WelmeRel.Online.Command.DAO
                                 "JOIN users u ON u.user_id = q.client_user_id " +
                                 "JOIN users sender ON sender.user_id = q.sender_user_id " +
                                 "LEFT JOIN applications a ON a.application_id = q.application_id " +
-                            dtFilter + "ORDER BY cmd_queue_item_id DESC";
+                            strFilter + "ORDER BY cmd_queue_item_id DESC";
 
             this.SetSqlCommand(strSql);
             
