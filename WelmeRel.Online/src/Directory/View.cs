@@ -124,8 +124,8 @@ namespace WelmeRel.Online.Directory
 
 		public override int GetHashCode()
 		{
-			string iView = m_iID.ToString();
-			return iView.GetHashCode();
+			string strView = m_iID.ToString();
+			return strView.GetHashCode();
 		}
 
         public Type RepresentingBOType
