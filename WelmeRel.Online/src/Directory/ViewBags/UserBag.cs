@@ -398,14 +398,14 @@ namespace WelmeRel.Online.Directory.ViewBags
             else
             {
                 //global
-                double iDefaultOffSet = 0;
+                double dblDefaultOffset = 0;
                 if(WelmeRel.Tracks.TrackRecorder.UseTimeZoneTrackOffset)
                 {
                     var curLocale = Privitix.Directory.Session.CurrentSession.Locale;
                     var offset = curLocale.TimeZone.GetUTCOffset(DateTime.UtcNow);
                     // The UTC offset is negated, so a zone 2 hours ahead gives a recorder offset
                     // of the negation of that offset.
-                    iDefaultOffSet = (int) offset*-1;
+                    dblDefaultOffset = (int) offset*-1;
                 }
                 else
                 {
@@ -421,11 +421,11 @@ namespace WelmeRel.Online.Directory.ViewBags
                     // Rounded to whole hours in seconds and negated. For example, local time 2
                     // hours ahead of UTC gives 7200 s, which becomes -7200. Half-hour zones round
                     // to an hour.
-                    double iRawOffSet = -(int) Math.Round(timeDifference.TotalSeconds/3600)*3600;
+                    double dblRawOffset = -(int) Math.Round(timeDifference.TotalSeconds/3600)*3600;
                     // A stored DefaultRestartIntervalOffset overrides the computed offset only in
                     // this branch. When the time-zone setting is on, the stored default is never
                     // used.
-                    iDefaultOffSet = (double)welmeRelUserSettings.GetValue("DefaultRestartIntervalOffset", null, typeof (double), iRawOffSet);
+                    dblDefaultOffset = (double)welmeRelUserSettings.GetValue("DefaultRestartIntervalOffset", null, typeof (double), dblRawOffset);
                 }
 
                 // Fallback values: restart every 86400 s (one day), time filter 60, SMS time
@@ -433,7 +433,7 @@ namespace WelmeRel.Online.Directory.ViewBags
                 recorderBag.RestartTime = (double)welmeRelUserSettings.GetValue("DefaultRestartTime", null, typeof(double), 86400d);
                 recorderBag.RestartDistance = (double)welmeRelUserSettings.GetValue("DefaultRestartDistance", null, typeof(double), 0d);
                 recorderBag.RestartInterval = (double)welmeRelUserSettings.GetValue("DefaultRestartInterval", null, typeof(double), 86400d);
-                recorderBag.RestartIntervalOffset = iDefaultOffSet;
+                recorderBag.RestartIntervalOffset = dblDefaultOffset;
 
                 recorderBag.TimeFilter = (double)welmeRelUserSettings.GetValue("DefaultTimeFilter", null, typeof(double), 60d);
                 recorderBag.SmsTimeFilter = (double)welmeRelUserSettings.GetValue("DefaultSmsTimeFilter", null, typeof(double), 900d);
