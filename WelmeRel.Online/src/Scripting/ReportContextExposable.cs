@@ -469,12 +469,12 @@ namespace WelmeRel.Online.Scripting
 				throw new ScriptingException("Invalid variable ('" + strVarName + "') specified for calculating parked state. Type must be boolean.");
 			}
 			var tempMsg = m_message.GetRecordByMessageField(field.Value.ID);
-			bool bMeEngade = false;
+			bool bEngineOn = false;
 			if (tempMsg != null && tempMsg.RecordData != null)
-				bMeEngade = (bool)m_message.GetRecordByMessageField(field.Value.ID).RecordData.Data;
+				bEngineOn = (bool)m_message.GetRecordByMessageField(field.Value.ID).RecordData.Data;
 
 			// Only "idle" can turn into "parked"; a missing record counts as false, so it parks.
-			if (m_strCurrentState == "idle" && !bMeEngade)
+			if (m_strCurrentState == "idle" && !bEngineOn)
 			{
 				// idle state and flag is false => meaning engine is off
 				m_strCurrentState = "parked";
