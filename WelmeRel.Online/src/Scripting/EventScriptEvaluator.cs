@@ -289,9 +289,9 @@ namespace WelmeRel.Online.Scripting
             }
 
             m_iApplicationID = iApplicationID;
-            var resul = Run( se );
-            if ( resul != null )
-                return (bool)resul;
+            var result = Run( se );
+            if ( result != null )
+                return (bool)result;
             return false;
         }
 
