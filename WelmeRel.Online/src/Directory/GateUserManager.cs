@@ -1360,7 +1360,7 @@ namespace WelmeRel.Online.Directory
         public BatchUpdateResult BatchUpdateUsersProperties(int iAppID, List<UserUpdateBag> lstUserUpdates)
         {
             List<string> lstErrors = new List<string>();
-            List<string> lstNotFoundedUsers = new List<string>();
+            List<string> lstNotFoundUsers = new List<string>();
             List<int> lstToDisconnect = new List<int>(); 
 
             // Each user gets its own transaction; one failure is recorded and the batch carries
@@ -1378,7 +1378,7 @@ namespace WelmeRel.Online.Directory
                 }
                 catch (UserNotFoundException)
                 {
-                    lstNotFoundedUsers.Add(updatedUser.Username);
+                    lstNotFoundUsers.Add(updatedUser.Username);
                 }
                 catch (Exception e)
                 {
@@ -1388,7 +1388,7 @@ namespace WelmeRel.Online.Directory
 
             m_DisconnectUsersAfterBatchUpdate(lstToDisconnect);
 
-            return new BatchUpdateResult(lstNotFoundedUsers, lstErrors);
+            return new BatchUpdateResult(lstNotFoundUsers, lstErrors);
             
         }
 
@@ -1402,7 +1402,7 @@ namespace WelmeRel.Online.Directory
         public BatchUpdateResult BatchUpdateUsersDevices(int iAppID, BatchDevicesUpdateInfoBag info, List<BatchDevicesUpdateBag> lstDevicesUpdateBags)
         {
             List<string> lstErrors = new List<string>();
-            List<string> lstNotFoundedUsers = new List<string>();
+            List<string> lstNotFoundUsers = new List<string>();
             List<int> lstToDisconnect = new List<int>();
 
             foreach (BatchDevicesUpdateBag device in lstDevicesUpdateBags)
@@ -1414,7 +1414,7 @@ namespace WelmeRel.Online.Directory
                     // False means the username was not found in the store.
                     if (!this.m_updateUserDevices(iAppID, info, device, out bUpdated, out iUserID))
                     {
-                        lstNotFoundedUsers.Add(device.Username);
+                        lstNotFoundUsers.Add(device.Username);
                     }
                     else if (bUpdated)
                     {
@@ -1429,7 +1429,7 @@ namespace WelmeRel.Online.Directory
 
             m_DisconnectUsersAfterBatchUpdate(lstToDisconnect);
 
-            return new BatchUpdateResult(lstNotFoundedUsers, lstErrors);
+            return new BatchUpdateResult(lstNotFoundUsers, lstErrors);
         }
 
         private void m_DisconnectUsersAfterBatchUpdate(List<int> lstUserIDs)
