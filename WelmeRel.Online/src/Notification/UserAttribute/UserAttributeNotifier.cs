@@ -163,7 +163,7 @@ namespace WelmeRel.Online.Notification.UserAttribute
       // waits for the transaction to commit.
       if (NmeaConnection.UserDynamicData != null)
       {
-        NmeaConnection.UserDynamicData.Attributes[attribute.Name] = (AttributeBase) attribute;
+        NmeaConnection.UserDynamicData.Attributes[attribute.Name] = attribute;
       }
       else if (GateApplication.IsService)
       {
@@ -179,7 +179,7 @@ namespace WelmeRel.Online.Notification.UserAttribute
           dynamicDataPushBag.CalculatedSpeed = byId.CalculatedSpeed;
           dynamicDataPushBag.DeviceActivity = byId.DeviceActivity;
           UserDynamicDataPushBag dynamicData = dynamicDataPushBag;
-          dynamicData.Attributes[attribute.Name] = (AttributeBase) attribute;
+          dynamicData.Attributes[attribute.Name] = attribute;
           MessagePublisherRepository.GetPublisher<UserDynamicDataPushPublisher>().EnqueueMessage(dynamicData);
         }));
       }
@@ -298,11 +298,11 @@ namespace WelmeRel.Online.Notification.UserAttribute
     public override void ExportObjectDataXML(TemplateXmlWriter writer, Privitix.Templating.TemplateExportContext context)
     {
       base.ExportObjectDataXML(writer, context);
-      writer.WriteValue("Header", (object) this.Header);
-      writer.WriteValue("Type", (object) this.Type);
-      writer.WriteValue("Key", (object) this.Key);
-      writer.WriteValue("StartValue", (object) this.StartValue);
-      writer.WriteValue("EndValue", (object) this.EndValue);
+      writer.WriteValue("Header", this.Header);
+      writer.WriteValue("Type", this.Type);
+      writer.WriteValue("Key", this.Key);
+      writer.WriteValue("StartValue", this.StartValue);
+      writer.WriteValue("EndValue", this.EndValue);
     }
 
     public override void ImportObjectDataXML(TemplateXmlNode node, TemplateImportContext context)
