@@ -178,9 +178,8 @@ namespace WelmeRel.Online.Notification.UserAttribute
           dynamicDataPushBag.TrackPoint = byId.TrackPoint;
           dynamicDataPushBag.CalculatedSpeed = byId.CalculatedSpeed;
           dynamicDataPushBag.DeviceActivity = byId.DeviceActivity;
-          UserDynamicDataPushBag dynamicData = dynamicDataPushBag;
-          dynamicData.Attributes[attribute.Name] = attribute;
-          MessagePublisherRepository.GetPublisher<UserDynamicDataPushPublisher>().EnqueueMessage(dynamicData);
+          dynamicDataPushBag.Attributes[attribute.Name] = attribute;
+          MessagePublisherRepository.GetPublisher<UserDynamicDataPushPublisher>().EnqueueMessage(dynamicDataPushBag);
         }));
       }
       else
