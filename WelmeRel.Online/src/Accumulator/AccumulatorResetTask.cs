@@ -30,13 +30,13 @@ namespace WelmeRel.Online.Accumulator
         /// Schedules an <see cref="AccumulatorType"/> to run at be reset at a given time.
         /// </summary>
         /// <remarks>Any previous schedule for this type will be canceled if the <paramref name="trigger"/> is <c>null</c>.</remarks>
-        /// <param name="iAccumualatorTypeId">the AccumulatorType to run. This cannot be 0.</param>
+        /// <param name="iAccumulatorTypeId">the AccumulatorType to run. This cannot be 0.</param>
         /// <param name="trigger">the reset schedule to use. Specify <c>null</c> to cancel the schedule.</param>
-        public void UpdateSchedule(Int32 iAccumualatorTypeId, IScheduleTrigger trigger)
+        public void UpdateSchedule(Int32 iAccumulatorTypeId, IScheduleTrigger trigger)
         {
             // Task IDs are formed from the type ID, so zero and negative IDs are rejected before
             // any schedule changes.
-            if(iAccumualatorTypeId <= 0)
+            if(iAccumulatorTypeId <= 0)
             {
                 throw new ArgumentException("AccumulatorType Id cannot be less than or equal with 0.");
             }
@@ -44,14 +44,14 @@ namespace WelmeRel.Online.Accumulator
             bool bNeedTransaction;
             if (trigger != null)
             {
-                m_Schedule(iAccumualatorTypeId, trigger);
+                m_Schedule(iAccumulatorTypeId, trigger);
                 bNeedTransaction = true;
             }
             else
             {
                 // Cancelling a type that has no task returns false, and then the scheduler is not
                 // reset.
-                bNeedTransaction = m_Cancel(iAccumualatorTypeId);
+                bNeedTransaction = m_Cancel(iAccumulatorTypeId);
             }
 
             // Reset the scheduler so that the reset task get updated.
