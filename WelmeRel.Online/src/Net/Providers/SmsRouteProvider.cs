@@ -537,11 +537,11 @@ namespace WelmeRel.Online.Net.Providers
 
           if (!m_IsActiveLegacyProvider (providerBag))
           {
-            var addtionalProvider = this.m_LoadProviderByID (providerBag.ID);
-            if (addtionalProvider != null)
+            var additionalProvider = this.m_LoadProviderByID (providerBag.ID);
+            if (additionalProvider != null)
             {
-              addtionalProvider.ExecutionOrder = ++maxOrder;
-              addtionalProvider.Update ();
+              additionalProvider.ExecutionOrder = ++maxOrder;
+              additionalProvider.Update ();
             }
           }
         }
