@@ -15,9 +15,9 @@ namespace WelmeRel.Online.Reporting
         private CultureInfo m_ClientCulture;
         private TimeSpan m_ClientUtcOffset;
 
-        public ReportContext(int iAppliationID, Locale locale, CultureInfo culture, TimeSpan tsClientUtcOffset)
+        public ReportContext(int iApplicationID, Locale locale, CultureInfo culture, TimeSpan tsClientUtcOffset)
         {
-            this.m_iApplicationID = iAppliationID;
+            this.m_iApplicationID = iApplicationID;
             this.m_Locale = locale;
             this.m_ClientCulture = culture;
             this.m_ClientUtcOffset = tsClientUtcOffset;
