@@ -141,8 +141,8 @@ namespace WelmeRel.Online.Event
 		/// <value>The application ID.</value>
 		public int ApplicationID
 		{
-			get { return DAO.ApplicatinID; }
-			set { DAO.ApplicatinID = value; }
+			get { return DAO.ApplicationID; }
+			set { DAO.ApplicationID = value; }
 		}
 
 		public bool Deleted

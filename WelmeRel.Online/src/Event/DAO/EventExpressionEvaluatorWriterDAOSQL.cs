@@ -207,7 +207,7 @@ namespace WelmeRel.Online.Event.DAO
             ExecuteNonQuery(query);
         }
 
-        public int ApplicatinID
+        public int ApplicationID
         {
             get { return GetInteger(EventExpressionEvaluatorWriterDAOSQL.PARENT_TABLE_NAME, APPLICATION_ID_COLUMN_NAME); }
             set { SetInteger(EventExpressionEvaluatorWriterDAOSQL.PARENT_TABLE_NAME, APPLICATION_ID_COLUMN_NAME, value); }
@@ -707,7 +707,7 @@ namespace WelmeRel.Online.Event.DAO
                 // A notifier with application id 0 takes this evaluator's application id.
                 if (not.ApplicationID == 0)
                 {
-                    not.ApplicationID = ApplicatinID;
+                    not.ApplicationID = ApplicationID;
                 }
 
                 // An empty name falls back to the notifier type name.
