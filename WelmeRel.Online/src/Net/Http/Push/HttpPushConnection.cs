@@ -459,9 +459,9 @@ namespace WelmeRel.Online.Net.Http.Push
 			return syncEvent.WaitOne(10000);
 		}
 
-		private bool TryGetApplicationID(HttpListenerContext context, out int iApplicatonID)
+		private bool TryGetApplicationID(HttpListenerContext context, out int iApplicationID)
 		{
-			return Int32.TryParse(context.Request.QueryString["aid"] ?? string.Empty, out iApplicatonID);
+			return Int32.TryParse(context.Request.QueryString["aid"] ?? string.Empty, out iApplicationID);
 		}
 
 		private String GetSessionID(HttpListenerContext context)
