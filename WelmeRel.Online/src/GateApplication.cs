@@ -1770,9 +1770,9 @@ namespace WelmeRel.Online
 					{
 						break;
 					}
-					foreach (Package availblePackage in availablePackages)
+					foreach (Package availablePackage in availablePackages)
 					{
-						availblePackage.Install(false);
+						availablePackage.Install(false);
 					}
 				}
 			}
@@ -1814,9 +1814,9 @@ namespace WelmeRel.Online
 							{
 								break;
 							}
-							foreach (Package availblePackage in availablePackages)
+							foreach (Package availablePackage in availablePackages)
 							{
-								availblePackage.Install(false);
+								availablePackage.Install(false);
 							}
 						}
 					}
