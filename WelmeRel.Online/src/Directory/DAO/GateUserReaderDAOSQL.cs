@@ -911,7 +911,7 @@ namespace WelmeRel.Online.Directory.DAO
 							if (!dicDevices.ContainsKey(iDeviceID))
 							{
 								dicDevices[iDeviceID] = new DeviceBag(iDeviceID, DateTime.MinValue, GetString(reader, "device_name"), false, 0.0,
-																	  this.GetString("IMEI"), this.TryGetDevcieMSISDN(), this.GetString("email"), string.Empty, string.Empty,
+																	  this.GetString("IMEI"), this.TryGetDeviceMSISDN(), this.GetString("email"), string.Empty, string.Empty,
 																	  string.Empty, 0, string.Empty, 0, string.Empty, 0, string.Empty, 0, 0, this.GetInteger("dev_def_id"), 0,
 																	  0.0, 0.0, DateTime.MinValue, iUserID, string.Empty, string.Empty, string.Empty);
 							}
@@ -962,7 +962,7 @@ namespace WelmeRel.Online.Directory.DAO
 		/// A phone number that MSISDN.Parse rejects is logged and replaced with MSISDN.Empty, so
 		/// one bad number does not stop the whole read.
 		/// </summary>
-		private MSISDN TryGetDevcieMSISDN() {
+		private MSISDN TryGetDeviceMSISDN() {
 			string number = GetString("phone_number");
 			try {
 				return MSISDN.Parse(number);
@@ -1084,7 +1084,7 @@ namespace WelmeRel.Online.Directory.DAO
 
                 if (ContainColumn("device_id") && GetInteger("device_id") != 0) {
                     DeviceBag device = new DeviceBag(GetInteger("device_id"), DateTime.MinValue, GetString("device_name"), false, 0.0,
-                                                     GetString("IMEI"), TryGetDevcieMSISDN(), GetString("email"), string.Empty, string.Empty,
+                                                     GetString("IMEI"), TryGetDeviceMSISDN(), GetString("email"), string.Empty, string.Empty,
                                                      string.Empty, 0, string.Empty, 0, string.Empty, 0, string.Empty, 0, 0, GetInteger("dev_def_id"), 
                                                      0, 0.0, 0.0, DateTime.MinValue, iUserID, string.Empty, string.Empty, string.Empty);
 
