@@ -98,12 +98,12 @@ namespace WelmeRel.Online.Message.DAO
                         }
                     }
                 }
-                long lREcordId = 0L;
+                long lRecordId = 0L;
                 // Rows with no message (msg_id 0) or no record (msg_rec_id 0, as from the LEFT
                 // JOIN) add no record, but they still produce a message.
-                if ((nextMsgID > 0L) && ((lREcordId = DAOReaderBase.GetLong(reader, "msg_rec_id")) != 0L))
+                if ((nextMsgID > 0L) && ((lRecordId = DAOReaderBase.GetLong(reader, "msg_rec_id")) != 0L))
                 {
-                    GateMessageRecord result = this.ReaderToRecord(nextMsgID, lREcordId);
+                    GateMessageRecord result = this.ReaderToRecord(nextMsgID, lRecordId);
                     if (result != null)
                     {
                         lstRecords.Add(result);
