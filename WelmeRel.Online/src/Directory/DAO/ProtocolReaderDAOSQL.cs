@@ -18,13 +18,13 @@ namespace WelmeRel.Online.Directory.DAO
 		public IEnumerable<ProtocolBag> GetAll()
 		{
 			// The LEFT JOIN gives one row per command of a protocol. The ORDER BY keeps all rows
-			// of a protocol next to each other, and the grouping in ExecureProtocolReader depends
+			// of a protocol next to each other, and the grouping in ExecuteProtocolReader depends
 			// on that.
 			m_strSQL = "SELECT p.*, gc.name AS command_name FROM protocol p " +
 						 "LEFT JOIN gate_command gc ON p.name = gc.namespace " +
 						 "ORDER BY p.protocol_id";
 
-			return ExecureProtocolReader();
+			return ExecuteProtocolReader();
 		}
 
 		
@@ -33,7 +33,7 @@ namespace WelmeRel.Online.Directory.DAO
 		/// Folds consecutive rows that share a protocol_id into one ProtocolBag. A change of id
 		/// closes the previous group.
 		/// </summary>
-		protected IEnumerable<ProtocolBag> ExecureProtocolReader()
+		protected IEnumerable<ProtocolBag> ExecuteProtocolReader()
 		{
 			string strCurrentProtocol = null;
 			string strName = null;
