@@ -67,9 +67,9 @@ namespace WelmeRel.Online.Event
         {
             get
             {
-                EventExpressionEvaluatorWriter exepressionEvaluator = new EventExpressionEvaluatorWriter();
-                exepressionEvaluator.LoadByID(ExpressionEvaluatorID);
-                return exepressionEvaluator.ApplicationID;
+                EventExpressionEvaluatorWriter expressionEvaluator = new EventExpressionEvaluatorWriter();
+                expressionEvaluator.LoadByID(ExpressionEvaluatorID);
+                return expressionEvaluator.ApplicationID;
             }
         }
 
