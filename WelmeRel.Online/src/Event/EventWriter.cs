@@ -184,9 +184,9 @@ namespace WelmeRel.Online.Event
             DAO.LoadByLongID(longID);
         }
 
-        public void LoadCurrent(int iExpresisonEvaluatorID, int iUserID)
+        public void LoadCurrent(int iExpressionEvaluatorID, int iUserID)
         {
-            DAO.LoadCurrent(iExpresisonEvaluatorID, iUserID);
+            DAO.LoadCurrent(iExpressionEvaluatorID, iUserID);
         }
 
         public static int RemoveEventsByUser(int iUserID, int iCount)
