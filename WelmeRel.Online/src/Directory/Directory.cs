@@ -137,12 +137,12 @@ namespace WelmeRel.Online.Directory
         /// <summary>
         /// Type-only form: Output and ID stay null.
         /// </summary>
-        public MsgFieldDictTripDefinitionViewObject( Privitix.Message.TripDefinitionType type, bool bExtenedIdle, int iMinIdleTime )
+        public MsgFieldDictTripDefinitionViewObject( Privitix.Message.TripDefinitionType type, bool bExtendedIdle, int iMinIdleTime )
         {
             Output =                null;
             ID =                    null;
             Type =                  type;
-            ExtendedIdle =          bExtenedIdle;
+            ExtendedIdle =          bExtendedIdle;
             MinimumIdleTime =       iMinIdleTime;
         }
 
@@ -152,10 +152,10 @@ namespace WelmeRel.Online.Directory
         /// ArgumentException. An unknown name makes Enum.Parse throw, and a null strOutputID throws
         /// before the split.
         /// </summary>
-        public MsgFieldDictTripDefinitionViewObject( string strOutputName, string strOutputID, bool bExtenedIdle, int iMinIdleTime )
+        public MsgFieldDictTripDefinitionViewObject( string strOutputName, string strOutputID, bool bExtendedIdle, int iMinIdleTime )
         {
             Output = strOutputName;
-            ExtendedIdle = bExtenedIdle;
+            ExtendedIdle = bExtendedIdle;
             MinimumIdleTime = iMinIdleTime;
 
             string[] arrIDs = strOutputID.Split( ',' );
