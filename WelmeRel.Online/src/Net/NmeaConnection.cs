@@ -1579,8 +1579,8 @@ namespace WelmeRel.Online.Net
         /// Connection Interval for the specified user
         /// </summary>
         /// <param name="strSourceUsername"></param>
-        /// <param name="connInerval"></param>
-        public virtual void SetConnIntervalForSource(string strSourceUsername, NmeaConnInterval connInerval)
+        /// <param name="connInterval"></param>
+        public virtual void SetConnIntervalForSource(string strSourceUsername, NmeaConnInterval connInterval)
         {
             // Replaces any interval already stored for the same user name, since
             // ListDictionary.Add throws on a duplicate key. The replaced interval is not disposed.
@@ -1588,7 +1588,7 @@ namespace WelmeRel.Online.Net
             {
                 _lstConnInterval.Remove(strSourceUsername);
             }
-            _lstConnInterval.Add(strSourceUsername, connInerval);
+            _lstConnInterval.Add(strSourceUsername, connInterval);
         }
 
         /// <summary>
