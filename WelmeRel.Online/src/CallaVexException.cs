@@ -548,8 +548,8 @@ namespace WelmeRel.Online
         /// Instanticates the class
         /// </summary>
         /// <param name="strMessage"></param>
-        /// <param name="innserException"></param>
-        public GeofenceException(string strMessage, Exception innserException) : base(strMessage, innserException) { }
+        /// <param name="innerException"></param>
+        public GeofenceException(string strMessage, Exception innerException) : base(strMessage, innerException) { }
 
     }
    
