@@ -347,9 +347,9 @@ namespace WelmeRel.Online.Directory.DAO
 
 			// The slim reader has to be fully materialized before the merge, because the merge
 			// reuses m_strSQL for its own queries.
-			List<GateUserBag> lstUsersWithUpdatedLocatiosnOnly = new List<GateUserBag>(ExecuteGateUserSlim());
+			List<GateUserBag> lstUsersWithUpdatedLocationsOnly = new List<GateUserBag>(ExecuteGateUserSlim());
 
-			return mergeAttributeAndAccumulatorUpdates(lstUsersWithUpdatedLocatiosnOnly, dtUpdatedSince);
+			return mergeAttributeAndAccumulatorUpdates(lstUsersWithUpdatedLocationsOnly, dtUpdatedSince);
 		}
 
 		/// <summary>
