@@ -12,7 +12,7 @@ namespace WelmeRel.Online.Net.Http.Rpc
 	/// </summary>
 	internal class HandlerReflector
 	{
-		private static Type RPC_METHOHD_TYPE = typeof (JsonRpcMethodAttribute);
+		private static Type RPC_METHOD_TYPE = typeof (JsonRpcMethodAttribute);
 		private static Type ROUND_TRIP_ATTRIBUTE_TYPE = typeof (RoundTripAttribute);
 		private static Type MIGRATED_SERVICE_ATTRIBUTE_TYPE = typeof (MigratedServiceAttribute);
 
@@ -110,7 +110,7 @@ namespace WelmeRel.Online.Net.Http.Rpc
 			//Extract and create an RpcMethod
 			foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Instance))
 			{
-				if (method.GetCustomAttributes(RPC_METHOHD_TYPE, false).Length != 0)
+				if (method.GetCustomAttributes(RPC_METHOD_TYPE, false).Length != 0)
 				{
 					bool bRoundTripMethod = false;
 					object[] arrRoundTripAttributes = method.GetCustomAttributes(ROUND_TRIP_ATTRIBUTE_TYPE, false);
