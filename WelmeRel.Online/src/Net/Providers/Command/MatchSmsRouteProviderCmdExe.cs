@@ -68,7 +68,7 @@ namespace WelmeRel.Online.Net.Providers.Command
                 // Construct a temporary SmsMessage with the phone-number.
                 // This is needed since we want to use the logic in SmsRouteProvider.MatchMessage()
                 // which take's a SmsMessage object as parameter.
-                Privitix.Message.Sms.SmsMessage dummyMssage = new Privitix.Message.Sms.SmsMessage("", msisdn.Value, DateTime.UtcNow);
+                Privitix.Message.Sms.SmsMessage dummyMessage = new Privitix.Message.Sms.SmsMessage("", msisdn.Value, DateTime.UtcNow);
 
                 if (msisdn.HasValue)
                 {
@@ -135,13 +135,13 @@ namespace WelmeRel.Online.Net.Providers.Command
                     {
                         // Runs even if saving the device fails, so the message carries whatever
                         // owner devTemp holds; the provider manager uses it as the client user.
-                        dummyMssage.ClientUserID = devTemp.DeviceOwnerID;
+                        dummyMessage.ClientUserID = devTemp.DeviceOwnerID;
                     }
 
                     // Get the provider with this sms-message.
                     NmeaServiceApplication nsa = NmeaServiceApplication.GetNmeaServiceApplicationSingleton();
 
-                    provider = nsa.ProviderManager.GetMatchingSmsProvider(dummyMssage);
+                    provider = nsa.ProviderManager.GetMatchingSmsProvider(dummyMessage);
                 }
 
                 // The reply has one field: the provider name, or an empty string when none
