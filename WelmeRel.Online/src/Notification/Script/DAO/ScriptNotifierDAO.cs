@@ -202,7 +202,7 @@ namespace WelmeRel.Online.Notification.Script.DAO
 
         public override void Update()
         {
-			int iNotifierID = 0, iScriptNotfierID = 0;
+			int iNotifierID = 0, iScriptNotifierID = 0;
 
 			// Notifier
             if (BaseDataRow.RowState == DataRowState.Detached)
@@ -230,7 +230,7 @@ namespace WelmeRel.Online.Notification.Script.DAO
 			DataRow drScriptNotifier = DataSet.Tables[SCRIPT_TABLE].Rows[0];
 
 			if (drScriptNotifier.RowState != DataRowState.Deleted)
-				iScriptNotfierID = GetInteger("script_notifier_id", drScriptNotifier);
+				iScriptNotifierID = GetInteger("script_notifier_id", drScriptNotifier);
 
 			// Includes
 			if (BaseDataRow.RowState != DataRowState.Deleted)
@@ -254,7 +254,7 @@ namespace WelmeRel.Online.Notification.Script.DAO
 
 					if (drInclude.RowState == DataRowState.Detached)
 					{
-						SetInteger(drInclude, "script_notifier_id", iScriptNotfierID);
+						SetInteger(drInclude, "script_notifier_id", iScriptNotifierID);
 						DataSet.Tables[SCRIPT_INCLUDES_TABLE].Rows.Add(drInclude);
 					}
 				}
