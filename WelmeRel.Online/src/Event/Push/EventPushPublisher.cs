@@ -15,7 +15,7 @@ namespace WelmeRel.Online.Event.Push
         {
             get { return OpenUIEventsStore.GetSingleton(); }
         }
-        protected override bool IsStoreInitialted
+        protected override bool IsStoreInitialized
         {
             get { return OpenUIEventsStore.IsInitiated; }
         }

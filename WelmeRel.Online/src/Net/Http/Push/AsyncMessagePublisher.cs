@@ -14,7 +14,7 @@ namespace WelmeRel.Online.Net.Http.Push
 
         protected abstract IPushStore<T> Store { get; }
 
-        protected abstract Boolean IsStoreInitialted { get; }
+        protected abstract Boolean IsStoreInitialized { get; }
 
         protected abstract event OnStoreReady OnStoreReady;
         
@@ -36,13 +36,13 @@ namespace WelmeRel.Online.Net.Http.Push
 
         private void m_processQueue()
         {
-            if (!IsStoreInitialted)
+            if (!IsStoreInitialized)
             {
                 OnStoreReady -= _OnOnStoreReady;
                 OnStoreReady += _OnOnStoreReady;
             }
 
-            if (IsStoreInitialted && Interlocked.CompareExchange(ref _iThreadWaitingCount, 1, 0) == 0)
+            if (IsStoreInitialized && Interlocked.CompareExchange(ref _iThreadWaitingCount, 1, 0) == 0)
             {
                 ThreadPool.QueueUserWorkItem(m_doProcessQueue);
             }
