@@ -402,8 +402,8 @@ namespace WelmeRel.Online.Net.Http.Push
 						}
 						else
 						{
-							string strRequstURL = context != null ? context.Request.Url.ToString() : "[NULL]";
-							m_nlog.ErrorException("Failed to process request: " + strRequstURL, ex);
+							string strRequestURL = context != null ? context.Request.Url.ToString() : "[NULL]";
+							m_nlog.ErrorException("Failed to process request: " + strRequestURL, ex);
 							ProfilerManager.ProfileError(String.Format("{0} connection {1}", ex.Message, this.ToString()));
 						}
 					}
