@@ -121,10 +121,10 @@ namespace WelmeRel.Online.Directory
             m_searchDAO.SearchGateUsersByUsername(strSearchString);
         }
 
-        public virtual void SearchGateUsers(string strSerchUsername, string strSearchEmail, string strSearchName, string strSearchSurname, int iAppId)
+        public virtual void SearchGateUsers(string strSearchUsername, string strSearchEmail, string strSearchName, string strSearchSurname, int iAppId)
         {
 
-            m_searchDAO.SearchGateUsers(strSerchUsername, strSearchEmail, strSearchName, strSearchSurname, iAppId);
+            m_searchDAO.SearchGateUsers(strSearchUsername, strSearchEmail, strSearchName, strSearchSurname, iAppId);
 
         }
         public virtual void FetchGateUsersByRangeAndGroup(int iStart, int iStop, int iGroupID)

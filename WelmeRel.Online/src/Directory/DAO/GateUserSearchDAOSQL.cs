@@ -154,7 +154,7 @@ namespace WelmeRel.Online.Directory.DAO
             Fill(strSQL);
         }
 
-        public virtual void SearchGateUsers(string strSerchUsername, string strSearchEmail, string strSearchName, string strSearchSurname,
+        public virtual void SearchGateUsers(string strSearchUsername, string strSearchEmail, string strSearchName, string strSearchSurname,
             int iAppID)
         {
             // The caller supplies LIKE patterns for all four fields, and each is only escaped, so
@@ -163,7 +163,7 @@ namespace WelmeRel.Online.Directory.DAO
             "JOIN user_groups ug ON ug.user_id = u.user_id " +
             "JOIN groups g ON g.group_id = ug.group_id AND g.application_id = " + iAppID + " " +
             "LEFT JOIN gate_user gu ON gu.user_id = u.user_id " + 
-            "WHERE u.username LIKE '" + EscapeString(strSerchUsername) + "' AND u.email LIKE '" + EscapeString(strSearchEmail) + "' " +
+            "WHERE u.username LIKE '" + EscapeString(strSearchUsername) + "' AND u.email LIKE '" + EscapeString(strSearchEmail) + "' " +
             "AND u.name LIKE '" + EscapeString(strSearchName) + "' AND u.surname LIKE '" + EscapeString(strSearchSurname) + "'";
 
             Fill(sql, BaseTableName);
