@@ -394,7 +394,7 @@ namespace WelmeRel.Online.Command.Template {
 		private bool m_ScheduleTimeoutHandlerTask(TemplateCmdStepBag stepBag, ref int iTimeoutID) {
 			// Returns whether a timeout task was scheduled. On success it increments iTimeoutID,
 			// so the id in the custom state names the latest timeout task.
-			bool bTaskSheduled = false;
+			bool bTaskScheduled = false;
 
 			if(stepBag.AckTimeout > 0) {
 				//Here is a task to be scheduled
@@ -418,10 +418,10 @@ namespace WelmeRel.Online.Command.Template {
 
 				NmeaServiceApplication.GetNmeaServiceApplicationSingleton().GetSchedulerManager().GetDefaultScheduler().Schedule(task, trigger);
 
-				bTaskSheduled = true;
+				bTaskScheduled = true;
 			}
 
-			return bTaskSheduled;
+			return bTaskScheduled;
 		}
 
 		/// <summary>
