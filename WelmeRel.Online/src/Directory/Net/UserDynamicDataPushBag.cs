@@ -280,7 +280,7 @@ namespace WelmeRel.Online.Directory.Net
 
             // If nothing new remains after the duplicates are removed, updatedBag becomes null, so
             // nothing is pushed.
-            if (!m_shoudPushHistory(readOnly, updatedBag))
+            if (!m_shouldPushHistory(readOnly, updatedBag))
             {
                 updatedBag = null;
             }
@@ -296,7 +296,7 @@ namespace WelmeRel.Online.Directory.Net
             return mergedBag;
         }
 
-        private static bool m_shoudPushHistory(UserDynamicDataPushBag readOnly, UserDynamicDataPushBag updatedBag)
+        private static bool m_shouldPushHistory(UserDynamicDataPushBag readOnly, UserDynamicDataPushBag updatedBag)
         {
             return updatedBag.Attributes.Count > 0 || updatedBag.Properties.Count > 0 || readOnly.DeviceActivity < updatedBag.DeviceActivity;
         }
