@@ -47,12 +47,12 @@ namespace WelmeRel.Online.Command.Template {
         throw new GateCmdException(String.Format("Failed to parse step number from {0}", strCustomState));
 
       int iStepRetry = 0;
-      int iTimoutID = 0;
+      int iTimeoutID = 0;
       if (values.Length >= 4) {
         if (!int.TryParse(values[2], out iStepRetry))
           throw new GateCmdException(String.Format("Failed to parse step retry from {0}", strCustomState));
       
-        if (!int.TryParse(values[3], out iTimoutID))
+        if (!int.TryParse(values[3], out iTimeoutID))
           throw new GateCmdException(String.Format("Failed to parse timeoutId attempt from {0}", strCustomState));
       }
 
@@ -63,7 +63,7 @@ namespace WelmeRel.Online.Command.Template {
         bool.TryParse(values[4], out sentWhileOffline);
       }
 
-      return new TemplateCmdCustomState(iCurrentStepID, iStepsExecuted, iStepRetry, iTimoutID, sentWhileOffline);     
+      return new TemplateCmdCustomState(iCurrentStepID, iStepsExecuted, iStepRetry, iTimeoutID, sentWhileOffline);     
     }
 
     public override String ToString() {
