@@ -158,7 +158,7 @@ namespace WelmeRel.Online.Directory
             base.Update();
             // The cache changes only after the transaction commits, so a rolled-back save never
             // reaches the ViewStore.
-            TransactionDoneHelper.OnTransactionDone((_transactoin, _success) =>
+            TransactionDoneHelper.OnTransactionDone((_transaction, _success) =>
             {
                 if (_success)
                     if (removing)
