@@ -23,7 +23,7 @@ namespace WelmeRel.Online.Directory
 		private String m_strName;
 		private String m_strSurname;
 		private String m_strDescription;
-		private String m_strLastTransaport;
+		private String m_strLastTransport;
         private String m_strEmail;
         private String m_strPhoneNumber;
 
@@ -115,7 +115,7 @@ namespace WelmeRel.Online.Directory
 			m_strName = strName;
 			m_strSurname = strSurname;
 			m_strDescription = strDescription;
-			m_strLastTransaport = strLastTransport;
+			m_strLastTransport = strLastTransport;
             m_strEmail = strEmail;
             m_strPhoneNumber = strPhoneNumber;
 
@@ -192,8 +192,8 @@ namespace WelmeRel.Online.Directory
         [Serialize("lastTransportProtocol")]
         public String LastTransport
 		{
-			get { return m_strLastTransaport;}
-			private set {m_strLastTransaport = value;}
+			get { return m_strLastTransport;}
+			private set {m_strLastTransport = value;}
 		}
         /// <summary>
         /// The email of the user this data item represents
