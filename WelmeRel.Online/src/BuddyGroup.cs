@@ -530,9 +530,9 @@ namespace WelmeRel.Online
             m_LoadByOwner(gateUser.ID, app.ID);
         }
 
-        protected void m_LoadByOwner(int iUsertId, int iAppId)
+        protected void m_LoadByOwner(int iUserId, int iAppId)
         {
-            m_buddyGroupDAO.LoadByOwner(iUsertId, iAppId);
+            m_buddyGroupDAO.LoadByOwner(iUserId, iAppId);
         }
 
         /// <summary>
