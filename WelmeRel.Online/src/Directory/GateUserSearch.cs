@@ -95,9 +95,9 @@ namespace WelmeRel.Online.Directory
             m_searchDAO.FetchGateUsersByGroupNameAndApplication(strGroupName, iAppId, iStart, iStop, DateTime.MinValue, bFilterProspectsAndPending);
         }
 
-        public virtual void FetchGateUsersByGroupNameAndApplication(string strGroupName, int iAppId, int iStart, int iStop, DateTime sineDateTime, bool bFilterProspectsAndPending)
+        public virtual void FetchGateUsersByGroupNameAndApplication(string strGroupName, int iAppId, int iStart, int iStop, DateTime sinceDateTime, bool bFilterProspectsAndPending)
         {
-            m_searchDAO.FetchGateUsersByGroupNameAndApplication(strGroupName, iAppId, iStart, iStop, sineDateTime, bFilterProspectsAndPending);
+            m_searchDAO.FetchGateUsersByGroupNameAndApplication(strGroupName, iAppId, iStart, iStop, sinceDateTime, bFilterProspectsAndPending);
         }
 
         public virtual void SearchGateUsersByUsernameOrEmailAndApplication(string strSearchStringUsername, int iApplicationId)
