@@ -8,7 +8,7 @@ namespace WelmeRel.Tracks
 		public IEnumerable<TrackCategoryBag> GetTrackCategories()
 		{
 			// A new DAO is created on every call.
-			return new TrackCategoryReadertDAOSQL().GetTrackCategories();
+			return new TrackCategoryReaderDAOSQL().GetTrackCategories();
 		}
 	}
 }

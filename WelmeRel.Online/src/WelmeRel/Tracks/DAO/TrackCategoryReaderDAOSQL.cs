@@ -9,12 +9,12 @@ namespace WelmeRel.Tracks.DAO
     /// <summary>
     /// Reads all rows of the track_category table.
     /// </summary>
-	public class TrackCategoryReadertDAOSQL : DAOReaderBase
+	public class TrackCategoryReaderDAOSQL : DAOReaderBase
 	{
 		string m_strSQL;
 
 		#region Constructors
-		public TrackCategoryReadertDAOSQL()
+		public TrackCategoryReaderDAOSQL()
 		{
 		}
 
