@@ -35,21 +35,21 @@ namespace WelmeRel.Online.Directory
             return store.All().FindAll(delegate(ViewFilter view) { return view.IsInView(user.Id, user.TrackPoint.UTC, user.DeviceActivity); }).ConvertAll<int>(delegate(ViewFilter view) { return view.View.ID; });
         }
 
-        public ViewFilter GetFilter(int iApplicatoinID, int iViewID)
+        public ViewFilter GetFilter(int iApplicationID, int iViewID)
         {
-            return _getApplicationStore(iApplicatoinID).Get(iViewID);
+            return _getApplicationStore(iApplicationID).Get(iViewID);
         }
 
-        public View Get(int iApplicatoinID, int iViewID)
+        public View Get(int iApplicationID, int iViewID)
         {
             // An unknown view ID makes Get return null, so reading View here throws a
             // NullReferenceException.
-            return _getApplicationStore(iApplicatoinID).Get(iViewID).View;
+            return _getApplicationStore(iApplicationID).Get(iViewID).View;
         }
 
-        public List<View> Get(int iApplicatoinID)
+        public List<View> Get(int iApplicationID)
         {
-            return _getApplicationStore(iApplicatoinID).All().ConvertAll<View>(delegate (ViewFilter _view) { return _view.View; });
+            return _getApplicationStore(iApplicationID).All().ConvertAll<View>(delegate (ViewFilter _view) { return _view.View; });
         }
 
         /// <summary>
