@@ -351,11 +351,11 @@ namespace WelmeRel.Online.PostProcessing
             else
             {
                 bool startEquel = listFP[0].StartTime <= tiBag.BoundingBox.MinTime;
-                bool endEquel = listFP[listFP.Count - 1].EndTime >= tiBag.BoundingBox.MaxTime;
+                bool endEqual = listFP[listFP.Count - 1].EndTime >= tiBag.BoundingBox.MaxTime;
 
                 // One stop covering the whole track leaves no moving interval, and the queue stays
                 // empty.
-                if (startEquel && endEquel && listFP.Count == 1)
+                if (startEquel && endEqual && listFP.Count == 1)
                 {
 
                 }
@@ -378,7 +378,7 @@ namespace WelmeRel.Online.PostProcessing
                         // interval is queued between them.
                         while (i + 1 < listFP.Count && listFP[i].EndTime == listFP[i + 1].StartTime) { i++; }                       
                     }
-                    if (!endEquel)
+                    if (!endEqual)
                     {
                         Coord.Enqueue(new KeyValuePair<DateTime, DateTime>(listFP[listFP.Count - 1].EndTime, tiBag.BoundingBox.MaxTime));
                     }
