@@ -350,12 +350,12 @@ namespace WelmeRel.Online.PostProcessing
             }
             else
             {
-                bool startEquel = listFP[0].StartTime <= tiBag.BoundingBox.MinTime;
+                bool startEqual = listFP[0].StartTime <= tiBag.BoundingBox.MinTime;
                 bool endEqual = listFP[listFP.Count - 1].EndTime >= tiBag.BoundingBox.MaxTime;
 
                 // One stop covering the whole track leaves no moving interval, and the queue stays
                 // empty.
-                if (startEquel && endEqual && listFP.Count == 1)
+                if (startEqual && endEqual && listFP.Count == 1)
                 {
 
                 }
@@ -365,7 +365,7 @@ namespace WelmeRel.Online.PostProcessing
                     {
                         if (i == 0)
                         {
-                            if (!startEquel)
+                            if (!startEqual)
                             {
                                 Coord.Enqueue(new KeyValuePair<DateTime, DateTime>(tiBag.BoundingBox.MinTime, listFP[i].StartTime));
                             }
