@@ -27,7 +27,7 @@ namespace WelmeRel.Online.Geofence
                 throw new ArgumentException("GeofenceGeocodeProvider.Geocode() cannot execute with Context set to null");
             }
 
-            List<Location> llocations = new List<Location>();
+            List<Location> locations = new List<Location>();
 
             //Get all the geofences
             GeofenceCollection colGeofences = new GeofenceCollection();
@@ -43,11 +43,11 @@ namespace WelmeRel.Online.Geofence
                     builder.Address = geofenceBag.Name;
                     builder.PointOfInterest = geofenceBag.Name;
 
-                    llocations.Add(builder.ToLocation());
+                    locations.Add(builder.ToLocation());
                 }
             }
 
-            return new GeocodeResult(llocations, this.Name, strQuery, "OK");
+            return new GeocodeResult(locations, this.Name, strQuery, "OK");
         }
 
         public override ReverseGeocodeResult ReverseGeocode(List<Position> lstPositions)
@@ -57,7 +57,7 @@ namespace WelmeRel.Online.Geofence
                 throw new ArgumentException("GeofenceGeocodeProvider.ReverseGeocode() cannot execute with Context set to null");
             }
 
-            List<Location> llocations = new List<Location>();
+            List<Location> locations = new List<Location>();
             // One location is produced per containing geocodable geofence. A position may yield
             // none or several, so results do not line up one-to-one with the inputs.
             foreach (Position position in lstPositions)
@@ -73,12 +73,12 @@ namespace WelmeRel.Online.Geofence
                             builder.Address = geofenceBag.Name;
                             builder.PointOfInterest = geofenceBag.Name;
 
-                            llocations.Add(builder.ToLocation());
+                            locations.Add(builder.ToLocation());
                     }
                 }
             }
 
-            return new ReverseGeocodeResult(llocations, lstPositions.Count, this.Name, "OK");
+            return new ReverseGeocodeResult(locations, lstPositions.Count, this.Name, "OK");
         }
 
         public override string Name
