@@ -69,7 +69,7 @@ namespace WelmeRel.Online.Directory
 		/// An empty list means the cache has not been filled yet. If storage holds no types, every
 		/// call reads the storage again.
 		/// </summary>
-		List<LoadableType> m_cachedLoadabble = new List<LoadableType>();
+		List<LoadableType> m_cachedLoadable = new List<LoadableType>();
 
 		/// <summary>
 		/// Resolves the specified application definition using the type loading system.
@@ -85,7 +85,7 @@ namespace WelmeRel.Online.Directory
 				// The first call does not stop at a match, so the whole list is cached. If several
 				// types match, the last one wins. A type whose Load throws is left out of this
 				// cache.
-				if (this.m_cachedLoadabble.Count == 0)
+				if (this.m_cachedLoadable.Count == 0)
 				{
 					foreach (LoadableType loadableAppObj in this.LoadLoadableTypes)
 					{
@@ -95,7 +95,7 @@ namespace WelmeRel.Online.Directory
 							{
 								appDef = TypeManager.Load(loadableAppObj) as ApplicationDefinition;
 							}
-							this.m_cachedLoadabble.Add(loadableAppObj);
+							this.m_cachedLoadable.Add(loadableAppObj);
 						}
 						catch (LoadException ex)
 						{
@@ -107,7 +107,7 @@ namespace WelmeRel.Online.Directory
 				else
 				{
 					// From the cache, the first match wins.
-					foreach (LoadableType loadableAppObj in this.m_cachedLoadabble)
+					foreach (LoadableType loadableAppObj in this.m_cachedLoadable)
 					{
 						try
 						{
@@ -150,13 +150,13 @@ namespace WelmeRel.Online.Directory
 			{
 				ApplicationDefinition appDef = null;
 				
-				if(this.m_cachedLoadabble.Count == 0)
+				if(this.m_cachedLoadable.Count == 0)
 				{
 					// This path caches every type, including ones that fail to load.
-					this.m_cachedLoadabble = new List<LoadableType>(this.LoadLoadableTypes);
+					this.m_cachedLoadable = new List<LoadableType>(this.LoadLoadableTypes);
 				}
 
-				foreach (LoadableType loadableAppObj in this.m_cachedLoadabble)
+				foreach (LoadableType loadableAppObj in this.m_cachedLoadable)
 				{
 					try
 					{
