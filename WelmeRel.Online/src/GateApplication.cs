@@ -81,7 +81,7 @@ namespace WelmeRel.Online
 		private System.Collections.ArrayList _listPushListeners = new System.Collections.ArrayList();
 		private System.Threading.ReaderWriterLock _rwLockPushListeners = new System.Threading.ReaderWriterLock();
 
-		private System.Collections.ArrayList _listRpcLsteners = new System.Collections.ArrayList();
+		private System.Collections.ArrayList _listRpcListeners = new System.Collections.ArrayList();
 		private System.Threading.ReaderWriterLock _rwLockRpcListeners = new System.Threading.ReaderWriterLock();
 
 		private List<ServicePlugin> _listServicePlugins = new List<ServicePlugin>();
@@ -784,7 +784,7 @@ namespace WelmeRel.Online
 			List<Net.Http.Rpc.HttpRpcListener> listenerList = new List<Net.Http.Rpc.HttpRpcListener>();
 			using (TimedReaderWriterLock.ReaderLock(_rwLockRpcListeners, "GateApplication.GetRpcListeners"))
 			{
-				foreach (HttpRpcListener listener in _listRpcLsteners)
+				foreach (HttpRpcListener listener in _listRpcListeners)
 				{
 					listenerList.Add(listener);
 				}
@@ -798,7 +798,7 @@ namespace WelmeRel.Online
 			using (TimedReaderWriterLock.WriterLock(_rwLockRpcListeners, "GateApplication._StartRpcListener"))
 			{
 				// Only load once
-				if (_listRpcLsteners.Count == 0)
+				if (_listRpcListeners.Count == 0)
 				{
 					try
 					{
@@ -808,7 +808,7 @@ namespace WelmeRel.Online
 						if (listener == null)
 							throw new LoadException("The resolved component is not a " + typeof(HttpRpcListener));
 
-						_listRpcLsteners.Add(listener);
+						_listRpcListeners.Add(listener);
 
 						listener.Start();
 					}
@@ -824,7 +824,7 @@ namespace WelmeRel.Online
 		{
 			using (TimedReaderWriterLock.WriterLock(_rwLockRpcListeners, "GateApplication._StopRpcListeners"))
 			{
-                foreach (HttpRpcListener listener in _listRpcLsteners)
+                foreach (HttpRpcListener listener in _listRpcListeners)
                 {
                     try
                     {
@@ -838,8 +838,8 @@ namespace WelmeRel.Online
                 }
                 // Listeners are released to the factory, and the list is replaced so that the next
                 // start creates a new one.
-                _releaseLoadables(_listRpcLsteners.OfType<ILoadable>());
-                _listRpcLsteners = new ArrayList();
+                _releaseLoadables(_listRpcListeners.OfType<ILoadable>());
+                _listRpcListeners = new ArrayList();
 			}
 		}
 
