@@ -19,7 +19,7 @@ namespace WelmeRel.Online.Accumulator
 		private double m_dblValue;
 		private double m_dblCorrection;
 		private DateTime m_dtTime;
-		private string m_strMeassureKey;
+		private string m_strMeasureKey;
 		private string m_strAccumulatorName;
 
 		/// <summary>
@@ -40,7 +40,7 @@ namespace WelmeRel.Online.Accumulator
 			m_dblValue = value;
 			m_dblCorrection = correction;
 			m_dtTime = time;
-			m_strMeassureKey = strMeassureKey ?? string.Empty;
+			m_strMeasureKey = strMeassureKey ?? string.Empty;
 			m_strAccumulatorName = strAccumulatorName ?? string.Empty;
 		}
 
@@ -125,7 +125,7 @@ namespace WelmeRel.Online.Accumulator
 		[Serialize("localeKey")]
 		public string MeasureKey
 		{
-			get { return m_strMeassureKey; }
+			get { return m_strMeasureKey; }
 		}
 
 		/// <summary>
