@@ -31,7 +31,7 @@ namespace WelmeRel.Online.Accumulator
 		/// <param name="value"></param>
 		/// <param name="correction"></param>
 		/// <param name="time"></param>
-		public AccumulatorData(long lID, int iAccumulatorID, string strAccumulatorName, double value, double correction, DateTime time, string strMeassureKey)
+		public AccumulatorData(long lID, int iAccumulatorID, string strAccumulatorName, double value, double correction, DateTime time, string strMeasureKey)
 		{
 			// Null keys and names become empty strings, so only the default Empty() record holds
 			// null strings.
@@ -40,7 +40,7 @@ namespace WelmeRel.Online.Accumulator
 			m_dblValue = value;
 			m_dblCorrection = correction;
 			m_dtTime = time;
-			m_strMeasureKey = strMeassureKey ?? string.Empty;
+			m_strMeasureKey = strMeasureKey ?? string.Empty;
 			m_strAccumulatorName = strAccumulatorName ?? string.Empty;
 		}
 
