@@ -65,7 +65,7 @@ namespace WelmeRel.Online.Command
             TrackRecorder lifeTrackRecorder = targetUser.LifeTrackRecorder;
             
             //Set the parameters for the TrackRecorder
-            lifeTrackRecorder.SetParamaters(m_dicNewSettings);            
+            lifeTrackRecorder.SetParameters(m_dicNewSettings);            
             lifeTrackRecorder.Update();
 
             base.Commit();

@@ -323,7 +323,7 @@ namespace WelmeRel.Tracks
         /// Unknown keys are ignored. Every value is parsed as an NMEA double. Motion is true only
         /// when the value is exactly 1. Each filter setter clamps through _CheckLimits.
         /// </summary>
-        public virtual void SetParamaters(Dictionary<string, string> dicParamaters)
+        public virtual void SetParameters(Dictionary<string, string> dicParamaters)
         {
             if (dicParamaters != null)
             {
