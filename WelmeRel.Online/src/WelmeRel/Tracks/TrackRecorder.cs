@@ -323,13 +323,13 @@ namespace WelmeRel.Tracks
         /// Unknown keys are ignored. Every value is parsed as an NMEA double. Motion is true only
         /// when the value is exactly 1. Each filter setter clamps through _CheckLimits.
         /// </summary>
-        public virtual void SetParameters(Dictionary<string, string> dicParamaters)
+        public virtual void SetParameters(Dictionary<string, string> dicParameters)
         {
-            if (dicParamaters != null)
+            if (dicParameters != null)
             {
-                foreach (string strKey in dicParamaters.Keys)
+                foreach (string strKey in dicParameters.Keys)
                 {
-                    string strValue = dicParamaters[strKey];
+                    string strValue = dicParameters[strKey];
                     double dblValue = Parser.ParseNmeaDouble(strValue);
 
                     switch (strKey)
