@@ -198,13 +198,13 @@ namespace WelmeRel.Online.Accumulator.DAO
 				Fill("SELECT * FROM " + tbl_accumulator_data + " WHERE accumulator_data_id = " + lDataID, tbl_accumulator_data);
 				// Assumes the data table was empty before this Fill, so Rows[0] is the source
 				// reading. Update clears this table.
-				DataRow drSchduledSource = DataSet.Tables[tbl_accumulator_data].Rows[0];
+				DataRow drScheduledSource = DataSet.Tables[tbl_accumulator_data].Rows[0];
 				DataRow drNewData = DataSet.Tables[tbl_accumulator_data].NewRow();
 
-				SetInteger(drNewData, "accumulator_id", GetInteger("accumulator_id", drSchduledSource));
-				SetInteger(drNewData, "accumulator_info_id", GetInteger("accumulator_info_id", drSchduledSource));
-				SetDouble(drNewData, "data", GetDouble("data", drSchduledSource));
-				SetUtcDateTime(drNewData, "time_stamp", GetUtcDateTime("time_stamp", drSchduledSource));
+				SetInteger(drNewData, "accumulator_id", GetInteger("accumulator_id", drScheduledSource));
+				SetInteger(drNewData, "accumulator_info_id", GetInteger("accumulator_info_id", drScheduledSource));
+				SetDouble(drNewData, "data", GetDouble("data", drScheduledSource));
+				SetUtcDateTime(drNewData, "time_stamp", GetUtcDateTime("time_stamp", drScheduledSource));
 
 				DataSet.Tables[tbl_accumulator_data].Rows.Add(drNewData);
 				// Commits the copied reading so that its database ID is available for the new
