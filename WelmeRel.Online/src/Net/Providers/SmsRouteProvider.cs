@@ -67,7 +67,7 @@ namespace WelmeRel.Online.Net.Providers
       string listenerURL = null;
 
       //Check we have a Standard Provider 
-      bool bIsStantardProvider = m_IsStantardProvider ();
+      bool bIsStantardProvider = m_IsStandardProvider ();
 
       // Get settings
       if (serveraddress != null)
@@ -181,7 +181,7 @@ namespace WelmeRel.Online.Net.Providers
     /// Function to determine if this Provider instance is standard.
     /// </summary>
     /// <returns><c>true</c> if this instance is a standard provider; otherwise, <c>false</c>.</returns>
-    private bool m_IsStantardProvider ()
+    private bool m_IsStandardProvider ()
     {
       // Providers of the exact same runtime type are sorted by ID. The one with the smallest ID is
       // the standard one; if the list is empty, no instance is standard.
