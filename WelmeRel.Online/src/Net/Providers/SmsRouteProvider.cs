@@ -67,7 +67,7 @@ namespace WelmeRel.Online.Net.Providers
       string listenerURL = null;
 
       //Check we have a Standard Provider 
-      bool bIsStantardProvider = m_IsStandardProvider ();
+      bool bIsStandardProvider = m_IsStandardProvider ();
 
       // Get settings
       if (serveraddress != null)
@@ -87,7 +87,7 @@ namespace WelmeRel.Online.Net.Providers
             m_nlog.Info ("HTTP: {0} {1}", listenerURL, GetType ());
             // Only the standard provider, the lowest ID of its type, also listens on the shorter
             // path without the ID. This keeps that path owned by one instance.
-            if (bIsStantardProvider)
+            if (bIsStandardProvider)
             {
               listenerURL = GetStandardHttpListenerPrefix (hostname);
               HttpListener.Prefixes.Add (listenerURL);
@@ -109,7 +109,7 @@ namespace WelmeRel.Online.Net.Providers
             listenerURL = GetHttpListenerPrefix (serveraddress);
             HttpListener.Prefixes.Add (listenerURL);
             m_nlog.Info ("HTTP: {0} {1}", listenerURL, GetType ());
-            if (bIsStantardProvider)
+            if (bIsStandardProvider)
             {
               listenerURL = GetStandardHttpListenerPrefix (serveraddress);
               HttpListener.Prefixes.Add (listenerURL);
@@ -132,7 +132,7 @@ namespace WelmeRel.Online.Net.Providers
           listenerURL = GetHttpListenerPrefix ("*");
           HttpListener.Prefixes.Add (listenerURL);
           m_nlog.Info ("HTTP: {0} {1}", listenerURL, GetType ());
-          if (bIsStantardProvider)
+          if (bIsStandardProvider)
           {
             listenerURL = GetStandardHttpListenerPrefix ("*");
             HttpListener.Prefixes.Add (listenerURL);
