@@ -81,7 +81,7 @@ namespace WelmeRel.Tracks.v5.DAO
 
         public override TrackDataWriterDAOBase GetTrackWriterDAO()
         {
-            return new TrackDataWriterDAOMySSQLV5();
+            return new TrackDataWriterDAOMySQLV5();
         }
 
         internal override TrackStorageInfoDAOSQL GetTrackStorageInfoDAO()

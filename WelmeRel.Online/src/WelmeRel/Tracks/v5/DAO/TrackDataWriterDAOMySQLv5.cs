@@ -6,7 +6,7 @@ namespace WelmeRel.Tracks.v5.DAO
 {
     #region mysql impolementation
 
-    class TrackDataWriterDAOMySSQLV5 : WelmeRel.Tracks.DAO.TrackDataWriterDAOBase
+    class TrackDataWriterDAOMySQLV5 : WelmeRel.Tracks.DAO.TrackDataWriterDAOBase
     {
         public override void CleanTrackInfo(int iTrackInfoID)
         {
