@@ -167,7 +167,7 @@ namespace Privitix.Cache
             {
                 // Positional index into the ordered history, not a key lookup, so this removes the
                 // first-inserted remaining entry.
-                Remove((string)m_History[(int)0]);
+                Remove((string)m_History[0]);
             }
         }
         #endregion

@@ -580,7 +580,7 @@ namespace Privitix.DAO
             using (IDbCommand cmd = _daoConn.CreateCommand())
             {
                 cmd.CommandText = _daoConn.SelectLastInsertedID();
-                cmd.Connection = (IDbConnection)_daoConn.Connection;
+                cmd.Connection = _daoConn.Connection;
                 cmd.Transaction = trans != null ? (IDbTransaction)trans.NativeTransaction : null;
                 object o = cmd.ExecuteScalar();
                 return o;
@@ -672,9 +672,9 @@ namespace Privitix.DAO
                         else if (param.SourceColumn == "server_time_stamp_ms")
                         {
                             e.Row["server_time_stamp_ms"] = now.Millisecond;
-                            param.Value = (int)now.Millisecond;
+                            param.Value = now.Millisecond;
                             if (_bUseDatasetPool)
-                                _dicPoolModified[e.Row.Table.TableName]["server_time_stamp_ms"] = (int)now.Millisecond;
+                                _dicPoolModified[e.Row.Table.TableName]["server_time_stamp_ms"] = now.Millisecond;
                         }
                     }
                 }
@@ -718,7 +718,7 @@ namespace Privitix.DAO
                     {
                         IDbCommand cmd = daoConn.CreateCommand();
                         cmd.CommandText = strCommand;
-                        cmd.Connection = (IDbConnection)daoConn.Connection;
+                        cmd.Connection = daoConn.Connection;
                         using (cmd)
                         {
                             cmd.Transaction = trans != null ? (IDbTransaction)trans.NativeTransaction : null;
@@ -771,7 +771,7 @@ namespace Privitix.DAO
                     {
                         IDbCommand cmd = daoConn.CreateCommand();
                         cmd.CommandText = strCommand;
-                        cmd.Connection = (IDbConnection)daoConn.Connection;
+                        cmd.Connection = daoConn.Connection;
                         using (cmd)
                         {
                             cmd.Transaction = trans != null ? (IDbTransaction)trans.NativeTransaction : null;
@@ -832,7 +832,7 @@ namespace Privitix.DAO
                     {
                         IDbCommand cmd = daoConn.CreateCommand();
                         cmd.CommandText = strSQL;
-                        cmd.Connection = (IDbConnection)daoConn.Connection;
+                        cmd.Connection = daoConn.Connection;
                         using (cmd)
                         {
                             cmd.Transaction = trans != null ? (IDbTransaction)trans.NativeTransaction : null;
@@ -2148,7 +2148,7 @@ namespace Privitix.DAO
             if (_bSetOnlyIfValueChanged && (GetDouble(strFieldName, row) == dblValue))
                 if (!IsFieldNull(row, strFieldName))
                     return;
-            row[strFieldName] = (object)dblValue;
+            row[strFieldName] = dblValue;
         }
 
         /// <summary>
@@ -2235,7 +2235,7 @@ namespace Privitix.DAO
             if (_bSetOnlyIfValueChanged && (GetFloat(strFieldName, row) == fltValue))
                 if (!IsFieldNull(row, strFieldName))
                     return;
-            row[strFieldName] = (object)fltValue;
+            row[strFieldName] = fltValue;
         }
 
         /// <summary>
@@ -2540,7 +2540,7 @@ namespace Privitix.DAO
                 throw new InvalidOperationException("Cannot be called for Pooled DAO");
             if (_bSetOnlyIfValueChanged && GetString(strFieldName, row) == strValue)
                 return;
-            row[strFieldName] = (object)strValue;
+            row[strFieldName] = strValue;
         }
 
         protected void SetString(string strTableName, string strFieldName, string strValue)
@@ -2625,7 +2625,7 @@ namespace Privitix.DAO
             if (_bSetOnlyIfValueChanged && (GetBool(strFieldName, row) == bValue))
                 if (!IsFieldNull(row, strFieldName))
                     return;
-            row[strFieldName] = (object)(bValue ? 1 : 0);
+            row[strFieldName] = bValue ? 1 : 0;
         }
 
         protected void SetBool(string strFieldName, bool bValue)
@@ -2815,7 +2815,7 @@ namespace Privitix.DAO
             if (_bSetOnlyIfValueChanged && (GetUlong(strFieldName, row) == ulngValue))
                 if (!IsFieldNull(row, strFieldName))
                     return;
-            row[strFieldName] = (object)ulngValue;
+            row[strFieldName] = ulngValue;
         }
 
         /// <summary>
@@ -2829,7 +2829,7 @@ namespace Privitix.DAO
             if (_bSetOnlyIfValueChanged && (GetLong(strFieldName, row) == lngValue))
                 if (!IsFieldNull(row, strFieldName))
                     return;
-            row[strFieldName] = (object)lngValue;
+            row[strFieldName] = lngValue;
         }
 
         protected void SetLong(string strTableName, string strFieldName, long lngValue)
@@ -2909,7 +2909,7 @@ namespace Privitix.DAO
             // set-only-if-changed is on.
             if (_bSetOnlyIfValueChanged && IsDBNull(row, strFieldName))
                 return;
-            row[strFieldName] = (object)System.DBNull.Value;
+            row[strFieldName] = System.DBNull.Value;
         }
 
         protected void SetNull(string strTableName, string strFieldName)
@@ -2962,7 +2962,7 @@ namespace Privitix.DAO
             if (_bSetOnlyIfValueChanged && GetInteger(strFieldName, row) == iValue)
                 if (!IsFieldNull(row, strFieldName))
                     return;
-            row[strFieldName] = (object)iValue;
+            row[strFieldName] = iValue;
         }
 
         protected void SetInteger(string strTableName, string strFieldName, int iValue)
@@ -3027,7 +3027,7 @@ namespace Privitix.DAO
             // count as a change; a NULL field makes GetBlob return null, which equals only null.
             if (_bSetOnlyIfValueChanged && object.Equals(GetBlob(dr, strFieldName), binValue))
                 return;
-            dr[strFieldName] = (object)binValue;
+            dr[strFieldName] = binValue;
         }
 
         protected static byte[] m_getBlob(object item)
@@ -3946,7 +3946,7 @@ namespace Privitix.DAO
                     _iSharedBatchShards = DAOFactory.Shards;
                 if (_iSharedBatchShards > 0)
                 {
-                    int iSharedKey = (int)0; 
+                    int iSharedKey = 0; 
                     // _PrimaryKeys can build and cache the table schema as a side effect; every
                     // primary-key column must be present in the original values, or the indexer
                     // throws KeyNotFoundException.

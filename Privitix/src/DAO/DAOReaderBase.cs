@@ -329,11 +329,11 @@ namespace Privitix.DAO
 
 		protected TrackPoint GetTrackPoint()
 		{
-			return GetTrackPoint(_reader as IDataReader, string.Empty);
+			return GetTrackPoint(_reader, string.Empty);
 		}
 		protected TrackPoint GetTrackPoint(string strPrefix)
 		{
-			return GetTrackPoint(_reader as IDataReader, strPrefix);
+			return GetTrackPoint(_reader, strPrefix);
 		}
 
 		public virtual TrackPoint GetTrackPointv5(System.Data.IDataReader reader)

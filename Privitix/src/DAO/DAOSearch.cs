@@ -37,7 +37,7 @@ namespace Privitix.DAO
         /// Constructor that takes table name as argument
         /// </summary>
         /// <param name="strTableName">the name of the table</param>
-        public DAOSearch(string strTableName) : base((string)null)
+        public DAOSearch(string strTableName) : base(null)
         {
             // The one-argument path passes a null table name to the base and then adds the named
             // table itself, so the DataSet is expected to exist after the base constructor runs.

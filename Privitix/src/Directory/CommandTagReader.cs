@@ -49,7 +49,7 @@ namespace Privitix.Directory
         {
             foreach (var result in DAO.GetByApplication(iApplicationID))
             {
-                yield return (IBORepresentation)result;
+                yield return result;
             }
         }
 

@@ -124,7 +124,7 @@ namespace Privitix.Directory
 
         public override Object this[int iIndex]
         {
-            get { return (Object)m_DAO[iIndex]; }
+            get { return m_DAO[iIndex]; }
             set { throw new Exception("The method or operation is not implemented."); }
         }
 

@@ -251,7 +251,7 @@ namespace Privitix.Directory
     {
       get 
       {
-        return ((Privitix.Directory.Credentials)Credentials).Username;
+        return Credentials.Username;
       }
 
       set 

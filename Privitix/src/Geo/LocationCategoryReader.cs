@@ -78,7 +78,7 @@ namespace Privitix.Geo
                 // Don't do anything with internal location categories.
                 if ( !lcb.Name.StartsWith( "_" ) )
                 {
-                    yield return (IBORepresentation)lcb;
+                    yield return lcb;
                 }
             }
             yield break;

@@ -60,7 +60,7 @@ namespace Privitix.Message
         /// <summary>
         /// Constructor
         /// </summary>
-        public MessageFieldWraperWriter() : this((MessageField?) null) { }
+        public MessageFieldWraperWriter() : this(null) { }
 
         protected virtual MessageFieldWrapperWriterDAOSQL DAO
         {

@@ -52,7 +52,7 @@ namespace Privitix.Message
 
             if (bAddField == true)
             {
-                MessageFieldWraperWriter item = new MessageFieldWraperWriter(msgField as MessageField?);
+                MessageFieldWraperWriter item = new MessageFieldWraperWriter(msgField);
                 // Names are compared case-sensitively; a second field with the same name and
                 // namespace is ignored.
                 if (!lstMessageFieldWW.Exists(delegate(MessageFieldWraperWriter mfCheck) { return ((mfCheck.Name == msgField.Name) && (mfCheck.NamespaceId == msgField.NamespaceId)); }))

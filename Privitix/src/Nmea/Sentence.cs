@@ -16,7 +16,7 @@ namespace Privitix.Nmea
 		/// <summary>
 		/// Fields are split on ',', and '*' or CR ends the last one.
 		/// </summary>
-		private char[]  m_arrDelimiters = new char[]{(char)',', (char)'*', (char)'\r'};
+		private char[]  m_arrDelimiters = new char[]{',', '*', '\r'};
 		private bool	m_bUseUtf8Encoding = false;
 		private string[]  m_arrEndPattern = new string[]{"*", "\r"};
 

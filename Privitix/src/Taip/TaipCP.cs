@@ -68,7 +68,7 @@ namespace Privitix.Taip
 				SetAge((TaipAgeOfData)TaipParser.ParseTaipInt(strField.Substring(21, 1)));
 
 				// The point counts as fresh only when the age is Fresh.
-				SetTrackPoint(new TrackPoint(position, (Velocity)null, dtUTC, this.Age == TaipAgeOfData.Fresh));
+				SetTrackPoint(new TrackPoint(position, null, dtUTC, this.Age == TaipAgeOfData.Fresh));
 			}
 			catch (Exception ex)
 			{

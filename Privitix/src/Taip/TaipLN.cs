@@ -46,7 +46,7 @@ namespace Privitix.Taip
 				// and nothing else is parsed.
 				if (strField.Substring(0, 5) == "00000")
 				{
-					SetTrackPoint(new TrackPoint(new Position(0, 0), (Velocity)null, DateTime.MinValue));
+					SetTrackPoint(new TrackPoint(new Position(0, 0), null, DateTime.MinValue));
 				}
 				else
 				{

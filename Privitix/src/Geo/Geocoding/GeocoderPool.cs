@@ -114,7 +114,7 @@ namespace Privitix.Geo.Geocoding
 			{
 				// When the stack is empty, a new geocoder is built from the database. This can
 				// return null when the application has no geocoder.
-				Geocoder retval = (_pool.Pop() as Geocoder);
+				Geocoder retval = _pool.Pop();
 				if (retval != null)
 					return retval;
 				return CreateProvider();

@@ -67,7 +67,7 @@ namespace Privitix.Install.DB
         {
             int result = -1;
 
-            ModuleVersion mVer = obj as ModuleVersion;
+            ModuleVersion mVer = obj;
             if (mVer != null)
             {
                 if (this.Equals(obj))

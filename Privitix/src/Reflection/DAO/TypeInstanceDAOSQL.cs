@@ -30,12 +30,12 @@ namespace Privitix.Reflection.DAO
         }
 
         protected TypeInstanceDAOSQL(bool bPooled)
-            : base((string)null, bPooled)
+            : base(null, bPooled)
         {
         }
 
         protected TypeInstanceDAOSQL(PoolingMode pMode)
-            : base((string)null, pMode)
+            : base(null, pMode)
         {
         }
         #endregion

@@ -41,7 +41,7 @@ namespace Privitix.Web.Map.Google
 			nvc.Remove("oe");
 			nvc.Remove("hl");
 
-			nvc.Remove((string) null);
+			nvc.Remove(null);
 			
 			// If we have the "client" option, move it over to the beginning
 			string strClient = nvc["client"];

@@ -80,7 +80,7 @@ namespace Privitix.Web.UI.Plugin
                         reader.XmlResolver = null;
                         XmlSerializer serializer = new XmlSerializer(typeof(PagePlugin));
 
-                        if (serializer.CanDeserialize((XmlReader)reader))
+                        if (serializer.CanDeserialize(reader))
                         {
                             currPlugin = serializer.Deserialize(reader) as PagePlugin;
                         }

@@ -191,7 +191,7 @@ namespace Privitix.Web.Script.Plugin.DAO
 
                     pluginBag.SetID(this.GetInteger("script_plugin", "script_plugin_id"));
 
-                    int iPluginId = (int)pluginBag.ID;
+                    int iPluginId = pluginBag.ID;
 
                     #region Update the plugin's TemplateVariable
                     if (isAdd == true)
