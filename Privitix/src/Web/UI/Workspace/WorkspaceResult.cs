@@ -17,10 +17,10 @@ namespace Privitix.Web.UI.Workspace
         /// <summary>
         /// The list is not copied, so later changes by the caller show in Workspaces.
         /// </summary>
-        public WorkspaceResult(int iUserID, int iApplicaionID, List<Workspace> lstWorkspaces)
+        public WorkspaceResult(int iUserID, int iApplicationID, List<Workspace> lstWorkspaces)
         {
             m_iUserID = iUserID;
-            m_iApplicationID = iApplicaionID;
+            m_iApplicationID = iApplicationID;
             m_lstWorkspaces = lstWorkspaces;
 
         }
