@@ -263,10 +263,10 @@ namespace Privitix.Directory
             List<object> lstArgument = GetUpdateArguments();
             if (lstArgument.Count > 0)
             {
-                int[] arrarNewUserIDs = lstArgument[0] as int[];
-                if (arrarNewUserIDs != null)
+                int[] arrNewUserIDs = lstArgument[0] as int[];
+                if (arrNewUserIDs != null)
                 {
-                    foreach (var iNewUserID in arrarNewUserIDs)
+                    foreach (var iNewUserID in arrNewUserIDs)
                     {
                         m_NotifySubscribers(iNewUserID, USER_TAG_ADDED_TRN_COMPLETE);
                     }
@@ -274,10 +274,10 @@ namespace Privitix.Directory
             }
             if (lstArgument.Count > 1)
             {
-                int[] arrarDeletedUserIDs = lstArgument[1] as int[];
-                if (arrarDeletedUserIDs != null)
+                int[] arrDeletedUserIDs = lstArgument[1] as int[];
+                if (arrDeletedUserIDs != null)
                 {
-                    foreach (var iDeletedUserID in arrarDeletedUserIDs)
+                    foreach (var iDeletedUserID in arrDeletedUserIDs)
                     {
                         m_NotifySubscribers(iDeletedUserID, USER_TAG_REMOVED_TRN_COMPLETE);
                     }
