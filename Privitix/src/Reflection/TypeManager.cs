@@ -444,11 +444,11 @@ namespace Privitix.Reflection
                                     }
                                     FileVersionInfo objFileVersionInfo = FileVersionInfo.GetVersionInfo(strDllFileName);
                                     Version objFileVersion = new Version(objFileVersionInfo.FileVersion);
-                                    Version objAsseemblyVersion = objType.Assembly.GetName().Version;
+                                    Version objAssemblyVersion = objType.Assembly.GetName().Version;
 
-                                    if (objFileVersion < objAsseemblyVersion)
+                                    if (objFileVersion < objAssemblyVersion)
                                     {
-                                        throw new TypeLoadException(String.Format("The file version {0} of the found assembly was lower than the assembly version {1}", objFileVersionInfo.FileVersion, objAsseemblyVersion.ToString()));
+                                        throw new TypeLoadException(String.Format("The file version {0} of the found assembly was lower than the assembly version {1}", objFileVersionInfo.FileVersion, objAssemblyVersion.ToString()));
                                     }
 
                                     LoadableType typeInfo = new LoadableType(objType.Assembly.GetName().Name, objType.FullName, strDescription, strBaseType, strBaseTypeDescription, objFileVersionInfo.FileVersion.ToString());
