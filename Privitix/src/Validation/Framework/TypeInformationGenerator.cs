@@ -126,14 +126,14 @@ namespace Privitix.Validation.Framework
             foreach (System.Reflection.PropertyInfo property in node.GetProperties())
             {
                 Type typeToDisplay;
-                var isCollction = false;
+                var isCollection = false;
                 // if is a collection, decorate with the collection type, and recurse down the generic args.
                 if (property.PropertyType.Namespace != null && property.PropertyType.Namespace.Contains("System.Collections"))
                 {
                     // Only the first generic argument is kept, so for Dictionary<string, Order>
                     // the value type Order is never described.
                     typeToDisplay = property.PropertyType.GetGenericArguments().FirstOrDefault();
-                    isCollction = true;
+                    isCollection = true;
                 }
                 else
                     typeToDisplay = property.PropertyType;
@@ -150,7 +150,7 @@ namespace Privitix.Validation.Framework
                 if (!shouldValidate)
                     continue;
 
-                var serializedProperty = MakeTypeDescriptionFromProperty(property, typeToDisplay, isCollction);
+                var serializedProperty = MakeTypeDescriptionFromProperty(property, typeToDisplay, isCollection);
                 // Properties without validation rules still get a path and type, but with no
                 // Validation entry.
                 if (serializedProperty != null)
@@ -160,7 +160,7 @@ namespace Privitix.Validation.Framework
                     subNodes.Add(new TypeDescription()
                                      {
                                          Path = _propertyDescriber.FormatPathName(property.Name),
-                                         Type = typeToDisplay + (isCollction ? "[]" : "")
+                                         Type = typeToDisplay + (isCollection ? "[]" : "")
                                      });
                 }
 
