@@ -145,10 +145,10 @@ namespace Privitix.Localization
 					try
 					{
 						// Slashes become dots to match embedded resource naming.
-						String strComleteResourcePath = this.EmbededResourceBasePath + zone.ZonePath.Replace("/", ".");
+						String strCompleteResourcePath = this.EmbededResourceBasePath + zone.ZonePath.Replace("/", ".");
 						TimeZoneFile resourceFile = new TimeZoneFile(zone);
 
-						using (Stream s = assembly.GetManifestResourceStream(strComleteResourcePath))
+						using (Stream s = assembly.GetManifestResourceStream(strCompleteResourcePath))
 						{
 							belroVel = resourceFile.LoadResource(s);
 						}
