@@ -99,7 +99,7 @@ namespace Privitix.Dispatcher
 		{
 			DispatcherQueueTimeStats[] result = new DispatcherQueueTimeStats[_shards.Length];
 			AutoResetEvent done = new AutoResetEvent(false);
-			int queueDoneConter = 0;
+			int queueDoneCounter = 0;
 
 			for (int i = 0; i < _shards.Length; i++)
 			{
@@ -111,7 +111,7 @@ namespace Privitix.Dispatcher
 					// Time measures how long the action waited behind the queue length seen at
 					// posting.
 					result[tempI] = new DispatcherQueueTimeStats { Time = (DateTime.UtcNow - startTime).TotalMilliseconds, Length = startLength };
-					if (Interlocked.Increment(ref queueDoneConter) == _shards.Length)
+					if (Interlocked.Increment(ref queueDoneCounter) == _shards.Length)
 					{
 						done.Set();
 					}
