@@ -164,7 +164,7 @@ namespace Privitix.Directory
             {
                 // Any decryption failure is reported as a wrong username or password, so a caller
                 // cannot tell a malformed cipher from bad credentials.
-                credentials = CryptoHelper.DecrypUsernamePassword(strCipherBase64);
+                credentials = CryptoHelper.DecryptUsernamePassword(strCipherBase64);
             }
             catch (Exception)
             {

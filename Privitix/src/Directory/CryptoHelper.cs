@@ -67,7 +67,7 @@ namespace Privitix.Directory
             return strAesKey;
         }
 
-        public static KeyValuePair<string, string> DecrypUsernamePassword(string strCipherBase64)
+        public static KeyValuePair<string, string> DecryptUsernamePassword(string strCipherBase64)
         {
             var usernamePassword = new KeyValuePair<string, string>();
 
