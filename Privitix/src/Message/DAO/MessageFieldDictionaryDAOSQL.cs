@@ -411,11 +411,11 @@ namespace Privitix.Message.DAO
             // The stored text has to be an exact TripDefinitionType member name, as written by
             // Type.ToString(); any other text makes Enum.Parse throw.
             TripDefinitionType tripDef = (TripDefinitionType)Enum.Parse(typeof(TripDefinitionType), strTripDefinitionType);
-            int iTripDefinitonDictId = GetInteger("trip_definition_id", dr);
+            int iTripDefinitionDictId = GetInteger("trip_definition_id", dr);
             bool bExtendedIdle = GetBool("extended_idle", dr);
             int iMinIdleTime = GetInteger("min_idle_time", dr);
 
-            MessageFieldDictionaryTripDefinition dataBagTripDefinition = new MessageFieldDictionaryTripDefinition(iTripDefinitonDictId, GetInteger("msg_field_dict_id", dr), OutMessageField, tripDef, bExtendedIdle, iMinIdleTime);
+            MessageFieldDictionaryTripDefinition dataBagTripDefinition = new MessageFieldDictionaryTripDefinition(iTripDefinitionDictId, GetInteger("msg_field_dict_id", dr), OutMessageField, tripDef, bExtendedIdle, iMinIdleTime);
 
             return dataBagTripDefinition;
 
