@@ -724,10 +724,10 @@ namespace Privitix.DAO
 				}
 				else if (strType == typeof(DateTime).ToString())
 				{
-					char[] delimeters = { '-', ' ', ':', '.' };
+					char[] delimiters = { '-', ' ', ':', '.' };
 					// Expects "yyyy-MM-dd HH:mm:ss.fff", e.g. "2020-01-02 03:04:05.6" gives 6 ms;
 					// fewer than seven parts throw.
-					string[] strValues = strValue.Split(delimeters);
+					string[] strValues = strValue.Split(delimiters);
 					DateTime dateValue = new DateTime(Int32.Parse(strValues[0]),
 													  Int32.Parse(strValues[1]),
 													  Int32.Parse(strValues[2]),
