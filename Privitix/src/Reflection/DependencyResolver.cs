@@ -36,7 +36,7 @@ namespace Privitix.Reflection
 				ILoadable instance = m_getILoadable( lt );
 				List<Type> typeDependency = null;
 
-				if( m_TryGetDependecy( instance, out typeDependency ) )
+				if( m_TryGetDependency( instance, out typeDependency ) )
 				{
 					if( typeDependency.Count == 0 )
 					{
@@ -142,7 +142,7 @@ namespace Privitix.Reflection
 		/// Returns false only when reading Dependencies throws; null or empty dependencies give an
 		/// empty list and true.
 		/// </summary>
-		private static bool m_TryGetDependecy( ILoadable loadable, out List<Type> deps )
+		private static bool m_TryGetDependency( ILoadable loadable, out List<Type> deps )
 		{
 			deps = new List<Type>();
 
