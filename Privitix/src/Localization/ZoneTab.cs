@@ -30,14 +30,14 @@ namespace Privitix.Localization {
 		/// System.Diagnostics.Debug.WriteLine(string.Format("The time zone of {0} is {1}.",desc.Code,desc.ZonePath));
 		/// </code>
 		/// </example>
-		/// <param name="strZoneDescritpion">String containing tab deliminated field</param>
+		/// <param name="strZoneDescription">String containing tab deliminated field</param>
 		/// <returns></returns>
-		public static ZoneDescription Parse(string strZoneDescritpion) {
+		public static ZoneDescription Parse(string strZoneDescription) {
 			// Null input gives ArgumentException, while too few fields gives FormatException.
-			if(strZoneDescritpion == null) throw new ArgumentException("Cannot parse ZoneDescription from null string");
+			if(strZoneDescription == null) throw new ArgumentException("Cannot parse ZoneDescription from null string");
 			// Fields are tab separated. The second field holds coordinates and is never kept.
-			string[] astrDesc = strZoneDescritpion.Split('\t');
-			if(astrDesc.Length < 3) throw new FormatException(strZoneDescritpion + " was not in recognizable ZoneDescription format");
+			string[] astrDesc = strZoneDescription.Split('\t');
+			if(astrDesc.Length < 3) throw new FormatException(strZoneDescription + " was not in recognizable ZoneDescription format");
 			// The comment is taken only when there are exactly four fields; with five or more it
 			// is left empty. Example: "AF\t+3431+06912\tAsia/Kabul" gives Code "AF", ZonePath
 			// "Asia/Kabul", Comment "".
