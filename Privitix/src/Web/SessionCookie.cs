@@ -104,10 +104,10 @@ namespace Privitix.Web
 				{
 					if (m_GetCookie("PrivitixApplicationID") != null) //Entry exist
 					{
-						string strEncrptedApplicationID = m_GetCookie("PrivitixApplicationID").Value;
-						if (!string.IsNullOrEmpty(strEncrptedApplicationID))
+						string strEncryptedApplicationID = m_GetCookie("PrivitixApplicationID").Value;
+						if (!string.IsNullOrEmpty(strEncryptedApplicationID))
 						{
-							iApplicationID = (new DAOCrypto()).DecryptApplicationID(strEncrptedApplicationID);
+							iApplicationID = (new DAOCrypto()).DecryptApplicationID(strEncryptedApplicationID);
 						}
 					}
 				}
