@@ -181,8 +181,8 @@ namespace Privitix.Geo.Geocoding {
 						}
 					}
 				} catch (Privitix.Exceptions.FatalReverseGeocodeException e) {
-					ObjectEventManager oEventeManager = new ObjectEventManager();
-					oEventeManager.Signal(this, "Notification", provider.Name + " provider failed. " + e.Message);
+					ObjectEventManager oEventManager = new ObjectEventManager();
+					oEventManager.Signal(this, "Notification", provider.Name + " provider failed. " + e.Message);
 				} catch (Exception e) {
 					m_nlog.ErrorException(string.Format("Error using ReverseGeocode for {0}", provider), e);
 				}
