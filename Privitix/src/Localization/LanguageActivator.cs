@@ -35,9 +35,9 @@ namespace Privitix.Localization
             if (new Version(loadableType.OldVersion) <= new Version("4.0.0.2942"))
             {
                 // All languages are read into a list before any template is rewritten.
-                List<LanguageEntry> lstLangaugeEntries = new List<LanguageEntry>(new LanguageReader().GetLanguages());
+                List<LanguageEntry> lstLanguageEntries = new List<LanguageEntry>(new LanguageReader().GetLanguages());
 
-                foreach (LanguageEntry langEntry in lstLangaugeEntries)
+                foreach (LanguageEntry langEntry in lstLanguageEntries)
                 {
                     // A fresh writer is used for each language, so no loaded state carries over
                     // from one language to the next.
