@@ -170,7 +170,7 @@ namespace Privitix.Localization
         [XmlRoot("Measurement")]
         public struct MeasurementElement
         {
-            private string m_strMeasuerName;
+            private string m_strMeasureName;
             private FormatElement m_Format;
             private ConverterElement m_Converters;
             private UnitElement m_SourceUnit;
@@ -181,11 +181,11 @@ namespace Privitix.Localization
             {
                 get
                 {
-                    return m_strMeasuerName;
+                    return m_strMeasureName;
                 }
                 set
                 {
-                    m_strMeasuerName = value;
+                    m_strMeasureName = value;
                 }
             }
 
