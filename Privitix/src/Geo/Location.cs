@@ -70,10 +70,10 @@ namespace Privitix.Geo
 		}
 		public Location( Position position, string strCountryName, string strCityName, string strPostalCodeNumber,
 			string strStreetName, string strStreetNumber, string strStreetBox, string strAddress, string strAdministrativeAreaName, string strSubAdministrativeAreaName,
-			string strPointOfInterest, string strDescription, int iCategoryID, string strFormattedResult, string strNeighbordhood )
+			string strPointOfInterest, string strDescription, int iCategoryID, string strFormattedResult, string strNeighborhood )
 			: this( 0, position, strCountryName, strCityName, strPostalCodeNumber, strStreetName, strStreetNumber,
 				strStreetBox, strAddress,strAdministrativeAreaName, strSubAdministrativeAreaName,
-				strPointOfInterest, strDescription, iCategoryID, strFormattedResult, strNeighbordhood )
+				strPointOfInterest, strDescription, iCategoryID, strFormattedResult, strNeighborhood )
 		{
 		}
 
