@@ -96,20 +96,20 @@ namespace Privitix.Validation.Framework
             foreach (System.Reflection.MethodInfo methodInfo in node.GetMethods())
             {
                 // get all the parameters, and the return type
-                List<Type> paramters = new List<Type>() { methodInfo.ReturnType };
-                paramters.AddRange(methodInfo.GetParameters().Select(x => x.ParameterType));
+                List<Type> parameters = new List<Type>() { methodInfo.ReturnType };
+                parameters.AddRange(methodInfo.GetParameters().Select(x => x.ParameterType));
                 // map those types
-                foreach (Type paramterType in paramters)
+                foreach (Type parameterType in parameters)
                 {
                     // if collection, strip off the collention using
                     Type curType;
                     // Any type in a System.Collections namespace is replaced by its first generic
                     // argument, e.g. List<Order> becomes Order; a non-generic collection yields
                     // null and is skipped.
-                    if (paramterType.Namespace != null && paramterType.Namespace.Contains("System.Collections"))
-                        curType = paramterType.GetGenericArguments().FirstOrDefault();
+                    if (parameterType.Namespace != null && parameterType.Namespace.Contains("System.Collections"))
+                        curType = parameterType.GetGenericArguments().FirstOrDefault();
                     else
-                        curType = paramterType;
+                        curType = parameterType;
 
                     if (curType == null)
                         continue;
