@@ -289,22 +289,22 @@ namespace Privitix.Directory
         {
             // The added and removed payload order is ApplicationID, UserID, ID. This is the index
             // order FromObjectEventArg in the nested events reads.
-            List<Object> lstOPeration = new List<object>();
+            List<Object> lstOperation = new List<object>();
 
             // Notify subscribers.
             if (strOperation.Equals(USER_TAG_ADDED_TRN_COMPLETE) ||
                 strOperation.Equals(USER_TAG_REMOVED_TRN_COMPLETE))
             {
-                lstOPeration.Add(ApplicationID);
-                lstOPeration.Add(iUserID);
-                lstOPeration.Add(ID);
+                lstOperation.Add(ApplicationID);
+                lstOperation.Add(iUserID);
+                lstOperation.Add(ID);
 
                 // Update the user's revision
                 new ArchiveObjectManager().UpdateRevision(iUserID, "WelmeRel.Online.GateUser", true);
             }
             else if (strOperation.Equals(ROLE_TAG_DELETED_TRN_COMPLETE))
             {
-                lstOPeration.Add(ID);
+                lstOperation.Add(ID);
 
                 // Update the revision of every user in the tag
                 foreach (int i_iUserID in UserIDs)
@@ -315,7 +315,7 @@ namespace Privitix.Directory
 
             // The list is sent as object[]. FromObjectEventArg converts it to int[] before reading it.
             ObjectEventManager manager = new ObjectEventManager();
-            manager.Signal(this, strOperation, lstOPeration.ToArray());
+            manager.Signal(this, strOperation, lstOperation.ToArray());
         }
 
         private static int[] m_ToIntArray(object arg)
