@@ -252,8 +252,8 @@ namespace Privitix.Geo
         {
             // Frees the surplus plus ten percent of capacity, so eviction does not run again on
             // every call; with capacity 1000 and count 1050, 50 + 100 = 150 items are freed.
-            int iToReleseCount = (m_iCount - m_iCapacity) + (int)((m_iCapacity / 100.0) * 10);
-            SpartialItemInfo<T>[] toRelease = new SpartialItemInfo<T>[iToReleseCount];
+            int iToReleaseCount = (m_iCount - m_iCapacity) + (int)((m_iCapacity / 100.0) * 10);
+            SpartialItemInfo<T>[] toRelease = new SpartialItemInfo<T>[iToReleaseCount];
             int iIndex = 0;
             int iMax = -1;
 
@@ -262,7 +262,7 @@ namespace Privitix.Geo
             {
                 // The first slots are filled directly while the index of the newest candidate is
                 // kept in iMax.
-                if (iIndex < iToReleseCount)
+                if (iIndex < iToReleaseCount)
                 {
                     toRelease[iIndex] = item;
                     if ((iMax == -1) || (toRelease[iMax].Accessed < item.Accessed))
@@ -273,7 +273,7 @@ namespace Privitix.Geo
                 else
                 {
                     // Once the array is full, an older item replaces the newest candidate and the
-                    // newest is searched for again, leaving the oldest iToReleseCount items.
+                    // newest is searched for again, leaving the oldest iToReleaseCount items.
                     if (toRelease[iMax].Accessed > item.Accessed)
                     {
                         toRelease[iMax] = item;
