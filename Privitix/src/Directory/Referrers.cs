@@ -43,14 +43,14 @@ namespace Privitix.Directory {
 
       if (uriToCheck.Segments.Length != 0)
       {
-        string strLastSegement = uriToCheck.Segments[uriToCheck.Segments.Length - 1];
+        string strLastSegment = uriToCheck.Segments[uriToCheck.Segments.Length - 1];
 
-        if (strLastSegement.Contains("."))
+        if (strLastSegment.Contains("."))
         {
           // The suffix starts at the first dot, so "a.min.js" yields ".min.js" and matches no
           // case.
-          int iLast = strLastSegement.IndexOf(".");
-          string strPostFix = strLastSegement.Substring(iLast, strLastSegement.Length - iLast);
+          int iLast = strLastSegment.IndexOf(".");
+          string strPostFix = strLastSegment.Substring(iLast, strLastSegment.Length - iLast);
           switch (strPostFix.ToLower())
           {
             case ".html":
