@@ -185,9 +185,9 @@ namespace Privitix.Directory
         /// <summary>
         /// The flag name is kept as declared. When it is false, only Normal-kind tags are returned.
         /// </summary>
-        public UserTag[] Get(int iApplicationID, bool bIncludeSpecia)
+        public UserTag[] Get(int iApplicationID, bool bIncludeSpecial)
         {
-            if (bIncludeSpecia)
+            if (bIncludeSpecial)
                 return m_GetStore(iApplicationID).All();
             return Array.FindAll(m_GetStore(iApplicationID).All(), _tag => _tag.Kind == UserTagKind.Normal);
         }
