@@ -514,8 +514,8 @@ namespace Privitix.Localization
 
                     if ( !resources.ContainsKey( composedKey ) )
                     {
-                        CustomTranslation tranlation = new CustomTranslation( entry.KeyPhrase,entry.Translation,entry.Module,entry.Type,false );
-                        resources.Add( composedKey,tranlation );
+                        CustomTranslation translation = new CustomTranslation( entry.KeyPhrase,entry.Translation,entry.Module,entry.Type,false );
+                        resources.Add( composedKey,translation );
                     }
                     else if ( !resources[composedKey].IsTranslated && languageEntry.GUID != Language.EnglishGUID )
                     {
@@ -539,8 +539,8 @@ namespace Privitix.Localization
 
                     if ( !resources.ContainsKey( composedKey ) )
                     {
-                        CustomTranslation tranlation = new CustomTranslation( entry.KeyPhrase,entry.Translation,entry.Module,entry.Type,true );
-                        resources.Add( composedKey,tranlation );
+                        CustomTranslation translation = new CustomTranslation( entry.KeyPhrase,entry.Translation,entry.Module,entry.Type,true );
+                        resources.Add( composedKey,translation );
                     }
                     else if ( languageEntry.BasedOn != Language.EnglishGUID )
                     {
@@ -565,8 +565,8 @@ namespace Privitix.Localization
                 }
                 else
                 {
-                    CustomTranslation tranlation = new CustomTranslation( entry.KeyPhrase,"",entry.Translation,entry.Module,entry.Type,true );
-                    resources.Add( composedKey,tranlation );
+                    CustomTranslation translation = new CustomTranslation( entry.KeyPhrase,"",entry.Translation,entry.Module,entry.Type,true );
+                    resources.Add( composedKey,translation );
                 }
             }
 
