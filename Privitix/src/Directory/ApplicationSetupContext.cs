@@ -8,11 +8,11 @@ namespace Privitix.Directory
     public class ApplicationSetupContext
 	{
 		private Version m_oldVersion = null;
-		private Version m_newVerson = null;
+		private Version m_newVersion = null;
 
 		public ApplicationSetupContext(Version oldVersion, Version newVersion)
 		{
-			this.m_newVerson = newVersion;
+			this.m_newVersion = newVersion;
 			this.m_oldVersion = oldVersion;
 		
 		}
@@ -24,7 +24,7 @@ namespace Privitix.Directory
 
 		public Version NewVersion
 		{
-			get { return m_newVerson; }
+			get { return m_newVersion; }
 		}
 	}
 }
