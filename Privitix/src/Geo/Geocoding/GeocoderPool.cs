@@ -86,28 +86,28 @@ namespace Privitix.Geo.Geocoding
         /// Double-checked creation: the read is unlocked, and the lock only guards creating a
         /// missing pool, so each application gets one pool.
         /// </summary>
-        private PoolByApplicatino GetPool(int iApplicationID) 
+        private PoolByApplication GetPool(int iApplicationID) 
         {
-			PoolByApplicatino pool = (_pools[iApplicationID] as PoolByApplicatino);
+			PoolByApplication pool = (_pools[iApplicationID] as PoolByApplication);
 			if (pool == null) {				
 				using (TimedLock.Lock(_poolLock)) {
 					if (!_pools.ContainsKey(iApplicationID)) {
-						_pools[iApplicationID] = new PoolByApplicatino(iApplicationID);
+						_pools[iApplicationID] = new PoolByApplication(iApplicationID);
 					}
 				}
-				pool = (_pools[iApplicationID] as PoolByApplicatino);
+				pool = (_pools[iApplicationID] as PoolByApplication);
 			}
 			return pool;
 		}
 
-        private class PoolByApplicatino
+        private class PoolByApplication
         {
-			private int _ApplicatoinID;
+			private int _ApplicationID;
 			private ConcurrentStack<Geocoder> _pool = new ConcurrentStack<Geocoder>();
 
-            public PoolByApplicatino(int iApplicationID)
+            public PoolByApplication(int iApplicationID)
             {
-				_ApplicatoinID = iApplicationID;
+				_ApplicationID = iApplicationID;
 			}
 
 			public Geocoder Get() 
@@ -130,7 +130,7 @@ namespace Privitix.Geo.Geocoding
 
 			private Geocoder CreateProvider() 
 			{
-				return new GeocoderFactory().GetGeocoderByApplicationId(_ApplicatoinID);
+				return new GeocoderFactory().GetGeocoderByApplicationId(_ApplicationID);
 			}
 		}
     }
