@@ -30,7 +30,7 @@ namespace Privitix.Map
         
         public static MapSearch GetMaps(int iAppID, Privitix.Directory.Session session)
         {
-            List<int> mapLibIdsAvaliable = new List<int>();
+            List<int> mapLibIdsAvailable = new List<int>();
             PrivilegeManager pm = new PrivilegeManager();
 
             List<Privilege> plist = new List<Privilege>(pm.GetPrivileges(iAppID, session.UserID));
@@ -48,12 +48,12 @@ namespace Privitix.Map
                 // name reach the ID list.
                 foreach (IBORepresentation ibo in ar.Read(repReader, session, privMapLibCustom.Name))
                 {
-                    mapLibIdsAvaliable.Add(ibo.ID);
+                    mapLibIdsAvailable.Add(ibo.ID);
                 }
             }
 
             MapSearch mapMS = new MapSearch();
-            mapMS.LoadByIdArr(mapLibIdsAvaliable.ToArray());
+            mapMS.LoadByIdArr(mapLibIdsAvailable.ToArray());
             return mapMS;
         }
 
