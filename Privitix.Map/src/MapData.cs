@@ -218,7 +218,7 @@ namespace Privitix.Map
         public static MapData CreateFromXML(System.Xml.XmlReader mapDataReader)
         {
             bool bIsDatumSet = false;
-            bool bIsProjectinSet = false;
+            bool bIsProjectionSet = false;
             bool bIsBitmapSet = false;
             bool bIsBoundingBoxSet = false;
 
@@ -385,7 +385,7 @@ namespace Privitix.Map
                             }
                             break;
                         case "PROJECTION":
-                            bIsProjectinSet = true;
+                            bIsProjectionSet = true;
                             retMap.Projection = Map.Projection.CreateFromXml(mapDataReader.ReadSubtree());
                             break;
                         default:
@@ -399,7 +399,7 @@ namespace Privitix.Map
 
             // All four flags must be set; a file without any of those sections is rejected as a
             // whole instead of returning a partial map.
-            if ( !bIsBitmapSet || !bIsBoundingBoxSet || !bIsDatumSet || !bIsProjectinSet )
+            if ( !bIsBitmapSet || !bIsBoundingBoxSet || !bIsDatumSet || !bIsProjectionSet )
             {
                 throw new Exception("MapData.xml is not in valid format. Check that you are using latest version of Gps Tools Studio");
             }
