@@ -41,14 +41,14 @@ namespace Privitix.Mail
     /// <summary>
     /// Mail subject can not contain newline
     /// </summary>
-    public static void SendMail(string strFromAddress, string strToAddress, string strSubject, string strMessageBoddy,
+    public static void SendMail(string strFromAddress, string strToAddress, string strSubject, string strMessageBody,
       string strSMTPUsername, string strSMTPPassword, string strSMTPHost,
       int iSMTPPort, bool bSSL, bool bIsBodyHTML)
     {
-      SendMail(strFromAddress, strToAddress, strSubject, strMessageBoddy, strSMTPUsername, strSMTPPassword, strSMTPHost, iSMTPPort, bSSL, bIsBodyHTML, null);
+      SendMail(strFromAddress, strToAddress, strSubject, strMessageBody, strSMTPUsername, strSMTPPassword, strSMTPHost, iSMTPPort, bSSL, bIsBodyHTML, null);
     }
 
-    public static void SendMail(string strFromAddress, string strToAddress, string strSubject, string strMessageBoddy,
+    public static void SendMail(string strFromAddress, string strToAddress, string strSubject, string strMessageBody,
       string strSMTPUsername, string strSMTPPassword, string strSMTPHost,
       int iSMTPPort, bool bSSL, bool bIsBodyHTML, EmailAttachment attachment)
     {
@@ -58,8 +58,8 @@ namespace Privitix.Mail
       if (string.IsNullOrEmpty(strToAddress))
         throw new ArgumentException("Must provide E-mail address to send to");
 
-      if (strMessageBoddy == null)
-        strMessageBoddy = string.Empty;
+      if (strMessageBody == null)
+        strMessageBody = string.Empty;
 
       if (string.IsNullOrEmpty(strSMTPHost))
         throw new ArgumentException("No SMTP Server Hostname was provided");
@@ -104,7 +104,7 @@ namespace Privitix.Mail
         Message.From = MailFrom;
         Message.To.Add(addrToEmail);
         Message.Subject = strSubject;
-        Message.Body = strMessageBoddy;
+        Message.Body = strMessageBody;
         Message.IsBodyHtml = bIsBodyHTML;
 
         // A port of 0 counts as unset and falls back to 25.
