@@ -148,16 +148,16 @@ namespace Privitix.Restarter
 						}
 					}
 				}
-				RestarterExecute restarxExecute = null;
+				RestarterExecute restarterExecute = null;
 				if (strServiceMapping != null)
 				{
-					restarxExecute = new RestarterExecute(strServiceMapping);
+					restarterExecute = new RestarterExecute(strServiceMapping);
 				}
 				else
 				{	
-					restarxExecute = new RestarterExecute();
+					restarterExecute = new RestarterExecute();
 				}
-				RestarterResponse response = restarxExecute.Execute(command);
+				RestarterResponse response = restarterExecute.Execute(command);
 				m_nlog.Info("Response {0}", response);
 
 				XmlTextWriter xtw = new XmlTextWriter(stream, null);
