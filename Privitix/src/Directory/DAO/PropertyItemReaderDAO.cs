@@ -76,13 +76,13 @@ namespace Privitix.Directory.DAO
 
             // Collects every instance ID into one IN list, so a single query covers all containers
             // in this namespace.
-            string strInstanceIDInSQLStather = DAOBase.BuildWhereInSQLString(lstInstanceIDs);
+            string strInstanceIDInSQLString = DAOBase.BuildWhereInSQLString(lstInstanceIDs);
 
             m_strSQL = "SELECT pm.property_meta_id, pm.name, pm.namespace, pm.default_value, pm.type, "
             + "pi.property_item_id, pi.instance_id, pi.value "
             + "FROM property_meta pm "
             + "JOIN property_item pi ON pi.property_meta_id=pm.property_meta_id "
-            + "WHERE pi.instance_id IN " + strInstanceIDInSQLStather + " "
+            + "WHERE pi.instance_id IN " + strInstanceIDInSQLString + " "
             + "AND pm.namespace='" + Privitix.DAO.DAOBase.EscapeString(strNamespace) + "'";
 
             // Fills the SQL first; the private overload then runs it through Execute, which reads
