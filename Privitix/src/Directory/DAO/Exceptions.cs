@@ -57,7 +57,7 @@ namespace Privitix.Directory.DAO
         /// <summary>
         /// The language key picks the localized message. PredefinedLangKeys holds the known keys.
         /// </summary>
-        public UserAlreadyExistsException(string strMessage, string strlangaugeKey) : base(strMessage, strlangaugeKey)
+        public UserAlreadyExistsException(string strMessage, string strLanguageKey) : base(strMessage, strLanguageKey)
         { }
 
         public UserAlreadyExistsException(string strMessage) : base(strMessage)
