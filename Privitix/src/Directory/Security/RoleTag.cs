@@ -17,9 +17,9 @@ namespace Privitix.Directory.Security
         /// </summary>
         private List<Privilege> m_Privileges;
         public RoleTag(int iID, string strName, string strDescription, bool bAutoAllowNewItems,
-                       int iApplicatinoID, RoleTagKind kind, bool bHidden, IEnumerable<int> listUsers,
+                       int iApplicationID, RoleTagKind kind, bool bHidden, IEnumerable<int> listUsers,
                        IEnumerable<Privilege> listPrivileges, IEnumerable<AccessRestrictionBag> enRestrictedObjects)
-            : base(iID, strName, strDescription, iApplicatinoID, UserTagKind.Normal, listUsers)
+            : base(iID, strName, strDescription, iApplicationID, UserTagKind.Normal, listUsers)
         {
             m_bAutoAllowNewItems = bAutoAllowNewItems;
             m_Kind = kind;
