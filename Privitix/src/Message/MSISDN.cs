@@ -87,14 +87,14 @@ namespace Privitix.Message {
 		/// failure.
 		/// </summary>
 		public static bool TryParse(string strNumber, out MSISDN? result) {
-			bool hasSucced = false;
+			bool hasSucceeded = false;
 			try {
 				result = m_parse(strNumber);
-				hasSucced = result.HasValue;
+				hasSucceeded = result.HasValue;
 			} catch (Exception) {
 				result = null;
 			}
-			return hasSucced;
+			return hasSucceeded;
 		}
 
 		private static MSISDN? m_parse(string strNumber) {
