@@ -315,12 +315,12 @@ namespace Privitix.Reflection
                                 collLoadableTypes.Update();
                                 // Uses the inserted row so Install receives the database ID; Load
                                 // is not called before Install.
-                                LoadableType objNewLoable = collLoadableTypes.LastInserted.Value;
-                                ILoadable objLoadable = TypeManager.Load(objNewLoable, false);
-                                m_nlog.Info("Calling Install on {0}", objNewLoable);
+                                LoadableType objNewLoadable = collLoadableTypes.LastInserted.Value;
+                                ILoadable objLoadable = TypeManager.Load(objNewLoadable, false);
+                                m_nlog.Info("Calling Install on {0}", objNewLoadable);
                                 // Install runs inside the insert's transaction, so a failed
                                 // Install also rolls back the type's registration.
-                                objLoadable.Install(objNewLoable);
+                                objLoadable.Install(objNewLoadable);
                                 transaction.Commit();
                             }
                         }
