@@ -83,13 +83,13 @@ namespace Privitix.Localization
                     // 7) record types, 6 byte groups 
                     Int32[] arrGMTOffsets = new Int32[iNumTypes];
                     Byte[] arrIsDST = new Byte[iNumTypes];
-                    Byte[] arrAbbrIndexe = new Byte[iNumTypes];
+                    Byte[] arrAbbrIndexes = new Byte[iNumTypes];
 
                     for (Int32 i = 0; i < iNumTypes; i++)
                     {
                         arrGMTOffsets[i] = BitConverter.ToInt32(ReadBigEndianBytes(4, br), 0);
                         arrIsDST[i] = br.ReadByte();
-                        arrAbbrIndexe[i] = br.ReadByte();
+                        arrAbbrIndexes[i] = br.ReadByte();
                     }
 
                     // 8) array of abbreviations 
@@ -102,7 +102,7 @@ namespace Privitix.Localization
                     for (Int32 i = 0; i < iNumTypes; i++)
                     {
                         // index of name
-                        int iNameIndex = arrAbbrIndexe[i];
+                        int iNameIndex = arrAbbrIndexes[i];
                         int iEnd = iNameIndex;
 
                         // search for string termination byte
