@@ -9,7 +9,7 @@ namespace WelmeRel.PointsOfInterest
     /// <summary>
     /// Cache entry holding a location's ID and position, loading the full location on demand.
     /// </summary>
-    public class LocationCacheBag : ISpartialObject
+    public class LocationCacheBag : ISpatialObject
     {
         #region Variables
 
@@ -30,7 +30,7 @@ namespace WelmeRel.PointsOfInterest
 
         #endregion
 
-        #region ISpartialObject Members
+        #region ISpatialObject Members
 
         public long ID { get; private set; }
         public BoundingBox BoundingBox { get; private set; }

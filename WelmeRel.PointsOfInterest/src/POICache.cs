@@ -19,7 +19,7 @@ namespace WelmeRel.PointsOfInterest
 	/// Caches points of interest by grid area; each cached item wraps one Location, so lookups and
 	/// searches return Location objects.
 	/// </summary>
-	public class POICache : SpartialCache<LocationCacheBag>
+	public class POICache : SpatialCache<LocationCacheBag>
 	{
 		private static readonly int DefaultCapacity = 20000;
 		private static readonly double DefaultGridSize = 0.05;

@@ -9,13 +9,13 @@ using Privitix.Threading;
 using Privitix.DAO;
 namespace Privitix.Geo
 {
-    #region SpartialCache<T>
+    #region SpatialCache<T>
     /// <summary>
     /// Base class for caching spartial objects
     /// </summary>
-    /// <typeparam name="T">Spartial object type</typeparam>
-    public abstract class SpartialCache<T>
-        where T : ISpartialObject
+    /// <typeparam name="T">Spatial object type</typeparam>
+    public abstract class SpatialCache<T>
+        where T : ISpatialObject
     {
         /// <summary>
         /// Lock
@@ -24,13 +24,13 @@ namespace Privitix.Geo
         /// <summary>
         /// Id to spartial item
         /// </summary>
-        private Dictionary<long, SpartialItemInfo<T>> m_IdToItem = new Dictionary<long, SpartialItemInfo<T>>();
+        private Dictionary<long, SpatialItemInfo<T>> m_IdToItem = new Dictionary<long, SpatialItemInfo<T>>();
         /// <summary>
         /// Cache with spartial items
         /// </summary>
-        private RTree<SpartialItemInfo<T>> m_Cache = new RTree<SpartialItemInfo<T>>();
+        private RTree<SpatialItemInfo<T>> m_Cache = new RTree<SpatialItemInfo<T>>();
         /// <summary>
-        /// Spartial index with loaded grid bounding box
+        /// Spatial index with loaded grid bounding box
         /// </summary>
         private RTree<int> m_Grid = new RTree<int>();
         /// <summary>
@@ -52,7 +52,7 @@ namespace Privitix.Geo
         /// <summary>
         /// Call back
         /// </summary>
-        /// <param name="box">Spartial area</param>
+        /// <param name="box">Spatial area</param>
         /// <returns>Returns items</returns>
         protected abstract IEnumerable<T> LoadItems(BoundingBox box);
         /// <summary>
@@ -60,7 +60,7 @@ namespace Privitix.Geo
         /// </summary>
         /// <param name="iCapacity">Cache capacity</param>
         /// <param name="dblGridSize">Grid size (size of grid box in degree)</param>
-        public SpartialCache(int iCapacity, double dblGridSize)
+        public SpatialCache(int iCapacity, double dblGridSize)
         {
             // Capacity is an item count, not bytes; grid size is in degrees, so cell edges fall on
             // multiples of it.
@@ -80,7 +80,7 @@ namespace Privitix.Geo
             {
                 if (m_IdToItem.ContainsKey(iID))
                 {
-                    SpartialItemInfo<T> item = m_IdToItem[iID];
+                    SpatialItemInfo<T> item = m_IdToItem[iID];
                     returnValue = item.Item;
                 }
             }
@@ -107,7 +107,7 @@ namespace Privitix.Geo
                     {
                         // Accessed starts at DateTime.MaxValue, meaning not counted yet; the first
                         // Find that returns the item increments the count.
-                        SpartialItemInfo<T> p = new SpartialItemInfo<T>(area, DateTime.MaxValue);
+                        SpatialItemInfo<T> p = new SpatialItemInfo<T>(area, DateTime.MaxValue);
                         m_Cache.Add(area.BoundingBox, p);
                         m_IdToItem[area.ID] = p;
                     }
@@ -169,7 +169,7 @@ namespace Privitix.Geo
                                 {
                                     if (m_IdToItem.ContainsKey(area.ID) == false)
                                     {
-                                        SpartialItemInfo<T> point = new SpartialItemInfo<T>(area, DateTime.MaxValue);
+                                        SpatialItemInfo<T> point = new SpatialItemInfo<T>(area, DateTime.MaxValue);
                                         m_Cache.Add(area.BoundingBox, point);
                                         m_IdToItem[area.ID] = point;
                                     }
@@ -183,10 +183,10 @@ namespace Privitix.Geo
                 }
             }
             List<T> returnValue = new List<T>();
-            List<SpartialItemInfo<T>> notFound = new List<SpartialItemInfo<T>>();
+            List<SpatialItemInfo<T>> notFound = new List<SpatialItemInfo<T>>();
             using (TimedReaderWriterLock.ReaderLock(m_rwLock))
             {
-                IEnumerable<SpartialItemInfo<T>> items;
+                IEnumerable<SpatialItemInfo<T>> items;
                 switch (searchOptions)
                 {
                     default:
@@ -198,7 +198,7 @@ namespace Privitix.Geo
                         items = m_Cache.Nearest(pos, dblTolernaceMeter);
                         break;
                 }
-                foreach (SpartialItemInfo<T> item in items)
+                foreach (SpatialItemInfo<T> item in items)
                 {
                     try
                     {
@@ -231,9 +231,9 @@ namespace Privitix.Geo
             {
                 using (TimedReaderWriterLock.WriterLock(m_rwLock))
                 {
-                    foreach (SpartialItemInfo<T> item in notFound)
+                    foreach (SpatialItemInfo<T> item in notFound)
                     {
-                        SpartialItemInfo<T> current;
+                        SpatialItemInfo<T> current;
                         if (m_IdToItem.TryGetValue(item.Item.ID, out current) == true && current == item)
                         {
                             m_Cache.Delete(item.Item.BoundingBox, item);
@@ -253,12 +253,12 @@ namespace Privitix.Geo
             // Frees the surplus plus ten percent of capacity, so eviction does not run again on
             // every call; with capacity 1000 and count 1050, 50 + 100 = 150 items are freed.
             int iToReleaseCount = (m_iCount - m_iCapacity) + (int)((m_iCapacity / 100.0) * 10);
-            SpartialItemInfo<T>[] toRelease = new SpartialItemInfo<T>[iToReleaseCount];
+            SpatialItemInfo<T>[] toRelease = new SpatialItemInfo<T>[iToReleaseCount];
             int iIndex = 0;
             int iMax = -1;
 
             // Get items to release
-            foreach (SpartialItemInfo<T> item in m_IdToItem.Values)
+            foreach (SpatialItemInfo<T> item in m_IdToItem.Values)
             {
                 // The first slots are filled directly while the index of the newest candidate is
                 // kept in iMax.
@@ -290,7 +290,7 @@ namespace Privitix.Geo
                 iIndex++;
             }
             // Release items
-            foreach (SpartialItemInfo<T> item in toRelease)
+            foreach (SpatialItemInfo<T> item in toRelease)
             {
                 // Slots stay null when fewer items exist than the number to release.
                 if (item != null)
@@ -384,8 +384,8 @@ namespace Privitix.Geo
             }
         }
 
-        private class SpartialItemInfo<Titem>
-            where Titem : ISpartialObject
+        private class SpatialItemInfo<Titem>
+            where Titem : ISpatialObject
         {
             /// <summary>
             /// Object Lock
@@ -396,7 +396,7 @@ namespace Privitix.Geo
             /// </summary>
             /// <param name="item">Item</param>
             /// <param name="accessed">Last time accessed</param>
-            public SpartialItemInfo(Titem item, DateTime accessed)
+            public SpatialItemInfo(Titem item, DateTime accessed)
             {
                 ID = item.ID;
                 Item = item;

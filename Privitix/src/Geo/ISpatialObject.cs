@@ -3,7 +3,7 @@ namespace Privitix.Geo
     /// <summary>
     /// Used to index objects using a grid system
     /// </summary>
-    public interface ISpartialObject
+    public interface ISpatialObject
     {
         /// <summary>
         /// Key of the object in the grid index.
