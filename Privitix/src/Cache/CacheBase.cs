@@ -131,8 +131,7 @@ namespace Privitix.Cache
             using (TimedLock lkLock = TimedLock.Lock(m_syncObject, "Cache.GetItem"))
             {
                 // A missing key gives null.
-                object item = m_CacheTable[key];
-                return item;
+                return m_CacheTable[key];
             }
         }
 

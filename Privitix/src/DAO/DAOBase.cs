@@ -582,8 +582,7 @@ namespace Privitix.DAO
                 cmd.CommandText = _daoConn.SelectLastInsertedID();
                 cmd.Connection = _daoConn.Connection;
                 cmd.Transaction = trans != null ? (IDbTransaction)trans.NativeTransaction : null;
-                object o = cmd.ExecuteScalar();
-                return o;
+                return cmd.ExecuteScalar();
             }
         }
 

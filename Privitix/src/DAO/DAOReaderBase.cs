@@ -323,8 +323,7 @@ namespace Privitix.DAO
 			}
 			_bTrackPointRead = true;
 
-			TrackPoint point = new TrackPoint(pos, vel, timestamp, valid, dataID);
-			return point;
+			return new TrackPoint(pos, vel, timestamp, valid, dataID);
 		}
 
 		protected TrackPoint GetTrackPoint()

@@ -80,8 +80,7 @@ namespace Privitix.Directory {
     virtual public bool ContainsFuzzyUri(Uri uriReferrer)
     {
       // A match is any non-null row returned by the DAO.
-      bool bSuccess = (m_DAO.FindFuzzyUriRow(uriReferrer) == null) ? false : true;
-      return bSuccess;
+      return (m_DAO.FindFuzzyUriRow(uriReferrer) == null) ? false : true;
     }
  		#endregion
     protected override Type GetItemType()

@@ -55,8 +55,7 @@ namespace Privitix.DomainEvent
             {
                 SubscriptionKey other = obj as SubscriptionKey;
                 if (other == null) return false;
-                bool bRet = (PublisherType == other.PublisherType) && (EventType == other.EventType);
-                return bRet;
+                return (PublisherType == other.PublisherType) && (EventType == other.EventType);
             }
         }
 

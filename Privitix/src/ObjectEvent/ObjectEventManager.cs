@@ -330,8 +330,7 @@ namespace Privitix.ObjectEvent
                 if (k == null)
                     return false;
 
-                bool b = PublisherType == k.PublisherType && Operation == k.Operation;
-                return b;
+                return PublisherType == k.PublisherType && Operation == k.Operation;
             }
         };
 

@@ -13,28 +13,24 @@ namespace Privitix.Reflection
 		/// </summary>
 		public static T GetCustomAttribute<T>(this ICustomAttributeProvider provider) where T : Attribute
 		{
-			T attribute = provider.GetCustomAttributes(typeof(T), false).FirstOrDefault() as T;
-			return attribute;
+			return provider.GetCustomAttributes(typeof(T), false).FirstOrDefault() as T;
 		}
 
 		public static T GetCustomAttribute<T>(this ICustomAttributeProvider provider, bool inherit) where T : Attribute
 		{
-			T attribute = provider.GetCustomAttributes(typeof(T), inherit).FirstOrDefault() as T;
-			return attribute;
+			return provider.GetCustomAttributes(typeof(T), inherit).FirstOrDefault() as T;
 		}
 
 		public static T[] GetCustomAttributes<T>(this ICustomAttributeProvider provider) where T : Attribute
 		{
 			// Relies on the provider returning an array typed as T[]; an empty result is an empty
 			// array, not null.
-			T[] attributes = ( T[] )provider.GetCustomAttributes(typeof(T), false);
-			return attributes;
+			return ( T[] )provider.GetCustomAttributes(typeof(T), false);
 		}
 
 		public static T[] GetCustomAttributes<T>(this ICustomAttributeProvider provider, bool inherit) where T : Attribute
 		{
-			T[] attributes = ( T[] )provider.GetCustomAttributes(typeof(T), inherit);
-			return attributes;
+			return ( T[] )provider.GetCustomAttributes(typeof(T), inherit);
 		}
 	}
 }

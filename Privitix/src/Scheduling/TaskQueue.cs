@@ -100,8 +100,7 @@ namespace Privitix.Scheduling
                 throw new InvalidOperationException("Queue Empty");
 
             int index = _lstItems.Count - 1;
-            ITaskExecutionContext item = _lstItems[index];
-            return item;
+            return _lstItems[index];
         }
 
         /// <summary>

@@ -110,8 +110,7 @@ namespace Privitix.Directory.Security
 				}
 			}
 
-			List<IBORepresentation> lst = m_dctObjects != null && m_dctObjects.ContainsKey(priv.Name) ? m_dctObjects[priv.Name] : new List<IBORepresentation>();
-			return lst;
+			return m_dctObjects != null && m_dctObjects.ContainsKey(priv.Name) ? m_dctObjects[priv.Name] : new List<IBORepresentation>();
 		}
 
 		public IEnumerable<IBORepresentation> GetRoleObjects(RoleTag role, Privilege priv)

@@ -84,15 +84,13 @@ namespace Privitix.Directory.Security
         public RoleTag[] Get(int iApplicationID)
         {
             ApplicationTagStore store = _GetStore(iApplicationID);
-            RoleTag[] tags = store.All();
-            return tags;
+            return store.All();
         }
 
         public RoleTag[] Get(int iUserID, int iApplicationID)
         {
             ApplicationTagStore store = _GetStore(iApplicationID);
-            RoleTag[] tags = store.Get(iUserID);
-            return tags;
+            return store.Get(iUserID);
         }
 
         /// <summary>

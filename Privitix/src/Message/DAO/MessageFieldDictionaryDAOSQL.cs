@@ -392,8 +392,7 @@ namespace Privitix.Message.DAO
             string strScript = GetString("script", dr);
             int iScriptId = GetInteger("script_id", dr);
             // Name comes from the base row, not from the joined row.
-            MessageFieldDictionaryScript dataBagFieldScript = new MessageFieldDictionaryScript(iScriptId, GetInteger("msg_field_dict_id", dr), Name, OutMessageField, strScript);
-            return dataBagFieldScript;
+            return new MessageFieldDictionaryScript(iScriptId, GetInteger("msg_field_dict_id", dr), Name, OutMessageField, strScript);
         }
 
         private MessageFieldDictionaryTripDefinition m_CreateBagFieldTripDefinitions(DataRow dr)

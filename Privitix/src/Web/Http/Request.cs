@@ -116,8 +116,7 @@ namespace Privitix.Web.Http
                 if (bindIpEndPoint != null)
                     request.ServicePoint.BindIPEndPointDelegate -= bindIpEndPoint;
             }
-            KeyValuePair<HttpStatusCode, string> kvp = new KeyValuePair<HttpStatusCode, string>(statusCode, strResponse);
-            return kvp;
+            return new KeyValuePair<HttpStatusCode, string>(statusCode, strResponse);
         }
 
         /// <summary>
@@ -260,8 +259,7 @@ namespace Privitix.Web.Http
                 if (bindIpEndPoint != null)
                     request.ServicePoint.BindIPEndPointDelegate -= bindIpEndPoint;
             }
-            KeyValuePair<HttpStatusCode, string> kvp = new KeyValuePair<HttpStatusCode, string>(statusCode, strResponse);
-            return kvp;
+            return new KeyValuePair<HttpStatusCode, string>(statusCode, strResponse);
         }
     }
 }

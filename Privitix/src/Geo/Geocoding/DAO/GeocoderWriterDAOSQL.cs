@@ -151,8 +151,7 @@ namespace Privitix.Geo.Geocoding.DAO
 
             LoadableType loadableType = new LoadableType(dic, GetInteger("geocoder_id", dr));
 
-            GeocoderProvider geocProv = (GeocoderProvider)TypeManager.Load(loadableType);
-            return geocProv;
+            return (GeocoderProvider)TypeManager.Load(loadableType);
         }
         #endregion
         #region Public Methods
