@@ -166,8 +166,7 @@ namespace Privitix.Localization.Service
             Session session = GetSession(iApplicationID);
             // The table comes from the session locale, so it reflects what the session holds
             // rather than a fresh read from strPath.
-            SerializationWrapper msTable = new SerializationWrapper(session.Locale.Measurement, "result");
-            return msTable;
+            return new SerializationWrapper(session.Locale.Measurement, "result");
         }
         
         public void SetUserMeasurementTable(Int32 iApplicationID, string strMeasurementName, string strPath)
@@ -192,8 +191,7 @@ namespace Privitix.Localization.Service
         {
             // A fresh locale is built from the path on every call; no session is involved.
             Locale loc = Privitix.Localization.LocaleFactory.CreateLocale(strPath);
-            SerializationWrapper msTable = new SerializationWrapper(loc.Measurement, "result");
-            return msTable;
+            return new SerializationWrapper(loc.Measurement, "result");
         }
 
 
@@ -233,24 +231,21 @@ namespace Privitix.Localization.Service
         public SerializationWrapper GetUserTimeZone(Int32 iApplicationID)
         {
             Locale loc = GetSession(iApplicationID).Locale;
-            SerializationWrapper timeZone = new SerializationWrapper(loc.TimeZone, "result");
-            return timeZone;
+            return new SerializationWrapper(loc.TimeZone, "result");
         }
 
         public SerializationWrapper GetApplicationTimeZone(Int32 iApplicationID)
         {
             TimeZoneManager tzmanager = new TimeZoneManager();
             TimeZone tz = tzmanager.GetApplicationResource(GetSession(iApplicationID).Application);
-            SerializationWrapper timeZone = new SerializationWrapper(tz, "result");
-            return timeZone;
+            return new SerializationWrapper(tz, "result");
         }
 
         public SerializationWrapper GetSiteTimeZone()
         {
             TimeZoneManager tzmanager = new TimeZoneManager();
             TimeZone tz = tzmanager.GetSiteResource();
-            SerializationWrapper timeZone = new SerializationWrapper(tz, "result");
-            return timeZone;
+            return new SerializationWrapper(tz, "result");
         }
 
         public void SetApplicationTimeZone(Int32 iApplicationID, string strFullName)
