@@ -58,7 +58,7 @@ namespace Privitix.Web
 		/// <summary>
 		/// Returns the source i.p. address or null
 		/// </summary>
-		public string SourceAddess
+		public string SourceAddress
 		{
 			get
 			{

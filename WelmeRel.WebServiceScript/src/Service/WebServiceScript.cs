@@ -187,9 +187,9 @@ namespace WelmeRel.WebServiceScript.Service
 						auth = new WebServiceScriptAuthOverride(session);
 					else
 					{
-						var userHostName = (RpcHttpContext.Current.SourceAddess == null)
+						var userHostName = (RpcHttpContext.Current.SourceAddress == null)
 							                   ? string.Empty
-							                   : RpcHttpContext.Current.SourceAddess;
+							                   : RpcHttpContext.Current.SourceAddress;
 						auth = new WebServiceScriptAuthBasic(iApplicationID, userHostName);
 					}
 
