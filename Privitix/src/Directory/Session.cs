@@ -762,20 +762,20 @@ namespace Privitix.Directory
 		/// </summary>
 		private class AccessContainer
 		{
-			int _appliationID;
+			int _applicationID;
 			int[] _readDataUsers;
 			RoleTag[] _roles;
 
 			public AccessContainer(int iApplicatoinID, Session session)
 			{
-				_appliationID = iApplicatoinID;
+				_applicationID = iApplicatoinID;
 				_session = session;
 			}
 
 			public int[] GetUserAccess()
 			{
-				int nRoleStoreVersion = RoleTagStore.GetInstance().GetStoreVersion(_appliationID);
-				int nTagStoreVersion = UserTagStore.GetInstance().GetStoreVersion(_appliationID);
+				int nRoleStoreVersion = RoleTagStore.GetInstance().GetStoreVersion(_applicationID);
+				int nTagStoreVersion = UserTagStore.GetInstance().GetStoreVersion(_applicationID);
 
 				if(!(_readDataUsers != null && _readDataLoadedWithRoleStoreVersion == nRoleStoreVersion &&  _readDataLoadedWithTagStoreVersion == nTagStoreVersion))
 				{
@@ -790,8 +790,8 @@ namespace Privitix.Directory
 					}
 
 					using(TimedLock.Lock(_lock, "AccessContainer.GetUserAccess()")) {
-						nRoleStoreVersion = RoleTagStore.GetInstance().GetStoreVersion(_appliationID);
-						nTagStoreVersion = UserTagStore.GetInstance().GetStoreVersion(_appliationID);
+						nRoleStoreVersion = RoleTagStore.GetInstance().GetStoreVersion(_applicationID);
+						nTagStoreVersion = UserTagStore.GetInstance().GetStoreVersion(_applicationID);
 
 						if(!(_readDataUsers != null && _readDataLoadedWithRoleStoreVersion == nRoleStoreVersion && _readDataLoadedWithTagStoreVersion == nTagStoreVersion))
 						{
@@ -866,7 +866,7 @@ namespace Privitix.Directory
 
 			public RoleTag[] GetRoles()
 			{
-				int nRoleStoreVersion = RoleTagStore.GetInstance().GetStoreVersion(_appliationID);
+				int nRoleStoreVersion = RoleTagStore.GetInstance().GetStoreVersion(_applicationID);
 
 				// Roles are reloaded only when the role store version differs from the one they
 				// were loaded with; the second check under the lock stops parallel reloads.
@@ -874,10 +874,10 @@ namespace Privitix.Directory
 				{
 					using(TimedLock.Lock(_lock, "AccessContainer.GetRoles()"))
 					{
-						nRoleStoreVersion = RoleTagStore.GetInstance().GetStoreVersion(_appliationID);
+						nRoleStoreVersion = RoleTagStore.GetInstance().GetStoreVersion(_applicationID);
 						if(null == _roles || _rolesLoadedWithStoreVersion != nRoleStoreVersion)
 						{
-							_roles = RoleTagStore.GetInstance().Get(_session.UserID, _appliationID);
+							_roles = RoleTagStore.GetInstance().Get(_session.UserID, _applicationID);
 							_rolesLoadedWithStoreVersion = nRoleStoreVersion;
 						}
 					}
@@ -892,8 +892,8 @@ namespace Privitix.Directory
 			/// </summary>
 			public UserTag[] GetTagAccess()
 			{
-				UserTag[] tags = UserTagStore.GetInstance().Get(_appliationID, true);
-				RoleTag[] roles = RoleTagStore.GetInstance().Get(_session.UserID, _appliationID);
+				UserTag[] tags = UserTagStore.GetInstance().Get(_applicationID, true);
+				RoleTag[] roles = RoleTagStore.GetInstance().Get(_session.UserID, _applicationID);
 
 				List<UserTag> returnTags = new List<UserTag>();
 
