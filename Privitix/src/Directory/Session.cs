@@ -766,9 +766,9 @@ namespace Privitix.Directory
 			int[] _readDataUsers;
 			RoleTag[] _roles;
 
-			public AccessContainer(int iApplicatoinID, Session session)
+			public AccessContainer(int iApplicationID, Session session)
 			{
-				_applicationID = iApplicatoinID;
+				_applicationID = iApplicationID;
 				_session = session;
 			}
 
