@@ -35,7 +35,7 @@ namespace Privitix.Web.UI.Workspace
         /// </summary>
         IEnumerable<IBORepresentation> IBORepresentationReader.GetByApplication(int iApplicationID)
         {
-            foreach (Workspace workspace in DAO.GetSharedWorkspaceByApplicatin( iApplicationID ))
+            foreach (Workspace workspace in DAO.GetSharedWorkspaceByApplication( iApplicationID ))
             {
                 yield return workspace;
             }

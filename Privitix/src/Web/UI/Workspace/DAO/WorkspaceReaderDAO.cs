@@ -33,7 +33,7 @@ namespace Privitix.Web.UI.Workspace.DAO
             return new List<Workspace>(ExecuteReader());
         }
 
-        public virtual IEnumerable<Workspace> GetSharedWorkspaceByApplicatin( int iApplicationID )
+        public virtual IEnumerable<Workspace> GetSharedWorkspaceByApplication( int iApplicationID )
         {
             m_strSQL = "SELECT * FROM workspace WHERE application_id = "+iApplicationID+" AND shared = 1";
             // Lazy: the SQL is assigned now but runs only when the result is enumerated.
