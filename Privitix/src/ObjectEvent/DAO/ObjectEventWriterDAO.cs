@@ -30,15 +30,15 @@ namespace Privitix.ObjectEvent.DAO
         /// <param name="iSubscriberID">The object id of the subscriber</param>
         /// <param name="tSubscriber">The type of the subscriber</param>
         /// <param name="strOperation">The event that the publisher may signal to the subscriber</param>
-        /// <param name="iApplicatinID">The application ID that the publisher and the subscriber belongs to</param>
-        public void Add(int iPublisherID, Type tPublisher, int iSubscriberID, Type tSubscriber, string strOperation, int iApplicatinID)
+        /// <param name="iApplicationID">The application ID that the publisher and the subscriber belongs to</param>
+        public void Add(int iPublisherID, Type tPublisher, int iSubscriberID, Type tSubscriber, string strOperation, int iApplicationID)
         {
             //select the row
 
             string strSql = "SELECT * FROM obj_publisher_subscriber er " +
                 "WHERE er.pub_id = " + iPublisherID + " AND er.pub_type_name = '" + tPublisher.FullName +
                 "' AND er.sub_id = " + iSubscriberID + " AND er.sub_type_name = '" + tSubscriber.FullName +
-                "' AND er.application_id = " + iApplicatinID;
+                "' AND er.application_id = " + iApplicationID;
             // The query leaves operation out, so every operation for this pair and application is
             // loaded, and the match on operation happens in memory.
             Fill(strSql, BASE_TABLE);            
@@ -62,7 +62,7 @@ namespace Privitix.ObjectEvent.DAO
             SetString(dr, "sub_type_name", tSubscriber.FullName);
             SetString(dr, "sub_assembly_name", tSubscriber.Assembly.GetName().Name);
             SetString(dr, "operation", strOperation);
-            SetInteger(dr, "application_id", iApplicatinID);
+            SetInteger(dr, "application_id", iApplicationID);
             // Only a newly created row is still Detached, so an existing row is never added twice.
             // Nothing is written until the caller commits.
             if (dr.RowState == DataRowState.Detached)
