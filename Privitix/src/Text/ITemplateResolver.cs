@@ -51,6 +51,6 @@ namespace Privitix.Text
         /// <summary>
         /// The supported variables differ per application.
         /// </summary>
-        List<TemplateVariable> GetSupportedVariables(int iApplicatonID);
+        List<TemplateVariable> GetSupportedVariables(int iApplicationID);
     }
 }
