@@ -20,7 +20,7 @@ namespace Privitix.Collections
         /// <summary>
         /// Sorts the items in place, although the list cannot be modified otherwise.
         /// </summary>
-        void Sort(Comparison<T> comparision);
+        void Sort(Comparison<T> comparison);
 
         int Count
         {

@@ -32,9 +32,9 @@ namespace Privitix.Collections
             return new ReadOnlyList<T>(m_list.FindAll(match));
         }
 
-        public void Sort(Comparison<T> comparision)
+        public void Sort(Comparison<T> comparison)
         {
-            m_list.Sort(comparision);
+            m_list.Sort(comparison);
         }
 
         public int Count
