@@ -610,17 +610,17 @@ namespace Privitix.Buffer
         /// </summary>
         /// <param name="arrSource">Source byte array</param>
         /// <param name="iStartIndex">Start position</param>
-        /// <param name="iLenght">Length of the new array</param>
+        /// <param name="iLength">Length of the new array</param>
         /// <returns>Extracted array</returns>
-        public static byte[] CopyArray(byte[] arrSource, int iStartIndex, int iLenght)
+        public static byte[] CopyArray(byte[] arrSource, int iStartIndex, int iLength)
         {
             byte[] b = null;
             if (arrSource != null)
             {
                 // A null source gives null. The range is not checked, so an out of bounds range
                 // throws.
-                b = new byte[iLenght];
-                for (int i = 0; i < iLenght; i++)
+                b = new byte[iLength];
+                for (int i = 0; i < iLength; i++)
                 {
                     b[i] = arrSource[iStartIndex + i];
                 }
