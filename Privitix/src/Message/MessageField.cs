@@ -48,8 +48,8 @@ namespace Privitix.Message
         /// The localisation key also serves as the name key. When it is null, the constructor below
         /// derives both keys from the name.
         /// </summary>
-        public MessageField(int iId, int iNamespaceId, string strName, string strDesc, Type fieldType, string strUnitName, string strLocaliationKey)
-            : this(iId, iNamespaceId, strName, strDesc, fieldType, strUnitName, strLocaliationKey, null, strLocaliationKey)
+        public MessageField(int iId, int iNamespaceId, string strName, string strDesc, Type fieldType, string strUnitName, string strLocalizationKey)
+            : this(iId, iNamespaceId, strName, strDesc, fieldType, strUnitName, strLocalizationKey, null, strLocalizationKey)
         {
         }
 
@@ -57,13 +57,13 @@ namespace Privitix.Message
         /// For an accumulator, the field name is used as the name localisation key. For any other
         /// kind, the localisation key is used.
         /// </summary>
-        public MessageField(int iId, int iNamespaceId, string strName, string strDesc, Type fieldType, string strUnitName, string strLocaliationKey, string strKind)
-            : this(iId, iNamespaceId, strName, strDesc, fieldType, strUnitName, strLocaliationKey, strKind, strKind == "accumulator" ? strName : strLocaliationKey)
+        public MessageField(int iId, int iNamespaceId, string strName, string strDesc, Type fieldType, string strUnitName, string strLocalizationKey, string strKind)
+            : this(iId, iNamespaceId, strName, strDesc, fieldType, strUnitName, strLocalizationKey, strKind, strKind == "accumulator" ? strName : strLocalizationKey)
         {
 
         }
 
-        public MessageField(int iId, int iNamespaceId, string strName, string strDesc, Type fieldType, string strUnitName, string strLocaliationKey, string strKind, string strNameLocalizationKey)
+        public MessageField(int iId, int iNamespaceId, string strName, string strDesc, Type fieldType, string strUnitName, string strLocalizationKey, string strKind, string strNameLocalizationKey)
         {
             m_iId = iId;
             m_iNamespaceId = iNamespaceId;
@@ -72,7 +72,7 @@ namespace Privitix.Message
             m_tFieldType = fieldType;
             m_strUnitName = strUnitName;
             m_strNameLocalizationKey = strNameLocalizationKey;
-            m_strLocalizationKey = strLocaliationKey;
+            m_strLocalizationKey = strLocalizationKey;
             m_strKind = strKind;
 
             // The hash uses only the name and the namespace id. Equals compares these two values, so
