@@ -287,8 +287,8 @@ namespace Privitix.DAO {
         /// <summary>
         /// A transaction has been finished
         /// </summary>
-        /// <param name="bSuccessfull">True if commited, otherwise false for rollback</param>
-        private void m_TransactionDone(bool bSuccessfull) {
+        /// <param name="bSuccessful">True if commited, otherwise false for rollback</param>
+        private void m_TransactionDone(bool bSuccessful) {
             // Clear variables
             _trans = null;
 
@@ -296,7 +296,7 @@ namespace Privitix.DAO {
             if (handler != null) {
                 foreach (TransactionDoneHandler hand in handler.GetInvocationList()) {
                     try {
-                        hand.Invoke(this, bSuccessfull);
+                        hand.Invoke(this, bSuccessful);
                     } catch (Exception ex) {
                         _nlog.ErrorException(string.Format("Delegate: {0}, target {1}", hand, hand.Target), ex);
                     }
