@@ -118,11 +118,11 @@ namespace Privitix.Geo
         /// Find items around the position
         /// </summary>
         /// <param name="pos">Position in WGS-84</param>
-        /// <param name="dblTolernaceMeter">Radius in meter around the given position which must be returned</param>
+        /// <param name="dblToleranceMeter">Radius in meter around the given position which must be returned</param>
         /// <param name="searchOptions">Search options</param>
         /// <param name="filter">Filter</param>
         /// <returns>Returns items</returns>
-        protected virtual List<T> Find(Position pos, double dblTolernaceMeter, SearchOptions searchOptions, Predicate<T> filter)
+        protected virtual List<T> Find(Position pos, double dblToleranceMeter, SearchOptions searchOptions, Predicate<T> filter)
         {
             // Eviction runs before the search so the count stays near capacity; the second check
             // under the writer lock stops two threads from evicting the same surplus.
@@ -144,7 +144,7 @@ namespace Privitix.Geo
             List<BoundingBox> boxes;
             using (TimedReaderWriterLock.ReaderLock(m_rwLock))
             {
-                boxes = m_IsBoundsLoaded(pos, dblTolernaceMeter);
+                boxes = m_IsBoundsLoaded(pos, dblToleranceMeter);
             }
 
             if (boxes.Count > 0)
@@ -156,7 +156,7 @@ namespace Privitix.Geo
                 {
                     // Missing cells are computed again under the writer lock because another
                     // thread may have loaded them after the read check.
-                    boxes = m_IsBoundsLoaded(pos, dblTolernaceMeter);
+                    boxes = m_IsBoundsLoaded(pos, dblToleranceMeter);
                     if (boxes.Count > 0)
                     {
                         foreach (BoundingBox box in boxes)
@@ -192,10 +192,10 @@ namespace Privitix.Geo
                     default:
                     case SearchOptions.Within:
                         // The tree query is coarse; IsInside below applies the exact radius test.
-                        items = m_Cache.Within(pos, dblTolernaceMeter);
+                        items = m_Cache.Within(pos, dblToleranceMeter);
                         break;
                     case SearchOptions.Nearest:
-                        items = m_Cache.Nearest(pos, dblTolernaceMeter);
+                        items = m_Cache.Nearest(pos, dblToleranceMeter);
                         break;
                 }
                 foreach (SpatialItemInfo<T> item in items)
@@ -212,7 +212,7 @@ namespace Privitix.Geo
 
                         if (filter(item.Item) == true)
                         {
-                            if (item.Item.IsInside(pos, dblTolernaceMeter) == true)
+                            if (item.Item.IsInside(pos, dblToleranceMeter) == true)
                             {
                                 returnValue.Add(item.Item);
                             }
