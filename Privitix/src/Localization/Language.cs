@@ -43,26 +43,26 @@ namespace Privitix.Localization
 					// Every resolver is asked, and the last one with a non-empty value wins.
 					foreach (ITemplateResolver resolvable in resolvables)
 					{
-						TemplateVariable resolvedVaribaleInner = resolvable.Resolve(p, strVariable);
+						TemplateVariable resolvedVariableInner = resolvable.Resolve(p, strVariable);
 
-						if (!String.IsNullOrEmpty(resolvedVaribaleInner.Value))
+						if (!String.IsNullOrEmpty(resolvedVariableInner.Value))
 						{
 							if (!String.IsNullOrEmpty(strModuleName))
 							{
 								// Looks the resolved value up as a phrase key in the module; a
 								// missing key returns the key itself, which triggers the fallback
 								// below.
-								resolvedVariable = new TemplateVariable(strVariable, this[strModuleName].Server[resolvedVaribaleInner.Value], typeof(string));
-								if (resolvedVariable.Value == resolvedVaribaleInner.Value)
+								resolvedVariable = new TemplateVariable(strVariable, this[strModuleName].Server[resolvedVariableInner.Value], typeof(string));
+								if (resolvedVariable.Value == resolvedVariableInner.Value)
 								{
 									// Falls back to the "GenericComponents" module when the named
 									// module has no translation.
-									resolvedVariable = new TemplateVariable(strVariable, this["GenericComponents"].Server[resolvedVaribaleInner.Value], typeof(string));
+									resolvedVariable = new TemplateVariable(strVariable, this["GenericComponents"].Server[resolvedVariableInner.Value], typeof(string));
 								}
 							}
 							else
 							{
-								resolvedVariable = resolvedVaribaleInner;
+								resolvedVariable = resolvedVariableInner;
 							}
 						}
 					}
