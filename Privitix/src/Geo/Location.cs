@@ -628,7 +628,7 @@ namespace Privitix.Geo
 			// SubAdministrativeAreaName and index 1 is Neighborhood.
 			string[ ] vs = strJoinedVal.Split( '|' );
 
-			Functional.Action< Location, string >[ ] howeToSetTheValuesSingleFrameworks =
+			Functional.Action< Location, string >[ ] segmentSetters =
 			    {
 			    	(a,val)=>{ a.SubAdministrativeAreaName = val; },
 			    	(a,val)=>{ a.Neighborhood = val; },
@@ -637,9 +637,9 @@ namespace Privitix.Geo
 			// Only as many fields as both the split result and the setter table hold are assigned,
 			// so extra pipe segments are ignored and a single segment sets only
 			// SubAdministrativeAreaName, leaving Neighborhood untouched.
-			for( int i = 0; i < System.Math.Min( vs.Length, howeToSetTheValuesSingleFrameworks.Length ); i++ )
+			for( int i = 0; i < System.Math.Min( vs.Length, segmentSetters.Length ); i++ )
 			{
-				howeToSetTheValuesSingleFrameworks[ i ]( this, vs[ i ].Trim() );
+				segmentSetters[ i ]( this, vs[ i ].Trim() );
 			}
 		}
 	}   // end class Location
@@ -953,15 +953,15 @@ namespace Privitix.Geo
 
             string[] vs = strJoinedVal.Split( '|' );
 
-            Functional.Action<LocationBuilder, string>[] howeToSetTheValuesSingleFrameworks =
+            Functional.Action<LocationBuilder, string>[] segmentSetters =
                 {
 			    	(b,val)=>{ b.SubAdministrativeAreaName = val; },
 			    	(b,val)=>{ b.Neighborhood = val; },
 			    };
 
-            for( int i = 0; i < System.Math.Min( vs.Length, howeToSetTheValuesSingleFrameworks.Length ); i++ )
+            for( int i = 0; i < System.Math.Min( vs.Length, segmentSetters.Length ); i++ )
             {
-                howeToSetTheValuesSingleFrameworks[i]( this, vs[i].Trim() );
+                segmentSetters[i]( this, vs[i].Trim() );
             }
         }
 
