@@ -390,7 +390,7 @@ namespace Privitix.DAO {
     public static PoolID RoundTripPoolID {
       get { 
         return
-          (PoolID) (_daoRT != null ? (int) _daoRT.PoolID : (int) PoolID.Default);
+          _daoRT != null ? _daoRT.PoolID : PoolID.Default;
       }
     }
     

@@ -52,11 +52,11 @@ namespace Privitix.Install.DB
          }
          else if (versionX is null && versionY is object)
          {
-            return (int)m_direction == (int)SortDirection.Asc ? -1 : 1;
+            return m_direction == SortDirection.Asc ? -1 : 1;
          }
          else if (versionX is object && versionY is null)
          {
-            return (int)m_direction == (int)SortDirection.Asc ? 1 : -1;
+            return m_direction == SortDirection.Asc ? 1 : -1;
          }
          else
          {
