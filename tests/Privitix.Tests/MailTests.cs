@@ -10,7 +10,7 @@ namespace Privitix.Tests
 	public class MailTests
 	{
 		/// <summary>
-		/// O5 (024): a mail sent as the sign-up and password pages send theirs, with the SMTP server, port, account and
+		/// Mail (024): a mail sent as the sign-up and password pages send theirs, with the SMTP server, port, account and
 		/// sender of the site settings (MAIL_SMTP_*), reaches that server with its recipient, subject and HTML body.
 		/// </summary>
 		[Fact]

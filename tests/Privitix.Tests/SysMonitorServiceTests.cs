@@ -11,7 +11,7 @@ namespace Privitix.Tests
 	public class SysMonitorServiceTests
 	{
 		/// <summary>
-		/// O4: the SysMonitor service, started by mono-service as its README command starts it, takes the restarter
+		/// The SysMonitor service, started by mono-service as its README command starts it, takes the restarter
 		/// client's commands on TCP 11300: a ping of the restarter is answered OK, the status of the gateway service
 		/// (SiteAdmin's IsServiceRunning) gets an answer, Error where the service is not registered on this host (no
 		/// registry of the Windows host stand-in is given: its service control manager does not know the service).

@@ -8,7 +8,7 @@ namespace Privitix.Tests
 	public class TimeZoneServiceTests
 	{
 		/// <summary>
-		/// O5 (027/008): the Locale service's time zone, read from the zone data embedded in the ZoneInfo assembly,
+		/// Time zones (027/008): the Locale service's time zone, read from the zone data embedded in the ZoneInfo assembly,
 		/// converts UTC to local time and back with its daylight-saving rules; a zone that the data lacks is absent.
 		/// </summary>
 		[Fact]

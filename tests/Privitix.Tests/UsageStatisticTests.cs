@@ -8,7 +8,7 @@ namespace Privitix.Tests
 	public class UsageStatisticTests
 	{
 		/// <summary>
-		/// O5 (002): a session's usage statistics are stored as key rows and value rows; pushing a number again under
+		/// Usage statistics (002): a session's usage statistics are stored as key rows and value rows; pushing a number again under
 		/// the key adds it to the stored total, a text replaces it.
 		/// </summary>
 		[Fact]

@@ -32,7 +32,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// O3: the cleanup, scheduled as the site's cleanup page schedules it, queues a _Cleanup command for each
+		/// The cleanup, scheduled as the site's cleanup page schedules it, queues a _Cleanup command for each
 		/// cleanup provider of the VehicleTracker application with a period: the track older than the period is
 		/// exported by the track archiving rule (036) before it is deleted, the old user action (088) is deleted, the report data
 		/// (069) and the site's session providers run.

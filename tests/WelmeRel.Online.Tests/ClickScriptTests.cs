@@ -19,7 +19,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G7: 031's app script service (RPC namespace AppScript on the gateway) saves a script app and runs a
+		/// 031's app script service (RPC namespace AppScript on the gateway) saves a script app and runs a
 		/// RouteMessage click script from the editor on a vehicle's data (the vehicle and a message field, JavaScript
 		/// on Jint); a script with a syntax error is refused with the parser's error.
 		/// </summary>

@@ -25,7 +25,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// O1: a deploy package in Deploy\DeployPackages is registered, installed, upgraded and uninstalled by the
+		/// A deploy package in Deploy\DeployPackages is registered, installed, upgraded and uninstalled by the
 		/// commands the Deploy service (105) sends to the gateway's installer device: its IIS file is copied and
 		/// removed, its DB module creates its table, the upgrade brings the new version's file. A package whose
 		/// DeployPackage.xml has no Name is not registered.

@@ -22,7 +22,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G5: a command queued for a connected device as the web parts queue it (a routed $FRCMD over a trusted
+		/// A command queued for a connected device as the web parts queue it (a routed $FRCMD over a trusted
 		/// connection to TCP 30175) is sent over the device's connection; the device's $FRRET acknowledges it, and the
 		/// queue status that the web parts ask for with the system command _CmdQueueStatus is Delivered. So is a template
 		/// command once the device's answer matches its acknowledge pattern. A command for a device that does not exist

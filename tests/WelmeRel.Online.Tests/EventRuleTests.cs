@@ -33,7 +33,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G6: a rule with an analog expression (speed above 20 m/s), a day-of-week pre-condition and a duration
+		/// A rule with an analog expression (speed above 20 m/s), a day-of-week pre-condition and a duration
 		/// post-condition fires on a position that a device sends over TCP 30175: its gate event is written and its
 		/// e-mail notifier's mail reaches the local SMTP server through the e-mail route provider (set up as SiteAdmin
 		/// sets it up, with _UpdateEmailRouteProvider); its SMS notifier's message goes through the SMS route provider

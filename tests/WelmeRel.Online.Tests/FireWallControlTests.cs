@@ -14,7 +14,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// O5 (016): the Net service's firewall calls (057) send _FireWallCMD to the gateway, which answers with the
+		/// The firewall control (016): the Net service's firewall calls (057) send _FireWallCMD to the gateway, which answers with the
 		/// queue item: the support check records "false" (no Windows Firewall under Mono).
 		/// </summary>
 		[Fact]

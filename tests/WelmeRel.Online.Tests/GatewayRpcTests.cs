@@ -18,7 +18,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G10: a JSON-RPC call to the gateway's own RPC listener (/comWelmeRel/rpc/&lt;namespace&gt;) runs the method in
+		/// A JSON-RPC call to the gateway's own RPC listener (/comWelmeRel/rpc/&lt;namespace&gt;) runs the method in
 		/// the session named by the PrivitixSessionID cookie, with its arguments by name as the generated JavaScript
 		/// proxies send them; without a session the call is refused.
 		/// </summary>

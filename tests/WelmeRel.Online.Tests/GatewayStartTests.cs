@@ -15,7 +15,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G1: the start installs the schema, creates the system users, registers the plug-in types of the DLLs beside
+		/// The start installs the schema, creates the system users, registers the plug-in types of the DLLs beside
 		/// it and opens the server's own TCP listener.
 		/// </summary>
 		[Fact]

@@ -32,7 +32,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G8: a KMZ file uploaded to the gateway's geofence import (RPC GeofenceImport, 062) is stored as a polygon
+		/// A KMZ file uploaded to the gateway's geofence import (RPC GeofenceImport, 062) is stored as a polygon
 		/// geofence in the tag named in the form; a rule with a geofence expression on that tag fires when a device
 		/// drives into it: its user attribute notifier sets the vehicle's attribute and its outgoing command notifier polls
 		/// the vehicle's position. A KML without placemarks imports nothing.

@@ -17,7 +17,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G4: a device reports over HTTP to the WelmeRel HTTP listener (:8008/WelmeRel/?cmd=...): its login and
+		/// A device reports over HTTP to the WelmeRel HTTP listener (:8008/WelmeRel/?cmd=...): its login and
 		/// position sentences in one request are answered with the session sentence and the position is stored; a
 		/// report with a wrong password stores nothing.
 		/// </summary>

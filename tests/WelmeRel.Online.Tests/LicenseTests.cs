@@ -16,7 +16,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// Issue 4: without a licence the server allows one user who needs a licence (one with _DeviceLogin). A second
+		/// Without a licence the server allows one user who needs a licence (one with _DeviceLogin). A second
 		/// one, saved as the user editor saves a new user (GateUserManager.SaveUser), is refused and nothing is kept.
 		/// </summary>
 		[Fact]

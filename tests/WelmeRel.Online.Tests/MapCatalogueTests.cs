@@ -15,7 +15,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// O5 (025 through 027's map service): refreshing the maps folder imports each new MapData.xml into the
+		/// The map catalogue (025 through 027's map service): refreshing the maps folder imports each new MapData.xml into the
 		/// catalogue with its virtual path, once; a MapData.xml without its projection is reported and not imported.
 		/// </summary>
 		[Fact]

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace WelmeRel.Online.Tests
 {
-	/// <summary>G11: message providers as the site administration sets them up (provider commands to the gateway).</summary>
+	/// <summary>Message providers as the site administration sets them up (provider commands to the gateway).</summary>
 	[Collection("Gateway")]
 	public class MessageProviderTests
 	{

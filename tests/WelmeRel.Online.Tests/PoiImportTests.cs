@@ -17,7 +17,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// O5 (052 with the POI import plug-in that 098's import control loads): a CSV file imported into a new category
+		/// The POI import (052 with the POI import plug-in that 098's import control loads): a CSV file imported into a new category
 		/// as the import control's button does it; imported again, the point with the same custom ID is found through
 		/// the import references and updated instead of added twice.
 		/// </summary>

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace WelmeRel.Online.Tests
 {
-	/// <summary>G11: 065's POP provider with the minimal device plug-in below, polling a local POP3 server (dovecot).</summary>
+	/// <summary>065's POP provider with the minimal device plug-in below, polling a local POP3 server (dovecot).</summary>
 	[Collection("Gateway")]
 	public class PopProviderTests
 	{

@@ -17,7 +17,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G10 push: a client of each channel, the event stream (/comWelmeRel/sse/) and long polling
+		/// A client of each channel, the event stream (/comWelmeRel/sse/) and long polling
 		/// (/comWelmeRel/longpoll/), opens a connection in its session, subscribes to the users' dynamic data, and
 		/// receives the position that the user's device then reports; opening one without a session is refused (401).
 		/// </summary>

@@ -10,7 +10,7 @@ using Xunit;
 namespace WelmeRel.Online.Tests
 {
 	/// <summary>
-	/// G10: the gateway RPC namespaces of the online services (062), called as the web client calls them, each doing
+	/// The gateway RPC namespaces of the online services (062), called as the web client calls them, each doing
 	/// its job on data the test made.
 	/// </summary>
 	[Collection("Gateway")]

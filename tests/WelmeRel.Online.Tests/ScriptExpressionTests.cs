@@ -20,7 +20,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G7: an event rule's script expression, run as the rule editor's test run does, on a vehicle's track point
+		/// An event rule's script expression, run as the rule editor's test run does, on a vehicle's track point
 		/// (JavaScript through the Jint engine).
 		/// </summary>
 		[Fact]

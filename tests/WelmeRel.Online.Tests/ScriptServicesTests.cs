@@ -5,7 +5,7 @@ using Xunit;
 namespace WelmeRel.Online.Tests
 {
 	/// <summary>
-	/// G10: the script services of the gateway, app scripts (031) and web-service scripts (100), and the scripted
+	/// The script services of the gateway, app scripts (031) and web-service scripts (100), and the scripted
 	/// HTTP endpoints that 100's WebServiceScriptProvider serves on :80/webservicescript/{appId}/{name}.
 	/// </summary>
 	[Collection("Gateway")]

@@ -22,7 +22,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G9: an odometer, set up as the accumulator pages set it up (062's facades: a type of the application, one
+		/// An odometer, set up as the accumulator pages set it up (062's facades: a type of the application, one
 		/// accumulator of the vehicle initiated by _InitiateAccumulator from a time before the vehicle's last trip), adds
 		/// the stored trip (its track post-processed) and then the distance driven live (the AccumulatorService plug-in
 		/// on the vehicle's connection). The nightly maintenance removes old queued commands. The pairing plug-in gives the

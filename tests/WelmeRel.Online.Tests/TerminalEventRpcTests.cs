@@ -8,7 +8,7 @@ using Xunit;
 
 namespace WelmeRel.Online.Tests
 {
-	/// <summary>G10: the Terminal (087) and Event (062) RPC namespaces on a device's data.</summary>
+	/// <summary>The Terminal (087) and Event (062) RPC namespaces on a device's data.</summary>
 	[Collection("Gateway")]
 	public class TerminalEventRpcTests
 	{

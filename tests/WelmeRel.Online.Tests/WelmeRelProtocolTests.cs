@@ -15,7 +15,7 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
-		/// G3: a client logs in over the server's own protocol on TCP 30175 ($FRLIN, answered by $FRSES) and sends a
+		/// A client logs in over the server's own protocol on TCP 30175 ($FRLIN, answered by $FRSES) and sends a
 		/// position ($FRPOS); the position is stored as the user's latest position and in his track.
 		/// </summary>
 		[Fact]

@@ -14,7 +14,7 @@ namespace WelmeRel.ServerInstall.Tests
 	public class InstallWizardTests
 	{
 		/// <summary>
-		/// O2: the installer (Install.exe) on Xvfb, on the Windows host stand-in of stubs/WindowsHost, worked as a user
+		/// The installer (Install.exe) on Xvfb, on the Windows host stand-in of stubs/WindowsHost, worked as a user
 		/// works it: welcome page, MySQL on the database selection, the MySQL page (a wrong password gets the page's
 		/// own message, the right one an empty database on the local MariaDB), path setup, install (the payload that
 		/// build/layout.sh lays out copied, the site's application with its Maps folder in IIS's configuration, Web.Config

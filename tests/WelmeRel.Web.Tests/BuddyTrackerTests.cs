@@ -9,7 +9,7 @@ namespace WelmeRel.Web.Tests
 	public class BuddyTrackerTests
 	{
 		/// <summary>
-		/// W3: in a BuddyTracker application (SiteUser its administrator, so still one licensed user) the user logs in
+		/// In a BuddyTracker application (SiteUser its administrator, so still one licensed user) the user logs in
 		/// on BuddyTracker/Index.aspx, creates a public group on GroupBrowser.aspx, sets a position on
 		/// Preferences.aspx, and the group's public page gets the member's position from GpsTracking.ashx.
 		/// </summary>

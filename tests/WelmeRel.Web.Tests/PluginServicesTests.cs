@@ -8,7 +8,7 @@ using Xunit;
 namespace WelmeRel.Web.Tests
 {
 	/// <summary>
-	/// W8: the plug-in parts' JSON-RPC services (Services/*.ashx) and SOAP services (Services/*.asmx) as their clients
+	/// The plug-in parts' JSON-RPC services (Services/*.ashx) and SOAP services (Services/*.asmx) as their clients
 	/// call them over HTTP, each after a login through Directory.ashx's Login: one real call on the local database,
 	/// and the code's own error for a call without a session or with an empty required argument.
 	/// </summary>

@@ -18,7 +18,7 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// W5: the portal's Index.aspx logs a user in through 098's LoginControl: a wrong password stays on the page
+		/// The portal's Index.aspx logs a user in through 098's LoginControl: a wrong password stays on the page
 		/// with the control's error, the right one goes on to AppGateway.aspx with the session cookie.
 		/// </summary>
 		[Fact]
@@ -53,7 +53,7 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// G4: a device reports over HTTP to AspxListener.aspx (061's WelmeRelAspxConnection): the page logs in to the
+		/// A device reports over HTTP to AspxListener.aspx (061's WelmeRelAspxConnection): the page logs in to the
 		/// gateway with the device user's credentials and the position is stored in the user's track.
 		/// </summary>
 		[Fact]
@@ -75,7 +75,7 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// G4: a SaNav tracker registered by its IMEI reports over HTTP to SaNav.aspx (076's SanavAspxConnection): its
+		/// A SaNav tracker registered by its IMEI reports over HTTP to SaNav.aspx (076's SanavAspxConnection): its
 		/// RMC with the report type after it is stored in the track of the device's owner; an unknown IMEI is refused.
 		/// </summary>
 		[Fact]

@@ -20,7 +20,7 @@ using Xunit;
 namespace WelmeRel.Web.Tests
 {
 	/// <summary>
-	/// W6/W7: reporting as the VehicleTracker administrator uses it: positions sent over TCP 30175 reported by the legacy
+	/// Reporting as the VehicleTracker administrator uses it: positions sent over TCP 30175 reported by the legacy
 	/// distance report (072 on 074's StoredReportControl) and by a v3 report (068's data providers, 071's pages).
 	/// </summary>
 	[Collection("Site")]

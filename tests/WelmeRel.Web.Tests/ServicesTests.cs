@@ -19,7 +19,7 @@ using Xunit;
 namespace WelmeRel.Web.Tests
 {
 	/// <summary>
-	/// W8: 099's JSON-RPC services (Services/*.ashx), its file handlers and its SOAP services (Services/*.asmx) as a
+	/// 099's JSON-RPC services (Services/*.ashx), its file handlers and its SOAP services (Services/*.asmx) as a
 	/// page's script or a SOAP client calls them, after a login through Directory's JSON-RPC Login (or SOAP Login).
 	/// </summary>
 	[Collection("Site")]

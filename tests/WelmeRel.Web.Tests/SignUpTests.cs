@@ -23,7 +23,7 @@ using Xunit;
 namespace WelmeRel.Web.Tests
 {
 	/// <summary>
-	/// W4: a SignUp application, SiteUser its administrator (the sign-up administration gives no privileges, so still
+	/// A SignUp application, SiteUser its administrator (the sign-up administration gives no privileges, so still
 	/// one licensed user).
 	/// </summary>
 	[Collection("Site")]

@@ -34,7 +34,7 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// W2: the wizard on a fresh database goes from welcome to a logged-in administrator: without a restarter the
+		/// The wizard on a fresh database goes from welcome to a logged-in administrator: without a restarter the
 		/// start step shows its error and stays; with one it checks the gate application and the packages; the empty
 		/// administrator form shows its validators' messages; the new administrator logs in and SiteAdmin.aspx opens.
 		/// </summary>
@@ -363,7 +363,7 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// O4: Service Management stops the gateway service and starts it again through the SysMonitor service (026's
+		/// Service Management stops the gateway service and starts it again through the SysMonitor service (026's
 		/// restarter, started as the README starts it, with the gateway registered in the Windows host stand-in's
 		/// registry): the page shows it running, stopped, then running, and the service goes through a new start.
 		/// </summary>

@@ -19,7 +19,7 @@ using Xunit;
 namespace WelmeRel.Web.Tests
 {
 	/// <summary>
-	/// W1: the VehicleTracker application (096 pages, 098 controls, 066 presenters, 099 services, 097 mobile pages) as
+	/// The VehicleTracker application (096 pages, 098 controls, 066 presenters, 099 services, 097 mobile pages) as
 	/// its administrator uses it in a browser: forms are posted back with every field the browser would send.
 	/// </summary>
 	[Collection("Site")]
