@@ -60,11 +60,11 @@ namespace WelmeRel.Deploy.Operation
                 {
                     // The path comes from the deleted bag, which still holds the values read
                     // before deletion.
-                    string pluginUpgradeConfigFileAabsolutePath = Path.Combine(ServerConfiguration.InstallationRootAbsolutePath, plugin.ConfigFilePath);
+                    string pluginUpgradeConfigFileAbsolutePath = Path.Combine(ServerConfiguration.InstallationRootAbsolutePath, plugin.ConfigFilePath);
                     // With no config file on disk the package stays deleted from the database.
-                    if (File.Exists(pluginUpgradeConfigFileAabsolutePath))
+                    if (File.Exists(pluginUpgradeConfigFileAbsolutePath))
                     {
-                        DeployPackageBag discoveredBag = manager.DiscoverLocalDeployPackage(Directory.GetParent(pluginUpgradeConfigFileAabsolutePath).FullName);
+                        DeployPackageBag discoveredBag = manager.DiscoverLocalDeployPackage(Directory.GetParent(pluginUpgradeConfigFileAbsolutePath).FullName);
                         if (discoveredBag != null)
                         {
                             // Plugin was upgraded to a freshly uploaded version. Rediscover the database state.
