@@ -275,7 +275,7 @@ namespace WelmeRel.Deploy.Command
         /// <returns>True if the execution is finished, false if the execution is pending.</returns>
         public override bool PendingCommit(object oDeviceData, string strCustomState)
         {
-            bool bIsExcutionFinished = false;
+            bool bIsExecutionFinished = false;
 
             Sentence sentence = oDeviceData as Sentence;
 
@@ -466,7 +466,7 @@ namespace WelmeRel.Deploy.Command
                 // Is deployment done?
                 if (iCurrentInstallerDeviceStepIndex == m_deploySteps.TotalStepCount)
                 {
-                    bIsExcutionFinished = true;
+                    bIsExecutionFinished = true;
 
                     // Deployment done.
                     // Update custom state
@@ -560,7 +560,7 @@ namespace WelmeRel.Deploy.Command
                     WelmeRelDeployException.EXCEPTION_KEY_SEPARATOR + strErrorDesc);
             }
 
-            return bIsExcutionFinished;
+            return bIsExecutionFinished;
         }
          
          /// <summary>
