@@ -66,11 +66,11 @@ namespace WelmeRel.Deploy.Operation
             m_strCheckSum = GetValue(lstParameters, "CheckSum");
 
             bool backupDeployPackage = false;
-            string backupDeployPackgeStringValue = GetValue(lstParameters, "BackupDeployPackage");
+            string backupDeployPackageStringValue = GetValue(lstParameters, "BackupDeployPackage");
 
-            if (backupDeployPackgeStringValue != null)
+            if (backupDeployPackageStringValue != null)
             {
-                bool.TryParse(backupDeployPackgeStringValue, out backupDeployPackage);
+                bool.TryParse(backupDeployPackageStringValue, out backupDeployPackage);
             }
 
             string[] strTemp = m_strDownloadUrl.Split('/');
