@@ -498,7 +498,7 @@ namespace WelmeRel.Deploy.Command
 		/// <param name="deployStep">The deploy step.</param>
 		/// <param name="strKey">Specifies a parameter to retrieve the value from.</param>
 		/// <returns>The retrieved value of the parameter.</returns>
-		private string GetDeployStepParamaterValue(DeployStepBag deployStep,
+		private string GetDeployStepParameterValue(DeployStepBag deployStep,
 			                                       string strKey)
 		{
 			string strRetVal = null;
