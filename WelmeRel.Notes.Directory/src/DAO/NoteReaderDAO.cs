@@ -44,7 +44,7 @@ namespace WelmeRel.Notes.Directory.DAO
             " WHERE n." + Entities.NoteTable.ObjectID + " = " + iObjectID +
             " AND n." + Entities.NoteTable.ApplicationID + " = " + iAppID +
             " AND n." + Entities.NoteTable.NoteType + " = '" + noteType + "'" +
-            m_getSeachStringUserType(strSearchString) +
+            m_getSearchStringUserType(strSearchString) +
             m_getMinDateTime(dtMin) +
             m_getMaxDateTime(dtMax) +
             m_getIncludeDeleted(bIncludeDeleted);
@@ -104,7 +104,7 @@ namespace WelmeRel.Notes.Directory.DAO
             m_getJoinNoteUserTable() +
             " WHERE nu." + Entities.NoteUserTable.UserID + " = " + iUserID +
             " AND n." + Entities.NoteTable.ApplicationID + " = " + iAppID +
-            m_getSeachStringUserType(strSearchString) +
+            m_getSearchStringUserType(strSearchString) +
             m_getMinDateTime(dtMin) +
             m_getMaxDateTime(dtMax) +
             m_getIncludeClosed(bIncludeClosed) +
@@ -332,7 +332,7 @@ namespace WelmeRel.Notes.Directory.DAO
             return " JOIN users u ON u.user_id = n." + Entities.NoteTable.ObjectID;
         }
 
-        String m_getSeachStringUserType(string strSearchString)
+        String m_getSearchStringUserType(string strSearchString)
         {
             // Only an exact empty string turns the filter off; null is not equal to string.Empty
             // and gets a filter. The term matches subject or object name anywhere in the text.
