@@ -27,7 +27,7 @@ namespace WelmeRel.Notes.Directory
         /// <summary>
         /// Lists are stored as given, not copied; callers such as ModifyNoteCategories mutate them.
         /// </summary>
-        public Note(int iNoteID, int iAppID, int iObjectID, String strObjectName, NoteType type, String strSubject, List<NoteText> lstNoteText, List<NoteUser> lstNoteUsers, List<NoteCategory> lstNoteCategoroes, DateTime dtMin, DateTime dtMax, Boolean bDeleted)
+        public Note(int iNoteID, int iAppID, int iObjectID, String strObjectName, NoteType type, String strSubject, List<NoteText> lstNoteText, List<NoteUser> lstNoteUsers, List<NoteCategory> lstNoteCategories, DateTime dtMin, DateTime dtMax, Boolean bDeleted)
         {
             ID = iNoteID;
             AppID = iAppID;
@@ -37,7 +37,7 @@ namespace WelmeRel.Notes.Directory
             Subject = strSubject;
             NoteTexts = lstNoteText;
             NoteUsers = lstNoteUsers;
-            NoteCategories = lstNoteCategoroes;
+            NoteCategories = lstNoteCategories;
             MinTimestamp = dtMin;
             MaxTimestamp = dtMax;
             Deleted = bDeleted;
