@@ -602,9 +602,9 @@ namespace WelmeRel.Presentation
 
             List<IRefreshableControl> iRefreshableControls = m_View.GetRefreshableControls();
 
-            foreach (IRefreshableControl iRefrashableControl in iRefreshableControls)
+            foreach (IRefreshableControl iRefreshableControl in iRefreshableControls)
             {
-                iRefrashableControl.RefreshControl();
+                iRefreshableControl.RefreshControl();
             }
         }
 
