@@ -324,7 +324,7 @@ namespace WelmeRel.CloudMade.Geocoding
         private JsonObject m_HttpGetToJsonObject(string strUri)
         {
             JsonObject jsonObj = null;
-            var maxRetires = 3;
+            var maxRetries = 3;
 
             var iCurrentRetries = 0;
             var iRetryInterval = RETRY_INTERVAL;
@@ -333,7 +333,7 @@ namespace WelmeRel.CloudMade.Geocoding
             // At most three attempts per call. The first has no delay. Each later attempt waits
             // iRetryInterval, which only grows after a failure on the second or later attempt:
             // delays are 2000 ms before attempt two and 2100 ms before attempt three.
-            while (iCurrentRetries < maxRetires)
+            while (iCurrentRetries < maxRetries)
             {
                 if (iCurrentRetries > 0)
                 {
