@@ -42,14 +42,14 @@ namespace WelmeRel.Terminal.Profiler
         System.Threading.ReaderWriterLock m_rwFlushLock = new System.Threading.ReaderWriterLock();
 
         /// <summary>
-        /// All times are in milliseconds. dtLastFlulsh becomes StartDate and dtCurrentFlush becomes
+        /// All times are in milliseconds. dtLastFlush becomes StartDate and dtCurrentFlush becomes
         /// EndDate.
         /// </summary>
-        public CalcChannelBag(string strName, double dTotalChannelTime, int iTotalCount, DateTime dtLastFlulsh, DateTime dtCurrentFlush)
+        public CalcChannelBag(string strName, double dTotalChannelTime, int iTotalCount, DateTime dtLastFlush, DateTime dtCurrentFlush)
         {
             m_strName = strName;
             TotalChannelTime = dTotalChannelTime;
-            m_dtStartDate = dtLastFlulsh;
+            m_dtStartDate = dtLastFlush;
             m_dtEndDate = dtCurrentFlush;
             m_iTotalCount = iTotalCount;
         }
