@@ -12,12 +12,12 @@ namespace WelmeRel.Terminal.Profiler
         /// Creates the request that asks the server to send back the buffered terminal profiling
         /// entries; the name must match the Name of the executing command.
         /// </summary>
-        public TerminalProfileFlushItemsCmdBuilder(bool bcurrentValues)
+        public TerminalProfileFlushItemsCmdBuilder(bool bCurrentValues)
             : base(null, "_TerminalProfileFlushItems", 0)
         {
             // The flag is sent as the "current" value, which the executing command reads back as 1
             // for true.
-            AddSentence(new FRVAL("current", bcurrentValues));
+            AddSentence(new FRVAL("current", bCurrentValues));
         }
     }
 }
