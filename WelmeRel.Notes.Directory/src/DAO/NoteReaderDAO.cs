@@ -155,7 +155,7 @@ namespace WelmeRel.Notes.Directory.DAO
                 DateTime maxTimestamp = GetUtcDateTime(Entities.NoteTable.MaxTimestamp);
                 DateTime minTimestamp = GetUtcDateTime(Entities.NoteTable.MinTimestamp);
                 bool bDeleted = GetBool(Entities.NoteTable.Deleted);
-                return new Note(iNoteID, iAppID, iObjectID, "", noteType, strSubject, (List<NoteText>)null, (List<NoteUser>)null, (List<NoteCategory>)null, minTimestamp, maxTimestamp, bDeleted);
+                return new Note(iNoteID, iAppID, iObjectID, "", noteType, strSubject, null, null, null, minTimestamp, maxTimestamp, bDeleted);
             }
             // Reached only when no row has the id.
             return null;
