@@ -10,7 +10,7 @@ namespace WelmeRel.Camera.DAO
     public class PictureWriterDAO : DAOBase
     {
         public PictureWriterDAO()
-            : base((string)null)
+            : base(null)
         {
         }
 

@@ -8,7 +8,7 @@ namespace WelmeRel.Crash.DAO
     public class CrashWriterDAO : DAOBase
     {
         public CrashWriterDAO()
-            : base((string)null)
+            : base(null)
         {
         }
 

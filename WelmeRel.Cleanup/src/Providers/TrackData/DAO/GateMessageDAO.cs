@@ -14,7 +14,7 @@ namespace WelmeRel.Cleanup.Providers.TrackData.DAO
   /// </summary>
   public abstract class GateMessageDAO : DAOBase
   {
-    public GateMessageDAO() : base((string)null)
+    public GateMessageDAO() : base(null)
     {
     }
 

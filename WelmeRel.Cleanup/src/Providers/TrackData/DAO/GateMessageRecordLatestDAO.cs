@@ -13,7 +13,7 @@ namespace WelmeRel.Cleanup.Providers.TrackData.DAO
   /// </summary>
   public abstract class GateMessageRecordLatestDAO : DAOBase
   {
-    public GateMessageRecordLatestDAO() : base((string)null)
+    public GateMessageRecordLatestDAO() : base(null)
     {
     }
 

@@ -11,7 +11,7 @@ namespace WelmeRel.Cleanup.Providers.TrackData.DAO
   /// </summary>
   public abstract class TrackDataDAO : DAOBase
   {
-    public TrackDataDAO() : base((string)null)
+    public TrackDataDAO() : base(null)
     {
     }
 
