@@ -246,7 +246,7 @@ namespace WelmeRel.Jalneria
                 double dD1 = 0.0;
                 if (double.TryParse(arrData2[9],
                     NumberStyles.Float, NumberFormatInfo.InvariantInfo, out dD1))
-                    AddStatus("ExtraField1", (double)dD1);
+                    AddStatus("ExtraField1", dD1);
             }
             // Speed in the RMC record is in knots, unlike the SMS reports.
             SetTrackPoint(new TrackPoint(new Position(dLong, dLat, dAlt), new Velocity(dSpeed, dHeading, SpeedUnits.Knots), dtUTC, bIsValid));
