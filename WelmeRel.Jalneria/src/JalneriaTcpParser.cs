@@ -11,14 +11,12 @@ namespace WelmeRel.Jalneria
         /// </summary>
         public static int ParseJalneriaUint16(byte[] arrData, int iStart)
         {
-            int iRet = ((int)(arrData[iStart]) << 8) + (int)arrData[iStart + 1];
-            return iRet;
+            return ((int)(arrData[iStart]) << 8) + (int)arrData[iStart + 1];
         }
 
         public static int ParseJalneriaInt32(byte[] arrData, int iStart)
         {
-            int iRet = ((int)(arrData[iStart]) << 24) + ((int)(arrData[iStart + 1])<<16) + ((int)(arrData[iStart + 2]) << 8) + (int)arrData[iStart + 3];
-            return iRet;
+            return ((int)(arrData[iStart]) << 24) + ((int)(arrData[iStart + 1])<<16) + ((int)(arrData[iStart + 2]) << 8) + (int)arrData[iStart + 3];
         }
 
         /// <summary>
