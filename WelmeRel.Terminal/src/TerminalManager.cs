@@ -496,8 +496,7 @@ namespace WelmeRel.Terminal
                 return x.LastUsed.CompareTo(y.LastUsed);
             });
 
-            TerminalSessionBag[] bags = list.ToArray();
-            return bags;
+            return list.ToArray();
         }
 
         /// <summary>
@@ -554,8 +553,7 @@ namespace WelmeRel.Terminal
                     return x.LastUsed.CompareTo(y.LastUsed);
                 });
 
-            TerminalSessionBag[] bags = list.ToArray();
-            return bags;
+            return list.ToArray();
         }
 
         /// <summary>
