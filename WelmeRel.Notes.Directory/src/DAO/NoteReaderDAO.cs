@@ -314,14 +314,12 @@ namespace WelmeRel.Notes.Directory.DAO
 
         String m_getJoinNoteUserTable()
         {
-            string strSQL = " JOIN " + Entities.NoteUserTable.TableName + " nu ON n." + Entities.NoteTable.NoteID + " = nu." + Entities.NoteUserTable.NoteID;
-            return strSQL;
+            return " JOIN " + Entities.NoteUserTable.TableName + " nu ON n." + Entities.NoteTable.NoteID + " = nu." + Entities.NoteUserTable.NoteID;
         }
 
         String m_getJoinUserTable(bool bIncludeClosed)
         {
-            string strSQL = (bIncludeClosed ? "" : " JOIN " + Entities.NoteUserTable.TableName + " nu ON n." + Entities.NoteTable.NoteID + " = nu." + Entities.NoteUserTable.NoteID );
-            return strSQL;
+            return (bIncludeClosed ? "" : " JOIN " + Entities.NoteUserTable.TableName + " nu ON n." + Entities.NoteTable.NoteID + " = nu." + Entities.NoteUserTable.NoteID );
         }
 
         /// <summary>
