@@ -65,9 +65,9 @@ namespace WelmeRel.IconLibrary.DAO
             int iMissingCategoryID = 0;
             int iMissingApplicationID = 0;
             string strIconCategoryName = " ";
-            string strAplicationName = " ";
+            string strApplicationName = " ";
             string strMissingIconCategoryName = " ";
-            string strMissingAplicationName = " ";
+            string strMissingApplicationName = " ";
             DateTime dtLastActive = DateTime.MinValue;
 
             //Get data into IconReader
@@ -92,7 +92,7 @@ namespace WelmeRel.IconLibrary.DAO
                             strIconCategoryName = GetString(dr, "category_name");
                             // The fourth bag field is filled from category_description, not from
                             // an application name.
-                            strAplicationName = GetString(dr, "category_description");
+                            strApplicationName = GetString(dr, "category_description");
                         }
 
                         // Rows with the same ID are merged into one category; the held category is
@@ -104,13 +104,13 @@ namespace WelmeRel.IconLibrary.DAO
                                 iCategoryID,
                                 iApplicationID,
                                 strIconCategoryName,
-                                strAplicationName
+                                strApplicationName
                             );
 
                             iCategoryID = GetInteger(dr, "iconlib_category_id");
                             iApplicationID = GetInteger(dr, "application_id");
                             strIconCategoryName = GetString(dr, "category_name");
-                            strAplicationName = GetString(dr, "category_description");
+                            strApplicationName = GetString(dr, "category_description");
 
                             // iRow counts finished categories, not reader rows.
                             iRow++;
@@ -128,14 +128,14 @@ namespace WelmeRel.IconLibrary.DAO
                             iMissingCategoryID = GetInteger(dr, "iconlib_category_id");
                             iMissingApplicationID = GetInteger(dr, "application_id");
                             strMissingIconCategoryName = GetString(dr, "category_name");
-                            strMissingAplicationName = GetString(dr, "category_description");
+                            strMissingApplicationName = GetString(dr, "category_description");
                         }
                         else if (iMissingCategoryID != GetInteger(dr, "iconlib_category_id"))
                         {
                             iMissingCategoryID = GetInteger(dr, "iconlib_category_id");
                             iMissingApplicationID = GetInteger(dr, "application_id");
                             strMissingIconCategoryName = GetString(dr, "category_name");
-                            strMissingAplicationName = GetString(dr, "category_description");
+                            strMissingApplicationName = GetString(dr, "category_description");
 
                             iRow++;
                         }
@@ -157,7 +157,7 @@ namespace WelmeRel.IconLibrary.DAO
                 iCategoryID,
                 iApplicationID,
                 strIconCategoryName,
-                strAplicationName
+                strApplicationName
                     );
             }
         }
