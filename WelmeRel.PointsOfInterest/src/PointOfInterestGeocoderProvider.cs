@@ -55,7 +55,7 @@ namespace WelmeRel.PointsOfInterest
 
         private static Logger m_nlog = LogManager.GetCurrentClassLogger();
         #region Member data
-        private int m_iLoadedApplicatonID = 0;
+        private int m_iLoadedApplicationID = 0;
         private List<ToleranceCategoryGroup> m_lstGroupedCategories;
         private ReadOnlyCollection<String> m_Supports = null;
         #endregion
@@ -139,9 +139,9 @@ namespace WelmeRel.PointsOfInterest
         /// </summary>
         private List<ToleranceCategoryGroup> GetCategoriesGroupedByZoomAndTolerance()
         {
-            if ( m_lstGroupedCategories == null ||!( m_iLoadedApplicatonID == Context.ApplicationID))
+            if ( m_lstGroupedCategories == null ||!( m_iLoadedApplicationID == Context.ApplicationID))
             {
-                m_iLoadedApplicatonID = Context.ApplicationID;
+                m_iLoadedApplicationID = Context.ApplicationID;
                 m_lstGroupedCategories = new List<ToleranceCategoryGroup>();
 
                 LocationCategoryReader categoryReader = new LocationCategoryReader();
