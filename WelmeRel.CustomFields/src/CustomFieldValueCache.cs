@@ -125,7 +125,7 @@ namespace WelmeRel.CustomFields
             }
         }
 
-        private static LabelComparer _labelComparere = new LabelComparer();
+        private static LabelComparer _labelComparer = new LabelComparer();
 
         /// <summary>
         /// Double-checked locking so only one instance is created under concurrent first access.
@@ -295,7 +295,7 @@ namespace WelmeRel.CustomFields
                 bool bFound = false;
                 if (key.AppID != 0)
                 {
-                    htFields = new Hashtable(_labelComparere);
+                    htFields = new Hashtable(_labelComparer);
                     foreach (CustomFieldValueBag b in reader.GetCustomFieldValuesByApplicationObjectAndNamespace(key.AppID, key.ObjectID, key.Namespace))
                     {
                         bFound = true;
@@ -319,7 +319,7 @@ namespace WelmeRel.CustomFields
                         // even when no rows come back.
                         if (!shard.ContainsKey(key))
                         {
-                            htFields = new Hashtable(_labelComparere);
+                            htFields = new Hashtable(_labelComparer);
                             shard[key] = htFields;
                             key.SetFieldHashtable(htFields);
                         }
@@ -335,7 +335,7 @@ namespace WelmeRel.CustomFields
                         {                                                        
                             using (TimedLock tlUpdateCache = TimedLock.Lock(shard))
                             {
-                                htFields = new Hashtable(_labelComparere);
+                                htFields = new Hashtable(_labelComparer);
                                 shard[valKey] = htFields;
                                 valKey.SetFieldHashtable(htFields);                                
                             }                                                
