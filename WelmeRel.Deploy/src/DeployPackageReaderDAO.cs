@@ -115,8 +115,8 @@ packageVersion=null;string serverVersion=null;string repositoryUrl=null;
 // which the ORDER BY on deploy_package_id ensures. A zero deployPackageID marks that no package
 // has been started yet.
 InstallStatus installStatus=InstallStatus.Uninstalled;bool deleted=false;foreach(IDataReader r in
-Execute()){int cuurentDeployPackageID=GetInteger("deploy_package_id");if(deployPackageID==0){deployPackageID=
-cuurentDeployPackageID;installNotes=Privitix.DAO.DAOReaderBase.GetString(r,"install_notes_text");if(string.IsNullOrEmpty(installNotes))
+Execute()){int currentDeployPackageID=GetInteger("deploy_package_id");if(deployPackageID==0){deployPackageID=
+currentDeployPackageID;installNotes=Privitix.DAO.DAOReaderBase.GetString(r,"install_notes_text");if(string.IsNullOrEmpty(installNotes))
 {if(!Privitix.DAO.DAOReaderBase.IsDBNull(r,"install_notes")){installNotes=
 Privitix.DAO.DAOReaderBase.GetString(r,"install_notes");}}name=Privitix.DAO.DAOReaderBase.GetString(r,"name");
 // These package columns repeat on every row of a package, so they are read only from the first
@@ -128,7 +128,7 @@ Privitix.DAO.DAOReaderBase.GetString(r,"package_version");serverVersion=
 Privitix.DAO.DAOReaderBase.GetString(r,"server_version");if(!Privitix.DAO.DAOReaderBase.IsDBNull(r,"repository_url")){repositoryUrl=
 Privitix.DAO.DAOReaderBase.GetString(r,"repository_url");}installStatus=
 (InstallStatus)Privitix.DAO.DAOReaderBase.GetInteger(r,"install_status");deleted=Privitix.DAO.DAOReaderBase.GetBool(r,"deleted");}
-else if(deployPackageID!=cuurentDeployPackageID){msr_BagList.Add(new
+else if(deployPackageID!=currentDeployPackageID){msr_BagList.Add(new
 DeployPackageBag(deployPackageID,name,nameSpace,category,description,installNotes,configFilePath,
 packageVersion,serverVersion,msr_DeployPackageFileBagList,installStatus,repositoryUrl,null,null,
 msr_DeployPackageDependencyList,deleted));name=Privitix.DAO.DAOReaderBase.GetString(r,"name");
@@ -150,7 +150,7 @@ repositoryUrl=null;if(!Privitix.DAO.DAOReaderBase.IsDBNull(r,"repository_url")){
 "repository_url");}deleted=Privitix.DAO.DAOReaderBase.GetBool(r,"deleted");msr_DeployPackageFileBagList=new
 List<DeployPackageFileBag>();msr_DeployPackageFilesNoList=new List<int>();msr_DeployPackageDependencyList=new
 List<DeployPackageDependency>();msr_DeployPackageDependencyNoList=new List<int>();deployPackageID=
-cuurentDeployPackageID;}if(!IsDBNull("deploy_package_file_id")){int
+currentDeployPackageID;}if(!IsDBNull("deploy_package_file_id")){int
 deployPackageFileID=GetInteger("deploy_package_file_id");if(deployPackageFileID>0&&!msr_DeployPackageFilesNoList.Contains(deployPackageFileID)){
 // A package with n files and m dependencies yields n×m rows, so each file id is added only once. A
 // null or non-positive id from the LEFT JOIN adds no file. For example, 2 files and 3 dependencies
