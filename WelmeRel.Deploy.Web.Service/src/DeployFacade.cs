@@ -89,19 +89,19 @@ namespace WelmeRel.Deploy.Web.Service
             // Validate the deploy package dependencies. Only include previously installed deploy packages in the check.
             if (repositoryDeployPackageBag.DeployPackageDependencies != null)
             {
-                DeploymentDependencyValidator deploymentDepenencyValidator = new DeploymentDependencyValidator();
+                DeploymentDependencyValidator deploymentDependencyValidator = new DeploymentDependencyValidator();
 
                 // Missing dependencies and dependencies exceeding a maximum version are collected
                 // separately. Both lists are passed together so one message reports every failure
                 // at once.
-                List<DeployPackageDependency> lstFailingMissingInstallDependencies = deploymentDepenencyValidator.GetFailingInstallDependencies(repositoryDeployPackageBag.DeployPackageDependencies);
-                List<DeployPackageDependency> lstFailingMaxVersionInstallDependencies = deploymentDepenencyValidator.GetFailingMaxVersionInstallDependencies(repositoryDeployPackageBag.DeployPackageDependencies);
+                List<DeployPackageDependency> lstFailingMissingInstallDependencies = deploymentDependencyValidator.GetFailingInstallDependencies(repositoryDeployPackageBag.DeployPackageDependencies);
+                List<DeployPackageDependency> lstFailingMaxVersionInstallDependencies = deploymentDependencyValidator.GetFailingMaxVersionInstallDependencies(repositoryDeployPackageBag.DeployPackageDependencies);
 
                 // A package with a null dependency list skips validation entirely. An empty list
                 // passes because both failure lists are then empty.
                 if (lstFailingMissingInstallDependencies.Count > 0 || lstFailingMaxVersionInstallDependencies.Count > 0)
                 {
-                    string strErrorMessage = deploymentDepenencyValidator.CreateFailedDependenciesErrorMessage(lstFailingMissingInstallDependencies, lstFailingMaxVersionInstallDependencies);
+                    string strErrorMessage = deploymentDependencyValidator.CreateFailedDependenciesErrorMessage(lstFailingMissingInstallDependencies, lstFailingMaxVersionInstallDependencies);
                     throw new WelmeRelDeployException(strErrorMessage, false);
                 }
             }
@@ -192,13 +192,13 @@ namespace WelmeRel.Deploy.Web.Service
             // Validate the deploy package dependencies. Only include previously installed deploy packages in the check.
             if (repositoryDeployPackageBag.DeployPackageDependencies != null)
             {
-                DeploymentDependencyValidator deploymentDepenencyValidator = new DeploymentDependencyValidator();
-                List<DeployPackageDependency> lstFailingMissingInstallDependencies = deploymentDepenencyValidator.GetFailingInstallDependencies(repositoryDeployPackageBag.DeployPackageDependencies);
-                List<DeployPackageDependency> lstFailingMaxVersionInstallDependencies = deploymentDepenencyValidator.GetFailingMaxVersionInstallDependencies(repositoryDeployPackageBag.DeployPackageDependencies);
+                DeploymentDependencyValidator deploymentDependencyValidator = new DeploymentDependencyValidator();
+                List<DeployPackageDependency> lstFailingMissingInstallDependencies = deploymentDependencyValidator.GetFailingInstallDependencies(repositoryDeployPackageBag.DeployPackageDependencies);
+                List<DeployPackageDependency> lstFailingMaxVersionInstallDependencies = deploymentDependencyValidator.GetFailingMaxVersionInstallDependencies(repositoryDeployPackageBag.DeployPackageDependencies);
 
                 if (lstFailingMissingInstallDependencies.Count > 0 || lstFailingMaxVersionInstallDependencies.Count > 0)
                 {
-                    string strErrorMessage = deploymentDepenencyValidator.CreateFailedDependenciesErrorMessage(lstFailingMissingInstallDependencies, lstFailingMaxVersionInstallDependencies);
+                    string strErrorMessage = deploymentDependencyValidator.CreateFailedDependenciesErrorMessage(lstFailingMissingInstallDependencies, lstFailingMaxVersionInstallDependencies);
                     throw new WelmeRelDeployException(strErrorMessage, false);
                 }
             }
