@@ -9,7 +9,7 @@ namespace WelmeRel.ServerInstall
     public class ServiceInstalingEventArgs : EventArgs
     {
         #region Variables
-        PrivitixServices m_fSwervice;
+        PrivitixServices m_fService;
         bool m_bStatus;
         #endregion
 
@@ -20,14 +20,14 @@ namespace WelmeRel.ServerInstall
         public ServiceInstalingEventArgs(PrivitixServices service, bool bExitStatus)
         {
 
-            m_fSwervice = service;
+            m_fService = service;
             m_bStatus = bExitStatus;
         }
 
         public PrivitixServices Service
         {
-            get { return m_fSwervice; }
-            set { m_fSwervice = value; }
+            get { return m_fService; }
+            set { m_fService = value; }
         }
 
         public bool ExitStatus
