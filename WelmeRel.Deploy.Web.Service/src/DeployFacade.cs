@@ -83,7 +83,7 @@ namespace WelmeRel.Deploy.Web.Service
 
             // The framework validator comes from the virtual GetFrameworkValidator, so a subclass
             // can replace it.
-            FrameworkValidator.AssertTragetFramework(repositoryDeployPackageBag, GetFrameworkValidator());
+            FrameworkValidator.AssertTargetFramework(repositoryDeployPackageBag, GetFrameworkValidator());
             PlatformStatus.AssertPlatformStatus(repositoryDeployPackageBag, new PlatformStatusDashboard());
             
             // Validate the deploy package dependencies. Only include previously installed deploy packages in the check.
@@ -186,7 +186,7 @@ namespace WelmeRel.Deploy.Web.Service
             if (repositoryDeployPackageBag.RequiresValidSupport == true)
                 m_ValidateSupportState();
 
-            FrameworkValidator.AssertTragetFramework(repositoryDeployPackageBag, GetFrameworkValidator());
+            FrameworkValidator.AssertTargetFramework(repositoryDeployPackageBag, GetFrameworkValidator());
             PlatformStatus.AssertPlatformStatus(repositoryDeployPackageBag, new PlatformStatusDashboard());
 
             // Validate the deploy package dependencies. Only include previously installed deploy packages in the check.

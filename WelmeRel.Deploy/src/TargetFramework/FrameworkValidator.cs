@@ -161,15 +161,15 @@ namespace WelmeRel.Deploy.TargetFramework
             }
         }
 
-        public static void AssertTragetFramework(RepositoryDeployPackageBag bag, IFrameworkValidator validator)
+        public static void AssertTargetFramework(RepositoryDeployPackageBag bag, IFrameworkValidator validator)
         {
-            AssertTragetFramework(ParseTargetFramework(bag), validator);
+            AssertTargetFramework(ParseTargetFramework(bag), validator);
         }
 
         /// <summary>
         /// A 2.x target is never checked. Every other major version goes through the 4.x checks.
         /// </summary>
-        public static void AssertTragetFramework(Version targetFramework, IFrameworkValidator validator)
+        public static void AssertTargetFramework(Version targetFramework, IFrameworkValidator validator)
         {
             if(targetFramework == null) throw new ArgumentNullException("targetFramework");
             if(validator == null) throw new ArgumentNullException("validator");
