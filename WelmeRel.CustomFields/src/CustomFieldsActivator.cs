@@ -28,15 +28,15 @@ namespace WelmeRel.CustomFields
 
         public void Install(LoadableType loadableType)
         {
-            m_InstallAndUppgrade(loadableType);
+            m_InstallAndUpgrade(loadableType);
         }
 
         public void Upgrade(LoadableType loadableType)
         {
-            m_InstallAndUppgrade(loadableType);
+            m_InstallAndUpgrade(loadableType);
         }
 
-        void m_InstallAndUppgrade(LoadableType loadableType)
+        void m_InstallAndUpgrade(LoadableType loadableType)
         {
             if (new Version(loadableType.OldVersion) == new Version("0.0.0.0"))
             {

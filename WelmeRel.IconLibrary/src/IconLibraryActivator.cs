@@ -39,15 +39,15 @@ namespace WelmeRel.IconLibrary
         
         public void Install(LoadableType loadableType)
 		{
-			m_InstallAndUppgrade(loadableType);
+			m_InstallAndUpgrade(loadableType);
 		}
 
         public void Upgrade(LoadableType loadableType)
         {
-            m_InstallAndUppgrade(loadableType);
+            m_InstallAndUpgrade(loadableType);
         }
 
-        private void m_InstallAndUppgrade(LoadableType loadableType)
+        private void m_InstallAndUpgrade(LoadableType loadableType)
         {
             List<string> lstCategories = new List<string>();
             List<string> lstVehicleIconCategories = new List<string>();
