@@ -798,10 +798,10 @@ namespace WelmeRel.PointsOfInterest.Service
 
                 if (categoryWriter.CustomFieldTemplateID > 0)
                 {
-                    CustomFieldTemplateWriter customFieldTemplateWrtier = new CustomFieldTemplateWriter();
-                    customFieldTemplateWrtier.LoadByID(categoryWriter.CustomFieldTemplateID);
-                    customFieldTemplateWrtier.Remove();
-                    customFieldTemplateWrtier.Update();
+                    CustomFieldTemplateWriter customFieldTemplateWriter = new CustomFieldTemplateWriter();
+                    customFieldTemplateWriter.LoadByID(categoryWriter.CustomFieldTemplateID);
+                    customFieldTemplateWriter.Remove();
+                    customFieldTemplateWriter.Update();
                 }
 
                 categoryWriter.Remove();
