@@ -426,19 +426,19 @@ namespace WelmeRel.SignUp.Application
 
         public string GetApplicationPath(WebApplicationType type)
         {
-            string strRelativWebSitePath = null;
+            string strRelativeWebSitePath = null;
 
             if (type == WebApplicationType.Main)
             {
-                strRelativWebSitePath = "SignUp";
+                strRelativeWebSitePath = "SignUp";
             }
 
             if (type == WebApplicationType.Main)
             {
-                strRelativWebSitePath = "SignUp";
+                strRelativeWebSitePath = "SignUp";
             }
 
-            return strRelativWebSitePath;
+            return strRelativeWebSitePath;
         }
 
         #endregion
