@@ -503,17 +503,17 @@ namespace WelmeRel.Terminal
         /// Get a list of all terminal sessions.
         /// </summary>
         /// <param name="dtLastUsed"></param>
-        /// <param name="bIncludeUnknow"></param>
+        /// <param name="bIncludeUnknown"></param>
         /// <param name="bIncludeAuthenticated"></param>
         /// <returns></returns>
-        public TerminalSessionBag[] GetTerminalSessions(DateTime dtLastUsed, bool bIncludeUnknow, bool bIncludeAuthenticated)
+        public TerminalSessionBag[] GetTerminalSessions(DateTime dtLastUsed, bool bIncludeUnknown, bool bIncludeAuthenticated)
         {
             List<TerminalSessionBag> list = new List<TerminalSessionBag>();
 
             TerminalSession session;
             using (TimedReaderWriterLock.ReaderLock(_rwSession))
             {
-                if (bIncludeUnknow)
+                if (bIncludeUnknown)
                 {
                     foreach (DictionaryEntry de in _htNewSession)
                     {
