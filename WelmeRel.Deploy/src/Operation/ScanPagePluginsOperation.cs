@@ -47,8 +47,8 @@ namespace WelmeRel.Deploy.Operation
             {
                 // Scan the page plugins
 
-                PagePluginManager pagePLugin = new PagePluginManager();
-                pagePLugin.ScanFolder(strPagePluginsPath, strPagePluginsVirtualPath);
+                PagePluginManager pagePlugin = new PagePluginManager();
+                pagePlugin.ScanFolder(strPagePluginsPath, strPagePluginsVirtualPath);
             }
             catch(Exception e)
             {
