@@ -46,14 +46,14 @@ namespace WelmeRel.Deploy.Operation
             {
                 // Scan the script plugins
 
-                PluginManager scriptPLugin = new PluginManager();
+                PluginManager scriptPlugin = new PluginManager();
                 // This scan and the deleted-plugin check below use the same virtual path, so both
                 // work on one plugin set.
-                scriptPLugin.ScanFolder(strScriptPluginsPath, strScriptPluginsVirtualPath);
+                scriptPlugin.ScanFolder(strScriptPluginsPath, strScriptPluginsVirtualPath);
 
                 // Check for removed plugins
 
-                scriptPLugin.CheckDeletedPlugins(strScriptPluginsVirtualPath);
+                scriptPlugin.CheckDeletedPlugins(strScriptPluginsVirtualPath);
             }
             catch(Exception e)
             {
