@@ -38,7 +38,7 @@ namespace WelmeRel.Terminal.Service.Profiler
 
             // The TimeSpan sets the bucket width: FromMinutes(60) gives hourly groups, and the
             // by-day variant passes FromHours(24) instead.
-            TerminalData tdata = new TerminalData(System.TimeSpan.FromMinutes(60), new FlushList((GenericCmd)response));
+            TerminalData tdata = new TerminalData(System.TimeSpan.FromMinutes(60), new FlushList(response));
 
             // "groupedChannels" is the name the result is wrapped under in the serialized output,
             // so clients depend on it staying the same.
@@ -57,7 +57,7 @@ namespace WelmeRel.Terminal.Service.Profiler
 
             GenericCmd response = SendCommand(new TerminalProfileFlushItemsCmdBuilder(true));
             
-            TerminalData tdata = new TerminalData(System.TimeSpan.FromHours(24), new FlushList((GenericCmd)response));
+            TerminalData tdata = new TerminalData(System.TimeSpan.FromHours(24), new FlushList(response));
 
             return new SerializationWrapper(tdata, "groupedChannels");
         }
