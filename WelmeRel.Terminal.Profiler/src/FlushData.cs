@@ -200,7 +200,7 @@ namespace WelmeRel.Terminal.Profiler
                     m_results.Remove(bag);
                 }
                 else
-                    m_results.Add((LabelResultBag)labelResultBag);
+                    m_results.Add(labelResultBag);
             }
         }
 
