@@ -75,9 +75,9 @@ namespace WelmeRel.Deploy.Operation
                         }
 
                         strDestinationRootDirectoryPath = Path.IsPathRooted(strDestinationRootDirectoryPath) ? strDestinationRootDirectoryPath : Path.Combine(ServerConfiguration.InstallationRootAbsolutePath, strDestinationRootDirectoryPath);
-                        string strIannwwwPath = Path.Combine(ServerConfiguration.InstallationRootAbsolutePath, "IIS");
+                        string strIISPath = Path.Combine(ServerConfiguration.InstallationRootAbsolutePath, "IIS");
                         
-                        if (strDestinationRootDirectoryPath.ToLower().StartsWith(strIannwwwPath.ToLower()))
+                        if (strDestinationRootDirectoryPath.ToLower().StartsWith(strIISPath.ToLower()))
                         {
                             string strDestinationFilePath = Path.Combine(strDestinationRootDirectoryPath, bag.DestinationRootRelativeFilePath);
 
