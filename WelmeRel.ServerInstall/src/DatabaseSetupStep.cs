@@ -303,7 +303,7 @@ namespace WelmeRel.ServerInstall
                         // Only if used DB authentication
 
                         // Grant login ASPNET(on machine) access to SQL Server 2005 DB if needed
-                        String strDBUserNameToGrantIntegratedSecurityAcesssTo = "NT AUTHORITY\\NETWORK SERVICE";
+                        String strDBUserNameToGrantIntegratedSecurityAccessTo = "NT AUTHORITY\\NETWORK SERVICE";
 
                         IISVersionInfo? iisVersionInfo = Privitix.Diagnostics.IISInfo.GetIISVersion();
                         if (iisVersionInfo != null)
@@ -316,12 +316,12 @@ namespace WelmeRel.ServerInstall
                             {
                                 // IIS Version 5.1 and later 5.x use ASPNET account for access
 
-                                strDBUserNameToGrantIntegratedSecurityAcesssTo = Environment.MachineName + "\\ASPNET";
+                                strDBUserNameToGrantIntegratedSecurityAccessTo = Environment.MachineName + "\\ASPNET";
                             }
                         }
 
-                        m_logger.Info("Granting user '{0}' access to DB (should be same as IIS)", strDBUserNameToGrantIntegratedSecurityAcesssTo);
-                        if (!GrantMSSQLDatabaseIntegratedSecurityAccess(myConn, strDatabaseName, strDBUserNameToGrantIntegratedSecurityAcesssTo))
+                        m_logger.Info("Granting user '{0}' access to DB (should be same as IIS)", strDBUserNameToGrantIntegratedSecurityAccessTo);
+                        if (!GrantMSSQLDatabaseIntegratedSecurityAccess(myConn, strDatabaseName, strDBUserNameToGrantIntegratedSecurityAccessTo))
                             return false;
 
                     }                    
