@@ -149,11 +149,11 @@ namespace WelmeRel.Deploy
             {
                 // Create an dictionary and map all the steps in order to the deploy package IDs.
                 m_dictDeployPackageIDToStepMap = new Dictionary<int, int>();
-                int iConsectiveStepsCount = 0;
+                int iConsecutiveStepsCount = 0;
                 foreach (DeployPackageDeploySteps dpds in m_lstDeployPackagesDeploySteps)
                 {
-                    m_dictDeployPackageIDToStepMap[dpds.DeployPackageID] = iConsectiveStepsCount + 1; // The first step is 1-based.
-                    iConsectiveStepsCount += dpds.DeploySteps.Count;
+                    m_dictDeployPackageIDToStepMap[dpds.DeployPackageID] = iConsecutiveStepsCount + 1; // The first step is 1-based.
+                    iConsecutiveStepsCount += dpds.DeploySteps.Count;
                 }
             }
 
