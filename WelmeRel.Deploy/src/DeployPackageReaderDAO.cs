@@ -166,18 +166,18 @@ destinationRootRelativeFilePath,copied,existedInitially,refCount));
 msr_DeployPackageFilesNoList.Add(deployPackageFileID);}}if(!IsDBNull(
 "deploy_package_dependency_id")){int
 deployPackageDependencyID=GetInteger("deploy_package_dependency_id");if(deployPackageDependencyID>0&&!msr_DeployPackageDependencyNoList.Contains(deployPackageDependencyID))
-{int ownerDeployPackageID=GetInteger("dep_owner_deploy_package_id");string dependeciesname=GetString("dep_name");
+{int ownerDeployPackageID=GetInteger("dep_owner_deploy_package_id");string dependenciesname=GetString("dep_name");
 // If the query has no only_if_exists column, onlyIfExists defaults to false instead of failing the
 // read.
-string dependeciesnamespace=GetString("dep_namespace");string dependenciesminPackageVersion=
-GetString("dep_min_package_version");string dependeciesmaxPackageVersion=GetString(
+string dependenciesnamespace=GetString("dep_namespace");string dependenciesminPackageVersion=
+GetString("dep_min_package_version");string dependenciesmaxPackageVersion=GetString(
 "dep_max_package_version");bool onlyIfExists=
 ContainColumn("only_if_exists")?GetBool("only_if_exists"):false;
 // After the loop the last package is still pending and is stored by the check below. When no rows
 // come back, deployPackageID stays 0 and the result is an empty list, not null.
 msr_DeployPackageDependencyList.Add(new DeployPackageDependency(
-deployPackageDependencyID,ownerDeployPackageID,dependeciesname,dependeciesnamespace,dependenciesminPackageVersion,
-dependeciesmaxPackageVersion,onlyIfExists));msr_DeployPackageDependencyNoList.Add(
+deployPackageDependencyID,ownerDeployPackageID,dependenciesname,dependenciesnamespace,dependenciesminPackageVersion,
+dependenciesmaxPackageVersion,onlyIfExists));msr_DeployPackageDependencyNoList.Add(
 deployPackageDependencyID);}}}if(deployPackageID!=0){msr_BagList.Add(new
 DeployPackageBag(deployPackageID,name,nameSpace,category,description,installNotes,configFilePath,
 packageVersion,serverVersion,msr_DeployPackageFileBagList,installStatus,repositoryUrl,null,null,
