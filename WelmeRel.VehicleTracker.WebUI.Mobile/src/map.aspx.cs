@@ -178,7 +178,7 @@ namespace WelmeRel.VehicleTracker.WebUI.Mobile
             mb.AddMarker(user.TrackPoint.Position, "V", "45A8DD");
         }
 
-        public void DisplayUserIndfo(WelmeRel.Online.Directory.GateUserBag user)
+        public void DisplayUserInfo(WelmeRel.Online.Directory.GateUserBag user)
         {
             string strNewQueryString = string.Format(NumberFormatInfo.InvariantInfo, "{0:N6},{1:N6}", user.TrackPoint.Position.Longitude, user.TrackPoint.Position.Latitude);
 

@@ -14,7 +14,7 @@ namespace WelmeRel.VehicleTracker.Presentation.Mobile
         void AddAlarmMarker(WelmeRel.Online.Event.GateEvent alarm, IStaticMapBuilder mb);               
         void AddUserMarker(WelmeRel.Online.Directory.GateUserBag user, IStaticMapBuilder mb);             
         void RenderMap(IStaticMapBuilder mb);               
-        void DisplayUserIndfo(GateUserBag user);
+        void DisplayUserInfo(GateUserBag user);
         void DisplayAlarmInfo(GateEvent alarm);
     }
 }

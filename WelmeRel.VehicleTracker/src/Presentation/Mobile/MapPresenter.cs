@@ -33,7 +33,7 @@ namespace WelmeRel.VehicleTracker.Presentation.Mobile
                 if (user.HasValue)
                 {
                     m_view.AddUserMarker(user.Value, m_mapBuilder);
-                    m_view.DisplayUserIndfo(user.Value);
+                    m_view.DisplayUserInfo(user.Value);
                 }
             }
 
@@ -45,7 +45,7 @@ namespace WelmeRel.VehicleTracker.Presentation.Mobile
                     GateUserBag? user = GetUser(alarm.Value.UserId);
                     m_view.AddUserMarker(user.HasValue ? user.Value : alarm.Value.GateUserBag, m_mapBuilder);
                     m_view.AddAlarmMarker(alarm.Value, m_mapBuilder);
-                    m_view.DisplayUserIndfo(alarm.Value.GateUserBag);
+                    m_view.DisplayUserInfo(alarm.Value.GateUserBag);
                     m_view.DisplayAlarmInfo(alarm.Value);
                 }
             }
