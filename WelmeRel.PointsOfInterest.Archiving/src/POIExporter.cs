@@ -39,10 +39,10 @@ namespace WelmeRel.PointsOfInterest.Archiving
                 // Maps category ID to template GUID. The file stores the GUID so the importer can
                 // find the category on another system. If several archives share a category, the
                 // last one wins.
-                Dictionary<int, Guid> ExportedporCategory = new Dictionary<int, Guid>();
+                Dictionary<int, Guid> ExportedPOICategory = new Dictionary<int, Guid>();
                 foreach (TemplateArchive Archive in archives)
                 {
-                    ExportedporCategory[Archive.Template.ObjectID] = Archive.Template.TemplateGuid;
+                    ExportedPOICategory[Archive.Template.ObjectID] = Archive.Template.TemplateGuid;
                 }
 
                 // Used as a set of custom-field column names collected over all points, and the
@@ -54,7 +54,7 @@ namespace WelmeRel.PointsOfInterest.Archiving
                 ArchivingLocationReader APReader = new ArchivingLocationReader();
                 // Returns only points in this batch's categories that were never exported for the
                 // rule or have been revised since.
-                IEnumerable<Location> enumLocations = APReader.GetLocations(ExportedporCategory.Keys.ToArray<int>(), rule.ID);
+                IEnumerable<Location> enumLocations = APReader.GetLocations(ExportedPOICategory.Keys.ToArray<int>(), rule.ID);
 
                 // The sequence is lazy. Count() runs the query once, and the loop below runs it a
                 // second time.
@@ -130,7 +130,7 @@ namespace WelmeRel.PointsOfInterest.Archiving
                                     wr.Write(_applyQuotesIfNeeded(importRefbag.ApplicationGuid) + ",");
                                     // Every point's category is a key here, because the query was
                                     // filtered on exactly these IDs.
-                                    wr.Write(_applyQuotesIfNeeded(ExportedporCategory[location.CategoryID].ToString()));
+                                    wr.Write(_applyQuotesIfNeeded(ExportedPOICategory[location.CategoryID].ToString()));
 
                                     // A missing value leaves an empty cell so the columns stay
                                     // aligned.
