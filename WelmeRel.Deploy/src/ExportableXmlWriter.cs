@@ -72,7 +72,7 @@ namespace WelmeRel.Deploy
             XmlWriter writer = null;
 
             int iFileAccessTry = iSleepMilliseconds;
-            int iTotalNumberOfTrys = iMaxTries;
+            int iTotalNumberOfTries = iMaxTries;
             bool blnTryWriteFile = true;
             int iTryCounter = 0;
             while (blnTryWriteFile)
@@ -93,14 +93,14 @@ namespace WelmeRel.Deploy
                 }
                 catch (Exception e)
                 {
-                    if (++iTryCounter > iTotalNumberOfTrys)
+                    if (++iTryCounter > iTotalNumberOfTries)
                     {
                         blnTryWriteFile = false;
                         m_nlog.Error(
                             "Could not access file: {0}. Stop retrying. Error message: {1}",
                             m_strXmlFilePath, e.ToString());
                     }
-                    else if (iTryCounter < iTotalNumberOfTrys)
+                    else if (iTryCounter < iTotalNumberOfTries)
                     {
                         Thread.Sleep(iFileAccessTry);
                     }
