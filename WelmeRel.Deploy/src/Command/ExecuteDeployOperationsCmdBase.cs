@@ -1264,7 +1264,7 @@ namespace WelmeRel.Deploy.Command
                 // Values stay empty strings when there is no DownloadUnzip step, when it has no
                 // parameters, or when a key is absent.
                 string strDeployPackageName = "";
-                string strdeployPackageNamespace = "";
+                string strDeployPackageNamespace = "";
                 string strDeployPackageVersion = "";
 
                 // Try to extract deploy package variables from download unzip step.
@@ -1293,7 +1293,7 @@ namespace WelmeRel.Deploy.Command
                             { return param.Key == "DeployPackageNamespace"; });
                         if (paramDeployPackageNameSpace != null)
                         {
-                            strdeployPackageNamespace = paramDeployPackageNameSpace.Value;
+                            strDeployPackageNamespace = paramDeployPackageNameSpace.Value;
                         }
 
                         DeployOperationParameter paramDeployPackagePackageVersion =
@@ -1307,7 +1307,7 @@ namespace WelmeRel.Deploy.Command
                     }
                 }
 
-                deployPackageBag = new DeployPackageBag(0, strDeployPackageName, strdeployPackageNamespace,
+                deployPackageBag = new DeployPackageBag(0, strDeployPackageName, strDeployPackageNamespace,
                     "", "", "", "", strDeployPackageVersion, "",
                     null, InstallStatus.Uninstalled, "", null, null, null);
             }
