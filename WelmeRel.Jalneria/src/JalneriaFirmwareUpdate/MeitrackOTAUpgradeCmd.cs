@@ -354,7 +354,7 @@ namespace WelmeRel.Jalneria.JalneriaFirmwareUpdate
 
         private static byte[] ReadFile(string strServer)
         {
-            byte[] returnArry = null;
+            byte[] returnArray = null;
 
             // Opens an existing file only; a missing path throws a FileNotFoundException out of
             // the current step.
@@ -362,11 +362,11 @@ namespace WelmeRel.Jalneria.JalneriaFirmwareUpdate
             {
                 using (System.IO.BinaryReader bs = new BinaryReader(fs))
                 {
-                    returnArry = new byte[fs.Length];
-                    returnArry = bs.ReadBytes((int)fs.Length);
+                    returnArray = new byte[fs.Length];
+                    returnArray = bs.ReadBytes((int)fs.Length);
                 }
             }
-            return returnArry;
+            return returnArray;
         }
 
         private byte[] CheckDeviceCode()
