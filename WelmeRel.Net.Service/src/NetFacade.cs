@@ -569,8 +569,8 @@ namespace WelmeRel.Net.Service
             Application targetApp = new Application();
             targetApp.LoadByID(iTargetApplicationId);
 
-            UnknownDeviceManager UnknownDevicemanager = new UnknownDeviceManager();
-            FailedLoginBag failedLogin = UnknownDevicemanager.GetByID(iFailedLoginID);
+            UnknownDeviceManager unknownDeviceManager = new UnknownDeviceManager();
+            FailedLoginBag failedLogin = unknownDeviceManager.GetByID(iFailedLoginID);
             // All lookups and checks come before the transaction. A bad ID or a missing template
             // therefore fails before any user is created.
             if (failedLogin == null)
@@ -740,7 +740,7 @@ namespace WelmeRel.Net.Service
 
             // The failed logins are cleared only after the device was added. They are not cleared
             // when the registration fails.
-            UnknownDevicemanager.RemoveFailedLoginsForUser(failedLogin);
+            unknownDeviceManager.RemoveFailedLoginsForUser(failedLogin);
 
             // clear cache with cached login session (AuthenticationManager)
             AuthenticationManager.Clear();
