@@ -300,7 +300,7 @@ namespace WelmeRel.Reporting.v3
 				int iTotalUsers = Coordinator.NumberOfUsersToProcess;
 				// Total work counts one unit per user per segment; with 10 users and 3 segments
 				// the bar runs to 30, and segment 2 starts at 10.
-				int iTotalWork = iTotalUsers * (Coordinator.ExecutionPlan.TotalStegments); // Stegments: Time segments, the total number of times this user set is processed (if processing in many steps). Also see ExecutionPlan.
+				int iTotalWork = iTotalUsers * (Coordinator.ExecutionPlan.TotalSegments); // Segments: Time segments, the total number of times this user set is processed (if processing in many steps). Also see ExecutionPlan.
 				int iCurrentWork = iTotalUsers * (Coordinator.ExecutionPlan.CurrentSegment - 1);
 
 				GateUserBag gubUser;
@@ -344,7 +344,7 @@ namespace WelmeRel.Reporting.v3
 
 						try
 						{
-							UpdateProgress(iTotalWork, iCurrentUserIndex, "day: " + context.Plan.CurrentSegment + "/" + context.Plan.TotalStegments + " userId: " + m_iUserID, null);
+							UpdateProgress(iTotalWork, iCurrentUserIndex, "day: " + context.Plan.CurrentSegment + "/" + context.Plan.TotalSegments + " userId: " + m_iUserID, null);
 
 							#region Get checkpoint info
 							var stateEnd = LoadEndState(GetStateKey());
@@ -686,7 +686,7 @@ namespace WelmeRel.Reporting.v3
 									
 									// If state didnt change and reprocessing, treat it as a normal process (a.k.a no false fork)
 									if (!(bMatch && bReprocessing != false)
-										|| context.Plan.CurrentSegment == context.Plan.TotalStegments)
+										|| context.Plan.CurrentSegment == context.Plan.TotalSegments)
 									{
 										if(context.Variables.CurrentMessage != null)
 										{

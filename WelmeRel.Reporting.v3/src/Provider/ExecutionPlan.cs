@@ -135,7 +135,7 @@ namespace WelmeRel.Reporting.v3.Provider
     /// <summary>
     /// Returns the number of segments in the ExecutionPlan
     /// </summary>
-    public int TotalStegments
+    public int TotalSegments
     {
       // Each segment takes two entries, so a plan of three local days holds six entries and
       // reports 3.
@@ -148,7 +148,7 @@ namespace WelmeRel.Reporting.v3.Provider
     /// <example>2/9. 2010-04-12T09:00:00 -> 2010-04-13T09:00:00</example>
     public override string ToString()
     {
-      return string.Format("{0}/{1}. {2:s} -> {3:s}", this.CurrentSegment, TotalStegments, Start, End);
+      return string.Format("{0}/{1}. {2:s} -> {3:s}", this.CurrentSegment, TotalSegments, Start, End);
     }
 
     #region static init
