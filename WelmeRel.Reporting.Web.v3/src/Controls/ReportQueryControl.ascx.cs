@@ -702,9 +702,9 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                         Query dependentQuery = ReportParameterSelector.GetQuery(((QueryReportSqlParameter)param).Query);
 
                         List<ReportSqlParameter> dependentParams = new List<ReportSqlParameter>();
-                        foreach (Query dependentDependendQuery in dependentQuery.GetDependencies())
+                        foreach (Query dependentDependentQuery in dependentQuery.GetDependencies())
                         {
-                            foreach (ReportSqlParameter dependentDependentParam in dependentDependendQuery.Parameters)
+                            foreach (ReportSqlParameter dependentDependentParam in dependentDependentQuery.Parameters)
                             {
                                 if (!dependentParams.Exists(delegate(ReportSqlParameter p1) { return p1.Name == dependentDependentParam.Name; }))
                                     dependentParams.Add(dependentDependentParam);
