@@ -458,7 +458,7 @@ namespace WelmeRel.Online.Services.Directory
         
             m_nlog.Info("Save Geofence = {0}", gf);
             gf.Update();
-            return m_GefenceToViewObject(gf);
+            return m_GeofenceToViewObject(gf);
         }
 
         private static void m_AssertGeofencesInApplication(Session session, IEnumerable<int> arrGeofenceIDs)
@@ -475,7 +475,7 @@ namespace WelmeRel.Online.Services.Directory
         /// <summary>
         /// Shapes other than Circle, Polygon or Route give a view with a null Shape.
         /// </summary>
-        private static GeofenceViewBag m_GefenceToViewObject(Geofence gf) {
+        private static GeofenceViewBag m_GeofenceToViewObject(Geofence gf) {
             ShapeView svShape = null;
             if (gf.Shape is Circle)
             {

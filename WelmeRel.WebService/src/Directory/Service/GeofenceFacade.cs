@@ -618,7 +618,7 @@ namespace WelmeRel.Directory.Service
             gf.Update();
 
             return
-                m_GefenceToViewObject(gf);
+                m_GeofenceToViewObject(gf);
         }
         #endregion
 
@@ -627,7 +627,7 @@ namespace WelmeRel.Directory.Service
         /// <summary>
         /// A shape type that is not one of the three known types maps to a null Shape in the view.
         /// </summary>
-        private static GeofenceViewBag m_GefenceToViewObject(Geofence gf)
+        private static GeofenceViewBag m_GeofenceToViewObject(Geofence gf)
         {
             ShapeView shape = null;
             if (gf.Shape.GetType() == typeof(WelmeRel.Online.Geofence.Circle))
