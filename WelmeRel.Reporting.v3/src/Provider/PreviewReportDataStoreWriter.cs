@@ -15,7 +15,7 @@ namespace WelmeRel.Reporting.v3.Provider
 		{
 		}
 		
-		public override void Clear(int iReportDataProviderID, int iApplicationiID, System.DateTime dtFrom, System.DateTime dtTo, System.Collections.Generic.Dictionary<string, object> diDataKeys)
+		public override void Clear(int iReportDataProviderID, int iApplicationID, System.DateTime dtFrom, System.DateTime dtTo, System.Collections.Generic.Dictionary<string, object> diDataKeys)
 		{		
 		}
 

@@ -78,9 +78,9 @@ namespace WelmeRel.Reporting.v3.Provider
 		/// As Clear, limited to rows whose key slots hold the given values (slot column name to
 		/// value).
 		/// </summary>
-		public virtual void Clear(int iReportDataProviderID, int iApplicationiID, DateTime dtFrom, DateTime dtTo, Dictionary<string, object> diDataKeys)
+		public virtual void Clear(int iReportDataProviderID, int iApplicationID, DateTime dtFrom, DateTime dtTo, Dictionary<string, object> diDataKeys)
 		{
-			DAO.Clear(iReportDataProviderID, iApplicationiID, dtFrom, dtTo, diDataKeys);
+			DAO.Clear(iReportDataProviderID, iApplicationID, dtFrom, dtTo, diDataKeys);
 		}
 
 		/// <summary>
