@@ -82,13 +82,13 @@ namespace WelmeRel.WebServiceScript
             return returnValue;
         }
 
-        public virtual WebServiceScriptBag GetByApplicationAndName(int iAppliciationID, string strName)
+        public virtual WebServiceScriptBag GetByApplicationAndName(int iApplicationID, string strName)
         {
             foreach(WebServiceScriptBag bag in GetAll())
             {
                 // Names match ignoring case, and the first match in load order wins if several
                 // differ only by case.
-                if(bag.ApplicationID == iAppliciationID && String.Compare(bag.Name,strName,true) == 0)
+                if(bag.ApplicationID == iApplicationID && String.Compare(bag.Name,strName,true) == 0)
                 {
                     return bag;
                 }
