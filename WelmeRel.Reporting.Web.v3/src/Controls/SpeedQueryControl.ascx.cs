@@ -290,7 +290,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
             TextBoxMySQL.Visible = RadioButtonListSqlDialects.SelectedValue != "mssql";
         }
 
-        protected void EnsureUsingOnePrivider(SpeedQuery sQuery)
+        protected void EnsureUsingOneProvider(SpeedQuery sQuery)
         {
             int iTotalProviders = 0;
             foreach (Query q in sQuery.GetDependencies())
@@ -448,7 +448,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
             EnsureUniqueName(newQuery);
 
             // One provider is MVP
-            EnsureUsingOnePrivider(newQuery);
+            EnsureUsingOneProvider(newQuery);
 
             // One provider is MVP, no explicit parameters for the time being
             EnsureUsingParameters(newQuery);
@@ -540,7 +540,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                     null,
                     DropDownType.SelectedValue);
 
-                EnsureUsingOnePrivider(testQuery);
+                EnsureUsingOneProvider(testQuery);
                 EnsureUsingParameters(testQuery);
 
                 int appidvalue = int.Parse(DropDownListDebugApplications.SelectedValue);
