@@ -39,14 +39,14 @@ namespace WelmeRel.Online.Services.Directory
 
 
 
-		public void TriggerCloseSessions(List<long> lstSessoinID)
+		public void TriggerCloseSessions(List<long> lstSessionID)
 		{
 			// The argument names "operation" and "SessionIDList" must match the keys read in
 			// HasMutated, or peers ignore the change.
 			this.Mirrorer
 					.PropagateChanges(new MirroredMutatedArgument(this)
 							.AddArgument("operation", "close")
-							.AddArgument("SessionIDList", lstSessoinID.ToArray()));
+							.AddArgument("SessionIDList", lstSessionID.ToArray()));
 		}
 
 
