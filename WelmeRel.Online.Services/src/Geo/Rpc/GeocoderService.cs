@@ -36,10 +36,10 @@ namespace WelmeRel.Online.Services.Geo.Rpc
 			// Each position must carry numeric lng and lat; a missing key or a non-number fails
 			// the cast. Note the Position constructor takes longitude first.
 			foreach(JsonObject jsonPos in arrPositions) {
-				JsonNumber longitute = (JsonNumber)jsonPos["lng"];
+				JsonNumber longitude = (JsonNumber)jsonPos["lng"];
 				JsonNumber latitude = (JsonNumber)jsonPos["lat"];
 
-				lstPositions.Add(new Position(longitute.ToDouble(), latitude.ToDouble()));
+				lstPositions.Add(new Position(longitude.ToDouble(), latitude.ToDouble()));
 			}
 
 			ReverseGeocodeResult revGeoResult = Facade.ReverseGeocode(appId, lstPositions);
