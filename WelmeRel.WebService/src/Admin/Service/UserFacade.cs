@@ -1618,12 +1618,12 @@ namespace WelmeRel.Admin.Service
                     double myDiff = Math.Abs( valDatExisting.Value - accBag.CurrentValue );
 
                     // Dirty hack to see if we really have internal changes that we need to update from admin.
-                    double myDiffTreshold = ( acc.UnitName == "second" ) 
+                    double myDiffThreshold = ( acc.UnitName == "second" ) 
                         ? 360	// Acc.unit HOURS - This is a total od 6 minutes (deadband)
                         : (acc.UnitName == "meter")
                             ? 100	// Acc.unit KM 
                             : 100;
-                    if( myDiff > myDiffTreshold
+                    if( myDiff > myDiffThreshold
                         || valDatExisting.TimeStamp != accBag.CurrentValueTime
                         )
                     { // Something is diffrent - Tell accumulator to Correct
