@@ -157,10 +157,10 @@ namespace WelmeRel.Reports.Event
                         // If days in the week filter is specified
                         if ((m_period is DaysInWeekPeriodicalParameter) && GetLocalDateTime(gateEvent.BoundingBox.MinTime).Date == GetLocalDateTime(gateEvent.BoundingBox.MaxTime).Date)
                         {
-                            DaysInWeekPeriodicalParameter daysWeekReportPaaram = m_period as DaysInWeekPeriodicalParameter;
+                            DaysInWeekPeriodicalParameter daysWeekReportParam = m_period as DaysInWeekPeriodicalParameter;
                             // The weekday is tested on the raw MinTime, not on the local time used
                             // for the date comparison above.
-                            if (daysWeekReportPaaram.IsInWeekDays(gateEvent.BoundingBox.MinTime))
+                            if (daysWeekReportParam.IsInWeekDays(gateEvent.BoundingBox.MinTime))
                             {
                                 isInTimeSpan = true;
                             }
