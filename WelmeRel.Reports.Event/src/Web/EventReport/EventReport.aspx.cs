@@ -147,10 +147,10 @@ namespace WelmeRel.Reports.Web.EventReport
 
                 if (periodical is DaysInWeekPeriodicalParameter)
                 {
-                    DaysInWeekPeriodicalParameter daysPeriodcal = (DaysInWeekPeriodicalParameter)periodical;
+                    DaysInWeekPeriodicalParameter daysPeriodical = (DaysInWeekPeriodicalParameter)periodical;
                     foreach (ListItem item in ChekcBoxListDaysInWeek.Items)
                     {
-                        item.Selected = (int.Parse(item.Value) & (int)daysPeriodcal.Days) != 0;
+                        item.Selected = (int.Parse(item.Value) & (int)daysPeriodical.Days) != 0;
                     }
                 }
 
