@@ -32,8 +32,8 @@ namespace WelmeRel.Reporting.Web.v3.Controls
             this.TextBoxReportProcessingQuota.Text = "" + quotaValue;
             // Same truncation for rendering: 150 seconds shows as 2 minutes and is saved back as
             // 120 seconds.
-            int renderinQuotaValue = (int)(TimeSpan.FromSeconds((double)reportQuota.RenderingLimitSec).TotalMinutes);
-            this.TextBoxReportRenderingQuota.Text = "" + renderinQuotaValue;
+            int renderingQuotaValue = (int)(TimeSpan.FromSeconds((double)reportQuota.RenderingLimitSec).TotalMinutes);
+            this.TextBoxReportRenderingQuota.Text = "" + renderingQuotaValue;
         }
 
         public WelmeRel.Online.PluginableSettings.SettingsPlugin GetSettings()
