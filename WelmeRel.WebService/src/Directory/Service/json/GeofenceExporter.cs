@@ -52,14 +52,14 @@ namespace WelmeRel.Directory.Service.json
 			wGeofenceTag.LoadByID(tagId);
 
 			// Create the export
-			TemplateExporter exponter = new TemplateExporter(wGeofenceTag);
+			TemplateExporter exporter = new TemplateExporter(wGeofenceTag);
 			HttpResponse response = HttpContext.Current.Response;
 
 			response.Clear();
 			response.ContentType = "application/octet-stream";			
 			response.AddHeader("Content-Disposition", String.Format("attachment; filename=\"{0}.xml\"", wGeofenceTag.Name));
 			
-			exponter.Export(response.OutputStream, TemplateType.Output);
+			exporter.Export(response.OutputStream, TemplateType.Output);
 			response.Flush();
 		}
 		#endregion
