@@ -318,7 +318,7 @@ namespace WelmeRel.Reporting.v3
 					m_listFieldScripts = null;
 					m_fieldScriptEvaluator = null;
 					m_lstMessages = null;
-					bool isUpdataAdded = false;
+					bool isUpdateAdded = false;
 
 					TrackDataDirtyStatus userTrackstatus = null;
 
@@ -478,11 +478,11 @@ namespace WelmeRel.Reporting.v3
 									Clear(context.ApplicationID, bCanResumeState ? dtModifiedStart : dtPeriodStart, dtPeriodEnd, DataKeyColumns);
 									// The daily speed queries are marked dirty at most once per
 									// user, even over several passes.
-									if (!isUpdataAdded && DailySpeedQueries(context.ApplicationID).Count > 0)
+									if (!isUpdateAdded && DailySpeedQueries(context.ApplicationID).Count > 0)
 									{
 										QueryStateWriter qsw = new QueryStateWriter();
 										qsw.SetStateDirty(context.ApplicationID, dtPeriodStart, dtPeriodEnd, m_iUserID, DailySpeedQueries(context.ApplicationID));
-										isUpdataAdded = true;
+										isUpdateAdded = true;
 									}
 									// clear performance done
 									context.Statistics.EndProfile(StatisticsCollector.ProfileLabels.Clear);
@@ -702,11 +702,11 @@ namespace WelmeRel.Reporting.v3
 								else
 								{
 									Clear(context.ApplicationID, bCanResumeState ? dtModifiedStart : dtPeriodStart, dtPeriodEnd, DataKeyColumns);
-									if (!isUpdataAdded && DailySpeedQueries(context.ApplicationID).Count > 0)
+									if (!isUpdateAdded && DailySpeedQueries(context.ApplicationID).Count > 0)
 									{
 										QueryStateWriter qsw = new QueryStateWriter();
 										qsw.SetStateDirty(context.ApplicationID, dtPeriodStart, dtPeriodEnd, m_iUserID, DailySpeedQueries(context.ApplicationID));
-										isUpdataAdded = true;
+										isUpdateAdded = true;
 									}
 									
 									bMatch = !stateEnd.IsEmpty && stateEnd.Match(state); // Equal states
