@@ -140,7 +140,7 @@ namespace WelmeRel.Reporting.v3.Cleanup
                 // Unlike the report loop, this do-while always runs at least once and counts every
                 // batch inside the loop, including the final short one. A first batch of 0 rows
                 // ends it at once.
-                iDeletedTemp = queryStateWriter.ClearCheckponts(ApplicationID, PeriodDateTime, nRowsToDelete);
+                iDeletedTemp = queryStateWriter.ClearCheckpoints(ApplicationID, PeriodDateTime, nRowsToDelete);
                 iCountDeleted = iCountDeleted + iDeletedTemp;
 
                 System.Threading.Thread.Sleep(11); // Allow other transaction to be inserted into the database,

@@ -63,9 +63,9 @@ namespace WelmeRel.Reporting.v3
 		/// Returns the DAO's count for clearing checkpoints older than dtOlderThan, limited by
 		/// iCount.
 		/// </summary>
-		public Int32 ClearCheckponts(Int32 iApplicationID, DateTime dtOlderThan, Int32 iCount)
+		public Int32 ClearCheckpoints(Int32 iApplicationID, DateTime dtOlderThan, Int32 iCount)
 		{
-        	return this.DAO.ClearCheckponts(iApplicationID, dtOlderThan, iCount);
+        	return this.DAO.ClearCheckpoints(iApplicationID, dtOlderThan, iCount);
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace WelmeRel.Reporting.v3.DAO
         private List<SpeedQuery> m_listQueries = null;
         private bool bLoaded = false;
 
-        public abstract int ClearCheckponts(int iApplicationID, DateTime dtOlderThan, int iCount);
+        public abstract int ClearCheckpoints(int iApplicationID, DateTime dtOlderThan, int iCount);
 
         public QueryStateWriterDAO()
             : base(TABLE_QUERY_STATE)
