@@ -259,7 +259,7 @@ namespace WelmeRel.Reporting.Web.v3
               {
                 RendererID = renderer.ID,
                 DeliveryTransaport = WelmeRel.Reporting.v3.ReportDeliveryTransport.Email,
-                RecipientDeviceID = WelmeRel.Reporting.v3.Job.JobOptions.GetRecipentDeviceID(TextBoxSendEmail.Text),
+                RecipientDeviceID = WelmeRel.Reporting.v3.Job.JobOptions.GetRecipientDeviceID(TextBoxSendEmail.Text),
                 DoSend = WelmeRel.Reporting.v3.Job.SendReport.DoNotSend
               });
           // The address is HTML-encoded because it is user input written back into the page.
@@ -274,7 +274,7 @@ namespace WelmeRel.Reporting.Web.v3
                 DoSend = WelmeRel.Reporting.v3.Job.SendReport.WaitAndKeep,
                 RendererID = renderer.ID,
                 DeliveryTransaport = WelmeRel.Reporting.v3.ReportDeliveryTransport.Email,
-                RecipientDeviceID = WelmeRel.Reporting.v3.Job.JobOptions.GetRecipentDeviceID(Privitix.Directory.Session.CurrentSession.User.Email)
+                RecipientDeviceID = WelmeRel.Reporting.v3.Job.JobOptions.GetRecipientDeviceID(Privitix.Directory.Session.CurrentSession.User.Email)
               });
           // If the data is not ready yet, ProcessPending_Done will be called when it is.
           if (!job.IsDataReady())

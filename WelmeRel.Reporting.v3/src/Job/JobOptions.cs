@@ -46,16 +46,16 @@ namespace WelmeRel.Reporting.v3.Job
 		/// <summary>
 		/// The e-mail device of the current session's user.
 		/// </summary>
-		public static int GetRecipentDeviceID()
+		public static int GetRecipientDeviceID()
 		{
-			return GetRecipentDeviceID(Session.CurrentSession.User.Email);
+			return GetRecipientDeviceID(Session.CurrentSession.User.Email);
 		}
 
 		/// <summary>
 		/// The e-mail device of an address; one is created for an address no device has, owned by
 		/// the external user as 061 makes the devices of outside addresses.
 		/// </summary>
-		public static int GetRecipentDeviceID(string strEmail)
+		public static int GetRecipientDeviceID(string strEmail)
 		{
 			if (string.IsNullOrEmpty(strEmail))
 				throw new ReportingNoEmailException("Email is invalid");
