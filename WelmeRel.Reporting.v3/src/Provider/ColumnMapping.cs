@@ -223,7 +223,7 @@ namespace WelmeRel.Reporting.v3.Provider
         /// </summary>
         /// <param name="c"></param>
         /// <returns></returns>
-        public bool IsSlotAvaliable(Column c)
+        public bool IsSlotAvailable(Column c)
         {
             
             return !DbColumn.IsEmpty(m_GetNextAvailableSlot(c));
