@@ -229,7 +229,7 @@ namespace WelmeRel.Reporting.v3.StyleClasses
             }
         }
 
-        public void SetPropertyImmuttable(string property, bool immutal)
+        public void SetPropertyImmutable(string property, bool immutal)
         {
             // Locking is keyed by style name. SetElement ignores locked names, including when the
             // Style string is set.
