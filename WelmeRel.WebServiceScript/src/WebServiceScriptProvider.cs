@@ -279,7 +279,7 @@ namespace WelmeRel.WebServiceScript
                 prefixes.Add(GetListenerPrefix("+"));
             }
 
-            HttpListener listner = new HttpListener();
+            HttpListener listener = new HttpListener();
             foreach (string prefix in prefixes)
             {
                 m_nlog.Info("Registering HTTP prefix: {0} {1}", prefix, this.GetType());
@@ -288,7 +288,7 @@ namespace WelmeRel.WebServiceScript
                 // with the rest.
                 try
                 {
-                    listner.Prefixes.Add(prefix);
+                    listener.Prefixes.Add(prefix);
                 }
                 catch (Exception exc)
                 {
@@ -296,7 +296,7 @@ namespace WelmeRel.WebServiceScript
                 }
             }
 
-            return listner;
+            return listener;
         }
         #endregion
 
