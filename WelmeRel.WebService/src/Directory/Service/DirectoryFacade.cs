@@ -1222,7 +1222,7 @@ namespace WelmeRel.Directory.Service
 
                 var dmap = new DeviceDefinitionMapper();
 
-                using (var ttransaction = new AutoTransaction())
+                using (var transaction = new AutoTransaction())
                 {
                     // Edit DeviceMapper
                     if (iDeviceMapperID > 0)
@@ -1357,7 +1357,7 @@ namespace WelmeRel.Directory.Service
                             }
                         }
                     }
-                    ttransaction.Commit();
+                    transaction.Commit();
                 }
                 try
                 {
@@ -1400,7 +1400,7 @@ namespace WelmeRel.Directory.Service
                 }
                 var fieldMap = new MessageFieldDictionary();
 
-                using (var ttransaction = new AutoTransaction())
+                using (var transaction = new AutoTransaction())
                 {
                     fieldMap.LoadByID(iMessageFieldDictionaryID);
                     if (fieldMap.Scripts.Count > 0 && !session.CheckApplicationPrivilege("_EditDeviceMapperScript"))
@@ -1421,7 +1421,7 @@ namespace WelmeRel.Directory.Service
 
                     fieldMap.Remove();
                     fieldMap.Update();
-                    ttransaction.Commit();
+                    transaction.Commit();
                 }
                 try
                 {
