@@ -264,7 +264,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 ShowError(ex);
             }
         }
-        protected void RepeaterQuery_DataItemBound(Object semder, RepeaterItemEventArgs e)
+        protected void RepeaterQuery_DataItemBound(Object sender, RepeaterItemEventArgs e)
         {
             try
             {
