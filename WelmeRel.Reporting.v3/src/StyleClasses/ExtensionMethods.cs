@@ -2,7 +2,7 @@ using System.Drawing;
 
 namespace WelmeRel.Reporting.v3.StyleClasses
 {
-    public static class ExtentionMethods
+    public static class ExtensionMethods
     {
         /// <summary>
         /// White is used when no default is given.
