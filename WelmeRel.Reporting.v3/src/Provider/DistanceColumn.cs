@@ -200,8 +200,7 @@ namespace   WelmeRel.Reporting.v3.Provider
 
         public override object Peek()
         {
-            double value = m_GetValue();
-            return value;
+            return m_GetValue();
         }
         public override object Flush()
         {

@@ -159,8 +159,7 @@ namespace WelmeRel.Reporting.v3.Provider.Event
 		{
 			// When the rule checks _VALID_POSITION, invalid points are dropped, but ghost messages
 			// always pass.
-			bool b = !m_bFilterInvalid || msg.TrackPoint.Valid || msg is GhostGateMessage;
-			return b;
+			return !m_bFilterInvalid || msg.TrackPoint.Valid || msg is GhostGateMessage;
 		}
 
 		protected override void OnMessagesLoaded(ReportDataProviderContext context, List<GateMessage> messages, int iUserID, DateTime from, DateTime to)
