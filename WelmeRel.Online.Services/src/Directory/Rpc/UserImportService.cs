@@ -60,12 +60,12 @@ namespace WelmeRel.Online.Services.Directory.Rpc
 				{
 
 					/* Read application and options */
-					int appId = Convert.ToInt32((string)form.Parameters["appId"]);
+					int appId = Convert.ToInt32(form.Parameters["appId"]);
 					// updateUserData defaults to false when the form leaves it out.
 					Boolean updateUserData = false;
 					if (form.Parameters.ContainsKey("updateUserData"))
 					{
-						updateUserData = Convert.ToBoolean((string)form.Parameters["updateUserData"]);
+						updateUserData = Convert.ToBoolean(form.Parameters["updateUserData"]);
 					}
 
 					/* Check if session is valid */
@@ -80,14 +80,14 @@ namespace WelmeRel.Online.Services.Directory.Rpc
 
 
 					/* Check if user type is valid and get userapp template to user bag template */
-					int userTypeId = Convert.ToInt32((string)form.Parameters["userType"]);
+					int userTypeId = Convert.ToInt32(form.Parameters["userType"]);
 					var userTypeReader = new UserTemplateReader();
 					UserTemplateBag userTypeBag = userTypeReader.GetUserTemplatesByID(userTypeId);
 					if (userTypeBag == null)
 						throw new Exception(Session.CurrentSession.Locale.Lang["VehicleTracker"].Server["User Type was not found"]);
 
 					/* Process File */
-					HttpForm.HttpFile file = (HttpForm.HttpFile)form.Files[0];
+					HttpForm.HttpFile file = form.Files[0];
 					using (MemoryStream mr = new MemoryStream())
 					{
 						mr.Write(file.FileContents, 0, file.FileContents.Length);
