@@ -2041,7 +2041,7 @@ namespace WelmeRel.Directory.Service
                     }
                     else
                     {
-                        gmr = GateMessageRecord.NewRecord(value, (string)arrParameterValues[i]);
+                        gmr = GateMessageRecord.NewRecord(value, arrParameterValues[i]);
                     }
 
                     // Treat them as "from message" so that scripts may be executed
