@@ -48,7 +48,7 @@ public static class CastObject
                
             }
             //Return Data
-            return x as T;
+            return x;
         }
         catch (Exception ex)
         {
