@@ -216,7 +216,7 @@ namespace WelmeRel.Admin.Service
 								AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS
 																				 );
 			LanguageManager langManager = new LanguageManager(strPath);
-			Language newLang = (Language)langManager.GetResource(strLangKey);
+			Language newLang = langManager.GetResource(strLangKey);
 			if (newLang == null)
 			{
 				throw new LocaleResourceNotFoundException("Language not found", LocaleResourceNotFoundException.PredefinedLangKeys.EX_LANGUAGENOTFOUNDEXCEPTION_LANGUAGENOTFOUND);
@@ -235,7 +235,7 @@ namespace WelmeRel.Admin.Service
 				AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS
 				);
 			LanguageManager langManager = new LanguageManager(strPath);
-			Language newLang = (Language)langManager.GetResource(strLangKey);
+			Language newLang = langManager.GetResource(strLangKey);
 			if (newLang == null)
 			{
 				throw new LocaleResourceNotFoundException("Language not found", LocaleResourceNotFoundException.PredefinedLangKeys.EX_LANGUAGENOTFOUNDEXCEPTION_LANGUAGENOTFOUND);
