@@ -402,11 +402,11 @@ namespace WelmeRel.Online.Services.Directory
                     GateMessageRecord SetData = null;
 
                     if (fc.Value.FieldType.FullName == "System.Boolean")
-                        SetData = GateMessageRecord.NewRecord(fc.Value, (object)bool.Parse(arrParameterValues[i]));
+                        SetData = GateMessageRecord.NewRecord(fc.Value, bool.Parse(arrParameterValues[i]));
                     else if (fc.Value.FieldType.FullName == "System.Double")
-                        SetData = GateMessageRecord.NewRecord(fc.Value, (object)double.Parse(arrParameterValues[i], session.Locale.CultureInfo));
+                        SetData = GateMessageRecord.NewRecord(fc.Value, double.Parse(arrParameterValues[i], session.Locale.CultureInfo));
                     else
-                        SetData = GateMessageRecord.NewRecord(fc.Value, (object)arrParameterValues[i]);
+                        SetData = GateMessageRecord.NewRecord(fc.Value, arrParameterValues[i]);
 
                     input.Add(SetData);
                 }
