@@ -51,7 +51,7 @@ namespace WelmeRel.Online.Services.Directory
 			{
 				// Skips a session whose ID is already in the result, so each ID appears once. The
 				// linear scan makes this quadratic in the number of sessions.
-				if (lstSessions.All(s => s.ID != ((BOItem)sess).ID))
+				if (lstSessions.All(s => s.ID != sess.ID))
 				{
 					lstSessions.Add(new SessionInfo(sess));
 				}
@@ -82,7 +82,7 @@ namespace WelmeRel.Online.Services.Directory
 			{
 				foreach (Session sess in lstInputSessions)
 				{
-					if (iIDToClose == ((BOItem)sess).ID) { lstToClose.Add(sess); }
+					if (iIDToClose == sess.ID) { lstToClose.Add(sess); }
 				}
 			}
 			// Filtering comes after matching, so IDs the caller may not see, or whose sessions
@@ -90,7 +90,7 @@ namespace WelmeRel.Online.Services.Directory
 			// the push loop below work on the same sessions.
 			lstToClose = new List<Session>(m_FilterSessions(lstToClose, refSession));
 
-			List<long> lstIDSessionsToClose = lstToClose.ConvertAll<long>(sess => ((BOItem)sess).ID);
+			List<long> lstIDSessionsToClose = lstToClose.ConvertAll<long>(sess => sess.ID);
 
 			// Publish changes
 			AuthenticationManager.CloseSessions(lstIDSessionsToClose);
@@ -104,7 +104,7 @@ namespace WelmeRel.Online.Services.Directory
 			{
 				WelmeRel.Online.Net.Http.Push.MessagePublisherRepository
 							.GetPublisher<WelmeRel.Online.Directory.Net.SessionClosedPushPublisher>()
-							.PushCloseSession(((BOItem)closedSess).ID, closedSess.UserID);
+							.PushCloseSession(closedSess.ID, closedSess.UserID);
 			}
 		}
 
