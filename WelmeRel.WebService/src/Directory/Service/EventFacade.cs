@@ -212,7 +212,7 @@ namespace WelmeRel.Directory.Service
       WelmeRel.Online.Net.Tcp.WelmeRelClientTrust apiClient = new WelmeRel.Online.Net.Tcp.WelmeRelClientTrust();
       apiClient.ConnectTrusted();
       var cmd = apiClient.CmdToServer( 
-        (Privitix.Nmea.FRCMD)new CloseEventCmdBuilder( iApplicationID, arrEventIDs ) );
+        new CloseEventCmdBuilder( iApplicationID, arrEventIDs ) );
       apiClient.Disconnect();
       return Convert.ToInt64(cmd.GetParameter(0));
     }
