@@ -770,7 +770,7 @@ namespace WelmeRel.Reports.Web
 				KeyValuePair<string, ReportParameter> temp = pair;
 				if (temp.Value is PeroidicalParameter)
 				{
-					paramColl.Add(new KeyValuePair<string, ReportParameter>(temp.Key, (ReportParameter)(temp.Value as PeroidicalParameter).ShiftTimeZone(ReportContext.Locale.TimeZone)));
+					paramColl.Add(new KeyValuePair<string, ReportParameter>(temp.Key, (temp.Value as PeroidicalParameter).ShiftTimeZone(ReportContext.Locale.TimeZone)));
 				}
 			}
 
