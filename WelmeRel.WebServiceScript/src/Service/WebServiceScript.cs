@@ -158,7 +158,7 @@ namespace WelmeRel.WebServiceScript.Service
 
 				// Length limit comes from site settings, defaulting to 1500 characters when the
 				// setting is absent.
-				var maxScriptLength = (int)(((Privitix.Directory.Settings)SettingsManager.GetSiteSettings()).GetValue(
+				var maxScriptLength = (int)(SettingsManager.GetSiteSettings().GetValue(
 					"WebServiceScriptMaxLength",
 					typeof (SiteSettings).FullName,
 					typeof (int), 1500));
