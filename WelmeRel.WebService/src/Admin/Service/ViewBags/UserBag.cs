@@ -12,7 +12,7 @@ using Privitix.Web;
 
 using VehicleTracker = WelmeRel.VehicleTracker;
 using Online = WelmeRel.Online;
-using OnlineDirecory = WelmeRel.Online.Directory;
+using OnlineDirectory = WelmeRel.Online.Directory;
 using OnlineAccumulator = WelmeRel.Online.Accumulator;
 
 using CustomFields = WelmeRel.CustomFields;
@@ -240,7 +240,7 @@ namespace WelmeRel.Admin.Service.ViewBags
             String           marker     = m_GetMarker(gu);
             Int32            iconID     = m_GetMarkerIconID(gu);
 
-            OnlineDirecory.UserTemplate uTemplate = new OnlineDirecory.UserTemplate();
+            OnlineDirectory.UserTemplate uTemplate = new OnlineDirectory.UserTemplate();
             
             Int32 iCustomFieldTemplateID = 0;
             if (gu.UserTemplateID > 0)
@@ -332,7 +332,7 @@ namespace WelmeRel.Admin.Service.ViewBags
             
             try
             {
-                OnlineDirecory.Device d = new OnlineDirecory.Device();
+                OnlineDirectory.Device d = new OnlineDirectory.Device();
                 d.LoadByNameAndOwner("Cell Phone", gu);
                 msisdn = d.MSISDN;
             }
@@ -386,8 +386,8 @@ namespace WelmeRel.Admin.Service.ViewBags
         {
             List<UserDeviceBag> ret = new List<UserDeviceBag>();
             
-            OnlineDirecory.DeviceReader r = new OnlineDirecory.DeviceReader();
-            foreach (OnlineDirecory.DeviceBag device in r.GetByOwnerID(gu.ID))
+            OnlineDirectory.DeviceReader r = new OnlineDirectory.DeviceReader();
+            foreach (OnlineDirectory.DeviceBag device in r.GetByOwnerID(gu.ID))
             {
                 // The email and phone devices are excluded from the slots, compared
                 // case-insensitively. The phone number comes from the "Cell Phone" device and goes
@@ -395,13 +395,13 @@ namespace WelmeRel.Admin.Service.ViewBags
                 if (!device.Name.Equals("Email", StringComparison.InvariantCultureIgnoreCase) &&
                     !device.Name.Equals("Cell Phone", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    List<OnlineDirecory.MobileNetworkBag> mobileNetworks = new List<OnlineDirecory.MobileNetworkBag>();
+                    List<OnlineDirectory.MobileNetworkBag> mobileNetworks = new List<OnlineDirectory.MobileNetworkBag>();
                     
                     // The network is looked up only for a positive ID, and the country is taken
                     // from the first match. It is empty otherwise.
                     if (device.MobileNetworkID > 0)
                     {
-                        OnlineDirecory.MobileNetworkReader m = new OnlineDirecory.MobileNetworkReader();
+                        OnlineDirectory.MobileNetworkReader m = new OnlineDirectory.MobileNetworkReader();
                         mobileNetworks.AddRange(m.GetByID(device.MobileNetworkID));
                     }
                     
@@ -430,7 +430,7 @@ namespace WelmeRel.Admin.Service.ViewBags
                             GprsPassword = device.GPRSPassword,
 
                             ProfileId = device.ProfileId,
-                            OneWireVariables = new List<OnlineDirecory.OneWireBag>(device.OneWireVariables)
+                            OneWireVariables = new List<OnlineDirectory.OneWireBag>(device.OneWireVariables)
                         }
                        );
                 }
