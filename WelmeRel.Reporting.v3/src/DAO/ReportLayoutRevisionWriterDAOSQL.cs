@@ -58,12 +58,12 @@ namespace WelmeRel.Reporting.v3.DAO
 			return table;
 		}
 
-		public TableDefinition GetLatestRevision(int iReportDefintionID)
+		public TableDefinition GetLatestRevision(int iReportDefinitionID)
 		{
 			TableDefinition table = null;
 			// The highest temp_report_layout_id for the definition is taken as the latest
 			// revision, so ids are assumed to grow with insertion order.
-			string query = "SELECT * FROM reportv3_temp_report_layout WHERE temp_report_layout_id = (SELECT MAX(temp_report_layout_id) FROM reportv3_temp_report_layout WHERE report_definition_id = " + iReportDefintionID + ")";
+			string query = "SELECT * FROM reportv3_temp_report_layout WHERE temp_report_layout_id = (SELECT MAX(temp_report_layout_id) FROM reportv3_temp_report_layout WHERE report_definition_id = " + iReportDefinitionID + ")";
 			Fill(query);
 			if (!this.IsBaseEmpty)
 			{
