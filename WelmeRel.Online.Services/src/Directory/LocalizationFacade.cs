@@ -328,7 +328,7 @@ namespace WelmeRel.Online.Services.Directory
         /// Clears both the language cache and the measurement cache. The caller must hold
         /// _SiteAdminUILogin.
         /// </summary>
-        public void ResetResourceCahche(int iApplicationID, string strPath)
+        public void ResetResourceCache(int iApplicationID, string strPath)
         {
             if (!GetSession(iApplicationID).CheckApplicationPrivilege("_SiteAdminUILogin"))
             {

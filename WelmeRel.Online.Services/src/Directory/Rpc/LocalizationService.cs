@@ -295,7 +295,7 @@ namespace WelmeRel.Online.Services.Directory.Rpc
         [JsonRpcMethod(Idempotent = true)]
         public void ResetResourceCache(int appId)
         {
-            Facade.ResetResourceCahche(appId, ServerConfiguration.LanguagesAbsolutePath);
+            Facade.ResetResourceCache(appId, ServerConfiguration.LanguagesAbsolutePath);
         }
 
         protected LocalizationFacade Facade

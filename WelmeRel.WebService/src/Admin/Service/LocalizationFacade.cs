@@ -243,7 +243,7 @@ namespace WelmeRel.Admin.Service
 			langManager.SetUserResource(newLang, session.User);
 		}
 
-		public void ResetResourceCahche(int iApplicationID, string strPath)
+		public void ResetResourceCache(int iApplicationID, string strPath)
 		{
 			Session session = GetSession(iApplicationID);
 			// Test priv for site

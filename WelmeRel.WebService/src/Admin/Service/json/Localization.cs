@@ -370,7 +370,7 @@ namespace WelmeRel.Admin.Service.json
         [JsonRpcMethod]
         public void ResetResourceCache(int appId)
         {
-            LocalizationFacade.ResetResourceCahche(appId, ServerConfiguration.LanguagesAbsolutePath);
+            LocalizationFacade.ResetResourceCache(appId, ServerConfiguration.LanguagesAbsolutePath);
         }
         #endregion
     }
