@@ -177,7 +177,7 @@ namespace WelmeRel.Reporting.v3.Rendering
 									{
 										// Rows are cloned because one MigraDoc row object cannot
 										// belong to two tables.
-										pdfTable.Rows.Add((Row)headerRow.Clone());
+										pdfTable.Rows.Add(headerRow.Clone());
 									}
 								}
 							}
