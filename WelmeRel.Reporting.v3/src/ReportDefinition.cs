@@ -523,7 +523,7 @@ namespace WelmeRel.Reporting.v3
                 {
                     // Providers are compared by BOItem ID because different queries can return
                     // separate objects for the same provider.
-                    if( lstProviders.Exists( delegate(ReportDataProvider p) { return ((BOItem)p).ID == ((BOItem)provider).ID; } ) == false )
+                    if( lstProviders.Exists( delegate(ReportDataProvider p) { return p.ID == provider.ID; } ) == false )
                     {
                         lstProviders.Add( provider );
                     }
