@@ -358,7 +358,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
             {
               item.Selected = item.Value == "Custom";
               // Only Custom keeps its own offset; the fixed kinds always reselect offset -1.
-              iOffset = ((PeroidicalParameter)(CustomPeriodParameter2)param).PeriodOffset;
+              iOffset = ((CustomPeriodParameter2)param).PeriodOffset;
             }
           }
 
