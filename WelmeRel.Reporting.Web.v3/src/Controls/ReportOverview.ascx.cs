@@ -708,7 +708,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
             {
                 // A single device of the email definition is enough for OK; a user with no devices
                 // gets NODEVICE.
-                if ((((DeviceBag)currentDevice).DeviceDefinitionID == emailDef.ID))
+                if ((currentDevice.DeviceDefinitionID == emailDef.ID))
                 {
                     return ConfigState.OK;
                 }
