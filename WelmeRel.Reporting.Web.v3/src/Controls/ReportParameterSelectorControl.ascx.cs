@@ -253,7 +253,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 // The administrator check compares the application's BOType with a fixed type
                 // name. Administrators may edit every parameter except ApplicationID and may see
                 // data-scope parameters.
-                bool isSiteAdmin = ((BOItem)WebContext.Application).BOType == "WelmeRel.SiteAdminApplication.SiteAdminApplication";
+                bool isSiteAdmin = WebContext.Application.BOType == "WelmeRel.SiteAdminApplication.SiteAdminApplication";
                
                 paramInstance.InitControl(param, ReportDefinitionContext);
                 paramInstance.SetDisplayMode(ParameterDisplayMode.Select);
@@ -262,7 +262,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 // Data-scope parameters and ApplicationID are always hidden from
                 // non-administrators, and this overrides any stored visibility. In edit mode the
                 // visibility of other controls is left as it is.
-                if ((param is DataScopeReportSqlParameter && !isSiteAdmin) || (param.Name == "ApplicationID" && ((BOItem)WebContext.Application).BOType != "WelmeRel.SiteAdminApplication.SiteAdminApplication"))
+                if ((param is DataScopeReportSqlParameter && !isSiteAdmin) || (param.Name == "ApplicationID" && WebContext.Application.BOType != "WelmeRel.SiteAdminApplication.SiteAdminApplication"))
                     ((Control)paramInstance).Visible = false;
                 else if(!editReport)
                     ((Control)paramInstance).Visible = visible;
@@ -279,7 +279,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 // non-administrator always reports on their own application.
                 if(control.GetName() == "ApplicationID" && !((Control)control).Visible)
                 {
-                    control.SetValue(new GenericReportParameter(((BOItem)WebContext.Application).ID));
+                    control.SetValue(new GenericReportParameter(WebContext.Application.ID));
                 }
             }
         }
