@@ -934,7 +934,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 try
                 {
                     string timeZoneID = SettingsManager.GetApplicationSettings(applicationID).GetValue("TimeZone") as string;
-                    Privitix.Localization.TimeZone timeZone = (Privitix.Localization.TimeZone)(new Privitix.Localization.TimeZoneManager().GetResource(timeZoneID));
+                    Privitix.Localization.TimeZone timeZone = new Privitix.Localization.TimeZoneManager().GetResource(timeZoneID);
                     dtProcessDate = timeZone.ToLocalTime(dtProcessDate);
                 }
                 catch 
