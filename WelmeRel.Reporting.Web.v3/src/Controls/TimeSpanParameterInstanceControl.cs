@@ -234,7 +234,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
 
             // Raised even when the parameter is not a time parameter, and without a null check, so
             // a handler must be attached before SetValue is called.
-            this.ValueChanged((string)this.Name, this.GetValue());
+            this.ValueChanged(this.Name, this.GetValue());
         }
 
         /// <summary>
