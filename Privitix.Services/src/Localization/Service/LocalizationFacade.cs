@@ -129,7 +129,7 @@ namespace Privitix.Localization.Service
         /// Requires _SiteAdminUILogin. It clears the language cache first and then the measurement
         /// cache; if the first call throws, the second cache is kept.
         /// </summary>
-        public void ResetResourceCahche(Int32 iApplicationID, string strPath)
+        public void ResetResourceCache(Int32 iApplicationID, string strPath)
         {
             if (!GetSession(iApplicationID).CheckApplicationPrivilege("_SiteAdminUILogin"))
             {

@@ -234,7 +234,7 @@ namespace Privitix.Localization.Service.json
         [JsonRpcMethod]
         public void ResetResourceCache(Int32 appId)
         {
-            this.LocalizationFacade.ResetResourceCahche(appId,ServerConfiguration.LanguagesAbsolutePath);
+            this.LocalizationFacade.ResetResourceCache(appId,ServerConfiguration.LanguagesAbsolutePath);
         }
 
 		#endregion
