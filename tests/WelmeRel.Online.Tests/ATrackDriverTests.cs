@@ -25,7 +25,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void TextReportIsAcknowledgedAndStored()
 		{
-			DriverGroup1.Register(UNIT_ID, ATRACK_GENERIC);
+			AdminPageDevices.Register(UNIT_ID, ATRACK_GENERIC);
 			using (TcpClient client = new TcpClient("127.0.0.1", 6000))
 			{
 				NetworkStream stream = client.GetStream();
@@ -34,12 +34,12 @@ namespace WelmeRel.Online.Tests
 				// (ignition), 54 km/h, outputs 0, analog 2500, no driver ID, temperatures 2000 (none), a text.
 				byte[] arrReport = Report(7, UNIT_ID, "20240702112233,20240702112233,20240702112234,121512345,25045678,90,2,1234,9,1,54,0,2500,,2000,2000,\"hello\"");
 				stream.Write(arrReport, 0, arrReport.Length);
-				Assert.Equal(Ack(UNIT_ID, 7), DriverGroup1.Receive(stream, 12));
+				Assert.Equal(Ack(UNIT_ID, 7), AdminPageDevices.Receive(stream, 12));
 
-				string strPoint = DriverGroup1.WaitForTrackPoint(25.045678, 121.512345);
+				string strPoint = AdminPageDevices.WaitForTrackPoint(25.045678, 121.512345);
 				Assert.NotNull(strPoint);
-				Assert.Equal("15 90", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading))"));
-				Assert.Equal(1, Convert.ToInt32(DriverGroup1.Field(strPoint, "WelmeRel", "Ignition")));
+				Assert.Equal("15 90", AdminPageDevices.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading))"));
+				Assert.Equal(1, Convert.ToInt32(AdminPageDevices.Field(strPoint, "WelmeRel", "Ignition")));
 
 				// A report whose CRC does not match is dropped unanswered and ends the connection.
 				arrReport = Report(8, UNIT_ID, "20240702113000,20240702113000,20240702113001,121512345,25145678,90,2,1234,9,1,54,0,2500,,2000,2000,\"\"");
@@ -53,7 +53,7 @@ namespace WelmeRel.Online.Tests
 			{
 				byte[] arrReport = Report(1, "352964050799999", "20240702112233,20240702112233,20240702112234,121512345,25045678,90,2,1234,9,1,54,0,2500,,2000,2000,\"\"");
 				client.GetStream().Write(arrReport, 0, arrReport.Length);
-				DriverGroup1.AssertFailedLogin("ATrack", "352964050799999");
+				AdminPageDevices.AssertFailedLogin("ATrack", "352964050799999");
 			}
 		}
 
@@ -65,7 +65,7 @@ namespace WelmeRel.Online.Tests
 		public void BinaryReportIsAcknowledgedAndStored()
 		{
 			const string strUnitID = "352964050784066";
-			DriverGroup1.Register(strUnitID, ATRACK_GENERIC);
+			AdminPageDevices.Register(strUnitID, ATRACK_GENERIC);
 			using (TcpClient client = new TcpClient("127.0.0.1", 6000))
 			{
 				NetworkStream stream = client.GetStream();
@@ -83,10 +83,10 @@ namespace WelmeRel.Online.Tests
 				Buffer.BlockCopy(Ack(strUnitID, 0), 2, arrReport, 8, 8);
 				Buffer.BlockCopy(arrBody, 0, arrReport, 16, arrBody.Length);
 				stream.Write(arrReport, 0, arrReport.Length);
-				Assert.Equal(Ack(strUnitID, 5), DriverGroup1.Receive(stream, 12));
-				string strPoint = DriverGroup1.WaitForTrackPoint(48.858370, 2.294481);
+				Assert.Equal(Ack(strUnitID, 5), AdminPageDevices.Receive(stream, 12));
+				string strPoint = AdminPageDevices.WaitForTrackPoint(48.858370, 2.294481);
 				Assert.NotNull(strPoint);
-				Assert.Equal("10 270", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading))"));
+				Assert.Equal("10 270", AdminPageDevices.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading))"));
 			}
 		}
 
@@ -100,20 +100,20 @@ namespace WelmeRel.Online.Tests
 		public void PictureAndCrashDataRequestsAreSentAndTheirDataStored()
 		{
 			const string strUnitID = "352964050784058";
-			WelmeRel.Online.Directory.Device dev = DriverGroup1.Register(strUnitID, ATRACK_GENERIC);
+			WelmeRel.Online.Directory.Device dev = AdminPageDevices.Register(strUnitID, ATRACK_GENERIC);
 			using (TcpClient client = new TcpClient("127.0.0.1", 6000))
 			{
 				NetworkStream stream = client.GetStream();
 				stream.ReadTimeout = 20000;
 				byte[] arrKeepAlive = Ack(strUnitID, 1);
 				stream.Write(arrKeepAlive, 0, arrKeepAlive.Length);
-				Assert.Equal(arrKeepAlive, DriverGroup1.Receive(stream, 12));
+				Assert.Equal(arrKeepAlive, AdminPageDevices.Receive(stream, 12));
 
-				DriverGroup1.SendCommand(dev, "_TakePicture");
-				Assert.Equal("AT$GCAM=3\r\n", Encoding.ASCII.GetString(DriverGroup1.Receive(stream, 11)));
+				AdminPageDevices.SendCommand(dev, "_TakePicture");
+				Assert.Equal("AT$GCAM=3\r\n", Encoding.ASCII.GetString(AdminPageDevices.Receive(stream, 11)));
 				byte[] arrReport = Report(2, strUnitID, "20240702120000,20240702120000,20240702120001,121512345,25245678,90,26,0,9,0,0,0,0,,2000,2000,\"\"");
 				stream.Write(arrReport, 0, arrReport.Length);
-				Assert.Equal(Ack(strUnitID, 2), DriverGroup1.Receive(stream, 12));
+				Assert.Equal(Ack(strUnitID, 2), AdminPageDevices.Receive(stream, 12));
 
 				// @R, CRC, length (what follows the first 6 bytes), sequence, unit ID, RTC (seconds since 1970), package
 				// index and count, data length, data.
@@ -127,13 +127,13 @@ namespace WelmeRel.Online.Tests
 					Buffer.BlockCopy(Ack(strUnitID, 0), 2, arrPicture, 8, 8);
 					Buffer.BlockCopy(new byte[] { 0x66, 0x84, 0x0A, 0x00, (byte)i, 2, 0, 3, (byte)i, 0xD8, 0xFF }, 0, arrPicture, 16, 11);
 					stream.Write(arrPicture, 0, arrPicture.Length);
-					Assert.Equal(Ack(strUnitID, 10 + i), DriverGroup1.Receive(stream, 12));
+					Assert.Equal(Ack(strUnitID, 10 + i), AdminPageDevices.Receive(stream, 12));
 				}
-				Assert.Equal("2 2", Convert.ToString(DriverGroup1.WaitFor("SELECT CONCAT(p.received_packages, ' ', COUNT(d.camera_picture_data_id)) FROM camera_picture p " +
+				Assert.Equal("2 2", Convert.ToString(AdminPageDevices.WaitFor("SELECT CONCAT(p.received_packages, ' ', COUNT(d.camera_picture_data_id)) FROM camera_picture p " +
 					"JOIN camera_picture_data d ON d.camera_picture_id = p.camera_picture_id WHERE p.device_id = " + dev.ID + " AND p.received_packages = 2 GROUP BY p.camera_picture_id")));
 
-				DriverGroup1.SendCommand(dev, "_GetCrashData");
-				Assert.Equal("AT$GDAT\r\n", Encoding.ASCII.GetString(DriverGroup1.Receive(stream, 9)));
+				AdminPageDevices.SendCommand(dev, "_GetCrashData");
+				Assert.Equal("AT$GDAT\r\n", Encoding.ASCII.GetString(AdminPageDevices.Receive(stream, 9)));
 				// Eight packets of report 14: field 22 the packet number, field 23 fifty samples of x, y, z (signed
 				// 16-bit hex, thousandths of g).
 				for (int i = 0; i < 8; i++)
@@ -141,9 +141,9 @@ namespace WelmeRel.Online.Tests
 					byte[] arrCrash = Encoding.ASCII.GetBytes("@P,0000,700," + (20 + i) + "," + strUnitID + ",20240702120500,20240702120500,20240702120501,121512345,25245678,90,14,0,9,0,0,0,0,,2000,2000,\"\"," + i + "," +
 						new StringBuilder().Insert(0, "03E8FC180000", 50) + "\r\n");
 					stream.Write(arrCrash, 0, arrCrash.Length);
-					Assert.Equal(Ack(strUnitID, 20 + i), DriverGroup1.Receive(stream, 12));
+					Assert.Equal(Ack(strUnitID, 20 + i), AdminPageDevices.Receive(stream, 12));
 				}
-				Assert.Equal("1 400 1 -1", Convert.ToString(DriverGroup1.WaitFor("SELECT CONCAT(c.status, ' ', COUNT(*), ' ', MAX(i.x), ' ', MIN(i.y)) FROM crash c " +
+				Assert.Equal("1 400 1 -1", Convert.ToString(AdminPageDevices.WaitFor("SELECT CONCAT(c.status, ' ', COUNT(*), ' ', MAX(i.x), ' ', MIN(i.y)) FROM crash c " +
 					"JOIN crash_data_item i ON i.crash_id = c.crash_id WHERE c.user_id = " + DeviceUser.User.ID + " AND c.crash_time_stamp = '2024-07-02 12:05:00' GROUP BY c.crash_id")));
 			}
 		}
@@ -156,17 +156,17 @@ namespace WelmeRel.Online.Tests
 		public void CrashDataRequestWaitsForTheUnitToConnect()
 		{
 			const string strUnitID = "352964050784074";
-			WelmeRel.Online.Directory.Device dev = DriverGroup1.Register(strUnitID, ATRACK_GENERIC);
-			DriverGroup1.SendCommand(dev, "_GetCrashData");
+			WelmeRel.Online.Directory.Device dev = AdminPageDevices.Register(strUnitID, ATRACK_GENERIC);
+			AdminPageDevices.SendCommand(dev, "_GetCrashData");
 			using (TcpClient client = new TcpClient("127.0.0.1", 6000))
 			{
 				NetworkStream stream = client.GetStream();
 				stream.ReadTimeout = 20000;
 				byte[] arrKeepAlive = Ack(strUnitID, 1);
 				stream.Write(arrKeepAlive, 0, arrKeepAlive.Length);
-				Assert.Equal(arrKeepAlive, DriverGroup1.Receive(stream, 12));
-				Assert.Equal("AT$GDAT\r\n", Encoding.ASCII.GetString(DriverGroup1.Receive(stream, 9)));
-				Group2Devices.WaitForCommandDelivered(dev.ID, "_GetCrashData");
+				Assert.Equal(arrKeepAlive, AdminPageDevices.Receive(stream, 12));
+				Assert.Equal("AT$GDAT\r\n", Encoding.ASCII.GetString(AdminPageDevices.Receive(stream, 9)));
+				TemplateMapperDevices.WaitForCommandDelivered(dev.ID, "_GetCrashData");
 			}
 		}
 

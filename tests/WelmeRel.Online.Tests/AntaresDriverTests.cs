@@ -18,9 +18,9 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void SyrusAndETrackDefinitionsAreInstalled()
 		{
-			Assert.Equal("17 1", DriverGroup1.InstalledDefinition(new Guid("{AD751C6D-CF62-489b-86B4-4DC619B53D37}"), "Antares", "Ignition"));
-			Assert.Equal("7 1", DriverGroup1.InstalledDefinition(new Guid("{EB4ED188-B084-41b7-AE97-F62AC665C656}"), "Antares", "CellID"));
-			Assert.Equal("Antares", DriverGroup1.Register("SYRUS0001", new Guid("{AD751C6D-CF62-489b-86B4-4DC619B53D37}")).ProtocolID);
+			Assert.Equal("17 1", AdminPageDevices.InstalledDefinition(new Guid("{AD751C6D-CF62-489b-86B4-4DC619B53D37}"), "Antares", "Ignition"));
+			Assert.Equal("7 1", AdminPageDevices.InstalledDefinition(new Guid("{EB4ED188-B084-41b7-AE97-F62AC665C656}"), "Antares", "CellID"));
+			Assert.Equal("Antares", AdminPageDevices.Register("SYRUS0001", new Guid("{AD751C6D-CF62-489b-86B4-4DC619B53D37}")).ProtocolID);
 		}
 	}
 }

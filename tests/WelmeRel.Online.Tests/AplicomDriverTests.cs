@@ -18,9 +18,9 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void A1AndA9DefinitionsAreInstalled()
 		{
-			Assert.Equal("40 1", DriverGroup1.InstalledDefinition(new Guid("{53ACBAAC-F125-464E-8A49-959A6BFACEEE}"), "Aplicom", "Ignition"));
-			Assert.Equal("40 1", DriverGroup1.InstalledDefinition(new Guid("{532A3F54-1DAF-403A-90BE-216711AFAAFC}"), "Aplicom", "Ignition"));
-			Assert.Equal("Aplicom", DriverGroup1.Register("APLICOM0001", new Guid("{532A3F54-1DAF-403A-90BE-216711AFAAFC}")).ProtocolID);
+			Assert.Equal("40 1", AdminPageDevices.InstalledDefinition(new Guid("{53ACBAAC-F125-464E-8A49-959A6BFACEEE}"), "Aplicom", "Ignition"));
+			Assert.Equal("40 1", AdminPageDevices.InstalledDefinition(new Guid("{532A3F54-1DAF-403A-90BE-216711AFAAFC}"), "Aplicom", "Ignition"));
+			Assert.Equal("Aplicom", AdminPageDevices.Register("APLICOM0001", new Guid("{532A3F54-1DAF-403A-90BE-216711AFAAFC}")).ProtocolID);
 		}
 	}
 }

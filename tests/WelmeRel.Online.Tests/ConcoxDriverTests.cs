@@ -26,37 +26,37 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void LoginAndAlarmReportAreAnsweredAndStored()
 		{
-			DriverGroup1.Register("359710041234567", CONCOX_GT06);
-			DriverGroup1.MoveListener("WelmeRel.Concox.ConcoxTcpListener", PORT);
+			AdminPageDevices.Register("359710041234567", CONCOX_GT06);
+			AdminPageDevices.MoveListener("WelmeRel.Concox.ConcoxTcpListener", PORT);
 			using (TcpClient client = new TcpClient("127.0.0.1", PORT))
 			{
 				NetworkStream stream = client.GetStream();
 				stream.ReadTimeout = 20000;
-				DriverGroup1.Send(stream, Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x67 }, 1));
-				Assert.Equal(Frame(0x01, new byte[0], 1), DriverGroup1.Receive(stream, 10));
+				AdminPageDevices.Send(stream, Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x67 }, 1));
+				Assert.Equal(Frame(0x01, new byte[0], 1), AdminPageDevices.Receive(stream, 10));
 
 				// 2024-06-01 08:30:15, 9 satellites, 41.123456 N 2.123456 W, 36 km/h, course 200, positioned;
 				// cell 214/7/0x1234/0x00ABCD; ignition on, alarm code 4 (SOS); voltage 6, GSM 4, alarm byte SOS, language.
 				int iLat = (int)Math.Round(41.123456 * 1800000), iLon = (int)Math.Round(2.123456 * 1800000);
-				DriverGroup1.Send(stream, Frame(0x16, new byte[] {
+				AdminPageDevices.Send(stream, Frame(0x16, new byte[] {
 					24, 6, 1, 8, 30, 15,
 					0xC9, (byte)(iLat >> 24), (byte)(iLat >> 16), (byte)(iLat >> 8), (byte)iLat, (byte)(iLon >> 24), (byte)(iLon >> 16), (byte)(iLon >> 8), (byte)iLon,
 					36, 0x1C, 200,
 					0x09, 0x00, 214, 7, 0x12, 0x34, 0x00, 0xAB, 0xCD,
 					0x22, 6, 4, 0x01, 0x02 }, 2));
-				Assert.Equal(Frame(0x16, new byte[0], 2), DriverGroup1.Receive(stream, 10));
+				Assert.Equal(Frame(0x16, new byte[0], 2), AdminPageDevices.Receive(stream, 10));
 
-				string strPoint = DriverGroup1.WaitForTrackPoint(41.123456, -2.123456);
+				string strPoint = AdminPageDevices.WaitForTrackPoint(41.123456, -2.123456);
 				Assert.NotNull(strPoint);
-				Assert.Equal("10 200 1", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading), ' ', valid)"));
-				Assert.Equal(1, Convert.ToInt32(DriverGroup1.Field(strPoint, "WelmeRel", "Ignition")));
-				Assert.Equal(1, Convert.ToInt32(DriverGroup1.Field(strPoint, "WelmeRel", "SOS")));
+				Assert.Equal("10 200 1", AdminPageDevices.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading), ' ', valid)"));
+				Assert.Equal(1, Convert.ToInt32(AdminPageDevices.Field(strPoint, "WelmeRel", "Ignition")));
+				Assert.Equal(1, Convert.ToInt32(AdminPageDevices.Field(strPoint, "WelmeRel", "SOS")));
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", PORT))
 			{
-				DriverGroup1.Send(client.GetStream(), Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x99, 0x99, 0x99 }, 1));
-				DriverGroup1.AssertFailedLogin("Concox", "359710041999999");
+				AdminPageDevices.Send(client.GetStream(), Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x99, 0x99, 0x99 }, 1));
+				AdminPageDevices.AssertFailedLogin("Concox", "359710041999999");
 			}
 		}
 
@@ -67,37 +67,37 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void Gt02FramesAreHandledAndGtFrameWithBadCrcDropped()
 		{
-			DriverGroup1.Register("359710041234500", CONCOX_GT02);
-			DriverGroup1.MoveListener("WelmeRel.Concox.ConcoxTcpListener", PORT);
+			AdminPageDevices.Register("359710041234500", CONCOX_GT02);
+			AdminPageDevices.MoveListener("WelmeRel.Concox.ConcoxTcpListener", PORT);
 			byte[] arrIMEI = new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x00 };
 			using (TcpClient client = new TcpClient("127.0.0.1", PORT))
 			{
 				NetworkStream stream = client.GetStream();
 				stream.ReadTimeout = 20000;
-				DriverGroup1.Send(stream, Gt02Frame(arrIMEI, 0x1A, new byte[0]));
-				Assert.Equal(new byte[] { 0x54, 0x68, 0x1A, 0x0D, 0x0A }, DriverGroup1.Receive(stream, 5));
+				AdminPageDevices.Send(stream, Gt02Frame(arrIMEI, 0x1A, new byte[0]));
+				Assert.Equal(new byte[] { 0x54, 0x68, 0x1A, 0x0D, 0x0A }, AdminPageDevices.Receive(stream, 5));
 
 				// 2024-06-02 09:00:00, 30.5 N 120.25 E, 50 km/h, course 90, positioned, north, east.
 				int iLat = (int)(30.5 * 1800000), iLon = (int)(120.25 * 1800000);
-				DriverGroup1.Send(stream, Gt02Frame(arrIMEI, 0x10, new byte[] { 24, 6, 2, 9, 0, 0,
+				AdminPageDevices.Send(stream, Gt02Frame(arrIMEI, 0x10, new byte[] { 24, 6, 2, 9, 0, 0,
 					(byte)(iLat >> 24), (byte)(iLat >> 16), (byte)(iLat >> 8), (byte)iLat, (byte)(iLon >> 24), (byte)(iLon >> 16), (byte)(iLon >> 8), (byte)iLon,
 					50, 0, 90, 0, 0, 0, 0, 0, 0, 0x07 }));
-				string strPoint = DriverGroup1.WaitForTrackPoint(30.5, 120.25);
+				string strPoint = AdminPageDevices.WaitForTrackPoint(30.5, 120.25);
 				Assert.NotNull(strPoint);
-				Assert.Equal("14 90 1", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading), ' ', valid)"));
+				Assert.Equal("14 90 1", AdminPageDevices.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed), ' ', ROUND(heading), ' ', valid)"));
 			}
 
-			DriverGroup1.Register("359710041234511", CONCOX_GT06);
+			AdminPageDevices.Register("359710041234511", CONCOX_GT06);
 			using (TcpClient client = new TcpClient("127.0.0.1", PORT))
 			{
 				NetworkStream stream = client.GetStream();
 				stream.ReadTimeout = 20000;
 				byte[] arrLogin = Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x11 }, 1);
 				arrLogin[arrLogin.Length - 3] ^= 0x01;
-				DriverGroup1.Send(stream, arrLogin);
+				AdminPageDevices.Send(stream, arrLogin);
 				Assert.False(client.Client.Poll(500000, SelectMode.SelectRead), "A frame with a bad CRC was answered");
-				DriverGroup1.Send(stream, Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x11 }, 2));
-				Assert.Equal(Frame(0x01, new byte[0], 2), DriverGroup1.Receive(stream, 10));
+				AdminPageDevices.Send(stream, Frame(0x01, new byte[] { 0x03, 0x59, 0x71, 0x00, 0x41, 0x23, 0x45, 0x11 }, 2));
+				Assert.Equal(Frame(0x01, new byte[0], 2), AdminPageDevices.Receive(stream, 10));
 			}
 		}
 

@@ -25,22 +25,22 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void AsciiReportIsStoredAndPollArrives()
 		{
-			WelmeRel.Online.Directory.Device dev = Group3Devices.Register("WelmeRel.CydaTro.X8DeviceDefinition", "1012345678");
+			WelmeRel.Online.Directory.Device dev = DirectoryDevices.Register("WelmeRel.CydaTro.X8DeviceDefinition", "1012345678");
 			string strTime = DateTime.UtcNow.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 			using (TcpClient client = new TcpClient("127.0.0.1", 20085))
 			{
 				NetworkStream stream = client.GetStream();
-				Group3Devices.Send(stream, "1012345678," + strTime + ",14.155900,57.782600,36,180,120,7,1,3,0\r\n");
-				Group3Devices.WaitForDevicePosition("1012345678", 57.7826, 14.1559);
+				DirectoryDevices.Send(stream, "1012345678," + strTime + ",14.155900,57.782600,36,180,120,7,1,3,0\r\n");
+				DirectoryDevices.WaitForDevicePosition("1012345678", 57.7826, 14.1559);
 
-				Group3Devices.Queue(new PollPosition(new ROUTE("device", dev.ID.ToString(CultureInfo.InvariantCulture), "tcp"), "tcp", null));
-				Assert.Equal("$ST+GETPOSITION=0000\r\n", Group3Devices.ReadUntil(stream, "\r\n"));
+				DirectoryDevices.Queue(new PollPosition(new ROUTE("device", dev.ID.ToString(CultureInfo.InvariantCulture), "tcp"), "tcp", null));
+				Assert.Equal("$ST+GETPOSITION=0000\r\n", DirectoryDevices.ReadUntil(stream, "\r\n"));
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", 20085))
 			{
-				Group3Devices.Send(client.GetStream(), "1099999999," + strTime + ",14.155900,57.782600,36,180,120,7,1,3,0\r\n");
-				Group3Devices.WaitForFailedLogin("CydaTro", "tcp", "1099999999");
+				DirectoryDevices.Send(client.GetStream(), "1099999999," + strTime + ",14.155900,57.782600,36,180,120,7,1,3,0\r\n");
+				DirectoryDevices.WaitForFailedLogin("CydaTro", "tcp", "1099999999");
 			}
 		}
 
@@ -52,21 +52,21 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void BinaryReportIsAcknowledgedAndPollArrivesAsAtFrame()
 		{
-			WelmeRel.Online.Directory.Device dev = Group3Devices.Register("WelmeRel.CydaTro.U1DeviceDefinition", "356173061234564");
+			WelmeRel.Online.Directory.Device dev = DirectoryDevices.Register("WelmeRel.CydaTro.U1DeviceDefinition", "356173061234564");
 			DateTime dtUtc = DateTime.UtcNow;
 			using (TcpClient client = new TcpClient("127.0.0.1", 20085))
 			{
 				NetworkStream stream = client.GetStream();
 				Send(stream, Report(1, 356173061234564, dtUtc.AddSeconds(-1), 5840000, 0));
-				Assert.Equal(new byte[] { 0, 1, 0x07, 0x00, 0x00, 0x01, 0x01 }, Group3Devices.Read(stream, 7));
+				Assert.Equal(new byte[] { 0, 1, 0x07, 0x00, 0x00, 0x01, 0x01 }, DirectoryDevices.Read(stream, 7));
 				Send(stream, Report(2, 356173061234564, dtUtc, 5841234, 1));
-				Assert.Equal(new byte[] { 0, 2, 0x07, 0x00, 0x00, 0x01, 0x01 }, Group3Devices.Read(stream, 7));
+				Assert.Equal(new byte[] { 0, 2, 0x07, 0x00, 0x00, 0x01, 0x01 }, DirectoryDevices.Read(stream, 7));
 
-				string strPoint = Group3Devices.WaitForPosition(58.41234, 15.62346);
-				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Ignition"));
+				string strPoint = DirectoryDevices.WaitForPosition(58.41234, 15.62346);
+				Assert.Equal("1", DirectoryDevices.Field(strPoint, "WelmeRel", "Ignition"));
 
-				Group3Devices.Queue(new PollPosition(new ROUTE("device", dev.ID.ToString(CultureInfo.InvariantCulture), "tcp"), "tcp", null));
-				byte[] arrFrame = Group3Devices.Read(stream, 15);
+				DirectoryDevices.Queue(new PollPosition(new ROUTE("device", dev.ID.ToString(CultureInfo.InvariantCulture), "tcp"), "tcp", null));
+				byte[] arrFrame = DirectoryDevices.Read(stream, 15);
 				Assert.Equal(new byte[] { 0x01, 0x00, 0x00, 9 }, new byte[] { arrFrame[2], arrFrame[3], arrFrame[4], arrFrame[5] });
 				Assert.Equal("AT$GETPDS", Encoding.ASCII.GetString(arrFrame, 6, 9));
 			}

@@ -24,7 +24,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void BinaryStatusIsAcknowledgedAndStored()
 		{
-			DriverGroup1.Register("ENF012345678", ENFORA_GENERIC);
+			AdminPageDevices.Register("ENF012345678", ENFORA_GENERIC);
 			using (UdpClient client = new UdpClient("127.0.0.1", 1721))
 			{
 				client.Client.ReceiveTimeout = 20000;
@@ -34,14 +34,14 @@ namespace WelmeRel.Online.Tests
 				Assert.Equal(new byte[] { 0x00, 0x0A, 0x01, 0x00 }, client.Receive(ref ep));
 
 				// 59°20.000' N, 18°03.500' E, 20.0 knots, course 180.5, 2024-06-15 14:30:45.
-				string strPoint = DriverGroup1.WaitForTrackPoint(59 + 20.0 / 60, 18 + 3.5 / 60);
+				string strPoint = AdminPageDevices.WaitForTrackPoint(59 + 20.0 / 60, 18 + 3.5 / 60);
 				Assert.NotNull(strPoint);
-				Assert.Equal("10.3 180.5 2024-06-15 14:30:45", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed, 1), ' ', ROUND(heading, 1), ' ', time_stamp)"));
-				Assert.Equal(1, Convert.ToInt32(DriverGroup1.Field(strPoint, "WelmeRel", "Ignition")));
+				Assert.Equal("10.3 180.5 2024-06-15 14:30:45", AdminPageDevices.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed, 1), ' ', ROUND(heading, 1), ' ', time_stamp)"));
+				Assert.Equal(1, Convert.ToInt32(AdminPageDevices.Field(strPoint, "WelmeRel", "Ignition")));
 
 				arrStatus = BinaryStatus("ENF099999999");
 				client.Send(arrStatus, arrStatus.Length);
-				DriverGroup1.AssertFailedLogin("Enfora", "ENF099999999");
+				AdminPageDevices.AssertFailedLogin("Enfora", "ENF099999999");
 			}
 		}
 

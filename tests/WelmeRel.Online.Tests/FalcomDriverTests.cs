@@ -22,23 +22,23 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void ReportIsStoredWithItsAlarm()
 		{
-			DriverGroup1.Register("357541000011111", FALCOM_MAMBO2);
+			AdminPageDevices.Register("357541000011111", FALCOM_MAMBO2);
 			using (TcpClient client = new TcpClient("127.0.0.1", 2222))
 			{
 				byte[] arrReport = Report("357541000011111");
 				client.GetStream().Write(arrReport, 0, arrReport.Length);
 
-				string strPoint = DriverGroup1.WaitForTrackPoint(48 + 7.038 / 60, 11 + 31.000 / 60);
+				string strPoint = AdminPageDevices.WaitForTrackPoint(48 + 7.038 / 60, 11 + 31.000 / 60);
 				Assert.NotNull(strPoint);
-				Assert.Equal("11.5 84.4 2024-09-23 12:35:19", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed, 1), ' ', ROUND(heading, 1), ' ', time_stamp)"));
-				Assert.Equal(1, Convert.ToInt32(DriverGroup1.Field(strPoint, "WelmeRel", "SOS")));
+				Assert.Equal("11.5 84.4 2024-09-23 12:35:19", AdminPageDevices.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed, 1), ' ', ROUND(heading, 1), ' ', time_stamp)"));
+				Assert.Equal(1, Convert.ToInt32(AdminPageDevices.Field(strPoint, "WelmeRel", "SOS")));
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", 2222))
 			{
 				byte[] arrReport = Report("357541000099999");
 				client.GetStream().Write(arrReport, 0, arrReport.Length);
-				DriverGroup1.AssertFailedLogin("Falcom", "357541000099999");
+				AdminPageDevices.AssertFailedLogin("Falcom", "357541000099999");
 			}
 		}
 

@@ -21,14 +21,14 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void LoginAndPositionUploadAreStored()
 		{
-			DriverGroup1.Register("12345678", GENERIC_FENDAVO);
+			AdminPageDevices.Register("12345678", GENERIC_FENDAVO);
 			using (TcpClient client = new TcpClient("127.0.0.1", 4025))
 			{
 				NetworkStream stream = client.GetStream();
 				stream.ReadTimeout = 20000;
 				byte[] arrLogin = Packet(0xB1, 12, 34, 56, 78, new byte[0]);
 				stream.Write(arrLogin, 0, arrLogin.Length);
-				byte[] arrAck = DriverGroup1.Receive(stream, 10);
+				byte[] arrAck = AdminPageDevices.Receive(stream, 10);
 				Assert.Equal(new byte[] { 0x29, 0x29, 0x21, 0x00, 0x05, arrLogin[arrLogin.Length - 2], 0xB1, 0x06 }, new List<byte>(arrAck).GetRange(0, 8).ToArray());
 
 				// 2024-05-17 10:20:30, 22°30.500' S, 114°07.250' E, 60 km/h, heading 270; ACC on (bit clear), SOS on.
@@ -41,17 +41,17 @@ namespace WelmeRel.Online.Tests
 					0xFE, 0xFE, 0xFF });
 				stream.Write(arrPosition, 0, arrPosition.Length);
 
-				string strPoint = DriverGroup1.WaitForTrackPoint(-(22 + 30.5 / 60), 114 + 7.25 / 60);
+				string strPoint = AdminPageDevices.WaitForTrackPoint(-(22 + 30.5 / 60), 114 + 7.25 / 60);
 				Assert.NotNull(strPoint);
 				// 60 km/h as m/s, heading 270; the generic definition maps none of the status bits to a stored field.
-				Assert.Equal("16.67 270", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed, 2), ' ', ROUND(heading))"));
+				Assert.Equal("16.67 270", AdminPageDevices.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed, 2), ' ', ROUND(heading))"));
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", 4025))
 			{
 				byte[] arrLogin = Packet(0xB1, 87, 65, 43, 21, new byte[0]);
 				client.GetStream().Write(arrLogin, 0, arrLogin.Length);
-				DriverGroup1.AssertFailedLogin("Fendavo", "87654321");
+				AdminPageDevices.AssertFailedLogin("Fendavo", "87654321");
 			}
 		}
 

@@ -21,20 +21,20 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void EventReportOverTcpIsStored()
 		{
-			Group2SmsProxy.Start();
-			Group2Devices.Register("WelmeRel.Holux.Tracker005DeviceDefinition", "356000000048001", "+46700048001");
+			SmsRouteProxy.Start();
+			TemplateMapperDevices.Register("WelmeRel.Holux.Tracker005DeviceDefinition", "356000000048001", "+46700048001");
 			string strTime = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
 			string strReport = "$356000000048001,EM," + strTime + ",59.4801,18.0480,36,90,A,7,80,60,Tracker005";
 			using (TcpClient client = new TcpClient("127.0.0.1", 50005))
 			{
 				NetworkStream stream = client.GetStream();
-				byte[] arrData = Encoding.ASCII.GetBytes(strReport + "*" + Group2Devices.Checksum(strReport) + "\r\n");
+				byte[] arrData = Encoding.ASCII.GetBytes(strReport + "*" + TemplateMapperDevices.Checksum(strReport) + "\r\n");
 				stream.Write(arrData, 0, arrData.Length);
-				Group2Devices.ReadUntil(stream, "OK");
-				Assert.Equal("#12345,SOS,0*", Group2SmsProxy.NextSentTo("+46700048001"));
+				TemplateMapperDevices.ReadUntil(stream, "OK");
+				Assert.Equal("#12345,SOS,0*", SmsRouteProxy.NextSentTo("+46700048001"));
 			}
-			string strPoint = Group2Devices.WaitForPosition(59.4801, 18.0480);
-			Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "SOS"));
+			string strPoint = TemplateMapperDevices.WaitForPosition(59.4801, 18.0480);
+			Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "SOS"));
 		}
 	
 		/// <summary>
@@ -45,7 +45,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void BinaryPacketsOverUdpBadChecksumDropped()
 		{
-			Group2Devices.Register("WelmeRel.Holux.Track007DeviceDefinition", "356000000048002");
+			TemplateMapperDevices.Register("WelmeRel.Holux.Track007DeviceDefinition", "356000000048002");
 			using (UdpClient client = new UdpClient())
 			{
 				byte[] arrBad = BinaryPacket(59481200);
@@ -53,9 +53,9 @@ namespace WelmeRel.Online.Tests
 				client.Send(arrBad, arrBad.Length, "127.0.0.1", 50005);
 				byte[] arrGood = BinaryPacket(59481100);
 				client.Send(arrGood, arrGood.Length, "127.0.0.1", 50005);
-				string strPoint = Group2Devices.WaitForPosition(59.4811, 18.0481);
-				Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
-				Assert.Null(Group2Devices.Scalar("SELECT device_id FROM device WHERE ROUND(latitude, 4) = ?", 59.4812));
+				string strPoint = TemplateMapperDevices.WaitForPosition(59.4811, 18.0481);
+				Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "Low Battery"));
+				Assert.Null(TemplateMapperDevices.Scalar("SELECT device_id FROM device WHERE ROUND(latitude, 4) = ?", 59.4812));
 			}
 		}
 
@@ -66,15 +66,15 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void EventReportOverHttpIsStored()
 		{
-			Group2Devices.Register("WelmeRel.Holux.Track007DeviceDefinition", "356000000048003");
+			TemplateMapperDevices.Register("WelmeRel.Holux.Track007DeviceDefinition", "356000000048003");
 			string strTime = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
 			string strReport = "$356000000048003,LB," + strTime + ",59.4831,18.0483,0,0,A,6,10,60,Tracker007";
 			using (System.Net.WebClient client = new System.Net.WebClient())
 			{
-				client.DownloadString("http://127.0.0.1:8008/Holux/?DATA=" + Uri.EscapeDataString(strReport + "*" + Group2Devices.Checksum(strReport)));
+				client.DownloadString("http://127.0.0.1:8008/Holux/?DATA=" + Uri.EscapeDataString(strReport + "*" + TemplateMapperDevices.Checksum(strReport)));
 			}
-			string strPoint = Group2Devices.WaitForPosition(59.4831, 18.0483);
-			Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
+			string strPoint = TemplateMapperDevices.WaitForPosition(59.4831, 18.0483);
+			Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "Low Battery"));
 		}
 
 		/// <summary>

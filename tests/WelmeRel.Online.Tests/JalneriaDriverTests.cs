@@ -30,21 +30,21 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void Mvt600ReportStoredAndChatTextSent()
 		{
-			Device device = Group2Devices.Register("WelmeRel.Jalneria.MVT600DeviceDefinition", IMEI);
+			Device device = TemplateMapperDevices.Register("WelmeRel.Jalneria.MVT600DeviceDefinition", IMEI);
 			// The TCP report a second before the UDP one, neither in the future of the owner's later positions.
 			string strTime = DateTime.UtcNow.AddSeconds(-1).ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
 			using (TcpClient client = new TcpClient("127.0.0.1", 8500))
 			{
 				NetworkStream stream = client.GetStream();
 				Send(stream, "AAA,17,59.495000,18.095000," + strTime + ",A,8,20,36,90,1.0,50,1000,500,240|1|0A1B|00C2,0000,000|000|000|2A0|4E0");
-				string strPoint = Group2Devices.WaitForPosition(59.4950, 18.0950);
-				Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
+				string strPoint = TemplateMapperDevices.WaitForPosition(59.4950, 18.0950);
+				Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "Low Battery"));
 
 				Assert.Equal("OK", new Facade().ExecuteOutgoingCommandWithArgs(DeviceUser.Application.ID, device.ID, "_SendChatText(Text=Hello there,Popup=1)"));
 				string strCommand = Frame("@@", "C13,1,E,Hello there");
-				Assert.EndsWith(strCommand, Group2Devices.ReadUntil(stream, strCommand));
+				Assert.EndsWith(strCommand, TemplateMapperDevices.ReadUntil(stream, strCommand));
 				Send(stream, "C13,OK");
-				Group2Devices.WaitForCommandDelivered(device.ID, "_SendChatText");
+				TemplateMapperDevices.WaitForCommandDelivered(device.ID, "_SendChatText");
 			}
 			// A report as a datagram to the Jalneria UDP listener, which finds the device's connection by the IMEI.
 			using (UdpClient client = new UdpClient())
@@ -52,7 +52,7 @@ namespace WelmeRel.Online.Tests
 				strTime = DateTime.UtcNow.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
 				byte[] arrData = Encoding.ASCII.GetBytes(Frame("$$", "AAA,35,59.515000,18.095000," + strTime + ",A,8,20,36,90,1.0,50,1000,500,240|1|0A1B|00C2,0000,000|000|000|2A0|4E0"));
 				client.Send(arrData, arrData.Length, "127.0.0.1", 8500);
-				Group2Devices.WaitForDevicePosition(device, 59.5150, 18.0950);
+				TemplateMapperDevices.WaitForDevicePosition(device, 59.5150, 18.0950);
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace WelmeRel.Online.Tests
 		public void LegacyLoginReportAndReadLog()
 		{
 			const string ID = "35600000005460";
-			Device device = Group2Devices.Register("WelmeRel.Jalneria.VT310DeviceDefinition", ID);
+			Device device = TemplateMapperDevices.Register("WelmeRel.Jalneria.VT310DeviceDefinition", ID);
 			DateTime dtNow = DateTime.UtcNow;
 			string strRmc = dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A,5930.3000,N,01806.3000,E,0.00,90," +
 				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,*00|1.0|50|0000|0100,0200||14|000003E8";
@@ -75,17 +75,17 @@ namespace WelmeRel.Online.Tests
 				NetworkStream stream = client.GetStream();
 				SendLegacy(stream, ID, 0x5000, new byte[0]);
 				byte[] arrAck = Legacy("@@", ID, 0x4000, new byte[] { 1 });
-				Assert.Equal(arrAck, Group2Devices.Latin1.GetBytes(Group2Devices.ReadUntil(stream, "\r\n")));
+				Assert.Equal(arrAck, TemplateMapperDevices.Latin1.GetBytes(TemplateMapperDevices.ReadUntil(stream, "\r\n")));
 				SendLegacy(stream, ID, 0x9955, Encoding.ASCII.GetBytes(strRmc));
-				Group2Devices.WaitForPosition(59.5050, 18.1050);
+				TemplateMapperDevices.WaitForPosition(59.5050, 18.1050);
 
-				Group2Devices.Queue(new Group2DeviceCmd(device.ID, "tcp", "_ReadLog"));
-				byte[] arrRequest = Group2Devices.Latin1.GetBytes(Group2Devices.ReadUntil(stream, "\r\n"));
+				TemplateMapperDevices.Queue(new DeviceRoutedCmd(device.ID, "tcp", "_ReadLog"));
+				byte[] arrRequest = TemplateMapperDevices.Latin1.GetBytes(TemplateMapperDevices.ReadUntil(stream, "\r\n"));
 				Assert.Equal(Legacy("@@", ID, 0x9016, new byte[0]).Length + 4, arrRequest.Length);
 				Assert.Equal(new byte[] { (byte)'@', (byte)'@', 0x00, 0x15, 0x35, 0x60, 0x00, 0x00, 0x00, 0x54, 0x60, 0x90, 0x16 }, arrRequest.Take(13).ToArray());
 				byte[] arrLogged = new byte[] { 0x2A, 0x00, 0x00, 0x00, 0x00, 0x00 }.Concat(Encoding.ASCII.GetBytes(strRmc)).ToArray();
 				SendLegacy(stream, ID, 0x9016, arrLogged);
-				Group2Devices.WaitForCommandDelivered(device.ID, "_ReadLog");
+				TemplateMapperDevices.WaitForCommandDelivered(device.ID, "_ReadLog");
 			}
 		}
 

@@ -22,32 +22,32 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void Codec8PacketIsAcknowledgedAndStored()
 		{
-			Group3Devices.Register("WelmeRel.NmeaPipe.FM1100DeviceDefinition", "352094080110033");
+			DirectoryDevices.Register("WelmeRel.NmeaPipe.FM1100DeviceDefinition", "352094080110033");
 			long lNow = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 			using (TcpClient client = new TcpClient("127.0.0.1", 12050))
 			{
 				NetworkStream stream = client.GetStream();
 				Send(stream, Login("352094080110033"));
-				Assert.Equal(new byte[] { 0x01, 0, 0, 0, 0 }, Group3Devices.Read(stream, 5));
+				Assert.Equal(new byte[] { 0x01, 0, 0, 0, 0 }, DirectoryDevices.Read(stream, 5));
 
 				List<byte> lstData = new List<byte> { 0x08, 2 };
 				lstData.AddRange(Record(lNow - 1000, 54.68, 0));
 				lstData.AddRange(Record(lNow, 54.6895, 1));
 				lstData.Add(2);
 				Send(stream, Packet(lstData.ToArray()));
-				Assert.Equal(new byte[] { 0, 0, 0, 2 }, Group3Devices.Read(stream, 4));
+				Assert.Equal(new byte[] { 0, 0, 0, 2 }, DirectoryDevices.Read(stream, 4));
 
-				string strPoint = Group3Devices.WaitForPosition(54.6895, 25.2797);
-				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Ignition"));
-				Assert.Equal("50 270 7", Group3Devices.PointValue(strPoint, "CONCAT(ROUND(ground_speed * 3.6), ' ', ROUND(heading), ' ', ROUND(altitude))"));
+				string strPoint = DirectoryDevices.WaitForPosition(54.6895, 25.2797);
+				Assert.Equal("1", DirectoryDevices.Field(strPoint, "WelmeRel", "Ignition"));
+				Assert.Equal("50 270 7", DirectoryDevices.PointValue(strPoint, "CONCAT(ROUND(ground_speed * 3.6), ' ', ROUND(heading), ' ', ROUND(altitude))"));
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", 12050))
 			{
 				NetworkStream stream = client.GetStream();
 				Send(stream, Login("352094080199999"));
-				Assert.Equal(new byte[] { 0x00 }, Group3Devices.Read(stream, 1));
-				Group3Devices.WaitForFailedLogin("Jalterex", "tcp", "352094080199999");
+				Assert.Equal(new byte[] { 0x00 }, DirectoryDevices.Read(stream, 1));
+				DirectoryDevices.WaitForFailedLogin("Jalterex", "tcp", "352094080199999");
 			}
 		}
 

@@ -21,7 +21,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void GlSosReportStoredAndHeartbeatAnswered()
 		{
-			Group2Devices.Register("WelmeRel.LanmeRa.GL200DeviceDefinition", "356000000077200");
+			TemplateMapperDevices.Register("WelmeRel.LanmeRa.GL200DeviceDefinition", "356000000077200");
 			string strTime = DateTime.UtcNow.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 			string strData = "+RESP:GTSOS,02010B,356000000077200,,0,0,1,1,4.3,92,70.0,18.0770,59.4770," + strTime + ",0240,0001,0A1B,00C2,00," + strTime + ",0011$" +
 				"+ACK:GTHBD,02010B,356000000077200,," + strTime + ",0012$";
@@ -30,10 +30,10 @@ namespace WelmeRel.Online.Tests
 				NetworkStream stream = client.GetStream();
 				byte[] arrData = Encoding.ASCII.GetBytes(strData);
 				stream.Write(arrData, 0, arrData.Length);
-				Assert.EndsWith("+SACK:GTHBD,02010B,0012$", Group2Devices.ReadUntil(stream, "0012$"));
+				Assert.EndsWith("+SACK:GTHBD,02010B,0012$", TemplateMapperDevices.ReadUntil(stream, "0012$"));
 			}
-			string strPoint = Group2Devices.WaitForPosition(59.4770, 18.0770);
-			Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "SOS"));
+			string strPoint = TemplateMapperDevices.WaitForPosition(59.4770, 18.0770);
+			Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "SOS"));
 		}
 	
 		/// <summary>
@@ -44,16 +44,16 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void PollPositionBySmsAndReplyBySms()
 		{
-			Group2SmsProxy.Start();
-			WelmeRel.Online.Directory.Device device = Group2Devices.Register("WelmeRel.LanmeRa.GL200DeviceDefinition", "356000000077201", "+46700077201");
-			Group2Devices.Queue(new Group2DeviceCmd(device.ID, "sms", "_PollPosition"));
-			string strSms = Group2SmsProxy.NextSentTo("+46700077201");
+			SmsRouteProxy.Start();
+			WelmeRel.Online.Directory.Device device = TemplateMapperDevices.Register("WelmeRel.LanmeRa.GL200DeviceDefinition", "356000000077201", "+46700077201");
+			TemplateMapperDevices.Queue(new DeviceRoutedCmd(device.ID, "sms", "_PollPosition"));
+			string strSms = SmsRouteProxy.NextSentTo("+46700077201");
 			Assert.StartsWith("AT+GTRTO=" + ((WelmeRel.LanmeRa.LanmeRaDeviceDefinition)device.DeviceDefinition).DefaultDevicePassword + ",1,", strSms);
 
 			string strTime = DateTime.UtcNow.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
-			Group2SmsProxy.FromDevice("+46700077201", "+RESP:GTRTL,02010B,356000000077201,,0,0,1,1,4.3,92,70.0,18.0771,59.4771," + strTime + ",0240,0001,0A1B,00C2,00," + strTime + ",0013$");
-			Group2Devices.WaitForPosition(59.4771, 18.0771);
-			Group2Devices.WaitForCommandDelivered(device.ID, "_PollPosition");
+			SmsRouteProxy.FromDevice("+46700077201", "+RESP:GTRTL,02010B,356000000077201,,0,0,1,1,4.3,92,70.0,18.0771,59.4771," + strTime + ",0240,0001,0A1B,00C2,00," + strTime + ",0013$");
+			TemplateMapperDevices.WaitForPosition(59.4771, 18.0771);
+			TemplateMapperDevices.WaitForCommandDelivered(device.ID, "_PollPosition");
 		}
 	}
 }

@@ -21,18 +21,18 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void ReportOverTcpAndUdpIsStored()
 		{
-			WelmeRel.Online.Directory.Device device = Group2Devices.Register("WelmeRel.Megastek.MegastekDeviceDefinition", "356000000053001");
+			WelmeRel.Online.Directory.Device device = TemplateMapperDevices.Register("WelmeRel.Megastek.MegastekDeviceDefinition", "356000000053001");
 			// The TCP report a second before the UDP one, neither in the future of the owner's later positions.
 			DateTime dtNow = DateTime.UtcNow.AddSeconds(-1);
 			using (TcpClient client = new TcpClient("127.0.0.1", 8000))
 			{
 				byte[] arrData = Encoding.ASCII.GetBytes(Report(dtNow, "5928.3060"));
 				client.GetStream().Write(arrData, 0, arrData.Length);
-				string strPoint = Group2Devices.WaitForPosition(59.4718, 18.0530);
-				Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "SOS"));
+				string strPoint = TemplateMapperDevices.WaitForPosition(59.4718, 18.0530);
+				Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "SOS"));
 				// The RMC speed, 20.0 knots, is stored as 10.3 m/s.
 				string[] arrKey = strPoint.Split(':');
-				Assert.Equal(10.3, Convert.ToDouble(Group2Devices.Scalar("SELECT ROUND(ground_speed, 1) FROM track_data_v6 WHERE track_info_id = ? AND sequence_num = ?",
+				Assert.Equal(10.3, Convert.ToDouble(TemplateMapperDevices.Scalar("SELECT ROUND(ground_speed, 1) FROM track_data_v6 WHERE track_info_id = ? AND sequence_num = ?",
 					int.Parse(arrKey[0]), int.Parse(arrKey[1])), CultureInfo.InvariantCulture));
 			}
 			// The next report as a datagram to the Megastek UDP listener, which finds the device's connection by the imei.
@@ -40,7 +40,7 @@ namespace WelmeRel.Online.Tests
 			{
 				byte[] arrData = Encoding.ASCII.GetBytes(Report(dtNow.AddSeconds(1), "5928.9060"));
 				client.Send(arrData, arrData.Length, "127.0.0.1", 8000);
-				Group2Devices.WaitForDevicePosition(device, 59.4818, 18.0530);
+				TemplateMapperDevices.WaitForDevicePosition(device, 59.4818, 18.0530);
 			}
 		}
 

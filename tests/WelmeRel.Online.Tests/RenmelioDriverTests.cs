@@ -23,7 +23,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void EventReportIsAcknowledgedAndStored()
 		{
-			DriverGroup1.Register("4401234567", RENMELIO_GENERIC);
+			AdminPageDevices.Register("4401234567", RENMELIO_GENERIC);
 			using (UdpClient client = new UdpClient("127.0.0.1", 20501))
 			{
 				client.Client.ReceiveTimeout = 20000;
@@ -32,14 +32,14 @@ namespace WelmeRel.Online.Tests
 				IPEndPoint ep = null;
 				Assert.Equal(new byte[] { 0x02, 0x01, 0x12, 0x34, 0x02, 0, 0, 0, 0, 0 }, client.Receive(ref ep));
 
-				string strPoint = DriverGroup1.WaitForTrackPoint(-33.8688197, 151.2092955);
+				string strPoint = AdminPageDevices.WaitForTrackPoint(-33.8688197, 151.2092955);
 				Assert.NotNull(strPoint);
-				Assert.Equal("12.5 45 1", DriverGroup1.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed, 1), ' ', ROUND(heading), ' ', valid)"));
-				Assert.Equal(1, Convert.ToInt32(DriverGroup1.Field(strPoint, "WelmeRel", "Ignition")));
+				Assert.Equal("12.5 45 1", AdminPageDevices.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed, 1), ' ', ROUND(heading), ' ', valid)"));
+				Assert.Equal(1, Convert.ToInt32(AdminPageDevices.Field(strPoint, "WelmeRel", "Ignition")));
 
 				arrReport = Report(new byte[] { 0x44, 0x09, 0x99, 0x99, 0x99 }, 1);
 				client.Send(arrReport, arrReport.Length);
-				DriverGroup1.AssertFailedLogin("Renmelio", "4409999999");
+				AdminPageDevices.AssertFailedLogin("Renmelio", "4409999999");
 			}
 		}
 

@@ -21,23 +21,23 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void DeviceNamedByPrbidForwardsRmc()
 		{
-			WelmeRel.Online.Directory.Device device = Group2Devices.Register("WelmeRel.Robustel.RobustelDeviceDefinition", "RB075001");
+			WelmeRel.Online.Directory.Device device = TemplateMapperDevices.Register("WelmeRel.Robustel.RobustelDeviceDefinition", "RB075001");
 
 			DateTime dtNow = DateTime.UtcNow;
 			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5928.9000,N,01804.5000,E,10.0,90.0," +
 				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
 			using (TcpClient client = new TcpClient("127.0.0.1", GatewayFixture.ROBUSTEL_PORT))
 			{
-				byte[] arrData = Encoding.ASCII.GetBytes("$PRBID,RB075001*" + Group2Devices.Checksum("$PRBID,RB075001") + "\r\n" +
-					strRmc + "*" + Group2Devices.Checksum(strRmc) + "\r\n");
+				byte[] arrData = Encoding.ASCII.GetBytes("$PRBID,RB075001*" + TemplateMapperDevices.Checksum("$PRBID,RB075001") + "\r\n" +
+					strRmc + "*" + TemplateMapperDevices.Checksum(strRmc) + "\r\n");
 				client.GetStream().Write(arrData, 0, arrData.Length);
-				Group2Devices.WaitForDevicePosition(device, 59.4817, 18.0750);
+				TemplateMapperDevices.WaitForDevicePosition(device, 59.4817, 18.0750);
 			}
 			using (TcpClient client = new TcpClient("127.0.0.1", GatewayFixture.ROBUSTEL_PORT))
 			{
-				byte[] arrData = Encoding.ASCII.GetBytes("$PRBID,RB075999*" + Group2Devices.Checksum("$PRBID,RB075999") + "\r\n");
+				byte[] arrData = Encoding.ASCII.GetBytes("$PRBID,RB075999*" + TemplateMapperDevices.Checksum("$PRBID,RB075999") + "\r\n");
 				client.GetStream().Write(arrData, 0, arrData.Length);
-				Group2Devices.WaitForFailedLogin("Robustel", "tcp", "RB075999");
+				TemplateMapperDevices.WaitForFailedLogin("Robustel", "tcp", "RB075999");
 			}
 		}
 	}

@@ -22,7 +22,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void ReportOverTcpAndUdpIsStoredAndAcknowledged()
 		{
-			Group2Devices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076000");
+			TemplateMapperDevices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076000");
 			// The TCP report a second before the UDP one, neither in the future of the owner's later positions.
 			DateTime dtNow = DateTime.UtcNow.AddSeconds(-1);
 			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5928.9600,N,01804.5600,E,0.00,90.0," +
@@ -30,12 +30,12 @@ namespace WelmeRel.Online.Tests
 			using (TcpClient client = new TcpClient("127.0.0.1", 1337))
 			{
 				NetworkStream stream = client.GetStream();
-				byte[] arrData = Encoding.ASCII.GetBytes("356000000076000," + strRmc + "*" + Group2Devices.Checksum(strRmc) + ",LP,3700mV,ACK0012\r\n");
+				byte[] arrData = Encoding.ASCII.GetBytes("356000000076000," + strRmc + "*" + TemplateMapperDevices.Checksum(strRmc) + ",LP,3700mV,ACK0012\r\n");
 				stream.Write(arrData, 0, arrData.Length);
-				Assert.Equal("@PCack,356000000076000,0012\r\n", Group2Devices.ReadUntil(stream, "\r\n"));
+				Assert.Equal("@PCack,356000000076000,0012\r\n", TemplateMapperDevices.ReadUntil(stream, "\r\n"));
 			}
-			string strPoint = Group2Devices.WaitForPosition(59.4827, 18.0760);
-			Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
+			string strPoint = TemplateMapperDevices.WaitForPosition(59.4827, 18.0760);
+			Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "Low Battery"));
 
 			// The same report as one datagram to the Sanav UDP listener (pooled by the IMEI it carries): the
 			// acknowledge goes back as a datagram.
@@ -45,12 +45,12 @@ namespace WelmeRel.Online.Tests
 			using (UdpClient client = new UdpClient())
 			{
 				client.Client.ReceiveTimeout = 10000;
-				byte[] arrData = Encoding.ASCII.GetBytes("356000000076000," + strRmc + "*" + Group2Devices.Checksum(strRmc) + ",LP,3700mV,ACK0013\r\n");
+				byte[] arrData = Encoding.ASCII.GetBytes("356000000076000," + strRmc + "*" + TemplateMapperDevices.Checksum(strRmc) + ",LP,3700mV,ACK0013\r\n");
 				client.Send(arrData, arrData.Length, "127.0.0.1", 1337);
 				System.Net.IPEndPoint ep = null;
 				Assert.Equal("@PCack,356000000076000,0013\r\n", Encoding.ASCII.GetString(client.Receive(ref ep)));
 			}
-			Group2Devices.WaitForPosition(59.4927, 18.0760);
+			TemplateMapperDevices.WaitForPosition(59.4927, 18.0760);
 		}
 
 		/// <summary>
@@ -60,7 +60,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void ReportsWithOtherStatusLayoutsAreStored()
 		{
-			Group2Devices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076001");
+			TemplateMapperDevices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076001");
 			DateTime dtNow = DateTime.UtcNow;
 			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5929.9600,N,01804.5600,E,0.00,90.0," +
 				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
@@ -68,12 +68,12 @@ namespace WelmeRel.Online.Tests
 				dtNow.AddSeconds(1).ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
 			using (TcpClient client = new TcpClient("127.0.0.1", 1337))
 			{
-				byte[] arrData = Encoding.ASCII.GetBytes("356000000076001," + strRmc + "*" + Group2Devices.Checksum(strRmc) + ",3700mV,AUTO,0301,1.2,8,240,1,12.5,13.5\r\n");
+				byte[] arrData = Encoding.ASCII.GetBytes("356000000076001," + strRmc + "*" + TemplateMapperDevices.Checksum(strRmc) + ",3700mV,AUTO,0301,1.2,8,240,1,12.5,13.5\r\n");
 				client.GetStream().Write(arrData, 0, arrData.Length);
-				Group2Devices.WaitForPosition(59.4993, 18.0760);
-				arrData = Encoding.ASCII.GetBytes("356000000076001," + strRmc2 + "*" + Group2Devices.Checksum(strRmc2) + ",LP,PARK,1.2,8,ABCD1234,1\r\n");
+				TemplateMapperDevices.WaitForPosition(59.4993, 18.0760);
+				arrData = Encoding.ASCII.GetBytes("356000000076001," + strRmc2 + "*" + TemplateMapperDevices.Checksum(strRmc2) + ",LP,PARK,1.2,8,ABCD1234,1\r\n");
 				client.GetStream().Write(arrData, 0, arrData.Length);
-				Group2Devices.WaitForPosition(59.5093, 18.0760);
+				TemplateMapperDevices.WaitForPosition(59.5093, 18.0760);
 			}
 		}
 	
@@ -85,17 +85,17 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void PollPositionBySmsAndReplyBySms()
 		{
-			Group2SmsProxy.Start();
-			WelmeRel.Online.Directory.Device device = Group2Devices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076018", "+46700076001");
-			Group2Devices.Queue(new Group2DeviceCmd(device.ID, "sms", "_PollPosition"));
-			Assert.Equal("#username,0000,POLL*", Group2SmsProxy.NextSentTo("+46700076001"));
+			SmsRouteProxy.Start();
+			WelmeRel.Online.Directory.Device device = TemplateMapperDevices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076018", "+46700076001");
+			TemplateMapperDevices.Queue(new DeviceRoutedCmd(device.ID, "sms", "_PollPosition"));
+			Assert.Equal("#username,0000,POLL*", SmsRouteProxy.NextSentTo("+46700076001"));
 
 			DateTime dtNow = DateTime.UtcNow;
 			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5929.0200,N,01804.6200,E,0.00,90.0," +
 				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
-			Group2SmsProxy.FromDevice("+46700076001", strRmc + "*" + Group2Devices.Checksum(strRmc) + ",POLL");
-			Group2Devices.WaitForPosition(59.4837, 18.0770);
-			Group2Devices.WaitForCommandDelivered(device.ID, "_PollPosition");
+			SmsRouteProxy.FromDevice("+46700076001", strRmc + "*" + TemplateMapperDevices.Checksum(strRmc) + ",POLL");
+			TemplateMapperDevices.WaitForPosition(59.4837, 18.0770);
+			TemplateMapperDevices.WaitForCommandDelivered(device.ID, "_PollPosition");
 		}
 	}
 }

@@ -27,26 +27,26 @@ namespace WelmeRel.Online.Tests
 			DateTime dtUtc = DateTime.UtcNow;
 			string strTimeBefore = dtUtc.AddSeconds(-1).ToString("yyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
 			string strTime = dtUtc.ToString("yyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
-			WelmeRel.Online.Directory.Device dev = Group3Devices.Register("WelmeRel.SelvoVel.RX8DeviceDefinition", "353463123456789");
+			WelmeRel.Online.Directory.Device dev = DirectoryDevices.Register("WelmeRel.SelvoVel.RX8DeviceDefinition", "353463123456789");
 			using (TcpClient client = new TcpClient("127.0.0.1", 6082))
 			{
 				NetworkStream stream = client.GetStream();
 				// First without events, then with low battery (event bit 0x00010000).
-				Group3Devices.Send(stream, "353463123456789,HB\r\n" +
+				DirectoryDevices.Send(stream, "353463123456789,HB\r\n" +
 					"1," + strTimeBefore + ",A,5536.0000N,01300.2280E,12.5,90,1.2,0000000021\r\n");
-				Group3Devices.WaitForDevicePosition("353463123456789", 55.6, 13.0038);
-				Group3Devices.Send(stream, "353463123456789,HB\r\n" +
+				DirectoryDevices.WaitForDevicePosition("353463123456789", 55.6, 13.0038);
+				DirectoryDevices.Send(stream, "353463123456789,HB\r\n" +
 					"1," + strTime + ",A,5536.3000N,01300.2280E,12.5,90,1.2,0001000021\r\n" +
 					"2," + strTime + ",9,25,12.6,4.1,3600\r\n");
-				string strPoint = Group3Devices.WaitForPosition(55.605, 13.0038);
-				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Low Battery"));
-				Assert.Equal("6.43 90 25", Group3Devices.PointValue(strPoint, "CONCAT(ROUND(ground_speed, 2), ' ', ROUND(heading), ' ', ROUND(altitude))"));
+				string strPoint = DirectoryDevices.WaitForPosition(55.605, 13.0038);
+				Assert.Equal("1", DirectoryDevices.Field(strPoint, "WelmeRel", "Low Battery"));
+				Assert.Equal("6.43 90 25", DirectoryDevices.PointValue(strPoint, "CONCAT(ROUND(ground_speed, 2), ' ', ROUND(heading), ' ', ROUND(altitude))"));
 
-				Group3Devices.Queue(new PollPosition(new ROUTE("device", dev.ID.ToString(), "tcp"), "tcp", null));
-				Assert.Equal("05*827,11,0\r", Group3Devices.ReadUntil(stream, "\r"));
+				DirectoryDevices.Queue(new PollPosition(new ROUTE("device", dev.ID.ToString(), "tcp"), "tcp", null));
+				Assert.Equal("05*827,11,0\r", DirectoryDevices.ReadUntil(stream, "\r"));
 			}
 
-			Group3Devices.Register("WelmeRel.SelvoVel.R9ProDeviceDefinition", "353463123450002");
+			DirectoryDevices.Register("WelmeRel.SelvoVel.R9ProDeviceDefinition", "353463123450002");
 			using (UdpClient client = new UdpClient())
 			{
 				// Time (hour, minute, second), 5536.6000 N 01300.6000 E, 12.5 kn, heading 90, date (day, month, year);
@@ -54,19 +54,19 @@ namespace WelmeRel.Online.Tests
 				DateTime dt = dtUtc.AddSeconds(30 - dtUtc.Second);
 				byte[] arrData = Encoding.ASCII.GetBytes(Rover9Record(dt, "55366000"));
 				client.Send(arrData, arrData.Length, "127.0.0.1", 6082);
-				Group3Devices.WaitForDevicePosition("353463123450002", 55.61, 13.01);
-				Assert.Equal(dt.ToString("HH:mm:ss"), ((DateTime)Group3Devices.Scalar("SELECT time_stamp FROM device WHERE imei = ?", "353463123450002")).ToString("HH:mm:ss"));
+				DirectoryDevices.WaitForDevicePosition("353463123450002", 55.61, 13.01);
+				Assert.Equal(dt.ToString("HH:mm:ss"), ((DateTime)DirectoryDevices.Scalar("SELECT time_stamp FROM device WHERE imei = ?", "353463123450002")).ToString("HH:mm:ss"));
 
 				// Two records in one datagram (5536.9000 N, then 5537.2000 N): both are read.
 				arrData = Encoding.ASCII.GetBytes(Rover9Record(dt.AddSeconds(1), "55369000") + Rover9Record(dt.AddSeconds(2), "55372000"));
 				client.Send(arrData, arrData.Length, "127.0.0.1", 6082);
-				Group3Devices.WaitForDevicePosition("353463123450002", 55.62, 13.01);
+				DirectoryDevices.WaitForDevicePosition("353463123450002", 55.62, 13.01);
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", 6082))
 			{
-				Group3Devices.Send(client.GetStream(), "353463199999999,HB\r\n1," + strTime + ",A,5536.3000N,01300.2280E,12.5,90,1.2,0000000021\r\n");
-				Group3Devices.WaitForFailedLogin("SelvoVel", "tcp", "353463199999999");
+				DirectoryDevices.Send(client.GetStream(), "353463199999999,HB\r\n1," + strTime + ",A,5536.3000N,01300.2280E,12.5,90,1.2,0000000021\r\n");
+				DirectoryDevices.WaitForFailedLogin("SelvoVel", "tcp", "353463199999999");
 			}
 		}
 

@@ -24,7 +24,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void MtpReportIsStoredAndAlarmLatchReset()
 		{
-			Group3Devices.Register("WelmeRel.Sierra.MP700DeviceDefinition", "356000070012345");
+			DirectoryDevices.Register("WelmeRel.Sierra.MP700DeviceDefinition", "356000070012345");
 			DateTime dtUtc = DateTime.UtcNow;
 			using (UdpClient client = new UdpClient())
 			{
@@ -36,7 +36,7 @@ namespace WelmeRel.Online.Tests
 					Field(5, new byte[] { 0x0F, 0x00, 0x00, 0x01 }),
 					Field(3, Encoding.ASCII.GetBytes(Rmc(dtUtc.AddSeconds(-1), "5742.0000"))));
 				client.Send(arrReport, arrReport.Length);
-				Group3Devices.WaitForDevicePosition("356000070012345", 57.7, 11.9746);
+				DirectoryDevices.WaitForDevicePosition("356000070012345", 57.7, 11.9746);
 				arrReport = Packet(70012345, 0x00,
 					Field(0, new byte[] { 2 }),
 					Field(5, new byte[] { 0x0E, 0x10, 0x01, 0x00 }),
@@ -49,23 +49,23 @@ namespace WelmeRel.Online.Tests
 				byte[] arrExpected = { 0x00, 0x15, 0x00, 0x01, 0x04, 0x2C, 0x4D, 0xB9, 0, 0, 0, 0, 0x82, 0x00, 0x08, 0x00, 0x00, 0x01, 0x02, 0x01, 0x00, 0x01, 0x11 };
 				Assert.Equal(arrExpected, client.Receive(ref ep));
 
-				string strPoint = Group3Devices.WaitForPosition(57.715, 11.9746);
-				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "SOS"));
-				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Low Battery"));
-				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "Ignition"));
+				string strPoint = DirectoryDevices.WaitForPosition(57.715, 11.9746);
+				Assert.Equal("1", DirectoryDevices.Field(strPoint, "WelmeRel", "SOS"));
+				Assert.Equal("1", DirectoryDevices.Field(strPoint, "WelmeRel", "Low Battery"));
+				Assert.Equal("1", DirectoryDevices.Field(strPoint, "WelmeRel", "Ignition"));
 			}
 
 			using (UdpClient client = new UdpClient())
 			{
-				byte[] arrReport = Encoding.ASCII.GetBytes(Group3Devices.Nmea("$DEVID,356000079999999") + Rmc(dtUtc, "5742.5340"));
+				byte[] arrReport = Encoding.ASCII.GetBytes(DirectoryDevices.Nmea("$DEVID,356000079999999") + Rmc(dtUtc, "5742.5340"));
 				client.Send(arrReport, arrReport.Length, "127.0.0.1", 8002);
-				Group3Devices.WaitForFailedLogin("Sierra", "udp", "356000079999999");
+				DirectoryDevices.WaitForFailedLogin("Sierra", "udp", "356000079999999");
 			}
 		}
 
 		private static string Rmc(DateTime dtUtc, string strLatitude)
 		{
-			return Group3Devices.Nmea("$GPRMC," + dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A," + strLatitude + ",N,01158.4760,E,12.5,90.0," +
+			return DirectoryDevices.Nmea("$GPRMC," + dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A," + strLatitude + ",N,01158.4760,E,12.5,90.0," +
 				dtUtc.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A");
 		}
 

@@ -22,22 +22,22 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void AlertMessageIsStored()
 		{
-			Group3Devices.Register("WelmeRel.VelvoTro.VelvoTroDeviceDefinition", "356895037533301");
+			DirectoryDevices.Register("WelmeRel.VelvoTro.VelvoTroDeviceDefinition", "356895037533301");
 			DateTime dtUtc = DateTime.UtcNow;
 			using (TcpClient client = new TcpClient("127.0.0.1", 3001))
 			{
 				NetworkStream stream = client.GetStream();
 				Send(stream, Alert("356895037533301", dtUtc.AddSeconds(-1), "5548.0000", null));
-				Group3Devices.WaitForDevicePosition("356895037533301", 55.8, 14.8223);
+				DirectoryDevices.WaitForDevicePosition("356895037533301", 55.8, 14.8223);
 				Send(stream, Alert("356895037533301", dtUtc, "5548.9934", "2"));
-				string strPoint = Group3Devices.WaitForPosition(55.8166, 14.8223);
-				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "SOS"));
+				string strPoint = DirectoryDevices.WaitForPosition(55.8166, 14.8223);
+				Assert.Equal("1", DirectoryDevices.Field(strPoint, "WelmeRel", "SOS"));
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", 3001))
 			{
 				Send(client.GetStream(), Alert("356895037599999", dtUtc, "5548.9934", null));
-				Group3Devices.WaitForFailedLogin("VelvoTro", "tcp", "356895037599999");
+				DirectoryDevices.WaitForFailedLogin("VelvoTro", "tcp", "356895037599999");
 			}
 		}
 
@@ -48,14 +48,14 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void PresentationLogsIn()
 		{
-			Group3Devices.Register("WelmeRel.VelvoTro.VelvoTroDeviceDefinition", "356895037512");
+			DirectoryDevices.Register("WelmeRel.VelvoTro.VelvoTroDeviceDefinition", "356895037512");
 			using (TcpClient client = new TcpClient("127.0.0.1", 3001))
 			{
 				NetworkStream stream = client.GetStream();
 				Send(stream, Encoding.ASCII.GetBytes("356895037512"), 50);
 				Send(stream, Alert(null, DateTime.UtcNow, "5549.5000", "2"));
-				string strPoint = Group3Devices.WaitForPosition(55.825, 14.8223);
-				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "SOS"));
+				string strPoint = DirectoryDevices.WaitForPosition(55.825, 14.8223);
+				Assert.Equal("1", DirectoryDevices.Field(strPoint, "WelmeRel", "SOS"));
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace WelmeRel.Online.Tests
 			{
 				AddText(lst, 247, strUnitID);
 			}
-			AddText(lst, 4, Group3Devices.Nmea("$GPRMC," + dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ",A," + strLatitude + ",N,01449.3364,E,012.0,101.3," +
+			AddText(lst, 4, DirectoryDevices.Nmea("$GPRMC," + dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ",A," + strLatitude + ",N,01449.3364,E,012.0,101.3," +
 				dtUtc.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",000.0,E").TrimEnd());
 			if (strAlert != null)
 			{

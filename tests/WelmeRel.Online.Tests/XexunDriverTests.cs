@@ -20,26 +20,26 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void HashReportIsAnsweredAndStored()
 		{
-			Group3Devices.Register("WelmeRel.Xexun.TK103DeviceDefinition", "359586015829802");
+			DirectoryDevices.Register("WelmeRel.Xexun.TK103DeviceDefinition", "359586015829802");
 			DateTime dtUtc = DateTime.UtcNow;
 			using (TcpClient client = new TcpClient("127.0.0.1", 5110))
 			{
 				NetworkStream stream = client.GetStream();
-				Group3Devices.Send(stream, "##,imei:359586015829802,A;");
-				Assert.Equal("LOAD", Group3Devices.ReadUntil(stream, "LOAD"));
-				Group3Devices.Send(stream, "imei:359586015829802,help me," + dtUtc.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + ",,F," +
+				DirectoryDevices.Send(stream, "##,imei:359586015829802,A;");
+				Assert.Equal("LOAD", DirectoryDevices.ReadUntil(stream, "LOAD"));
+				DirectoryDevices.Send(stream, "imei:359586015829802,help me," + dtUtc.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + ",,F," +
 					dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A,5741.0076,N,01159.2879,E,1.89,45.5;");
-				Assert.Equal("ON", Group3Devices.ReadUntil(stream, "ON"));
+				Assert.Equal("ON", DirectoryDevices.ReadUntil(stream, "ON"));
 
-				string strPoint = Group3Devices.WaitForPosition(57.6835, 11.9881);
-				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "SOS"));
-				Assert.Equal("46", Group3Devices.PointValue(strPoint, "ROUND(heading)"));
+				string strPoint = DirectoryDevices.WaitForPosition(57.6835, 11.9881);
+				Assert.Equal("1", DirectoryDevices.Field(strPoint, "WelmeRel", "SOS"));
+				Assert.Equal("46", DirectoryDevices.PointValue(strPoint, "ROUND(heading)"));
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", 5110))
 			{
-				Group3Devices.Send(client.GetStream(), "##,imei:359586015999999,A;");
-				Group3Devices.WaitForFailedLogin("Xexun", "tcp", "359586015999999");
+				DirectoryDevices.Send(client.GetStream(), "##,imei:359586015999999,A;");
+				DirectoryDevices.WaitForFailedLogin("Xexun", "tcp", "359586015999999");
 			}
 		}
 
@@ -49,15 +49,15 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void TK106HelpMeIsStoredWithSos()
 		{
-			Group3Devices.Register("WelmeRel.Xexun.TK106DeviceDefinition", "359586015829806");
+			DirectoryDevices.Register("WelmeRel.Xexun.TK106DeviceDefinition", "359586015829806");
 			DateTime dtUtc = DateTime.UtcNow;
 			using (TcpClient client = new TcpClient("127.0.0.1", 5110))
 			{
 				NetworkStream stream = client.GetStream();
-				Group3Devices.Send(stream, "imei:359586015829806,help me," + dtUtc.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + ",,F," +
+				DirectoryDevices.Send(stream, "imei:359586015829806,help me," + dtUtc.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + ",,F," +
 					dtUtc.ToString("HHmmss", CultureInfo.InvariantCulture) + ".000,A,5741.4000,N,01159.2879,E,1.89,45.5;");
-				string strPoint = Group3Devices.WaitForPosition(57.69, 11.9881);
-				Assert.Equal("1", Group3Devices.Field(strPoint, "WelmeRel", "SOS"));
+				string strPoint = DirectoryDevices.WaitForPosition(57.69, 11.9881);
+				Assert.Equal("1", DirectoryDevices.Field(strPoint, "WelmeRel", "SOS"));
 			}
 		}
 	}

@@ -21,7 +21,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void GsReportOverTcpIsStored()
 		{
-			Group2Devices.Register("WelmeRel.ZalmeNex.ZalmeNexDeviceDefinitionG828", "4600000046");
+			TemplateMapperDevices.Register("WelmeRel.ZalmeNex.ZalmeNexDeviceDefinitionG828", "4600000046");
 			DateTime dtNow = DateTime.UtcNow;
 			string strReport = "*GS06,4600000046,GPS:" + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ";A;N59.4602;E18.0461;40;90;" +
 				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",STT:141;0,MGR:1200,ADC:0;3.9;2;12.5#";
@@ -29,9 +29,9 @@ namespace WelmeRel.Online.Tests
 			{
 				byte[] arrData = Encoding.ASCII.GetBytes(strReport);
 				client.GetStream().Write(arrData, 0, arrData.Length);
-				string strPoint = Group2Devices.WaitForPosition(59.4602, 18.0461);
-				Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "SOS"));
-				Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "Low Battery"));
+				string strPoint = TemplateMapperDevices.WaitForPosition(59.4602, 18.0461);
+				Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "SOS"));
+				Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "Low Battery"));
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace WelmeRel.Online.Tests
 		[Fact]
 		public void G797BinaryReportOverUdpIsStored()
 		{
-			Group2Devices.Register("WelmeRel.ZalmeNex.ZalmeNexDeviceDefinitionG797", "356000000046797");
+			TemplateMapperDevices.Register("WelmeRel.ZalmeNex.ZalmeNexDeviceDefinitionG797", "356000000046797");
 			// A time whose bytes are neither the frame marker 0xF8 nor the escape 0x1B; latitude 59.4702 = 0x038B7178,
 			// longitude 18.048 = 0x01136400; the speed 0x00F8 km/h is sent escaped (0x1B 0xE3).
 			uint iSeconds = (uint)(DateTime.UtcNow - new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
@@ -59,8 +59,8 @@ namespace WelmeRel.Online.Tests
 			using (UdpClient client = new UdpClient())
 			{
 				client.Send(arrFrame, arrFrame.Length, "127.0.0.1", 2020);
-				string strPoint = Group2Devices.WaitForPosition(59.4702, 18.0480);
-				Assert.Equal("1", Group2Devices.Field(strPoint, "WelmeRel", "SOS"));
+				string strPoint = TemplateMapperDevices.WaitForPosition(59.4702, 18.0480);
+				Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "SOS"));
 			}
 		}
 	}

@@ -16,13 +16,14 @@ using Xunit;
 namespace WelmeRel.Online.Tests
 {
 	/// <summary>
-	/// What the driver tests of group 3 share: a device of a definition registered with its ID for the device user, as
+	/// What the driver tests of Sierra, SelvoVel, CydaTro, Jalterex, BelroVel, VelvoTro and Xexun share:
+	/// a device of a definition registered with its ID for the device user, as
 	/// the directory's _AddOrUpdateDevice stores one (its definition's protocol, the application's mapper of that
 	/// definition) after the user's flags are set off and his last point at rest (DeviceUser.Reset); the stored track
 	/// point and its message fields read back; commands queued through the server's own protocol as the web parts send
 	/// them (system user, routed to the device); failed logins.
 	/// </summary>
-	internal static class Group3Devices
+	internal static class DirectoryDevices
 	{
 		public static Device Register(string strDefinitionType, string strIMEI, string strMSISDN = null)
 		{

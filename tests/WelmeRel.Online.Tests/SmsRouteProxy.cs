@@ -18,9 +18,9 @@ namespace WelmeRel.Online.Tests
 	/// owner: it announces _SupportsProxyMessage, receives the outgoing SMS as _ProxyMessage commands (answered as
 	/// sent) and hands in the devices' SMS as _ProxyMessage commands of its own.
 	/// </summary>
-	internal static class Group2SmsProxy
+	internal static class SmsRouteProxy
 	{
-		private const string USERNAME = "g2smsproxy";
+		private const string USERNAME = "smsrouteproxy";
 		private const string PASSWORD = "Sms2Proxy";
 
 		private static readonly object m_oSync = new object();
@@ -33,9 +33,9 @@ namespace WelmeRel.Online.Tests
 			{
 				if (m_client == null)
 				{
-					int iTypeID = Convert.ToInt32(Group2Devices.Scalar("SELECT type_id FROM loadable_type WHERE type_name = ?", typeof(ProxyMessageProvider).FullName));
+					int iTypeID = Convert.ToInt32(TemplateMapperDevices.Scalar("SELECT type_id FROM loadable_type WHERE type_name = ?", typeof(ProxyMessageProvider).FullName));
 					ProviderBag bag = new ProviderBag(0, null, "Driver tests SMS proxy", true, iTypeID, DateTime.MinValue, null, USERNAME, PASSWORD, 0, 0, null, 0, null, false, false);
-					Group2Devices.Queue(new UpdateSmsRouteProviderCmdBuilder(new SmsRouteProviderBag(bag, 1, new int[0], new string[0], MSISDN.Parse("+46700000000"))));
+					TemplateMapperDevices.Queue(new UpdateSmsRouteProviderCmdBuilder(new SmsRouteProviderBag(bag, 1, new int[0], new string[0], MSISDN.Parse("+46700000000"))));
 
 					WelmeRelClientCmd client = new WelmeRelClientCmd("127.0.0.1", 30175);
 					client.CmdFromServer += delegate(WelmeRelClient c, GenericCmd cmd)

@@ -14,13 +14,14 @@ using Xunit;
 namespace WelmeRel.Online.Tests
 {
 	/// <summary>
-	/// Devices of the driver tests (drivers group 2): registered as the directory's _AddOrUpdateDevice registers one
+	/// Devices of the driver tests of ZalmeNex, Holux, Megastek, Jalneria, Robustel, Sanav and LanmeRa:
+	/// registered as the directory's _AddOrUpdateDevice registers one
 	/// (definition from device_def, its protocol ID), owned by the test user, with the definition's mapper made for the
 	/// application from its template as SignUp makes it, after the user's flags are set off and his last point at rest
 	/// (DeviceUser.Reset); their stored positions and (mapped) fields read back from the track and message record tables;
 	/// commands queued through the server's own protocol as the web parts queue them (system user, routed to the device).
 	/// </summary>
-	internal static class Group2Devices
+	internal static class TemplateMapperDevices
 	{
 		public static Device Register(string strDefinitionType, string strIMEI)
 		{
@@ -188,9 +189,9 @@ namespace WelmeRel.Online.Tests
 	/// <summary>
 	/// A command routed to a device, built as the program's own command builders build theirs.
 	/// </summary>
-	internal class Group2DeviceCmd : FRCMD
+	internal class DeviceRoutedCmd : FRCMD
 	{
-		public Group2DeviceCmd(int iDeviceID, string strTransport, string strCommand, params string[] arrParams)
+		public DeviceRoutedCmd(int iDeviceID, string strTransport, string strCommand, params string[] arrParams)
 			: base(null, strCommand, arrParams)
 		{
 			SetRoute(new ROUTE("device", iDeviceID.ToString(System.Globalization.CultureInfo.InvariantCulture), strTransport));

@@ -9,12 +9,13 @@ using Xunit;
 namespace WelmeRel.Online.Tests
 {
 	/// <summary>
-	/// What the driver tests of group 1 share: a device of a definition registered with its ID for the device user, as
+	/// What the driver tests of Fendavo, ATrack, Renmelio, Concox, Enfora and Falcom share:
+	/// a device of a definition registered with its ID for the device user, as
 	/// the admin pages add one (AddOrUpdateDeviceCmdExe, with the application's mapper of that definition from
 	/// UserFacade.GetDeviceMappers) after the user's flags are set off and his last point at rest (DeviceUser.Reset), and
 	/// the stored track point and message fields read back.
 	/// </summary>
-	internal static class DriverGroup1
+	internal static class AdminPageDevices
 	{
 		public static Device Register(string strIMEI, Guid guidDeviceDefinition)
 		{
