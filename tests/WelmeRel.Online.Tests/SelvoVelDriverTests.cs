@@ -50,8 +50,8 @@ namespace WelmeRel.Online.Tests
 			using (UdpClient client = new UdpClient())
 			{
 				// Time (hour, minute, second), 5536.6000 N 01300.6000 E, 12.5 kn, heading 90, date (day, month, year);
-				// second 30, a letter.
-				DateTime dt = dtUtc.AddSeconds(30 - dtUtc.Second);
+				// second 30 (a letter) of the minute before: no later test finds a position of the future stored as the latest.
+				DateTime dt = dtUtc.AddSeconds(30 - dtUtc.Second).AddMinutes(-1);
 				byte[] arrData = Encoding.ASCII.GetBytes(Rover9Record(dt, "55366000"));
 				client.Send(arrData, arrData.Length, "127.0.0.1", 6082);
 				DirectoryDevices.WaitForDevicePosition("353463123450002", 55.61, 13.01);
