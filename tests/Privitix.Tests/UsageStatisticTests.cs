@@ -37,5 +37,22 @@ namespace Privitix.Tests
 			Assert.Equal(5, values["PageViews"]);
 			Assert.Equal("Map.aspx", values["LastPage"]);
 		}
+
+		/// <summary>One statistic object loaded for a second session keeps that session's value apart from the first's.</summary>
+		[Fact]
+		public void SecondSessionOnSameObjectGetsItsOwnValue()
+		{
+			UsageStatistic statistic = new UsageStatistic();
+			statistic.LoadBySession(4712);
+			statistic.PushValue("Logins", 2);
+			statistic.Update();
+			statistic.LoadBySession(4713);
+			statistic.PushValue("Logins", 3);
+			statistic.Update();
+
+			UsageStatistic reread = new UsageStatistic();
+			reread.LoadBySession(4713);
+			Assert.Equal(3, ((KeyValuePair<string, StatisticValue>)reread[0]).Value.Value);
+		}
 	}
 }

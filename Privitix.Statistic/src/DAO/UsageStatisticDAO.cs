@@ -74,7 +74,6 @@ namespace Privitix.Statistic.DAO
             }
         }
 
-
         #endregion
 
         protected override void SetValue(int iKeyId, int iDataId, object value, Type valueType)
@@ -118,12 +117,14 @@ namespace Privitix.Statistic.DAO
 
 
         /// <summary>
-        /// Sets the session used by later pushes, then loads its data rows, all keys, and its link
-        /// rows. Parents are filled before link rows so the relations find them.
+        /// Sets the session used by later pushes, drops the link rows of a session loaded before, then
+        /// loads its data rows, all keys, and its link rows. Parents are filled before link rows so
+        /// the relations find them.
         /// </summary>
         public virtual void LoadBySession(int iSessionId)
         {
             m_iSessionId = iSessionId;
+            DataSet.Tables[m_strLinkTableName].Rows.Clear();
 
             string strSQL;
             // iSessionId is an int, so only a number is placed into the SQL text.
