@@ -54,5 +54,24 @@ namespace Privitix.Tests
 			reread.LoadBySession(4713);
 			Assert.Equal(3, ((KeyValuePair<string, StatisticValue>)reread[0]).Value.Value);
 		}
+
+		/// <summary>A session's count is that of its own values, not of every key any session has used.</summary>
+		[Fact]
+		public void CountIsTheSessionsValues()
+		{
+			UsageStatistic statistic = new UsageStatistic();
+			statistic.LoadBySession(4714);
+			statistic.PushValue("Visits", 1);
+			statistic.PushValue("Clicks", 1);
+			statistic.Update();
+			statistic = new UsageStatistic();
+			statistic.LoadBySession(4715);
+			statistic.PushValue("Visits", 2);
+			statistic.Update();
+
+			UsageStatistic reread = new UsageStatistic();
+			reread.LoadBySession(4715);
+			Assert.Equal(1, reread.Count);
+		}
 	}
 }

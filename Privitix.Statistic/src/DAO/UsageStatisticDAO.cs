@@ -74,6 +74,14 @@ namespace Privitix.Statistic.DAO
             }
         }
 
+        /// <summary>
+        /// Counts the link rows the indexer reads, not the keys of every session.
+        /// </summary>
+        public override int Count
+        {
+            get { return DataSet.Tables[m_strLinkTableName].Rows.Count; }
+        }
+
         #endregion
 
         protected override void SetValue(int iKeyId, int iDataId, object value, Type valueType)
