@@ -135,8 +135,8 @@ namespace WelmeRel.Deploy
                 PackageVersionString.GetHashCode() ^
                 ServerVersionString.GetHashCode() ^
                 iDependencySum);
-            // String.GetHashCode is not guaranteed stable across runtimes or processes, so compare
-            // these checksums only within one process.
+            // String.GetHashCode is not guaranteed stable across runtimes, so compare these checksums
+            // only between processes on the same runtime (the site and the service it deploys to).
             return iCheckSum.ToString();
         }
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -6,6 +7,7 @@ using Privitix.Configuration;
 using Privitix.Directory;
 using Privitix.Restarter;
 using Privitix.ServiceBootstrap;
+using WelmeRel.Deploy.Operation;
 using WelmeRel.Deploy.Web.Service;
 using Xunit;
 
@@ -106,6 +108,56 @@ namespace WelmeRel.Online.Tests
 			WelmeRel.Deploy.RepositoryDeployPackageBag bag = new WelmeRel.Deploy.RepositoryDeployPackageBag(null, "Sample", "M21", null,
 				"Plugin", "1.0.0.0", "3.0.0.0", null, null, null, null, false, "Net4.6.1", null);
 			Assert.Equal(new Version(4, 6, 1), WelmeRel.Deploy.TargetFramework.FrameworkValidator.ParseTargetFramework(bag));
+		}
+
+		/// <summary>A downloaded package is unpacked only when it is the repository's package, not one of the same name and version.</summary>
+		[Fact]
+		public void DownloadedPackageMustMatchTheRepositorys()
+		{
+			Assert.Equal("Completed", DownloadUnzip("Sample"));
+			Assert.Equal("Error", DownloadUnzip("Other"));
+		}
+
+		/// <summary>Serves a zip of Sample 1.0.0.0 described as strDescription and downloads it as the repository's Sample.</summary>
+		private static string DownloadUnzip(string strDescription)
+		{
+			string strDir = Path.Combine(Path.GetTempPath(), "DownloadUnzip");
+			System.IO.Directory.CreateDirectory(strDir);
+			using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
+			{
+				zip.AddEntry("DeployPackage.xml", "<DeployPackage><Name>Sample</Name><Namespace>M21</Namespace><Category>Plugin</Category><Description>" +
+					strDescription + "</Description><PackageVersion>1.0.0.0</PackageVersion><ServerVersion>3.0.0.0</ServerVersion><Deploy><Install/></Deploy></DeployPackage>");
+				zip.Save(Path.Combine(strDir, "Sample.zip"));
+			}
+			HttpListener listener = new HttpListener();
+			listener.Prefixes.Add("http://127.0.0.1:11311/");
+			listener.Start();
+			listener.BeginGetContext(ar =>
+			{
+				HttpListenerContext context = listener.EndGetContext(ar);
+				byte[] arrZip = File.ReadAllBytes(Path.Combine(strDir, "Sample.zip"));
+				context.Response.OutputStream.Write(arrZip, 0, arrZip.Length);
+				context.Response.Close();
+			}, null);
+			string strResult = null;
+			ManualResetEvent done = new ManualResetEvent(false);
+			DownloadUnzipOperation operation = new DownloadUnzipOperation();
+			operation.DownloadUnzipCompleted += (s, e) => { strResult = strResult ?? "Completed"; done.Set(); };
+			operation.DownloadUnzipError += (s, e) => { strResult = strResult ?? "Error"; done.Set(); };
+			string strCheckSum = new WelmeRel.Deploy.RepositoryDeployPackageBag(null, "Sample", "M21", "Sample", "Plugin", "1.0.0.0", "3.0.0.0", null, null, null, null).CreateCheckSum();
+			string[] arrParameters = { "DownloadUrl", "http://127.0.0.1:11311/Sample.zip", "TempDownloadPath", Path.Combine(strDir, "Temp"),
+				"DestinationRootPath", Path.Combine(strDir, "Packages"), "DeployPackageName", "Sample", "DeployPackageNamespace", "M21",
+				"DeployPackagePackageVersion", "1.0.0.0", "DeployPackageServerVersion", "3.0.0.0", "WebRequestResponseTimeout", "10000", "CheckSum", strCheckSum };
+			List<DeployOperationParameter> lstParameters = new List<DeployOperationParameter>();
+			for (int i = 0; i < arrParameters.Length; i += 2)
+			{
+				lstParameters.Add(new DeployOperationParameter(arrParameters[i], arrParameters[i + 1]));
+			}
+			operation.Execute(lstParameters);
+			done.WaitOne(20000);
+			listener.Close();
+			System.IO.Directory.Delete(strDir, true);
+			return strResult;
 		}
 
 		/// <summary>A package of version strVersion: its IIS file holds the version, its DB package a table.</summary>

@@ -366,6 +366,7 @@ namespace WelmeRel.Deploy.Operation
             ValidateDeployPackageProperty("namespace", m_strDeployPackageNamespace, oDownloadedDeployPackage.Namespace);
             ValidateDeployPackageProperty("package version", m_strDeployPackagePackageVersion, oDownloadedDeployPackage.PackageVersionString);
             ValidateDeployPackageProperty("server version", m_strDeployPackageServerVersion, oDownloadedDeployPackage.ServerVersionString);
+            ValidateDeployPackageCheckSum(m_strCheckSum, oDownloadedDeployPackage.CreateCheckSum());
         }
 
         private void ValidateDeployPackageProperty(string strProperty, string strExpectedValue, string strValue)
