@@ -12,6 +12,7 @@ using Privitix.Geo.Geocoding;
 using Privitix.Nmea;
 using Privitix.Time;
 using WelmeRel.BuddyTracker;
+using WelmeRel.Online.Directory;
 using WelmeRel.Online.Event;
 using WelmeRel.VehicleTracker;
 using Xunit;
@@ -151,6 +152,13 @@ namespace WelmeRel.Web.Tests
 				.Cast<Dictionary<string, object>>().First(t => (string)t["name"] == "Depots")["id"];
 			string strExport = Call(client, "GeofenceExporter", "ExportGeofenceTag", new { appId = iAppID, tagId = oTagID });
 			Assert.True(strExport.Contains("Depots"), strExport);
+
+			// A tag of the user's other application is not exported through this one.
+			GeofenceTagWriter other = new GeofenceTagWriter();
+			other.Name = "Other depots";
+			other.ApplicationID = SiteUser.Application.ID;
+			other.Update();
+			Assert.Contains("AuthorizationException", Call(client, "GeofenceExporter", "ExportGeofenceTag", new { appId = iAppID, tagId = other.ID }));
 		}
 
 		/// <summary>

@@ -50,6 +50,7 @@ namespace WelmeRel.Directory.Service.json
 			// Load geofence tag
 			GeofenceTagWriter wGeofenceTag = new GeofenceTagWriter();
 			wGeofenceTag.LoadByID(tagId);
+			this.GeofenceFacade.GetSession(appId).AssertApplicationID(wGeofenceTag);
 
 			// Create the export
 			TemplateExporter exporter = new TemplateExporter(wGeofenceTag);
