@@ -293,6 +293,27 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains("No session id was provided in the SOAP request", Soap(client, "WSBuddyManager", "<FetchGroups xmlns=\"http://welmerel.com/\" />"));
 		}
 
+		/// <summary>
+		/// An event of the user's other application is not given out through this application: Event's GetArguments leaves
+		/// out its arguments.
+		/// </summary>
+		[Fact]
+		public void EventArgumentsOfOtherApplicationsAreNotGivenOut()
+		{
+			SiteClient client = Login();
+			int iAppID = AppID;
+			EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
+			rule.Name = "Parked";
+			rule.ApplicationID = SiteUser.Application.ID;
+			rule.Update();
+			// An event of the rule for the user, with a value of one of its arguments.
+			SiteFixture.Scalar("INSERT INTO event (application_id, expression_evaluator_id, user_id, ongoing, server_time_stamp) VALUES (?, ?, ?, 0, ?)", SiteUser.Application.ID, rule.ID, SiteUser.User.ID, DateTime.UtcNow);
+			object oEventID = SiteFixture.Scalar("SELECT MAX(event_id) FROM event WHERE expression_evaluator_id = ?", rule.ID);
+			SiteFixture.Scalar("INSERT INTO event_argument_notifier (notifier_id, name) VALUES (?, ?)", 990001, "Driver");
+			SiteFixture.Scalar("INSERT INTO event_argument_value (event_id, event_argument_notifier_id, value, si_value) VALUES (?, ?, ?, ?)", oEventID, 990001, "Dana", "Dana");
+			Assert.DoesNotContain("Dana", Json(Rpc(client, "Event", "GetArguments", new { appId = iAppID, events = new[] { oEventID } })));
+		}
+
 		/// <summary>Calls without a session get the services' own errors: the JSON-RPC and the SOAP session checks.</summary>
 		[Fact]
 		public void CallsWithoutASessionGetTheServicesOwnErrors()

@@ -182,7 +182,16 @@ namespace WelmeRel.Directory.Service
       session.AssertApplicationPrivileges( "_ReadGateEvent" );
 
       EventReader reader = new EventReader();
-      return reader.GetArguments( events );
+      List<long> accessible = new List<long>();
+      if ( events.Length > 0 )
+      {
+        foreach ( EventBag ee in session.FilterUserLevelDataAccess( reader.GetEvents( events ), ee => ee.UserID ) )
+        {
+          if ( ee.ApplicationID == iApplicationID && session.CheckApplicationPrivilege( "_ReadEventRule", ee.ExpressionEvaluatorID ) )
+            accessible.Add( ee.LongID );
+        }
+      }
+      return reader.GetArguments( accessible.ToArray() );
     }
 
     public IEnumerable<ArgumentInfo> GetArgumentInfo( int iApplicationID, int[] rules )
