@@ -294,11 +294,11 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
-		/// An event of the user's other application is not given out through this application: Event's GetArguments leaves
-		/// out its arguments.
+		/// An event of the user's other application and a command queued for a user outside this one are not given out
+		/// through this application: Event's GetArguments leaves out the event, Directory's GetCommandByID refuses the command.
 		/// </summary>
 		[Fact]
-		public void EventArgumentsOfOtherApplicationsAreNotGivenOut()
+		public void EventArgumentsAndCommandsOfOtherUsersOrApplicationsAreNotGivenOut()
 		{
 			SiteClient client = Login();
 			int iAppID = AppID;
@@ -312,6 +312,12 @@ namespace WelmeRel.Web.Tests
 			SiteFixture.Scalar("INSERT INTO event_argument_notifier (notifier_id, name) VALUES (?, ?)", 990001, "Driver");
 			SiteFixture.Scalar("INSERT INTO event_argument_value (event_id, event_argument_notifier_id, value, si_value) VALUES (?, ?, ?, ?)", oEventID, 990001, "Dana", "Dana");
 			Assert.DoesNotContain("Dana", Json(Rpc(client, "Event", "GetArguments", new { appId = iAppID, events = new[] { oEventID } })));
+
+			// A delivered command of the server's command user, who is in no application of the site user.
+			SiteFixture.Scalar("INSERT INTO cmd_queue_item (queue_id, client_user_id, delivery_status, outgoing, gate_command_name, guaranteed, timestamp_queued) " +
+				"SELECT 1, user_id, 2, 1, ?, 0, ? FROM users WHERE username = ?", "_Elsewhere", DateTime.UtcNow, "_CMDUSER");
+			object oItemID = SiteFixture.Scalar("SELECT MAX(cmd_queue_item_id) FROM cmd_queue_item WHERE gate_command_name = ?", "_Elsewhere");
+			Assert.Contains("AuthorizationException", Call(client, "Directory", "GetCommandByID", new { appId = iAppID, iQueueItemID = oItemID }));
 		}
 
 		/// <summary>Calls without a session get the services' own errors: the JSON-RPC and the SOAP session checks.</summary>

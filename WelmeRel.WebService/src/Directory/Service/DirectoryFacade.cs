@@ -230,6 +230,8 @@ namespace WelmeRel.Directory.Service
             Session session = GetSession(appId);
             CmdQueueItemReader cmdQueueReader = new CmdQueueItemReader();
             CmdQueueItemBag cmdQueueItem = cmdQueueReader.GetItemByID(iQueueItemID);
+            if (cmdQueueItem != null)
+                session.AssertUserLevelAccess(cmdQueueItem.ClientUserID);
             return cmdQueueItem;
         }
 
