@@ -156,6 +156,12 @@ namespace WelmeRel.Online.Tests
 			Assert.Contains("Session", Error(ServiceRpc.Call("Tag", "GetTags", "{}", null)));
 			Assert.Contains("MissingMethod", Error(ServiceRpc.Call("Tag", "GetNothing", "{}")));
 			Assert.Contains("Authorization", Error(ServiceRpc.Call("Tracks", "GetTracksByUsers", "{\"arrUserIDs\":[1],\"dtStart\":\"2020-01-01T00:00:00Z\",\"dtEnd\":\"2030-01-01T00:00:00Z\",\"bIsTripMode\":false}")));
+			// The server's command user, whose device it is, is in no application of the caller.
+			GateUser cmdUser = new GateUser();
+			cmdUser.LoadByUsername(Privitix.Directory.User.CMD_USERNAME);
+			Directory.Device background = new Directory.Device();
+			background.LoadByNameAndOwner("_BACKGROUND", cmdUser);
+			Assert.Contains("Authorization", Error(ServiceRpc.Call("User", "SendConfigurationRequests", "{\"deviceId\":" + background.ID + "}")));
 		}
 
 		private static string Error(JsonObject response)

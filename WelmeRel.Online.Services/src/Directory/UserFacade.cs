@@ -191,6 +191,12 @@ namespace WelmeRel.Online.Services.Directory
             device.LoadByID(deviceId);
             if (device.ID != 0)
             {
+                if (!session.Application.IsInApplication(device.DeviceOwnerID))
+                    throw new Privitix.Directory.Security.AuthorizationException("User does not belong to this application", Privitix.Directory.Security.AuthorizationException.PredefinedLangKeys.EX_ITEM_NOT_FOUND_IN_APP);
+
+                if (!session.CheckUserLevelAccess(device.DeviceOwnerID))
+                    throw new Privitix.Directory.Security.AuthorizationException("You have insufficient rights to perform this operation (_ReadData)", Privitix.Directory.Security.AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
+
                 DeviceDefinitionReader ddReader = new DeviceDefinitionReader();
                 DeviceDefinition deviceDefinition = ddReader.GetByID(device.DeviceDefinitionID);
                 if (deviceDefinition.SupportsPairingService)
