@@ -10,6 +10,7 @@ using WelmeRel.Client;
 using WelmeRel.Online.Command;
 using WelmeRel.Online.Command.Template;
 using WelmeRel.Online.Directory;
+using WelmeRel.Online.Directory.Command;
 using Xunit;
 
 namespace WelmeRel.Online.Tests
@@ -73,6 +74,31 @@ namespace WelmeRel.Online.Tests
 				Assert.Equal("[1]", Encoding.ASCII.GetString(TemplateParserHex.GetBytes("[[1]]")));
 
 				Assert.Throws<GateCommandException>(() => GatewayClient.Trusted(user, new TemplateCmdBuilder("_PollPosition", Route(987654))));
+			}
+		}
+
+		/// <summary>
+		/// A user without edit rights on the owner of a connected device is refused its removal (_RemoveDevice), and
+		/// the device stays connected.
+		/// </summary>
+		[Fact]
+		public void RefusedRemovalKeepsTheDeviceConnected()
+		{
+			GateUser user = DeviceUser.User;
+			GateUser other = new GateUser();
+			other.Username = "norights" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			other.Password = "NoRights1";
+			other.Update();
+			NetworkStream stream;
+			using (GatewayClient.Login(DeviceUser.USERNAME, DeviceUser.PASSWORD, out stream))
+			{
+				Device device = new Device();
+				device.LoadByID(Convert.ToInt32(GatewayClient.Scalar("SELECT device_id FROM device WHERE owner_id = ? AND protocol_id = 'WelmeRel'", user.ID)));
+				using (Privitix.Directory.AuthenticationManager.SwitchUser(other, DeviceUser.Application.ID))
+				{
+					Assert.Throws<GateCommandException>(() => WelmeRel.Online.Net.Tcp.WelmeRelClientTrust.Execute(new RemoveDeviceCmdBuilder(device.ID)));
+				}
+				Assert.NotEmpty(NmeaServiceApplication.GetNmeaServiceApplicationSingleton().GetIncomingConnections(device));
 			}
 		}
 

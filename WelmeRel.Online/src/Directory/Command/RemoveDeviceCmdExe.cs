@@ -45,9 +45,6 @@ namespace WelmeRel.Online.Directory.Command
 
 		public override void Commit()
 		{
-			// The device is disconnected before its row is removed.
-			WelmeRelClientDirect.Execute(new Privitix.Nmea.Command.DisconnectDeviceCmdBuilder(this.m_iDeviceID));
-
             using (AutoTransaction t = new AutoTransaction())
             {
                 Device device = new Device();
@@ -56,6 +53,8 @@ namespace WelmeRel.Online.Directory.Command
                 // Edit rights are checked on the device owner inside the transaction. If the check
                 // throws, the transaction does not commit and the device is kept.
                 AssertEditUsers(device.DeviceOwnerID, true);
+                // The device is disconnected only after the check, before its row is removed.
+                WelmeRelClientDirect.Execute(new Privitix.Nmea.Command.DisconnectDeviceCmdBuilder(this.m_iDeviceID));
                 device.Remove();
                 device.Update();
                 t.Commit();
