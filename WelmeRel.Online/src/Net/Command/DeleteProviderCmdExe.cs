@@ -13,7 +13,7 @@ namespace WelmeRel.Online.Net.Command
 
 		public override void Begin()
 		{
-
+			this.AssertApplicationPrivileges(new string[] {"_SiteAdminUILogin"});
 		}
 		protected override void DoProcessSentence(Sentence sentence)
 		{
@@ -22,7 +22,7 @@ namespace WelmeRel.Online.Net.Command
 		{
 		}
 		/// <summary>
-		/// All work happens in Commit; Begin, Rollback and sentence processing are no-ops.
+		/// All work happens in Commit; Begin only checks the caller's rights, Rollback and sentence processing are no-ops.
 		/// </summary>
 		public override void Commit()
 		{
