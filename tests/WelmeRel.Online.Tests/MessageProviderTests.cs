@@ -44,7 +44,7 @@ namespace WelmeRel.Online.Tests
 				gateway.Start();
 				SmsRouteProviderBag bag = new SmsRouteProviderBag(new ProviderBag(0, null, "HTTP SMS", true, TypeID("WelmeRel.HttpMessage.HttpMessageProvider"),
 					DateTime.MinValue, "http://127.0.0.1:31095/sms/", "smsuser", "smspw", 0, 0, null, 0, null, false, false), 0, new int[0], new string[] { PHONE }, MSISDN.Empty);
-				InSession(() => WelmeRel.Online.Net.Tcp.WelmeRelClientTrust.Execute(new UpdateSmsRouteProviderCmdBuilder(bag)));
+				PopProviderTests.Command(new UpdateSmsRouteProviderCmdBuilder(bag));
 
 				string strSms = Encoding.ASCII.GetString(new FRPOS(new Position(18.6435, 60.1282, 4), new Velocity(2, 10), DateTime.UtcNow, DeviceUser.USERNAME).ToByteArray());
 				string strQuery = "?username=smsuser&pw={0}&clientaddress=" + Uri.EscapeDataString(PHONE) + "&message=" + Uri.EscapeDataString(strSms);

@@ -80,7 +80,7 @@ namespace WelmeRel.Online.Tests
 			return iProviderID;
 		}
 
-		private static void Command(FRCMD cmd)
+		internal static void Command(FRCMD cmd)
 		{
 			WelmeRelClientCmd client = new WelmeRelClientCmd("127.0.0.1", 30175);
 			client.Connect(User.SYSTEM_USERNAME, User.SYSTEM_PWD);
