@@ -76,6 +76,14 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(MSISDN.Parse(PHONE), stored.MSISDN);
 		}
 
+		/// <summary>A user without the site administration's login is refused the providers and their passwords
+		/// (_SelectProviders).</summary>
+		[Fact]
+		public void ProvidersAreNotListedToAnApplicationUser()
+		{
+			InSession(() => Assert.Throws<WelmeRel.Client.GateCommandException>(() => WelmeRel.Online.Net.Tcp.WelmeRelClientTrust.Execute(new WelmeRel.Online.Net.Command.SelectProvidersCmdBuilder())));
+		}
+
 		/// <summary>Runs a step in the session of the logged-in user, as the site administration (which sends its
 		/// commands over TCP in the trusted domain) and the notifiers do.</summary>
 		internal static void InSession(Action step)

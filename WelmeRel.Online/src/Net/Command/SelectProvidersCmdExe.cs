@@ -28,6 +28,7 @@ namespace WelmeRel.Online.Net.Command
 
 		public override void Begin()
 		{
+			this.AssertApplicationPrivileges(new string[] {"_SiteAdminUILogin"});
 		}
 
 		protected override void DoProcessSentence(Sentence sentence)
