@@ -22,6 +22,7 @@ namespace WelmeRel.Online.Net.Command
         #region Command implementation
 		public override void Begin()
 		{
+			this.AssertApplicationPrivileges(new string[] {"_SiteAdminUILogin"});
 		}
 
 		protected override void DoProcessSentence(Sentence sentence)
