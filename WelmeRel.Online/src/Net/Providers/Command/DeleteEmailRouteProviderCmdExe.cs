@@ -19,6 +19,7 @@ namespace WelmeRel.Online.Net.Providers.Command
 
     public override void Begin ()
     {
+      this.AssertApplicationPrivileges(new string[] {"_SiteAdminUILogin"});
     }
 
     protected override void DoProcessSentence (Sentence sentence)

@@ -15,7 +15,7 @@ namespace WelmeRel.Online.Net.Providers.Command
     {
         public override void Begin()
         {
-            // Nothing to do
+            this.AssertApplicationPrivileges(new string[] {"_SiteAdminUILogin"});
         }
 
         protected override void DoProcessSentence(Sentence sentence)
