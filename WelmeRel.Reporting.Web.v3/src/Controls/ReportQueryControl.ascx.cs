@@ -511,7 +511,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                     LabelSaveWithWarningTitle.Text = "Changes to this query may affect following queries to";
                     foreach (Query p in deps)
                     {
-                        LabelSaveWithWarningTitle.Text += "<br />'" + p.Name + "'";
+                        LabelSaveWithWarningTitle.Text += "<br />'" + System.Web.HttpUtility.HtmlEncode(p.Name) + "'";
                     }
 
                     DivSaveWithErrorsDialogue.Visible = true;
