@@ -289,6 +289,29 @@ namespace WelmeRel.Web.Tests
 		}
 
 		/// <summary>
+		/// A query whose name has markup, over another query: the query editor's list and the other query's Save and
+		/// Delete warnings show the name as text.
+		/// </summary>
+		[Fact]
+		public void QueryNameWithMarkupIsShownAsText()
+		{
+			const string NAME = "'Halts&lt;b&gt;late&lt;/b&gt;'";
+			new QueryWriter(new UserQuery(null, "Halts", new Query.QueryTexts("SELECT user_id FROM users", ""))).Update();
+			new QueryWriter(new UserQuery(null, "Halts<b>late</b>", new Query.QueryTexts("SELECT * FROM Halts", ""))).Update();
+			SiteClient client = OpenManageReports();
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$QueryEditorButton"), "Query" } });
+			Assert.Contains(">Halts&lt;b&gt;late&lt;/b&gt;<", client.Html);
+
+			SiteAdminUser.Click(client, "Halts");
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$ButtonSave"), "Save" } });
+			Assert.Contains("Changes to this query may affect following queries to<br />" + NAME, client.Html);
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$ButtonDeleteQuery"), "Delete" } });
+			Assert.Contains("Removing this query will break following queries:<br />" + NAME, client.Html);
+		}
+
+		/// <summary>
 		/// A GPS distance column added to the position data provider on Manage Reports after the service has rendered a
 		/// report (and so read the stored queries once): the provider's Save has the service read them again, and a report
 		/// over a query that takes the new column from the provider renders it.

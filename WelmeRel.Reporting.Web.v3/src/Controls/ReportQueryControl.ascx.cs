@@ -579,7 +579,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                         LabelDeleteWithWarningsTitle.Text = "Removing this query will break following queries:";
                         foreach (Query p in deps)
                         {
-                            LabelDeleteWithWarningsTitle.Text += "<br />'" + p.Name + "'";
+                            LabelDeleteWithWarningsTitle.Text += "<br />'" + System.Web.HttpUtility.HtmlEncode(p.Name) + "'";
                         }
 
                         DivDeleteWithErrorsDialouge.Visible = true;

@@ -8,19 +8,19 @@
 <asp:DropDownList ID="DropDownListProcessApplications" runat="server" />
 <asp:DropDownList ID="DropDownListProcessDate" runat="server" />
 <asp:Repeater ID="RepeaterUserQueries" runat="server" OnItemDataBound="RepeaterQuery_DataItemBound"><ItemTemplate>
-<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# Eval("Name") %>' />
+<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# HttpUtility.HtmlEncode((string)Eval("Name")) %>' />
 <div id="cols" runat="server"><asp:Repeater ID="RepeaterQueryColumns" runat="server"><ItemTemplate><%# Eval("ColumnName") %> </ItemTemplate></asp:Repeater></div>
 </ItemTemplate></asp:Repeater>
 <asp:Repeater ID="RepeaterProviderQueries" runat="server" OnItemDataBound="RepeaterQuery_DataItemBound"><ItemTemplate>
-<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# Eval("Name") %>' />
+<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# HttpUtility.HtmlEncode((string)Eval("Name")) %>' />
 <div id="cols" runat="server"><asp:Repeater ID="RepeaterQueryColumns" runat="server"><ItemTemplate><%# Eval("ColumnName") %> </ItemTemplate></asp:Repeater></div>
 </ItemTemplate></asp:Repeater>
 <asp:Repeater ID="RepeaterSpeedQueries" runat="server" OnItemDataBound="RepeaterQuery_DataItemBound"><ItemTemplate>
-<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# Eval("Name") %>' />
+<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# HttpUtility.HtmlEncode((string)Eval("Name")) %>' />
 <div id="cols" runat="server"><asp:Repeater ID="RepeaterQueryColumns" runat="server"><ItemTemplate><%# Eval("ColumnName") %> </ItemTemplate></asp:Repeater></div>
 </ItemTemplate></asp:Repeater>
 <asp:Repeater ID="RepeaterQueries" runat="server" OnItemDataBound="RepeaterQuery_DataItemBound"><ItemTemplate>
-<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# Eval("Name") %>' />
+<img id="imgTable" runat="server" /><asp:LinkButton ID="LinkButtonQuery" runat="server" OnClick="LinkButtonQuery_Clicked" CommandArgument='<%# Eval("ID") %>' Text='<%# HttpUtility.HtmlEncode((string)Eval("Name")) %>' />
 <div id="cols" runat="server"><asp:Repeater ID="RepeaterQueryColumns" runat="server"><ItemTemplate><%# Eval("ColumnName") %> </ItemTemplate></asp:Repeater></div>
 </ItemTemplate></asp:Repeater>
 <asp:TextBox ID="TextBoxName" runat="server" />
