@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Privitix.Nmea;
+using WelmeRel.Online;
 using WelmeRel.Online.Directory;
 using Xunit;
 
@@ -73,6 +74,31 @@ namespace WelmeRel.Web.Tests
 			string strJobs = PluginApplication.Call(client, "Dispatch", "GetJobs", "{\"appId\":" + iAppID + ",\"dtFrom\":\"" +
 				DateTime.UtcNow.AddDays(-1).ToString("s") + "Z\",\"dtTo\":\"" + DateTime.UtcNow.AddDays(1).ToString("s") + "Z\",\"arrVehicleIDs\":[" + SiteUser.User.ID + "],\"arrStates\":[]}");
 			Assert.Contains("{\"id\":" + strJobID + ",\"Name\":\"Ferry parcel\"", strJobs);
+		}
+
+		/// <summary>
+		/// 042: Dispatch.ashx's AbortSendJob for the device of a user outside the application is refused, and the
+		/// device's unconfirmed job status stays.
+		/// </summary>
+		[Fact]
+		public void AbortingTheSendingToAnotherUsersDeviceIsRefused()
+		{
+			GateUser owner = new GateUser();
+			owner.Name = "Other";
+			owner.Surname = "Owner";
+			owner.Username = "otherowner";
+			owner.Password = "Other2Owner";
+			owner.Update();
+			Device device = new Device();
+			device.DeviceName = "Other van";
+			device.DeviceOwner = owner;
+			device.Update();
+			SiteFixture.Scalar("INSERT INTO job_status (job_id, user_id, device_id, confirmed) VALUES (1, ?, ?, 0)", owner.ID, device.ID);
+
+			SiteClient client = PluginApplication.LogIn(m_site);
+			client.Get(PLUGINS + "Dispatch/Controls/Dispatch.aspx");
+			PluginApplication.Call(client, "Dispatch", "AbortSendJob", "{\"appId\":" + PluginApplication.ID(m_site) + ",\"iDeviceID\":" + device.ID + "}");
+			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM job_status WHERE device_id = ?", device.ID)));
 		}
 
 		/// <summary>

@@ -203,6 +203,15 @@ namespace WelmeRel.Dispatch.Web.Service
         {
             Session session = GetSession(iApplicationID);
 
+            DispatchAuthorize authorization = new DispatchAuthorize(true, new int[] { session.UserID });
+            if (!authorization.Authorize(session))
+            {
+                throw new AuthorizationException("You have insufficient permissions to perform that operation", AuthorizationException.PredefinedLangKeys.EX_AUTHORIZATION_INSUFFICIENT_RIGHTS);
+            }
+            Device device = new Device();
+            device.LoadByID(iDeviceID);
+            session.AssertUserLevelAccess(device.DeviceOwnerID);
+
             Privitix.DAO.Transaction transaction = null;
             
             try
