@@ -386,6 +386,23 @@ namespace WelmeRel.Web.Tests
 			Assert.Equal(string.Format(SQL, -1), SiteFixture.Scalar("SELECT query FROM reportv3_query WHERE name = ?", "DailyTrips"));
 		}
 
+		/// <summary>
+		/// A query whose name has markup, over a speed query: the speed query's Save warning shows the name as text.
+		/// </summary>
+		[Fact]
+		public void SpeedQueryWarningShowsADependentQueryNameAsText()
+		{
+			const string SQL = "SELECT COUNT(*) AS Tracks FROM track_info WHERE owner_id = [UserID] AND [ApplicationID] > 0 AND min_time_stamp < [PeriodEnd] AND max_time_stamp >= [PeriodStart]";
+			new QueryWriter(new DailySpeedQuery(-1, "StopsDaily", new Query.QueryTexts(SQL, ""), null)).Update();
+			new QueryWriter(new UserQuery(null, "Over<b>stops</b>", new Query.QueryTexts("SELECT * FROM StopsDaily", ""))).Update();
+			SiteClient client = SiteAdminUser.LogIn(m_site);
+			SiteAdminUser.Open(client, "Reporting", "Speed Queries");
+			client.Get(client.Url + "&expert=EXP0001");
+			SiteAdminUser.Click(client, "StopsDaily");
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonSave"), "Save" } });
+			Assert.Contains("Changes to this query may affect following queries: Over&lt;b&gt;stops&lt;/b&gt;<br/>", client.Html);
+		}
+
 		/// <summary>The local SMTP server (aiosmtpd, a Maildir spool), and the SMTP route to it saved in SiteAdmin once.</summary>
 		private Process StartMailServer()
 		{

@@ -345,7 +345,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
         protected string GetDependentQueries(SpeedQuery sQuery)
         {
             List<Query> dependentQueries = new List<Query>(sQuery.GetDependentQueries());
-            return string.Join(", ", dependentQueries.ConvertAll<string>(delegate(Query q) { return q.Name; }).ToArray());
+            return string.Join(", ", dependentQueries.ConvertAll<string>(delegate(Query q) { return System.Web.HttpUtility.HtmlEncode(q.Name); }).ToArray());
         }
 
         #endregion
