@@ -369,6 +369,16 @@ namespace WelmeRel.Web.Tests
 			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM reportv3_report WHERE report_id = ?", report.ID)));
 		}
 
+		/// <summary>A definition whose name has markup is listed on Manage Reports as text.</summary>
+		[Fact]
+		public void DefinitionNameWithMarkupIsListedAsText()
+		{
+			QueryWriter query = new QueryWriter(new UserQuery(null, "WeeklyTrips", new Query.QueryTexts("SELECT user_id FROM users", "")));
+			query.Update();
+			new ReportDefinitionWriter { Name = "Trips<b>weekly</b>", QueryID = query.ID, State = "saved", ScopeID = Guid.NewGuid().ToString(), TableDefinition = TableDefinition.CreateEmpty() }.Update();
+			Assert.Contains(">Trips&lt;b&gt;weekly&lt;/b&gt;<", OpenManageReports().Html);
+		}
+
 		/// <summary>
 		/// A speed query (as Speed Queries saves one) opened by its name from the list of Reporting/Speed Queries in expert
 		/// mode, changed and saved with Force save: the changed text is stored.

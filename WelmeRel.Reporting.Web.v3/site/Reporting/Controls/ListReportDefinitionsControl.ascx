@@ -2,7 +2,7 @@
 <asp:Literal ID="LiteralNoReportDefinitions" runat="server" Text="No report definitions" />
 <asp:GridView ID="GridViewReportDefinitions" runat="server" AutoGenerateColumns="false" OnRowCommand="GridViewReportDefinitions_RowCommand" OnRowDataBound="GridViewReportDefinitions_RowDataBound">
 <Columns>
-<asp:TemplateField HeaderText="Name"><ItemTemplate><asp:LinkButton ID="LinkButtonView" runat="server" CommandName="View" CommandArgument='<%# Eval("ID") %>' Text='<%# Eval("Name") %>' /></ItemTemplate></asp:TemplateField>
+<asp:TemplateField HeaderText="Name"><ItemTemplate><asp:LinkButton ID="LinkButtonView" runat="server" CommandName="View" CommandArgument='<%# Eval("ID") %>' Text='<%# HttpUtility.HtmlEncode((string)Eval("Name")) %>' /></ItemTemplate></asp:TemplateField>
 <asp:BoundField DataField="Description" HeaderText="Description" />
 <asp:BoundField DataField="Type" HeaderText="Type" />
 <asp:TemplateField><ItemTemplate>
