@@ -298,10 +298,7 @@ namespace WelmeRel.Web.Tests
 			const string NAME = "'Halts&lt;b&gt;late&lt;/b&gt;'";
 			new QueryWriter(new UserQuery(null, "Halts", new Query.QueryTexts("SELECT user_id FROM users", ""))).Update();
 			new QueryWriter(new UserQuery(null, "Halts<b>late</b>", new Query.QueryTexts("SELECT * FROM Halts", ""))).Update();
-			SiteClient client = OpenManageReports();
-			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
-			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
-			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$QueryEditorButton"), "Query" } });
+			SiteClient client = SaveQueryInTheEditor("HaltsReread");
 			Assert.Contains(">Halts&lt;b&gt;late&lt;/b&gt;<", client.Html);
 
 			SiteAdminUser.Click(client, "Halts");
@@ -405,7 +402,7 @@ namespace WelmeRel.Web.Tests
 			const string SQL = "SELECT COUNT(*) AS Tracks FROM track_info WHERE owner_id = [UserID] AND [ApplicationID] > 0 AND min_time_stamp < [PeriodEnd] AND max_time_stamp >= [PeriodStart]";
 			new QueryWriter(new DailySpeedQuery(-1, "StopsDaily", new Query.QueryTexts(SQL, ""), null)).Update();
 			new QueryWriter(new UserQuery(null, "Over<b>stops</b>", new Query.QueryTexts("SELECT * FROM StopsDaily", ""))).Update();
-			SiteClient client = SiteAdminUser.LogIn(m_site);
+			SiteClient client = SaveQueryInTheEditor("StopsReread");
 			SiteAdminUser.Open(client, "Reporting", "Speed Queries");
 			client.Get(client.Url + "&expert=EXP0001");
 			SiteAdminUser.Click(client, "StopsDaily");
@@ -466,6 +463,19 @@ namespace WelmeRel.Web.Tests
 			SiteClient client = SiteAdminUser.LogIn(m_site);
 			SiteAdminUser.Click(client, "Reporting");
 			Assert.Contains("$ButtonNewReportDefinition", client.Html);
+			return client;
+		}
+
+		/// <summary>A query saved in Manage Reports' query editor of a new definition, so that the site reads the stored
+		/// queries again (it does after its own writes only); the editor.</summary>
+		private SiteClient SaveQueryInTheEditor(string strName)
+		{
+			SiteClient client = OpenManageReports();
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$QueryEditorButton"), "Query" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$TextBoxName"), strName },
+				{ SiteAdminUser.Field(client, "$TextBoxMySQL"), "SELECT user_id FROM users" }, { SiteAdminUser.Field(client, "$ReportQuery$ButtonSave"), "Save" } });
 			return client;
 		}
 
