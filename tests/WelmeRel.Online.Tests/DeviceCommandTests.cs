@@ -79,7 +79,8 @@ namespace WelmeRel.Online.Tests
 
 		/// <summary>
 		/// A user without edit rights on the owner of a connected device is refused its removal (_RemoveDevice), and
-		/// the device stays connected.
+		/// the device stays connected. The refusal reaches the client as the server's error or, when the server closes the
+		/// connection first, as a lost connection.
 		/// </summary>
 		[Fact]
 		public void RefusedRemovalKeepsTheDeviceConnected()
@@ -96,7 +97,7 @@ namespace WelmeRel.Online.Tests
 				device.LoadByID(Convert.ToInt32(GatewayClient.Scalar("SELECT device_id FROM device WHERE owner_id = ? AND protocol_id = 'WelmeRel'", user.ID)));
 				using (Privitix.Directory.AuthenticationManager.SwitchUser(other, DeviceUser.Application.ID))
 				{
-					Assert.Throws<GateCommandException>(() => WelmeRel.Online.Net.Tcp.WelmeRelClientTrust.Execute(new RemoveDeviceCmdBuilder(device.ID)));
+					Assert.ThrowsAny<GateException>(() => WelmeRel.Online.Net.Tcp.WelmeRelClientTrust.Execute(new RemoveDeviceCmdBuilder(device.ID)));
 				}
 				Assert.NotEmpty(NmeaServiceApplication.GetNmeaServiceApplicationSingleton().GetIncomingConnections(device));
 			}

@@ -77,11 +77,11 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>A user without the site administration's login is refused the providers and their passwords
-		/// (_SelectProviders).</summary>
+		/// (_SelectProviders), as an error or a closed connection.</summary>
 		[Fact]
 		public void ProvidersAreNotListedToAnApplicationUser()
 		{
-			InSession(() => Assert.Throws<WelmeRel.Client.GateCommandException>(() => WelmeRel.Online.Net.Tcp.WelmeRelClientTrust.Execute(new WelmeRel.Online.Net.Command.SelectProvidersCmdBuilder())));
+			InSession(() => Assert.ThrowsAny<WelmeRel.Client.GateException>(() => WelmeRel.Online.Net.Tcp.WelmeRelClientTrust.Execute(new WelmeRel.Online.Net.Command.SelectProvidersCmdBuilder())));
 		}
 
 		/// <summary>Runs a step in the session of the logged-in user, as the site administration (which sends its
