@@ -46,12 +46,11 @@ namespace Privitix.Validation.Client {
 		/// <param name="strKey">Key.</param>
 		/// <param name="oValue">Number value.</param>
 		public override IEnumerable<ValidationError> DoCheck(string strKey, object oValue, IValidatable validatable) {
-			//If a number value is successfully parsed, and the value is larger than 0 and larger than the max value, return a ValidationError
+			//If a number value is successfully parsed, and the value is larger than the max value, return a ValidationError
 			double dValue;
-			// A value of zero or below is never reported, so with a bound of 5, an input of -20 or
-			// 0 passes; only positive numbers above the bound fail. Input that does not parse as a
-			// number is left to other rules.
-			if (GetNumberValue(oValue, out dValue) && dValue > 0 && dValue > MaxValue) {
+			// With a bound of -5, inputs of -1 and 0 fail. Input that does not parse as a number is
+			// left to other rules.
+			if (GetNumberValue(oValue, out dValue) && dValue > MaxValue) {
 				yield return new ValidationError(Key, strKey);
 			}
 		}

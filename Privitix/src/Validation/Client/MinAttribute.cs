@@ -46,12 +46,11 @@ namespace Privitix.Validation.Client {
 		/// <param name="strKey">Key.</param>
 		/// <param name="oValue">Number value.</param>
 		public override IEnumerable<ValidationError> DoCheck(string strKey, object oValue, IValidatable validatable) {
-			//If a number value is successfully parsed and is larger than 0 and smaller than the min value, return a ValidationError
+			//If a number value is successfully parsed and is smaller than the min value, return a ValidationError
 			double dValue;
-			// Zero and negative numbers are never reported, so with a bound of 3, an input of 0 or
-			// -1 passes while 1 fails. A blank field that parses to zero is thus left to the
-			// required rule.
-			if (GetNumberValue(oValue, out dValue) && dValue > 0 && dValue < MinValue) { 
+			// With a bound of 3, inputs of 1, 0 and -1 fail. Input that does not parse as a number,
+			// such as a blank field, is left to other rules.
+			if (GetNumberValue(oValue, out dValue) && dValue < MinValue) { 
 				yield return new ValidationError(Key, strKey);
 			}
 		}

@@ -54,12 +54,11 @@ namespace Privitix.Validation.Client {
 		/// <param name="strKey">Key.</param>
 		/// <param name="oValue">Number value to check.</param>
 		public override IEnumerable<ValidationError> DoCheck(string strKey, object oValue, IValidatable validatable) {
-			//If a number value is successfully parsed and is larger than 0, but smaller than the min value or larger than the max value, return a ValidationError
+			//If a number value is successfully parsed and is smaller than the min value or larger than the max value, return a ValidationError
 			double dValue;
-			// Zero and negative values are never reported, even when the range would exclude them.
-			// With a range of 5 to 10, 0 and -3 pass, while 3 and 11 fail. Input that does not
-			// parse as a number yields no error.
-			if (GetNumberValue(oValue, out dValue) && dValue > 0 && (dValue < MinValue || dValue > MaxValue)) {
+			// With a range of 5 to 10, 0, -3, 3 and 11 fail. Input that does not parse as a number
+			// yields no error.
+			if (GetNumberValue(oValue, out dValue) && (dValue < MinValue || dValue > MaxValue)) {
 				yield return new ValidationError(Key, strKey);
 			}
 		}
