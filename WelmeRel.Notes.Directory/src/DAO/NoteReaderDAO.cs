@@ -225,6 +225,8 @@ namespace WelmeRel.Notes.Directory.DAO
                 m_getObjectNameJoinForUserType() +
                 " JOIN " + Entities.NoteCategoryNoteTable.TableName + " ncn ON n." + Entities.NoteTable.NoteID + " = ncn." + Entities.NoteCategoryNoteTable.NoteID +
                 " WHERE n." + Entities.NoteTable.ObjectID + " = " + iObjectID +
+                " AND n." + Entities.NoteTable.ApplicationID + " = " + category.ApplicationID +
+                " AND n." + Entities.NoteTable.NoteType + " = '" + type + "'" +
                 " AND ncn." + Entities.NoteCategoryNoteTable.NoteCategoryID + " = " + category.ID +
                 m_getMinDateTime(dtMin) +
                 m_getMaxDateTime(dtMax) +
