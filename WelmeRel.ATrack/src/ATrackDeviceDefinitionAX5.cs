@@ -80,10 +80,6 @@ namespace WelmeRel.ATrack
             retListEntries.Add(new DeviceFieldProperty(fld, true));
             fld = new MessageField("Ignition", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
             retListEntries.Add(new DeviceFieldProperty(fld, true));
-            // EngineOn is declared here and declared again further down, so the list receives two
-            // fields with that name.
-            fld = new MessageField("EngineOn", "", deviceNamespace, typeof(bool), Unit.BOOLEAN);
-            retListEntries.Add(new DeviceFieldProperty(fld, true));
             fld = new MessageField("SatelliteCount", "", deviceNamespace, typeof(double), Unit.NONE);
             retListEntries.Add(new DeviceFieldProperty(fld, true));
             fld = new MessageField("MainPower", "", deviceNamespace, typeof(double), Unit.VOLT);

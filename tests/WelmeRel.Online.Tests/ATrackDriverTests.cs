@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using Xunit;
@@ -168,6 +170,18 @@ namespace WelmeRel.Online.Tests
 				Assert.Equal("AT$GDAT\r\n", Encoding.ASCII.GetString(AdminPageDevices.Receive(stream, 9)));
 				TemplateMapperDevices.WaitForCommandDelivered(dev.ID, "_GetCrashData");
 			}
+		}
+
+		/// <summary>
+		/// The installed AX5 definition offers each of its fields once (the field mapping page lists one row for each).
+		/// </summary>
+		[Fact]
+		public void Ax5DefinitionOffersEachFieldOnce()
+		{
+			WelmeRel.Online.Directory.DeviceDefinition devDef = new WelmeRel.Online.Directory.DeviceDefinitionReader().GetByGuid(new Guid("{D5699EA5-7B3D-4B55-A1FF-98C0E9DBA4DF}"));
+			List<string> lstNames = devDef.GetAvailableMsgFieldDictEntries().Select(p => p.MessageField.Name).ToList();
+			Assert.Equal(lstNames.Distinct().Count(), lstNames.Count);
+			Assert.Contains("EngineOn", lstNames);
 		}
 
 		/// <summary>
