@@ -3,7 +3,8 @@ using System;
 namespace WelmeRel.Concox
 {
 	/// <summary>
-	/// Parses protocol 0x28 reports, which carry only cell tower data from byte 3 and no GPS fix.
+	/// Parses protocol 0x28 reports, which carry a date at byte 4, then cell tower data from byte 10
+	/// and no GPS fix.
 	/// </summary>
 	public class ConcoxGT230Report28 : ConcoxGTBase
 	{
@@ -23,7 +24,7 @@ namespace WelmeRel.Concox
 			{
 				byte[] buffer = package.Data;
 
-				int startIndex = 3;
+				int startIndex = 10;
 
 				// Base station information
 				AddStatus("MCC", (double)ConcoxParser.ParseUInt16(buffer, startIndex));

@@ -102,6 +102,18 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
+		/// A GT230 cell tower report (0x28: date, then MCC, MNC, LAC, cell ID, RSSI) gives the cell it names.
+		/// </summary>
+		[Fact]
+		public void Gt230CellReportGivesItsCell()
+		{
+			// 2024-06-01 08:30:15; cell 460/1/0x1234/0x00ABCD, RSSI 0x40; no neighbours, timing advance, language.
+			WelmeRel.Concox.ConcoxGTBase report = WelmeRel.Concox.ConcoxGTParser.CreateBase(new WelmeRel.Concox.ConcoxGTPackage(Frame(0x28, new byte[] {
+				24, 6, 1, 8, 30, 15, 0x01, 0xCC, 1, 0x12, 0x34, 0x00, 0xAB, 0xCD, 0x40, 0xFF, 0x00, 0x02 }, 3)));
+			Assert.Equal("460 1 4660 43981", string.Format("{0} {1} {2} {3}", report.Status["MCC"], report.Status["MNC"], report.Status["LAC"], report.Status["CellID"]));
+		}
+
+		/// <summary>
 		/// A GT02 frame as ConcoxGT02Parser reads it: 0x68 0x68, length (from the power byte to the end of the
 		/// content), power, GSM signal, IMEI (8 BCD bytes), serial number, protocol number, content, CR LF.
 		/// </summary>
