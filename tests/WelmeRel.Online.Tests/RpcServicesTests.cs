@@ -73,6 +73,15 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(0, reader.GetValue(acc.ID, dtReset.AddHours(6)).Value);
 		}
 
+		/// <summary>Accumulator: a removal of an accumulator that is no longer there is done, alone as in a batch.</summary>
+		[Fact]
+		public void RemovalOfAnAccumulatorThatIsGoneIsDone()
+		{
+			Directory.SystemUser system = new Directory.SystemUser();
+			Assert.NotNull(GatewayClient.Trusted(system, new Accumulator.Command.RemoveAccumulatorCmdBuilder(987654)));
+			Assert.NotNull(GatewayClient.Trusted(system, new Accumulator.Command.RemoveAccumulatorCmdBuilder("987654,987655")));
+		}
+
 		/// <summary>Tracks and TrackExporter: the track of a reported position is listed and exported as CSV and KML.</summary>
 		[Fact]
 		public void TrackOfAReportedPositionIsListedAndExportedAsCsvAndKml()

@@ -68,8 +68,8 @@ namespace WelmeRel.Online.Accumulator
 
         public Accumulator GetID(int iID)
         {
-            // First() throws if the DAO returns no row, so an unknown ID is an exception rather
-            // than null.
+            // First() (Privitix.Collections) gives null if the DAO returns no row, so an unknown
+            // ID reads as null.
             return DAO.GetID(iID).First();
         }
 

@@ -89,10 +89,13 @@ namespace WelmeRel.Online.Accumulator.Command
             else
             {
                 Accumulator acc = new AccumulatorReader().GetID(m_iAccumulatorID);
-                AccumulatorCmdAuth.AssertMayEditUser(acc.UserID);
-                FreeAcc(acc);
-                DisconnectUser(acc.UserID);
-                CleanUpAccData(m_iAccumulatorID);
+                if (acc != null)
+                {
+                    AccumulatorCmdAuth.AssertMayEditUser(acc.UserID);
+                    FreeAcc(acc);
+                    DisconnectUser(acc.UserID);
+                    CleanUpAccData(m_iAccumulatorID);
+                }
             }
 
 			base.Commit();
