@@ -52,6 +52,27 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
 		}
 
+		/// <summary>
+		/// The store of the users' dynamic data merges an update of a property or an attribute that it holds as null:
+		/// the new value is pushed.
+		/// </summary>
+		[Fact]
+		public void PropertyStoredAsNullTakesTheUpdatedValue()
+		{
+			Directory.Net.UserDataStore store = Directory.Net.UserDataStore.GetInstance();
+			DateTime dtUtc = DateTime.UtcNow;
+			Directory.Net.UserDynamicDataPushBag stored = new Directory.Net.UserDynamicDataPushBag(54321) { TrackPoint = new TrackPoint(new Position(1, 1), new Velocity(0, 0), dtUtc, true) };
+			stored.AddProperty("driver", null);
+			stored.Attributes["MarkerColor"] = new Privitix.Directory.Attribute<string>("MarkerColor", null);
+			store.UpdateDynamicData(stored);
+			Directory.Net.UserDynamicDataPushBag update = new Directory.Net.UserDynamicDataPushBag(54321) { TrackPoint = new TrackPoint(new Position(1, 1), new Velocity(0, 0), dtUtc.AddSeconds(1), true) };
+			update.AddProperty("driver", "Anna");
+			update.Attributes["MarkerColor"] = new Privitix.Directory.Attribute<string>("MarkerColor", "FF0000");
+			Directory.Net.UserDynamicDataPushBag pushed = store.UpdateDynamicData(update);
+			Assert.Equal("Anna", pushed.Properties["driver"]);
+			Assert.Equal("FF0000", pushed.Attributes["MarkerColor"].ValueToObject);
+		}
+
 		internal static string ConnectionID(string strPacket)
 		{
 			return Regex.Match(strPacket, "\"ConnId\":\"(\\d+)\"").Groups[1].Value;

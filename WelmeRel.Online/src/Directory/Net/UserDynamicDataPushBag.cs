@@ -368,7 +368,7 @@ namespace WelmeRel.Online.Directory.Net
 
                 bool consistent = readOnly.Attributes.TryGetValue(pair.Key, out attribute);
                 bool hasSameData = consistent && attribute != null && pair.Value != null &&
-                                   attribute.ValueToObject.Equals(pair.Value.ValueToObject);
+                                   Equals(attribute.ValueToObject, pair.Value.ValueToObject);
 
                 if (hasSameData)
                 {
@@ -396,8 +396,8 @@ namespace WelmeRel.Online.Directory.Net
             foreach (var pair in updatedBag.Properties)
             {
                 object obj;
-                // A stored null value makes obj.Equals throw.
-                if (readOnly.Properties.TryGetValue(pair.Key, out obj) && obj.Equals(pair.Value))
+                // A stored null equals only a null update.
+                if (readOnly.Properties.TryGetValue(pair.Key, out obj) && Equals(obj, pair.Value))
                 {
                     duplicatedKeys.Add(pair.Key);
                 }
