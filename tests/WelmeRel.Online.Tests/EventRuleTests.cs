@@ -8,6 +8,7 @@ using Privitix.Geo;
 using Privitix.Message;
 using Privitix.Nmea;
 using Privitix.Nmea.Command;
+using Privitix.Templating;
 using Privitix.Time;
 using Privitix.Validation;
 using WelmeRel.Online.Directory;
@@ -136,6 +137,32 @@ namespace WelmeRel.Online.Tests
 					System.IO.Directory.Delete(strSpool, true);
 				}
 			}
+		}
+
+		/// <summary>
+		/// An expression exported without a message field (its field element empty) is imported with the relational
+		/// operator that the export wrote.
+		/// </summary>
+		[Fact]
+		public void ExpressionWithoutAFieldKeepsItsOperatorThroughExportAndImport()
+		{
+			AnalogMessageExpression exported = new AnalogMessageExpression();
+			exported.RelationalOperator = RelationalOperator.GREATER;
+			System.Text.StringBuilder xml = new System.Text.StringBuilder();
+			using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(xml))
+			{
+				writer.WriteStartElement("EventExpression", TemplateXmlNode.NAMESPACE);
+				exported.ExportObjectDataXML(new TemplateXmlWriter(writer), null);
+				writer.WriteEndElement();
+			}
+			System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+			document.LoadXml(xml.ToString());
+			System.Xml.XmlNamespaceManager namespaces = new System.Xml.XmlNamespaceManager(document.NameTable);
+			namespaces.AddNamespace(TemplateXmlNode.PREFIX, TemplateXmlNode.NAMESPACE);
+
+			AnalogMessageExpression imported = new AnalogMessageExpression();
+			imported.ImportObjectDataXML(new TemplateXmlNode(document.DocumentElement, namespaces), null);
+			Assert.Equal(RelationalOperator.GREATER, imported.RelationalOperator);
 		}
 
 		private static bool Listens(int iPort)

@@ -157,8 +157,8 @@ namespace WelmeRel.Online.Event
 			base.ImportObjectDataXML (node, context);
 
 			TemplateXmlNode fieldNode = node.SelectSingleNode("ggs:MessageField");
-			// An empty MessageField element means no field was exported; the ID and the operator
-			// are then left unchanged.
+			// An empty MessageField element means no field was exported; the ID is then left
+			// unchanged.
 			if(fieldNode.Node.HasChildNodes)
 			{
 				string fieldName = fieldNode.ReadValue<string>("MessageFieldIDRef");
@@ -171,11 +171,10 @@ namespace WelmeRel.Online.Event
 					throw new Exception(string.Format("Could not find message field '{0}'.'{1}'", fieldNamespace, fieldName));
 
 				MessageFieldID = messageField.Value.ID;
-
-				// Read from the parent node, matching where export writes it; skipped when the
-				// field element is empty.
-				RelationalOperator = node.ReadValue<RelationalOperator>("RelationalOperator");
 			}
+
+			// Read from the parent node, matching where export writes it, with or without a field.
+			RelationalOperator = node.ReadValue<RelationalOperator>("RelationalOperator");
 		}
         #endregion
     }
