@@ -39,6 +39,18 @@ namespace WelmeRel.Online.Tests
 			Assert.NotNull(Call("GetApplicationConsoleSettings", "{\"appId\":" + iAppID + "}", null)["error"]);
 		}
 
+		/// <summary>
+		/// A call may give its one argument bare, without an array or object round it, and a method without parameters
+		/// may be called without a params member.
+		/// </summary>
+		[Fact]
+		public void RpcCallTakesABareArgumentOrNoParams()
+		{
+			Assert.Null(Call("GetApplicationConsoleSettings", DeviceUser.Application.ID.ToString(), ServiceRpc.Cookie)["error"]);
+			JsonObject response = (JsonObject)JsonConvert.Import(ServiceRpc.Post("Localization", "application/json", "{\"id\":1,\"method\":\"GetTimeZoneDescriptions\"}", ServiceRpc.Cookie));
+			Assert.Null(response["error"]);
+		}
+
 		private static JsonObject Call(string strMethod, string strParams, string strCookie)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + GatewayFixture.HTTP_PUSH_PORT + "/comWelmeRel/rpc/ApplicationConsole");

@@ -44,11 +44,11 @@ namespace WelmeRel.Online.Net.Http.Rpc
 				for (int counter = 0; counter < paramInfo.Length; ++counter)
 				{
 					System.Reflection.ParameterInfo param = paramInfo[counter];
-					// Arguments are matched by parameter name, ignoring case, and never by
-					// position. A parameter with no matching name gets null, and extra names are
-					// ignored. For example, names {"B","a"} with values {2,1} for a method (a, b)
-					// give {1,2}.
-					int index = Array.FindIndex(name, _name => (string.Compare(_name, param.Name, StringComparison.InvariantCultureIgnoreCase) == 0));
+					// Named arguments are matched by parameter name, ignoring case; positional ones
+					// (no names) by position. A parameter with no matching name or position gets
+					// null, and extra names are ignored. For example, names {"B","a"} with values
+					// {2,1} for a method (a, b) give {1,2}.
+					int index = name == null ? (counter < values.Length ? counter : -1) : Array.FindIndex(name, _name => (string.Compare(_name, param.Name, StringComparison.InvariantCultureIgnoreCase) == 0));
 					if (index > -1)
 					{
 						// If the same name appears twice, FindIndex uses the first one.

@@ -187,7 +187,7 @@ namespace WelmeRel.Online.Net.Http.Rpc
 				}
 				else
 				{
-					arguments = new List<object>((IEnumerable<object>) reqParams).ToArray();
+					arguments = reqParams == null ? new object[0] : new List<object>((IEnumerable<object>) reqParams).ToArray();
 				}
 				
 				string strRoundTripMethod = method.ApplyRoundTripMethod ? method.Name : null;
@@ -425,7 +425,7 @@ namespace WelmeRel.Online.Net.Http.Rpc
 				// Single positional parameter supplied without array or object
 				// wrapper, so treat it at a value. This is not mentioned in
 				// JSON-RPC specification anywhere but is convenient.
-				return importContext.Import(reader);
+				return new object[] { importContext.Import(parameters.Length > 0 ? parameters[0].ParameterType : AnyType.Value, reader) };
 			}
 		}
 		
