@@ -31,5 +31,22 @@ namespace WelmeRel.Online.Tests
 				Assert.True(client.Connected);
 			}
 		}
+
+		/// <summary>A listener saved with a blank address, as the listeners page sends an emptied field, listens on every address.</summary>
+		[Fact]
+		public void ListenerSavedWithABlankAddressListensOnEveryAddress()
+		{
+			int iListenerID = Convert.ToInt32(GatewayFixture.Scalar("SELECT l.listener_id FROM listener l JOIN loadable_type t ON t.type_id = l.type_id WHERE t.type_name = 'WelmeRel.Robustel.RobustelTcpListener'"));
+			m_gateway.Application.UnregisterListener(iListenerID);
+			try
+			{
+				m_gateway.Application.UpdateListener(new WelmeRel.Online.Net.NmeaListenerBag(iListenerID, false, "", GatewayFixture.ROBUSTEL_PORT, 0, null));
+			}
+			finally
+			{
+				m_gateway.Application.RegisterListener(iListenerID);
+			}
+			Assert.Equal("0.0.0.0", GatewayFixture.Scalar("SELECT server_address FROM listener WHERE listener_id = ?", iListenerID));
+		}
 	}
 }

@@ -145,6 +145,7 @@ namespace WelmeRel.Online.Net
                     if (!IPAddress.TryParse(value.ServerAddress, out serveraddr))
                     {
                         _nlog.Error("Failed to parse server address '{0}'", value.ServerAddress);
+                        serveraddr = IPAddress.Any;
                     }
                 }
                 
