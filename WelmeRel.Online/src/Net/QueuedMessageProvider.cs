@@ -135,8 +135,8 @@ namespace WelmeRel.Online.Net
 					if (!firstRounTrip)
 						DAOFactory.StartRoundTrip();
 					// The thread is marked as incoming, so replies queued on it can run
-					// asynchronously in AsyncOnReply mode. The list itself has no lock.
-					m_listThreadIncoming.Add(Thread.CurrentThread.ManagedThreadId);
+					// asynchronously in AsyncOnReply mode. The list is shared by all threads, so it is locked.
+					lock (m_listThreadIncoming) m_listThreadIncoming.Add(Thread.CurrentThread.ManagedThreadId);
 					// Runs synchronously, so the delivery status can be checked as soon as this
 					// returns.
 					m_queueIn.QueueItem(this, msgIncomming, QueueExecuteMode.ForceSync, false, 0, 0, 0);
@@ -157,7 +157,7 @@ namespace WelmeRel.Online.Net
 				}
 				finally
 				{
-					m_listThreadIncoming.Remove(Thread.CurrentThread.ManagedThreadId);
+					lock (m_listThreadIncoming) m_listThreadIncoming.Remove(Thread.CurrentThread.ManagedThreadId);
 					if (!firstRounTrip)
 						DAOFactory.EndRoundTrip(null);
 				}
@@ -210,7 +210,7 @@ namespace WelmeRel.Online.Net
 				{
 					case QueueSendMode.AsyncOnReply:
 						// the provider decides which run mode is used, not the session; async is only used when already on an incoming thread
-						executeMode = m_listThreadIncoming.IndexOf(Thread.CurrentThread.ManagedThreadId) != -1 ? QueueExecuteMode.ForceAsync : QueueExecuteMode.DoNotCare;
+						lock (m_listThreadIncoming) executeMode = m_listThreadIncoming.IndexOf(Thread.CurrentThread.ManagedThreadId) != -1 ? QueueExecuteMode.ForceAsync : QueueExecuteMode.DoNotCare;
 						break;
 					case QueueSendMode.ForceAsync:
 						executeMode = QueueExecuteMode.ForceAsync;
