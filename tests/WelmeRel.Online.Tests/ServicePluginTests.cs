@@ -24,7 +24,7 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// An odometer, set up as the accumulator pages set it up (062's facades: a type of the application, one
 		/// accumulator of the vehicle initiated by _InitiateAccumulator from a time before the vehicle's last trip), adds
-		/// the stored trip (its track post-processed) and then the distance driven live (the AccumulatorService plug-in
+		/// the stored trip (its track post-processed, with the trip's bounding box) and then the distance driven live (the AccumulatorService plug-in
 		/// on the vehicle's connection). The nightly maintenance removes old queued commands. The pairing plug-in gives the
 		/// vehicle's phone the IMEI of its tracker, and refuses an unknown phone number. A device logging in with an IMEI that no device has is refused, and the
 		/// FailedLoginService plug-in stores the attempt.
@@ -49,6 +49,9 @@ namespace WelmeRel.Online.Tests
 			accumulators.CreateAccumulator(iAppID, DeviceUser.User.ID, "Trip meter", 1000, dtStart);
 			int iAccumulatorID = accumulators.GetAccumulator(iAppID, DeviceUser.User.ID, "Trip meter").ID;
 			Assert.InRange(accumulators.GetLatestAccumulatorValue(iAppID, iAccumulatorID).Value, 3200, 3250);
+			// The trip's post-processed bounding box holds its points, not the point (0, 0).
+			Assert.Equal(16.00, Convert.ToDouble(GatewayClient.Scalar("SELECT MIN(min_longitude) FROM track_info_mod WHERE owner_id = ? AND max_time_stamp >= ?",
+				DeviceUser.User.ID, dtStart.AddSeconds(-1))), 2);
 
 			// 2224 m more, driven live.
 			Drive(58.04);

@@ -113,7 +113,7 @@ namespace WelmeRel.Online.PostProcessing
 
             double dTotalDistance = 0;
             // The box starts with zero coordinates but keeps the track's original time range.
-            // Expanding from 0 can therefore pull the box toward (0,0).
+            // The first valid point replaces the zero coordinates, so (0,0) is not taken in.
             Privitix.Geo.BoundingBox box = new Privitix.Geo.BoundingBox(
                 0,
                 0,
@@ -130,7 +130,10 @@ namespace WelmeRel.Online.PostProcessing
             Privitix.Geo.Position firstValidPos = null;
             foreach (ModifiedTrackPoint tp in modTrack.GetTrack())
             {
-                box = box.Expand(tp);
+                box = tp.Valid && tp.Position != null && Privitix.Geo.Position.IsNullOrEmpty(firstValidPos)
+                    ? new Privitix.Geo.BoundingBox(tp.Position.Longitude, tp.Position.Longitude, tp.Position.Latitude, tp.Position.Latitude,
+                        tp.Position.Altitude, tp.Position.Altitude, 0, 0, box.MinTime, box.MaxTime).Expand(tp)
+                    : box.Expand(tp);
                 // When the odometer is trusted, every point adds its odometer value, even invalid
                 // ones.
                 if (originalOdometerEvaluator.UseOdometer && _settings.TrustOdometerInFatPoint)
