@@ -133,17 +133,17 @@ namespace WelmeRel.Online.PostProcessing.DAO
         {   
             List<TrackPoint> lst = new List<TrackPoint>();
 
-            // Each track is queried on its own, so the start and stop index window applies per
-            // track, not to the merged list. With two tracks and window 0 to 100, up to 200 points
-            // can come back.
+            // Each track is queried on its own for its points up to the stop index; the start and
+            // stop index window is then applied to the merged list.
             foreach (int iTrackInfoId in arrTrackInfoID)
-                lst.AddRange(GetDAOByTrack(iTrackInfoId).GetTrackDataByTrackInfoId(new int[] { iTrackInfoId }, dtFrom, dtTo, lStartIndex, lStopIndex, bValid, iPostProcessorID));
+                lst.AddRange(GetDAOByTrack(iTrackInfoId).GetTrackDataByTrackInfoId(new int[] { iTrackInfoId }, dtFrom, dtTo, 0, lStopIndex, bValid, iPostProcessorID));
 
             // Results from different versions arrive grouped by track, so the merged list is
             // re-sorted with TrackPoint's own ordering.
             lst.Sort(delegate(TrackPoint a, TrackPoint b) { return a.CompareTo(b); });
 
-            return lst;
+            int iStart = (int)Math.Min(lStartIndex, lst.Count);
+            return lst.GetRange(iStart, (int)Math.Min(lStopIndex, lst.Count) - iStart);
         }
         #endregion
     }

@@ -57,21 +57,23 @@ namespace WelmeRel.Online.PostProcessing.v5.DAO
             int iPostProcessorID)
         {
             List<TrackPoint> res = new List<TrackPoint>();
-            // The start and stop indexes are applied per track info, not to the merged result.
+            // Each track info gives its points up to the stop index; the start and stop indexes
+            // are then applied to the merged result.
             foreach (int i in arrTrackInfoID)
             {
                 // Kolla om det är gamla eller nya.
                 TrackGateDataReaderDAOSQL dao = IsNewTrackInfo(i) ? NewDAO : OldDAO;
 
                 res.AddRange(dao.GetTrackDataByTrackInfoId(new int[] { i }, dtFrom, dtTo,
-                            lStartIndex, lStopIndex, bValid, iPostProcessorID));
+                            0, lStopIndex, bValid, iPostProcessorID));
             }
 
             // Sorted again because per-ID results from the two storages come back grouped by
             // track, not in overall order.
             res.Sort(delegate(TrackPoint a, TrackPoint b) { return a.CompareTo(b); });
 
-            return res;
+            int iStart = (int)Math.Min(lStartIndex, res.Count);
+            return res.GetRange(iStart, (int)Math.Min(lStopIndex, res.Count) - iStart);
         }
 
         #endregion
