@@ -13,8 +13,8 @@ namespace WelmeRel.Tracks.v5.DAO
 		#region ITrackDataReader Members
 
 		/// <summary>
-		/// Unlike the MySQL version, the bounds here are inclusive row numbers starting at 1: start
-		/// 1, end 20 returns 20 rows.
+		/// As in the MySQL version, rows start (0 based) up to, not including, end are returned:
+		/// row numbers start + 1 to end, so start 0, end 20 returns 20 rows.
 		/// </summary>
 		public override IEnumerable<TrackPoint> GetTrackDataByTrackInfoId(int iTrackInfoID, DateTime dtUtcStart, DateTime dtUtcEnd, long lStartIndex, long lEndIndex, bool bValid)
 		{
@@ -34,7 +34,7 @@ namespace WelmeRel.Tracks.v5.DAO
 								 " + strStart + @"
 								 " + strEnd + @"
 								 " + strValid + @") td2
-				   WHERE td2.RowNumber BETWEEN " + lStartIndex + " AND " + lEndIndex;
+				   WHERE td2.RowNumber BETWEEN " + (lStartIndex + 1) + " AND " + lEndIndex;
 
 			SetSqlCommand(strSql);
 

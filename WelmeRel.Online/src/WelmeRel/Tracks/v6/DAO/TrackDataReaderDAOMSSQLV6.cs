@@ -13,8 +13,8 @@ namespace WelmeRel.Tracks.v6.DAO
 		#region ITrackDataReader Members
 
 		/// <summary>
-		/// MSSQL paging for v6. Both bounds are inclusive row numbers starting at 1, unlike the
-		/// MySQL variant.
+		/// MSSQL paging for v6. As in the MySQL variant, rows lStartIndex (0 based) up to, not
+		/// including, lEndIndex are returned: row numbers lStartIndex + 1 to lEndIndex.
 		/// </summary>
 		public override IEnumerable<TrackPoint> GetTrackDataByTrackInfoId(int iTrackInfoID, DateTime dtUtcStart, DateTime dtUtcEnd, long lStartIndex, long lEndIndex, bool bValid)
 		{
@@ -34,7 +34,7 @@ namespace WelmeRel.Tracks.v6.DAO
 								 " + strStart + @"
 								 " + strEnd + @"
 								 " + strValid + @") td2
-				   WHERE td2.RowNumber BETWEEN " + lStartIndex + " AND " + lEndIndex;
+				   WHERE td2.RowNumber BETWEEN " + (lStartIndex + 1) + " AND " + lEndIndex;
 
 			SetSqlCommand(strSql);
 
