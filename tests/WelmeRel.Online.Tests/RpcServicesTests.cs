@@ -33,6 +33,8 @@ namespace WelmeRel.Online.Tests
 			Id(ServiceRpc.Result("View", "GetViews", "{}"), "Untagged view");
 
 			Assert.Contains(DeviceUser.USERNAME, ServiceRpc.Result("Directory", "GetLatestUserDataByView", "{\"iViewID\":" + strViewID + "}"));
+			// A view that no longer exists lists nobody, as its view changes and pushes do.
+			Assert.Equal("{\"result\":[]}", ServiceRpc.Result("Directory", "GetLatestUserDataByView", "{\"iViewID\":999999}"));
 			Assert.Contains("\"Tags\":[\"" + strTagID + "\"]", ServiceRpc.Result("User", "LoadUser", "{\"id\":" + iUserID + "}"));
 			Assert.Contains(DeviceUser.USERNAME, ServiceRpc.Result("Session", "GetSessions", "{}"));
 			Assert.Contains("_Administrator", ServiceRpc.Result("Role", "GetRoles", "{}"));

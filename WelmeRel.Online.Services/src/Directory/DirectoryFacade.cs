@@ -92,6 +92,10 @@ namespace WelmeRel.Online.Services.Directory
                 var viewFilter = ViewStore
                       .GetSingleton().GetFilter(iAppID, iViewID);
 
+                // An unknown view lists nobody, as GetViewChanges and the view's pushes do.
+                if (viewFilter == null)
+                    return new List<UserDataBag>();
+
                 lstUserData.RemoveAll(p =>
                 {
                     // Users without a track point are judged on identity alone, since time and
