@@ -81,6 +81,20 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(2L, GatewayClient.Count(strSql, provider.ID, rule.ID, user.ID, "Ignition on", dtEvent, dtEvent));
 		}
 
+		/// <summary>A column value change resolution restored to a state saved while its column was empty breaks when
+		/// the column gets a value again.</summary>
+		[Fact]
+		public void ChangeResolutionRestoredToAnEmptyValueBreaksOnTheNextValue()
+		{
+			ChangeResolution change = new ChangeResolution { CustomData = "RuleName" };
+			change.Provider = new List<ReportDataProvider>(new ReportDataProviderReader().GetAll()).Find(p => p is EventRuleReportDataProvider);
+			Assert.False(change.Break(null, field => null));
+			object oState = change.SaveState();
+			Assert.True(change.Break(null, field => "Ignition on"));
+			change.RestoreState(oState);
+			Assert.True(change.Break(null, field => "Ignition on"));
+		}
+
 		/// <summary>A period over the spring DST change (Europe/Stockholm, 31 March 2024) that starts in the afternoon of
 		/// 30 March: the execution plan's first day is 30 March.</summary>
 		[Fact]

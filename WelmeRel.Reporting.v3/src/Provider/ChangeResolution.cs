@@ -82,12 +82,8 @@ namespace    WelmeRel.Reporting.v3.Provider
                 {
                     m_bFirst = (bool)states[0];
                 }
-                // A saved null last value is not restored, so the last value in place before the
-                // restore is kept.
-                if (states[1] != null)
-                {
-                    m_oLastValue = states[1];
-                }
+                // A saved null last value is restored as well, so the next value counts as a change.
+                m_oLastValue = states[1];
             }
             }  
         public override string DisplayName
