@@ -169,10 +169,10 @@ namespace WelmeRel.Reporting.v3.Provider
                     }
                     catch (Exception ex)
                     {
-                        // Any other exception aborts the remaining workers before it is
-                        // registered.
-                        this.Dispose();
+                        // Any other exception is registered before the remaining workers are
+                        // aborted, so the released caller finds it.
                         coordinator.RegisterException(ex);
+                        this.Dispose();
                     }
                     finally
                     {
