@@ -112,8 +112,9 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                             CustomValues = new List<KeyValuePair<string, string>>();
                         }
                         
-                        // Existing values are appended to CustomValues without clearing it first,
-                        // so calling Edit twice on the same view state lists each pair twice.
+                        // CustomValues is cleared before the existing values are added, so calling
+                        // Edit twice on the same view state lists each pair once.
+                        CustomValues.Clear();
                         var param2 = Param.ToParam();
                         // A null ParameterValues is passed here, while Render passes an empty
                         // instance.
