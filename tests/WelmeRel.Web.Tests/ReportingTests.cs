@@ -114,6 +114,25 @@ namespace WelmeRel.Web.Tests
 			Assert.Equal(dtAt, DateTime.Parse(start.Groups[1].Value, CultureInfo.InvariantCulture));
 		}
 
+		/// <summary>An event report saved on its page opens for editing with its rule and its hours selected.</summary>
+		[Fact]
+		public void SavedEventReportOpensForEditingWithItsRule()
+		{
+			WelmeRel.Online.Event.EventExpressionEvaluatorWriter rule = new WelmeRel.Online.Event.EventExpressionEvaluatorWriter { Name = "Edited rule", ApplicationID = SiteUser.Application.ID, SupportUI = true };
+			rule.Expressions.Add(new WelmeRel.Online.Event.AnalogMessageExpression { CompareValue = 15, RelationalOperator = WelmeRel.Online.Event.RelationalOperator.GREATER,
+				MessageFieldID = Convert.ToInt32(SiteFixture.Scalar("SELECT msg_field_id FROM msg_field f JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE f.name = ? AND n.name = ?", "Speed", "WelmeRelDevice")) });
+			rule.Update();
+			SiteClient client = VehicleTrackerTests.Login(new SiteClient());
+			client.Get("Reports/EventReport/EventReport.aspx?appid=" + SiteUser.Application.ID);
+			VehicleTrackerTests.Submit(client, new Dictionary<string, string> { { "TextBoxReportName", "Edited events" }, { "DropDownListEventRules", rule.ID.ToString() },
+				{ "DropDownListTimeFilterFrom", "8" }, { "DropDownListTimeFilterTo", "16" }, { "$Period", "RadioButtonDaily" } }, "ButtonSave");
+			object oReportID = SiteFixture.Scalar("SELECT MAX(report_id) FROM report WHERE report_name = ?", "Edited events");
+
+			client.Get("Reports/EventReport/EventReport.aspx?reportmode=1&reportid=" + oReportID + "&appid=" + SiteUser.Application.ID);
+			Assert.Matches("<option selected=\"selected\" value=\"" + rule.ID + "\">Edited rule</option>", client.Html);
+			Assert.Matches("(?s)DropDownListTimeFilterTo\"[^>]*>(?:(?!</select>).)*<option selected=\"selected\" value=\"16\">", client.Html);
+		}
+
 		/// <summary>
 		/// A report run with a parameter missing shows the page's own message: the distance report previewed without a
 		/// period, Render.aspx opened without its report specification.

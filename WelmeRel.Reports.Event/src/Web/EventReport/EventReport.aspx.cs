@@ -29,19 +29,19 @@ namespace WelmeRel.Reports.Web.EventReport
         private List<EventExpressionEvaluator> m_listEventExpressionEvaluatorSource = null;
        
         /// <summary>
-        /// On first load in any mode other than Edit, fills the period labels, rule and user lists,
-        /// weekday checkboxes and the hour drop-downs. In Edit mode the values come from
-        /// ReportCreateorControl_BindReport instead.
+        /// On first load in any mode other than View, fills the period labels, rule and user lists,
+        /// weekday checkboxes and the hour drop-downs. In Edit mode ReportCreateorControl_BindReport
+        /// then selects the stored values in them.
         /// </summary>
         protected override void ReportPageInit()
         {
             if (LabelError != null) { LabelError.Text = string.Empty; }
             if (!IsPostBack)
             {
-                if (ReportCreateorControl.Mode != StoredReportControl.ReportMode.Edit)
+                if (ReportCreateorControl.Mode != StoredReportControl.ReportMode.View)
                 {
-                    // Only populate these control when not editing. Editing will take 
-                    // values from the stored report.
+                    // Only populate these control when not viewing. Editing selects the
+                    // values of the stored report in them.
                     RadioButtonDaily.Text = WebContext.Locale.Lang["Reports"].Server["REPORT_PARAM_DAILY"];
                     RadioButtonWeekly.Text = WebContext.Locale.Lang["Reports"].Server["REPORT_PARAM_WEEKLY"];
                     RadioButtonMonthly.Text = WebContext.Locale.Lang["Reports"].Server["REPORT_PARAM_MONTHLY"];
