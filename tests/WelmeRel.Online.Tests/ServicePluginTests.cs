@@ -50,10 +50,10 @@ namespace WelmeRel.Online.Tests
 			int iAccumulatorID = accumulators.GetAccumulator(iAppID, DeviceUser.User.ID, "Trip meter").ID;
 			Assert.InRange(accumulators.GetLatestAccumulatorValue(iAppID, iAccumulatorID).Value, 3200, 3250);
 			// The trip's post-processed bounding box holds its points, not the point (0, 0).
-			Assert.Equal(16.00, Convert.ToDouble(GatewayClient.Scalar("SELECT MIN(min_longitude) FROM track_info_mod WHERE owner_id = ? AND max_time_stamp >= ?",
-				DeviceUser.User.ID, dtStart.AddSeconds(-1))), 2);
-			// A page of the post-processed points of two tracks (the trip and a copy of its points) is one page, not one of each.
 			int iTrackID = Convert.ToInt32(GatewayClient.Scalar("SELECT MAX(track_info_id) FROM track_info WHERE owner_id = ?", DeviceUser.User.ID));
+			Assert.Equal(Convert.ToDouble(GatewayClient.Scalar("SELECT MIN(longitude_mod) / 10000000 FROM track_data_v6 WHERE track_info_id = ? AND valid_mod = 1", iTrackID)),
+				Convert.ToDouble(GatewayClient.Scalar("SELECT MIN(min_longitude) FROM track_info_mod WHERE track_info_id = ?", iTrackID)), 2);
+			// A page of the post-processed points of two tracks (the trip and a copy of its points) is one page, not one of each.
 			GatewayClient.Scalar("INSERT INTO track_data_v6 (track_info_id, sequence_num, time_stamp, milliseconds, longitude_mod, latitude_mod, valid_mod, deleted_mod) " +
 				"SELECT track_info_id + 1000000, sequence_num, time_stamp, milliseconds, longitude_mod, latitude_mod, valid_mod, 0 FROM track_data_v6 WHERE track_info_id = ?", iTrackID);
 			Assert.Single(new PostProcessing.DAO.TrackGateDataCombinedReaderDAOSQL().GetTrackDataByTrackInfoId(new int[] { iTrackID, iTrackID + 1000000 },
