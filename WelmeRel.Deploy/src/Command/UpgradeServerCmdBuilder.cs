@@ -82,7 +82,7 @@ namespace WelmeRel.Deploy.Command
 				throw new ArgumentException("Deploy package server version can not be null or empty");
 			}
 			
-			// The Start and End markers enclose the required fields, so their order must match
+			// The Start and End markers enclose the step's fields, so their order must match
 			// what the receiver expects between them.
 			this.AddSentence(new FRVAL("StartDownloadStep", "Start"));
 			this.AddSentence(new FRVAL("DownloadUrl", strDownloadUrl));
@@ -92,13 +92,13 @@ namespace WelmeRel.Deploy.Command
 			this.AddSentence(new FRVAL("DeployPackagePackageVersion", strDeployPackagePackageVersion));
 			this.AddSentence(new FRVAL("DeployPackageServerVersion", strDeployPackageServerVersion));
 			this.AddSentence(new FRVAL("WebRequestResponseTimeout", iWebRequestResponseTimeout));
-			this.AddSentence(new FRVAL("EndDownloadStep", "End"));
 
 			// The temp download path is an optional parameter.
 			if(strTempDownloadPath != null)
 			{
 				this.AddSentence(new FRVAL("TempDownloadPath", strTempDownloadPath));
 			}
+			this.AddSentence(new FRVAL("EndDownloadStep", "End"));
 		}
 
 		/// <summary>
