@@ -34,12 +34,13 @@ namespace WelmeRel.Fendavo
 
                 if (m_circBuffer.UsedLength > 0)
                 {
-                    // The first 0x0D after the header is taken as the end, so a 0x0D inside the
-                    // payload or checksum cuts the packet short and it fails to parse.
+                    // The end is given by the big-endian length in bytes 3-4, which counts the bytes
+                    // after it up to and including the end byte; an incomplete packet waits for more.
                     int iStartIndex = m_circBuffer.FindData(bArrPacketHeader);
-                    int iEndIndex = iStartIndex > -1 ? m_circBuffer.FindData(bArrPacketEnd, iStartIndex) : -1;
+                    byte[] bArrLength = iStartIndex > -1 ? m_circBuffer.Peek(iStartIndex + 3, 2) : null;
+                    int iEndIndex = bArrLength != null ? iStartIndex + ((bArrLength[0] << 8) | bArrLength[1]) + 4 : -1;
 
-                    if (iStartIndex > -1 && iEndIndex > iStartIndex)
+                    if (iStartIndex > -1 && iEndIndex > iStartIndex && iEndIndex < m_circBuffer.UsedLength)
                     {
                         // Bytes before the header are discarded; the packet is then read including
                         // its end byte.

@@ -16,7 +16,8 @@ namespace WelmeRel.Online.Tests
 
 		/// <summary>
 		/// 028: a Fendavo device logs in on TCP 4025 (0xB1, answered by the 0x21 confirmation) and uploads a position
-		/// (0x80); the position and its status bits are stored. An unknown serial number is refused and recorded.
+		/// (0x80); the position and its status bits are stored, also when a byte inside the packet is 0x0D. An unknown serial
+		/// number is refused and recorded.
 		/// </summary>
 		[Fact]
 		public void LoginAndPositionUploadAreStored()
@@ -45,6 +46,17 @@ namespace WelmeRel.Online.Tests
 				Assert.NotNull(strPoint);
 				// 60 km/h as m/s, heading 270; the generic definition maps none of the status bits to a stored field.
 				Assert.Equal("16.67 270", AdminPageDevices.TrackPointValue(strPoint, "CONCAT(ROUND(ground_speed, 2), ' ', ROUND(heading))"));
+
+				// Ten seconds on at 22°31.500' S, 114°08.250' E, with a mileage byte of 0x0D (the end byte's value).
+				arrPosition = Packet(0x80, 12, 34, 56, 78, new byte[] {
+					0x24, 0x05, 0x17, 0x10, 0x20, 0x40,
+					0x82, 0x23, 0x15, 0x00,
+					0x11, 0x40, 0x82, 0x50,
+					0x00, 0x60, 0x02, 0x70,
+					0x00, 0x00, 0x0D, 0x00,
+					0xFE, 0xFE, 0xFF });
+				stream.Write(arrPosition, 0, arrPosition.Length);
+				Assert.NotNull(AdminPageDevices.WaitForTrackPoint(-(22 + 31.5 / 60), 114 + 8.25 / 60));
 			}
 
 			using (TcpClient client = new TcpClient("127.0.0.1", 4025))
