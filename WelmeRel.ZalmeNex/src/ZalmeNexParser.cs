@@ -139,9 +139,11 @@ namespace WelmeRel.ZalmeNex {
                     repRet = new ZalmeNexBinaryReportF8(arrData);
                 }
             } else if (m_cirBuf.PeekByte() == '*') {
-                byte[] arrData = m_cirBuf.Read(m_cirBuf.UsedLength);
-                if (ZalmeNexReportGS.IsReportGS(arrData)) {
-                    repRet = new ZalmeNexReportGS(arrData);
+                if (m_cirBuf.FindData((byte)'#') != -1) {
+                    byte[] arrData = m_cirBuf.Read(m_cirBuf.FindData((byte)'#') + 1);
+                    if (ZalmeNexReportGS.IsReportGS(arrData)) {
+                        repRet = new ZalmeNexReportGS(arrData);
+                    }
                 }
             } else {
                 m_cirBuf.Reset();

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace WelmeRel.Online.Tests
@@ -16,7 +17,7 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// A ZalmeNex G828 sends a GS report (*GS,id,GPS:time;fix;lat;lon;speed;course;date,STT:status;status2,...#) to the
 		/// ZalmeNex TCP listener (2020): it is logged in by its ID and the position is stored with the SOS and low battery
-		/// flags of its status word, mapped as its definition maps them.
+		/// flags of its status word, mapped as its definition maps them. A report that arrives in two reads is stored too.
 		/// </summary>
 		[Fact]
 		public void GsReportOverTcpIsStored()
@@ -32,6 +33,14 @@ namespace WelmeRel.Online.Tests
 				string strPoint = TemplateMapperDevices.WaitForPosition(59.4602, 18.0461);
 				Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "SOS"));
 				Assert.Equal("1", TemplateMapperDevices.Field(strPoint, "WelmeRel", "Low Battery"));
+
+				// The next report, its flags off, arrives in two reads.
+				arrData = Encoding.ASCII.GetBytes(strReport.Replace("N59.4602;E18.0461", "N59.4612;E18.0471").Replace("STT:141", "STT:0"));
+				client.GetStream().Write(arrData, 0, 20);
+				Thread.Sleep(500);
+				client.GetStream().Write(arrData, 20, arrData.Length - 20);
+				strPoint = TemplateMapperDevices.WaitForPosition(59.4612, 18.0471);
+				Assert.Equal("0", TemplateMapperDevices.Field(strPoint, "WelmeRel", "SOS"));
 			}
 		}
 
