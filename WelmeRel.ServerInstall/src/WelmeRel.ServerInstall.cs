@@ -1038,6 +1038,7 @@ namespace WelmeRel.ServerInstall
                 installWizard.Pages.Add(installPage);
 
                 InstallStep m_ISInstaller = new InstallStep();
+                List<string> lstCopiedFiles = new List<string>();
                 try
             {
                 installPage.SetActive += new System.ComponentModel.CancelEventHandler(
@@ -1081,8 +1082,8 @@ namespace WelmeRel.ServerInstall
                         installPage.ProgressbarCopyMaximum = filecount;
 
                         // This flag is shared between the copy error handler and the worker
-                        // thread. Once set, the remaining copy steps are skipped and the install
-                        // target is removed.
+                        // thread. Once set, the remaining copy steps are skipped and the files
+                        // copied so far are removed.
                         bool bRollbackCopy = false;
                         m_ISInstaller.FileCopyed += new FileOperationEventHandler(
                             delegate(object sender2, FileOperationEventArgs e)
@@ -1112,6 +1113,7 @@ namespace WelmeRel.ServerInstall
                                     // Copied files are unblocked so files that carry a download
                                     // block can still be loaded after they are copied.
                                     Privitix.IO.FS.UnblockFile(e.Dst);
+                                    lstCopiedFiles.Add(e.Dst);
                                     installPage.Invoke((MethodInvoker)delegate { installPage.LabelFileName = e.Dst; installPage.ProgressbarCopyPerformStep(); });
                                 }
                             });
@@ -1353,6 +1355,7 @@ namespace WelmeRel.ServerInstall
                             // copy files, stop on backstep click
 
                             // only copy over files if we pick it
+                            lstCopiedFiles.Clear();
                             try
                             {
                                 if (!bRollbackCopy)
@@ -1420,9 +1423,8 @@ namespace WelmeRel.ServerInstall
                                 try
                                 {
                                     m_logger.Info("Cleaning up copied files");
-                                    // Rollback deletes the whole install target, including files
-                                    // that were there before this run.
-                                    m_ISInstaller.RemoveFiles(m_strInstallTarget);
+                                    // Rollback deletes only the files this run's copy wrote.
+                                    foreach (string strFile in lstCopiedFiles) System.IO.File.Delete(strFile);
                                 }
                                 catch { }
 

@@ -16,7 +16,8 @@ namespace WelmeRel.ServerInstall.Tests
 		/// <summary>
 		/// The installer (Install.exe) on Xvfb, on the Windows host stand-in of stubs/WindowsHost, worked as a user
 		/// works it: welcome page, MySQL on the database selection, the MySQL page (a wrong password gets the page's
-		/// own message, the right one an empty database on the local MariaDB), path setup, install (the payload that
+		/// own message, the right one an empty database on the local MariaDB), path setup, install (first into a target
+		/// whose copy fails, which keeps the target's own files, then again; the payload that
 		/// build/layout.sh lays out copied, the site's application with its Maps folder in IIS's configuration, Web.Config
 		/// and the service config written from their templates with the database settings), complete page; then a second
 		/// run, which offers the uninstall, to its page's end (the IIS and service folders, the site's application and both
@@ -78,6 +79,13 @@ namespace WelmeRel.ServerInstall.Tests
 					return answer.Result;
 				};
 				string strPass = "wrong";
+				// A file in the place of the service folder makes the first run's copy fail: its rollback removes the site
+				// files it copied and keeps the target's own, and the next run installs.
+				string strBlock = Path.Combine(strTarget, "Privitix NMEA Service");
+				Directory.CreateDirectory(Path.Combine(strTarget, "Maps"));
+				File.WriteAllText(Path.Combine(strTarget, "Maps", "map.txt"), "");
+				File.WriteAllText(strBlock, "");
+				bool bBlocked = true;
 				for (int i = 0; i < 240 && !listSeen.Contains("CompletePage"); i++)
 				{
 					Thread.Sleep(500);
@@ -114,6 +122,16 @@ namespace WelmeRel.ServerInstall.Tests
 						cmd("set textBoxPath " + strTarget);
 						cmd("set textBoxVirtualDirectory WelmeRelServer");
 						cmd("press m_buttonNext");
+					}
+					else if (bBlocked && strNow == "null" && listSeen.Exists(s => s.StartsWith("MessageBox: Aborting installation")))
+					{
+						Assert.True(File.Exists(Path.Combine(strTarget, "Maps", "map.txt")), "The target's own file removed");
+						Assert.False(File.Exists(Path.Combine(strTarget, "IIS", "Web.config")), "A copied file kept");
+						File.Delete(strBlock);
+						bBlocked = false;
+						installer.StandardInput.Close();
+						Assert.True(installer.WaitForExit(30000), "The installer did not end");
+						run();
 					}
 				}
 
