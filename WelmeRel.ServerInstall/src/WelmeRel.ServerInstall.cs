@@ -1260,21 +1260,23 @@ namespace WelmeRel.ServerInstall
                                     {
                                         m_logger.ErrorException("InstallStep: Upgrading; Removing Old VDirs", e1);
                                         // Failures while removing old directories, services or
-                                        // files are rethrown. Nothing inside this thread catches
-                                        // them, so the copy below does not run.
-                                        throw;
+                                        // files abort the installation as a copy error does, so
+                                        // the removals after them and the copy below do not run.
+                                        installPage.Invoke((MethodInvoker)delegate { MessageBox.Show("Aborting installation due to following error:\n" + e1.Message, "Error"); });
+                                        bRollbackCopy = true;
                                     }
 
                                     try
                                     {
                                         // Doesn't work in all cases (NMEA Service can come from 1.2.1), but because of bug in service uninstall code it is necessary to keep this
                                         m_logger.Info("Uninstalling Services Path = {0}", System.IO.Path.Combine(InstalledPrivitixAppInfo.Value.InstallPath, "Privitix NMEA Service"));
-                                        m_ISInstaller.UninstallService(System.IO.Path.Combine(InstalledPrivitixAppInfo.Value.InstallPath, "Privitix NMEA Service"));
+                                        if (!bRollbackCopy) m_ISInstaller.UninstallService(System.IO.Path.Combine(InstalledPrivitixAppInfo.Value.InstallPath, "Privitix NMEA Service"));
                                     }
                                     catch (Exception e1)
                                     {
                                         m_logger.ErrorException("InstallStep: Upgrading; Uninstalling Old Services", e1);
-                                        throw;
+                                        installPage.Invoke((MethodInvoker)delegate { MessageBox.Show("Aborting installation due to following error:\n" + e1.Message, "Error"); });
+                                        bRollbackCopy = true;
 
                                     }
 
@@ -1299,7 +1301,7 @@ namespace WelmeRel.ServerInstall
                                     {
                                         //At v 1.6.3 Old files must be removed to resolve files dependence conflict of files systray.dll and dbServers.
                                         m_logger.Info("Keep old files? = {0}", bKeepOldInstallation);
-                                        if (!bKeepOldInstallation)
+                                        if (!bKeepOldInstallation && !bRollbackCopy)
                                         {
                                             m_logger.Info("Removing files: Path = {0}", System.IO.Path.Combine(InstalledPrivitixAppInfo.Value.InstallPath, "IIS"));
                                             m_ISInstaller.RemoveFiles(System.IO.Path.Combine(InstalledPrivitixAppInfo.Value.InstallPath, "IIS"));
@@ -1311,7 +1313,8 @@ namespace WelmeRel.ServerInstall
                                     catch (Exception e5)
                                     {
                                         m_logger.ErrorException("InstallStep: Upgrading; removing Old Files", e5);
-                                        throw;
+                                        installPage.Invoke((MethodInvoker)delegate { MessageBox.Show("Aborting installation due to following error:\n" + e5.Message, "Error"); });
+                                        bRollbackCopy = true;
                                     }
 
                                     try
