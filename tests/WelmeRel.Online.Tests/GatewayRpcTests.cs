@@ -51,6 +51,19 @@ namespace WelmeRel.Online.Tests
 			Assert.Null(response["error"]);
 		}
 
+		/// <summary>
+		/// A call may give its params before its method; an unknown method after params is refused as a missing method.
+		/// </summary>
+		[Fact]
+		public void RpcCallTakesParamsBeforeTheMethod()
+		{
+			string strParams = "{\"id\":1,\"params\":{\"appId\":" + DeviceUser.Application.ID + "},\"method\":";
+			JsonObject response = (JsonObject)JsonConvert.Import(ServiceRpc.Post("ApplicationConsole", "application/json", strParams + "\"GetApplicationConsoleSettings\"}", ServiceRpc.Cookie));
+			Assert.Null(response["error"]);
+			response = (JsonObject)JsonConvert.Import(ServiceRpc.Post("ApplicationConsole", "application/json", strParams + "\"NoSuchMethod\"}", ServiceRpc.Cookie));
+			Assert.Contains("MissingMethodException", JsonConvert.ExportToString(response["error"]));
+		}
+
 		private static JsonObject Call(string strMethod, string strParams, string strCookie)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + GatewayFixture.HTTP_PUSH_PORT + "/comWelmeRel/rpc/ApplicationConsole");

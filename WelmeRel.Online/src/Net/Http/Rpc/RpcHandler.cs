@@ -249,6 +249,7 @@ namespace WelmeRel.Online.Net.Http.Rpc
 			while (!input.EndOfStream && (char) input.Peek() != '{') input.Read();
 		
 			object reqParams = null;
+			string strParamsBeforeMethod = null;
 			JsonObject request = null;
 			
 			using (JsonReader reader = new JsonTextReader(input))
@@ -280,7 +281,11 @@ namespace WelmeRel.Online.Net.Http.Rpc
 	
 						case "params":
 						{
-							reqParams = readParameters(method, reader, importContext);
+							// Params given before the method are kept as JSON text and read once the method is known.
+							if (method == null)
+								strParamsBeforeMethod = JsonConvert.ExportToString(importContext.Import(reader));
+							else
+								reqParams = readParameters(method, reader, importContext);
 							break;
 						}
 	
@@ -293,6 +298,9 @@ namespace WelmeRel.Online.Net.Http.Rpc
 				}
 
 				reader.Read();
+
+				if (strParamsBeforeMethod != null && method != null)
+					reqParams = readParameters(method, new JsonTextReader(new StringReader(strParamsBeforeMethod)), importContext);
 			}
 
 			if (reqParams != null)
