@@ -19,6 +19,7 @@ using WelmeRel.Online.Net.Providers.Command;
 using WelmeRel.Online.Net.Email;
 using WelmeRel.Online.Notification;
 using WelmeRel.Online.Notification.Email;
+using WelmeRel.Online.Notification.Flag;
 using WelmeRel.Online.Notification.Sms;
 using Xunit;
 
@@ -163,6 +164,26 @@ namespace WelmeRel.Online.Tests
 			AnalogMessageExpression imported = new AnalogMessageExpression();
 			imported.ImportObjectDataXML(new TemplateXmlNode(document.DocumentElement, namespaces), null);
 			Assert.Equal(RelationalOperator.GREATER, imported.RelationalOperator);
+		}
+
+		/// <summary>
+		/// Two flag notifiers with different operations flag the same event; when one of them ends, only its own flag
+		/// is removed.
+		/// </summary>
+		[Fact]
+		public void FlagNotifierEndRemovesOnlyItsOwnOperationsFlag()
+		{
+			GateEventWriter gateEvent = new GateEventWriter();
+			gateEvent.BoundingBox = new BoundingBox(new Position(18.07, 59.33), DateTime.UtcNow);
+			NotificationContext context = new NotificationContext(null, DeviceUser.User.ID, 0, null, gateEvent);
+			FlagNotifier first = new FlagNotifier();
+			first.OperationID = 1;
+			FlagNotifier second = new FlagNotifier();
+			second.OperationID = 2;
+			first.Notify(context);
+			second.Notify(context);
+			second.NotifyEnd(context);
+			Assert.Equal("1", Convert.ToString(GatewayClient.Scalar("SELECT GROUP_CONCAT(flag_notifier_operation_id) FROM flag_notifier_event WHERE gate_event_id = ?", gateEvent.LongID)));
 		}
 
 		private static bool Listens(int iPort)

@@ -94,7 +94,7 @@ namespace WelmeRel.Online.Notification.Flag
         {
             FlagNotifierEventWriter fnewEvent = new FlagNotifierEventWriter();
             
-            fnewEvent.RemoveEvent(context.Events.LongID);
+            fnewEvent.RemoveEvent(OperationID, context.Events.LongID);
         }
 		#endregion
         public override void Install(LoadableType typeInfo)

@@ -78,7 +78,7 @@ namespace WelmeRel.Online.Notification.Flag
 	#region FlagNotifierEventWriter
 
     /// <summary>
-    /// Adds and removes event flags; RemoveEvent takes only the event ID.
+    /// Adds and removes event flags of an operation.
     /// </summary>
     public class FlagNotifierEventWriter : Privitix.DAO.BOBase
 	{
@@ -103,9 +103,10 @@ namespace WelmeRel.Online.Notification.Flag
 		}		
 
 		public void RemoveEvent(
+			int iOperationID,
 			long iEventID)
 		{
-			DAO.RemoveEvent(iEventID);
+			DAO.RemoveEvent(iOperationID, iEventID);
 		}
 	}
 	

@@ -27,15 +27,15 @@ namespace WelmeRel.Online.Notification.Flag.DAO
         }
 
         /// <summary>
-        /// Nothing is written when no event row has this gate_event_id.
+        /// Nothing is written when no event row has this gate_event_id and operation.
         /// </summary>
-        public void RemoveEvent(long iEventID)
+        public void RemoveEvent(int iOperationID, long iEventID)
         {
             Fill("SELECT * FROM " + EVENT_TABLE + " WHERE gate_event_id = " + iEventID, EVENT_TABLE);
-            if (!IsBaseEmpty)
+            DataRow drEvent = FindRow(EVENT_TABLE, delegate(DataRow r) { return GetInteger("flag_notifier_operation_id", r) == iOperationID; });
+            if (drEvent != null)
             {
-                // Only the first loaded row is deleted, even if several rows share the gate event.
-                BaseDataRow.Delete();
+                drEvent.Delete();
                 Update();
             }
         }
