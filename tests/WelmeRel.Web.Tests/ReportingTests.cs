@@ -327,6 +327,20 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains("Removing this query will break following queries:<br />" + NAME, client.Html);
 		}
 
+		/// <summary>A query whose name is longer than the stored name can hold is not written: the editor does not say it saved.</summary>
+		[Fact]
+		public void QueryThatIsNotStoredIsNotShownAsSaved()
+		{
+			SiteClient client = OpenManageReports();
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$QueryEditorButton"), "Query" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$TextBoxName"), new string('Q', 300) },
+				{ SiteAdminUser.Field(client, "$TextBoxMySQL"), "SELECT * FROM Users" }, { SiteAdminUser.Field(client, "$ReportQuery$ButtonSave"), "Save" } });
+			Assert.DoesNotContain("Saved query successfully!", client.Html);
+			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM reportv3_query WHERE name LIKE 'QQQ%'")));
+		}
+
 		/// <summary>
 		/// A GPS distance column added to the position data provider on Manage Reports after the service has rendered a
 		/// report (and so read the stored queries once): the provider's Save has the service read them again, and a report

@@ -551,6 +551,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 catch (Exception ex)
                 {
                     m_nlog.ErrorException("Error saving Report Query. Message = " + ex.Message, ex);
+                    throw;
                 }
 
                 m_lstQuerySource = null;
@@ -775,7 +776,7 @@ namespace WelmeRel.Reporting.Web.v3.Controls
                 m_nlog.ErrorException(ex.GetType().ToString(), ex);
                 m_nlog.Error("Forced saving of query. Message: {0}", ex.Message);
 
-                ShowWarning("Saved query!");
+                ShowError(ex);
             }
         }
 
