@@ -341,6 +341,22 @@ namespace WelmeRel.Web.Tests
 			Assert.Equal(0L, Convert.ToInt64(SiteFixture.Scalar("SELECT COUNT(*) FROM reportv3_query WHERE name LIKE 'QQQ%'")));
 		}
 
+		/// <summary>Save on a query that another query reads shows the warning and writes nothing: the editor does not say it saved.</summary>
+		[Fact]
+		public void QueryWithDependentQueriesIsNotShownAsSavedBeforeTheWarningIsAnswered()
+		{
+			new QueryWriter(new UserQuery(null, "Pauses", new Query.QueryTexts("SELECT * FROM Users", ""))).Update();
+			new QueryWriter(new UserQuery(null, "LongPauses", new Query.QueryTexts("SELECT * FROM Pauses", ""))).Update();
+			SiteClient client = OpenManageReports();
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ButtonNewReportDefinition"), "New" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$DropDownListTemplates"), "0" }, { SiteAdminUser.Field(client, "$ButtonNext"), "Next" } });
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$QueryEditorButton"), "Query" } });
+			SiteAdminUser.Click(client, "Pauses");
+			client.PostBack(new Dictionary<string, string> { { SiteAdminUser.Field(client, "$ReportQuery$ButtonSave"), "Save" } });
+			Assert.Contains("Changes to this query may affect following queries to<br />'LongPauses'", client.Html);
+			Assert.DoesNotContain("Saved query successfully!", client.Html);
+		}
+
 		/// <summary>
 		/// A GPS distance column added to the position data provider on Manage Reports after the service has rendered a
 		/// report (and so read the stored queries once): the provider's Save has the service read them again, and a report

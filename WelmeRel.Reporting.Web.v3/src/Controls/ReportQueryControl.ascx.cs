@@ -753,7 +753,8 @@ namespace WelmeRel.Reporting.Web.v3.Controls
             try
             {
                 m_saveQuery(false);
-                ShowSuccess("Saved query successfully!");
+                if (!DivSaveWithErrorsDialogue.Visible)
+                    ShowSuccess("Saved query successfully!");
             }
             catch (Exception ex)
             {
