@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using Privitix.Geo;
 using Privitix.Nmea.Command;
+using Privitix.Time;
 using WelmeRel.Client;
 using WelmeRel.Online.Directory;
 using WelmeRel.Online.Event;
+using WelmeRel.Online.Message;
 using WelmeRel.Online.Reporting;
 using WelmeRel.Reporting.v3;
 using WelmeRel.Reporting.v3.Job;
@@ -79,6 +82,26 @@ namespace WelmeRel.Online.Tests
 			}
 			Assert.True(JobHandle.Get(job.ID).IsDataReady());
 			Assert.Equal(2L, GatewayClient.Count(strSql, provider.ID, rule.ID, user.ID, "Ignition on", dtEvent, dtEvent));
+		}
+
+		/// <summary>A rule's Monday period (08:00 to 23:59:59.999) runs on into its Tuesday period starting at midnight: the
+		/// event rule provider adds no ghost message to a Monday's loaded messages.</summary>
+		[Fact]
+		public void WeekdayPeriodRunningOnIntoTheNextDayGetsNoGhost()
+		{
+			DayOfWeekPeriodEvaluatorPreCondition preCondition = new DayOfWeekPeriodEvaluatorPreCondition();
+			preCondition.Periods.Add(new DayOfWeekPeriod(new TimeSpan(8, 0, 0), new TimeSpan(0, 23, 59, 59, 999), PeriodDayOfWeek.Monday, PeriodEvaluationMethod.Inside));
+			preCondition.Periods.Add(new DayOfWeekPeriod(TimeSpan.Zero, new TimeSpan(17, 0, 0), PeriodDayOfWeek.Tuesday, PeriodEvaluationMethod.Inside));
+			EventRuleReportDataProvider provider = new EventRuleReportDataProvider();
+			typeof(EventRuleReportDataProvider).GetField("m_preCondition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(provider, preCondition);
+			typeof(EventRuleReportDataProvider).GetField("m_evaluator", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(provider, new EventExpressionEvaluatorWriter().ToBag());
+
+			int iApplicationID = DeviceUser.Application.ID;
+			DateTime dtMonday = new Privitix.Localization.TimeZoneManager().GetApplicationResource(iApplicationID).ToUniversalTime(new DateTime(2024, 1, 8));
+			List<GateMessage> messages = new List<GateMessage> { new GateMessage(new TrackPoint(new Position(1.5, 1.5, 0), new Velocity(0, 0), dtMonday.AddHours(7)), new GateMessageRecord[0], dtMonday.AddHours(7), DeviceUser.User.ID, 0) };
+			typeof(EventRuleReportDataProvider).GetMethod("OnMessagesLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(provider,
+				new object[] { new ReportDataProviderContext(null, null, iApplicationID), messages, DeviceUser.User.ID, dtMonday, dtMonday.AddDays(1) });
+			Assert.Single(messages);
 		}
 
 		/// <summary>A column value change resolution restored to a state saved while its column was empty breaks when

@@ -367,7 +367,7 @@ namespace WelmeRel.Reporting.v3.Provider.Event
 						foundPeriod = period;
 						break;
 					}
-					else if (period.DayOfWeek != PeriodDayOfWeek.All || IsPeriodGap(period.StopTimeOfDay, nextPeriod.StartTimeOfDay))
+					else if (!bAdjacentWeekDay && (period.DayOfWeek != PeriodDayOfWeek.All || IsPeriodGap(period.StopTimeOfDay, nextPeriod.StartTimeOfDay)))
 					{
 						foundPeriod = period;
 						break;
