@@ -57,5 +57,24 @@ namespace Privitix.Tests
 			reread.LoadByNamespace("unittest.lastwins");
 			Assert.Equal("3", Convert.ToString(reread.GetValue("Interval")));
 		}
+
+		/// <summary>
+		/// A group's stored referrer site is removed but not yet saved: the group's referrer list, which still counts it,
+		/// gives its URI at its index.
+		/// </summary>
+		[Fact]
+		public void ReferrerRemovedBeforeSavingIsStillIndexed()
+		{
+			GroupReferrers referrers = new GroupReferrers();
+			referrers.LoadByGroupId(7);
+			referrers.AddAllowedRefererSite(new Uri("http://signup.example/"));
+			referrers.Update();
+
+			GroupReferrers reread = new GroupReferrers();
+			reread.LoadByGroupId(7);
+			reread.RemoveAllowedReferrerSite(new Uri("http://signup.example/"));
+			Assert.Equal(1, reread.Count);
+			Assert.Equal(new Uri("http://signup.example/"), reread[0]);
+		}
 	}
 }

@@ -61,8 +61,10 @@ namespace Privitix.Directory.DAO {
 
 		public override object this[int index] {
 			get {
-				// The index counts all rows, including those marked Deleted.
-				return this.GetUri(this.BaseTable.Rows[index], "ref_url");
+				// The index counts all rows, including those marked Deleted; a deleted row gives the URI
+				// it had before its removal.
+				DataRow row = this.BaseTable.Rows[index];
+				return new Uri(m_GetString(row["ref_url", row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default]));
 			}
 		}
 
