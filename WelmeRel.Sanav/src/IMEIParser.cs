@@ -141,8 +141,9 @@ namespace WelmeRel.Sanav
                         {
                             strSentence = tempIMEI;
 
-                            // m_iIMEIIndex is not reset here, so further digits extend the same
+                            // The run ends with the IMEI found, so digits after it start a new
                             // run on the next call.
+                            m_iIMEIIndex = 0;
                             break;
                         }
                     }

@@ -54,6 +54,31 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
+		/// A report headed by the 17-digit IMEI-SV (the IMEI and two software version digits) that reaches the TCP
+		/// listener in two parts, split after the RMC sentence: the device stays identified by the IMEI the first part
+		/// began with, so the acknowledge names it and the position is stored.
+		/// </summary>
+		[Fact]
+		public void ReportSplitAfterItsImeiSvAndRmcIsAcknowledgedWithTheImei()
+		{
+			TemplateMapperDevices.Register("WelmeRel.Sanav.GC101DeviceDefinition", "356000000076034");
+			DateTime dtNow = DateTime.UtcNow;
+			string strRmc = "$GPRMC," + dtNow.ToString("HHmmss", CultureInfo.InvariantCulture) + ".00,A,5931.5600,N,01804.5600,E,0.00,90.0," +
+				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
+			using (TcpClient client = new TcpClient("127.0.0.1", 1337))
+			{
+				NetworkStream stream = client.GetStream();
+				byte[] arrData = Encoding.ASCII.GetBytes("35600000007603412," + strRmc + "*" + TemplateMapperDevices.Checksum(strRmc) + ",");
+				stream.Write(arrData, 0, arrData.Length);
+				System.Threading.Thread.Sleep(1000);
+				arrData = Encoding.ASCII.GetBytes("LP,3700mV,ACK0014\r\n");
+				stream.Write(arrData, 0, arrData.Length);
+				Assert.Equal("@PCack,356000000076034,0014\r\n", TemplateMapperDevices.ReadUntil(stream, "\r\n"));
+			}
+			TemplateMapperDevices.WaitForPosition(59.5260, 18.0760);
+		}
+
+		/// <summary>
 		/// Reports of the other status layouts are stored: nine fields with the battery millivolts ahead of the
 		/// event, the I/O mask, HDOP, satellites and two analog inputs, and six fields whose second is a parking event.
 		/// </summary>
