@@ -48,14 +48,14 @@ namespace WelmeRel.Sanav
             if (report != null)
             {
                 SendMessage sg = new SendMessage(report.TrackPoint, StringID);
-                // Each status key becomes a true record, and Speed is added again on every pass of
-                // the loop.
+                // Each status key becomes a record carrying its value, flags as 1 or 0, followed by
+                // one Speed record.
                 foreach(string key in report.Status.Keys)
                 {
-                    sg.AddMessageRecord(key, true);
-                    sg.AddMessageRecord("Speed", report.TrackPoint.Velocity.GroundSpeed, 2);
-
+                    object value = report.Status[key];
+                    sg.AddMessageRecord(key, value is bool ? FRVAL.ToField((bool)value) : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
+                sg.AddMessageRecord("Speed", report.TrackPoint.Velocity.GroundSpeed, 2);
                 return sg;
             }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
+using Privitix.DAO;
 using Privitix.Nmea;
 using WelmeRel.Online.Directory;
 using Xunit;
@@ -106,6 +108,53 @@ namespace WelmeRel.Web.Tests
 				Thread.Sleep(500);
 			}
 			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar(strTrackSql, SiteUser.User.ID)));
+		}
+
+		/// <summary>
+		/// A SaNav GC-101 (its definition's message mapper made for the application) reports over SaNav.aspx the battery
+		/// millivolts, the event and the I/O mask after its RMC: the mask's battery bit is set, so the point is stored with
+		/// Low Battery off.
+		/// </summary>
+		[Fact]
+		public void SaNavPageStoresTheValuesOfTheReportsStatusFields()
+		{
+			const string IMEI = "352024020123463";
+			int iDefID = Convert.ToInt32(SiteFixture.Scalar("SELECT dev_def_id FROM device_def WHERE bo_type = ?", "WelmeRel.Sanav.GC101DeviceDefinition"));
+			DeviceDefinition devDef = (DeviceDefinition)BOItem.CreateBoItem("device_def", "dev_def_id", iDefID);
+			Device device = new Device();
+			device.IMEI = IMEI;
+			device.DeviceName = "SaNav GC-101";
+			device.DeviceOwner = SiteUser.User;
+			device.ProtocolID = devDef.ProtocolIDWrapper;
+			device.DeviceDefinitionID = iDefID;
+			using (AutoTransaction trans = new AutoTransaction())
+			{
+				device.DeviceMessageMapperID = devDef.DeviceMessageMapperTemplate.Create(SiteUser.Application.AdminGroup).ID;
+				device.Update();
+				trans.Commit();
+			}
+
+			DateTime dtNow = DateTime.UtcNow;
+			string strRmc = "GPRMC," + dtNow.ToString("HHmmss.fff", CultureInfo.InvariantCulture) + ",A,5533.0040,N,01256.9560,E,12.0,90.0," +
+				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
+			byte bSum = 0;
+			foreach (char c in strRmc)
+			{
+				bSum ^= (byte)c;
+			}
+			SiteClient client = new SiteClient();
+			Assert.StartsWith("OK", client.Get("SaNav.aspx?imei=" + IMEI + "&rmc=" + Uri.EscapeDataString("$" + strRmc + "*" + bSum.ToString("X2") +
+				",3700mV,AUTO,0201,1.2,8,240,1,12.5,13.5\r\n")));
+
+			string strRecordSql = "SELECT CAST(r.data_bool AS CHAR) FROM gate_message_record_v6 r JOIN track_data_v6 d ON d.track_info_id = r.track_info_id " +
+				"AND d.sequence_num = r.sequence_num JOIN track_info i ON i.track_info_id = d.track_info_id JOIN msg_field f ON f.msg_field_id = r.msg_field_id " +
+				"JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE i.owner_id = ? AND ROUND(d.latitude / 10000000, 4) = 55.5501 AND n.name = 'WelmeRel' " +
+				"AND f.name = 'Low Battery'";
+			for (int i = 0; i < 60 && SiteFixture.Scalar(strRecordSql, SiteUser.User.ID) == null; i++)
+			{
+				Thread.Sleep(500);
+			}
+			Assert.Equal("0", SiteFixture.Scalar(strRecordSql, SiteUser.User.ID));
 		}
 
 		/// <summary>
