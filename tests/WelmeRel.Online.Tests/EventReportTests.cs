@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data.Odbc;
 using System.Globalization;
+using System.Text;
+using System.Xml;
 using System.Xml.XPath;
+using Privitix.Geo;
 using WelmeRel.Online.Reporting;
 using WelmeRel.Reports.Event;
 using Xunit;
@@ -47,6 +50,35 @@ namespace WelmeRel.Online.Tests
 			XPathNavigator report = new EventReportSource(DeviceUser.Application.ID, CultureInfo.InvariantCulture, null, parameters).XPathNavigator;
 
 			Assert.NotNull(report.SelectSingleNode("/Report/Body/SubReport[User/Username='" + DeviceUser.USERNAME + "']/Data[Username='" + DeviceUser.USERNAME + "']"));
+		}
+
+		/// <summary>
+		/// A report source made without a locale writes a trip: its distance (1500 m) is written as it is, without a unit name.
+		/// </summary>
+		[Fact]
+		public void TripIsWrittenByASourceWithoutALocale()
+		{
+			DateTime dtUtc = new DateTime(2024, 7, 1, 12, 0, 0, DateTimeKind.Utc);
+			ReportTrip trip = new ReportTrip(10, 1500, 2, new TrackPoint(new Position(16.0, 58.0), new Velocity(10, 0), dtUtc),
+				new TrackPoint(new Position(16.0, 58.01), new Velocity(10, 0), dtUtc.AddMinutes(3)), TimeSpan.Zero);
+			StringBuilder xml = new StringBuilder();
+			using (XmlWriter writer = XmlWriter.Create(xml))
+			{
+				new TripSource(DeviceUser.Application.ID).WriteTrip(writer, trip);
+			}
+
+			Assert.Contains("<Distance Unit=\"\">1500</Distance>", xml.ToString());
+		}
+
+		private class TripSource : ReportSource
+		{
+			public TripSource(int iAppId) : base(iAppId, CultureInfo.InvariantCulture, TimeSpan.Zero)
+			{
+			}
+
+			public override void WriteXml(XmlWriter writer)
+			{
+			}
 		}
 	}
 }

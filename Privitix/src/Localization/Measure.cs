@@ -24,8 +24,8 @@ namespace Privitix.Localization
         {
             m_dblValue = value;
             m_Unit = unit;
-            // A missing format becomes "{0}".
-            m_strFormat = string.IsNullOrEmpty(strFormat) ? "{0}" :  strFormat;
+            // A missing format becomes "G", the general numeric format.
+            m_strFormat = string.IsNullOrEmpty(strFormat) ? "G" :  strFormat;
         }
         #endregion
         public Unit Unit

@@ -403,7 +403,7 @@ namespace WelmeRel.Online.Reporting
         protected virtual void WriteLocalizedMeasure(XmlWriter writer, Measure measure, string strElementName)
         {
             writer.WriteStartElement(strElementName);
-            writer.WriteAttributeString("Unit", this.Locale.Lang["Units"].Server[measure.Unit.Symbol]);
+            writer.WriteAttributeString("Unit", (this.Locale != null) ? this.Locale.Lang["Units"].Server[measure.Unit.Symbol] : measure.Unit.Symbol);
 
             // Values below 1 always get one decimal, e.g. 0.04 is written as "0.0", whatever
             // FormatString the measure defines.
