@@ -186,6 +186,67 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal("1", Convert.ToString(GatewayClient.Scalar("SELECT GROUP_CONCAT(flag_notifier_operation_id) FROM flag_notifier_event WHERE gate_event_id = ?", gateEvent.LongID)));
 		}
 
+		/// <summary>
+		/// A driver's virtual track, rebuilt by the post-processing that a read of the driver's tracks runs (the FatFreak
+		/// reader), from the vehicle's track and a rule (ignition on) that the driver's status row names, as the driver manager
+		/// writes it: the track runs over every position of the rule's event, from the ignition going on to the last position
+		/// before it goes off.
+		/// </summary>
+		[Fact]
+		public void DriversVirtualTrackHoldsEveryPositionOfTheRulesEvent()
+		{
+			GateUser driver = new GateUser();
+			driver.Username = "driver" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			driver.Password = "Driver1";
+			driver.Update();
+
+			// Ignition on, then 0.01 degrees of latitude (1112 m) north, back and north again a second apart (3336 m); ignition off.
+			DeviceUser.Reset();
+			DateTime dtStart = new DateTime(DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond + TimeSpan.TicksPerSecond, DateTimeKind.Utc);
+			WelmeRel.Client.WelmeRelClientCmd client = new WelmeRel.Client.WelmeRelClientCmd("127.0.0.1", 30175);
+			client.Connect("TRUST", DeviceUser.USERNAME, null, DeviceUser.Application.ID);
+			try
+			{
+				for (int i = 0; i < 5; i++)
+				{
+					SendMessage message = new SendMessage(new TrackPoint(new Position(16.00, 58.00 + (i % 2) * 0.01, 0), new Velocity(i < 4 ? 10 : 0, (i % 2) * 180), dtStart.AddSeconds(i)), "WelmeRel");
+					if (i == 0 || i == 4)
+						message.AddMessageRecord("Ignition", i == 0);
+					client.CmdToServer(message);
+				}
+			}
+			finally
+			{
+				client.Disconnect();
+			}
+
+			EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
+			rule.Name = "Driver on ignition";
+			rule.ApplicationID = DeviceUser.Application.ID;
+			DigitalMessageExpression ignition = new DigitalMessageExpression();
+			ignition.MessageFieldID = Convert.ToInt32(GatewayClient.Scalar("SELECT msg_field_id FROM msg_field f JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE f.name = ? AND n.name = ?", "Ignition", "WelmeRel"));
+			ignition.RelationalOperator = RelationalOperator.EQUAL;
+			ignition.CompareValue = true;
+			rule.Expressions.Add(ignition);
+			rule.Update();
+			WelmeRel.Online.VirtualTrack.VirtualTrackStatusWriter status = new WelmeRel.Online.VirtualTrack.VirtualTrackStatusWriter();
+			status.ParentTrackInfoID = Convert.ToInt32(GatewayClient.Scalar("SELECT MAX(track_info_id) FROM track_info WHERE owner_id = ?", DeviceUser.User.ID));
+			status.ParentUserID = DeviceUser.User.ID;
+			status.ChildUserID = driver.ID;
+			status.TrackCategoryID = "_driver";
+			status.Kind = WelmeRel.Online.VirtualTrack.VirtualTrackKind.Manual;
+			status.EventExpressionEvaluatorID = rule.ID;
+			status.CleanCount = 0;
+			status.Update();
+
+			using (Privitix.Directory.AuthenticationManager.SwitchUser(DeviceUser.User))
+			{
+				new WelmeRel.Online.PostProcessing.FatFreakReader().GetTrackInfoByUser(new int[] { driver.ID }, dtStart.AddMinutes(-1), dtStart.AddMinutes(1));
+			}
+			Assert.Equal(dtStart.AddSeconds(3), Convert.ToDateTime(GatewayClient.Scalar("SELECT max_time_stamp FROM track_info WHERE owner_id = ? AND min_time_stamp = ?", driver.ID, dtStart)));
+			Assert.InRange(Convert.ToDouble(GatewayClient.Scalar("SELECT total_distance FROM track_info WHERE owner_id = ? AND min_time_stamp = ?", driver.ID, dtStart)), 3300, 3400);
+		}
+
 		private static bool Listens(int iPort)
 		{
 			try

@@ -244,7 +244,7 @@ namespace WelmeRel.Online.VirtualTrack
                                             m_log.WriteStartProcessingEntry(processInfoBag);
                                             nextGm = null;
                                         }
-                                        else if (status == EventStage.New && (!dctParentUserStatus.ContainsKey(gUserParent.ID) || dctParentUserStatus[gUserParent.ID] == EventStage.Pending))
+                                        else if (status == EventStage.Pending && (!dctParentUserStatus.ContainsKey(gUserParent.ID) || dctParentUserStatus[gUserParent.ID] != EventStage.Finished))
                                         {
                                             // Flushes the point that was held back on the previous
                                             // message, once the next message shows which track
