@@ -201,17 +201,19 @@ namespace WelmeRel.Online.Tests
 			driver.Update();
 
 			// Ignition on, then 0.01 degrees of latitude (1112 m) north, back and north again a second apart (3336 m); ignition off.
+			// Then ignition on and off at the next position, and on again for two positions.
+			string strIgnition = "1---0101-0";
 			DeviceUser.Reset();
 			DateTime dtStart = new DateTime(DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond + TimeSpan.TicksPerSecond, DateTimeKind.Utc);
 			WelmeRel.Client.WelmeRelClientCmd client = new WelmeRel.Client.WelmeRelClientCmd("127.0.0.1", 30175);
 			client.Connect("TRUST", DeviceUser.USERNAME, null, DeviceUser.Application.ID);
 			try
 			{
-				for (int i = 0; i < 5; i++)
+				for (int i = 0; i < strIgnition.Length; i++)
 				{
-					SendMessage message = new SendMessage(new TrackPoint(new Position(16.00, 58.00 + (i % 2) * 0.01, 0), new Velocity(i < 4 ? 10 : 0, (i % 2) * 180), dtStart.AddSeconds(i)), "WelmeRel");
-					if (i == 0 || i == 4)
-						message.AddMessageRecord("Ignition", i == 0);
+					SendMessage message = new SendMessage(new TrackPoint(new Position(16.00, 58.00 + (i % 2) * 0.01, 0), new Velocity(10, (i % 2) * 180), dtStart.AddSeconds(i)), "WelmeRel");
+					if (strIgnition[i] != '-')
+						message.AddMessageRecord("Ignition", strIgnition[i] == '1');
 					client.CmdToServer(message);
 				}
 			}
@@ -245,6 +247,8 @@ namespace WelmeRel.Online.Tests
 			}
 			Assert.Equal(dtStart.AddSeconds(3), Convert.ToDateTime(GatewayClient.Scalar("SELECT max_time_stamp FROM track_info WHERE owner_id = ? AND min_time_stamp = ?", driver.ID, dtStart)));
 			Assert.InRange(Convert.ToDouble(GatewayClient.Scalar("SELECT total_distance FROM track_info WHERE owner_id = ? AND min_time_stamp = ?", driver.ID, dtStart)), 3300, 3400);
+			// The event that ends at its second position closes its track: the next event starts a track of its own.
+			Assert.Equal(dtStart.AddSeconds(8), Convert.ToDateTime(GatewayClient.Scalar("SELECT max_time_stamp FROM track_info WHERE owner_id = ? AND min_time_stamp = ?", driver.ID, dtStart.AddSeconds(7))));
 		}
 
 		private static bool Listens(int iPort)

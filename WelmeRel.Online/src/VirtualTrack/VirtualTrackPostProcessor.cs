@@ -322,7 +322,7 @@ namespace WelmeRel.Online.VirtualTrack
                                                 }
                                             }
                                         }
-                                        else if (status == EventStage.Finished && (!dctParentUserStatus.ContainsKey(gUserParent.ID) || dctParentUserStatus[gUserParent.ID] == EventStage.Pending))
+                                        else if (status == EventStage.Finished && (!dctParentUserStatus.ContainsKey(gUserParent.ID) || dctParentUserStatus[gUserParent.ID] != EventStage.Finished))
                                         {
                                             nextGm = null;
                                             processInfoBag = m_CreateTrackInfoProcessBag(recorder.TrackInfo);
