@@ -232,7 +232,7 @@ namespace WelmeRel.Online.Tests
 			rule.Expressions.Add(ignition);
 			rule.Update();
 			WelmeRel.Online.VirtualTrack.VirtualTrackStatusWriter status = new WelmeRel.Online.VirtualTrack.VirtualTrackStatusWriter();
-			status.ParentTrackInfoID = Convert.ToInt32(GatewayClient.Scalar("SELECT MAX(track_info_id) FROM track_info WHERE owner_id = ?", DeviceUser.User.ID));
+			status.ParentTrackInfoID = Convert.ToInt32(GatewayClient.Scalar("SELECT MAX(track_info_id) FROM track_info WHERE owner_id = ? AND max_time_stamp >= ?", DeviceUser.User.ID, dtStart));
 			status.ParentUserID = DeviceUser.User.ID;
 			status.ChildUserID = driver.ID;
 			status.TrackCategoryID = "_driver";

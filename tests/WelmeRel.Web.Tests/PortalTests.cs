@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Threading;
 using Privitix.DAO;
 using Privitix.Nmea;
@@ -79,6 +78,8 @@ namespace WelmeRel.Web.Tests
 		/// <summary>
 		/// A SaNav tracker registered by its IMEI reports over HTTP to SaNav.aspx (076's SanavAspxConnection): its
 		/// RMC with the report type after it is stored in the track of the device's owner; an unknown IMEI is refused.
+		/// A GC-101 (its definition's message mapper made for the application) reports the battery millivolts, the event
+		/// and the I/O mask after its RMC: the mask's battery bit is set, so the point is stored with Low Battery off.
 		/// </summary>
 		[Fact]
 		public void SaNavPageStoresARegisteredDevicesReportAndRefusesAnUnknownOne()
@@ -88,7 +89,16 @@ namespace WelmeRel.Web.Tests
 			device.IMEI = IMEI;
 			device.DeviceName = "SaNav";
 			device.DeviceOwner = SiteUser.User;
-			device.Update();
+			int iDefID = Convert.ToInt32(SiteFixture.Scalar("SELECT dev_def_id FROM device_def WHERE bo_type = ?", "WelmeRel.Sanav.GC101DeviceDefinition"));
+			DeviceDefinition devDef = (DeviceDefinition)BOItem.CreateBoItem("device_def", "dev_def_id", iDefID);
+			device.ProtocolID = devDef.ProtocolIDWrapper;
+			device.DeviceDefinitionID = iDefID;
+			using (AutoTransaction trans = new AutoTransaction())
+			{
+				device.DeviceMessageMapperID = devDef.DeviceMessageMapperTemplate.Create(SiteUser.Application.AdminGroup).ID;
+				device.Update();
+				trans.Commit();
+			}
 
 			string strRmc = "GPRMC,101500.000,A,5532.0040,N,01256.9560,E,12.0,90.0,131226,,,A";
 			byte bSum = 0;
@@ -96,7 +106,7 @@ namespace WelmeRel.Web.Tests
 			{
 				bSum ^= (byte)c;
 			}
-			string strQuery = "rmc=" + Uri.EscapeDataString("$" + strRmc + "*" + bSum.ToString("X2") + ",AUTO");
+			string strQuery = "rmc=" + Uri.EscapeDataString("$" + strRmc + "*" + bSum.ToString("X2") + ",3700mV,AUTO,0201,1.2,8,240,1,12.5,13.5\r\n");
 			SiteClient client = new SiteClient();
 			Assert.StartsWith("ERROR", client.Get("SaNav.aspx?imei=352024020999999&" + strQuery));
 			Assert.StartsWith("OK", client.Get("SaNav.aspx?imei=" + IMEI + "&" + strQuery));
@@ -108,53 +118,10 @@ namespace WelmeRel.Web.Tests
 				Thread.Sleep(500);
 			}
 			Assert.Equal(1L, Convert.ToInt64(SiteFixture.Scalar(strTrackSql, SiteUser.User.ID)));
-		}
-
-		/// <summary>
-		/// A SaNav GC-101 (its definition's message mapper made for the application) reports over SaNav.aspx the battery
-		/// millivolts, the event and the I/O mask after its RMC: the mask's battery bit is set, so the point is stored with
-		/// Low Battery off.
-		/// </summary>
-		[Fact]
-		public void SaNavPageStoresTheValuesOfTheReportsStatusFields()
-		{
-			const string IMEI = "352024020123463";
-			int iDefID = Convert.ToInt32(SiteFixture.Scalar("SELECT dev_def_id FROM device_def WHERE bo_type = ?", "WelmeRel.Sanav.GC101DeviceDefinition"));
-			DeviceDefinition devDef = (DeviceDefinition)BOItem.CreateBoItem("device_def", "dev_def_id", iDefID);
-			Device device = new Device();
-			device.IMEI = IMEI;
-			device.DeviceName = "SaNav GC-101";
-			device.DeviceOwner = SiteUser.User;
-			device.ProtocolID = devDef.ProtocolIDWrapper;
-			device.DeviceDefinitionID = iDefID;
-			using (AutoTransaction trans = new AutoTransaction())
-			{
-				device.DeviceMessageMapperID = devDef.DeviceMessageMapperTemplate.Create(SiteUser.Application.AdminGroup).ID;
-				device.Update();
-				trans.Commit();
-			}
-
-			DateTime dtNow = DateTime.UtcNow;
-			string strRmc = "GPRMC," + dtNow.ToString("HHmmss.fff", CultureInfo.InvariantCulture) + ",A,5533.0040,N,01256.9560,E,12.0,90.0," +
-				dtNow.ToString("ddMMyy", CultureInfo.InvariantCulture) + ",,,A";
-			byte bSum = 0;
-			foreach (char c in strRmc)
-			{
-				bSum ^= (byte)c;
-			}
-			SiteClient client = new SiteClient();
-			Assert.StartsWith("OK", client.Get("SaNav.aspx?imei=" + IMEI + "&rmc=" + Uri.EscapeDataString("$" + strRmc + "*" + bSum.ToString("X2") +
-				",3700mV,AUTO,0201,1.2,8,240,1,12.5,13.5\r\n")));
-
-			string strRecordSql = "SELECT CAST(r.data_bool AS CHAR) FROM gate_message_record_v6 r JOIN track_data_v6 d ON d.track_info_id = r.track_info_id " +
-				"AND d.sequence_num = r.sequence_num JOIN track_info i ON i.track_info_id = d.track_info_id JOIN msg_field f ON f.msg_field_id = r.msg_field_id " +
-				"JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE i.owner_id = ? AND ROUND(d.latitude / 10000000, 4) = 55.5501 AND n.name = 'WelmeRel' " +
-				"AND f.name = 'Low Battery'";
-			for (int i = 0; i < 60 && SiteFixture.Scalar(strRecordSql, SiteUser.User.ID) == null; i++)
-			{
-				Thread.Sleep(500);
-			}
-			Assert.Equal("0", SiteFixture.Scalar(strRecordSql, SiteUser.User.ID));
+			Assert.Equal("0", SiteFixture.Scalar("SELECT CAST(r.data_bool AS CHAR) FROM gate_message_record_v6 r JOIN track_data_v6 d ON " +
+				"d.track_info_id = r.track_info_id AND d.sequence_num = r.sequence_num JOIN track_info i ON i.track_info_id = d.track_info_id " +
+				"JOIN msg_field f ON f.msg_field_id = r.msg_field_id JOIN msg_namespace n ON n.msg_ns_id = f.msg_ns_id WHERE i.owner_id = ? AND " +
+				"ROUND(d.latitude / 10000000, 4) = 55.5334 AND n.name = 'WelmeRel' AND f.name = 'Low Battery'", SiteUser.User.ID));
 		}
 
 		/// <summary>
