@@ -38,10 +38,11 @@ namespace WelmeRel.Web.Tests
 		/// The administrator allows a sign-up site on Admin.aspx (Sign Up Sites lists it); the site's form gets the
 		/// devices offered and signs an account up through SignUp.ashx. The sign-up creates the account with a
 		/// VehicleTracker application, configures the device by SMS (to the SMS proxy of the server's SMS route) and
-		/// mails the password (to the server's SMTP server); with it the new account logs in on the portal, whose
-		/// gateway lists its one application and so goes on to it. A signed-up account is a second user with
-		/// _DeviceLogin, over what a server without a licence allows (nothing on the sign-up's path checks it), so its
-		/// application is removed afterwards, as SiteAdmin removes one.
+		/// mails the password (to the server's SMTP server); a first sign-up whose mail finds no SMTP server is undone
+		/// whole (application, user and devices), so the same sign-up made again succeeds. With the mailed password
+		/// the new account logs in on the portal, whose gateway lists its one application and so goes on to it. A
+		/// signed-up account is a second user with _DeviceLogin, over what a server without a licence allows (nothing
+		/// on the sign-up's path checks it), so its application is removed afterwards, as SiteAdmin removes one.
 		/// </summary>
 		[Fact]
 		public void AccountIsSignedUpAndListed()
@@ -58,17 +59,23 @@ namespace WelmeRel.Web.Tests
 			Assert.Contains("http://signup.example/", admin.Html);
 
 			BlockingCollection<string[]> sms = m_SmsRoute();
-			BlockingCollection<string> mails = m_SmtpServer();
 			SiteClient form = new SiteClient();
 			string strParams = "{\"appId\":" + app.ID + ",\"groupName\":\"" + app.AdminGroup.Name + "\"";
 			string strDefinitionID = Regex.Match(m_Call(form, "GetDevices", strParams + "}"), "\"Name\":\"Sanav CT-24\".*?\"id\":(\\d+)").Groups[1].Value;
 			Assert.NotEqual("", strDefinitionID);
+			string strCommit = strParams + ",\"strUsername\":\"signedup\",\"strEmail\":\"signedup@example.org\",\"iDeviceDefinitionID\":" +
+				strDefinitionID + ",\"strIMEI\":\"356000000000075\",\"strMSISDN\":\"+46701230001\",\"strAPN\":\"internet\",\"strGPRSUname\":\"\",\"strGPRSPwd\":\"\",\"iMobileNetworkId\":-1}";
 			try
 			{
-				string strSignUp = m_Call(form, "CommitSignUp", strParams + ",\"strUsername\":\"signedup\",\"strEmail\":\"signedup@example.org\",\"iDeviceDefinitionID\":" +
-					strDefinitionID + ",\"strIMEI\":\"356000000000075\",\"strMSISDN\":\"+46701230001\",\"strAPN\":\"internet\",\"strGPRSUname\":\"\",\"strGPRSPwd\":\"\",\"iMobileNetworkId\":-1}");
-				Assert.True(strSignUp.Contains("\"exceptions\":[]"), strSignUp);
+				m_SetSmtpServer(2526);
+				string strFailed = m_Call(form, "CommitSignUp", strCommit);
+				Assert.True(strFailed.Contains("\"message\":\"Email could not be sent\""), strFailed);
 				string[] arrSms;
+				Assert.True(sms.TryTake(out arrSms, 20000), "No configuration SMS");
+
+				BlockingCollection<string> mails = m_SmtpServer();
+				string strSignUp = m_Call(form, "CommitSignUp", strCommit);
+				Assert.True(strSignUp.Contains("\"exceptions\":[]"), strSignUp);
 				Assert.True(sms.TryTake(out arrSms, 20000), "No configuration SMS");
 				Assert.Equal("+46701230001", arrSms[0]);
 				Assert.Contains("GPRS,internet", arrSms[1]);
@@ -182,8 +189,7 @@ namespace WelmeRel.Web.Tests
 
 		/// <summary>
 		/// An SMTP server on 127.0.0.1:2525 (without authentication: the password setting is empty), set as the site's
-		/// mail server as SiteAdmin's settings service sets it: the site settings written, and the service's mirror
-		/// message that resets the site's settings cache posted to the site's System.ashx; the messages it receives.
+		/// mail server; the messages it receives.
 		/// </summary>
 		private static BlockingCollection<string> m_SmtpServer()
 		{
@@ -232,11 +238,21 @@ namespace WelmeRel.Web.Tests
 				}
 				listener.Stop();
 			}) { IsBackground = true }.Start();
+			m_SetSmtpServer(2525);
+			return received;
+		}
 
+		/// <summary>
+		/// 127.0.0.1:<paramref name="iPort"/> set as the site's mail server as SiteAdmin's settings service sets it: the
+		/// site settings written, and the service's mirror message that resets the site's settings cache posted to the
+		/// site's System.ashx.
+		/// </summary>
+		private static void m_SetSmtpServer(int iPort)
+		{
 			SiteSettings settings = new SiteSettings();
 			settings.LoadByNamespace(Settings.WelmeRelServerNamespace);
 			settings.SetValue(Privitix.Mail.SettingsKeys.MAIL_SMTP_HOSTNAME, "127.0.0.1");
-			settings.SetValue(Privitix.Mail.SettingsKeys.MAIL_SMTP_PORT, 2525);
+			settings.SetValue(Privitix.Mail.SettingsKeys.MAIL_SMTP_PORT, iPort);
 			settings.SetValue(Privitix.Mail.SettingsKeys.MAIL_SMTP_SENDER, "server@example.org");
 			settings.SetValue(Privitix.Mail.SettingsKeys.MAIL_SMTP_PASSWORD, "");
 			settings.Update();
@@ -253,7 +269,6 @@ namespace WelmeRel.Web.Tests
 			string strReset = client.Post("Services/System.ashx", "application/json",
 				"{\"id\":1,\"method\":\"MirroredHasMutated\",\"params\":{\"appId\":0,\"argument\":" + strArgument + "}}");
 			Assert.True(strReset.StartsWith("{\"id\":1,\"result\""), strReset);
-			return received;
 		}
 	}
 }

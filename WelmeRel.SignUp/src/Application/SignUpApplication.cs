@@ -330,7 +330,7 @@ namespace WelmeRel.SignUp.Application
                     m_nlog.Error("Error sending config command. Message = {0}", ex.Message);
                     errorList.Add(new SignUpException(SignUpErrorCode.DEVICE_CONFIG_UNSUCCESSFUL, "Device configuration was unsuccessful", ex));
 
-                    m_DoRollback(appNew);
+                    m_DoRollback(appNew, oFranserUser);
                 }
             }
 
@@ -366,7 +366,7 @@ namespace WelmeRel.SignUp.Application
 
                     errorList.Add(new SignUpException(SignUpErrorCode.EMAIL_COULD_NOT_BE_SENT, "Email could not be sent", ex));
 
-                    m_DoRollback(appNew);
+                    m_DoRollback(appNew, oFranserUser);
                 }
                 #endregion
             }
@@ -375,12 +375,22 @@ namespace WelmeRel.SignUp.Application
             return errorList;
         }
 
-        private void m_DoRollback(Privitix.Directory.Application application)
+        private void m_DoRollback(Privitix.Directory.Application application, GateUser user)
         {
             m_nlog.Warn("Enter DoRollback. Application = {0}", application);
             Transaction trans = Transaction.BeginTransaction();
             try
             {
+                // The user's devices (the signed-up one and the e-mail one) go first; removing the application's
+                // groups removes the user, whose only group is its admin group.
+                foreach (DeviceBag bag in new List<DeviceBag>(new DeviceReader().GetByOwnerID(user.ID)))
+                {
+                    Device device = new Device();
+                    device.LoadByID(bag.ID);
+                    device.Remove();
+                    device.Update();
+                }
+
                 application.Remove();
                 application.Update();
 
