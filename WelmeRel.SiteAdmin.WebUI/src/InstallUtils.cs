@@ -48,13 +48,14 @@ namespace WelmeRel.SiteAdmin.WebUI
         }
 
         /// <summary>
-        /// True when no module versions are recorded.
+        /// True when no module versions are recorded, or they cannot be read.
         /// </summary>
         public static bool IsVirgin
         {
             get  	
             { 
-                return InstallUtils.DatabaseSetup.GetInstalledModules().Count == 0;
+                ModuleVersionCollection mvc = InstallUtils.DatabaseSetup.GetInstalledModules();
+                return mvc == null || mvc.Count == 0;
             }
         }
 
