@@ -12,6 +12,7 @@ namespace WelmeRel.SelvoVel
     public class EvleTecRX8Parser : Parser
     {
         private string m_strIMEI;
+        private string m_strProductCode = string.Empty;
         private List<Sentence> m_lstSen = new List<Sentence>();
         
         public static double ParseCoordinate(string strField)
@@ -83,7 +84,7 @@ namespace WelmeRel.SelvoVel
         {
             Sentence oSen = null;
             EvleTecReport oReport = null;
-            string strProductCode = string.Empty;
+            string strProductCode = m_strProductCode;
             while ((oSen = base.NextSentence()) != null)
             {
                 // A two field header with HB or a 6 character code ends the current report and
@@ -93,11 +94,12 @@ namespace WelmeRel.SelvoVel
                     )
                 {
                     m_strIMEI = oSen.GetField(0);
-                    strProductCode = oSen.GetField(1);
-                    // A header with no collected sentences just updates the IMEI and keeps
-                    // reading.
+                    m_strProductCode = oSen.GetField(1);
+                    // A header with no collected sentences just updates the IMEI and product code
+                    // and keeps reading.
                     if (m_lstSen.Count > 0)
                         break;
+                    strProductCode = m_strProductCode;
                 }
                 else
                 {
@@ -107,8 +109,8 @@ namespace WelmeRel.SelvoVel
             // Returns null when the stream ended without collected sentences.
             if (m_lstSen.Count > 0)
             {
-                // The product code comes from the header read during this call; when none was read
-                // it is empty and the report is parsed as RX8.
+                // The product code comes from the header that began this report, which an earlier
+                // call may have read; before any header it is empty and the report is parsed as RX8.
                 if (EvleTecRV8Report.IsRV8Report(strProductCode))
                     oReport = new EvleTecRV8Report(m_lstSen);
                 else

@@ -70,6 +70,21 @@ namespace WelmeRel.Online.Tests
 			}
 		}
 
+		/// <summary>
+		/// 084: an EvleTec RV-8 (product code 5401..) sends two reports in one write; the parser reads both as RV-8
+		/// reports, the last too, whose header the first call read.
+		/// </summary>
+		[Fact]
+		public void Rv8ReportsInOneWriteAreReadAsRv8()
+		{
+			WelmeRel.SelvoVel.EvleTecRX8Parser parser = new WelmeRel.SelvoVel.EvleTecRX8Parser();
+			parser.Write("353463123456790,540100\r\n1,240315123045,A,5536.0000N,01300.2280E,12.5,90,1.2,0100000021\r\n" +
+				"353463123456790,540100\r\n1,240315123046,A,5536.3000N,01300.2280E,12.5,90,1.2,0100000021\r\n");
+			Assert.IsType<WelmeRel.SelvoVel.EvleTecRV8Report>(parser.NextReport());
+			Assert.IsType<WelmeRel.SelvoVel.EvleTecRV8Report>(parser.NextReport());
+			Assert.Null(parser.NextReport());
+		}
+
 		/// <summary>A Rover9 history record of the R9 Pro at the time and latitude (ddmmmmmm), 01300.6000 E.</summary>
 		private static string Rover9Record(DateTime dt, string strLatitude)
 		{
