@@ -719,17 +719,15 @@
           {
             // Create Binary
             byte[] arrAtCommand = Encoding.ASCII.GetBytes("AT$SNDGA=");
-            // The header is 6 bytes: a zero byte, a transaction ID, a type byte, two zero bytes,
-            // then the payload length.
+            // The header is 6 bytes: a zero byte, a transaction ID, a type byte, a zero direction
+            // byte, then the payload length in two bytes, high byte first.
             byte[] arrToDevice = new byte[arrData.Length + 6 + arrAtCommand.Length];
             arrToDevice[0] = (byte)0x00;
             // Post-increment, so the byte wraps from 255 to 0.
             arrToDevice[1] = m_bteTransID++;
             arrToDevice[2] = CydaTroBinaryParser.TYPE_AT;
             arrToDevice[3] = CydaTroBinaryBase.TO_UNIT;
-            arrToDevice[4] = (byte)0x00;
-            // The length is stored in a single byte, so it wraps when the payload is longer than
-            // 255 bytes.
+            arrToDevice[4] = (byte)((arrData.Length + arrAtCommand.Length) >> 8);
             arrToDevice[5] = (byte)(arrData.Length + arrAtCommand.Length);
 
             for (int i = 0; i < arrAtCommand.Length; i++)

@@ -47,7 +47,8 @@ namespace WelmeRel.Online.Tests
 		/// <summary>
 		/// 085, CAREU family: a U1 sends binary position reports on TCP 20085 (ignition off, then on); each is
 		/// acknowledged with its transaction ID and the last position is stored with the ignition the definition maps. A
-		/// queued _PollPosition arrives as an AT command frame (AT$GETPDS).
+		/// queued _PollPosition arrives as an AT command frame (AT$GETPDS). A Garmin packet of 300 bytes tunnelled to the
+		/// unit arrives in an AT$SNDGA frame whose two-byte length counts all 309 bytes.
 		/// </summary>
 		[Fact]
 		public void BinaryReportIsAcknowledgedAndPollArrivesAsAtFrame()
@@ -69,6 +70,13 @@ namespace WelmeRel.Online.Tests
 				byte[] arrFrame = DirectoryDevices.Read(stream, 15);
 				Assert.Equal(new byte[] { 0x01, 0x00, 0x00, 9 }, new byte[] { arrFrame[2], arrFrame[3], arrFrame[4], arrFrame[5] });
 				Assert.Equal("AT$GETPDS", Encoding.ASCII.GetString(arrFrame, 6, 9));
+
+				byte[] arrGarmin = new byte[300];
+				arrGarmin[0] = 0x10;
+				NmeaServiceApplication.GetNmeaServiceApplicationSingleton().GetIncomingConnections(dev)[0].Protocol.TunnelToDevice(arrGarmin);
+				arrFrame = DirectoryDevices.Read(stream, 6 + 309);
+				Assert.Equal(new byte[] { 0x01, 0x00, 1, 309 - 256 }, new byte[] { arrFrame[2], arrFrame[3], arrFrame[4], arrFrame[5] });
+				Assert.Equal("AT$SNDGA=", Encoding.ASCII.GetString(arrFrame, 6, 9));
 			}
 		}
 
