@@ -161,7 +161,8 @@ namespace WelmeRel.Terminal.Profiler
 
         /// <summary>
         /// The name is taken from cc1 only. Times and counts are summed, and the date range becomes
-        /// the union of the two ranges. Labels found in both inputs are merged by AppendResult.
+        /// the union of the two ranges. Labels found in both inputs are merged by AppendResult. Every
+        /// result takes the merged bag as its Parent, so its rates use the merged range.
         /// </summary>
         public static CalcChannelBag Merge(CalcChannelBag cc1, CalcChannelBag cc2)
         {
@@ -179,6 +180,8 @@ namespace WelmeRel.Terminal.Profiler
             {
                 clone.AppendResult((LabelResultBag)lb2.Clone());
             }
+            foreach (var lb in clone.m_results)
+                lb.Parent = clone;
 
             return clone;
         }

@@ -4,6 +4,8 @@ using System.Data.Odbc;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Privitix.Geo;
+using Privitix.Profiling;
+using WelmeRel.Terminal.Profiler;
 using Xunit;
 
 namespace WelmeRel.Online.Tests
@@ -37,6 +39,19 @@ namespace WelmeRel.Online.Tests
 			string strHours = ServiceRpc.Result("Terminal", "GetProfilingItemsGroupedByHour", "{}");
 			Assert.Contains("\"Name\":\"Rpc\"", strHours);
 			Assert.Contains("\"Label\":\"Terminal.GetProfilingItemsGroupedByDay\"", strHours);
+		}
+
+		/// <summary>Terminal profiling: two snapshots of a channel merged into one group count their label over the group's whole range.</summary>
+		[Fact]
+		public void MergedProfilingChannelCountsItsLabelsOverTheMergedRange()
+		{
+			DateTime dtStart = new DateTime(2024, 1, 1, 10, 0, 0, DateTimeKind.Utc);
+			CalcChannelBag first = new CalcChannelBag("Rpc", 0, 1, dtStart, dtStart.AddMinutes(1));
+			first.AppendResult(new CalcChannelBag.LabelResultBag("Terminal.GetSessionList", 1, 0, 0, 0, dtStart, first));
+			CalcChannelBag second = new CalcChannelBag("Rpc", 0, 2, dtStart.AddMinutes(1), dtStart.AddMinutes(3));
+			second.AppendResult(new CalcChannelBag.LabelResultBag("Terminal.GetSessionList", 2, 0, 0, 0, dtStart, second));
+			// 3 calls over 3 minutes
+			Assert.Equal(1.0, CalcChannelBag.Merge(first, second).GetResultByLabel("Terminal.GetSessionList").CountPerMinute, 6);
 		}
 
 		/// <summary>Event: the application's rule is listed and an event it raised for the user is closed.</summary>
