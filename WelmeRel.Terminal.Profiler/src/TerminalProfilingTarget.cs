@@ -19,8 +19,8 @@ namespace WelmeRel.Terminal.Profiler
         }
 
         /// <summary>
-        /// The lock is released once the getter returns. Callers then use the same list without the
-        /// lock.
+        /// A copy is taken under the lock, so callers read it while the profiler keeps adding to
+        /// or clearing the list.
         /// </summary>
         public FlushList FlushData 
         {
@@ -28,7 +28,7 @@ namespace WelmeRel.Terminal.Profiler
             {
                 using (TimedReaderWriterLock.ReaderLock(m_rwLock))
                 {
-                    return m_logData;    
+                    return (FlushList)m_logData.Clone();
                 }                    
             }
         }

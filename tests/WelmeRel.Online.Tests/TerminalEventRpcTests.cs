@@ -54,6 +54,17 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(1.0, CalcChannelBag.Merge(first, second).GetResultByLabel("Terminal.GetSessionList").CountPerMinute, 6);
 		}
 
+		/// <summary>Terminal profiling: the list a flush request reads keeps its flushes when the target's peeks are cleared meanwhile.</summary>
+		[Fact]
+		public void ProfilingListReadByAFlushRequestKeepsItsFlushes()
+		{
+			TerminalProfilingTarget target = new TerminalProfilingTarget();
+			target.PrintPeek(new CalcChannel("Rpc"));
+			FlushList flushList = target.FlushData;
+			target.ClearTemporaryChannelData();
+			Assert.Equal(1, flushList.Count);
+		}
+
 		/// <summary>Event: the application's rule is listed and an event it raised for the user is closed.</summary>
 		[Fact]
 		public void RuleIsListedAndItsEventClosed()
