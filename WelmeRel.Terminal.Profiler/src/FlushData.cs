@@ -608,9 +608,10 @@ namespace WelmeRel.Terminal.Profiler
             }
 
             DateTime dtNow = DateTime.UtcNow;
-            // A new flush is opened when none exists or when the current one is older than its
-            // Threshold. Otherwise the channel joins the current flush.
-            if (m_Current == null || dtNow - m_Current.EndDate >= m_Current.Threshold)
+            // A new flush is opened when none exists, when the current one is of the other kind
+            // (peek or regular) or when it is older than its Threshold. Otherwise the channel joins
+            // the current flush.
+            if (m_Current == null || m_Current.IsPeek != bIsPeek || dtNow - m_Current.EndDate >= m_Current.Threshold)
             {
                 if (m_Current != null)//if created
                 {

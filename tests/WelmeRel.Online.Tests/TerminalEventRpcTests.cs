@@ -65,6 +65,19 @@ namespace WelmeRel.Online.Tests
 			Assert.Equal(1, flushList.Count);
 		}
 
+		/// <summary>Terminal profiling: a flush request right after the hourly flush leaves the flushed counters as they were.</summary>
+		[Fact]
+		public void ProfilingPeekRightAfterAFlushIsNotKeptInIt()
+		{
+			TerminalProfilingTarget target = new TerminalProfilingTarget();
+			CalcChannel channel = new CalcChannel("Rpc");
+			System.Threading.Thread.Sleep(2000);
+			target.Print(channel);
+			target.PrintPeek(channel.Clone());
+			target.ClearTemporaryChannelData();
+			Assert.Equal(1, target.FlushData[0].Count);
+		}
+
 		/// <summary>Event: the application's rule is listed and an event it raised for the user is closed.</summary>
 		[Fact]
 		public void RuleIsListedAndItsEventClosed()
