@@ -1533,12 +1533,14 @@ namespace Privitix.Diagnostics
         }
 
         /// <summary>
-        /// Returns the part below the site root, for example "App/Sub". The path must extend past
-        /// the root by a '/'. An exact root path or a path with no root makes this throw.
+        /// Returns the part below the site root, for example "App/Sub". An exact root path gives
+        /// null. A path with no root makes this throw.
         /// </summary>
         public static string GetVDirPath(string metabasePath)
         {
             string root = GetSiteRootPath(metabasePath);
+            if (metabasePath.Length <= root.Length)
+                return null;
             return metabasePath.Substring(root.Length + 1);
         }
 
