@@ -51,6 +51,9 @@ namespace WelmeRel.WebServiceScript
                     writer.Remove();
                     writer.Update();
                 }
+                // Cleared when the removal's transaction ends, so a read in between cannot refill the
+                // cache with the deleted scripts.
+                Privitix.DAO.TransactionDoneHelper.OnTransactionDone((trans, bSuccessful) => CachedWebServiceScriptReader.ClearCache());
             }
         }
 

@@ -34,6 +34,22 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
+		/// A web-service script that has answered is not found any more once its script app is removed.
+		/// </summary>
+		[Fact]
+		public void WebServiceScriptOfARemovedScriptAppIsNotFound()
+		{
+			string strScriptAppID = ScriptApp("Removed service scripts");
+			ServiceRpc.Result("WebServiceScript", "SaveServiceScript", "{\"bag\":{\"id\":0,\"Name\":\"gone\",\"Enabled\":true,\"ScriptAppID\":" + strScriptAppID +
+				",\"Script\":\"response.body = 'here';\"}}");
+			Assert.Equal("here", Get("gone", HttpStatusCode.OK));
+
+			ServiceRpc.Result("AppScript", "RemoveScriptApp", "{\"scriptAppId\":" + strScriptAppID + "}");
+
+			Assert.Equal("<error><message>Web Service script not found.</message></error>", Get("gone", HttpStatusCode.NotFound));
+		}
+
+		/// <summary>
 		/// AppScript and AppScriptExporter: a click script run from the editor in a new script app logs its result, and
 		/// the app is exported as a template.
 		/// </summary>
