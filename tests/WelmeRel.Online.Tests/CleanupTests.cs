@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Privitix.Directory;
 using Privitix.Directory.Security;
@@ -148,6 +149,29 @@ namespace WelmeRel.Online.Tests
 			RunCleanup(typeof(WelmeRel.Cleanup.Providers.Alarm.EventCleanupProvider), iAppID);
 			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM event WHERE expression_evaluator_id = ?", oRule)));
 			Assert.Equal(1L, Convert.ToInt64(GatewayFixture.Scalar("SELECT COUNT(*) FROM event_date_info WHERE expression_evaluator_id = ?", oRule)));
+		}
+
+		/// <summary>
+		/// The removal of an application's link records, as the application cleanup asks it, that fails in the
+		/// database is reported to its caller at once (not after its two minutes), and the next removal is done.
+		/// </summary>
+		[Fact]
+		public void FailedLinkRecordRemovalIsReportedAtOnce()
+		{
+			MethodInfo remove = typeof(GateApplication).Assembly.GetType("WelmeRel.Online.Link.QueuedLinkRecordWriter").GetMethod("RemoveRecords",
+				new Type[] { typeof(int), typeof(int), typeof(IEnumerable<int>), typeof(IEnumerable<int>), typeof(int), typeof(DateTime), typeof(DateTime), typeof(bool) });
+			object[] arrArgs = { DeviceUser.Application.ID, 0, new int[0], new int[0], 0, DateTime.MinValue, DateTime.MaxValue, false };
+			GatewayFixture.Scalar("RENAME TABLE link_record TO link_record_away");
+			try
+			{
+				Exception x = Assert.Throws<TargetInvocationException>(() => remove.Invoke(null, arrArgs)).InnerException;
+				Assert.IsNotType<TimeoutException>(x);
+			}
+			finally
+			{
+				GatewayFixture.Scalar("RENAME TABLE link_record_away TO link_record");
+			}
+			remove.Invoke(null, arrArgs);
 		}
 
 		/// <summary>

@@ -210,6 +210,7 @@ namespace WelmeRel.Online.Link
             // process removeal in separate thread and block until done
             using (AutoResetEvent evRemoved = new AutoResetEvent(false))
             {
+                Exception removalError = null;
                 using (TimedLock.Lock(m_oLock))
                 {
                     // Captures all arguments; the delegate runs later on the worker thread within
@@ -241,6 +242,13 @@ namespace WelmeRel.Online.Link
                             {
                                 // the finish command was issued and the transaction is closed
                             }
+                            catch (Exception e)
+                            {
+                                // Handed to the waiting caller rather than thrown to the worker,
+                                // which would retry the failing removal at once and forever.
+                                removalError = e;
+                                try { evRemoved.Set(); } catch (ObjectDisposedException) { /* the caller timed out */ }
+                            }
                         }
                     });
 
@@ -253,6 +261,8 @@ namespace WelmeRel.Online.Link
                 // The enqueued delegate stays queued after a timeout and may still run later.
                 if (!evRemoved.WaitOne(TIMEOUT))
                     throw new TimeoutException("RemoveRecords timed out.");
+                if (removalError != null)
+                    throw new InvalidOperationException("RemoveRecords failed.", removalError);
             }
         }
 
