@@ -188,7 +188,7 @@ namespace WelmeRel.VelvoTro
 							month = bitParser.ReadIntX(4);
 
 							//sec / 2 8
-							sec = bitParser.ReadInt8();
+							sec = bitParser.ReadInt8() * 2;
 
 							day = i;
 							dUTC = new DateTime(year, month, day, hour, min, sec, DateTimeKind.Utc);

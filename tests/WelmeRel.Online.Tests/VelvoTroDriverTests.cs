@@ -60,6 +60,29 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
+		/// An alert message whose position is the binary field (tag 4): its fix time keeps the seconds, which the unit
+		/// sends halved (25 for 50).
+		/// </summary>
+		[Fact]
+		public void BinaryPositionKeepsItsFixSeconds()
+		{
+			DirectoryDevices.Register("WelmeRel.VelvoTro.VelvoTroDeviceDefinition", "356895037533302");
+			using (TcpClient client = new TcpClient("127.0.0.1", 3001))
+			{
+				List<byte> lst = new List<byte> { 10, 0 };
+				AddText(lst, 247, "356895037533302");
+				AddText(lst, 7, "2");
+				// 56.12 N, 15.34 E in 1/600000 degrees, 12.0 knots, 2015-06-15 12:34 (minute 754) and 25 halved seconds, heading 90.0.
+				uint uFix = (15u << 27) | (754u << 16) | (15u << 12) | (6u << 8) | 25u;
+				AddBinary(lst, 4, new byte[] { 0x02, 0x01, 0xCB, 0x40, 0x00, 0x8C, 0x71, 0x20, 0x00, 120,
+					(byte)(uFix >> 24), (byte)(uFix >> 16), (byte)(uFix >> 8), (byte)uFix, 0x03, 0x84 });
+				Send(client.GetStream(), lst.ToArray());
+				string strPoint = DirectoryDevices.WaitForPosition(56.12, 15.34);
+				Assert.Equal("2015-06-15 12:34:50", DirectoryDevices.PointValue(strPoint, "CONCAT(time_stamp)"));
+			}
+		}
+
+		/// <summary>
 		/// The data of an alert message: type 10, then tag fields (tag, a byte, text ended by 0).
 		/// </summary>
 		private static byte[] Alert(string strUnitID, DateTime dtUtc, string strLatitude, string strAlert)
@@ -83,6 +106,20 @@ namespace WelmeRel.Online.Tests
 			lst.Add(bTag);
 			lst.Add(0);
 			lst.AddRange(Encoding.ASCII.GetBytes(strText));
+			lst.Add(0);
+		}
+
+		/// <summary>
+		/// A binary field: tag, a byte, 0xFF, the data length (2 bytes), the data and a byte, as the parser steps over it.
+		/// </summary>
+		private static void AddBinary(List<byte> lst, byte bTag, byte[] arrData)
+		{
+			lst.Add(bTag);
+			lst.Add(0);
+			lst.Add(0xFF);
+			lst.Add((byte)(arrData.Length >> 8));
+			lst.Add((byte)arrData.Length);
+			lst.AddRange(arrData);
 			lst.Add(0);
 		}
 
