@@ -857,19 +857,19 @@ namespace Privitix.DAO
 
 		public void Dispose()
 		{
-			if(m_daoConn != null)
-			{
-				// The reader is unregistered and the connection returned to the pool before the
-				// reader is closed.
-				m_daoConn.SetExecutingReader(null);
-                DAOFactory.ReleaseConnection(m_daoConn); // db pool
-				m_daoConn	=	null;
-			}
-			
 			if(m_dbReader != null)
 			{
 				m_dbReader.Close();
 				m_dbReader	=	null;
+			}
+			
+			if(m_daoConn != null)
+			{
+				// The reader is closed above, so the connection goes back to the pool without an
+				// open reader.
+				m_daoConn.SetExecutingReader(null);
+                DAOFactory.ReleaseConnection(m_daoConn); // db pool
+				m_daoConn	=	null;
 			}
 		}
 
