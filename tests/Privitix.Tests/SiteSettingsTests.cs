@@ -1,6 +1,9 @@
 using System;
 using Jayrock.Json.Conversion;
 using Privitix.Directory;
+using Privitix.Geo.Geocoding;
+using Privitix.Geo.Geocoding.Providers;
+using Privitix.Reflection;
 using Xunit;
 
 namespace Privitix.Tests
@@ -75,6 +78,29 @@ namespace Privitix.Tests
 			reread.RemoveAllowedReferrerSite(new Uri("http://signup.example/"));
 			Assert.Equal(1, reread.Count);
 			Assert.Equal(new Uri("http://signup.example/"), reread[0]);
+		}
+
+		/// <summary>
+		/// A geocoder saved with a provider built in code (its registered type not yet looked up) stores the
+		/// provider's URL.
+		/// </summary>
+		[Fact]
+		public void ProviderBuiltInCodeIsStoredWithItsUrl()
+		{
+			TypeCollection types = new TypeCollection();
+			types.Load();
+			types.AddTypeInfo(new LoadableType(typeof(CacheGeocoderProvider).Assembly.GetName().Name, typeof(CacheGeocoderProvider).FullName,
+				"Cache", typeof(GeocoderProvider).FullName, "Geocoder provider", "1.0.0.0"));
+			types.Update();
+
+			GeocoderWriter geocoder = new GeocoderWriter();
+			geocoder.Name = "unittest.cached";
+			CacheGeocoderProvider provider = new CacheGeocoderProvider();
+			provider.Url = "http://geo.example/";
+			geocoder.Providers.Add(provider);
+			geocoder.Update();
+
+			Assert.Equal("http://geo.example/", TestDatabase.Scalar("SELECT provider_url FROM geocoder_provider WHERE geocoder_id = " + geocoder.ID));
 		}
 	}
 }

@@ -266,8 +266,8 @@ namespace Privitix.Geo.Geocoding.DAO
         }
         /// <summary>
         /// A provider with TypeId 0 was built in code, not loaded, so it is swapped for an instance
-        /// loaded from the matching registered type by full type name. If no type matches, the
-        /// original stays in place.
+        /// loaded from the matching registered type by full type name, which takes over the
+        /// original's Url. If no type matches, the original stays in place.
         /// </summary>
         private void m_LoadUnloadedGeocoderProviders()
         {
@@ -288,6 +288,7 @@ namespace Privitix.Geo.Geocoding.DAO
                         if (loadableType.TypeName == gcpOld.GetType().FullName)
                         {
                             GeocoderProvider gcpNew = (GeocoderProvider)TypeManager.Load(loadableType);
+                            gcpNew.Url = gcpOld.Url;
                             gcpOld = gcpNew;                                                       
                             break;
                         }
