@@ -1,4 +1,7 @@
 using System;
+using System.Text;
+using System.Xml;
+using Privitix.Geo;
 using Privitix.Nmea;
 using Xunit;
 
@@ -20,6 +23,18 @@ namespace Privitix.Tests
 			Assert.Equal(48.1173, rmc.Position.Latitude, 4);
 			Assert.Equal(11.516667, rmc.Position.Longitude, 4);
 			Assert.Equal(new DateTime(1994, 3, 23, 12, 35, 19), rmc.UTC);
+		}
+
+		/// <summary>A track point with a position but no velocity is written as XML with its time stamp.</summary>
+		[Fact]
+		public void TrackPointWithoutVelocityIsWrittenAsXml()
+		{
+			StringBuilder sb = new StringBuilder();
+			using (XmlWriter writer = XmlWriter.Create(sb))
+			{
+				new TrackPoint(new Position(11.5, 48.1, 0), null, new DateTime(1994, 3, 23, 12, 35, 19)).WriteXml(writer);
+			}
+			Assert.Contains("<TimeStamp>1994-03-23 12:35:19Z</TimeStamp></TrackPoint>", sb.ToString());
 		}
 
 		private class TwoEndPatternParser : Parser

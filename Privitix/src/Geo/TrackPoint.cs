@@ -133,12 +133,14 @@ namespace Privitix.Geo
 
         #region IXmlSerializable members
         /// <summary>
-        /// Position and Velocity are used without a check, so both must be set before writing.
+        /// A null Position or Velocity is left out of the element.
         /// </summary>
         public void WriteXml(XmlWriter writer) {
             writer.WriteStartElement("TrackPoint");
-                Position.WriteXml(writer);
-                Velocity.WriteXml(writer);
+                if (Position != null)
+                    Position.WriteXml(writer);
+                if (Velocity != null)
+                    Velocity.WriteXml(writer);
 
                 writer.WriteStartElement("TimeStamp");
                     // The "u" format does no time-zone conversion, so UTC must already hold
