@@ -138,8 +138,10 @@ namespace Privitix.Geo
 		public void WriteXml(XmlWriter writer)
 		{
 			writer.WriteStartElement("TrackPoint");
-			Position.WriteXml(writer);
-			Velocity.WriteXml(writer);
+			if (Position != null)
+				Position.WriteXml(writer);
+			if (Velocity != null)
+				Velocity.WriteXml(writer);
 			writer.WriteStartElement("TimeStamp");
 			writer.WriteValue(UTC.ToString("u", System.Globalization.DateTimeFormatInfo.InvariantInfo));
 			writer.WriteEndElement();
