@@ -79,9 +79,8 @@ namespace WelmeRel.Online.Event.DAO
 			get
 			{
 				String str = GetString(PARENT_TABLE_NAME, "bool_operator_previous_expression");
-				// Unlike the duration operator, there is no default here: a null or unknown value
-				// makes Enum.Parse throw.
-				return (BooleanOperator)Enum.Parse(typeof(BooleanOperator), str);
+				// A NULL column (a new expression) reads as NONE; an unknown value makes Enum.Parse throw.
+				return (str == null) ? BooleanOperator.NONE : (BooleanOperator)Enum.Parse(typeof(BooleanOperator), str);
 			}
 			set
 			{
