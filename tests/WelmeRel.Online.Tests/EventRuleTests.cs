@@ -167,6 +167,19 @@ namespace WelmeRel.Online.Tests
 		}
 
 		/// <summary>
+		/// A rule holding a message expression that has no message field yet lists the template variables its notifiers
+		/// can use (its bag, as the rule editor refreshes its notifiers with): the rule's own, none of the expression's field.
+		/// </summary>
+		[Fact]
+		public void RuleWithAnExpressionWithoutAFieldListsItsVariables()
+		{
+			EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
+			rule.ApplicationID = DeviceUser.Application.ID;
+			rule.Expressions.Add(new AnalogMessageExpression());
+			Assert.Contains(rule.ToBag().SupportedVariables, v => v.Key == "RULE_NAME");
+		}
+
+		/// <summary>
 		/// Two flag notifiers with different operations flag the same event; when one of them ends, only its own flag
 		/// is removed.
 		/// </summary>

@@ -93,8 +93,9 @@ namespace WelmeRel.Online.Event
 		{
 			get
             {
-				// Assumes MessageField has a value; when no field is found for MessageFieldID,
-				// .Value throws InvalidOperationException.
+				// Without a message field (none found for MessageFieldID) there is no variable.
+				if (!MessageField.HasValue)
+					return new List<TemplateVariable>();
 				return new List<TemplateVariable>(new TemplateVariable[] {new TemplateVariable(MessageField.Value.NameLocaleKey, null, MessageField.Value.FieldType, MessageField.Value.Description, MessageField.Value.LocaleKey)});
             }
         }
