@@ -1701,7 +1701,8 @@ namespace WelmeRel.ServerInstall
                             try
                             {
                                 int siteId = 1;
-                                if (InstalledPrivitixAppInfo.Value.MetabasePath != null)
+                                // A fresh install has no registry entry yet: the first site is taken, as for an entry without a metabase path.
+                                if (InstalledPrivitixAppInfo != null && InstalledPrivitixAppInfo.Value.MetabasePath != null)
                                 {
                                     if (InstalledPrivitixAppInfo.Value.MetabasePath == "IISEXPRESS")
                                     {

@@ -17,7 +17,8 @@ namespace WelmeRel.ServerInstall.Tests
 		/// The installer (Install.exe) on Xvfb, on the Windows host stand-in of stubs/WindowsHost, worked as a user
 		/// works it: welcome page, MySQL on the database selection, the MySQL page (a wrong password gets the page's
 		/// own message, the right one an empty database on the local MariaDB), path setup, install (first into a target
-		/// whose copy fails, which keeps the target's own files, then again; the payload that
+		/// whose copy fails, which keeps the target's own files, then again, undone by Back (the site's application
+		/// removed) and done once more; the payload that
 		/// build/layout.sh lays out copied, the site's application with its Maps folder in IIS's configuration, Web.Config
 		/// and the service config written from their templates with the database settings), complete page; then a second
 		/// run, which offers the uninstall, to its page's end (the IIS and service folders, the site's application and both
@@ -85,7 +86,7 @@ namespace WelmeRel.ServerInstall.Tests
 				Directory.CreateDirectory(Path.Combine(strTarget, "Maps"));
 				File.WriteAllText(Path.Combine(strTarget, "Maps", "map.txt"), "");
 				File.WriteAllText(strBlock, "");
-				bool bBlocked = true;
+				bool bBlocked = true, bBack = false, bBackChecked = false;
 				for (int i = 0; i < 240 && !listSeen.Contains("CompletePage"); i++)
 				{
 					Thread.Sleep(500);
@@ -98,6 +99,11 @@ namespace WelmeRel.ServerInstall.Tests
 							strPass = "welmerel";
 						// MariaDB is no MySQL that the registry knows: no download of MySQL.
 						cmd(strNow.Contains("start download") ? "answer Cancel" : "answer OK");
+					}
+					else if (strNow == "InstallPage" && !bBlocked && !bBack)
+					{
+						// The second run's install, once done, is undone by Back before it is run again.
+						bBack = cmd("press m_buttonBack") == "True";
 					}
 					else if (strNow == "WelcomePage" || strNow == "InstallPage")
 					{
@@ -119,6 +125,13 @@ namespace WelmeRel.ServerInstall.Tests
 					}
 					else if (strNow == "PathSetupPage")
 					{
+						if (bBack && !bBackChecked)
+						{
+							XmlDocument docBack = new XmlDocument();
+							docBack.Load(Path.Combine(strHost, "Windows", "system32", "inetsrv", "config", "applicationHost.config"));
+							Assert.Null(docBack.SelectSingleNode("//site/application[@path='/WelmeRelServer']"));
+							bBackChecked = true;
+						}
 						cmd("set textBoxPath " + strTarget);
 						cmd("set textBoxVirtualDirectory WelmeRelServer");
 						cmd("press m_buttonNext");
@@ -137,6 +150,7 @@ namespace WelmeRel.ServerInstall.Tests
 
 				Assert.Contains("MessageBox: Invalid username or password", listSeen);
 				Assert.Contains("CompletePage", listSeen);
+				Assert.True(bBackChecked, "Back on the install page not pressed");
 				Assert.Equal("welmerel_inst", Execute("welmerel_inst", "SELECT DATABASE()"));
 				foreach (string strFile in Directory.GetFiles(strPayload, "*", SearchOption.AllDirectories))
 				{
