@@ -1742,7 +1742,8 @@ namespace WelmeRel.ServerInstall
 
                             try
                             {
-                                m_ISInstaller.RemoveFiles(m_strInstallTarget);
+                                // Back deletes only the files the install's copy wrote.
+                                m_removeCopiedFiles(lstCopiedFiles);
                             }
                             catch (Exception ex)
                             {
@@ -2533,6 +2534,22 @@ namespace WelmeRel.ServerInstall
             // save
             Privitix.IO.ConfigurationFileWriter.Save(m_wcConfig, System.IO.Path.Combine(strIISInstallRoot, "Web.Config"));
             Privitix.IO.ConfigurationFileWriter.Save(m_serviceConfig, System.IO.Path.Combine(strServiceInstallRoot, "Privitix NMEA Service\\WelmeRel.Service.exe.Config"));
+        }
+
+        /// <summary>
+        /// Deletes the files an install's copy wrote and the folders under the install target that
+        /// they leave empty, so that the next install copies the Deploy folder it had copied.
+        /// </summary>
+        void m_removeCopiedFiles(List<string> lstFiles)
+        {
+            foreach (string strFile in lstFiles)
+            {
+                System.IO.File.Delete(strFile);
+                for (string strDir = System.IO.Path.GetDirectoryName(strFile);
+                    strDir.Length > m_strInstallTarget.TrimEnd('\\', '/').Length && System.IO.Directory.Exists(strDir) && System.IO.Directory.GetFileSystemEntries(strDir).Length == 0;
+                    strDir = System.IO.Path.GetDirectoryName(strDir))
+                    System.IO.Directory.Delete(strDir);
+            }
         }
 
         #endregion

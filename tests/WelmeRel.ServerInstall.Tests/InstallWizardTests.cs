@@ -18,7 +18,7 @@ namespace WelmeRel.ServerInstall.Tests
 		/// works it: welcome page, MySQL on the database selection, the MySQL page (a wrong password gets the page's
 		/// own message, the right one an empty database on the local MariaDB), path setup, install (first into a target
 		/// whose copy fails, which keeps the target's own files, then again, undone by Back (the site's application
-		/// removed) and done once more; the payload that
+		/// and the copied files removed, the target's own kept) and done once more; the payload that
 		/// build/layout.sh lays out copied, the site's application with its Maps folder in IIS's configuration, Web.Config
 		/// and the service config written from their templates with the database settings), complete page; then a second
 		/// run, which offers the uninstall, to its page's end (the IIS and service folders, the site's application and both
@@ -130,6 +130,8 @@ namespace WelmeRel.ServerInstall.Tests
 							XmlDocument docBack = new XmlDocument();
 							docBack.Load(Path.Combine(strHost, "Windows", "system32", "inetsrv", "config", "applicationHost.config"));
 							Assert.Null(docBack.SelectSingleNode("//site/application[@path='/WelmeRelServer']"));
+							Assert.True(File.Exists(Path.Combine(strTarget, "Maps", "map.txt")), "The target's own file removed by Back");
+							Assert.False(File.Exists(Path.Combine(strTarget, "IIS", "Web.config")), "A copied file kept by Back");
 							bBackChecked = true;
 						}
 						cmd("set textBoxPath " + strTarget);
