@@ -1426,8 +1426,8 @@ namespace WelmeRel.ServerInstall
                                 try
                                 {
                                     m_logger.Info("Cleaning up copied files");
-                                    // Rollback deletes only the files this run's copy wrote.
-                                    foreach (string strFile in lstCopiedFiles) System.IO.File.Delete(strFile);
+                                    // Rollback deletes only the files this run's copy wrote and the folders they leave empty.
+                                    m_removeCopiedFiles(lstCopiedFiles);
                                 }
                                 catch { }
 
