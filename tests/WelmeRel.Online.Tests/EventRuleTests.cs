@@ -176,6 +176,7 @@ namespace WelmeRel.Online.Tests
 			EventExpressionEvaluatorWriter rule = new EventExpressionEvaluatorWriter();
 			rule.ApplicationID = DeviceUser.Application.ID;
 			rule.Expressions.Add(new AnalogMessageExpression());
+			rule.Expressions.Add(new DerivateMessageExpression());
 			Assert.Contains(rule.ToBag().SupportedVariables, v => v.Key == "RULE_NAME");
 		}
 

@@ -146,8 +146,8 @@ namespace WelmeRel.Online.Event
                     }
                 }
                 
-                // This is null if the field was never found, and Resolve then finds no variable.
-                return m_listSupportedVariables;
+                // Empty if the field was never found, and Resolve then finds no variable.
+                return m_listSupportedVariables ?? new List<TemplateVariable>();
             }
         }
 
