@@ -70,6 +70,22 @@ namespace WelmeRel.Online.Tests
 			Assert.Contains("<Distance Unit=\"\">1500</Distance>", xml.ToString());
 		}
 
+		/// <summary>
+		/// Trips on two Mondays a week apart (1 and 8 July 2024), grouped by week: each Monday makes a week of its own.
+		/// </summary>
+		[Fact]
+		public void TripsOnMondaysOfTwoWeeksAreGroupedIntoTwoWeeks()
+		{
+			List<ReportTrip> trips = new List<ReportTrip>();
+			foreach (DateTime dtUtc in new[] { new DateTime(2024, 7, 1, 12, 0, 0, DateTimeKind.Utc), new DateTime(2024, 7, 8, 12, 0, 0, DateTimeKind.Utc) })
+			{
+				trips.Add(new ReportTrip(10, 1500, 2, new TrackPoint(new Position(16.0, 58.0), new Velocity(10, 0), dtUtc),
+					new TrackPoint(new Position(16.0, 58.01), new Velocity(10, 0), dtUtc.AddMinutes(3)), TimeSpan.Zero));
+			}
+
+			Assert.Equal(2, new List<ReportTrip>(new TripSource(DeviceUser.Application.ID).GroupReportTrips(trips, DateGrouping.Week)).Count);
+		}
+
 		private class TripSource : ReportSource
 		{
 			public TripSource(int iAppId) : base(iAppId, CultureInfo.InvariantCulture, TimeSpan.Zero)

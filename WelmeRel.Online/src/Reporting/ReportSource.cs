@@ -173,7 +173,7 @@ namespace WelmeRel.Online.Reporting
             /// group by weeks
             ReportTrip? weekSummary = null;
 
-            int index = 0;
+            DateTime dtWeekStart = DateTime.MinValue;
             foreach (ReportTrip trip in m_GroupTripsByDay(trips))
             {
                 DateTime dtStartLocal = GetLocalDateTime(trip.StartTrackPoint.UTC);
@@ -183,11 +183,12 @@ namespace WelmeRel.Online.Reporting
                 // Monday-based week, so a Sunday trip joins the preceding Monday to Saturday.
                 dayOfWeek = (dayOfWeek == 0) ? 7 : dayOfWeek; // Sunday = +7
 
-                // A new week starts when the day number does not grow: with Monday = 1 through
-                // Sunday = 7, moving from Sunday (7) to Monday (1) closes the week. Days arrive
-                // already grouped, one summary per local date, in the order the day grouping
-                // yields them.
-                if (weekSummary == null || index > dayOfWeek)
+                // A new week starts when the day's Monday (Monday = 1 through Sunday = 7) is not
+                // the Monday of the summary's week, so days of weeks further apart are not merged
+                // either. Days arrive already grouped, one summary per local date, in the order
+                // the day grouping yields them.
+                DateTime dtMonday = dtStartLocal.Date.AddDays(1 - dayOfWeek);
+                if (weekSummary == null || dtMonday != dtWeekStart)
                 {
                     if (weekSummary != null)
                         yield return weekSummary.Value;
@@ -199,7 +200,7 @@ namespace WelmeRel.Online.Reporting
                     weekSummary = weekSummary.Value.Extend(trip);
                 }
 
-                index = dayOfWeek;
+                dtWeekStart = dtMonday;
             }
 
             if (weekSummary != null)
