@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Privitix.Geo;
@@ -14,6 +16,8 @@ using WelmeRel.Reporting.v3;
 using WelmeRel.Reporting.v3.Job;
 using WelmeRel.Reporting.v3.Provider;
 using WelmeRel.Reporting.v3.Provider.Event;
+using WelmeRel.Reporting.v3.Rendering;
+using WelmeRel.Reporting.v3.StyleClasses;
 using Xunit;
 
 namespace WelmeRel.Online.Tests
@@ -138,6 +142,33 @@ namespace WelmeRel.Online.Tests
 			string strSql = null;
 			MessageProviderTests.InSession(() => strSql = query.ParseSql(parameters));
 			Assert.EndsWith("user_id = " + DeviceUser.User.ID, strSql.Trim());
+		}
+
+		/// <summary>A report rendered as PDF whose markup column has a strong tag in its first cell only: the next cell of
+		/// that column is written in a regular font.</summary>
+		[Fact]
+		public void PdfBoldCellLeavesTheNextCellOfItsColumnRegular()
+		{
+			SystemQuery query = new SystemQuery("Markup", new Query.QueryTexts("SELECT '<strong>Bold</strong>' AS Name UNION ALL SELECT 'Plain'"));
+			TableDefinition table = TableDefinition.CreateFromQuery(query);
+			table.Regions[0].Header.Rows[0].Columns[0].Layout = new Layout("font-family:DejaVu Sans;font-weight:bold");
+			table.Regions[0].Item.Rows[0].Columns[0].Layout = new Layout("font-family:DejaVu Sans");
+			table.Regions[0].Item.Rows[0].Columns[0].EscapeContent = false;
+			string strPdf = Path.GetTempFileName();
+			MessageProviderTests.InSession(() =>
+			{
+				using (FileStream pdf = File.Create(strPdf))
+				{
+					new MigraDocRenderer().Render(new ReportGenerationContext(), pdf, new Report("Markup", null, query, table, 0, null, DeviceUser.Application, null, Guid.Empty));
+				}
+			});
+
+			Process pdffonts = Process.Start(new ProcessStartInfo("pdffonts", "\"" + strPdf + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+			string strFonts = pdffonts.StandardOutput.ReadToEnd();
+			pdffonts.WaitForExit();
+			File.Delete(strPdf);
+			Assert.Matches(@"\+DejaVu Sans,Bold\s", strFonts);
+			Assert.Matches(@"\+DejaVu Sans\s", strFonts);
 		}
 
 		/// <summary>A stored report (061) renamed without its parameters being read keeps its stored parameter rows.</summary>

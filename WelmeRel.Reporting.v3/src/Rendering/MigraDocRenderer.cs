@@ -79,26 +79,7 @@ namespace WelmeRel.Reporting.v3.Rendering
 		/// </summary>
 		protected override void DoRender(ReportGenerationContext ctx, Stream outStream, Report report)
 		{
-			// Cell text without EscapeContent is treated as markup: any "strong" in the first tag
-			// sets the column font to bold for later cells too, then every tag is removed.
-			ctx.OnSetCellContent = delegate(RegionColumn column, string strContent)
-			{
-				if (!string.IsNullOrEmpty(strContent))
-				{
-					if (!column.EscapeContent)
-					{
-						// only check for "strong" for now, else we better use a full-fledged html5 parser
-						if (Regex.Match(strContent,"<[^>]*>").ToString().IndexOf("strong")>-1)
-						{
-							column.Layout.Font.Bold = true;
-						}
-						// strip off all other tags (html) 
-						strContent = Regex.Replace(strContent, "<[^>]*>", string.Empty);
-					}
-				}
-				return strContent;
-			};
-			
+			// Cell text without EscapeContent keeps its markup here; SetCellContent reads it per cell.
 			WelmeRel.Reporting.v3.Output.ReportOutput report_output = report.GenerateReport(ctx);
 
 			m_document = new Document();
@@ -501,9 +482,24 @@ namespace WelmeRel.Reporting.v3.Rendering
 			SetStyle(layout, pdfCell.Format, bSetPadding);
 		}
 		
+		/// <summary>
+		/// Cell text without EscapeContent is treated as markup: a "strong" in its first tag makes
+		/// this cell bold (not the column's other cells), then every tag is removed.
+		/// </summary>
 		private void SetCellContent(Cell pdf_table_cell, WelmeRel.Reporting.v3.Output.Cell cell)
 		{
-			pdf_table_cell.AddParagraph(cell.Content);
+			string strContent = cell.Content;
+			if (!string.IsNullOrEmpty(strContent) && !cell.MetaColumn.EscapeContent)
+			{
+				// only check for "strong" for now, else we better use a full-fledged html5 parser
+				if (Regex.Match(strContent,"<[^>]*>").ToString().IndexOf("strong")>-1)
+				{
+					pdf_table_cell.Format.Font.Bold = true;
+				}
+				// strip off all other tags (html) 
+				strContent = Regex.Replace(strContent, "<[^>]*>", string.Empty);
+			}
+			pdf_table_cell.AddParagraph(strContent);
 			// MergeRight counts the additional cells, so a Colspan of 1 merges nothing.
 			pdf_table_cell.MergeRight = int.Parse(cell.MetaColumn.Colspan) - 1;
 		}
